@@ -1,0 +1,74 @@
+using System;
+using Cricket.Main.GameObject;
+
+namespace CricketHeroesAndroid.Main.GameObject.Career.Traits {
+	public class irresponsible_attr : trait {
+		public string getTitle() {
+			return "Irresponsible";
+		}
+		public string getDescr() {
+			return "You're an ace batsman with loads of potential, but you have a tendency to lose concentration just when looking set.";
+		}
+		public bool canAffectOthers(int type) {
+			return false;
+		}
+		public float calc_aggression(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_settled(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_placement(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_accuracy(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_speed(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_strength(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_power(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_stamina(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_timing(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_bowling_skill(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+
+		public float calc_batting_skill(object tmp) {
+			// Seeded by the player's id, so the draw is the same on every call for that player.
+			var rnd = new Random((int)PlayerDescription.globalInstance.UniqueID);
+			float ret = (float)tmp;
+
+			// The reduction is settled*0.25-0.125 times a value in [0,1). Assuming settled is in
+			// 0..1, this ranges from a bonus of up to 12.5% when unsettled to a loss of up to
+			// 12.5% when fully settled.
+			ret = ret * (1 - ((PlayerDescription.globalInstance.GetSettled() * 0.25f) - 0.125f) * (float)rnd.NextDouble());
+
+			return ret;
+		}
+
+		public float calc_loft(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+	}
+}

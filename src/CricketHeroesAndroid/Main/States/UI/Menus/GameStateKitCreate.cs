@@ -1,0 +1,443 @@
+using System;
+using System.Collections.Generic;
+using Cricket.Main;
+using Cricket.Main.UI;
+using Cricket.Main.GameObject;
+using Utility.Input;
+using Cricket.Main.States.MultiPlayer;
+using Cricket.Main.Substates;
+using Utility.Audio;
+using Resources.Textures;
+using Utility.Graphics;
+using Resources.Models;
+using Cricket.Utility.Paths;
+using Cricket.Utility.Maths;
+using OpenTK.Graphics.ES11;
+using System.IO;
+
+namespace CricketHeroesAndroid.Main.States.UI.Menus
+{
+    /// <summary>
+    /// Kit colour screen of career setup; edits the career player's team kit and shows it on a
+    /// turning bowler model.
+    /// </summary>
+    [Serializable]
+    public class GameStateKitCreate : GameStateMenu
+    {
+        string player = null, team;
+        PlayerDescription pd;
+        Player playerInstance = null;
+        Team teamInstance;
+		AnimatedModel model;
+
+        /// <summary>
+        /// Yaw of the preview model in radians; swings between -PI/6 and PI/6, with dir giving the
+        /// swing direction.
+        /// </summary>
+        float angle = -(float)Math.PI / 6; int dir = 1;
+
+		public GameStateKitCreate()
+		{
+			// Player, team and description are looked up on the first ProcessInput pass, so the
+			// menu cannot be built in the constructor.
+			firstRun = true;
+
+            shouldAnimate = false;
+        }
+
+        /// <summary>
+        /// Builds one row per kit part. Each row gets a decrease id and an increase id; RANDOM gets
+        /// id 100. Ids must match the switch in ProcessInput.
+        /// </summary>
+        public override void CreateMenu(bool onlyList = false)
+        {
+            _option = new List<MenuOption>();
+
+            int yposition = 60;
+			
+            // Arrows are enabled only while the palette index has room to move. At index 0 the
+            // left arrow is off; at PALETTE.Length - 1 the right arrow is off. The switch relies
+            // on this and does no bounds check of its own.
+            int n = TeamManager.GetColourIndex(teamInstance.Shirt);
+			// The left arrow sends id 1 and the right arrow sends id 2. The label shows the raw
+			// colour value rather than a name.
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 1, n > 0, 2, n < TeamManager.PALETTE.Length - 1, "SHIRT", "RGB(" + teamInstance.Shirt.ToString () + ")");
+            yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
+            
+            n = TeamManager.GetColourIndex(teamInstance.Collar);
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 3, n > 0, 4, n < TeamManager.PALETTE.Length-1, "COLLAR", "RGB(" + teamInstance.Collar.ToString () + ")");
+            yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
+			
+            n = TeamManager.GetColourIndex(teamInstance.ShoulderPatch);
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 5, n > 0, 6, n < TeamManager.PALETTE.Length-1, "SHOULDER", "RGB(" + teamInstance.ShoulderPatch.ToString () + ")");
+            yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
+            
+            n = (int)TeamManager.GetColourIndex(teamInstance.ShirtSleeve);
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 7, n > 0, 8, n < TeamManager.PALETTE.Length-1, "SLEEVE", "RGB(" + teamInstance.ShirtSleeve.ToString () + ")");
+            yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
+            
+            n = (int)TeamManager.GetColourIndex(teamInstance.ShirtStripe);
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 9, n > 0, 10, n < TeamManager.PALETTE.Length-1, "TOP STRIPES", "RGB(" + teamInstance.ShirtStripe.ToString () + ")");
+            yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
+			
+            n = (int)TeamManager.GetColourIndex(teamInstance.ShirtSide);
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 11, n > 0, 12, n < TeamManager.PALETTE.Length-1, "SIDES", "RGB(" + teamInstance.ShirtSide.ToString () + ")");
+            yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
+            
+            n = (int)TeamManager.GetColourIndex(teamInstance.Pants);
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 13, n > 0, 14, n < TeamManager.PALETTE.Length-1, "PANTS", "RGB(" + teamInstance.Pants.ToString () + ")");
+            yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
+            
+            n = (int)TeamManager.GetColourIndex(teamInstance.PantsStripe);
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 15, n > 0, 16, n < TeamManager.PALETTE.Length-1, "PANTS STRIPES", "RGB(" + teamInstance.PantsStripe.ToString () + ")");
+            yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
+            
+            n = (int)TeamManager.GetColourIndex(teamInstance.Helmet);
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 17, n > 0, 18, n < TeamManager.PALETTE.Length-1, "HELMET", "RGB(" + teamInstance.Helmet.ToString () + ")");
+            yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
+
+
+            // RANDOM sits below the last kit row, and its id 100 is outside the 1..18 arrow range.
+            _option.Add(new MenuOption(40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, "RANDOM", 100));
+        }
+
+        /// <summary>
+        /// Drops the current preview texture from the texture manager, from disk and from the
+        /// player before a new one is generated. It does nothing until the model has a texture.
+        /// </summary>
+        public void RevertTexture()
+        {
+            string f = playerInstance.TextureName();
+            if (model.Texture != null)
+            {
+					
+                model.Texture.Dispose();
+                // Filename is read after Dispose, so this order assumes Dispose leaves Filename
+                // readable.
+                string name = model.Texture.Filename;
+                TextureManager.Instance.RemoveTexture(name);
+
+                if (File.Exists(name))
+                {
+                    File.Delete(name);
+                }
+
+                playerInstance.RemoveTexture(name);
+            }
+        }
+
+        /// <summary>
+        /// Regenerates the player's texture from the current description and kit, then loads it
+        /// onto the model. Filename is stored so RevertTexture can find the file later.
+        /// </summary>
+        public void RefreshTexture()
+        {
+            // The name is read before SetTextureName, so the texture loaded below is the one under
+            // this earlier name.
+            string f = playerInstance.TextureName();
+			playerInstance.SetTextureName();
+			playerInstance.CreateTexture (0.5f, false, true);
+            
+            // The second argument is passed as true, which presumably bypasses a cached copy of
+            // the same file.
+            model.Texture = TextureManager.Instance.GetTexture(f, true);
+
+            model.Texture.Filename = f;
+        }
+
+        public override void ProcessInput(float ms)
+        {
+            // First pass only: resolves the career player and their team, then builds the menu.
+            // ProcessVisual may run before this, but RenderPlayer needs player and team to be set.
+            if (firstRun)
+            {
+                player = Parent.FindCareerPlayer();
+                team = Parent.FindPlayerTeam(player);
+
+                teamInstance = TeamManager.Instance.TeamList[team];
+
+                pd = PlayerDescriptionManager.Instance.List[player];
+
+                CreateMenu();
+
+                firstRun = false;
+            }
+
+            UpdateOptionIndex();
+            UpdateOptionIndexByKey();
+
+            if ((SDL.LeftButton) && _index != -1)
+            {
+                // Clears the click so a single tap counts as only one change.
+                SDL.Clear();
+
+                // The old texture is removed before any edit, and a new one is made after the
+                // switch. Every click therefore regenerates the kit texture.
+                RevertTexture();
+                switch (_index)
+                {
+                    case 1:
+                        {
+                            // Stepping down from index 0 would give PALETTE[-1]. This is only safe
+                            // because CreateMenu disables the left arrow at index 0.
+                            int n = TeamManager.GetColourIndex(teamInstance.Shirt);
+                            n--;
+                            teamInstance.Shirt = TeamManager.PALETTE[n];
+                        } break;
+                    case 2:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.Shirt);
+                            n++;
+                            teamInstance.Shirt = TeamManager.PALETTE[n];
+                        } break;
+                    case 3:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.Collar);
+                            n--;
+                            teamInstance.Collar = TeamManager.PALETTE[n];
+                        } break;
+                    case 4:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.Collar);
+                            n++;
+                            teamInstance.Collar = TeamManager.PALETTE[n];
+                        } break;
+                    case 5:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.ShoulderPatch);
+                            n--;
+                            teamInstance.ShoulderPatch = TeamManager.PALETTE[n];
+                        } break;
+                    case 6:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.ShoulderPatch);
+                            n++;
+                            teamInstance.ShoulderPatch = TeamManager.PALETTE[n];
+                        } break;
+                    case 7:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.ShirtSleeve);
+                            n--;
+                            teamInstance.ShirtSleeve = TeamManager.PALETTE[n];
+                        } break;
+                    case 8:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.ShirtSleeve);
+                            n++;
+                            teamInstance.ShirtSleeve = TeamManager.PALETTE[n];
+                        } break;
+                    case 9:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.ShirtStripe);
+                            n--;
+                            teamInstance.ShirtStripe = TeamManager.PALETTE[n];
+                        } break;
+                    case 10:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.ShirtStripe);
+                            n++;
+                            teamInstance.ShirtStripe = TeamManager.PALETTE[n];
+                        } break;
+                    case 11:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.ShirtSide);
+                            n--;
+                            teamInstance.ShirtSide = TeamManager.PALETTE[n];
+                        } break;
+                    case 12:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.ShirtSide);
+                            n++;
+                            teamInstance.ShirtSide = TeamManager.PALETTE[n];
+                        } break;
+                    case 13:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.Pants);
+                            n--;
+                            teamInstance.Pants = TeamManager.PALETTE[n];
+                        } break;
+                    case 14:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.Pants);
+                            n++;
+                            teamInstance.Pants = TeamManager.PALETTE[n];
+                        } break;
+                    case 15:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.PantsStripe);
+                            n--;
+                            teamInstance.PantsStripe = TeamManager.PALETTE[n];
+                        } break;
+                    case 16:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.PantsStripe);
+                            n++;
+                            teamInstance.PantsStripe = TeamManager.PALETTE[n];
+                        } break;
+                    case 17:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.Helmet);
+                            n--;
+                            teamInstance.Helmet = TeamManager.PALETTE[n];
+                        } break;
+                    case 18:
+                        {
+                            int n = TeamManager.GetColourIndex(teamInstance.Helmet);
+                            n++;
+                            teamInstance.Helmet = TeamManager.PALETTE[n];
+                        } break;
+					// Random kit: one base colour C1 plus its contrast colour for the trim.
+					case 100:
+						{
+							// The seed comes from Ticks truncated to int, so two presses within
+							// the same tick produce the same kit.
+							Random random = new Random((int)DateTime.Now.Ticks);
+							
+							// Each bool picks contrast or base colour for one trim part. With .49
+							// as the threshold, each trim part is roughly a coin flip.
+							bool c1 = random.NextDouble() > .49f;
+							bool c2 = random.NextDouble() > .6f;
+							bool ss = random.NextDouble() > .49f;
+							bool ts = random.NextDouble() > .49f;
+                            // Contrast sides happen in about 25% of rolls. When they do, sleeves
+                            // are forced to the base colour, so sides and sleeves never both use
+                            // the contrast colour.
+                            bool s = random.NextDouble() > .75f;
+							if(s)
+								ss = false;
+							
+							// A contrast shoulder patch always comes with a contrast collar.
+							if(c2)
+								c1 = true;
+							
+
+							bool c3 = random.NextDouble() > .49f;
+							
+							teamInstance.C1 = TeamManager.PALETTE[random.Next() % TeamManager.PALETTE.Length];
+
+							// Shirt, pants and helmet always take C1, so the contrast colour only
+							// ever appears on trim.
+							Colour ant = Colour.GetContrast(teamInstance.C1);
+							teamInstance.Collar = c1 ? ant : teamInstance.C1;
+							teamInstance.ShoulderPatch = c2 ? ant : teamInstance.C1;
+							teamInstance.ShirtSleeve = ss ? ant : teamInstance.C1;
+							teamInstance.ShirtStripe = ts ? ant : teamInstance.C1;
+							teamInstance.ShirtSide = s ? ant : teamInstance.C1;
+							teamInstance.Pants = teamInstance.C1;
+							teamInstance.Shirt = teamInstance.C1;
+							// The pants stripe reuses the top-stripe roll, so the two stripes
+							// always match.
+							teamInstance.PantsStripe = ts ? ant : teamInstance.C1;
+							teamInstance.Helmet = teamInstance.C1;
+						} break;
+                }
+
+                // The menu is rebuilt so labels and arrow enabling reflect the new colours.
+                RefreshTexture();
+                CreateMenu();
+            }
+
+            ProcessESC();
+        }
+
+		/// <summary>
+		/// Closes kit creation and ends the setup flow with a welcome toast.
+		/// </summary>
+		public void Next()
+		{
+			Parent.RemoveState ();
+
+			Game.AddToast("Welcome to the family, bub! We have high hopes for you.", null, null, "texture://./textures/coach_happy.png");
+		}
+        
+		/// <summary>
+		/// Draws the lit, slowly turning preview. The player and model are created here on the
+		/// first frame, because this needs the Parent game instance.
+		/// </summary>
+		public void RenderPlayer(float ms)
+		{
+			// Perspective setup: 60 degree field of view, near plane 1, far plane 10000.
+			OpenGL.Init3D (60.0f, 1.0f, 10000.0f); 
+
+			GL.Light (All.Light0, All.Ambient, TimeManager.Ambient.array);
+
+			GL.Light (All.Light0, All.Position, new float[3] { 50, 50, -50 });
+			GL.Light (All.Light0, All.Diffuse, new float[3] { 0.5f, 0.5f, 0.1f });
+			GL.ShadeModel (All.Smooth);
+			GL.Enable(All.ColorMaterial);
+			GL.Enable(All.Lighting);
+			GL.Enable(All.Light0);
+
+			// The camera sits 50 units up, looking at the origin, with +Z as the up direction.
+			Parent.LookAt (0, 50, 0, 0, 0, 0, 0, 0, 1);
+
+			if (playerInstance == null)
+            {
+				model = ModelCache.FetchModel("bowler");
+				
+				playerInstance = new Player ();
+				playerInstance.Name = player;
+				playerInstance.role = Player.PlayerRole.Bowler;
+				// Both sides are set to the player's team, presumably so the texture can pick up
+				// this team's kit whichever role applies.
+				Parent.BowlingTeam = team;
+				Parent.BattingTeam = Parent.BowlingTeam;
+				playerInstance.Instance = Parent;
+
+                RefreshTexture();
+            }
+
+            // Width and depth share WidthScale, so the build changes girth evenly.
+            AnimatedModel.SetScale(pd.WidthScale, pd.HeightScale, pd.WidthScale);
+
+            model.Render3D(Parent, new Vector3D(0.0f, -(float)Math.PI, angle), new Vector3D(-25,0, -20));
+
+            // Turns at 0.01 rad per ms, so a full PI/3 sweep takes about 105 ms of frame time.
+            angle += dir * ms * .01f;
+            if (dir > 0 && angle > (float)(Math.PI) / 6)
+                dir = -1;
+            else if (dir < 0 && angle < -(float)(Math.PI) / 6)
+                dir = 1;
+			
+			// Lighting state is switched off again so the 2D UI drawn afterwards is unlit.
+			GL.Disable(All.ColorMaterial);
+			GL.Disable(All.Lighting);
+			GL.Disable(All.Light0);
+
+			OpenGL.Stop3D ();
+        }
+
+
+        public override void ProcessVisual(float ms, float ms2)
+        {
+            if (IsStateInvalid ())
+            {
+                Parent.SkipRender ();
+                return;
+            }
+
+			BackgroundManager.Instance.Draw(this, true);
+
+			// BACK returns to character creation, rebuilt fresh.
+			UIHeaderManager.Instance.ShowHeader ("CUSTOMIZE KIT", 			                                        
+				true, "BACK", true, () =>
+				{
+					Parent.RemoveState();
+					Parent.AddState(new GameStateCharacterCreate(), true);					
+				},
+                "NEXT", true, () => { Next(); }, GameState.AnimatingOut);
+
+			RenderPlayer(ms);
+
+            RenderBase(ms);
+
+            RenderBack(ms);
+
+            ShowBackButton();
+
+            RenderCursor();
+
+            ProcessTutorials();
+        }
+    }
+}
