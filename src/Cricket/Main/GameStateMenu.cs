@@ -1,5 +1,4 @@
 using System;
-using Cricket.Main.GameObject.ThreeD;
 using Cricket.Main.UI;
 using Utility;
 using Utility.Graphics;

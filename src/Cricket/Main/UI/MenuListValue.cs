@@ -1,11 +1,9 @@
-using Cricket.Main.Twitter;
 using OpenTK.Graphics.OpenGL;
 using Utility;
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using Utility.Graphics;
-using Utility.Graphics.UI;
 using Utility.Input;
 using Resources.Fonts;
 using Resources;

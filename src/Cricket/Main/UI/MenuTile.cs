@@ -8,7 +8,6 @@ using Font = Resources.Fonts.Font;
 using Resources.Fonts;
 using Resources;
 using Utility.Input;
-using Utility.Graphics.UI;
 using Utility.Graphics;
 using OpenTK.Graphics.OpenGL;
 using Resources.Sprites;

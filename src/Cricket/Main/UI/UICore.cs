@@ -65,6 +65,8 @@ namespace Cricket.Main.UI
 
         public static int SEPARATOR_HEIGHT = 3;
         public static int ROW_HEIGHT = 40;
+        // Margin of full-width content: its rows start below the header.
+        public static int OUTER_MARGIN = 60;
 
         //Draws the circles around certain sections of the cricket lines
         public static void DrawTarget(float x, float y, float r, int d, int ds, Colour ic, Colour oc, float _angle)

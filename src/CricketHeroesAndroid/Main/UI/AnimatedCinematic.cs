@@ -4,7 +4,6 @@ using Cricket.Utility.Maths;
 using OpenTK.Graphics.ES11;
 using Utility.Graphics;
 using Cricket.Main.GameObject;
-using Cricket.Utility.Graphics;
 using CricketHeroesAndroid.Resources2.Maths;
 
 namespace CricketHeroesAndroid.Main.UI
