@@ -109,7 +109,7 @@ namespace Cricket.Main
                 OpenGL.PopState();
                 return;
             }
-            Parent.Display();
+            Parent.Display(ms);
 
             OpenGL.Init2D();
             if (stage == 1 || stage == 5)

@@ -35,7 +35,7 @@ namespace Cricket.Main.UI
                 model.Scale(new Vector3D(1, -1, 1));
 
                 model.Prepare();
-                model.Animations["base"].Frames[0].PrepareVertices(model.Animations["base"].Frames[0].vertexList);
+                model.Animations["base"].Frames[0].PrepareVertices(model.Animations["base"].Frames[0].vertexList, false);
                 model.SetColour(Theme.DarkShadow, Colour.SoftWhite); // First black for shadow
                 model.Texture = null;
 

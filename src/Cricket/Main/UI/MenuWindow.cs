@@ -13,7 +13,7 @@ namespace Cricket.Main.UI {
 		/// <summary>
 		/// All state and bounds come from MenuOption; this only changes how the option is drawn.
 		/// </summary>
-		public MenuWindow(int _x1,int _y1,int _x2,int _y2,string _text,int _index, bool _disabled) : base(_x1,_y1,_x2,_y2,_text,_index, _disabled) {
+		public MenuWindow(int _x1,int _y1,int _x2,int _y2,string _text,int _index = -1, bool _disabled = true) : base(_x1,_y1,_x2,_y2,_text,_index, _disabled) {
 		}
 
 		public override void Draw(int index, float ms,bool forceInside = false) {			// because it's entirely being drawn we don't need to do much,
