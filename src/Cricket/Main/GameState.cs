@@ -58,7 +58,7 @@ namespace Cricket.Main
 		public bool shouldAnimate = true;
 		public bool enterAnimate = true;
 		public static bool AnimatingOut = false;
-		private bool entering = false, leaving = false;
+		private bool animates = false, leaving = false;
 		private float animX = 0f, animSpeed = 50f;
 
 		// Fades: fadedOut once ModalRenderFadeOut finished, fadedIn once the state faded in.
@@ -463,7 +463,7 @@ namespace Cricket.Main
 				});
 			}
 			else
-				_ProcessESC(escCallback != null ? escAnimate : true, escCleared, escCallback);
+				_ProcessESC(escAnimate, escCleared, escCallback);
 		}
 
 		/// <summary>
@@ -489,9 +489,9 @@ namespace Cricket.Main
 			if (AnimatingOut)
 				return;
 
+			animX = OffsetX;
 			AnimatingOut = true;
 			leaving = true;
-			entering = false;
 			prevIndex = _index;
 			animSpeed = 50f;
 
@@ -510,7 +510,7 @@ namespace Cricket.Main
 					AnimatingOut = false;
 					leaving = false;
 					animX = 0f;
-					shouldAnimate = false;
+					animSpeed = 50f;
 					if (callback != null)
 						callback();
 				}
@@ -518,44 +518,41 @@ namespace Cricket.Main
 		}
 
 		/// <summary>
-		/// Makes the next ProcessAnimation slide the options in again from the left.
+		/// Puts the options off the left edge, so that a screen coming back (see
+		/// GameInstance.RemoveState) slides them in again.
 		/// </summary>
 		public void ResetAnimation()
 		{
-			entering = false;
 			leaving = false;
-			animX = 0f;
+			animX = -OpenGL.INNER_WIDTH;
+			animSpeed = 50f;
 		}
 
 		/// <summary>
-		/// While shouldAnimate is set, slides the options in from the left, faster each frame.
+		/// While shouldAnimate is set, slides the options back to their places, faster each frame.
+		/// Only screens that call this every frame have their options moved by the animation.
 		/// </summary>
 		public void ProcessAnimation()
 		{
+			animates = true;
 			if (!shouldAnimate || AnimatingOut)
 				return;
 
-			if (!entering)
-			{
-				entering = true;
-				animX = -OpenGL.INNER_WIDTH;
-				animSpeed = 50f;
-				return;
-			}
-
-			animX += animSpeed;
+			if (animX < 0)
+				animX = Math.Min(0f, animX + animSpeed);
+			else
+				animX = Math.Max(0f, animX - animSpeed);
 			animSpeed *= 1.125f;
-			if (animX >= 0)
+			if (animX == 0f)
 			{
-				animX = 0f;
-				entering = false;
+				animSpeed = 50f;
 				shouldAnimate = false;
 			}
 		}
 
 		private float OffsetX
 		{
-			get { return (entering || leaving) ? animX : 0f; }
+			get { return (leaving || (animates && shouldAnimate)) ? animX : 0f; }
 		}
 
 		#endregion

@@ -5,8 +5,8 @@ using Utility.Graphics;
 namespace Cricket.Main.UI
 {
 	/// <summary>
-	/// Draws the header bar of the screens: the title (a UIHeader that slides in when the title
-	/// changes and out while the screen animates out) with an optional button on each side.
+	/// Draws the header bar of the screens: the title (a UIHeader that slides in with a new screen
+	/// and out while the screen animates out) with an optional button on each side.
 	/// </summary>
 	public class UIHeaderManager
 	{
@@ -23,6 +23,7 @@ namespace Cricket.Main.UI
 		}
 
 		private UIHeader header;
+		private GameState owner;
 		private bool wentOut = false;
 
 		private const int BUTTON_WIDTH = 140;
@@ -41,11 +42,15 @@ namespace Cricket.Main.UI
 			bool leaving = animateOut || animation || state || fadeOut;
 			title = title ?? "";
 
-			if (header == null || header.Header != title || (wentOut && !leaving))
+			// A new screen (or one coming back after sliding out) slides its title in; a screen
+			// whose title text changes just shows the new text.
+			if (header == null || owner != Game.FirstState || (wentOut && !leaving))
 			{
 				header = new UIHeader(title);
+				owner = Game.FirstState;
 				wentOut = false;
 			}
+			header.Header = title;
 
 			if (leaving)
 			{
