@@ -12,9 +12,8 @@ namespace Android.Views
 
         class Token : IBinder { }
 
-        public View(Context context) { Context = context; }
+        public View(Context context) { }
 
-        public Context Context { get; }
         public StatusBarVisibility SystemUiVisibility { get; set; }
         public IBinder WindowToken { get; } = new Token();
         public event EventHandler<KeyEventArgs> KeyPress;

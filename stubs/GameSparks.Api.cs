@@ -11,7 +11,7 @@ using static GameSparks.Core.GSLocalBackend;
 
 namespace GameSparks.Api.Requests
 {
-    public class LogEventRequest : GSTypedRequest<LogEventRequest, LogEventResponse>
+    public class LogEventRequest : GSTypedRequest<LogEventResponse>
     {
         string key;
         readonly Dictionary<string, string> strings = new Dictionary<string, string>();
@@ -41,7 +41,7 @@ namespace GameSparks.Api.Requests
         }
     }
 
-    public class BuyVirtualGoodsRequest : GSTypedRequest<BuyVirtualGoodsRequest, BuyVirtualGoodResponse>
+    public class BuyVirtualGoodsRequest : GSTypedRequest<BuyVirtualGoodResponse>
     {
         long quantity;
         string currency, shortCode;
@@ -63,7 +63,7 @@ namespace GameSparks.Api.Requests
         }
     }
 
-    public class AccountDetailsRequest : GSTypedRequest<AccountDetailsRequest, AccountDetailsResponse>
+    public class AccountDetailsRequest : GSTypedRequest<AccountDetailsResponse>
     {
         internal override IDictionary<string, object> Answer(Data d) => new Dictionary<string, object>
         {
@@ -73,7 +73,7 @@ namespace GameSparks.Api.Requests
         };
     }
 
-    public class ListVirtualGoodsRequest : GSTypedRequest<ListVirtualGoodsRequest, ListVirtualGoodsResponse>
+    public class ListVirtualGoodsRequest : GSTypedRequest<ListVirtualGoodsResponse>
     {
         internal override IDictionary<string, object> Answer(Data d) => new Dictionary<string, object>
         {
@@ -86,7 +86,7 @@ namespace GameSparks.Api.Requests
         };
     }
 
-    public class LeaderboardDataRequest : GSTypedRequest<LeaderboardDataRequest, LeaderboardDataResponse>
+    public class LeaderboardDataRequest : GSTypedRequest<LeaderboardDataResponse>
     {
         string board;
         long count = 50;
@@ -111,7 +111,7 @@ namespace GameSparks.Api.Requests
         }
     }
 
-    public class ListAchievementsRequest : GSTypedRequest<ListAchievementsRequest, ListAchievementsResponse>
+    public class ListAchievementsRequest : GSTypedRequest<ListAchievementsResponse>
     {
         internal override IDictionary<string, object> Answer(Data d) => new Dictionary<string, object>
         {
@@ -126,7 +126,7 @@ namespace GameSparks.Api.Requests
     }
 
     /// <summary>Signs in with the social network's access token; the first sign-in makes the player.</summary>
-    public class FacebookConnectRequest : GSTypedRequest<FacebookConnectRequest, AuthenticationResponse>
+    public class FacebookConnectRequest : GSTypedRequest<AuthenticationResponse>
     {
         string token;
 
@@ -142,7 +142,7 @@ namespace GameSparks.Api.Requests
     }
 
     /// <summary>Asks for an upload URL; made by GSHelper with a file, it also uploads the file into the files folder.</summary>
-    public class GetUploadUrlRequest : GSTypedRequest<GetUploadUrlRequest, UploadUrlResponse>
+    public class GetUploadUrlRequest : GSTypedRequest<UploadUrlResponse>
     {
         internal byte[] File;
         internal string FileName;
@@ -163,7 +163,7 @@ namespace GameSparks.Api.Requests
         internal static string UploadPath(string id) => Path.Combine(global::Android.App.Application.Context.FilesDir, "uploads", id);
     }
 
-    public class GetUploadedRequest : GSTypedRequest<GetUploadedRequest, UploadedResponse>
+    public class GetUploadedRequest : GSTypedRequest<UploadedResponse>
     {
         string id;
 

@@ -90,7 +90,7 @@ namespace GameSparks.Core
     }
 
     /// <summary>A request: Send answers it from the backend file and calls back on the SDK thread.</summary>
-    public abstract class GSTypedRequest<TRequest, TResponse> where TRequest : GSTypedRequest<TRequest, TResponse> where TResponse : GSTypedResponse
+    public abstract class GSTypedRequest<TResponse> where TResponse : GSTypedResponse
     {
         internal abstract IDictionary<string, object> Answer(GSLocalBackend.Data data);
 
