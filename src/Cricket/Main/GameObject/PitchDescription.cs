@@ -58,6 +58,8 @@ namespace Cricket.Main.GameObject
 
 		[NonSerialized] private static MersenneTwister r = Cricket.Resources.Maths.Random.Rand;
 
+		public enum PitchType { Grass, Sand, ArtificalTurf }
+
 		public int Type { get; set; }
 
 		string name, spritesheet;
@@ -246,7 +248,7 @@ namespace Cricket.Main.GameObject
 
 			// When not practising, all four values are reset to 1, discarding the adjustments
 			// above.
-			if(instance.IsPracticing == Practicing.None)
+			if(instance.IsPracticing == GameInstance.PracticeMode.None)
             {
                 bounce = 1;
                 spin = 1;
