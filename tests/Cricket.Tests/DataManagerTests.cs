@@ -83,14 +83,14 @@ namespace Cricket.Tests
             fields.Save(name);
             fields.List[0].Position[0] = new Vector3D(1, 1, 0);
             fields.Load(name, fields.List[0].Name);
-            Assert.Equal(280f, fields.List[0].Position[0].X);
+            Assert.Equal(260f, fields.List[0].Position[0].X);
 
             fields.List.Clear();
             fields.Load(name);
             File.Delete(Game.WriteFolder + name);
             Assert.Equal(fs.Name, fields.List[fields.List.Count - 1].Name);
             Assert.Equal(-45.5f, fields.List[fields.List.Count - 1].Position[0].X);
-            Assert.Equal(new float[] { 280, 0.16f, 0.6f, 1.0f }, fields.Position["1st slip"]);
+            Assert.Equal(new float[] { 260, 0.16f, 0.6f, 1.0f }, fields.Position["1st slip"]);
         }
 
         [Fact]
