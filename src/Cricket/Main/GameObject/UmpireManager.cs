@@ -7,7 +7,7 @@ namespace Cricket.Main.GameObject
     /// <summary>
     /// The umpires from data/umpires.bdb, keyed by name. One value a line, one umpire after
     /// another to the end of the file: name, country (a team key), wide, noball, nick and lbw
-    /// tendencies (0 to 5), then skin, hair, eye colour, face, eyes, brows, mouth, facial hair.
+    /// tendencies (0 to 5), then skin (0 to 100), hair, eye colour, face, eyes, brows, mouth, facial hair.
     /// </summary>
     public class UmpireManager
     {
