@@ -92,7 +92,6 @@ namespace Cricket.Main
 		// Escape handling last asked for by ProcessESC, reused by ForceESC.
 		private bool escAnimate = false;
 		[NonSerialized] private Action escCleared, escCallback;
-		[NonSerialized] private GameState escNext;
 
 		public GameState()
 		{
@@ -124,9 +123,12 @@ namespace Cricket.Main
 		{
 		}
 
+		/// <summary>
+		/// A screen takes input unless it is sliding out, busy with a request or faded out.
+		/// </summary>
 		public virtual bool CanInteract()
 		{
-			return !AnimatingOut && !Busy && !fadedOut && Game.Modal.Count == 0 && Game.Tutorial.Count == 0;
+			return !AnimatingOut && !Busy && !fadedOut;
 		}
 
 		/// <summary>
@@ -168,12 +170,12 @@ namespace Cricket.Main
 		#region State tests
 
 		/// <summary>
-		/// A state is invalid when it has no instance or was made for an earlier StateVersion;
-		/// the screens then skip drawing the frame.
+		/// A state is invalid to draw once it is no longer the top of its instance's stack, as when
+		/// its own input of this frame has left it; the screens then skip the frame.
 		/// </summary>
 		public bool IsStateInvalid()
 		{
-			return Parent == null || (Version != -1 && Version != GameInstance.StateVersion);
+			return Parent.State.Count == 0 || Parent.PeekIntoState != this;
 		}
 
 		/// <summary>
@@ -238,16 +240,17 @@ namespace Cricket.Main
 			return o.Y2 <= UIHeader.HEADER_HEIGHT;
 		}
 
-		private int OptionAt(List<MenuOption> options, int mx, int my, float ox, float oy)
+		private int OptionAt(List<MenuOption> options, int mx, int my, float ox, float oy, bool pullout = false)
 		{
 			if (options == null)
 				return -1;
-			for (int i = options.Count - 1; i >= 0; i--)
+			// The option drawn last lies on top, so it is tested first.
+			for (int n = 0; n < options.Count; n++)
 			{
-				MenuOption o = options[i];
+				MenuOption o = options[ReverseRender ? n : options.Count - 1 - n];
 				if (o.Index == -1)
 					continue;
-				bool inHeader = IsFixed(o);
+				bool inHeader = !pullout && IsFixed(o);
 				if (inHeader && !allowInHeader)
 					continue;
 				int x = (int)(mx - (inHeader ? 0 : ox));
@@ -284,7 +287,7 @@ namespace Cricket.Main
 
 			int idx = -1;
 			if (showPullout)
-				idx = OptionAt(_pullout, SDL.MouseX, SDL.MouseY, PulloutX, PulloutY);
+				idx = OptionAt(_pullout, SDL.MouseX, SDL.MouseY, PulloutX, PulloutY, true);
 			if (idx == -1)
 				idx = OptionAt(options, SDL.MouseX, SDL.MouseY, 0, scrollY);
 
@@ -296,14 +299,10 @@ namespace Cricket.Main
 
 		private void Scroll(float dy)
 		{
-			int top = int.MaxValue, bottom = int.MinValue;
+			int bottom = 0;
 			foreach (MenuOption o in _option)
-			{
-				if (IsFixed(o))
-					continue;
-				top = Math.Min(top, o.Y1);
-				bottom = Math.Max(bottom, o.Y2);
-			}
+				if (!IsFixed(o))
+					bottom = Math.Max(bottom, o.Y2);
 			// Only content taller than the screen scrolls, and never past its first or last row.
 			float min = Math.Min(0, OpenGL.INNER_HEIGHT - Theme.SmallBottomBorder - bottom);
 			float old = scrollY;
@@ -322,15 +321,17 @@ namespace Cricket.Main
 		}
 
 		/// <summary>
-		/// Up/down keys move _index to the previous/next enabled option in list order, wrapping
-		/// at both ends; the first key with nothing selected picks the first option.
+		/// Left/right keys move _index to the previous/next enabled option in list order, wrapping
+		/// at both ends; the first key with nothing selected picks the last/first option. (Up/down
+		/// belong to the list rows, see UpdateListIndex, and to the screens' own lists.)
 		/// </summary>
 		public void UpdateOptionIndexByKey()
 		{
-			bool up = SDL.Key(SDL.SDLK_UP) && !SDL.OldKey(SDL.SDLK_UP);
-			bool down = SDL.Key(SDL.SDLK_DOWN) && !SDL.OldKey(SDL.SDLK_DOWN);
-			if (!up && !down)
+			bool prev = SDL.Key(SDL.SDLK_LEFT) && !SDL.OldKey(SDL.SDLK_LEFT);
+			bool next = SDL.Key(SDL.SDLK_RIGHT) && !SDL.OldKey(SDL.SDLK_RIGHT);
+			if (!prev && !next)
 				return;
+			SDL.oldKey[prev ? SDL.SDLK_LEFT : SDL.SDLK_RIGHT] = true;
 
 			List<int> sel = Selectable();
 			if (sel.Count == 0)
@@ -338,15 +339,14 @@ namespace Cricket.Main
 
 			int pos = sel.IndexOf(_index);
 			if (pos == -1)
-				pos = up ? sel.Count - 1 : 0;
-			else if (up)
+				pos = prev ? sel.Count - 1 : 0;
+			else if (prev)
 				pos = (pos + sel.Count - 1) % sel.Count;
 			else
 				pos = (pos + 1) % sel.Count;
 
 			_index = sel[pos];
 			keyPressed = true;
-			SDL.oldKey[up ? SDL.SDLK_UP : SDL.SDLK_DOWN] = true;
 		}
 
 		/// <summary>
@@ -389,7 +389,6 @@ namespace Cricket.Main
 			escAnimate = animate;
 			escCleared = cleared;
 			escCallback = escape;
-			escNext = null;
 
 			if (SDL.Key(SDL.SDLK_ESCAPE) && !SDL.OldKey(SDL.SDLK_ESCAPE))
 				_ProcessESC(animate, cleared, escape);
@@ -401,18 +400,9 @@ namespace Cricket.Main
 		public void ProcessESC(bool animate, GameState next)
 		{
 			if (next == null)
-			{
 				ProcessESC(animate);
-				return;
-			}
-
-			escAnimate = animate;
-			escCleared = null;
-			escCallback = null;
-			escNext = next;
-
-			if (SDL.Key(SDL.SDLK_ESCAPE) && !SDL.OldKey(SDL.SDLK_ESCAPE))
-				GoBack(animate, null, () =>
+			else
+				ProcessESC(animate, null, () =>
 				{
 					Parent.RemoveAllStates();
 					Parent.AddState(next, false);
@@ -453,15 +443,6 @@ namespace Cricket.Main
 		{
 			if (escape != null)
 				_ProcessESC(true, null, escape);
-			else if (escNext != null)
-			{
-				GameState next = escNext;
-				GoBack(escAnimate, null, () =>
-				{
-					Parent.RemoveAllStates();
-					Parent.AddState(next, false);
-				});
-			}
 			else
 				_ProcessESC(escAnimate, escCleared, escCallback);
 		}
@@ -623,10 +604,17 @@ namespace Cricket.Main
 			float px = PulloutX, py = PulloutY;
 			OpenGL.SetColour(Color.White);
 			UICore.DrawWindow(px - UICore.BUTTON_PADDING, py - UICore.BUTTON_PADDING, px + UICore.BUTTON_WIDTH + UICore.BUTTON_PADDING, py + bottom + UICore.BUTTON_PADDING);
-			GL.Translate(px, py, 0);
 			foreach (MenuOption o in _pullout)
-				o.Draw(_index, ms);
-			GL.Translate(-px, -py, 0);
+				DrawMoved(o, (int)px, (int)py, ms);
+		}
+
+		// Draws an option moved by dx, dy and puts it back, so its own bounds (used by its
+		// on-screen test and by the taps) stay where CreateMenu put it.
+		private void DrawMoved(MenuOption o, int dx, int dy, float ms)
+		{
+			o.X1 += dx; o.X2 += dx; o.Y1 += dy; o.Y2 += dy;
+			o.Draw(_index, ms);
+			o.X1 -= dx; o.X2 -= dx; o.Y1 -= dy; o.Y2 -= dy;
 		}
 
 		#endregion
@@ -644,14 +632,14 @@ namespace Cricket.Main
 			if (_option == null)
 				return;
 
-			float ox = OffsetX;
+			int ox = (int)OffsetX;
 			for (int n = 0; n < _option.Count; n++)
 			{
 				MenuOption o = _option[ReverseRender ? _option.Count - 1 - n : n];
-				float dx = IsFixed(o) ? 0 : ox, dy = IsFixed(o) ? 0 : scrollY;
-				GL.Translate(dx, dy, 0);
-				o.Draw(_index, ms);
-				GL.Translate(-dx, -dy, 0);
+				if (IsFixed(o))
+					o.Draw(_index, ms);
+				else
+					DrawMoved(o, ox, (int)scrollY, ms);
 			}
 		}
 
@@ -663,11 +651,8 @@ namespace Cricket.Main
 			if (_list == null)
 				return;
 
-			float ox = OffsetX;
-			GL.Translate(ox, scrollY, 0);
 			foreach (MenuList l in _list)
-				l.Draw(_index, -1);
-			GL.Translate(-ox, -scrollY, 0);
+				DrawMoved(l, (int)OffsetX, (int)scrollY, -1);
 		}
 
 		/// <summary>
@@ -807,13 +792,16 @@ namespace Cricket.Main
 		}
 
 		/// <summary>
-		/// Fades the state in the first time it is drawn after becoming the top state.
+		/// Fades the state in the first time it is drawn after becoming the top state: this frame
+		/// is darkened and the next ones brighten.
 		/// </summary>
 		public void ProcessFadeIn()
 		{
 			if (fadedIn || fadedOut || AnimatingOut || Game.Modal.Count > 0 || Game.Tutorial.Count > 0)
 				return;
 			fadedIn = true;
+			OpenGL.DrawBox(0, 0, OpenGL.INNER_WIDTH, OpenGL.INNER_HEIGHT, Theme.Darkest);
+			OpenGL.SetColour(Color.White);
 			ModalRenderFadeIn();
 		}
 
@@ -855,6 +843,9 @@ namespace Cricket.Main
 
 		private void ModalSwipe(bool swipeIn, Action callback, string name, bool render, bool loader)
 		{
+			// One swipe at a time: screens ask for it again on every frame they draw.
+			if (Swiping)
+				return;
 			Swiping = true;
 			float speed = 50f;
 			swipeX = swipeIn ? -OpenGL.INNER_WIDTH : 0f;
