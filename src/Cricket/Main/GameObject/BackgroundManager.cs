@@ -40,11 +40,12 @@ namespace Cricket.Main.GameObject
 		}
 
 		/// <summary>
-		/// Draws the background of state (dimmed with overlay).
+		/// Draws the background of owner, a screen (or the match instance itself), dimmed with
+		/// overlay.
 		/// </summary>
-		public void Draw(GameState state, bool overlay = false)
+		public void Draw(object owner, bool overlay = false)
 		{
-			string key = state.GetType().Name;
+			string key = owner.GetType().Name;
 			_Draw(backgrounds.ContainsKey(key) ? key : "Default", overlay);
 		}
 

@@ -1417,7 +1417,7 @@ namespace Cricket.Main.UI
         public static float total = 0;
 
         // Blinky new button
-        public static void Blink(string text, int xOfs, int yOfs)
+        public static void Blink(string text, int xOfs = 0, int yOfs = 0)
         {
             float add = Math.Max(1.76f, GameAux.GetLastDelta());
             // Each call adds at least 1.76 times 5 while total is under 100 and 2.5 times that
