@@ -63,7 +63,7 @@ namespace Cricket.Main.UI
 		{
 		}
 
-		public MenuOption(int _x1, int _y1, int _x2, int _y2, string _text, int _index, bool _disabled)
+		public MenuOption(int _x1, int _y1, int _x2, int _y2, string _text, int _index = -1, bool _disabled = false)
 		{
 			Disabled = _disabled;
 			Editing = false;
