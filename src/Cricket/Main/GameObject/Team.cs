@@ -33,6 +33,8 @@ namespace Cricket.Main.GameObject
 		public enum TeamType {International, IPL, Domestic};
 		private TeamType teamType = TeamType.International;
 		public TeamType Type { get { return teamType; } set { teamType = value; } }
+		/// <summary>-1 when the home season starts in April (north), 1 when it starts in November (south).</summary>
+		public int Hemisphere { get; set; }
 
 		private string homeGround = null;
 		public string HomeGround
