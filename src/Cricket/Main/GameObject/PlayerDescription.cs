@@ -4,8 +4,6 @@ using CricketHeroesAndroid.Main.GameObject.Career.Traits;
 using System.Reflection;
 using Cricket.Utility.Maths;
 using Cricket.Resources.Maths;
-using Cricket.System;
-using CricketHeroesAndroid.Main.GameObject.Utils;
 
 namespace Cricket.Main.GameObject
 {
@@ -314,7 +312,7 @@ namespace Cricket.Main.GameObject
 			if (mode == GameInstance.GameMode.Test)
 				ret = DefaultStrikeRateODI * 0.75f;
 			else
-				if (mode == GameInstance.GameMode.T20 || mode == GameInstance.GameMode.Beach || mode == GameInstance.GameMode.HongKongSixes || mode == GameInstance.GameMode.Classic)
+				if (mode == GameInstance.GameMode.T20 || mode == GameInstance.GameMode.Beach || mode == GameInstance.GameMode.HongKongSixes || mode == GameInstance.GameMode.Slog)
 				ret = DefaultStrikeRateT20;
 			else
 				ret = DefaultStrikeRateODI;
@@ -327,9 +325,7 @@ namespace Cricket.Main.GameObject
 					CareerDescription cd = pd.careerHistory[mode][pd.careerHistory[mode].Count - 1];
 					if (cd.ballsFaced > 0)
 					{
-						// Integer division before the multiply unless the fields are floats. For
-						// example, 45 runs off 50 balls gives 0 if both are ints.
-						float s = cd.runs / cd.ballsFaced * 100;
+						float s = (float)cd.runs / cd.ballsFaced * 100;
 						if (s > ret) ret = s;
 					}
 				}
@@ -338,7 +334,7 @@ namespace Cricket.Main.GameObject
 					CareerDescription cd = pd.careerHistory[GameInstance.GameMode.OneDay][pd.careerHistory[GameInstance.GameMode.OneDay].Count - 1];
 					if (cd.ballsFaced > 0)
 					{
-						float s = cd.runs / cd.ballsFaced * 100;
+						float s = (float)cd.runs / cd.ballsFaced * 100;
 						if (s > ret) ret = s;
 
 					}

@@ -298,7 +298,6 @@ namespace Cricket.Main.GameObject
 			p.VersusSpin = float.Parse(f.ReadLine());
 			p.VersusSeamAndSwing = float.Parse(f.ReadLine());
 			p.DefaultStrikeRateODI = float.Parse(f.ReadLine());
-			p.DefaultStrikeRateT20 = float.Parse(f.ReadLine());
 			p.Aggression = float.Parse(f.ReadLine());
 			p.Rash = float.Parse(f.ReadLine());
 			p.PreferredBattingPosition = int.Parse(f.ReadLine());
@@ -522,7 +521,6 @@ namespace Cricket.Main.GameObject
 			w.WriteLine(p.VersusSpin);
 			w.WriteLine(p.VersusSeamAndSwing);
 			w.WriteLine(p.DefaultStrikeRateODI);
-			w.WriteLine(p.DefaultStrikeRateT20);
 			w.WriteLine(p.Aggression);
 			w.WriteLine(p.Rash);
 			w.WriteLine(p.PreferredBattingPosition);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
+using Cricket.Resources.Maths;
 using Cricket.Utility;
 using Utility.Graphics;
 
@@ -571,7 +572,6 @@ namespace Cricket.Main.GameObject
 			p.VersusSpin = 0.9f + (float)r.NextDouble() * 0.2f;
 			p.VersusSeamAndSwing = 0.9f + (float)r.NextDouble() * 0.2f;
 			p.DefaultStrikeRateODI = 60 + (float)r.NextDouble() * 40;
-			p.DefaultStrikeRateT20 = 100 + (float)r.NextDouble() * 50;
 			p.PreferredBattingPosition = bats ? r.Next() % 7 : 7 + r.Next() % 4;
 			p.PreferredBowlingPosition = bowls ? r.Next() % 5 : 5 + r.Next() % 6;
 			p.PreferredFieldPosition = "";
