@@ -61,10 +61,17 @@ namespace Cricket.Main.GameObject
 			return pools;
 		}
 
-		/// <summary>A random name of the nationality's pool; of all pools when it has none.</summary>
+		/// <summary>
+		/// A random name of the nationality's pool (a country's team key, or its animation code);
+		/// of all pools when it has none.
+		/// </summary>
 		public static string Pick(Dictionary<string, List<string>> pools, string nationality)
 		{
-			List<string> names;
+			List<string> names = null;
+			if (nationality != null && !pools.ContainsKey(nationality.ToLower()))
+				foreach (string k in TeamManager.Instance.TeamList.Keys)
+					if (string.Compare(TeamManager.Instance.TeamList[k].Animation, nationality, true) == 0 && pools.ContainsKey(k.ToLower()))
+						nationality = k;
 			if (nationality == null || !pools.TryGetValue(nationality.ToLower(), out names) || names.Count == 0)
 			{
 				names = new List<string>();

@@ -543,7 +543,7 @@ namespace Cricket.Main.GameObject
 			p.Age = 18 + r.Next() % 14;
 			p.Height = PlayerDescription.ConvertHeight(170 + r.Next() % 25);
 			p.Weight = 65 + r.Next() % 25;
-			p.SkinColour = r.Next() % 4;
+			p.SkinColour = r.Next() % 100;
 			p.Hair = r.Next() % 4;
 			p.Brows = r.Next() % 6;
 			p.Eye = r.Next() % 4;
