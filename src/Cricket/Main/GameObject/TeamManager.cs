@@ -643,10 +643,11 @@ namespace Cricket.Main.GameObject
 		}
 
 		/// <summary>
-		/// Starts a career: the player p (named name) joins the strongest domestic team of location
-		/// (or the national team when the country has none) in place of its weakest member, all
-		/// other players are rebuilt around level ± diff with ages minAge plus up to ageRange-1, and
-		/// onDone runs at the end. players/teams, when given, replace the lists first.
+		/// Starts a career: the player p (named name, already made at level ± diff) joins the
+		/// strongest domestic team of location's country (or the national team when the country has
+		/// none) in place of its weakest member; every other player gets a fresh age (minAge plus up
+		/// to ageRange-1, plus 0-6) and normal form; then onDone runs. players/teams, when given,
+		/// replace the lists first.
 		/// </summary>
 		public void GenerateCareer(Dictionary<string, PlayerDescription> players, Dictionary<string, Team> teams, string location, int stage, float level, float diff, PlayerDescription p, string name, int minAge, int ageRange, string region, Action onDone)
 		{
