@@ -319,7 +319,7 @@ namespace Resources.Models
 		{
 		}
 
-		public AnimatedModel(GameObject.IsoModel model, bool ground = true)
+		public AnimatedModel(Cricket.Main.GameObject.IsoModel model, bool ground = true)
 		{
 			filename = model.filename;
 

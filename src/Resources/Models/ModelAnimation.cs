@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Cricket.Logics;
 using Cricket.Utility.Maths;
 
 namespace Resources.Models {

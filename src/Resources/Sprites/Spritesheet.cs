@@ -642,7 +642,7 @@ namespace Resources.Sprites
 		/// cacheEnd set ends the batch and runs Undo. Apply also runs on the final call while
 		/// cached vertices are pending.
 		/// </summary>
-		public void BlitSprite2D(String name, String animation, Int32 frame, float x, float y, Boolean cacheStart = true, Boolean cacheEnd = true)
+		public void BlitSprite2D(String name, String animation, Int32 frame, float x, float y, bool cacheStart = true, bool cacheEnd = true)
 		{
 			// don't draw cursor sprites if we are not using touchscreen
 			if(animation == "cursor" && Utility.Input.SDL.UseTouchscreen)
@@ -787,7 +787,7 @@ namespace Resources.Sprites
 		/// Batch-aware version of BlitSprite2D with alpha a. Blending is disabled and colour reset
 		/// to white after every call, even mid-batch.
 		/// </summary>
-		public void BlitSprite2DAlpha2(String name, String animation, Int32 frame, float x, float y, float a, Boolean cacheStart = true, Boolean cacheEnd = true)
+		public void BlitSprite2DAlpha2(String name, String animation, Int32 frame, float x, float y, float a, bool cacheStart = true, bool cacheEnd = true)
 		{
 			// obtain the texture
 			Texture tex = TextureManager.Instance.GetTexture(texture, true, 1f);
@@ -818,7 +818,7 @@ namespace Resources.Sprites
 		/// Unlike the other batched draws, both cache flags default to false. Called with only the
 		/// defaults, Apply is skipped, so the caller must already have bound the texture.
 		/// </summary>
-		public void BlitSprite2DAlphaScale(String name, String animation, Int32 frame, float x, float y, float a, float w, float h, Boolean cacheStart = false, Boolean cacheEnd = false)
+		public void BlitSprite2DAlphaScale(String name, String animation, Int32 frame, float x, float y, float a, float w, float h, bool cacheStart = false, bool cacheEnd = false)
 		{
 
 			// obtain the texture
@@ -846,7 +846,7 @@ namespace Resources.Sprites
 
 		}
 
-		public void BlitSprite2DAlphaScale2(String name, String animation, Int32 frame, float x, float y, float a, float w, float h, Boolean cacheStart = true, Boolean cacheEnd = true)
+		public void BlitSprite2DAlphaScale2(String name, String animation, Int32 frame, float x, float y, float a, float w, float h, bool cacheStart = true, bool cacheEnd = true)
 		{
 
 			// obtain the texture
@@ -893,7 +893,7 @@ namespace Resources.Sprites
 		/// Batch-aware scaled draw with no tint change. It follows the same Apply and Undo rules as
 		/// BlitSprite2D.
 		/// </summary>
-		public void BlitSpriteScale2D(String name, String animation, Int32 frame, float x, float y, float w, float h, Boolean cacheStart = true, Boolean cacheEnd = true)
+		public void BlitSpriteScale2D(String name, String animation, Int32 frame, float x, float y, float w, float h, bool cacheStart = true, bool cacheEnd = true)
 		{
 
 			// obtain the texture

@@ -1,10 +1,8 @@
 using System;
-using Serialization;
 using Resources.Logs;
 using OpenTK.Graphics.ES11;
 using SkiaSharp;
 using System.Drawing;
-using utility;
 using Cricket;
 using Utility;
 
@@ -295,6 +293,26 @@ namespace Resources.Textures
             }
 
 
+        }
+
+        /// <summary>
+        /// Uploads the kept pixel copy again under a new GL name, as after a lost GL context. The
+        /// ID array itself is kept, so holders of IDPtr see the new name. A texture that never
+        /// loaded has no pixels and is left as it is.
+        /// </summary>
+        public void Reload()
+        {
+            if (bitmap == null)
+                return;
+            SKBitmap old = bitmap;
+            int[] ids = textureID;
+            Prepare(storeData, old, description);
+            old.Dispose();
+            if (ids != null)
+            {
+                ids[0] = textureID[0];
+                textureID = ids;
+            }
         }
 
         /// <summary>

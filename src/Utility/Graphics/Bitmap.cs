@@ -11,7 +11,7 @@ using Android.Widget;
 using OpenTK.Graphics.ES11;
 using OpenTK;
 using OpenTK.Audio;
-using Utility.Resources.Textures;
+using Resources.Textures;
 using Cricket.Main;
 using SkiaSharp;
 

@@ -1,5 +1,4 @@
 using System;
-using Cricket.Utility.Graphics;
 
 namespace CricketHeroesAndroid.Resources2.Maths
 {
