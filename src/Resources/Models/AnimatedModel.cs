@@ -918,7 +918,7 @@ namespace Resources.Models
 						{
 							frame.Swap(1, 2);
 						}
-						frame.Ground(first:true);
+						frame.Ground(onlyShiftFromBelow: true);
 					}
 				}
 			}

@@ -33,7 +33,7 @@ namespace Resources.Textures
         /// </summary>
         public void Dispose()
         {
-            LogManager.Instance.AddMessage(DebugMode.DebugLevel.Minor, "Deleting texture: " + filename);
+            LogManager.Instance.AddMessage(LOG_TYPE.DEBUG, "Deleting texture: " + filename);
 
             if (bitmap != null)
                 bitmap.Dispose();
@@ -80,11 +80,11 @@ namespace Resources.Textures
         /// </summary>
         public Texture(string filename, TextureDescription description, float resize = 1.0f)
         {
-            filename = filename.Replace("\\", Main.Game.PATH_SEPARATOR);
+            filename = filename.Replace("\\", Cricket.Main.Game.PATH_SEPARATOR);
             this.filename = filename;
             if (filename.IndexOf("|") == -1)
             {
-                Main.GameInstance.NOPLn("Loading " + filename);
+                Cricket.Main.GameInstance.NOPLn("Loading " + filename);
                 LoadTextureBMP(filename, false, description, resize);
             }
         }
@@ -103,7 +103,7 @@ namespace Resources.Textures
         {
             if (filename.IndexOf("|") == -1)
             {
-                Main.GameInstance.NOPLn("Loading " + filename);
+                Cricket.Main.GameInstance.NOPLn("Loading " + filename);
                 LoadTextureBMP(filename, storeData, description, 1);
             }
         }
@@ -220,7 +220,7 @@ namespace Resources.Textures
         /// </summary>
         private void Prepare(bool storeData, SKBitmap texture, TextureDescription description)
         {
-            LogManager.Instance.AddMessage(DebugMode.DebugLevel.Minor, "Preparing texture: " + filename);
+            LogManager.Instance.AddMessage(LOG_TYPE.DEBUG, "Preparing texture: " + filename);
             this.bitmap = texture.Copy();
             this.bitmap.LockPixels();
             this.bpp = texture.BytesPerPixel;
@@ -256,8 +256,8 @@ namespace Resources.Textures
             switch (bpp)
             {
                 case 3:
-                    if (Main.GameInstance.VERBOSE)
-                        Main.GameInstance.NOPLn(filename + " = 24bit");
+                    if (Cricket.Main.GameInstance.VERBOSE)
+                        Cricket.Main.GameInstance.NOPLn(filename + " = 24bit");
 
                     // The GenerateMipmap flag must be set before TexImage2D so ES 1.1 builds the
                     // mip chain during the upload. This check is case-sensitive, unlike the one
@@ -275,8 +275,8 @@ namespace Resources.Textures
                     bitmap.UnlockPixels();
                     break;
                 case 4:
-                    if (Main.GameInstance.VERBOSE)
-                        Main.GameInstance.NOPLn(filename + " = 32bit");
+                    if (Cricket.Main.GameInstance.VERBOSE)
+                        Cricket.Main.GameInstance.NOPLn(filename + " = 32bit");
                     if (filename.IndexOf("gui") == -1)
                     {
                         GL.Hint(All.GenerateMipmapHint, All.Nicest);
@@ -324,13 +324,13 @@ namespace Resources.Textures
             this.storeData = storeData;
             this.description = description;
             this.filename = filename;
-            if(!Main.Game.DoesAssetExist(filename))
+            if(!Cricket.Main.Game.DoesAssetExist(filename))
             {
                 if (filename.StartsWith("."))
                     filename = filename.Substring(1);
                 if (filename.StartsWith("/"))
                     filename = filename.Substring(1);
-                filename = Main.Game.WriteFolder + filename;
+                filename = Cricket.Main.Game.WriteFolder + filename;
             }
             SKBitmap bmp = Utility.Graphics.Bitmap.Load(filename);
             // A failed load returns silently, leaving the texture without an ID.

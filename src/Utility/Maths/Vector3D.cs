@@ -78,6 +78,15 @@ namespace Cricket.Utility.Maths
 				W);
 		}
 
+		public Vector3D Multiply(double[] m)
+		{
+			return new Vector3D(
+				(float)(m[0] * X + m[4] * Y + m[8] * Z + m[12]),
+				(float)(m[1] * X + m[5] * Y + m[9] * Z + m[13]),
+				(float)(m[2] * X + m[6] * Y + m[10] * Z + m[14]),
+				W);
+		}
+
 		public float Length()
 		{
 			return (float)Math.Sqrt(X * X + Y * Y + Z * Z);
