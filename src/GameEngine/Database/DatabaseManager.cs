@@ -14,6 +14,9 @@ namespace GameEngine.Database
 	{
 		private static DatabaseManager instance;
 
+		private const int SQLITE_DBCONFIG_DQS_DML = 1013;
+		private const int SQLITE_DBCONFIG_DQS_DDL = 1014;
+
 		private class Connection
 		{
 			public SqliteConnection Sqlite;
@@ -47,6 +50,10 @@ namespace GameEngine.Database
 			Connection connection = new Connection();
 			connection.Sqlite = new SqliteConnection(builder.ToString());
 			connection.Sqlite.Open();
+			// The game's SQL quotes its text values with double quotes. The bundled SQLite
+			// reads those as column names unless double-quoted strings are turned back on.
+			SQLitePCL.raw.sqlite3_db_config(connection.Sqlite.Handle, SQLITE_DBCONFIG_DQS_DML, 1, out _);
+			SQLitePCL.raw.sqlite3_db_config(connection.Sqlite.Handle, SQLITE_DBCONFIG_DQS_DDL, 1, out _);
 			connection.Caching = caching;
 			lock (connections)
 			{
