@@ -15,9 +15,9 @@ namespace Cricket.Main.Physics
 		}
 
 		/// <summary>
-		/// Magnus lift of a spinning ball: along spinAxis x velocity (right-handed, so backspin
-		/// about X on a ball moving along -Y lifts it), of size 0.5 * density * lift * pi * r² *
-		/// |v|² * spin. A ball moving along its spin axis gets none.
+		/// Magnus lift of a spinning ball: along spinAxis x velocity (right-handed, so a ball moving
+		/// along -Y with backspin, axis (-1, 0, 0), is lifted), of size 0.5 * density * lift * pi *
+		/// r² * |v|² * spin. A ball moving along its spin axis gets none.
 		/// </summary>
 		public static Vector3D ApplyMagnus(Vector3D velocity, Vector3D spinAxis, float airDensity, float radius, float spin, float liftCoefficient)
 		{

@@ -1,0 +1,55 @@
+using System.IO;
+using Resources.Sprites;
+using Resources.Textures;
+using Xunit;
+
+namespace Cricket.Tests
+{
+    public class SpritesheetTests
+    {
+        // A texture name holding "|" is not loaded, so no GL context is needed.
+        const string Sheet =
+            "<spritesheet name=\"testsheet\">\n" +
+            "\t<sprite name=\"gui\">\n" +
+            "\t\t<texture name=\"textures/test|sheet.png\">\n" +
+            "\t\t\t<transparent>128,128,128</transparent>\n" +
+            "\t\t</texture>\n" +
+            "\t\t<animation name=\"marker\">\n" +
+            "\t\t\t<frame>\n\t\t\t\t<x>10</x>\n\t\t\t\t<y>5</y>\n\t\t\t\t<w>32</w>\n\t\t\t\t<h>20</h>\n\t\t\t</frame>\n" +
+            "\t\t</animation>\n" +
+            "\t\t<animation name=\"gen_button_ok(8,4)\">\n" +
+            "\t\t\t<frame><x>0</x><y>0</y><w>40</w><h>20</h></frame>\n" +
+            "\t\t</animation>\n" +
+            "\t</sprite>\n" +
+            "</spritesheet>\n";
+
+        [Fact]
+        public void SheetIsParsedFoundByItsNameAndDroppedByItsPath()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "set_test.ss");
+            File.WriteAllText(path, Sheet);
+
+            SpritesheetManager.Instance.AddSpriteSheet(path);
+            Spritesheet sheet = SpritesheetManager.Instance.GetSpriteSheet("testsheet");
+            Assert.NotNull(sheet);
+            SpriteFrame marker = sheet.Sprites["gui"].Animations["marker"].Frames[0];
+            Assert.Equal(10, marker.X1);
+            Assert.Equal(42, marker.X2);
+            Assert.Equal(25, marker.Y2);
+            Assert.Equal(128 / 255f, sheet.TextureDescription.Transparent.Red, 3);
+
+            // A generated button is cut into nine pieces around 8x4 corners.
+            SpriteFrame middle = sheet.Sprites["gui"].Animations["ok_middle"].Frames[0];
+            Assert.Equal(8, middle.X1);
+            Assert.Equal(4, middle.Y1);
+            Assert.Equal(32, middle.X2);
+            Assert.Equal(16, middle.Y2);
+            Assert.Same(TextureManager.Instance.GetTexture("textures\\test|sheet.png"), marker.texture);
+
+            SpritesheetManager.Instance.RemoveSpriteSheet(path);
+            Assert.False(SpritesheetManager.Instance.FindSpriteSheet("testsheet"));
+            Assert.False(TextureManager.Instance.FindTexture("textures/test|sheet.png"));
+            File.Delete(path);
+        }
+    }
+}
