@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using TouchTracking;
 using Xamarin.Essentials;
 using static Android.Print.PrintAttributes;
 using static Android.Renderscripts.Sampler;
