@@ -35,7 +35,9 @@ namespace Cricket.Tests
         [Fact]
         public void ReadsADataFileFoundTheWayTheGameLooksItUp()
         {
-            // A file of the same name in the write folder stands in for the packaged asset.
+            // A file of the same name in the write folder stands in for the packaged asset. The
+            // write folder is put under the temp folder, as the host puts it under its data folder.
+            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "cricket-tests", ".config"));
             Directory.CreateDirectory(Game.WriteFolder);
             string name = "ffr_lookup_test.bdb";
             File.WriteAllText(Game.WriteFolder + name, "Australia\nIndia\n");

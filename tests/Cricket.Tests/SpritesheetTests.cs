@@ -26,6 +26,11 @@ namespace Cricket.Tests
         [Fact]
         public void SheetIsParsedFoundByItsNameAndDroppedByItsPath()
         {
+            // The application context and write folder the host would set up.
+            string data = Path.Combine(Path.GetTempPath(), "cricket-tests");
+            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(data, ".config"));
+            if (Android.App.Application.Context == null)
+                Android.App.Application.Context = new Android.App.Application(data, new System.Drawing.Size(960, 540));
             string path = Path.Combine(Path.GetTempPath(), "set_test.ss");
             File.WriteAllText(path, Sheet);
 
