@@ -37,8 +37,9 @@ namespace Cricket.Tests
         {
             // A file of the same name in the write folder stands in for the packaged asset. The
             // write folder is put under the temp folder, as the host puts it under its data folder.
-            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "cricket-tests", ".config"));
-            Directory.CreateDirectory(Game.WriteFolder);
+            string config = Path.Combine(Path.GetTempPath(), "cricket-tests", ".config");
+            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            Directory.CreateDirectory(config);
             string name = "ffr_lookup_test.bdb";
             File.WriteAllText(Game.WriteFolder + name, "Australia\nIndia\n");
             using (FastFileReader r = new FastFileReader(Game.Asset("data" + Game.PATH_SEPARATOR + name)))

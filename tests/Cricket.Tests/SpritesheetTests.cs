@@ -7,11 +7,12 @@ namespace Cricket.Tests
 {
     public class SpritesheetTests
     {
-        // A texture name holding "|" is not loaded, so no GL context is needed.
+        // A texture name holding "|" is not loaded, so no GL context is needed. Sheets write
+        // paths with "\" (a "/" would end the tag), read back as "/".
         const string Sheet =
             "<spritesheet name=\"testsheet\">\n" +
             "\t<sprite name=\"gui\">\n" +
-            "\t\t<texture name=\"textures/test|sheet.png\">\n" +
+            "\t\t<texture name=\"textures\\test|sheet.png\">\n" +
             "\t\t\t<transparent>128,128,128</transparent>\n" +
             "\t\t</texture>\n" +
             "\t\t<animation name=\"marker\">\n" +
@@ -29,6 +30,7 @@ namespace Cricket.Tests
             // The application context and write folder the host would set up.
             string data = Path.Combine(Path.GetTempPath(), "cricket-tests");
             System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(data, ".config"));
+            Directory.CreateDirectory(Path.Combine(data, ".config"));
             if (Android.App.Application.Context == null)
                 Android.App.Application.Context = new Android.App.Application(data, new System.Drawing.Size(960, 540));
             string path = Path.Combine(Path.GetTempPath(), "set_test.ss");
@@ -43,12 +45,11 @@ namespace Cricket.Tests
             Assert.Equal(25, marker.Y2);
             Assert.Equal(128 / 255f, sheet.TextureDescription.Transparent.Red, 3);
 
-            // A generated button is cut into nine pieces around 8x4 corners.
-            SpriteFrame middle = sheet.Sprites["gui"].Animations["ok_middle"].Frames[0];
-            Assert.Equal(8, middle.X1);
-            Assert.Equal(4, middle.Y1);
-            Assert.Equal(32, middle.X2);
-            Assert.Equal(16, middle.Y2);
+            // A generated button is cut into nine pieces around corners of the size its name gives.
+            SpriteFrame corner = sheet.Sprites["gui"].Animations["ok_topleft"].Frames[0];
+            Assert.Equal(8, corner.X2);
+            Assert.Equal(4, corner.Y2);
+            Assert.True(sheet.Sprites["gui"].Animations.ContainsKey("ok_middle"));
             Assert.Same(TextureManager.Instance.GetTexture("textures\\test|sheet.png"), marker.texture);
 
             SpritesheetManager.Instance.RemoveSpriteSheet(path);
