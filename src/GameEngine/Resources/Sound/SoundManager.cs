@@ -56,7 +56,6 @@ namespace GameEngine.Resources.Sound
 				sounds.Add(filename, sound);
 			}
 			sound.Loop = loop;
-			sound.Fade = Sound.FadeEffect.None;
 			sound.Volume = volume;
 			sound.Play();
 		}
