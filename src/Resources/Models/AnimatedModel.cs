@@ -319,7 +319,7 @@ namespace Resources.Models
 		{
 		}
 
-		public AnimatedModel(GameObject.IsoModel model, bool ground = true)
+		public AnimatedModel(Cricket.Main.GameObject.IsoModel model, bool ground = true)
 		{
 			filename = model.filename;
 
@@ -918,7 +918,7 @@ namespace Resources.Models
 						{
 							frame.Swap(1, 2);
 						}
-						frame.Ground(first:true);
+						frame.Ground(onlyShiftFromBelow: true);
 					}
 				}
 			}
