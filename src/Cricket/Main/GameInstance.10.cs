@@ -9,7 +9,7 @@ using Microsoft.AppCenter.Analytics;
 
 namespace Cricket.Main
 {
-    public partial class GameInstance : MarshalByRefObject
+    public partial class GameInstance
     {
         /// <summary>
         /// Resumes a saved game from a save file in staged chunks, one chunk per loader tick, so

@@ -7,10 +7,8 @@ using Cricket.Utility;
 
 namespace Cricket.Main
 {
-	public partial class GameInstance : MarshalByRefObject
+	public partial class GameInstance
 	{
-		public enum GameMode { None = 0, Test = 3, ODI = 1, T20 = 2, T10 = 4, Sixes = 5, CoinToss = 6, T5 = 7, T3 = 8, Split = 9, Test2 = 10, Test3 = 11, Test4 = 12 }
-		public enum TournamentStages { None, Group, FirstQualifier, Eliminator, SecondQualifier, Final }
 
 		/// <summary>
 		/// Restores a saved match from a line-per-value text file. Every read below must stay in

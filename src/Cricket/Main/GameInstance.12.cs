@@ -7,7 +7,7 @@ using Cricket.Utility;
 using Cricket.Utility.Maths;
 
 namespace Cricket.Main {
-	public partial class GameInstance : MarshalByRefObject {
+	public partial class GameInstance {
 
 		public void Read(FastFileReader dat, int version = 1000) {
 			//First load in the bouncing data

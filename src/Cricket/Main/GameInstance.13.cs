@@ -11,7 +11,7 @@ namespace Cricket.Main
 	/// <summary>
 	/// Each instance of this class represents a single cricket match from start to finish. It maintains all of the relevant statistics and values.
 	/// </summary>
-	public partial class GameInstance: MarshalByRefObject
+	public partial class GameInstance
 	{
 		/// <summary>
 		/// Builds a single line of CSV data that matches commentary text with statistics from the ball

@@ -29,7 +29,7 @@ namespace Cricket.Main
 	/// <summary>
 	/// All the data that is required to run the game is collected in this class!
 	/// </summary>
-	public partial class GameInstance: MarshalByRefObject
+	public partial class GameInstance
 	{
 		/// <summary>
 		/// A property to store current game mode

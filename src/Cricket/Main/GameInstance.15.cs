@@ -7,7 +7,7 @@ using Cricket.Main.GameScreen;
 using Random = Cricket.Resources.Maths.Random;
 
 namespace Cricket.Main {
-    public partial class GameInstance : MarshalByRefObject {
+    public partial class GameInstance {
         /// <summary>
         /// Simulates all four innings of a multi-day match without ball-by-ball play and fills
         /// inningStatistics with scorecards. t1 bats first; after each innings the two names swap

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 
 namespace Cricket.Main {
-	public partial class GameInstance : MarshalByRefObject {
+	public partial class GameInstance {
 		
 		/// <summary>
 		/// Splits the innings into partnerships from each batter's final figures. Of the current

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Cricket.Main.GameObject;
 
 namespace Cricket.Main {
-	public partial class GameInstance : MarshalByRefObject {
+	public partial class GameInstance {
 		/// <summary>
 		/// Simulates up to two innings without ball-by-ball play. simIdx -1 runs both innings, 0 or
 		/// 1 runs only that innings. The result is written into inningStatistics[0] and [1]. Always

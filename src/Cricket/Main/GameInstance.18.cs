@@ -19,7 +19,7 @@ namespace Cricket.Main
 	/// <summary>
 	/// A wrapper class containing static singleton instances of all classes required for a game
 	/// </summary>
-	public partial class GameInstance : MarshalByRefObject
+	public partial class GameInstance
 	{
 		public void SuperFastSim(int simIdx = -1)
 		{

@@ -29,7 +29,7 @@ using Cricket.Resources.Maths;
 
 namespace Cricket.Main
 {
-    public partial class GameInstance : MarshalByRefObject
+    public partial class GameInstance
     {
         #region Methods
 

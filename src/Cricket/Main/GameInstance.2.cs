@@ -10,8 +10,7 @@ using Cricket.Resources.Maths;
 
 namespace Cricket.Main
 {
-    public partial class GameInstance :
-MarshalByRefObject
+    public partial class GameInstance
     {
         /// <summary>
         /// Resets every per-tournament table and puts the stage back to Pool, so a new tournament

@@ -2,7 +2,7 @@ using System;
 
 namespace Cricket.Main
 {
-	public partial class GameInstance : MarshalByRefObject
+	public partial class GameInstance
 	{
 		public void Declare()
 		{

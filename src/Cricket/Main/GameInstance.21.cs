@@ -13,7 +13,7 @@ using Xamarin.Essentials;
 using static Microsoft.AppCenter.Analytics.Analytics;
 
 namespace Cricket.Main {
-    public partial class GameInstance : MarshalByRefObject {
+    public partial class GameInstance {
         public void AddState (GameState newState, Boolean ignoreAll) {
 			global::Utility.Input.SDL.Clear (false, 300);
 

@@ -8,24 +8,8 @@ using SkiaSharp;
 
 namespace Cricket.Main
 {
-	public partial class GameInstance : MarshalByRefObject
+	public partial class GameInstance
 	{
-		public enum GameMode
-		{
-			Test,
-			ODI,
-			T20
-		}
-
-		public enum PracticeMode
-		{
-			None,
-			Batting,
-			Bowling,
-			Both,
-			FullGame
-		}
-
 		public void RemoveAllStates()
 		{
 			state.Clear();

@@ -17,7 +17,7 @@ using Environment = System.Environment;
 
 namespace Cricket.Main
 {
-    public partial class GameInstance : MarshalByRefObject
+    public partial class GameInstance
     {
         public void Look(float ratio)
         {

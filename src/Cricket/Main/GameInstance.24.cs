@@ -9,7 +9,7 @@ using Resources.Textures;
 
 namespace Cricket.Main
 {
-    public partial class GameInstance : MarshalByRefObject
+    public partial class GameInstance
     {
         /// <summary>
         /// Creates a pipe model

@@ -18,7 +18,7 @@ using Font = Resources.Fonts.Font;
 
 namespace Cricket.Main
 {
-	public partial class GameInstance : MarshalByRefObject
+	public partial class GameInstance
 	{
 		/// <summary>
 		/// Draws one frame of the match screen. It returns false when it bails out before drawing:

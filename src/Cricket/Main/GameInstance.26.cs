@@ -7,7 +7,7 @@ using Utility.Input;
 
 namespace Cricket.Main
 {
-	public partial class GameInstance : MarshalByRefObject
+	public partial class GameInstance
 	{
 		/// <summary>
 		/// Returns false outside career mode. The team must exist in TeamList, or the indexer

@@ -19,7 +19,7 @@ using Xamarin.Essentials;
 
 namespace Cricket.Main
 {
-	public partial class GameInstance : MarshalByRefObject
+	public partial class GameInstance
     {
         public float GetSettled(int index)
         {

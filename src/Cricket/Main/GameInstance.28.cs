@@ -42,8 +42,7 @@ namespace Cricket.Main
     using CricketHeroesAndroid;
     using Android.App;
     
-    [Serializable]
-    public partial class GameInstance : MarshalByRefObject
+    public partial class GameInstance
     {
         #region State Engine
 

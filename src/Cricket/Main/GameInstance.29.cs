@@ -28,7 +28,7 @@ using System.Xml.Serialization;
 
 namespace Cricket.Main
 {
-  public partial class GameInstance : System.MarshalByRefObject
+  public partial class GameInstance
   {
     public class LastDelivery
     {

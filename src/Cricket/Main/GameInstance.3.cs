@@ -8,7 +8,7 @@ using Microsoft.AppCenter.Crashes;
 
 namespace Cricket.Main
 {
-    public partial class GameInstance : MarshalByRefObject
+    public partial class GameInstance
     {
         /// <summary>
         /// Returns false without starting anything when the tournament is done, the pool is
@@ -884,15 +884,6 @@ namespace Cricket.Main
                 count++;
             }
             return null;
-        }
-
-        public enum TournamentStages
-        {
-            League,
-            Pool,
-            Quarters,
-            Semis,
-            Finals
         }
 
         public void ProcessSponsor()

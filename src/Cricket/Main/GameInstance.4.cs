@@ -5,7 +5,7 @@ using Cricket.Main.GameObject;
 
 namespace Cricket.Main
 {
-	public partial class GameInstance : MarshalByRefObject
+	public partial class GameInstance
 	{
 		public void OfferSponsorship()
 		{

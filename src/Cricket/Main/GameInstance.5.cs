@@ -8,7 +8,7 @@ using Utility.Input;
 
 namespace Cricket.Main
 {
-    public partial class GameInstance : MarshalByRefObject
+    public partial class GameInstance
     {
         public float CalculatePromotionChance()
         {

@@ -11,7 +11,7 @@ using Colour = global::Utility.Graphics.Colour;
 
 namespace Cricket.Main
 {
-    public partial class GameInstance : MarshalByRefObject
+    public partial class GameInstance
     {
         #region **** Methods ****
 

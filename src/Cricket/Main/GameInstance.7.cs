@@ -11,7 +11,7 @@ namespace Cricket.Main
     /// <summary>
     /// Contains all the information required to simulate a Game.
     /// </summary>
-    public partial class GameInstance : MarshalByRefObject
+    public partial class GameInstance
     {
         public void GenerateNextDomesticSeries(GameMode mode)
         {

@@ -5,7 +5,7 @@ using Cricket.Resources.Strings;
 
 namespace Cricket.Main
 {
-    public partial class GameInstance : MarshalByRefObject
+    public partial class GameInstance
     {
         public void SaveGame(string filename, Action callback = null)
         {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Cricket.Main
 {
-    public partial class GameInstance : MarshalByRefObject
+    public partial class GameInstance
     {
         public void GenerateBaseRelationships()
         {

@@ -20,7 +20,7 @@ namespace Cricket.Main
     /// A GameInstance contains most of the state information required for a simulation.
     /// </summary>
     [Serializable]
-    public partial class GameInstance : MarshalByRefObject
+    public partial class GameInstance
     {
         [NonSerialized]
         public LastDelivery LastBall = new LastDelivery();
