@@ -12,8 +12,6 @@ using Cricket.Main.UI;
 using Cricket.Utility;
 using OpenTK;
 using global::Utility.Input;
-using Cricket.Graphics;
-using Utility.Graphics.Model.Bsp;
 using System.Timers;
 
 namespace Cricket.Main

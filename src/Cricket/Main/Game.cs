@@ -10,8 +10,6 @@ using System.Threading;
 using Android.Content;
 using Android.Content.Res;
 using Android.OS;
-using Cricket.Api;
-using Cricket.Item;
 using Cricket.Main.GameObject;
 using Cricket.Main.UI;
 using Cricket.Utility;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using Cricket.Main.GameObject;
-using Cricket.Main.GameAttributes;
 using Cricket.Utility;
 using Cricket.Utility.Maths;
 

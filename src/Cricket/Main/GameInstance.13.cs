@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Cricket.Resources.Strings;
 using Cricket.Main.GameObject;
-using Cricket.Statistics;
-using CricketHeroes;
 using Android.Util;
 
 namespace Cricket.Main

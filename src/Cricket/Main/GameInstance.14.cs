@@ -9,22 +9,9 @@ using SkiaSharp;
 namespace Cricket.Main
 {
 	using Main.GameObject;
-	using Main.GameObject.Animation.Camera;
 	using Utility.Cache;
-	using Utility.Sound;
-	using Utility.Network;
-	using Utility.Network.GameSparksRT;
-	using Utility.Network.GameSparksRT.GameSparksRTUnity;
-	using Utility.Network.Multiplayer;
 	using Utility.Maths;
 	using Utility.Graphics;
-	using Utility.ImageLibrary;
-	using Utility.AssetLoader;
-	using Utility.Interface;
-	using Utility.Interface.Components;
-	using Utility.Location;
-	using Utility.Location.Matcher;
-	using Utility.Location.Shapes;
 
 	/// <summary>
 	/// All the data that is required to run the game is collected in this class!

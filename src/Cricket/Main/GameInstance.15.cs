@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Cricket.Resources.Maths;
-using Cricket.Renderer;
 using Cricket.Main.GameObject;
-using Cricket.Main.GameScreen;
 using Random = Cricket.Resources.Maths.Random;
 
 namespace Cricket.Main {

@@ -6,9 +6,7 @@ using Cricket.Resources.Maths;
 using Resources.Textures;
 
 using Utility.Graphics;
-using Utility.Graphics.Drawing;
 
-using Cricket.Language;
 using Cricket.Main.GameObject.Config;
 using global::Resources.Sprites;
 using System.Runtime.Remoting;

@@ -4,25 +4,9 @@ using System.Collections.Generic;
 using OpenTK.Graphics.ES11;
 
 using Cricket.Utility;
-using Cricket.Utility.OpenGL;
 using global::Utility.Graphics;
 using Cricket.Utility.Maths;
-using Cricket.Utility.Camera;
-using Cricket.Graphics.Shape;
-using Cricket.Resources.Graphics.Image;
-using Cricket.Resources.Audio;
 
-using Cricket.Sim.Physics;
-using Cricket.Sim.Animation;
-using Cricket.Sim.Animation.LinkedNode.Impl;
-using Cricket.Sim.Particle;
-using Cricket.Sim.Particle.Nodes.Emitter;
-using Cricket.Sim.Particle.Nodes.Generator;
-using Cricket.Sim.Particle.Nodes.Brush;
-using Cricket.Sim.Particle.Nodes.System;
-using Cricket.Resources.Audio.Pool;
-using Cricket.Utility.Convert;
-using Cricket.Utility.Camera.Util;
 
 using Cricket.Main.GameObject;
 using Cricket.Resources.Maths;

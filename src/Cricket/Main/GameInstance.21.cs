@@ -6,7 +6,6 @@ using Cricket.Utility;
 using Utility.Input;
 using OpenTK;
 using Cricket.Resources.Maths;
-using Cricket.Utility.Extensions;
 using Cricket.Main.GameObject;
 using Cricket.Resources;
 using Xamarin.Essentials;

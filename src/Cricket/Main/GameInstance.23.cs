@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Cricket.Main.Game;
-using Cricket.Main.GameObject.PlayerDNA;
 using Cricket.Utility.Maths;
 using Microsoft.AppCenter.Crashes;
 using OpenTK;
@@ -9,10 +7,6 @@ using OpenTK.Graphics.ES11;
 using Utility.Graphics;
 using Cricket.Main.GameObject;
 using Cricket.Main.GameObject.Config;
-using Cricket.Main.Interface;
-using Cricket.Main.Interface.Menus;
-using Cricket.Main.Interface.Menus.Centre;
-using Cricket.Main.Utility;
 using Environment = System.Environment;
 
 namespace Cricket.Main

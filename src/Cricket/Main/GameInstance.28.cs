@@ -3,41 +3,16 @@ namespace Cricket.Main
     using System;
     using System.Diagnostics;
     using System.Threading;
-    using Cricket.Helpers.Match;
     using Cricket.Resources.Maths;
     
     using GameEngine.Resources.Sound;
-    using GameEngine.Resources.Video;
-    using Cricket.Resources.Cameras;
-    using Cricket.Resources.Weather;
-    using Cricket.Resources.WicketEgg;
     using Cricket.Resources;
-    using Cricket.Resources.People;
-    using Cricket.Resources.People.Equipment;
-    using Cricket.Resources.People.Equipment.Missile;
-    using Cricket.Resources.Boundaries;
-    using Cricket.Resources.Boundaries.Types;
-    using Cricket.Resources.Diagnostics;
-    using Cricket.Resources.Facing;
-    using Cricket.Resources.Field;
-    using Cricket.Resources.Field.Pitch;
-    using Cricket.Resources.Field.Pitch.Creases;
-    using Cricket.Resources.Objects;
-    using Cricket.Resources.Textures;
-    using Cricket.Configuration;
-    using Cricket.Data;
-    using Cricket.Configuration.Saving;
-    using Cricket.Data.Geometry;
     
     using OpenTK.Graphics.ES11;
     using Cricket.Main.GameObject;
     using Cricket.Main.UI;
-    using Cricket.Main.Network;
-    using Cricket.Main.Performance;
     using Utility.Graphics;
     using Utility.Input;
-    using Utility.Parsers.MCB;
-    using Extensions;
     
     using CricketHeroesAndroid;
     using Android.App;

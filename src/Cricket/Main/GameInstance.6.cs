@@ -6,7 +6,6 @@ using Cricket.Main.GameObject;
 using System.IO;
 using Cricket.Main.UI;
 using Cricket.Resources.Maths;
-using Cricket.Main.Resources;
 using Colour = global::Utility.Graphics.Colour;
 
 namespace Cricket.Main

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Cricket.Main.GameObject;
-using Cricket.Main.GameState;
 using Cricket.Resources.Maths;
-using Cricket.Resources.Utilities;
 
 
 namespace Cricket.Main

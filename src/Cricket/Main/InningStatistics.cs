@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using Cricket.Distribution;
 using Cricket.Utility;
 using Cricket.Utility.Maths;
 using Resources.Models;
@@ -10,9 +9,7 @@ using Cricket.Resources.Maths;
 using System.Linq;
 using OpenTK;
 using Utility.Graphics;
-using Cricket.Events;
 using Cricket.Resources;
-using Cricket.Utility.Collections;
 using Cricket.Main.GameObject;
 using CricketHeroesAndroid;
 

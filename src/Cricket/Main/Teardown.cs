@@ -8,7 +8,6 @@ using Resources.Logs;
 using Resources.Models;
 using Resources.Textures;
 using Resources.Fonts;
-using Resources.Common;
 
 using GameEngine.Resources.Sound;
 using GameEngine.Database;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Cricket.Main.GameObject;
-using Cricket.Resources.Boot;
 using Cricket.Utility;
 
 namespace Cricket.Main
