@@ -732,11 +732,11 @@ namespace Cricket.Main {
                                             newState2.Parent = this;
 
                                             if (!QuickSim) {
-                                                Modal modal1 = null;
+                                                Action modal1 = null;
 
                                                 modal1 = Game.AddModal (() => {
                                                 state.Push (newState2);
-                                                modal1.Destroy ();
+                                                Game.RemoveModal (modal1);
                                             });
                                             }
 
@@ -749,11 +749,11 @@ namespace Cricket.Main {
                                             newState3.Parent = this;
 
                                             if (!QuickSim) {
-                                                Modal modal1 = null;
+                                                Action modal1 = null;
 
                                                 modal1 = Game.AddModal (() => {
                                                 state.Push (newState3);
-                                                modal1.Destroy ();
+                                                Game.RemoveModal (modal1);
                                             });
                                             }
                                             else {
@@ -854,11 +854,11 @@ namespace Cricket.Main {
                                             newState2.Parent = this;
 
                                             if (!QuickSim) {
-                                                Modal modal1 = null;
+                                                Action modal1 = null;
 
                                                 modal1 = Game.AddModal (() => {
                                                 state.Push (newState2);
-                                                modal1.Destroy ();
+                                                Game.RemoveModal (modal1);
                                             });
                                             }
                                             else {
@@ -877,11 +877,11 @@ namespace Cricket.Main {
                                             newState3.Parent = this;
 
                                             if (!QuickSim) {
-                                                Modal modal1 = null;
+                                                Action modal1 = null;
 
                                                 modal1 = Game.AddModal (() => {
                                                 state.Push (newState3);
-                                                modal1.Destroy ();
+                                                Game.RemoveModal (modal1);
                                             });
                                             }
                                             else {
