@@ -422,7 +422,7 @@ namespace Cricket.Main
 			{
 				lineState = Ball.LineState.Leg;
 			}
-			if (PlayerDescriptionManager.Instance.List[batsman].BattingHand == DexterityGroup.Left)
+			if (PlayerDescriptionManager.Instance.List[batsman].BattingHand == PlayerDescription.HandType.Left)
 			{
 				if (lineState == Ball.LineState.Off)
 				{

@@ -32,6 +32,12 @@ namespace Cricket.Main
     public static bool ChargeForSim = false;
     public static int MIN_TIMING_BAR_WIDTH = 20;
 
+    /// <summary>
+    /// Career tiers as GameInstance.careerStage counts them (1 to 4); national selection is made
+    /// from the top one.
+    /// </summary>
+    public enum CareerStage { STATE = 4 }
+
     public GameInstance instance;
 
     public List<string> resourceList = new List<string>() { };

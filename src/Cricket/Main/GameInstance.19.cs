@@ -688,6 +688,40 @@ namespace Cricket.Main
             }
         }
 
+        /// <summary>
+        /// True when the given inning has its statistics, so InningStatistics[inning] can be read.
+        /// </summary>
+        public bool IsInningValid(int inning)
+        {
+            return this.inningStatistics != null && inning >= 0 && inning < this.inningStatistics.Length && this.inningStatistics[inning] != null;
+        }
+
+        public int RequiredRuns
+        {
+            get { return this.inningStatistics[this.inningNumber].RequiredRuns(this); }
+        }
+
+        public int BallsLeft
+        {
+            get { return this.inningStatistics[this.inningNumber].BallsLeft(this); }
+        }
+
+        public float RequiredRunRate
+        {
+            get { return this.inningStatistics[this.inningNumber].RequiredRunRate(this); }
+        }
+
+        /// <summary>
+        /// Draws the objects in list order, which is the draw order.
+        /// </summary>
+        public void DrawObjects(float ratio, List<GameObject.GameObject> objects)
+        {
+            foreach (GameObject.GameObject obj in objects)
+            {
+                obj.Render(ratio);
+            }
+        }
+
         public bool IsSummary
         {
             get { return false; }

@@ -339,7 +339,7 @@ namespace Cricket.Main
                 // During the run-up and delivery, normal play is fixed at speed 50 so that bowling
                 // timing does not depend on the user's speed setting. The change to speed is never
                 // undone here.
-                if(isPracticing == Network.Practice.Normal)
+                if(isPracticing == PracticeMode.None)
                     speed = 50f;
             }
             float ratio = 1f / BASE_FPS * speed;

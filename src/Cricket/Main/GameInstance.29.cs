@@ -232,6 +232,10 @@ namespace Cricket.Main
     protected bool dived;
     public enum BatResult { None = 0, Edged = 1, InsideEdged = 2, BottomEdged = 3, TopEdged = 4, LeadingEdged = 5, MissedStumping = 6, DroppedCatch = 7 };
     protected BatResult batResult;
+    /// <summary>
+    /// Ball colour numbers as OptionsManager.BallColour stores them.
+    /// </summary>
+    public static class Colour { public const int White = 0, CherryRed = 1, Pink = 2, Yellow = 3; }
     private float speedOffBat;
     public bool wasRunningBack = false;
     public bool wasRunning = false;

@@ -136,10 +136,10 @@ namespace Cricket.Main
                                 swappedTeams.Add(top2Teams[0]);
                                 swappedTeams.Add(bottom2Teams[0]);
 
-                                // TournamentTop applies only in the League stage, where it sets
+                                // TournamentTop applies only in the Pool stage, where it sets
                                 // how many teams from each pool advance. Otherwise two advance, or
                                 // three when two pools are merged under knockoutStage 2 or 3.
-                                if (TournamentTop == -1 || TournamentStage != TournamentStages.League)
+                                if (TournamentTop == -1 || TournamentStage != TournamentStages.Pool)
                                 {
                                     if (teams[pool1].Keys.Count > 2)
                                     {

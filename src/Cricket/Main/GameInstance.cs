@@ -635,8 +635,8 @@ namespace Cricket.Main
 
         public PracticeMode isPracticing = PracticeMode.None;
         public PracticeBallSpeed practiceSpeed = PracticeBallSpeed.Medium;
-        public PracticeBallLength practiceLength = PracticeBallLength.Back;
-        public PracticeBallType practiceType = PracticeBallType.Pace;
+        public PracticeBallLength practiceLength = PracticeBallLength.Short;
+        public PracticeBallType practiceType = PracticeBallType.Normal;
         public int ballsToFace = 20;
         public bool test = false;
         public string domesticLeague = null;
