@@ -457,7 +457,7 @@ namespace Cricket.Main
                       // The multi-day variants are not handled in the switch. Here they get the
                       // same Test settings and are then collapsed to Test, with the day count kept
                       // in MaxDays.
-                      if (this.mode == GameMode.Test_D2 || this.mode == GameMode.Test_D3 || this.mode == GameMode.Test_D4) // Test matches are 90 overs
+                      if (this.mode == GameMode.Tag10 || this.mode == GameMode.Tag11 || this.mode == GameMode.Tag12) // Test matches are 90 overs
 				{
 					this.MaxFielders = 9;
 					this.MaximumOvers = 90;

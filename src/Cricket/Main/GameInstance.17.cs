@@ -62,7 +62,7 @@ namespace Cricket.Main {
 					pit /= 3.0f;
 					
 					// Shorter formats subtract more, making the pitch index friendlier to batting.
-					pit -= (mode == GameMode.Beach || mode == GameMode.ODI ? 0.5f : (mode == GameMode.T20 ? 0.25f : 0.125f));
+					pit -= (mode == GameMode.Beach || mode == GameMode.Slog ? 0.5f : (mode == GameMode.T20 ? 0.25f : 0.125f));
 					// Multiplies by a random factor in [1-diff, 1+diff]. If diff is negative the
 					// band is reversed but has the same width.
 					pit *= 1 - diff + (float) mt.NextDouble () * diff * 2;
@@ -81,7 +81,7 @@ namespace Cricket.Main {
 					
 					// yd is a base run expectation and yw a base wicket count per mode. Any other
 					// mode leaves both at -1.
-					if (mode == GameMode.ODI || mode == GameMode.Beach) {
+					if (mode == GameMode.Slog || mode == GameMode.Beach) {
 						yd = (int) (40 * (1 - pit));
 						yw = (int) Math.Ceiling (4 * (1 + pit));
 					} else if (mode == GameMode.T20) {
@@ -187,8 +187,8 @@ namespace Cricket.Main {
 					float shPortion = 0.15f;
 					
 					// The extras ratio is 5% plus or minus rndEx, so longer formats vary more.
-					float rndEx = (mode == GameMode.ODI || mode == GameMode.Beach ? 0.005f : (mode == GameMode.T20 ? 0.0125f : 0.025f));
-					if (mode == GameMode.ODI || mode == GameMode.Beach) {
+					float rndEx = (mode == GameMode.Slog || mode == GameMode.Beach ? 0.005f : (mode == GameMode.T20 ? 0.0125f : 0.025f));
+					if (mode == GameMode.Slog || mode == GameMode.Beach) {
 						ratio = 0.05f - rndEx + (float) mt.NextDouble () * rndEx * 2;
 					} else if (mode == GameMode.T20) {
 						ratio = 0.05f - rndEx + (float) mt.NextDouble () * rndEx * 2;
@@ -258,7 +258,7 @@ namespace Cricket.Main {
 							scoringFactor[n] = timings[n] * normFactor[n];
 							
 							float cri = -1;
-							if (mode == GameMode.ODI || mode == GameMode.Beach) {
+							if (mode == GameMode.Slog || mode == GameMode.Beach) {
 								cri = ocs.Timing * 0.15f;
 							} else if (mode == GameMode.T20) {
 								cri = ocs.Timing * 0.25f;
@@ -344,7 +344,7 @@ namespace Cricket.Main {
 						for (int k = 0; k < Math.Min (this.Expected, wickets + 2); k++) {
 							string currName = Main.GameObject.TeamManager.Instance.TeamList[battingTeam].Players[k];
 							
-							if (mode == GameMode.ODI || mode == GameMode.Beach) {
+							if (mode == GameMode.Slog || mode == GameMode.Beach) {
 								scoringFactor[k] = Main.GameObject.PlayerDescriptionManager.Instance.List[currName].DefaultStrikeRateT20 / 100.0f;
 							} else if (mode == GameMode.T20) {
 								scoringFactor[k] = Main.GameObject.PlayerDescriptionManager.Instance.List[currName].DefaultStrikeRateT20 / 100.0f;
@@ -591,7 +591,7 @@ namespace Cricket.Main {
 					// every bowler is capped at once.
 					int mtr = -1;
 					
-					if (mode == GameMode.ODI || mode == GameMode.Beach) {
+					if (mode == GameMode.Slog || mode == GameMode.Beach) {
 						mtr = 6;
 					} else if (mode == GameMode.T20) {
 						mtr = 24;
@@ -615,7 +615,7 @@ namespace Cricket.Main {
 					float price = ((float) runs) / ((float) sr) * 6.0f;
 					float desPrice = -1;
 
-					if (mode == GameMode.ODI || mode == GameMode.Beach) {
+					if (mode == GameMode.Slog || mode == GameMode.Beach) {
 						desPrice = 24 + mt.Next () % 5;
 					} else if (mode == GameMode.T20) {
 						desPrice = 20 + mt.Next () % 5;
@@ -1013,7 +1013,7 @@ namespace Cricket.Main {
 						if (bti[k,0] > 0) {
 							float mxm = -1;
 							
-							if (mode == GameMode.ODI || mode == GameMode.Beach) {
+							if (mode == GameMode.Slog || mode == GameMode.Beach) {
 								mxm = 0.0f;
 							} else if (mode == GameMode.T20) {
 								mxm = 0.05f;

@@ -590,9 +590,9 @@ namespace Cricket.Main
 		{
 			get
 			{
-				// Test and the Col60 to Col100 range rely on the enum order; any new value placed
+				// Test and the Tag10 to Tag12 range rely on the enum order; any new value placed
 				// between those two also counts as four innings.
-				if (Mode == GameMode.Test || (Mode >= GameMode.Col60 && Mode <= GameMode.Col100))
+				if (Mode == GameMode.Test || (Mode >= GameMode.Tag10 && Mode <= GameMode.Tag12))
 					return (4);
 				// A super over adds one innings per side on top of the two played.
 				if (IsSuperOver)

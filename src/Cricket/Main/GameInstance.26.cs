@@ -565,7 +565,7 @@ namespace Cricket.Main
 			float typeMatch = 6; //if type match they can do it for longer
 			if (Mode == GameMode.T20)
 				typeMatch = 10;
-			else if (Mode == GameMode.ODI || Mode == GameMode.Beach)
+			else if (Mode == GameMode.Slog || Mode == GameMode.Beach)
 				typeMatch = 14;
 			else if (Mode == GameMode.Test)
 				typeMatch = 4;
@@ -607,7 +607,7 @@ namespace Cricket.Main
 				return 0;
 			}
 			// These short formats count the batter as fully settled from the first ball.
-			if(this.Mode == GameMode.Beach || this.Mode == GameMode.ODI || this.Mode == GameMode.HongKongSixes){
+			if(this.Mode == GameMode.Beach || this.Mode == GameMode.Slog || this.Mode == GameMode.HongKongSixes){
 				InSettled = false;
 				return 1;
 			}
@@ -689,7 +689,7 @@ namespace Cricket.Main
 			// faced, capped at 1, then truncated to whole percent.
 			int perc1 = (int)(sum*Math.Max(0,Math.Min(1,stat.Balls/setValue)*100));
 			float res = perc1/100f;
-			if(Mode == GameMode.Beach || this.Mode == GameMode.ODI || this.Mode == GameMode.HongKongSixes){
+			if(Mode == GameMode.Beach || this.Mode == GameMode.Slog || this.Mode == GameMode.HongKongSixes){
 				res = Math.Min(1,res+0.1f);
 			}
 			else if(this.Mode == GameMode.T20){

@@ -23,9 +23,9 @@ namespace Cricket.Main
     {
         public float GetSettled(int index)
         {
-            // Beach, Ashes and HongKongSixes skip the calculation and always count the batsman as
+            // Beach, Slog and HongKongSixes skip the calculation and always count the batsman as
             // fully settled (1.0).
-            if (Mode == GameMode.Beach || Mode == GameMode.Ashes || Mode == GameMode.HongKongSixes) return 1.0f;
+            if (Mode == GameMode.Beach || Mode == GameMode.Slog || Mode == GameMode.HongKongSixes) return 1.0f;
             float adjust = 1.0f;
             if (!QuickSim)
             {
@@ -108,9 +108,9 @@ namespace Cricket.Main
             // to an int percentage rounds down to 0.01 steps.
             int val = (int)(temp * Math.Max(0.0f, Math.Min(1.0f, bat.Balls / mom) * 100.0f));
             var ret = val / 100.0f;
-            // Shorter formats get a flat bonus capped at 1.0; Beach, Ashes and HongKongSixes
+            // Shorter formats get a flat bonus capped at 1.0; Beach, Slog and HongKongSixes
             // already returned early, so that branch is not reached here.
-            if (Mode == GameMode.Beach || Mode == GameMode.Ashes || Mode == GameMode.HongKongSixes)
+            if (Mode == GameMode.Beach || Mode == GameMode.Slog || Mode == GameMode.HongKongSixes)
             {
                 ret = Math.Min(1.0f, ret + 0.1f);
             }
