@@ -9,27 +9,14 @@ using SkiaSharp;
 namespace Cricket.Main
 {
 	using Main.GameObject;
-	using Main.GameObject.Animation.Camera;
 	using Utility.Cache;
-	using Utility.Sound;
-	using Utility.Network;
-	using Utility.Network.GameSparksRT;
-	using Utility.Network.GameSparksRT.GameSparksRTUnity;
-	using Utility.Network.Multiplayer;
 	using Utility.Maths;
 	using Utility.Graphics;
-	using Utility.ImageLibrary;
-	using Utility.AssetLoader;
-	using Utility.Interface;
-	using Utility.Interface.Components;
-	using Utility.Location;
-	using Utility.Location.Matcher;
-	using Utility.Location.Shapes;
 
 	/// <summary>
 	/// All the data that is required to run the game is collected in this class!
 	/// </summary>
-	public partial class GameInstance: MarshalByRefObject
+	public partial class GameInstance
 	{
 		/// <summary>
 		/// A property to store current game mode
@@ -470,7 +457,7 @@ namespace Cricket.Main
                       // The multi-day variants are not handled in the switch. Here they get the
                       // same Test settings and are then collapsed to Test, with the day count kept
                       // in MaxDays.
-                      if (this.mode == GameMode.Test_D2 || this.mode == GameMode.Test_D3 || this.mode == GameMode.Test_D4) // Test matches are 90 overs
+                      if (this.mode == GameMode.Tag10 || this.mode == GameMode.Tag11 || this.mode == GameMode.Tag12) // Test matches are 90 overs
 				{
 					this.MaxFielders = 9;
 					this.MaximumOvers = 90;

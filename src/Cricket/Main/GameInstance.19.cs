@@ -4,32 +4,16 @@ using System.Collections.Generic;
 using OpenTK.Graphics.ES11;
 
 using Cricket.Utility;
-using Cricket.Utility.OpenGL;
 using global::Utility.Graphics;
 using Cricket.Utility.Maths;
-using Cricket.Utility.Camera;
-using Cricket.Graphics.Shape;
-using Cricket.Resources.Graphics.Image;
-using Cricket.Resources.Audio;
 
-using Cricket.Sim.Physics;
-using Cricket.Sim.Animation;
-using Cricket.Sim.Animation.LinkedNode.Impl;
-using Cricket.Sim.Particle;
-using Cricket.Sim.Particle.Nodes.Emitter;
-using Cricket.Sim.Particle.Nodes.Generator;
-using Cricket.Sim.Particle.Nodes.Brush;
-using Cricket.Sim.Particle.Nodes.System;
-using Cricket.Resources.Audio.Pool;
-using Cricket.Utility.Convert;
-using Cricket.Utility.Camera.Util;
 
 using Cricket.Main.GameObject;
 using Cricket.Resources.Maths;
 
 namespace Cricket.Main
 {
-    public partial class GameInstance : MarshalByRefObject
+    public partial class GameInstance
     {
         #region Methods
 
@@ -701,6 +685,40 @@ namespace Cricket.Main
             set
             {
                 this.inningStatistics = value;
+            }
+        }
+
+        /// <summary>
+        /// True when the given inning has its statistics, so InningStatistics[inning] can be read.
+        /// </summary>
+        public bool IsInningValid(int inning)
+        {
+            return this.inningStatistics != null && inning >= 0 && inning < this.inningStatistics.Length && this.inningStatistics[inning] != null;
+        }
+
+        public int RequiredRuns
+        {
+            get { return this.inningStatistics[this.inningNumber].RequiredRuns(this); }
+        }
+
+        public int BallsLeft
+        {
+            get { return this.inningStatistics[this.inningNumber].BallsLeft(this); }
+        }
+
+        public float RequiredRunRate
+        {
+            get { return this.inningStatistics[this.inningNumber].RequiredRunRate(this); }
+        }
+
+        /// <summary>
+        /// Draws the objects in list order, which is the draw order.
+        /// </summary>
+        public void DrawObjects(float ratio, List<GameObject.GameObject> objects)
+        {
+            foreach (GameObject.GameObject obj in objects)
+            {
+                obj.Render(ratio);
             }
         }
 

@@ -3,47 +3,21 @@ namespace Cricket.Main
     using System;
     using System.Diagnostics;
     using System.Threading;
-    using Cricket.Helpers.Match;
     using Cricket.Resources.Maths;
     
     using GameEngine.Resources.Sound;
-    using GameEngine.Resources.Video;
-    using Cricket.Resources.Cameras;
-    using Cricket.Resources.Weather;
-    using Cricket.Resources.WicketEgg;
     using Cricket.Resources;
-    using Cricket.Resources.People;
-    using Cricket.Resources.People.Equipment;
-    using Cricket.Resources.People.Equipment.Missile;
-    using Cricket.Resources.Boundaries;
-    using Cricket.Resources.Boundaries.Types;
-    using Cricket.Resources.Diagnostics;
-    using Cricket.Resources.Facing;
-    using Cricket.Resources.Field;
-    using Cricket.Resources.Field.Pitch;
-    using Cricket.Resources.Field.Pitch.Creases;
-    using Cricket.Resources.Objects;
-    using Cricket.Resources.Textures;
-    using Cricket.Configuration;
-    using Cricket.Data;
-    using Cricket.Configuration.Saving;
-    using Cricket.Data.Geometry;
     
     using OpenTK.Graphics.ES11;
     using Cricket.Main.GameObject;
     using Cricket.Main.UI;
-    using Cricket.Main.Network;
-    using Cricket.Main.Performance;
     using Utility.Graphics;
     using Utility.Input;
-    using Utility.Parsers.MCB;
-    using Extensions;
     
     using CricketHeroesAndroid;
     using Android.App;
     
-    [Serializable]
-    public partial class GameInstance : MarshalByRefObject
+    public partial class GameInstance
     {
         #region State Engine
 
@@ -365,7 +339,7 @@ namespace Cricket.Main
                 // During the run-up and delivery, normal play is fixed at speed 50 so that bowling
                 // timing does not depend on the user's speed setting. The change to speed is never
                 // undone here.
-                if(isPracticing == Network.Practice.Normal)
+                if(isPracticing == PracticeMode.None)
                     speed = 50f;
             }
             float ratio = 1f / BASE_FPS * speed;

@@ -3,24 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
-using Cricket.Main.Fonts;
-using Cricket.Main.Screens;
-using Cricket.Main.Textures;
 using Utility.Input;
 using Cricket.Main.UI;
 using SkiaSharp;
-using Cricket.Resources.Other;
 using Cricket.Utility;
 using Cricket.Utility.Maths;
 using Utility.Graphics;
-using Cricket.Resources.Textures;
 using Cricket.Resources.Maths;
-using Cricket.Resources.Teams;
-using Cricket.Resources.Cheats;
 using System.Collections.Concurrent;
-using Cricket.Main.Modding;
-using Cricket.Resources.Achievements;
-using Cricket.Resources.Career;
 using Microsoft.AppCenter.Crashes;
 using Plugin.InAppBilling;
 using System.Xml.Serialization;
@@ -28,7 +18,7 @@ using System.Xml.Serialization;
 
 namespace Cricket.Main
 {
-  public partial class GameInstance : System.MarshalByRefObject
+  public partial class GameInstance
   {
     public class LastDelivery
     {
@@ -242,6 +232,10 @@ namespace Cricket.Main
     protected bool dived;
     public enum BatResult { None = 0, Edged = 1, InsideEdged = 2, BottomEdged = 3, TopEdged = 4, LeadingEdged = 5, MissedStumping = 6, DroppedCatch = 7 };
     protected BatResult batResult;
+    /// <summary>
+    /// Ball colour numbers as OptionsManager.BallColour stores them.
+    /// </summary>
+    public static class Colour { public const int White = 0, CherryRed = 1, Pink = 2, Yellow = 3; }
     private float speedOffBat;
     public bool wasRunningBack = false;
     public bool wasRunning = false;

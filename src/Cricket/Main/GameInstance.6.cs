@@ -6,12 +6,11 @@ using Cricket.Main.GameObject;
 using System.IO;
 using Cricket.Main.UI;
 using Cricket.Resources.Maths;
-using Cricket.Main.Resources;
 using Colour = global::Utility.Graphics.Colour;
 
 namespace Cricket.Main
 {
-    public partial class GameInstance : MarshalByRefObject
+    public partial class GameInstance
     {
         #region **** Methods ****
 
