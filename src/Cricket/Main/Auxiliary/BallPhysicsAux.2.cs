@@ -1,4 +1,4 @@
-using Cricket.Main.GameObject.Player;
+using static Cricket.Main.GameObject.Player;
 using Cricket.Resources.Maths;
 using System;
 using Utility.Input;
@@ -7,8 +7,6 @@ namespace Cricket.Main.Auxiliary
 {
     public partial class BallPhysicsAux
     {
-        // Relation to the other objects
-        public GameInstance Parent;
         public void CheckResult(GameAux gameAux, BowlingAux bowlingAux, BattingAux battingAux, FieldingAux fieldingAux, GameStateDeliver caller, bool isWicket)
         {
             // checkedWicket is set once per delivery, so a repeated call only takes the not-out

@@ -1,6 +1,5 @@
 using Cricket.Utility;
 using Cricket.Utility.Maths;
-using CricketHeroes.Main.Asset_Management.Animation;
 
 namespace Cricket.Main.Auxiliary
 {

@@ -198,7 +198,7 @@ namespace Cricket.Main.Auxiliary {
 			float settled = sMaxPerc/100f;
 			settled *= 0.8f;
 
-			if(this.Parent.Mode == GameInstance.GameMode.Beach || this.Parent.Mode == GameInstance.GameMode.Beach15 || this.Parent.Mode == GameInstance.GameMode.HongKongSixes) {
+			if(this.Parent.Mode == GameInstance.GameMode.Beach || this.Parent.Mode == GameInstance.GameMode.Slog || this.Parent.Mode == GameInstance.GameMode.HongKongSixes) {
 				settled = (float)Math.Min(1f, settled + (0.1f));
 			} else if(this.Parent.Mode == GameInstance.GameMode.T20) {
 				settled = (float)Math.Min(1f, settled + (0.05f));

@@ -1,4 +1,3 @@
-using Cricket.Enumerator;
 using Cricket.Utility;
 using Cricket.Utility.Maths;
 namespace Cricket.Main.Auxiliary {

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cricket.Utility.Maths;
-using Cricket.Utility.Actors;
 using Cricket.Main.GameObject;
-using Cricket.Main.AI;
 
 #pragma warning disable 0168
 #pragma warning disable 0219

@@ -5,8 +5,6 @@ using System.Linq;
 using Cricket.Resources.Maths;
 using Cricket.Resources.Maths.Random;
 using Cricket.Main.GameObject;
-using Physics;
-using Utility.Maths;
 using Cricket.Utility.Maths;
 using Cricket.Main;
 using Cricket.Main.States;

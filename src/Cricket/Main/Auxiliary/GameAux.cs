@@ -202,7 +202,7 @@ namespace Cricket.Main.Auxiliary
 			Parent.InningStatistics[Parent.InningNumber].Facing = facingIdx;
 			Parent.Umpires[0].SetAnimation("out_up");
 			BallStatistics stat = new BallStatistics ();
-			stat.BResult = battingAI.leadingEdge ? BallStatistics.BatResult.LeadingEdge : battingAI.topEdged ? BallStatistics.BatResult.TopEdge : battingAI.bottomEdged ? BallStatistics.BatResult.BottomEdge : battingAI.insideEdge ? BallStatistics.BatResult.InsideEdge : battingAI.edged ? BallStatistics.BatResult.Edge : BallStatistics.BatResult.None;
+			stat.BResult = battingAI.leadingEdge ? BallStatistics.BatResult.LeadingEdged : battingAI.topEdged ? BallStatistics.BatResult.TopEdged : battingAI.bottomEdged ? BallStatistics.BatResult.BottomEdged : battingAI.insideEdge ? BallStatistics.BatResult.InsideEdged : battingAI.edged ? BallStatistics.BatResult.Edged : BallStatistics.BatResult.None;
 			stat.SpeedOffBat = battingAI.offBat;
 			stat.Batsman = Parent.Batsman[otherIdx].Name;
 			stat.Intro = Parent.Bowler.Name + " to " + Resources.Strings.Strings.Strip(Parent.Batsman[otherIdx].Name) + ":";
@@ -343,7 +343,7 @@ namespace Cricket.Main.Auxiliary
 						bowlingAI.isNoBall = true;																		//Add XR to the run
                         // A no ball found on review becomes a free hit only in the limited-overs
                         // modes listed.
-                        Ball.Instance(Parent).FreeHit = Parent.Mode == GameInstance.GameMode.OneDay || Parent.Mode == GameInstance.GameMode.T20 || Parent.Mode == GameInstance.GameMode.IPL || Parent.Mode == GameInstance.GameMode.Beach; 																				//Ball is now technically a free hit in limited-overs modes
+                        Ball.Instance(Parent).FreeHit = Parent.Mode == GameInstance.GameMode.OneDay || Parent.Mode == GameInstance.GameMode.T20 || Parent.Mode == GameInstance.GameMode.Beach; 																				//Ball is now technically a free hit in limited-overs modes
 						Ball.Instance(Parent).Stipple = 0;				                                                //Disable burn trail
 						GameStateModalDialog dialog2 = new GameStateModalDialog("", Parent.Bowler.Name + " has delivered a front-foot no ball.", false, false);
 						dialog2.Parent = Parent;
@@ -1153,7 +1153,7 @@ namespace Cricket.Main.Auxiliary
 			BallStatistics stat = new BallStatistics ();																	//Statistics of the run out
 			stat.wasRunningBack = battingAI.runningBack;
 			stat.wasRunning = battingAI.running;
-			stat.BResult = battingAI.leadingEdge ? BallStatistics.BatResult.LeadingEdge : battingAI.topEdged ? BallStatistics.BatResult.TopEdge : battingAI.bottomEdged ? BallStatistics.BatResult.BottomEdge : battingAI.insideEdge ? BallStatistics.BatResult.InsideEdge : battingAI.edged ? BallStatistics.BatResult.Edge : BallStatistics.BatResult.None;
+			stat.BResult = battingAI.leadingEdge ? BallStatistics.BatResult.LeadingEdged : battingAI.topEdged ? BallStatistics.BatResult.TopEdged : battingAI.bottomEdged ? BallStatistics.BatResult.BottomEdged : battingAI.insideEdge ? BallStatistics.BatResult.InsideEdged : battingAI.edged ? BallStatistics.BatResult.Edged : BallStatistics.BatResult.None;
 			stat.SpeedOffBat = battingAI.offBat;													
 			stat.Batsman = Parent.Batsman[ofacing].Name;
 			stat.Intro = Parent.Bowler.Name + " to " + Resources.Strings.Strings.Strip(Parent.Batsman[ofacing].Name) + ":";								//Introduction
@@ -1311,7 +1311,7 @@ namespace Cricket.Main.Auxiliary
 				GameInstance.ActiveInstance.missedShots ++;
 			//Logic
 			BallStatistics stat = new BallStatistics ();											                    	//Ball Statistics of the next Ball	
-			stat.BResult = battingAI.leadingEdge ? BallStatistics.BatResult.LeadingEdge : battingAI.topEdged ? BallStatistics.BatResult.TopEdge : battingAI.bottomEdged ? BallStatistics.BatResult.BottomEdge : battingAI.insideEdge ? BallStatistics.BatResult.InsideEdge : battingAI.edged ? BallStatistics.BatResult.Edge : BallStatistics.BatResult.None;
+			stat.BResult = battingAI.leadingEdge ? BallStatistics.BatResult.LeadingEdged : battingAI.topEdged ? BallStatistics.BatResult.TopEdged : battingAI.bottomEdged ? BallStatistics.BatResult.BottomEdged : battingAI.insideEdge ? BallStatistics.BatResult.InsideEdged : battingAI.edged ? BallStatistics.BatResult.Edged : BallStatistics.BatResult.None;
 			stat.SpeedOffBat = battingAI.offBat;
 			stat.Batsman = Parent.Batsman[facingIdx].Name;								                            	//Record the name of the batsman
 			stat.Shot = battingAI.sshot;												                            	//Record stroke

@@ -3645,7 +3645,7 @@ namespace Cricket.Main.GameObject
                     cModel = _Model;
                     break;
             }
-            if (instance.Mode == GameInstance.GameMode.Beach || instance.Mode == GameInstance.GameMode.HongKongSixes || instance.Mode == GameInstance.GameMode.Practice)
+            if (instance.Mode == GameInstance.GameMode.Beach || instance.Mode == GameInstance.GameMode.HongKongSixes || instance.Mode == GameInstance.GameMode.Slog)
             {
                 animation = ("pink");
                 cModel.Texture = TextureManager.Instance.GetTexture("textures" + Game.PATH_SEPARATOR + "slog_ball_texture.bmp");

@@ -2,9 +2,6 @@ using System;
 using System.IO;
 using Cricket.Main.GameObject;
 using Cricket.Utility;
-using Cricket.Utility.Blend;
-using Cricket.Utility.Drawing;
-using Cricket.Utility.IO;
 using Cricket.Utility.Maths;
 using SkiaSharp;
 

@@ -5,13 +5,11 @@ using Utility.Graphics;
 using Cricket.Utility.Maths;
 using Resources.Logs;
 using Cricket.Resources.Maths.Random;
-using Resources.Deligates.Maths.Random;
 using Cricket.Resources.Strings;
 using System.IO;
 using System.Drawing.Drawing2D;
 using OpenTK.Graphics.ES11;
 using Resources.Fonts;
-using Cricket.Utility.Worker;
 using Cricket.Main.UI;
 
 namespace Cricket.Main.GameObject

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Cricket.Utility.Maths;
 using Resources.Sprites;
-using Cricket.Main.Scene.InGame;
 
 namespace Cricket.Main.GameObject
 {

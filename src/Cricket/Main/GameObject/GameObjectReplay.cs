@@ -3,7 +3,6 @@ using Cricket.Utility.Maths;
 using System.Text;
 using System.IO;
 using System.Globalization;
-using Cricket.Main.Scene.InGame;
 
 namespace Cricket.Main.GameObject
 {

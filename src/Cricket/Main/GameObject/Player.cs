@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Text;
 using Android.Media;
-using Cricket.Main.Audio;
 using Cricket.Main.UI;
-using Cricket.Physics;
-using Cricket.Replays;
 using Cricket.Resources.Maths;
 using Microsoft.AppCenter.Crashes;
+using OpenTK;
 using OpenTK.Graphics.ES11;
-using Resources.Maths;
-using TouchControl;
 
 using Utility.Graphics;
 
@@ -19,9 +15,7 @@ using OpenTK.Graphics.ES20;
 using Resources.Models;
 using Resources.Textures;
 using Resources.Sprites;
-using Cricket.Resources.Managers;
 using Cricket.Utility.Maths;
-using Cricket.Utility.Graphics;
 using Resources;
 
 using Bitmap = Utility.Graphics.Bitmap;

@@ -2,7 +2,6 @@ using System;
 using Cricket.Utility.Maths;
 using System.Collections.Generic;
 using System.IO;
-using Cricket.Renderer;
 namespace Cricket.Main.GameObject
 {
 	/// <summary>
