@@ -1,4 +1,3 @@
-using Cricket.Main.Prefab;
 using Cricket.Main.GameObject;
 using Cricket.Main.UI;
 
@@ -8,9 +7,7 @@ using Texture = Utility.Graphics.OpenGL.Texture;
 using OpenGL = Utility.Graphics.OpenGL;
 using Boundary = Cricket.Main.UI.Boundary;
 
-using Utility.Converter;
 using SDL = Utility.Input.SDL;
-using SATGUILIB_MENUS;
 
 namespace Cricket.Main
 {

@@ -1,4 +1,3 @@
-using Cricket.Main.Prefab;
 using Cricket.Main.GameObject;
 using Cricket.Main.UI;
 
@@ -7,10 +6,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 
-using Utility.Converter;
 using SDL = Utility.Input.SDL;
 using OpenGL = Utility.Graphics.OpenGL;
-using SATGUILIB_MENUS;
 
 namespace Cricket.Main
 {

@@ -1,14 +1,11 @@
-using Cricket.Main.Prefab;
 using Cricket.Main.GameObject;
 using Cricket.Main.UI;
 
 using System;
 using System.Collections.Generic;
 
-using Utility.Converter;
 using SDL = Utility.Input.SDL;
 using OpenGL = Utility.Graphics.OpenGL;
-using SATGUILIB_MENUS;
 
 namespace Cricket.Main
 {

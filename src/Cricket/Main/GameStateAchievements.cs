@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using Cricket.Main.GameObject;
 using Cricket.Main.UI;
-using GameEngine.Resources.Fonts;
 using GameSparks.Api.Responses;
 using GameSparks.Core;
 using Resources.Fonts;
 using System.Linq;
-using Cricket.Main.Net;
 using Utility.Graphics;
 using CricketHeroesAndroid;
 

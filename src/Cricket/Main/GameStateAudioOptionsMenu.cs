@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using GameEngine.Resources.Sound;
 using Cricket.Resources.Strings;
 using Cricket.Main.UI;
-using Cricket.Resources.Brushes;
 using Cricket.Main.GameObject;
-using Cricket.Resources.Scenes;
 using Utility.Graphics;
 using Utility.Input;
 

@@ -32,7 +32,6 @@ using Cricket.Main.UI;
 
 using Resources.Fonts;
 
-using GameEngine.Core;
 
 using CricketHeroesAndroid;
 

@@ -5,7 +5,6 @@ using Resources.Fonts;
 using Resources.Sprites;
 using Utility.Graphics;
 using Utility.Input;
-using Utility.Maths;
 using Cricket.Main.GameObject;
 using Cricket.Main.UI;
 using Cricket.Resources.Maths;

@@ -2,17 +2,11 @@ using System;
 using Cricket.Main.UI;
 using Cricket.Utility.Maths;
 using Cricket.Main.GameObject;
-using Cricket.Main.Utility1;
 using System.Collections.Generic;
-using Cricket.Main.Scene;
-using Cricket.Main.LeaderBoard;
 using System.Linq;
 using Utility.Graphics;
 using System.Collections.Concurrent;
-using Cricket.Utility.Extension;
 using Utility.Input;
-using Cricket.Main.Options;
-using Cricket.Utility.Graphics;
 
 namespace Cricket.Main
 {

@@ -9,7 +9,6 @@ using Cricket.Resources.Maths;
 
 using Cricket.Main.UI;
 using Cricket.Main.Auxiliary;
-using Cricket.Main.Extras;
 using Cricket.Main.GameObject;
 using Cricket.Main.GameObject.Config;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using OpenTK;
 using OpenTK.Graphics.ES11;
 using Resources;
-using Resources.Animation;
 using Utility.Graphics;
 using Cricket.Resources.Maths;
 using Utility.Input;

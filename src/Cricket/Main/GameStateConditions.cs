@@ -1,6 +1,5 @@
 using System;
 using OpenTK.Graphics.ES11;
-using Resources.Animation;
 using Utility.Graphics;
 using Cricket.Resources.Maths;
 using Utility.Input;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Resources.Animation;
 using Utility.Graphics;
 using Cricket.Resources.Maths;
 using Utility.Input;

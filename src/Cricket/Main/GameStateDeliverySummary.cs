@@ -12,8 +12,6 @@ using Resources.Fonts;
 using Resources.Sprites;
 using Utility.Graphics;
 using Utility.Input;
-using Utility.Language;
-using Utility.Localisation;
 using Font = Resources.Fonts.Font;
 
 namespace Cricket.Main

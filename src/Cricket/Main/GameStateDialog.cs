@@ -1,4 +1,3 @@
-using Cricket.Main.Patterns;
 using Cricket.Main.UI;
 using Cricket.Main.GameObject;
 using System;

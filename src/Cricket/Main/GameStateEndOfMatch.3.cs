@@ -6,7 +6,6 @@ namespace Cricket.Main
 	
 	using Cricket.Resources.Strings;
 	
-	using Utility.Graphics;
 	
 	public partial class GameStateEndOfMatch : GameState
 	{

@@ -2,31 +2,23 @@ using System;
 using System.Collections.Generic;
 using Cricket.Main.GameObject;
 
-using Cricket.Main.StaticItems;
 
 using Cricket.Main.UI;
 
-using Cricket.Main.UI.Charts;
 
-using Cricket.Main.UI.Charts.Scatter;
 
-using Cricket.Main.UserData;
 
 using Resources;
 
 using Resources.Fonts;
 
-using Utility.Audio;
 
 using Utility.Graphics;
 
 using Utility.Input;
 
-using Utility.MainApp;
 
-using Utility.Network;
 
-using Utility.Support.GameAnalytics;
 
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Cricket.Resources;
 using Cricket.Resources.Maths;
-using Cricket.Resources.Utility;
 using Cricket.Main.GameObject;
 using Cricket.Main.UI;
 using Utility.Input;

@@ -4,7 +4,6 @@ using Cricket.Main.GameObject;
 using Cricket.Main.UI;
 using Utility.Graphics;
 using Utility.Input;
-using Utility.Values;
 
 namespace Cricket.Main
 {

@@ -4,15 +4,6 @@ using System.Drawing;
 using Cricket.Main.GameObject;
 using Cricket.Main.UI;
 using Utility.Graphics;
-using Cricket.Main.Proxy;
-using Cricket.Main.Ads;
-using Cricket.Main.Input;
-using Cricket.Main.Graphics;
-using Cricket.Main.Support;
-using Cricket.Main.Match;
-using Cricket.Main.Network;
-using Cricket.Main.Assets;
-using Cricket.Main.Highlight;
 using Utility;
 using static Utility.Graphics.OpenGL;
 

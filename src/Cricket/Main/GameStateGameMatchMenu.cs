@@ -4,7 +4,6 @@ using OpenTK;
 using Cricket.Main.UI;
 using Cricket.Resources.Strings;
 using System.Collections.Generic;
-using Cricket.Resources.Brushes;
 using Utility.Graphics;
 using Utility.Input;
 

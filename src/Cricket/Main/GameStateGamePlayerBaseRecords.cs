@@ -6,8 +6,6 @@ using Utility.Input;
 using Utility.Graphics;
 using Utility;
 using Cricket.Main.GameObject;
-using Cricket.Main.Collision;
-using Cricket.Main.UI.Animation;
 using Cricket.Main.UI;
 using Cricket.Main;
 

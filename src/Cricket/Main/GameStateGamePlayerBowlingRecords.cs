@@ -6,10 +6,8 @@ using Mono.Data.Sqlite;
 
 using Utility.Graphics;
 using Utility.Input;
-using Utility.Logging;
 
 using Cricket;
-using Cricket.Callbacks;
 using Cricket.Main;
 using Cricket.Main.UI;
 using Cricket.Main.GameObject;

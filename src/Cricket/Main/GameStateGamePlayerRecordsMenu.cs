@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using GameEngine.Resources.Common;
 using Resources.Textures;
-using Resources.Languages;
 
 using OpenTK;
 
@@ -15,7 +13,6 @@ using Utility.Input;
 using GameEngine.Database;
 using GameEngine.Resources.Sound;
 using Cricket.Main.UI;
-using Cricket.Main.Players;
 using Cricket.Main.GameObject;
 
 namespace Cricket.Main{

@@ -1,14 +1,11 @@
 using System;
 using Utility.Graphics;
 using Utility.Input;
-using Utility.Audio;
-using StateSystem;
 using Cricket.Main.UI;
 using Cricket.Main.GameObject;
 using System.Collections.Generic;
 using SkiaSharp;
 using System.Linq;
-using Utility.Text;
 
 namespace Cricket.Main
 {

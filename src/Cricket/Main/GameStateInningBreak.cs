@@ -2,11 +2,9 @@ using System;
 using OpenTK;
 using Cricket.Resources.Strings;
 using Cricket.Main.UI;
-using Cricket.Resources.Brushes;
 using System.Collections.Generic;
 using System.Drawing;
 using Cricket.Main.GameObject;
-using Cricket.Resources.Scenes;
 using Utility.Graphics;
 
 namespace Cricket.Main

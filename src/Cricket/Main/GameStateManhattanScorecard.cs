@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Cricket.Main.StaticItems;
 using Cricket.Main.UI;
-using Cricket.Main.UI.Charts;
 using OpenTK.Graphics.ES11;
 using Resources;
 using Resources.Fonts;
 using Utility.Graphics;
 using Utility.Input;
-using Utility.MainApp;
 
 namespace Cricket.Main
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using Cricket.Main.Patterns;
 using Cricket.Main.UI;
 using Cricket.Main.GameObject;
 using Resources.Fonts;

@@ -1,4 +1,3 @@
-using Cricket.Main.Patterns;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

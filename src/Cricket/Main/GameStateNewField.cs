@@ -8,10 +8,7 @@ using Cricket.Main.Auxiliary;
 using Cricket.Main.UI;
 using Cricket.Main.GameObject;
 using System.Drawing.Imaging;
-using Utility.Audio;
 using Resources.Textures;
-using Cricket.Main.GameObject.ODI.Pitch;
-using Cricket.Main.GameObject.ODI.Field;
 
 namespace Cricket.Main{
 /// <summary>

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using Utility.Graphics;
 using Utility.Input;
-using Cricket.Main.Core;
 using Cricket.Main.GameObject.Config;
 using Cricket.Main.UI;
-using Cricket.Resources.Assets.Texture;
 using Cricket.Main.GameObject;
 
 namespace Cricket.Main

@@ -7,7 +7,6 @@ using OpenTK.Graphics.ES11;
 using Resources.Fonts;
 using Utility.Graphics;
 using Utility.Input;
-using Utility.Maths;
 
 namespace Cricket.Main
 {

@@ -5,9 +5,7 @@ using Utility;
 using Utility.Graphics;
 using Cricket.Main.UI;
 using Cricket.Main.GameObject;
-using Cricket.Resources.Sprites;
 using Cricket.Resources.Maths;
-using Utility.Helpers;
 using Resources.Fonts;
 
 namespace Cricket.Main

@@ -7,7 +7,6 @@ using Cricket.Main.UI;
 using Cricket.Utility.Maths;
 using OpenTK.Graphics.ES11;
 using Resources.Models;
-using Resources.Sound;
 using Utility.Graphics;
 using Utility.Input;
 using Cricket.Resources.Maths;

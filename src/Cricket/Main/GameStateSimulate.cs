@@ -11,7 +11,6 @@ using Utility.Graphics;
 using Utility.Input;
 using Cricket.Main.UI;
 using Resources.Fonts;
-using Utility.Device;
 using Cricket.Main.GameObject;
 using System.Drawing;
 

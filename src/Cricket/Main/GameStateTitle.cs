@@ -6,7 +6,6 @@ using Resources.Models;
 using Utility.Input;
 using Utility.Graphics;
 
-using Cricket.Main.Patterns;
 using Cricket.Main.GameObject;
 using Cricket.Main.UI;
 

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using Cricket.Main;
 using Cricket.Main.GameObject;
-using Cricket.Main.GameObject.Character;
 using Cricket.Main.UI;
-using Resources.Properties;
 using Utility.Graphics;
 using Utility.Input;
 

@@ -4,7 +4,6 @@ using Cricket.Main;
 using Cricket.Main.GameObject;
 using Cricket.Main.States;
 using Cricket.Main.UI;
-using Cricket.Resources.Sprites.CMDIcons;
 using Resources.Fonts;
 using Utility;
 using Utility.Graphics;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Cricket.Main;
-using Cricket.Main.Formats;
 using Cricket.Main.GameObject;
 using Cricket.Main.States;
 using Cricket.Main.UI;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Cricket.Main.GameObject;
-using Cricket.Main.Renderers;
 using Cricket.Main.UI;
 using Resources.Fonts;
 using Utility;

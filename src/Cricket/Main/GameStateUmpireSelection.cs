@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Cricket.Main.UI;
-using Cricket.Main.Storage;
 using Utility.Graphics;
-using Cricket.Main.Loading;
-using GameEngine.Network;
 using Cricket.Main.GameObject;
 using Utility.Input;
-using Utility.Log;
 namespace Cricket.Main
 {
 	/// <summary>

@@ -5,11 +5,9 @@ using System.Linq;
 using Cricket.Main;
 using Cricket.Main.UI;
 using Cricket.Main.GameObject;
-using Cricket.Main.Commentary;
 using System.Drawing;
 
 using Maths = System.Math;
-using Resources.Graphics;
 using Resources.Fonts;
 using Utility.Graphics;
 using Utility.Input;

@@ -10,7 +10,6 @@ using Resources.Sprites;
 using Utility.Graphics;
 using Utility.Input;
 
-using Cricket.Main.Graphics;
 using Cricket.Main.GameObject;
 using Cricket.Main.UI;
 

@@ -13,7 +13,6 @@ using Resources.Fonts;
 using Resources.Sprites;
 using Resources.Textures;
 using Cricket.Main.UI;
-using Cricket.Main.Graphics;
 
 using Font = Resources.Fonts.Font;
 

@@ -4,7 +4,6 @@ using Cricket.Main.GameObject;
 using Cricket.Main.UI;
 using Utility.Input;
 using Utility.Graphics;
-using Utility.Audio;
 
 namespace Cricket.Main
 {

@@ -4,16 +4,11 @@ using Cricket.Main;
 using Cricket.Main.UI;
 using CricketHeroesAndroid.Main;
 using Cricket.Main.GameObject;
-using Cricket.Main.Score;
 using Utility.Input;
-using Cricket.Main.States.MultiPlayer;
-using Cricket.Main.Substates;
-using Utility.Audio;
 using Cricket.Utility.Maths;
 using Resources.Textures;
 using Utility.Graphics;
 using Resources.Models;
-using Cricket.Utility.Paths;
 using OpenTK.Graphics.ES11;
 using System.IO;
 

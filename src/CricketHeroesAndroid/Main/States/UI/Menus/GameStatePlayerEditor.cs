@@ -7,7 +7,6 @@ using Cricket.Main;
 using Cricket.Main.UI;
 using Utility.Input;
 using Utility.Graphics;
-using Cricket.Main.Network;
 using Cricket.Utility.Maths;
 using System.IO;
 using Resources.Textures;
