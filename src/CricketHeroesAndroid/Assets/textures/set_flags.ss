@@ -5,6 +5,11 @@
 <animation name="ENG"><frame><x>32</x><y>0</y><w>32</w><h>20</h></frame></animation>
 <animation name="IND"><frame><x>64</x><y>0</y><w>32</w><h>20</h></frame></animation>
 <animation name="PAK"><frame><x>96</x><y>0</y><w>32</w><h>20</h></frame></animation>
+<animation name="RSA"><frame><x>128</x><y>0</y><w>32</w><h>20</h></frame></animation>
+<animation name="NHH"><frame><x>32</x><y>72</y><w>32</w><h>20</h></frame></animation>
+<animation name="SPS"><frame><x>64</x><y>72</y><w>32</w><h>20</h></frame></animation>
+<animation name="ERE"><frame><x>96</x><y>72</y><w>32</w><h>20</h></frame></animation>
+<animation name="WDW"><frame><x>128</x><y>72</y><w>32</w><h>20</h></frame></animation>
 <animation name="SA"><frame><x>128</x><y>0</y><w>32</w><h>20</h></frame></animation>
 <animation name="NZ"><frame><x>160</x><y>0</y><w>32</w><h>20</h></frame></animation>
 <animation name="SL"><frame><x>192</x><y>0</y><w>32</w><h>20</h></frame></animation>
