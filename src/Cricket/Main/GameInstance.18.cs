@@ -6,9 +6,7 @@ using Cricket.Resources.Maths;
 using Resources.Textures;
 
 using Utility.Graphics;
-using Utility.Graphics.Drawing;
 
-using Cricket.Language;
 using Cricket.Main.GameObject.Config;
 using global::Resources.Sprites;
 using System.Runtime.Remoting;
@@ -19,7 +17,7 @@ namespace Cricket.Main
 	/// <summary>
 	/// A wrapper class containing static singleton instances of all classes required for a game
 	/// </summary>
-	public partial class GameInstance : MarshalByRefObject
+	public partial class GameInstance
 	{
 		public void SuperFastSim(int simIdx = -1)
 		{
@@ -592,9 +590,9 @@ namespace Cricket.Main
 		{
 			get
 			{
-				// Test and the Col60 to Col100 range rely on the enum order; any new value placed
+				// Test and the Tag10 to Tag12 range rely on the enum order; any new value placed
 				// between those two also counts as four innings.
-				if (Mode == GameMode.Test || (Mode >= GameMode.Col60 && Mode <= GameMode.Col100))
+				if (Mode == GameMode.Test || (Mode >= GameMode.Tag10 && Mode <= GameMode.Tag12))
 					return (4);
 				// A super over adds one innings per side on top of the two played.
 				if (IsSuperOver)
