@@ -6,6 +6,7 @@ using System.Drawing;
 
 namespace Cricket.Main
 {
+    using Utility = global::Utility;
     [Serializable]
     public class GameStateCinematic : GameState
     {

@@ -4,6 +4,8 @@ using Resources.Sprites;
 
 namespace Cricket.Main.UI
 {
+	using Utility = global::Utility;
+	using Resources = global::Resources;
 	/// <summary>
 	/// A framed line graph: the title sits above a 20 pixel header band and the plot fills the
 	/// space below it.

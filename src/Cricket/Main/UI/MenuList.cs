@@ -5,6 +5,8 @@ using Resources.Sprites;
 
 namespace Cricket.Main.UI
 {
+	using Utility = global::Utility;
+	using Resources = global::Resources;
 	/// <summary>
 	/// A menu button that draws one of four states (disabled, hovered or highlighted, selected,
 	/// normal) with text placed left, centred, or as AltText followed by Text.

@@ -4,6 +4,8 @@ using Cricket.Main.UI;
 
 namespace Cricket.Main.UI
 {
+	using Utility = global::Utility;
+	using Resources = global::Resources;
 	/// <summary>
 	/// A list button with a sprite icon drawn at the left, scaled to a height of 24 pixels, and
 	/// text moved right by the icon width.

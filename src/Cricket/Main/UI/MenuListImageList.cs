@@ -4,6 +4,8 @@ using Cricket.Main.UI;
 
 namespace Cricket.Main.UI
 {
+	using Utility = global::Utility;
+	using Resources = global::Resources;
 	/// <summary>
 	/// A list button that shows the icon chosen by Current at the right edge, with an optional
 	/// tooltip for that icon when the pointer is over it.

@@ -48,7 +48,7 @@ namespace CricketHeroesAndroid.Main.UI
             GL.Enable(All.Lighting);
             GL.Enable(All.Light0);
 
-            Model.Render3D(Parent, new Vector3D(0, 0, rotation), Vector3D.Zero, "base", 0.0f);
+            Model.Render3D(Parent, new Vector3D(0, 0, rotation), Vector3D.Zero, "base", 0.0f, false);
 
             // Lighting state is switched off again so later 2D drawing is unlit.
             GL.Disable(All.ColorMaterial);
