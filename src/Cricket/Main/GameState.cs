@@ -206,13 +206,13 @@ namespace Cricket.Main
 		/// <summary>
 		/// Adds a row of three options: a "prev" arrow (leftIndex), the label "text: value" and a
 		/// "next" arrow (rightIndex). A disabled side cannot be tapped. The label takes taps only
-		/// when it gets an index.
+		/// when it gets an index (options with Index -1 are never selected).
 		/// </summary>
 		public void AddMultioptionButton(int x1, int y1, int x2, int y2, int leftIndex, bool leftEnabled, int rightIndex, bool rightEnabled, string text = null, string value = null, Font font = null, int index = -1, Colour colour = null)
 		{
 			int w = y2 - y1;
 			_option.Add(new MenuOptionImage(x1, y1, x1 + w, y2, leftIndex, !leftEnabled, "gui", "gui", "prev"));
-			MenuOption label = new MenuOption(x1 + w + MenuOption.BUFFER * 2, y1, x2 - w - MenuOption.BUFFER * 2, y2, text ?? "", index, index == -1);
+			MenuOption label = new MenuOption(x1 + w + MenuOption.BUFFER * 2, y1, x2 - w - MenuOption.BUFFER * 2, y2, text ?? "", index);
 			label.Value = value;
 			label.forceFont = font;
 			if (colour != null)
@@ -227,7 +227,7 @@ namespace Cricket.Main
 		/// </summary>
 		public void AddContentButton(int x1, int y1, int x2, int y2, string text, string value, Font font = null, int index = -1, Colour colour = null)
 		{
-			MenuOption option = new MenuOption(x1, y1, x2, y2, text + "||" + value, index, index == -1);
+			MenuOption option = new MenuOption(x1, y1, x2, y2, text + "||" + value, index);
 			option.forceFont = font;
 			if (colour != null)
 				option.overrideColor = colour.ToColor;
