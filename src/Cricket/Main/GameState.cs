@@ -53,8 +53,8 @@ namespace Cricket.Main
 		public bool pulloutFromLeft = true;
 		private float pulloutRatio = 0f;
 
-		// Slide animation of the options: in from the left when shown, out to the right by
-		// AnimateOut.
+		// Slide animation of the options: out to the right by AnimateOut, in from the left when
+		// the screen comes back (for screens that run ProcessAnimation).
 		public bool shouldAnimate = true;
 		public bool enterAnimate = true;
 		public static bool AnimatingOut = false;
