@@ -8,7 +8,13 @@ namespace Android.Views
 {
     public class View
     {
-        public class KeyEventArgs : EventArgs { }
+        public class KeyEventArgs : EventArgs
+        {
+            public KeyEventArgs(bool handled, Keycode keyCode, KeyEvent e) { Handled = handled; KeyCode = keyCode; Event = e; }
+            public bool Handled { get; set; }
+            public Keycode KeyCode { get; }
+            public KeyEvent Event { get; }
+        }
 
         class Token : IBinder { }
 
@@ -19,6 +25,26 @@ namespace Android.Views
         public event EventHandler<KeyEventArgs> KeyPress;
 
         public virtual bool OnTouchEvent(MotionEvent e) => false;
+
+        /// <summary>A key from the keyboard reaches the view's KeyPress handlers, as Android delivers it.</summary>
+        public bool DispatchKeyEvent(KeyEvent e)
+        {
+            var args = new KeyEventArgs(false, e.KeyCode, e);
+            KeyPress?.Invoke(this, args);
+            return args.Handled;
+        }
+    }
+
+    public enum Keycode { Back = 4, Del = 67, Enter = 66, Space = 62 }
+    public enum KeyEventActions { Down = 0, Up = 1 }
+
+    /// <summary>A key press or release, with the character it types (0 for none).</summary>
+    public class KeyEvent
+    {
+        public KeyEvent(KeyEventActions action, Keycode code, int unicodeChar = 0) { Action = action; KeyCode = code; UnicodeChar = unicodeChar; }
+        public KeyEventActions Action { get; }
+        public Keycode KeyCode { get; }
+        public int UnicodeChar { get; }
     }
 
     public enum StatusBarVisibility { Visible = 0, Hidden = 1 }
