@@ -11,6 +11,7 @@ using Android.Content;
 using Android.Content.Res;
 using Android.OS;
 using Cricket.Main.GameObject;
+using Cricket.Main.GameObject.Config;
 using Cricket.Main.UI;
 using Cricket.Utility;
 using OpenTK;

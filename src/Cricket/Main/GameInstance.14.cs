@@ -9,9 +9,9 @@ using SkiaSharp;
 namespace Cricket.Main
 {
 	using Main.GameObject;
-	using Utility.Cache;
+	using global::Utility.Cache;
 	using Utility.Maths;
-	using Utility.Graphics;
+	using global::Utility.Graphics;
 
 	/// <summary>
 	/// All the data that is required to run the game is collected in this class!
@@ -570,8 +570,8 @@ namespace Cricket.Main
             }
 
 		/// <summary>
-		/// Passing ignore as true marks the instance for a quick simulation from the start. Passing
-		/// instance as false skips loading sound and graphics.
+		/// Passing ignore as true marks the instance for a quick simulation from the start. Sound and
+		/// graphics are loaded by Game's staged load before the instance is made.
 		/// </summary>
 		public GameInstance(bool instance = true, bool ignore = false)
 		{
@@ -635,21 +635,6 @@ namespace Cricket.Main
 
 			BattingTeam = defaultBatTeam;
                   BowlingTeam = defaultBowlTeam;
-
-if (instance)
-{
-	IAsyncResult loader1 = null;
-	IAsyncResult loader2 = null;
-
-	// Sound and graphics loading is handed to Game.AddLoader, which runs it on that loader rather
-	// than inline here.
-	loader1 = Game.AddLoader(() =>
-	{
-		Utility.Sound.Module.Load();
-
-		Assets.LoadGraphics();
-	}, true, false);
-}
 
 		// The test flag is true only while the constructor runs and is cleared here at the end.
 		test = false;

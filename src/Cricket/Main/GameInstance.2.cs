@@ -215,10 +215,6 @@ set => teams = value; }
                 NextDomesticStage();
             }
         }
-        public int Game(string pool)
-        {
-            return gameNumber[pool];
-        }
         /// <summary>
         /// Returns the next playable fixture, or null while it still depends on an undecided
         /// result. Placeholders are written back into the fixture, so a resolved name stays
@@ -534,6 +530,18 @@ set => teams = value; }
                 }
             }
             return (d2.Month != d1.Month);
+        }
+    }
+
+    /// <summary>
+    /// Game(pool) is an extension so that, inside GameInstance, the name Game still means the
+    /// Game class.
+    /// </summary>
+    public static class GameInstancePools
+    {
+        public static int Game(this GameInstance instance, string pool)
+        {
+            return instance.gameNumber[pool];
         }
     }
 }

@@ -152,15 +152,15 @@ namespace Cricket.Main
 					return;
 				}
 
-				Utility.Graphics.OpenGL.Init2D();
+				global::Utility.Graphics.OpenGL.Init2D();
 				if(!quickSim)
 				{
-					Utility.Graphics.OpenGL.Clear();
+					global::Utility.Graphics.OpenGL.Clear();
 				}
 
 				try
 				{
-					state.Update(1, 1);
+					state.ProcessInput(1); state.ProcessVisual(1, 1);
 				}
 				catch(Exception ex)
 				{
@@ -169,11 +169,11 @@ namespace Cricket.Main
 
 				if(Index == -1 && Child.Count == 0)
 				{
-					Utility.Graphics.OpenGL.Update();
+					global::Utility.Graphics.OpenGL.Update();
 				}
 
-				Utility.Input.SDL.Update();
-				Utility.Graphics.OpenGL.Stop2D();
+				global::Utility.Input.SDL.Update();
+				global::Utility.Graphics.OpenGL.Stop2D();
 			});
 		}
 
@@ -185,9 +185,9 @@ namespace Cricket.Main
 				{
 					// The input is cleared after the click, so the same press does not also reach
 					// the menu rebuilt below.
-					if(Utility.Input.SDL.LeftButton)
+					if(global::Utility.Input.SDL.LeftButton)
 					{
-						Utility.Input.SDL.Clear();
+						global::Utility.Input.SDL.Clear();
 
 						Cricket.Main.Game.RemoveModal(modal);
 
@@ -199,18 +199,18 @@ namespace Cricket.Main
 						return;
 					}
 
-					Utility.Graphics.OpenGL.Init2D();
+					global::Utility.Graphics.OpenGL.Init2D();
 					if(!quickSim)
 					{
-						Utility.Graphics.OpenGL.Clear();
+						global::Utility.Graphics.OpenGL.Clear();
 					}
 					Main.GameObject.BackgroundManager.Instance.Draw(this);
 					Main.UI.UICore.ShowMessage(text, System.Drawing.Color.White);
 
-					Utility.Graphics.OpenGL.Update();
-					Utility.Input.SDL.Update();
+					global::Utility.Graphics.OpenGL.Update();
+					global::Utility.Input.SDL.Update();
 
-					Utility.Graphics.OpenGL.Stop2D();
+					global::Utility.Graphics.OpenGL.Stop2D();
 				});
 		}
 

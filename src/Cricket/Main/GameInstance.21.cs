@@ -13,7 +13,7 @@ using static Microsoft.AppCenter.Analytics.Analytics;
 
 namespace Cricket.Main {
     public partial class GameInstance {
-        public void AddState (GameState newState, Boolean ignoreAll) {
+        public void AddState (GameState newState, Boolean ignoreAll = false) {
 			global::Utility.Input.SDL.Clear (false, 300);
 
 			GameState oldState = (this.State != null && this.State.Count > 0) ? this.State.Peek ()

@@ -704,9 +704,9 @@ namespace Cricket.Main
 										int radius = 65;
 										if (swipeState.battingAux != null && SDL.powerStatus == 1 && !swipeState.battingAux.hit && TeamManager.Instance.IsCPUBowling(this))
 										{
-											OpenGL.DrawFilledCircle(10 + radius, 10 + radius, radius + 4, Theme.TransparentGrey);
-											OpenGL.DrawFilledCircle(10 + radius, 10 + radius, radius, Theme.TransparentDarkGreenGrey);
-											OpenGL.DrawFilledCircle(10 + radius, 10 + radius, radius / 2, Theme.Red);
+											OpenGL.DrawFilledCircle(10 + radius, 10 + radius, radius + 4, Theme.TransparentGrey, 32);
+											OpenGL.DrawFilledCircle(10 + radius, 10 + radius, radius, Theme.TransparentDarkGreenGrey, 32);
+											OpenGL.DrawFilledCircle(10 + radius, 10 + radius, radius / 2, Theme.Red, 32);
 											// Power is scaled to 0..3000 and then divided by 3000
 											// again, so the segment count is 20 * min(1, power/64)
 											// * min(1, revTime/20). For example, power 32 with
@@ -784,9 +784,9 @@ namespace Cricket.Main
 										int top = OpenGL.INNER_HEIGHT / 2 - radius;
 										if (appealState.fieldingAux != null && appealState.battingAux != null && appealState.fieldingAux.appealTime > 0f && (!TeamManager.Instance.IsCPUBowling(this) || TeamManager.Instance.IsManagedBowling(this)) && !appealState.bowlingAux.isFreehit)
 										{
-											OpenGL.DrawFilledCircle(left + radius, top + radius, radius + 4, Theme.TransparentGrey);
-											OpenGL.DrawFilledCircle(left + radius, top + radius, radius, Theme.TransparentDarkGreenGrey);
-											OpenGL.DrawFilledCircle(left + radius, top + radius, radius / 2, Theme.TransparentLightGreenGrey);
+											OpenGL.DrawFilledCircle(left + radius, top + radius, radius + 4, Theme.TransparentGrey, 32);
+											OpenGL.DrawFilledCircle(left + radius, top + radius, radius, Theme.TransparentDarkGreenGrey, 32);
+											OpenGL.DrawFilledCircle(left + radius, top + radius, radius / 2, Theme.TransparentLightGreenGrey, 32);
 											// Appeal fills over appealTime 0..360, so 180 lights
 											// 10 segments.
 											float appealProgress = appealState.fieldingAux.appealTime / 360f * 3000f;
@@ -851,9 +851,9 @@ namespace Cricket.Main
 									int mapHeight = 65;
 									if (showMiniMap && (state.Count == 0 || (!forceCinematic && !state.Peek().GetType().IsSubclassOf(typeof(GameStateCinematic)))))
 									{
-										OpenGL.DrawFilledEllipse(OpenGL.INNER_WIDTH - 10 - mapWidth, 10 + mapHeight, mapWidth + 2, mapHeight + 2, Theme.TransparentGrey);
-										OpenGL.DrawFilledEllipse(OpenGL.INNER_WIDTH - 10 - mapWidth, 10 + mapHeight, mapWidth, mapHeight, Theme.TransparentDarkGreenGrey);
-										OpenGL.DrawFilledEllipse(OpenGL.INNER_WIDTH - 10 - mapWidth, 10 + mapHeight, mapWidth / 2, mapHeight / 2, Theme.TransparentLightGreenGrey);
+										OpenGL.DrawFilledEllipse(OpenGL.INNER_WIDTH - 10 - mapWidth, 10 + mapHeight, mapWidth + 2, mapHeight + 2, Theme.TransparentGrey, 32);
+										OpenGL.DrawFilledEllipse(OpenGL.INNER_WIDTH - 10 - mapWidth, 10 + mapHeight, mapWidth, mapHeight, Theme.TransparentDarkGreenGrey, 32);
+										OpenGL.DrawFilledEllipse(OpenGL.INNER_WIDTH - 10 - mapWidth, 10 + mapHeight, mapWidth / 2, mapHeight / 2, Theme.TransparentLightGreenGrey, 32);
 										float stumpLeft = Stumps[0].Position.X - 3f - Pitch.Instance(this).Position.X;
 										float stumpTop = Stumps[0].Position.Y - 2f - Pitch.Instance(this).Position.Y;
 										float stumpRight = Stumps[1].Position.X + 3f - Pitch.Instance(this).Position.X;
@@ -1192,7 +1192,7 @@ namespace Cricket.Main
 						{
 							OpenGL.Init2D(true);
 							OpenGL.PushState(simulation);
-							simulation.Update(ratio);
+							simulation.ProcessInput(ratio);
 							simulation.Render(ratio);
 							OpenGL.PopState();
 							OpenGL.Stop2D();

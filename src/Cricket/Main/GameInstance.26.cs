@@ -187,7 +187,7 @@ namespace Cricket.Main
 							OpenGL.Clear();
 
 
-							state.Update(1,1);
+							state.ProcessInput(1); state.ProcessVisual(1, 1);
 							OpenGL.Update();
 							OpenGL.Stop2D();
 					

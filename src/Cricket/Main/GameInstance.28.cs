@@ -11,8 +11,8 @@ namespace Cricket.Main
     using OpenTK.Graphics.ES11;
     using Cricket.Main.GameObject;
     using Cricket.Main.UI;
-    using Utility.Graphics;
-    using Utility.Input;
+    using global::Utility.Graphics;
+    using global::Utility.Input;
     
     using CricketHeroesAndroid;
     using Android.App;

@@ -83,7 +83,7 @@ namespace Cricket.Main
 							state.Parent = this;
 
 							state.fadedIn = true;
-							Utility.Input.SDL.Clear();
+							global::Utility.Input.SDL.Clear();
 							// The modal must be declared before it is assigned so the lambda can
 							// remove itself once _done is set.
 							Action modal = null;
@@ -97,13 +97,13 @@ namespace Cricket.Main
 									this._done = false;
 									return;
 								}
-								Utility.Graphics.OpenGL.Init2D();
-								if (!quickSim) Utility.Graphics.OpenGL.Clear();
-								state.Update(1.0f, 1.0f);
+								global::Utility.Graphics.OpenGL.Init2D();
+								if (!quickSim) global::Utility.Graphics.OpenGL.Clear();
+								state.ProcessInput(1.0f); state.ProcessVisual(1.0f, 1.0f);
 								if (this.Index == -1 && this.Child.Count == 0)
-									Utility.Graphics.OpenGL.Update();
-								Utility.Input.SDL.Update();
-								Utility.Graphics.OpenGL.Stop2D();
+									global::Utility.Graphics.OpenGL.Update();
+								global::Utility.Input.SDL.Update();
+								global::Utility.Graphics.OpenGL.Stop2D();
 							}, true);
 						}
 						else
@@ -216,7 +216,7 @@ namespace Cricket.Main
 
 
 							state.fadedIn = true;
-							Utility.Input.SDL.Clear();
+							global::Utility.Input.SDL.Clear();
 							Action modal = null;
 							modal = Game.AddModal(() =>
 							{
@@ -228,13 +228,13 @@ namespace Cricket.Main
 									this._done = false;
 									return;
 								}
-								Utility.Graphics.OpenGL.Init2D();
-								if (!quickSim) Utility.Graphics.OpenGL.Clear();
-								state.Update(1.0f, 1.0f);
+								global::Utility.Graphics.OpenGL.Init2D();
+								if (!quickSim) global::Utility.Graphics.OpenGL.Clear();
+								state.ProcessInput(1.0f); state.ProcessVisual(1.0f, 1.0f);
 								if (this.Index == -1 && this.Child.Count == 0)
-									Utility.Graphics.OpenGL.Update();
-								Utility.Input.SDL.Update();
-								Utility.Graphics.OpenGL.Stop2D();
+									global::Utility.Graphics.OpenGL.Update();
+								global::Utility.Input.SDL.Update();
+								global::Utility.Graphics.OpenGL.Stop2D();
 							}, true);
 							// An equipment dialog ends the whole scan, so later sponsors are not
 							// checked this call.
@@ -422,7 +422,7 @@ namespace Cricket.Main
 						#region New Teams
 						foreach (string tms in TeamManager.Instance.TeamList.Keys)
 						{
-							if (tms != currentTeam && TeamManager.Instance.TeamList[tms].Type != Team.TeamType.national)
+							if (tms != currentTeam && TeamManager.Instance.TeamList[tms].Type != Team.TeamType.International)
 							{
 								float ord2 = TeamData[tms][0];
 								float tim2 = TeamData[tms][1];
@@ -536,7 +536,7 @@ namespace Cricket.Main
 												{
 													if (isPlayer)
 													{
-														Utility.Input.SDL.Clear();
+														global::Utility.Input.SDL.Clear();
 
 														Game.AddToast("Welcome, kid! We've heard good things about you..", null, null, "texture://./textures/coach_happy.png");
 													}
@@ -547,17 +547,17 @@ namespace Cricket.Main
 													State.Pop();
 												return;
 											}
-											Utility.Graphics.OpenGL.Init2D();
-											if (!quickSim) Utility.Graphics.OpenGL.Clear();
+											global::Utility.Graphics.OpenGL.Init2D();
+											if (!quickSim) global::Utility.Graphics.OpenGL.Clear();
 											try
 											{
-												state.Update(1.0f, 1.0f);
+												state.ProcessInput(1.0f); state.ProcessVisual(1.0f, 1.0f);
 											}
 											catch (Exception e) { NOPLn(e.StackTrace); }
 											if (Index == -1 && Child.Count == 0)
-												Utility.Graphics.OpenGL.Update();
-											Utility.Input.SDL.Update();
-											Utility.Graphics.OpenGL.Stop2D();
+												global::Utility.Graphics.OpenGL.Update();
+											global::Utility.Input.SDL.Update();
+											global::Utility.Graphics.OpenGL.Stop2D();
 										}, false);
 									}, "swipe");
 								}, "swipe");

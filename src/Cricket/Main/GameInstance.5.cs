@@ -745,9 +745,9 @@ namespace Cricket.Main
                     {
                         foreach (string key in teamPlayers.Keys)
                         {
-                            // Existing human-controlled teams never make offers. Generated teams
+                            // Existing national teams never make offers. Generated teams
                             // not yet in TeamList can always make one.
-                            if (!TeamManager.Instance.TeamList.ContainsKey(key) || TeamManager.Instance.TeamList[key].Type != Team.TeamType.Human)
+                            if (!TeamManager.Instance.TeamList.ContainsKey(key) || TeamManager.Instance.TeamList[key].Type != Team.TeamType.International)
                             {
                                 float skill = keyStats[key][0];
                                 float timing = keyStats[key][1];
@@ -881,7 +881,7 @@ namespace Cricket.Main
                                     // so the modal keeps running.
                                     try
                                     {
-                                        state.Update(1, 1);
+                                        state.ProcessInput(1); state.ProcessVisual(1, 1);
 
                                     }
                                     catch (Exception e)

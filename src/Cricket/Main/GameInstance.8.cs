@@ -46,7 +46,7 @@ namespace Cricket.Main
                 else if (IsCareer)
                     dat.WriteLine(FindCareerPlayer() + " - " + tournamentName + " @ " + System.DateTime.Now.ToShortDateString() + " - " + Strings.Pad(System.DateTime.Now.Hour, 2, '0') + ":" + Strings.Pad(System.DateTime.Now.Minute, 2, '0'));
                 else if (!isTournament && !isSeries)
-                    dat.WriteLine(BattingTeam + " vs " + BowlingTeam + " - " + Strings.Pad(TimeManager.Instance.Hour(this).ToString(), 2, ' ') + ":" + Strings.Pad(TimeManager.Instance.Minute(this).ToString(), 2, ' ') + ":" + Strings.Pad(TimeManager.Instance.Second(this).ToString(), 2, ' '));
+                    dat.WriteLine(BattingTeam + " vs " + BowlingTeam + " - " + Strings.Pad(TimeManager.Instance.Hour(this), 2, ' ') + ":" + Strings.Pad(TimeManager.Instance.Minute(this), 2, ' ') + ":" + Strings.Pad(TimeManager.Instance.Second(this), 2, ' '));
                 else if (isTournament)
                     dat.WriteLine(tournamentName + " - " + tournamentLocation + " @ " + System.DateTime.Now.ToShortDateString() + " - " + Strings.Pad(System.DateTime.Now.Hour, 2, '0') + ":" + Strings.Pad(System.DateTime.Now.Minute, 2, '0'));
                 else if (isSeries)

@@ -68,7 +68,7 @@ namespace Cricket.Main
         public float slide = 0;
         public float slideSpeed = 10f;
         public string currentMessage = null;
-        public Colour currentColour = Colours.Clear;
+        public Colour currentColour = Colour.BlackA;
         public int currentTime = 0;
         public int[] dimMessage;
 
@@ -671,7 +671,7 @@ namespace Cricket.Main
 
         public float fade;
 
-        public GameStateSimulate simulation;
+        public GameStateSimulate simulation = new GameStateSimulate();
 
         public bool fastSim;
 
@@ -908,7 +908,7 @@ namespace Cricket.Main
         /// </summary>
         public void Dispose()
         {
-            LogManager.Instance.AddMessage(LogMessageType.Debug, "Clearing instance cache.");
+            LogManager.Instance.AddMessage(LOG_TYPE.DEBUG, "Clearing instance cache.");
 
             Ball.ClearInstances(this);
             TimeManager.Instance.ClearInstances(this);

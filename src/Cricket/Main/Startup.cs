@@ -459,8 +459,8 @@ namespace Cricket.Main
         public static void LoadFielder()
         {
             // The three-value array is the model scale, 0.175 on every axis.
-            Resources.Models.ModelCache.LoadModel("models" + Game.PATH_SEPARATOR + "fielder" + Game.PATH_SEPARATOR + "fielder.cc3d", "fielder", new float[] { 0.175f, 0.175f, 0.175f }, true, true);
-            var model = Resources.Models.ModelCache.FetchModel("fielder");
+            global::Resources.Models.ModelCache.LoadModel("models" + Game.PATH_SEPARATOR + "fielder" + Game.PATH_SEPARATOR + "fielder.cc3d", "fielder", new float[] { 0.175f, 0.175f, 0.175f }, true, true);
+            var model = global::Resources.Models.ModelCache.FetchModel("fielder");
 
             // "base" is an independent copy of "idle", so later changes to one do not reach the
             // other.
@@ -501,8 +501,8 @@ namespace Cricket.Main
 
         public static void LoadBatsman()
         {
-            Resources.Models.ModelCache.LoadModel("models" + Game.PATH_SEPARATOR + "batsman" + Game.PATH_SEPARATOR + "batsman.cc3d", "batsman", new float[] { 0.175f, 0.175f, 0.175f }, true, true);
-            var model = Resources.Models.ModelCache.FetchModel("batsman");
+            global::Resources.Models.ModelCache.LoadModel("models" + Game.PATH_SEPARATOR + "batsman" + Game.PATH_SEPARATOR + "batsman.cc3d", "batsman", new float[] { 0.175f, 0.175f, 0.175f }, true, true);
+            var model = global::Resources.Models.ModelCache.FetchModel("batsman");
 
             // Each region file is loaded under the name passed as the first argument.
             model.LoadRegion("pads", "models" + Game.PATH_SEPARATOR + "batsman" + Game.PATH_SEPARATOR + "pads.v");
@@ -555,8 +555,8 @@ namespace Cricket.Main
 
         public static void LoadBowler()
         {
-            Resources.Models.ModelCache.LoadModel("models" + Game.PATH_SEPARATOR + "bowler" + Game.PATH_SEPARATOR + "bowler.cc3d", "bowler", new float[] { 0.175f, 0.175f, 0.175f }, true, true);
-            var model = Resources.Models.ModelCache.FetchModel("bowler");
+            global::Resources.Models.ModelCache.LoadModel("models" + Game.PATH_SEPARATOR + "bowler" + Game.PATH_SEPARATOR + "bowler.cc3d", "bowler", new float[] { 0.175f, 0.175f, 0.175f }, true, true);
+            var model = global::Resources.Models.ModelCache.FetchModel("bowler");
             model.Animations.Add("base", model.Animations["idle"].Copy("base"));
             // These clips get a Y rotation of π here. The loop below then sets Y again by name,
             // and names without "left", "right" or "dive" end at π anyway.
@@ -592,11 +592,11 @@ namespace Cricket.Main
 
         public static void LoadKeeper()
         {
-            Resources.Models.ModelCache.LoadModel("models" + Game.PATH_SEPARATOR + "wicketKeeper" + Game.PATH_SEPARATOR + "wicketkeeper.cc3d", "keeper", new float[] { 0.175f, 0.175f, 0.175f }, true, true);
-            var model = Resources.Models.ModelCache.FetchModel("keeper");
+            global::Resources.Models.ModelCache.LoadModel("models" + Game.PATH_SEPARATOR + "wicketKeeper" + Game.PATH_SEPARATOR + "wicketkeeper.cc3d", "keeper", new float[] { 0.175f, 0.175f, 0.175f }, true, true);
+            var model = global::Resources.Models.ModelCache.FetchModel("keeper");
             // The keeper texture is set from a team clothing image instead of whatever the model
             // loaded with.
-            model.Texture = Resources.Textures.TextureManager.Instance.GetTexture("models" + Game.PATH_SEPARATOR + "wicketKeeper" + Game.PATH_SEPARATOR + "Cricketer_clothing_team1.png", true, 1f);
+            model.Texture = global::Resources.Textures.TextureManager.Instance.GetTexture("models" + Game.PATH_SEPARATOR + "wicketKeeper" + Game.PATH_SEPARATOR + "Cricketer_clothing_team1.png", true, 1f);
             // Any existing "base" is removed first, so the Add below does not collide with it and
             // always rebuilds "base" from "idle".
             if (model.Animations.ContainsKey("base"))
@@ -634,8 +634,8 @@ namespace Cricket.Main
         public static void LoadUmpire()
         {
             float[] scale = { 0.175f, 0.175f, 0.175f };
-            Resources.Models.ModelCache.LoadModel("models" + Game.PATH_SEPARATOR + "umpire" + Game.PATH_SEPARATOR + "umpire.cc3d", "umpire", scale, true, true);
-            var model = Resources.Models.ModelCache.FetchModel("umpire");
+            global::Resources.Models.ModelCache.LoadModel("models" + Game.PATH_SEPARATOR + "umpire" + Game.PATH_SEPARATOR + "umpire.cc3d", "umpire", scale, true, true);
+            var model = global::Resources.Models.ModelCache.FetchModel("umpire");
             model.Animations.Add("base_up", model.Animations["base"].Copy("base_up"));
             model.Animations.Add("six_up", model.Animations["six"].Copy("six_up"));
             model.Animations.Add("four_up", model.Animations["four"].Copy("four_up"));
