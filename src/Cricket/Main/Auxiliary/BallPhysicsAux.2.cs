@@ -16,7 +16,7 @@ namespace Cricket.Main.Auxiliary
                 // With probability 0.875 the bowler appeals; otherwise the bowler takes the
                 // CntAppeal sub-state, so the appeal animation is random but the review below runs
                 // either way.
-                Parent.Bowler.SubState = Cricket.Resources.Maths.Random.Rand.NextDouble() > .125 ? PlayerSubState.Appeal : PlayerSubState.CntAppeal;
+                Parent.Bowler.SubState = Cricket.Resources.Maths.Random.Rand.NextDouble() > .125 ? PlayerSubState.AppealArms : PlayerSubState.AppealKneel;
                 gameAux.checkedWicket = true;
 
                 // Play cricket sound

@@ -718,7 +718,7 @@ namespace Cricket.Main.Auxiliary
                                             // In Beach mode the event is recorded as a Defend
                                             // costing 5 runs, not a retirement, and settledness
                                             // takes an extra cut.
-                                            stat0.Result = (this.Parent.Mode == GameInstance.GameMode.Beach) ? BallStatistics.BallResult.Defend : BallStatistics.BallResult.RetiredHurt;
+                                            stat0.Result = (this.Parent.Mode == GameInstance.GameMode.Beach) ? BallStatistics.BallResult.Default : BallStatistics.BallResult.Wicket;
                                             stat0.Runs = (this.Parent.Mode == GameInstance.GameMode.Beach) ? -5 : 0;
                                             if (stat0.Runs == -5)
                                             {

@@ -423,7 +423,7 @@ namespace Cricket.Main.Auxiliary
                 return;
             }
 
-            if (state.subState == GameStateChooseDelivery.ChooseDeliveryState.ChooseDelivery)
+            if (state.subState == GameStateChooseDelivery.ChooseDeliveryState.ChooseMovement)
             {
                 var sTutorial = "tutorial-bowl-seam";
                 if (!SettingsManager.Instance.SettingIs(sTutorial, "true"))

@@ -41,7 +41,8 @@ namespace Cricket.Main.GameObject
             Thrown,
             Caught,
             AtRest,
-            Held
+            Held,
+            Null
         }
         public enum LengthState : int
         {

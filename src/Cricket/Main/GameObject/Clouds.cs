@@ -341,7 +341,7 @@ namespace Cricket.Main.GameObject
 		{
 			if (imapID != null && imapID.Length > 0 && imapID[0] > 0)
 			{
-				LogManager.Instance.AddMessage(LogType.WARNING, "Deleting cloud texture");
+				LogManager.Instance.AddMessage(LOG_TYPE.WARNING, "Deleting cloud texture");
 
 				GL.DeleteTextures(1, imapID);
 			}
@@ -351,7 +351,7 @@ namespace Cricket.Main.GameObject
 
 		public void Clean()
 		{
-			LogManager.Instance.AddMessage(LogType.WARNING, "Deleting cloud texture");
+			LogManager.Instance.AddMessage(LOG_TYPE.WARNING, "Deleting cloud texture");
 
 			if (imapID != null && imapID.Length > 0 && imapID[0] > 0)
 			{

@@ -86,7 +86,7 @@ namespace Cricket.Main.GameObject
 		public static bool stopCache = false;
 
         public enum PlayerRole { Fielder, Keeper, Batsman, Bowler, Umpire }
-        public enum PlayerState { Waiting, Waiting2, Waiting3, Running, Throwing, Bowling, Hitting, Hit, FumbleLow, FumbleHigh, Celebrating, Celebrate, Celebrate2, Celebrate3, Pickup, Catch, CatchSlip, CatchOutfield, CatchReverse };
+        public enum PlayerState { Waiting, Waiting2, Waiting3, Running, Throwing, Bowling, Hitting, Hit, FumbleLow, FumbleHigh, Celebrating, Celebrate, Celebrate2, Celebrate3, Pickup, Catch, CatchSlip, CatchOutfield, CatchReverse, Taunt, Jog, Shuffle, Run, RunBattingPace };
         public enum PlayerSubRole { Seamer, Spinner };
 
         // Finer grained control of movement
@@ -1369,7 +1369,16 @@ namespace Cricket.Main.GameObject
 					animation = "celebrate2";
 					break;
 				case PlayerState.Celebrate:
+				case PlayerState.Jog:
+				case PlayerState.Run:
+				case PlayerState.RunBattingPace:
 					animation = "celebrate";
+					break;
+				case PlayerState.Taunt:
+					animation = "celebrate2";
+					break;
+				case PlayerState.Shuffle:
+					animation = "celebrate3";
 					break;
 				case PlayerState.Throwing:
 					subState = PlayerSubState.DirectionNorth;

@@ -666,12 +666,12 @@ namespace Cricket.Main.GameObject
 			animation = "base";
 			frame = 0;
 			replay = new List<GameObjectReplay>();
-			List<Utility.Model.IsoModel> mList = new List<Utility.Model.IsoModel>();
+			List<IsoModel> mList = new List<IsoModel>();
 			global::Resources.Textures.TextureManager.Instance.AddTexture("textures\\stump_texture.bmp", new global::Resources.Textures.TextureDescription(), 1f);
 			global::Resources.Textures.TextureManager.Instance.AddTexture("textures\\bail_texture.png", new global::Resources.Textures.TextureDescription(), 1f);
 			for (int i = 0; i < 2; i++)
 			{
-				Utility.Model.IsoModel si = new Utility.Model.IsoModel();
+				IsoModel si = new IsoModel();
 				if (i == 0)
 				{
 					si.Texture = global::Resources.Textures.TextureManager.Instance.GetTexture("textures\\stump_texture.bmp", true, 1f);
