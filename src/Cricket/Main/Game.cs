@@ -10,8 +10,6 @@ using System.Threading;
 using Android.Content;
 using Android.Content.Res;
 using Android.OS;
-using Cricket.Api;
-using Cricket.Item;
 using Cricket.Main.GameObject;
 using Cricket.Main.UI;
 using Cricket.Utility;
@@ -33,6 +31,12 @@ namespace Cricket.Main
     public static String APPFOLDER = "";
     public static bool ChargeForSim = false;
     public static int MIN_TIMING_BAR_WIDTH = 20;
+
+    /// <summary>
+    /// Career tiers as GameInstance.careerStage counts them (1 to 4); national selection is made
+    /// from the top one.
+    /// </summary>
+    public enum CareerStage { STATE = 4 }
 
     public GameInstance instance;
 

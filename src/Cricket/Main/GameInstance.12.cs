@@ -2,12 +2,11 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using Cricket.Main.GameObject;
-using Cricket.Main.GameAttributes;
 using Cricket.Utility;
 using Cricket.Utility.Maths;
 
 namespace Cricket.Main {
-	public partial class GameInstance : MarshalByRefObject {
+	public partial class GameInstance {
 
 		public void Read(FastFileReader dat, int version = 1000) {
 			//First load in the bouncing data

@@ -6,14 +6,13 @@ using Cricket.Utility;
 using Utility.Input;
 using OpenTK;
 using Cricket.Resources.Maths;
-using Cricket.Utility.Extensions;
 using Cricket.Main.GameObject;
 using Cricket.Resources;
 using Xamarin.Essentials;
 using static Microsoft.AppCenter.Analytics.Analytics;
 
 namespace Cricket.Main {
-    public partial class GameInstance : MarshalByRefObject {
+    public partial class GameInstance {
         public void AddState (GameState newState, Boolean ignoreAll) {
 			global::Utility.Input.SDL.Clear (false, 300);
 
@@ -733,11 +732,11 @@ namespace Cricket.Main {
                                             newState2.Parent = this;
 
                                             if (!QuickSim) {
-                                                Modal modal1 = null;
+                                                Action modal1 = null;
 
                                                 modal1 = Game.AddModal (() => {
                                                 state.Push (newState2);
-                                                modal1.Destroy ();
+                                                Game.RemoveModal (modal1);
                                             });
                                             }
 
@@ -750,11 +749,11 @@ namespace Cricket.Main {
                                             newState3.Parent = this;
 
                                             if (!QuickSim) {
-                                                Modal modal1 = null;
+                                                Action modal1 = null;
 
                                                 modal1 = Game.AddModal (() => {
                                                 state.Push (newState3);
-                                                modal1.Destroy ();
+                                                Game.RemoveModal (modal1);
                                             });
                                             }
                                             else {
@@ -855,11 +854,11 @@ namespace Cricket.Main {
                                             newState2.Parent = this;
 
                                             if (!QuickSim) {
-                                                Modal modal1 = null;
+                                                Action modal1 = null;
 
                                                 modal1 = Game.AddModal (() => {
                                                 state.Push (newState2);
-                                                modal1.Destroy ();
+                                                Game.RemoveModal (modal1);
                                             });
                                             }
                                             else {
@@ -878,11 +877,11 @@ namespace Cricket.Main {
                                             newState3.Parent = this;
 
                                             if (!QuickSim) {
-                                                Modal modal1 = null;
+                                                Action modal1 = null;
 
                                                 modal1 = Game.AddModal (() => {
                                                 state.Push (newState3);
-                                                modal1.Destroy ();
+                                                Game.RemoveModal (modal1);
                                             });
                                             }
                                             else {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Cricket.Main.GameObject;
-using Cricket.Main.GameState;
 using Cricket.Resources.Maths;
-using Cricket.Resources.Utilities;
 
 
 namespace Cricket.Main
@@ -11,7 +9,7 @@ namespace Cricket.Main
     /// <summary>
     /// Contains all the information required to simulate a Game.
     /// </summary>
-    public partial class GameInstance : MarshalByRefObject
+    public partial class GameInstance
     {
         public void GenerateNextDomesticSeries(GameMode mode)
         {

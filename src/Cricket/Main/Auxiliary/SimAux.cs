@@ -1,10 +1,12 @@
 namespace Cricket.Main.Auxiliary
 {
-	/// <summary>
-	/// The batsman's shot as chosen for the simulated bat: whether he means to hit it in the air.
-	/// </summary>
+	//Simulated delivery metadata
 	public class SimAux
 	{
+		/// <summary>
+		/// Set when the simulated shot went in the air; a dismissal off such a shot strains the
+		/// batting partners' relationship.
+		/// </summary>
 		public bool lofted;
 	}
 }
