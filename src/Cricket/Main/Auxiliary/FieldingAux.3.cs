@@ -1,6 +1,6 @@
 using System;
 using Cricket.Main.GameObject;
-using Cricket.Resources.Maths.Random;
+using static Cricket.Resources.Maths.Random;
 using Cricket.Utility.Maths;
 
 namespace Cricket.Main.Auxiliary

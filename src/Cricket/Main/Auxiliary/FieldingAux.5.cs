@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cricket.Resources.Maths;
-using Cricket.Resources.Maths.Random;
+using static Cricket.Resources.Maths.Random;
 using Cricket.Main.GameObject;
 using Cricket.Utility.Maths;
 using Cricket.Main;

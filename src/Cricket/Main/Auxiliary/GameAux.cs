@@ -9,7 +9,7 @@ using Utility.Graphics;
 using Utility.Input;
 using Color = System.Drawing.Color;
 using Size = System.Drawing.Size;
-using Rand = Cricket.Resources.Maths.Random.Rand;
+using static Cricket.Resources.Maths.Random;
 
 namespace Cricket.Main.Auxiliary
 {

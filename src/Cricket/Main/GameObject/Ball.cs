@@ -7,7 +7,6 @@ using System.Diagnostics;
 namespace Cricket.Main.GameObject
 {
     using Utility.Maths;
-    using Physics;
 
     using global::Resources.Models;
     using global::Resources.Textures;
@@ -3603,7 +3602,7 @@ namespace Cricket.Main.GameObject
             rotation.X = angle3 / 360 * (float)Math.PI * 2;
             rotation.Y = angle2 / 360 * (float)Math.PI * 2;
             rotation.Z = angle / 360 * (float)Math.PI * 2;
-            cModel.Render3D(instance, rotation, abt, "base");
+            cModel.Render3D(instance, rotation, abt, "base", 0, false);
         }
 
         /// <summary>
@@ -3767,7 +3766,7 @@ namespace Cricket.Main.GameObject
                 // The ball is lifted by 1 for drawing only and lowered after, so the stored
                 // position is unchanged.
                 abt.Z += 1;
-                cModel.Render3D(instance, rotation, abt, "base");
+                cModel.Render3D(instance, rotation, abt, "base", 0, false);
                 abt.Z -= 1;
                 return;
             }

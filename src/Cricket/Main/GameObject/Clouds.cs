@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Utility.Graphics;
 using Cricket.Utility.Maths;
 using Resources.Logs;
-using Cricket.Resources.Maths.Random;
+using static Cricket.Resources.Maths.Random;
 using Cricket.Resources.Strings;
 using System.IO;
 using System.Drawing.Drawing2D;

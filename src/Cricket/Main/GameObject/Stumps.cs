@@ -752,7 +752,7 @@ namespace Cricket.Main.GameObject
 				}
 				mList.Add(si);
 			}
-			global::Utility.OptionsManager.Instance.Use3D = true;
+			OptionsManager.Instance.Use3D = true;
 			if (global::Resources.Models.ModelCache.FetchModel("stump") == null)
 			{				
 				global::Resources.Models.AnimatedModel am = new global::Resources.Models.AnimatedModel(mList[0], true);
