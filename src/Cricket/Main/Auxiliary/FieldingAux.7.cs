@@ -363,7 +363,8 @@ namespace Cricket.Main.Auxiliary
 		}
 
 		/// <summary>
-		/// The player (index 0-10) whose box holds the ball this frame, low enough to field. A
+		/// The player (index 0-10) whose box holds the ball this frame, below his own height unless
+		/// ignoreHeight. A
 		/// catch is a ball off the bat that has not bounced since; a delivery not yet played is
 		/// only taken by the keeper, and a thrower does not take his own throw.
 		/// </summary>
@@ -371,7 +372,6 @@ namespace Cricket.Main.Auxiliary
 		{
 			Ball ball = Ball.Instance(Parent);
 			if (ball.State == Ball.BallState.Held || ball.State == Ball.BallState.Caught || ball.State == Ball.BallState.None) return null;
-			if (!ignoreHeight && ball.Position.Z > CATCH_HEIGHT) return null;
 			Vector3D bp = ball.Position.Copy();
 			for (int i = 0; i < 11; i++)
 			{
@@ -380,6 +380,7 @@ namespace Cricket.Main.Auxiliary
 				if (ball.State == Ball.BallState.Bowled && i != 9) continue;
 				if (dazed.Contains(player.Name)) continue;
 				if (ball.State == Ball.BallState.Thrown && i == thrownBy && thrownFrom != null && bp.Sub(thrownFrom).Length() < 32f) continue;
+				if (!ignoreHeight && bp.Z > PlayerDescriptionManager.Instance.List[player.Name].Height) continue;
 				if (!DoesCollideWithPoint(player, bp)) continue;
 				BallCollision collision = new BallCollision();
 				collision.Point = bp;
@@ -561,7 +562,8 @@ namespace Cricket.Main.Auxiliary
 		/// </summary>
 		public void UpdateFielders(float ms, GameAux gameAux, BattingAux battingAux, BowlingAux bowlingAux, FieldingAux fieldingAux, BallPhysicsAux physicsAux, GameStateDeliver caller)
 		{
-			if (ballDone) return;
+			// The ball is over once it has been handed on, or its state has left the stack.
+			if (ballDone || !Parent.State.Contains(caller)) return;
 			GameAux.LastMS = ms;
 			Game = gameAux;
 			this.battingAux = battingAux;

@@ -834,7 +834,7 @@ namespace Cricket.Main.GameObject
         /// Repeats until at most p of the vertices lie outside. It moves each outside vertex to
         /// about 2 from the centre and lightens its colour a quarter toward white.
         /// </summary>
-        public void Fix(int over, GameInstance.GameMode mode, float p)
+        public void Fix(int over, GameInstance.GameMode mode, float p = 0.2f)
         {
             AnimatedModel cModel = null;
             switch (mode)
