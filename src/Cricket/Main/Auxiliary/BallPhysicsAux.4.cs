@@ -14,6 +14,7 @@ namespace Cricket.Main.Auxiliary
 		public static float FAINT_ZONE = 0.95f;
 		public static float TOP_EDGE_ZONE = 0.85f;
 		public static float BALL_RADIUS = 1.5f;
+		public static float LOFT_SPEED = 0.5f;
 
 		/// <summary>
 		/// The ball lies within w of the pitch strip across it and within h along it.
@@ -29,7 +30,8 @@ namespace Cricket.Main.Auxiliary
 		/// The bat during a shot: when the ball meets the bat (its box, widened by the swing of
 		/// the last frames) or comes into the shot's reach, it leaves the bat. Where it met the bat
 		/// and how well the shot was timed decide between a clean hit along the shot's direction
-		/// and an outside, faint, inside, top, bottom or leading edge.
+		/// and an outside, faint, inside, top, bottom or leading edge. simAux learns whether the
+		/// ball went up in the air.
 		/// </summary>
 		public void SimulateBatting(GameAux gameAux, BattingAux battingAux, BowlingAux bowlingAux, FieldingAux fieldingAux, SimAux simAux, GameStateDeliver caller)
 		{
@@ -86,7 +88,6 @@ namespace Cricket.Main.Auxiliary
 			dir = dir.Normalize();
 			// Late (early in the swing) goes squarer on the off side, early on the leg side.
 			dir.X += (0.5f - progress) * 2f * (1f - quality) * offSign;
-			if (simAux != null && simAux.lofted) dir.Z += 0.35f;
 			dir = dir.Normalize();
 			float powerFactor = 0.75f + Math.Min(1f, caller.power / 100f) * 0.5f;
 			float outSpeed = inSpeed * 0.4f + shot.Power * (0.5f + 0.5f * quality) * powerFactor;
@@ -154,6 +155,7 @@ namespace Cricket.Main.Auxiliary
 			ball.HitPosition = ball.Position.Copy();
 			ball.Timing = quality;
 			ball.ClearTrail();
+			if (simAux != null) simAux.lofted = v.Z > LOFT_SPEED;
 
 			battingAux.hit = true;
 			battingAux.didHit = true;
