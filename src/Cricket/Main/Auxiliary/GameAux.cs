@@ -950,7 +950,7 @@ namespace Cricket.Main.Auxiliary
 		}
 		public bool CheckLBW(BattingAux battingAI, BowlingAux bowlingAI)
 		{
-			if (Parent.IsPracticing == GameInstance.PracticeMode.None) return false;
+			if (Parent.IsPracticing != GameInstance.PracticeMode.None) return false;
 			if (Parent.Mode == GameInstance.GameMode.Beach) return false;				//No LBW
 			
 			float lbwProb = GetLBWProb(battingAI, bowlingAI);
