@@ -9,7 +9,7 @@ using Utility.Graphics;
 using Utility.Input;
 using Color = System.Drawing.Color;
 using Size = System.Drawing.Size;
-using Rand = Cricket.Resources.Maths.Random.Rand;
+using static Cricket.Resources.Maths.Random;
 
 namespace Cricket.Main.Auxiliary
 {
@@ -950,7 +950,7 @@ namespace Cricket.Main.Auxiliary
 		}
 		public bool CheckLBW(BattingAux battingAI, BowlingAux bowlingAI)
 		{
-			if (Parent.IsPracticing == GameInstance.PracticeMode.None) return false;
+			if (Parent.IsPracticing != GameInstance.PracticeMode.None) return false;
 			if (Parent.Mode == GameInstance.GameMode.Beach) return false;				//No LBW
 			
 			float lbwProb = GetLBWProb(battingAI, bowlingAI);

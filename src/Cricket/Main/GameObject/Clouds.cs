@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Utility.Graphics;
 using Cricket.Utility.Maths;
 using Resources.Logs;
-using Cricket.Resources.Maths.Random;
+using static Cricket.Resources.Maths.Random;
 using Cricket.Resources.Strings;
 using System.IO;
 using System.Drawing.Drawing2D;
@@ -341,7 +341,7 @@ namespace Cricket.Main.GameObject
 		{
 			if (imapID != null && imapID.Length > 0 && imapID[0] > 0)
 			{
-				LogManager.Instance.AddMessage(LogType.WARNING, "Deleting cloud texture");
+				LogManager.Instance.AddMessage(LOG_TYPE.WARNING, "Deleting cloud texture");
 
 				GL.DeleteTextures(1, imapID);
 			}
@@ -351,7 +351,7 @@ namespace Cricket.Main.GameObject
 
 		public void Clean()
 		{
-			LogManager.Instance.AddMessage(LogType.WARNING, "Deleting cloud texture");
+			LogManager.Instance.AddMessage(LOG_TYPE.WARNING, "Deleting cloud texture");
 
 			if (imapID != null && imapID.Length > 0 && imapID[0] > 0)
 			{
