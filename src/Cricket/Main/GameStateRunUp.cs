@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Cricket.Main.GameObject.Config;
-using Cricket.Main.GameObject.Player;
+using static Cricket.Main.GameObject.Player;
 using Cricket.Main.UI;
 using Cricket.Utility.Maths;
 using OpenTK.Graphics.ES11;
