@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cricket.Main.GameObject;
+using Cricket.Main.UI;
 using Cricket.Utility.Maths;
 using Utility.Graphics;
 using Utility.Input;

@@ -84,7 +84,7 @@ namespace Cricket.Main {
 
         public void CreateMenu2()
         {
-            if(Parent.IsPracticing==GameInstance.Practice.None)
+            if(Parent.IsPracticing==GameInstance.PracticeMode.None)
                 return;
 
             if(_option==null) {

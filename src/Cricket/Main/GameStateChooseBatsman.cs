@@ -88,7 +88,7 @@ namespace Cricket.Main {
                 // 0.8.
                 float strk = (float)playerDescription.OriginalTiming / 100f;
                 String batHand = "Left";
-                if (playerDescription.BattingHand == PlayerDescription.BattingHandEnum.Right) batHand = "Right";
+                if (playerDescription.BattingHand == PlayerDescription.HandType.Right) batHand = "Right";
 
                 float pow = 0f;
                 // Tempo is the strike rate scaled against a yardstick for the format and capped at

@@ -257,24 +257,24 @@ namespace Cricket.Main
 				switch (pd.Type)
 				{
 				case PlayerDescription.BowlerType.Fast:
-					type = (pd.BowlingHand == PlayerDescription.Hand.Left ? "L" : "R") + "F";
+					type = (pd.BowlingHand == PlayerDescription.HandType.Left ? "L" : "R") + "F";
 					break;
 				case PlayerDescription.BowlerType.FastMedium:
-					type = (pd.BowlingHand == PlayerDescription.Hand.Left ? "L" : "R") + "FM";
+					type = (pd.BowlingHand == PlayerDescription.HandType.Left ? "L" : "R") + "FM";
 					break;
 				case PlayerDescription.BowlerType.Medium:
-					type = (pd.BowlingHand == PlayerDescription.Hand.Left ? "L" : "R") + "M";
+					type = (pd.BowlingHand == PlayerDescription.HandType.Left ? "L" : "R") + "M";
 					break;
 				case PlayerDescription.BowlerType.MediumFast:
-					type = (pd.BowlingHand == PlayerDescription.Hand.Left ? "L" : "R") + "MF";
+					type = (pd.BowlingHand == PlayerDescription.HandType.Left ? "L" : "R") + "MF";
 					break;
 				case PlayerDescription.BowlerType.OffSpin:
-					type = (pd.BowlingHand == PlayerDescription.Hand.Left ? "LO" : "RO");
+					type = (pd.BowlingHand == PlayerDescription.HandType.Left ? "LO" : "RO");
 					break;
 				case PlayerDescription.BowlerType.LegSpin:
 					// A left-arm leg spinner is labelled CHN here. Every other type gets a hand
 					// prefix of L or R.
-					type = (pd.BowlingHand == PlayerDescription.Hand.Left ? "CHN" : "LS");
+					type = (pd.BowlingHand == PlayerDescription.HandType.Left ? "CHN" : "LS");
 					break;
 				}
 				MenuListValueColumns option = new MenuListValueColumns (60, 90 + (j * (UICore.BUTTON_HEIGHT + 5)), OpenGL.INNER_WIDTH - 60, 90 + (j * (UICore.BUTTON_HEIGHT + 5)) + UICore.BUTTON_HEIGHT, name, j, new string[] { "TYPE",  "STAMINA", "BOWLING" }, new object[] { type, stamina, bowl }, new float[] { 100, 100, 100});

@@ -78,7 +78,7 @@ namespace Cricket.Main
 			Parent.InningStatistics [Parent.InningNumber].Bowler [Parent.Bowler.Name].Field[Parent.Batsman [batsman].Name] = new List<Vector3D>();
 			// A right-handed batter's field is mirrored before it is stored, so saved fields are
 			// kept in one hand's frame.
-			if(PlayerDescriptionManager.Instance.ActiveBatsmanDescription(Parent).BattingHand==BattingHand.Right)
+			if(PlayerDescriptionManager.Instance.ActiveBatsmanDescription(Parent).BattingHand==PlayerDescription.HandType.Right)
 			{
 				FixField();
 			}
@@ -87,7 +87,7 @@ namespace Cricket.Main
 			}
 			// Mirror back so the live fielders match the right-handed batter again; this second
 			// call undoes the first.
-			if(PlayerDescriptionManager.Instance.ActiveBatsmanDescription(Parent).BattingHand==BattingHand.Right)
+			if(PlayerDescriptionManager.Instance.ActiveBatsmanDescription(Parent).BattingHand==PlayerDescription.HandType.Right)
 			{
 				FixField();
 			}

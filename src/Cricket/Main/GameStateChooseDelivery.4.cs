@@ -352,7 +352,7 @@ namespace Cricket.Main
 					Object.Ball.Instance (Parent).rotation.X = 0f;
 					Object.Ball.Instance (Parent).rotation.Y = 0f;
 					Object.Ball.Instance (Parent).rotation.Z = 0f;
-					if (Parent.Mode == GameInstance.GameMode.Beach || Parent.Mode == GameInstance.GameMode.HongKongSixes || Parent.Mode == GameInstance.GameMode.NoBallsAttempted) {
+					if (Parent.Mode == GameInstance.GameMode.Beach || Parent.Mode == GameInstance.GameMode.HongKongSixes || Parent.Mode == GameInstance.GameMode.Slog) {
 						this._model.Texture = TextureManager.Instance.GetTexture ("textures" + Game.PATH_SEPARATOR + "slog_ball_texture.bmp", true);
 					} else if (Parent.Mode == GameInstance.GameMode.Test) {
 						this._model.Texture = TextureManager.Instance.GetTexture ("textures" + Game.PATH_SEPARATOR + "test_ball_texture.bmp", true);
@@ -372,7 +372,7 @@ namespace Cricket.Main
 					Parent.ResetUmpires ();
 					Parent.ResetCamera ();
 					// During bowler practice the batsman keeps the position set elsewhere.
-					if (Parent.isPracticing != GameInstance.ENUM_Practice.Bowler) {
+					if (Parent.isPracticing != GameInstance.PracticeMode.Bowling) {
 						Parent.ResetBatsman ();
 					}
 				}
@@ -394,7 +394,7 @@ namespace Cricket.Main
 			if (firstRun2) {
 				// Bowler practice overwrites any non-spinner's stored profile with a fixed Fast
 				// one: 120–150, swing 10, seam 20.
-				if (Parent.IsPracticing == GameInstance.ENUM_Practice.Bowler) {
+				if (Parent.IsPracticing == GameInstance.PracticeMode.Bowling) {
 					PlayerDescription.BowlerType bowlingType = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Type;
 					if (bowlingType.ToString ().ToLower ().IndexOf ("spin") == -1) {
 						Object.PlayerDescriptionManager.Instance.List [Parent.Bowler.Name].Type = PlayerDescription.BowlerType.Fast;
@@ -561,7 +561,7 @@ namespace Cricket.Main
 							aggression += 25;
 						}
 						if (Parent.InningStatistics [Parent.InningNumber].Wickets > 0) {
-							if (Parent.Mode != GameInstance.GameMode.NoBallsAttempted && Parent.Mode != GameInstance.GameMode.T20) {
+							if (Parent.Mode != GameInstance.GameMode.Slog && Parent.Mode != GameInstance.GameMode.T20) {
 								aggression -= Math.Max (0, 30 - Parent.InningStatistics [Parent.InningNumber].Runs / Parent.InningStatistics [Parent.InningNumber].Wickets) * 10;
 							}
 						} else {
@@ -599,7 +599,7 @@ namespace Cricket.Main
 							aggression += 25;
 						}
 						if (Parent.InningStatistics [Parent.InningNumber].Wickets > 0) {
-							if (Parent.Mode != GameInstance.GameMode.NoBallsAttempted && Parent.Mode != GameInstance.GameMode.T20) {
+							if (Parent.Mode != GameInstance.GameMode.Slog && Parent.Mode != GameInstance.GameMode.T20) {
 								aggression -= Math.Max (0, 40 / (1 + slog) - Parent.InningStatistics [Parent.InningNumber].Runs / Parent.InningStatistics [Parent.InningNumber].Wickets) * 2;
 							}
 						} else {
@@ -635,7 +635,7 @@ namespace Cricket.Main
 						aggression = 20f;
 					}
 				}
-				if (Parent.Mode == GameInstance.GameMode.OneDay || Parent.Mode == GameInstance.GameMode.NoBallsAttempted || Parent.Mode == GameInstance.GameMode.T20) {
+				if (Parent.Mode == GameInstance.GameMode.OneDay || Parent.Mode == GameInstance.GameMode.Slog || Parent.Mode == GameInstance.GameMode.T20) {
 					if (aggression < 50) {
 						aggression = 50f;
 					}
@@ -645,7 +645,7 @@ namespace Cricket.Main
 					int dots = (int)Parent.InningStatistics [Parent.InningNumber].Dots;
 					aggression += Math.Min (30, Math.Max (0, dots) * 2);
 				}
-				if (Parent.Mode == GameInstance.GameMode.NoBallsAttempted) {
+				if (Parent.Mode == GameInstance.GameMode.Slog) {
 					aggression *= 1.25f;
 				} else if (Parent.Mode == GameInstance.GameMode.T20) {
 					aggression *= 1.125f;

@@ -80,7 +80,7 @@ namespace Cricket.Main
             }
             
 			// The step overlays are only drawn before the choice is done and only in practice.
-			if (subState != ChooseDeliveryState.Done && ! Parent.QuickSim && !Cricket.Main.GameObject.TeamManager.Instance.IsCPUBowling(Parent) && Parent.IsPracticing != GameInstance.PracticeType.None)
+			if (subState != ChooseDeliveryState.Done && ! Parent.QuickSim && !Cricket.Main.GameObject.TeamManager.Instance.IsCPUBowling(Parent) && Parent.IsPracticing != GameInstance.PracticeMode.None)
 			{
                 OpenGL.SetColour(Color.White);
 
@@ -146,7 +146,7 @@ namespace Cricket.Main
 
                         // The ball texture follows the game mode. Test mode picks a different
                         // texture when StartTime is below 1200.
-                        if (Parent.Mode == GameInstance.GameMode.Beach || Parent.Mode == GameInstance.GameMode.HongKongSixes || Parent.Mode == GameInstance.GameMode.Tutorial)
+                        if (Parent.Mode == GameInstance.GameMode.Beach || Parent.Mode == GameInstance.GameMode.HongKongSixes || Parent.Mode == GameInstance.GameMode.Slog)
                         {
                             _model.Texture = TextureManager.Instance.GetTexture("textures" + Game.PATH_SEPARATOR + "slog_ball_texture.bmp", true);
                         }

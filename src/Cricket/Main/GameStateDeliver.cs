@@ -20,7 +20,7 @@ namespace Cricket.Main
 		public class GameStateDeliver : GameState
 		{                            			                                        		       
                 public bool isMoving;
-                public GameObject.Ball.BallState lastState = GameObject.Ball.BallState.Null;
+                public GameObject.Ball.BallState lastState = GameObject.Ball.BallState.None;
 
 				public static int played = 0;
 				public static int notPlayed = 0;

@@ -56,6 +56,15 @@ namespace Cricket.Main
 			_option.Add(new MenuOption(X, Y, X + UICore.BUTTON_WIDTH, Y + UICore.BUTTON_HEIGHT, "NO", 1));
 		}
 		
+		/// <summary>
+		/// Runs one frame of this screen from the caller's modal: input, then drawing.
+		/// </summary>
+		public void Update(float ms, float ratio)
+		{
+			ProcessInput(ms);
+			ProcessVisual(ms, ratio);
+		}
+
 		public void ProcessNo()
 		{
 			// The state is removed before the action runs, so an action that pushes a new state is

@@ -27,6 +27,15 @@ namespace Cricket.Main
 			state = _state;
 		}
 		
+		/// <summary>
+		/// Runs one frame of this screen from the caller's modal: input, then drawing.
+		/// </summary>
+		public void Update(float ms, float ratio)
+		{
+			ProcessInput(ms);
+			ProcessVisual(ms, ratio);
+		}
+
 		public override void ProcessInput(float ms)
 		{
 			// The ten seconds count from construction, because start is set in its initialiser.

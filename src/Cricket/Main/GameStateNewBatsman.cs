@@ -51,6 +51,18 @@ namespace Cricket.Main { [Serializable]
         }
 
 
+        /// <summary>
+        /// Runs one frame of the scene from the caller's modal, which ends it on IsDone: done once
+        /// the bars have retracted (stage 6), where Show's own modal ends.
+        /// </summary>
+        public void Update(float ms, float ratio)
+        {
+            ProcessVisual(ms, ratio);
+            ProcessInput(ms);
+            if (stage == 6)
+                IsDone = true;
+        }
+
         public override void BeforeInput()
         {
             Parent.ResetStumps();
@@ -215,7 +227,7 @@ namespace Cricket.Main { [Serializable]
             {
 
                 // resources 
-                Resources.Fonts.Font font = UI.Theme.DefaultFont;
+                global::Resources.Fonts.Font font = UI.Theme.DefaultFont;
 
                 int endX = 270;
                 

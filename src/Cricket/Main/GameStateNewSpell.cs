@@ -42,6 +42,18 @@ namespace Cricket.Main
       return "'" + (value ?? "").Replace("'", "''") + "'";
     }
 
+    /// <summary>
+    /// Runs one frame of the scene from the caller's modal, which ends it on IsDone: done once
+    /// the bars have retracted (stage 6), where Show's own modal ends.
+    /// </summary>
+    public void Update(float ms, float ratio)
+    {
+      ProcessVisual(ms, ratio);
+      ProcessInput(ms);
+      if (stage == 6)
+        IsDone = true;
+    }
+
     public override void BeforeInput()
     {
       this.Parent.ResetStumps();

@@ -374,7 +374,7 @@ namespace Cricket.Main
 
             if (Parent.InningStatistics[Parent.InningNumber].prevBowler != null)
             {
-                Main.GameObject.PlayerDescription.PrepareOthers(Parent.InningStatistics[Parent.InningNumber].prevBowler);
+                Main.GameObject.PlayerDescription.PrepareOthers(new string[] { Parent.InningStatistics[Parent.InningNumber].prevBowler });
             }
             
             accuracy = bow.ApplyTrait(accuracy, "calc_accuracy");
@@ -706,11 +706,11 @@ namespace Cricket.Main
             Parent.InningStatistics[Parent.InningNumber].UpdateTime(GameInstance.TIME_UPDATE * GameInstance.TIME_UPDATE2 * (Parent.TimeDiff / 1000f) / (ms / (Parent.ODiff)));
 
             // One-time set-up. The swing, seam or spin range is chosen for the chosen delivery;
-            // types with no variable special get a 0..0 range, and None is replaced by Normal.
+            // types with no variable special (Normal) get a 0..0 range.
             if (first == true)
             {
                 tutorialAux = new TutorialAux(Parent);
-                if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).DeliveryType == PlayerDescription.BallType.None)
+                if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).DeliveryType == PlayerDescription.BallType.Normal)
                 {
                     minSpecial = 0;
                     maxSpecial = 0;
@@ -850,7 +850,7 @@ namespace Cricket.Main
                     else if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).DeliveryType == Main.GameObject.PlayerDescription.BallType.TopSpin ||
                              PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).DeliveryType == Main.GameObject.PlayerDescription.BallType.ArmBall ||
                              PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).DeliveryType == Main.GameObject.PlayerDescription.BallType.Flipper ||
-                             PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).DeliveryType == Main.GameObject.PlayerDescription.BallType.None)
+                             PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).DeliveryType == Main.GameObject.PlayerDescription.BallType.Normal)
                     {
                         Main.GameObject.PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).Rash += 0.0125f * (1f - skill * 0.5f);
                     }
@@ -869,7 +869,7 @@ namespace Cricket.Main
                     else if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).DeliveryType == Main.GameObject.PlayerDescription.BallType.TopSpin ||
                              PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).DeliveryType == Main.GameObject.PlayerDescription.BallType.ArmBall ||
                              PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).DeliveryType == Main.GameObject.PlayerDescription.BallType.Flipper ||
-                             PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).DeliveryType == Main.GameObject.PlayerDescription.BallType.None)
+                             PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).DeliveryType == Main.GameObject.PlayerDescription.BallType.Normal)
                     {
                         Main.GameObject.PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).Rash += 0.0125f * (1f - skill * 0.5f);
                     }
@@ -893,7 +893,7 @@ namespace Cricket.Main
                         nextType = PlayerDescription.BallType.SeamLeg;
                     if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSeamOff == maxm)
                         nextType = PlayerDescription.BallType.SeamOff;
-                    if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).DeliveryType == PlayerDescription.BallType.None)
+                    if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).DeliveryType == PlayerDescription.BallType.Normal)
                     {
                         Main.GameObject.PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).Rash -= 0.1f * skill;
                     }
@@ -1518,7 +1518,7 @@ namespace Cricket.Main
 
                     // When the batting side is CPU-controlled, the right stick moves the facing
                     // batsman at his pitch speed. With no stick he stands still.
-                    if (TeamManager.Instance.Controls[Parent.BattingTeam] == Main.GameObject.TeamManager.CONTROL.CPU)
+                    if (TeamManager.Instance.Controls[Parent.BattingTeam] == Main.GameObject.TeamManager.Control.CPU)
                     {
                         if (GameInstance.RightStick != null)
                         {
@@ -1609,7 +1609,7 @@ namespace Cricket.Main
 
                 con = CalculateConcentration();
 
-                UICore.DrawTarget(land1.X, land1.Y, (4 + con) * cSize, 16, 1, global::Utility.Graphics.Colour.White, global::Utility.Graphics.Colour.DarkRed);
+                UICore.DrawTarget(land1.X, land1.Y, (4 + con) * cSize, 16, 1, global::Utility.Graphics.Colour.White, global::Utility.Graphics.Colour.DarkRed, 0f);
 
                 OpenGL.Stop3D();
                 OpenGL.SetColour(Color.White);

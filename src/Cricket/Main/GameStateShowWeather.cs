@@ -271,11 +271,11 @@ namespace Cricket.Main
 					first = false;
 				}
 				
-				Utility.Input.SDL.Update();
-				Utility.Graphics.OpenGL.Update();
+				global::Utility.Input.SDL.Update();
+				global::Utility.Graphics.OpenGL.Update();
 				
 				OpenGL.Stop2D();
-				if(Utility.Input.SDL.LeftButton || Utility.Input.SDL.KeyPressed)
+				if(global::Utility.Input.SDL.LeftButton || global::Utility.Input.SDL.KeyPressed)
 				{
 					SDL.Clear(true);
 					running = false;
@@ -405,7 +405,7 @@ namespace Cricket.Main
 			
 			
 			
-			Resources.Fonts.Font f = UI.Theme.DefaultFont;
+			global::Resources.Fonts.Font f = UI.Theme.DefaultFont;
 			Size s1 = f.Measure(((int)(Parent.PitchDescription.Wind.Length()*10)).ToString()+"kph");
 			int r = 54;
 			int spacing=r;

@@ -103,7 +103,7 @@ namespace Cricket.Main
             // Announces the result only for a career match that is actually played, not one that
             // is simulated.
             if (Parent.IsCareer && Parent.ShouldPlay)
-                Parent.ModalMessage(Parent.WonToss + " has won the toss and will " + (Parent.Choices == BATTING_BOWLING.BATTING ? "bat" : "field"), "TOSS");
+                Parent.ModalMessage(Parent.WonToss + " has won the toss and will " + (Parent.Choices == TeamManager.Choice.Bat ? "bat" : "field"), "TOSS");
         }
 
         public override void Process(float ms, int overrideIdx)
@@ -496,7 +496,7 @@ namespace Cricket.Main
                 if ((Parent.WonToss.CompareTo(Parent.BattingTeam) == 0 && TeamManager.Instance.IsCPUBatting(Parent) && !TeamManager.Instance.IsManagedBatting(Parent))
                     || (Parent.WonToss.CompareTo(Parent.BowlingTeam) == 0 && TeamManager.Instance.IsCPUBowling(Parent) && !TeamManager.Instance.IsManagedBowling(Parent)))
                 {
-                    UICore.ShowMessage(TeamManager.Instance.CPUTeam(Parent) + " has won the toss and will " + (Parent.Choices == BATTING_BOWLING.BATTING ? "bat" : "field"), Color.White, false, false, false);
+                    UICore.ShowMessage(TeamManager.Instance.CPUTeam(Parent) + " has won the toss and will " + (Parent.Choices == TeamManager.Choice.Bat ? "bat" : "field"), Color.White, false, false, false);
                 }
                 else
                 {

@@ -74,6 +74,15 @@ namespace Cricket.Main
 		}
 
 		/// <summary>
+		/// Runs one frame of this screen from the caller's modal: input, then drawing.
+		/// </summary>
+		public void Update(float ms, float ratio)
+		{
+			ProcessInput(ms);
+			ProcessVisual(ms, ratio);
+		}
+
+		/// <summary>
 		/// Befores the input.
 		/// </summary>
 		public override void BeforeInput()

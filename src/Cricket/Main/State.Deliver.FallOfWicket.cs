@@ -950,7 +950,7 @@ namespace Cricket.Main
 						// state.
 						if (Cricket.Main.GameObject.OptionsManager.Instance.AutoReplay && !this.Parent.QuickSim && !this.Parent.SimulateFromStart)
 						{
-							GameState replay = new GameStateReplay(this.Stat);
+							GameState replay = new GameStateReplay(this.Stat, this.State);
 							replay.Parent = this.Parent;
 							this.Parent.State.Push(replay);
 						}
@@ -984,7 +984,7 @@ namespace Cricket.Main
 
 				if (Cricket.Main.GameObject.OptionsManager.Instance.AutoReplay && !this.Parent.QuickSim && !this.Parent.SimulateFromStart)
 				{
-					GameState replay = new GameStateReplay(this.Stat);
+					GameState replay = new GameStateReplay(this.Stat, this.State);
 					replay.Parent = this.Parent;
 					this.Parent.State.Push(replay);
 				}
