@@ -132,7 +132,7 @@ namespace Cricket.Main
                 int x4 = x1 + 320;
                 int y2 = 50;
 
-                if (subState == ChooseDeliveryState.ChoosePosition)
+                if (subState == ChooseDeliveryState.ChooseBall)
                 {
                     OpenGL.DrawBox(0, 0, OpenGL.INNER_WIDTH, OpenGL.INNER_HEIGHT, Theme.Dark);
 
@@ -535,7 +535,7 @@ namespace Cricket.Main
 
             if (!Cricket.Main.GameObject.TeamManager.Instance.IsCPUBowling(Parent))
             {
-                if (subState == ChooseDeliveryState.ChoosePosition)
+                if (subState == ChooseDeliveryState.ChooseBall)
                 {
                     string testSetting = "delivery-speed";
 
