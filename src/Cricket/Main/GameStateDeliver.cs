@@ -1343,6 +1343,163 @@ namespace Cricket.Main
 					return false;
                 }
 
+                /// <summary>
+                /// Steps before the ball reaches the CPU striker at which he starts his stroke, so that the
+                /// middle of the swing, where SimulateBatting times a shot best, meets the ball.
+                /// </summary>
+                public float SHOT_LEAD = 16f;
+
+                /// <summary>
+                /// The stroke each shots.bdb animation is played with (the sub-states Player maps to those
+                /// animations), and the leave.
+                /// </summary>
+                static readonly Dictionary<string, PlayerSubState> SHOTS = new Dictionary<string, PlayerSubState>
+                {
+                    { "defense_front", PlayerSubState.ShotForwardDefensive }, { "defense_back", PlayerSubState.ShotBackfootDefensive },
+                    { "drive_straight", PlayerSubState.ShotStraightDrive }, { "drive_straight_back", PlayerSubState.ShotStraightDriveBack },
+                    { "drive_off", PlayerSubState.ShotCoverDrive }, { "drive_off_back", PlayerSubState.ShotCoverDriveBack },
+                    { "drive_on", PlayerSubState.ShotOnDrive }, { "drive_on_back", PlayerSubState.ShotOnDriveBack },
+                    { "square_drive", PlayerSubState.ShotSquareDrive }, { "cut", PlayerSubState.ShotCut },
+                    { "late_cut", PlayerSubState.ShotLateCut }, { "upper_cut", PlayerSubState.ShotUpperCut },
+                    { "pull", PlayerSubState.ShotPull }, { "hook", PlayerSubState.ShotHook },
+                    { "sweep", PlayerSubState.ShotSweep }, { "reverse_sweep", PlayerSubState.ShotReverseSweep },
+                    { "leg_glance", PlayerSubState.ShotLegGlance }, { "leave", PlayerSubState.ShotLeave }
+                };
+
+                /// <summary>
+                /// One frame of the delivery. The first frame sets up the helpers and lets the ball go. Until
+                /// the striker has offered a stroke it is read from the shot keys (a human) or chosen (the
+                /// CPU); after that RUN asks for a run, which ProcessRun grants as it would the CPU's, and
+                /// BACK turns a human's run back. DoWork then moves the ball and the field.
+                /// </summary>
+                public override void ProcessInput(float ms)
+                {
+                    if (UICore.Paused && Game.Modal.Count == 0 && !Parent.QuickSim)
+                        return;
+
+                    lastMS = ms;
+                    if (firstRun)
+                    {
+                        firstRun = false;
+                        Release();
+                    }
+
+                    bool human = !TeamManager.Instance.IsCPUBatting(Parent);
+                    if (!battingAux.playedShot && Ball.Instance(Parent).State == GameObject.Ball.BallState.Bowled)
+                    {
+                        if (human)
+                        {
+                            SetShot();
+                            simAux.lofted = battingAux.playedShot && locked == 2;
+                        }
+                        else
+                            ChooseShot(ms);
+                    }
+                    else if (human)
+                    {
+                        if (SDL.Key(OptionsManager.Instance.KeyB1))
+                        {
+                            SDL.ResetKey(OptionsManager.Instance.KeyB1);
+                            makeRun = true;
+                            fieldingAux.toCheck = true;
+                            processRun = true;
+                        }
+                        if (SDL.Key(OptionsManager.Instance.KeyB2) && battingAux.running && !battingAux.runningBack)
+                            battingAux.RunBack();
+                    }
+
+                    DoWork(ms);
+                    makeRun = false;
+                }
+
+                /// <summary>
+                /// The ball leaves the bowler's hand, where the run-up put it, for the spot chosen for it
+                /// (ActualPosition) moved by this ball's error (Circle, worked out by the run-up just before),
+                /// at the chosen speed: ActualSpeed / 40 a step, as the run-up measures it. A pace ball flies
+                /// straight there, Ball.Update giving it no gravity before it pitches; a spinner's is tossed up
+                /// to dip onto it under the gravity it does give. Swing becomes spin about the upright axis,
+                /// seam or spin the side spin taken at pitching; 10 marks a value that was not chosen.
+                /// </summary>
+                void Release()
+                {
+                    facing1 = Parent.InningStatistics[Parent.InningNumber].Facing;
+                    facing2 = (facing1 + 1) % 2;
+                    gameAux = new GameAux(Parent);
+                    battingAux = new BattingAux(Parent, gameAux);
+                    bowlingAux = new BowlingAux(Parent, gameAux);
+                    fieldingAux = new FieldingAux(Parent, gameAux);
+                    physicsAux = new BallPhysicsAux(Parent);
+                    simAux = new SimAux();
+                    tutorialAux = new TutorialAux(Parent);
+
+                    PlayerDescription pd = PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent);
+                    GameObject.Ball ball = Ball.Instance(Parent);
+                    bowlingAux.spin = pd.Type == PlayerDescription.BowlerType.LegSpin || pd.Type == PlayerDescription.BowlerType.OffSpin;
+                    Vector3D aim = pd.ActualPosition.Add(Parent.Circle ?? new Vector3D());
+                    aim.Z = 0;
+                    Vector3D flight = aim.Sub(ball.Position);
+                    float speed = pd.ActualSpeed / 40f;
+                    Vector3D v;
+                    if (bowlingAux.spin)
+                    {
+                        float steps = (float)Math.Sqrt(flight.X * flight.X + flight.Y * flight.Y) / speed;
+                        float gravity = 0.00982f * ball.CalculateDip(Parent);
+                        v = new Vector3D(flight.X / steps, flight.Y / steps, (0.5f * gravity * steps * steps - ball.Position.Z) / steps);
+                    }
+                    else
+                        v = flight.Normalize().Multiply(speed);
+
+                    GameObject.Ball.BallType type = !bowlingAux.spin ? GameObject.Ball.BallType.Seam
+                        : pd.DeliveryType == PlayerDescription.BallType.TopSpin ? GameObject.Ball.BallType.TopSpin
+                        : pd.DeliveryType == PlayerDescription.BallType.Flipper ? GameObject.Ball.BallType.Flipper : GameObject.Ball.BallType.Spin;
+                    float swing = Math.Abs(pd.actualSwing) < 10 ? pd.actualSwing : 0;
+                    float side = Math.Abs(pd.actualSeam) < 10 ? Math.Sign(pd.actualSeam) * pd.ActualSpecial : 0;
+                    ball.SetParameters(Parent, GameObject.Ball.BallState.Bowled, type, v, swing, side, new Vector3D(0, 0, 1), new Vector3D(1, 0, 0), pd.SeamPosition);
+                    bowlingAux.deliverFrom = ball.Position.Copy();
+                    bowlingAux.initVel = v.Copy();
+                    atRelease = ball.Position.Copy();
+                }
+
+                /// <summary>
+                /// The CPU striker's stroke. Where the ball will pass him is worked out once (expectedAt,
+                /// with expectedBallTime the steps until then); SHOT_LEAD steps before it arrives he plays a
+                /// stroke whose reach takes it there (a shot's MinX to MinX + Width across, mirrored for a
+                /// left-hander, and MinHeight to MaxHeight scaled to his height, as BattingAux.IsValidHit
+                /// measures them), picked by his record against this bowler. With none in reach he leaves it.
+                /// </summary>
+                void ChooseShot(float ms)
+                {
+                    Player striker = Parent.Batsman[facing1];
+                    PlayerDescription pd = PlayerDescriptionManager.Instance.List[striker.Name];
+                    if (expectedAt == null)
+                    {
+                        expectedAt = Ball.Instance(Parent).FindPassPosition(1f, Parent.InningStatistics[Parent.InningNumber].Over.Count, pd.BattingHand, striker.Position.Y, Parent).Copy();
+                        expectedBallTime = expectedAt.W;
+                    }
+                    expectedBallTime -= ms;
+                    if (expectedBallTime > SHOT_LEAD)
+                        return;
+
+                    bool right = pd.BattingHand == PlayerDescription.HandType.Right;
+                    float across = (expectedAt.X - striker.Position.X) * (right ? 1 : -1);
+                    float scale = 1f + (pd.Height - 32f) / 32f;
+                    List<string> reach = new List<string>();
+                    foreach (KeyValuePair<string, ShotDescription> s in ShotDescriptionManager.Instance.ShotList)
+                        if (SHOTS.ContainsKey(s.Key) && across >= s.Value.MinX && across <= s.Value.MinX + s.Value.Width
+                            && expectedAt.Z >= s.Value.MinHeight * scale - 1 && expectedAt.Z <= s.Value.MaxHeight * scale + 1)
+                            reach.Add(s.Key);
+
+                    string shot = "leave";
+                    if (reach.Count > 0)
+                        shot = Parent.InningStatistics[Parent.InningNumber].Batsman.ContainsKey(striker.Name)
+                            ? Parent.InningStatistics[Parent.InningNumber].Batsman[striker.Name].GetShotInfo(Parent.Bowler.Name, reach, right, 0f, battingAux.aggressiveness)
+                            : reach[0];
+                    striker.RepeatAnimation = false;
+                    striker.State = PlayerState.Hitting;
+                    striker.SubState = SHOTS[shot];
+                    battingAux.playedShot = true;
+                }
+
     				/// <summary>
     				/// Bat physics runs only while the batsman is mid-shot, with a sub-state
     				/// starting "SHOT", and the ball is still Bowled and not yet hit.
@@ -1466,13 +1623,13 @@ namespace Cricket.Main
 												this.fieldingAux.toCheck = false;
 
 												// A CPU or simulated batting side starts running
-												// straight away. The human side only gets validRun
-												// set.
+												// straight away, a human one when RUN asked for it
+												// (makeRun); otherwise it only gets validRun set.
 												if ((Ball.Instance(Parent).State != GameObject.Ball.BallState.Thrown && Ball.Instance(Parent).State != GameObject.Ball.BallState.Held) && runOk)
 												{
                                                     this.validRun = 1;
 
-													if ((TeamManager.Instance.IsCPUBatting(Parent) || OptionsManager.Instance.Simulate))
+													if ((TeamManager.Instance.IsCPUBatting(Parent) || OptionsManager.Instance.Simulate || makeRun))
 													{
 														this.battingAux.run = true;
 														this.ran = true;
