@@ -57,11 +57,11 @@ namespace Cricket
                 // While an error is showing, input only dismisses it, and the rest of the frame is
                 // skipped. That includes the firstRun bookkeeping, which waits until the error is
                 // cleared.
-                if (error != ERROR.NONE)
+                if (error != 0)
                 {
                     if (SDL.LeftButton)
                     {
-                        error = ERROR.NONE;
+                        error = 0;
                     }
                     return;
                 }
@@ -345,9 +345,9 @@ namespace Cricket
                                                 // conversion factor.
                                                 Game.AddToast("You have earned " +
                                                     RegionalDescriptionManager.Instance.currency[p.Nationality][0] +
-                                                    Split((int)(amount * (float)RegionalDescriptionManager.Instance.currency[p.Nationality][1])) + ". You now have " +
+                                                    Parent.Split((int)(amount * (float)RegionalDescriptionManager.Instance.currency[p.Nationality][1])) + ". You now have " +
                                                     RegionalDescriptionManager.Instance.currency[p.Nationality][0] +
-                                                    Split((int)(p.Money * (float)RegionalDescriptionManager.Instance.currency[p.Nationality][1])) + 
+                                                    Parent.Split((int)(p.Money * (float)RegionalDescriptionManager.Instance.currency[p.Nationality][1])) + 
                                                     " in your bank account.", CricketHeroesAndroid.MainActivity.Emoji("money"), null, null);
                                                 
                                             }
@@ -1760,7 +1760,7 @@ namespace Cricket
                                     if (Parent.IsTournament || Parent.IsSeries || update.Count > 0)
                                     {
                                         AutoSave();
-                                        Dispose();
+                                        Parent.Dispose();
                                         handlingStates = true;
                                         Parent.InningStatistics = null;
                                         GameState g = null;
@@ -1782,7 +1782,7 @@ namespace Cricket
                                         if ((!TeamManager.Instance.IsCPUBatting(Parent) && batInc) || (!TeamManager.Instance.IsCPUBowling(Parent) && bowlInc))
                                         {
                                             AutoSave();
-                                            Dispose();
+                                            Parent.Dispose();
                                             Parent.InningStatistics = null;
                                             GameState g = new GameStateTournamentView();
                                             g.Parent = Parent;
@@ -1794,7 +1794,7 @@ namespace Cricket
                                 // so the stack is never left empty.
                                 if (!handlingStates)
                                 {
-                                    Dispose();
+                                    Parent.Dispose();
                                     Parent.InningStatistics = null;
                                     GameState g = new GameStateMainMenu();
                                     g.Parent = Parent;
@@ -1814,7 +1814,7 @@ namespace Cricket
                                     if (Parent.IsTournament || Parent.IsSeries || update.Count > 0)
                                     {
                                         AutoSave();
-                                        Dispose();
+                                        Parent.Dispose();
                                         handlingStates = true;
                                         Parent.InningStatistics = null;
                                         GameState g = null;
@@ -1842,7 +1842,7 @@ namespace Cricket
                                 }
                                 if (!handlingStates)
                                 {
-                                    Dispose();
+                                    Parent.Dispose();
                                     Parent.InningStatistics = null;
                                     GameState g = new GameStateMainMenu();
                                     g.Parent = Parent;
@@ -1865,7 +1865,7 @@ namespace Cricket
                                     if (Parent.IsTournament || Parent.IsSeries || update.Count > 0)
                                     {
                                         AutoSave();
-                                        Dispose();
+                                        Parent.Dispose();
                                         handlingStates = true;
                                         Parent.InningStatistics = null;
                                         GameState g = null;
@@ -1894,7 +1894,7 @@ namespace Cricket
                                 }
                                 if (!handlingStates)
                                 {
-                                    Dispose();
+                                    Parent.Dispose();
                                     Parent.InningStatistics = null;
                                     GameState g = new GameStateMainMenu();
                                     g.Parent = Parent;
@@ -1912,7 +1912,7 @@ namespace Cricket
                                     if (Parent.IsTournament || Parent.IsSeries || update.Count > 0)
                                     {
                                         AutoSave();
-                                        Dispose();
+                                        Parent.Dispose();
                                         handlingStates = true;
                                         Parent.InningStatistics = null;
                                         GameState g = null;
@@ -1941,7 +1941,7 @@ namespace Cricket
                                 }
                                 if (!handlingStates)
                                 {
-                                    Dispose();
+                                    Parent.Dispose();
                                     Parent.InningStatistics = null;
                                     GameState g = new GameStateMainMenu();
                                     g.Parent = Parent;

@@ -3,9 +3,7 @@ using Cricket.Main.UI;
 
 using System;
 using System.Collections.Generic;
-using Texture = Utility.Graphics.OpenGL.Texture;
 using OpenGL = Utility.Graphics.OpenGL;
-using Boundary = Cricket.Main.UI.Boundary;
 
 using SDL = Utility.Input.SDL;
 

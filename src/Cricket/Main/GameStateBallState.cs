@@ -319,7 +319,7 @@ namespace Cricket.Main
 						{
 							error = 0;
 							
-							Ball.Instance(Parent).Fix(Parent.InningStatistics[Parent.InningNumber].Over.Count, Parent.Mode);
+							Ball.Instance(Parent).Fix(Parent.InningStatistics[Parent.InningNumber].Over.Count, Parent.Mode, 0.2f);
 						}
 						else
 						{
@@ -462,7 +462,7 @@ namespace Cricket.Main
 							Ball.Instance(Parent).rotation,
 							Vector3D.Zero,
 							"base",
-							0);
+							0, false);
 			
 			Ball.Instance(Parent).rotation.Z -= seamPosition / 360.0f * (float)Math.PI * 2.0f;
 			Ball.Instance(Parent).rotation.X -= 50.0f / 360.0f * (float)Math.PI * 2.0f;

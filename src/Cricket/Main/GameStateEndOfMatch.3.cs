@@ -1,3 +1,5 @@
+using OpenGL = Utility.Graphics.OpenGL;
+
 namespace Cricket.Main
 {
 	using System;
@@ -107,10 +109,8 @@ namespace Cricket.Main
 						gameID = 0;
 					else
 						gameID = 0;
-					// Counting starts at -1, so innings is one less than the number of stored
-					// innings. The loops below stop before the last one. Example: two stored
-					// innings give innings = 1, and only index 0 is written.
-					int innings = -1;
+					// innings is the number of stored innings; the loops below write each of them.
+					int innings = 0;
 					if (Parent.InningStatistics != null)
 					{
 						for (int jj = 0; jj < Parent.InningStatistics.Length; jj++)
@@ -121,7 +121,7 @@ namespace Cricket.Main
 							}
 						}
 					}
-					string matchResult = Parent.matchResult = this.GetWinner(Parent);
+					string matchResult = Parent.matchResult = GetWinner(Parent);
 					inningIndex = new List<int>();
 					for (int jj = 0; jj < innings; jj++)
 					{
@@ -1651,7 +1651,7 @@ namespace Cricket.Main
 						{
 							ifs.WriteLine(updateDB[ii]);
 						}
-						ifs.Close();
+						CloseStream(ifs);
 						// Cleared only after every line is written, so a failed write leaves the
 						// file pending for the retry rule above.
 						writeUpdate = false;

@@ -108,6 +108,83 @@ namespace Cricket.Main
             set { callOff = value; }
         }
 
+        /// <summary>
+        /// "Next" on the end screen: the hand-off in ProcessInput runs from the next frame.
+        /// </summary>
+        void Next()
+        {
+            finish = true;
+        }
+
+        /// <summary>
+        /// "Stats" on the end screen: the match statistics menu goes on top; its back returns here.
+        /// </summary>
+        void Stats()
+        {
+            Parent.AddState(new GameStateGameStatsMenu());
+        }
+
+        /// <summary>
+        /// Records a Test's result for a series or tournament when the summary screen has not
+        /// done so (a simulated or nested match never draws it), with the same updateSeries and
+        /// write guards, so nothing is counted twice.
+        /// </summary>
+        void UpdateTestResults()
+        {
+            done = true;
+            if (!updateSeries)
+                return;
+            updateSeries = false;
+            string result = abandon ? "Match abandoned" : GetWinner(Parent);
+            string winner = result.StartsWith(Parent.BattingTeam + " wins") ? Parent.BattingTeam : result.StartsWith(Parent.BowlingTeam + " wins") ? Parent.BowlingTeam : "";
+            UpdateTest(winner, result);
+            if (write && !abandon)
+            {
+                string loc = "";
+                foreach (string key in TeamManager.Instance.TeamList.Keys)
+                    if (TeamManager.Instance.TeamList[key].Animation.ToUpper().CompareTo(Pitch.Instance(Parent).Description.Location) == 0)
+                        loc = key;
+                string loser = winner == Parent.BattingTeam ? Parent.BowlingTeam : Parent.BattingTeam;
+                float[] score = CalculateScores(winner.Length > 0 ? winner : Parent.BattingTeam, loser, loc, winner.Length > 0);
+                UpdateTeamScore(winner.Length > 0 ? winner : Parent.BattingTeam, score[0]);
+                UpdateTeamScore(loser, score[1]);
+                write = false;
+            }
+        }
+
+        /// <summary>
+        /// Career upkeep after a match: every player of both sides whose experience has reached
+        /// the next level goes up a level, gaining 5 points, and the next level needs 100 x the new
+        /// level more. The user's own player spends points in the skills menu; the others spend
+        /// them here on their role, then on fielding.
+        /// </summary>
+        void UpgradePlayers()
+        {
+            foreach (string team in new string[] { Parent.BattingTeam, Parent.BowlingTeam })
+            {
+                foreach (string id in TeamManager.Instance.TeamList[team].Players)
+                {
+                    PlayerDescription pd = PlayerDescriptionManager.Instance.List[id];
+                    if (pd.NextExperience <= 0)
+                        pd.NextExperience = 100;
+                    while (pd.Experience >= pd.NextExperience)
+                    {
+                        pd.Level++;
+                        pd.Points += 5;
+                        pd.NextExperience += 100 * pd.Level;
+                        Upgraded = true;
+                    }
+                    if (pd.IsPlayer)
+                        continue;
+                    if (pd.Role != PlayerDescription.PlayerRole.Bowler)
+                        UpgradeBatsman(pd);
+                    if (pd.Role != PlayerDescription.PlayerRole.Batsman)
+                        UpgradeBowler(pd);
+                    UpgradeFielder(pd);
+                }
+            }
+        }
+
         public override void CreateMenu(bool onlyList = false)
         {
             _option = new List<MenuOption>();
@@ -655,8 +732,8 @@ namespace Cricket.Main
 
         private void UpdateTeamScore(string team, float score)
         {
-            // Only REAL teams have their ranking written back.
-            if (TeamManager.Instance.TeamList[team].Type == TeamType.REAL)
+            // Only international teams have their ranking written back.
+            if (TeamManager.Instance.TeamList[team].Type == Team.TeamType.International)
                 DatabaseManager.Instance.ExecuteCommand("main",
                     "update team_ranking set score = " + score + " where team=\"" + EscapeSql(team) + "\" and " +
 

@@ -96,7 +96,7 @@ namespace Cricket.Main
           this.Parent.SaveGame(this.names[int.Parse(this.selected)], (Action) (() =>
           {
             this.Parent.RemoveAllStates();
-            Utility.Input.SDL.PlaySound("success", 1f, 0, -1, 1f);
+            global::Utility.Input.SDL.PlaySound("success", 1f, 0, -1, 1f);
             if (this.Parent.IsTournament || this.Parent.IsSeries)
             {
               // In a tournament or series with no innings under way, resuming opens the tournament
@@ -145,7 +145,7 @@ namespace Cricket.Main
         }
         catch (Exception ex)
         {
-          Game.AddToast("Could not save your game.", MainActivity.Emoji("fail"), (Action) null, (Action) null);
+          Game.AddToast("Could not save your game.", MainActivity.Emoji("fail"), (string) null, (string) null);
           this.Done = true;
           GameStateFileMenu.Saving = false;
           this.Working = false;
@@ -178,7 +178,7 @@ namespace Cricket.Main
               GameInstance.ActiveInstance = this.Parent;
               this.Parent.RemoveAllStates();
               MainActivity.game.instance = this.Parent;
-              Utility.Input.SDL.PlaySound("success", 1f, 0, -1, 1f);
+              global::Utility.Input.SDL.PlaySound("success", 1f, 0, -1, 1f);
               this.Parent.QuickSim = false;
               this.Parent.QuickSimEnd = -1f;
               this.Parent.QuickSimInn = -1;
@@ -228,13 +228,13 @@ namespace Cricket.Main
     public void ProcessSave()
     {
       GameStateFileMenu.Saving = true;
-      this.Parent.WorkerQueue.Enqueue(new GameInstance.WorkBundle((GameState) this, (GameState) null, "GameStateFileMenu.Save", false));
+      this.Parent.WorkerQueue.Enqueue(new GameInstance.WorkBundle((GameState) this, (Action) null, "GameStateFileMenu.Save", false));
     }
 
     public void ProcessLoad()
     {
       GameStateFileMenu.Loading = true;
-      this.Parent.WorkerQueue.Enqueue(new GameInstance.WorkBundle((GameState) this, (GameState) null, "GameStateFileMenu.Load", false));
+      this.Parent.WorkerQueue.Enqueue(new GameInstance.WorkBundle((GameState) this, (Action) null, "GameStateFileMenu.Load", false));
     }
 
     public void ProcessLoadAutoSave()
@@ -330,7 +330,7 @@ namespace Cricket.Main
         this.UpdateOptionIndex((Action<int>) null);
         this.UpdateListIndex(this.start);
         this.UpdateOptionIndexByKey();
-        if (Utility.Input.SDL.MouseMoved)
+        if (global::Utility.Input.SDL.MouseMoved)
           this.keyPressed = false;
         else if (this.keyPressed && this._listIndex > -1)
         {
@@ -342,9 +342,9 @@ namespace Cricket.Main
         }
       }
       this.ProcessESC(true, (Action) null, (Action) null);
-      if (Utility.Input.SDL.LeftButton && this._listIndex != -1 && this.error == 0)
+      if (global::Utility.Input.SDL.LeftButton && this._listIndex != -1 && this.error == 0)
       {
-        Utility.Input.SDL.Clear(false, 300);
+        global::Utility.Input.SDL.Clear(false, 300);
         string str = this._list[this._listIndex - this.start].Text;
         this._list[this._listIndex - this.start].Selected = !this._list[this._listIndex - this.start].Selected;
         if (this._list[this._listIndex - this.start].Selected)
@@ -353,16 +353,16 @@ namespace Cricket.Main
           this.selected = "-1";
         this.CreateMenu(false);
       }
-      else if ((Utility.Input.SDL.LeftButton && this._index != -1 && !this.keyPressed || Utility.Input.SDL.Key(Utility.Input.SDL.SDLK_ENTER) && !Utility.Input.SDL.OldKey(Utility.Input.SDL.SDLK_ENTER)) && this.error == 0)
+      else if ((global::Utility.Input.SDL.LeftButton && this._index != -1 && !this.keyPressed || global::Utility.Input.SDL.Key(global::Utility.Input.SDL.SDLK_ENTER) && !global::Utility.Input.SDL.OldKey(global::Utility.Input.SDL.SDLK_ENTER)) && this.error == 0)
       {
-        Utility.Input.SDL.Clear(false, 300);
+        global::Utility.Input.SDL.Clear(false, 300);
         switch (this._index)
         {
           case 0:
             if (this.start <= 0)
               break;
             --this.start;
-            this.bar.SetValue((float) this.start);
+            this.bar.SetValue(this.start);
             this.CreateMenu(false);
             break;
           case 1:
@@ -371,7 +371,7 @@ namespace Cricket.Main
             if (this.start + num >= this.files.Count)
               break;
             ++this.start;
-            this.bar.SetValue((float) this.start);
+            this.bar.SetValue(this.start);
             this.CreateMenu(false);
             break;
           case 2:
@@ -399,9 +399,9 @@ namespace Cricket.Main
             return;
         }
       }
-      else if (Utility.Input.SDL.LeftButton && this.error != 0)
+      else if (global::Utility.Input.SDL.LeftButton && this.error != 0)
       {
-        Utility.Input.SDL.Clear(false, 300);
+        global::Utility.Input.SDL.Clear(false, 300);
         this.error = 0;
       }
       if (this._index <= 9)

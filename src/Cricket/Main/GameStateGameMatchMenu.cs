@@ -28,7 +28,7 @@ namespace Cricket.Main
 			
 			// Once the ball has left None the delivery is under way, so conditions and field
 			// cannot change.
-			bool touched = Cricket.Main.GameObject.Ball.Instance(Parent).State != BallState.None;
+			bool touched = Cricket.Main.GameObject.Ball.Instance(Parent).State != Ball.BallState.None;
 			// Free-hit lock applies only when the last ball of the current over scored an odd
 			// number of runs; with an empty over it is false.
 			bool freeHit = Cricket.Main.GameObject.Ball.Instance(Parent).FreeHit && Parent.InningStatistics[Parent.InningNumber].CurrentOver.Ball.Count > 0 && Parent.InningStatistics[Parent.InningNumber].CurrentOver.Ball[Parent.InningStatistics[Parent.InningNumber].CurrentOver.Ball.Count-1].Runs % 2 != 0;

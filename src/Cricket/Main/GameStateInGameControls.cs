@@ -35,7 +35,7 @@ namespace Cricket.Main
                 prevIndex = -1;
             }
 
-            _option = new List<MenuOption>();
+            _option = new List<UI.MenuOption>();
 
             // Takes 40 off the height rather than 20, which places the pair of buttons a little
             // higher than the other menus do.

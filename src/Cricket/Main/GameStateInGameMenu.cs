@@ -143,7 +143,7 @@ namespace Cricket.Main
                 _option.Add(new MenuOption(OpenGL.INNER_WIDTH / 2 - UICore.BUTTON_WIDTH / 2, y, OpenGL.INNER_WIDTH / 2 + UICore.BUTTON_WIDTH / 2, y + 30, "STATISTICS", 1));
                 y += 35;
                 // Field setting is allowed unless the ball is in the Bowled state.
-                var allowFieldSet = Ball.Instance(Parent).State != Ball.State.Bowled;
+                var allowFieldSet = Ball.Instance(Parent).State != Ball.BallState.Bowled;
                 if (!TeamManager.Instance.IsCPUBowling(Parent) || (TeamManager.Instance.IsManagedBowling(Parent) || Parent.IsCaptainOf(Parent.BowlingTeam)) && !Parent.InningStatistics[Parent.InningNumber].AutoFielding || (Parent.IsCareer && (Parent.ShouldBowl || Parent.ShouldCaptain)))
                 {
                     if (Parent.IsCareer && (Parent.ShouldBowl || Parent.ShouldCaptain))
@@ -248,7 +248,7 @@ namespace Cricket.Main
                 }
                 _option.Add(new MenuOption(OpenGL.INNER_WIDTH / 2 - UICore.BUTTON_WIDTH / 2, y, OpenGL.INNER_WIDTH / 2 + UICore.BUTTON_WIDTH / 2, y + 30, "STATISTICS", 1));
                 y += 35;
-                var allowFieldSet = Ball.Instance(Parent).State != Ball.State.Bowled;
+                var allowFieldSet = Ball.Instance(Parent).State != Ball.BallState.Bowled;
                 // This is true on a free hit when the last ball of the current over scored an odd
                 // number of runs.
                 var allowTypeSelection = Ball.Instance(Parent).FreeHit && Parent.InningStatistics[Parent.InningNumber].CurrentOver.Ball.Count > 0 && Parent.InningStatistics[Parent.InningNumber].CurrentOver.Ball[Parent.InningStatistics[Parent.InningNumber].CurrentOver.Ball.Count - 1].Runs % 2 != 0;

@@ -148,7 +148,7 @@ namespace Cricket.Main
             // Get the font we need to use
             Font regular = Theme.DefaultFont;
 
-            Team team = GameObject.TeamManager.Instance.TeamList[Parent.InningStatistics[iIdx].Team1];
+            GameObject.Team team = GameObject.TeamManager.Instance.TeamList[Parent.InningStatistics[iIdx].Team1];
 
             Colour clr = new Colour(0.05f, 0.31f, 0.38f, 0.6f);
             UIHeaderManager.Instance.ShowHeader(
@@ -222,7 +222,7 @@ namespace Cricket.Main
                 xAxis = 2;
                 yAxis = 4;
             }
-            else if (Parent.Mode == GameInstance.GameMode.Five)
+            else if (Parent.Mode == GameInstance.GameMode.HongKongSixes)
             {
                 xAxis = 1;
                 yAxis = Parent.OldMaximumOvers;

@@ -87,10 +87,10 @@ namespace Cricket.Main
         this.firstRun2 = false;
         this.Parent.ResetStumps();
       }
-      this.UpdateOptionIndex((GameState.InputClearedCallback) null);
-      if (this.bar != null && this.bar.MouseOver(Utility.Input.SDL.MouseX, Utility.Input.SDL.MouseY))
+      this.UpdateOptionIndex((Action<int>) null);
+      if (this.bar != null && this.bar.MouseOver(global::Utility.Input.SDL.MouseX, global::Utility.Input.SDL.MouseY))
         this._index = 101;
-      this.ProcessESC(true, (GameState.InputClearedCallback) null, (GameState.EscapeCallback) (() =>
+      this.ProcessESC(true, (Action) null, (Action) (() =>
       {
         GameState[] array = this.Parent.State.ToArray();
         bool hasMatchState = false;
@@ -112,10 +112,10 @@ namespace Cricket.Main
         else
           this.SwitchState(true, (GameState) new GameStateChooseBowler());
       }));
-      if (!Utility.Input.SDL.LeftButton || this._index == -1 || this._index >= 100)
+      if (!global::Utility.Input.SDL.LeftButton || this._index == -1 || this._index >= 100)
         return;
       // The input clear stops one tap from triggering several steps.
-      Utility.Input.SDL.Clear(false, 300);
+      global::Utility.Input.SDL.Clear(false, 300);
       switch (this._index)
       {
         case 0:
@@ -170,7 +170,7 @@ namespace Cricket.Main
         BackgroundManager.Instance.Draw((GameState) this, true);
         Font defaultFont = Theme.DefaultFont;
         Team team = TeamManager.Instance.TeamList[this.Parent.InningStatistics[this.iIdx].Team1];
-        UIHeaderManager.Instance.ShowHeader(this.Parent.InningStatistics[this.iIdx].Team1, true, "BACK", true, (Action) (() => this.ForceESC((GameState.EscapeCallback) null)), (Action) null, false, (GameState.RenderHeaderCallback) null, GameState.AnimatingOut);
+        UIHeaderManager.Instance.ShowHeader(this.Parent.InningStatistics[this.iIdx].Team1, true, "BACK", true, (Action) (() => this.ForceESC((Action) null)), (string) null, false, (Action) null, GameState.AnimatingOut);
         if (this.bar != null)
         {
           int value = this.bar.Update();

@@ -176,7 +176,7 @@ namespace Cricket.Main
 
 			BackgroundManager.Instance.Draw (this);
 
-			Resources.Fonts.Font font = Theme.DefaultFont;
+			global::Resources.Fonts.Font font = Theme.DefaultFont;
 			string team1 = Parent.InningStatistics[iIdx].Team1;
 			Team batstat = TeamManager.Instance.TeamList[team1];
 			Colour team = new Colour (0.05f, 0.31f, 0.38f,0.6f);

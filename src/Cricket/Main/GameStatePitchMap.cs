@@ -212,7 +212,7 @@ Parent.InningStatistics[iIdx].BowlingOrder[iIdx2]);
             // to return to.
             for (int c = 1; c < states.Length; c++)
             {
-                if (states[c].GetType().IsSubclassOf(typeof(UI.GameStateMenu)))
+                if (states[c].GetType().IsSubclassOf(typeof(GameStateMenu)))
                 {
                     found = true;
                     break;
@@ -378,8 +378,8 @@ Parent.InningStatistics[iIdx].BowlingOrder[iIdx2]);
             // OverStatistics - BallStatistics []
             if (overs != null)
             {
-                float width = Resources.Sprites.SpritesheetManager.Instance.GetSpriteSheet("pitch").Sprites["pitch"].Animations["base"].Frames[0].Width * 2;
-                float height = Resources.Sprites.SpritesheetManager.Instance.GetSpriteSheet("pitch").Sprites["pitch"].Animations["base"].Frames[0].Height * 2;
+                float width = global::Resources.Sprites.SpritesheetManager.Instance.GetSpriteSheet("pitch").Sprites["pitch"].Animations["base"].Frames[0].Width * 2;
+                float height = global::Resources.Sprites.SpritesheetManager.Instance.GetSpriteSheet("pitch").Sprites["pitch"].Animations["base"].Frames[0].Height * 2;
                 // The pitch position is shifted by half the pitch width and length.
                 Vector3D pitchPos = Pitch.Instance(Parent).Position.Copy();
                 pitchPos.X += PitchDescription.PITCH_WIDTH / 2;

@@ -544,7 +544,7 @@ namespace Cricket.Main
 
 			String t = "Simulation in progress";
 
-			Resources.Fonts.Font font = Theme.DefaultFont;
+			global::Resources.Fonts.Font font = Theme.DefaultFont;
 			System.Drawing.Size sz = font.Measure(t);
 			int height = 50;
 

@@ -474,7 +474,7 @@ namespace Cricket.Main
 
 					string displayName = initial + " ";
 
-					if (PlayerDescriptionManager.Instance.List[name].BattingHand == Abilities.BOWLBATHAND.LEFT)
+					if (PlayerDescriptionManager.Instance.List[name].BattingHand == PlayerDescription.HandType.Left)
 					{
 						displayName += "(left)";
 					}

@@ -254,7 +254,7 @@ namespace Cricket.Main
 					temp2 = fieldWho;
 
 				string hand = temp2 + " ";
-				if (PlayerDescriptionManager.Instance.List[fieldWho].BattingHand == PlayerDescription.BattingHand.Left)
+				if (PlayerDescriptionManager.Instance.List[fieldWho].BattingHand == PlayerDescription.HandType.Left)
 					hand += "(left)";
 				else
 					hand += "(right)";
@@ -304,7 +304,7 @@ namespace Cricket.Main
 						float angle1 = i * (1.0f / 8.0f) * ((float)Maths.PI * 2.0f);
 						float angle2 = (i + 1) * (1.0f / 8.0f) * ((float)Maths.PI * 2.0f);
 
-						OpenGL.DrawSlice(OpenGL.INNER_WIDTH / 2 - offs, OpenGL.INNER_HEIGHT / 2, radius2, angle1, angle2, (max_runs_from_one_shot > 0 && max_runs_from_one_shot == Parent.InningStatistics[this.iIdx].Batsman[fieldWho].Wheel[i] ? high : low));
+						OpenGL.DrawSlice(OpenGL.INNER_WIDTH / 2 - offs, OpenGL.INNER_HEIGHT / 2, radius2, angle1, angle2, (max_runs_from_one_shot > 0 && max_runs_from_one_shot == Parent.InningStatistics[this.iIdx].Batsman[fieldWho].Wheel[i] ? high : low), 8);
 					}
 
 					OpenGL.SetColour(Color.White);

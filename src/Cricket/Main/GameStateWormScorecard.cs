@@ -189,7 +189,7 @@ namespace Cricket.Main
             if (Parent.IsSplit && Parent.SplitCount > 0) { idx = 1; }
 
 
-            // oversGap spaces the vertical grid lines and over labels; Box11 marks every over.
+            // oversGap spaces the vertical grid lines and over labels; Slog marks every over.
             int oversGap = 5;
             int oversDiv = 5;
             if (Parent.Mode == GameInstance.GameMode.Beach)
@@ -197,7 +197,7 @@ namespace Cricket.Main
                 oversGap = 2;
                 oversDiv = 4;
             }
-            else if (Parent.Mode == GameInstance.GameMode.Box11)
+            else if (Parent.Mode == GameInstance.GameMode.Slog)
             {
                 oversGap = 1;
                 oversDiv = Parent.OldMaximumOvers;
