@@ -398,21 +398,21 @@ namespace Cricket.Main
             this.Parent.State.Push((GameState) gameStateDialog4);
             return;
         }
+        if (this._index <= 9)
+          return;
+        // The offset turns the option id back into a slot number. Saving subtracts 11; loading
+        // subtracts 10, so the AUTO row is 0 and slot n is n+1.
+        string str1 = (this._index - (this.isSave ? 11 : 10)).ToString();
+        if (str1 == this.selected)
+          this.DoAction();
+        this.selected = str1;
+        this.CreateMenu(false);
       }
       else if (global::Utility.Input.SDL.LeftButton && this.error != 0)
       {
         global::Utility.Input.SDL.Clear(false, 300);
         this.error = 0;
       }
-      if (this._index <= 9)
-        return;
-      // The offset turns the option id back into a slot number. Saving subtracts 11; loading
-      // subtracts 10, so the AUTO row is 0 and slot n is n+1.
-      string str1 = (this._index - (this.isSave ? 11 : 10)).ToString();
-      if (str1 == this.selected)
-        this.DoAction();
-      this.selected = str1;
-      this.CreateMenu(false);
     }
 
     private void DoAction()
