@@ -305,8 +305,8 @@ namespace Cricket.Main
                 // margin is 10 minus the wickets lost in the current innings.
                 if (instance.InningNumber >= 3 && secondRuns > firstRuns)
                     result += batting + " wins by " + (10 - stats[instance.InningNumber].Wickets) + " wickets";
-                else if (instance.InningNumber == 2 && firstRuns > secondRuns && firstInnings == 2)
-                    result += bowling + " wins by " + (firstRuns - secondRuns) + " runs";
+                else if (instance.InningNumber == 2 && secondRuns > firstRuns && stats[2].Wickets == 10 && firstInnings == 2)
+                    result += bowling + " wins by " + (secondRuns - firstRuns) + " runs";
                 else if (secondRuns < firstRuns && stats[instance.InningNumber].Wickets == 10 && secondInnings == 2)
                     result += bowling + " wins by " + (firstRuns - secondRuns) + " runs";
                 else if (firstRuns == secondRuns && stats[instance.InningNumber].Wickets == 10)
