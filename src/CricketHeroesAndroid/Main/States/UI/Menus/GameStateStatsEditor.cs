@@ -5,11 +5,11 @@ using Cricket.Main.UI;
 using Utility;
 using Utility.Input;
 using Utility.Graphics;
-using GameObject = Cricket.Main.GameObject;
 using Graphics = Utility.Graphics;
 
 namespace CricketHeroesAndroid.Main.States.UI.Menus
 {
+	using GameObject = global::Cricket.Main.GameObject;
 	/// <summary>
 	/// Squad editor for one team. Steps through the team's players and edits one PlayerDescription
 	/// at a time, with the edits made directly on the shared manager data.
