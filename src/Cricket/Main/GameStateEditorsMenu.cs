@@ -33,18 +33,18 @@ namespace Cricket.Main
 			_option = new List <Cricket.Main.UI.MenuOption>();
 			// Centres the five stacked buttons vertically inside the inner area less a 20 pixel
 			// margin top and bottom: four button-plus-padding steps plus one final button height.
-			y = 20 + (Utility.Graphics.OpenGL.INNER_HEIGHT - 40) / 2 - ((UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING) * 4 + UI.UICore.BUTTON_HEIGHT)/2;
-			_option.Add(new UI.MenuOption(Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2,y, Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, y + UI.UICore.BUTTON_HEIGHT, "KIT", 0, false));
+			y = 20 + (global::Utility.Graphics.OpenGL.INNER_HEIGHT - 40) / 2 - ((UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING) * 4 + UI.UICore.BUTTON_HEIGHT)/2;
+			_option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2,y, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, y + UI.UICore.BUTTON_HEIGHT, "KIT", 0, false));
 			y += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
-			_option.Add(new UI.MenuOption(Utility.Graphics.OpenGL.INNER_WIDTH/2 - UI.UICore.BUTTON_WIDTH/2, y, Utility.Graphics.OpenGL.INNER_WIDTH/2 + UI.UICore.BUTTON_WIDTH/2, y + UI.UICore.BUTTON_HEIGHT, "PLAYERS", 1, false));
+			_option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH/2 - UI.UICore.BUTTON_WIDTH/2, y, global::Utility.Graphics.OpenGL.INNER_WIDTH/2 + UI.UICore.BUTTON_WIDTH/2, y + UI.UICore.BUTTON_HEIGHT, "PLAYERS", 1, false));
 			y += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
-			_option.Add(new UI.MenuOption(Utility.Graphics.OpenGL.INNER_WIDTH/2 - UI.UICore.BUTTON_WIDTH/2, y, Utility.Graphics.OpenGL.INNER_WIDTH/2 + UI.UICore.BUTTON_WIDTH/2, y + UI.UICore.BUTTON_HEIGHT, "STATS", 2, false));
+			_option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH/2 - UI.UICore.BUTTON_WIDTH/2, y, global::Utility.Graphics.OpenGL.INNER_WIDTH/2 + UI.UICore.BUTTON_WIDTH/2, y + UI.UICore.BUTTON_HEIGHT, "STATS", 2, false));
 			y += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
 			// The label is read when the menu is built, so CreateMenu must be called again
 			// whenever uploading changes.
-			_option.Add(new UI.MenuOption(Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, y, Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, y + UI.UICore.BUTTON_HEIGHT, uploading ? "UPLOADING..." : "SHARE", 3, true));
+			_option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, y, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, y + UI.UICore.BUTTON_HEIGHT, uploading ? "UPLOADING..." : "SHARE", 3, true));
 			y += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
-			_option.Add(new UI.MenuOption(Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, y, Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, y + UI.UICore.BUTTON_HEIGHT, "DOWNLOAD", 4, true));
+			_option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, y, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, y + UI.UICore.BUTTON_HEIGHT, "DOWNLOAD", 4, true));
 			y += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
 		}
 
@@ -64,10 +64,10 @@ namespace Cricket.Main
 			UpdateOptionIndexByKey();
 			// A tap only counts when it hovers an option and no key drove the index; Enter fires
 			// on its press edge only.
-			if ((Utility.Input.SDL.LeftButton && _index != -1 && !keyPressed) || (Utility.Input.SDL.Key(Utility.Input.SDL.SDLK_ENTER) && !Utility.Input.SDL.OldKey(Utility.Input.SDL.SDLK_ENTER)))
+			if ((global::Utility.Input.SDL.LeftButton && _index != -1 && !keyPressed) || (global::Utility.Input.SDL.Key(global::Utility.Input.SDL.SDLK_ENTER) && !global::Utility.Input.SDL.OldKey(global::Utility.Input.SDL.SDLK_ENTER)))
 			{
 				// Input is cleared so the same press cannot trigger again on the next frame.
-				Utility.Input.SDL.Clear();
+				global::Utility.Input.SDL.Clear();
 				switch (_index)
 				{
 					case 0: //kit

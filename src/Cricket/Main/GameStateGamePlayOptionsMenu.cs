@@ -62,7 +62,7 @@ namespace Cricket.Main
             // offset by 20. The block height counts three button-plus-padding gaps and one final
             // button, which is four rows in all. With INNER_HEIGHT 480, BUTTON_HEIGHT 60 and
             // BUTTON_PADDING 10, y = 20 + 220 - (210 + 60) / 2 = 105.
-            int y = 20 + (Utility.Graphics.OpenGL.INNER_HEIGHT - 40) / 2 - (3 * (Main.UI.UICore.BUTTON_HEIGHT + Main.UI.UICore.BUTTON_PADDING) + Main.UI.UICore.BUTTON_HEIGHT) / 2;
+            int y = 20 + (global::Utility.Graphics.OpenGL.INNER_HEIGHT - 40) / 2 - (3 * (Main.UI.UICore.BUTTON_HEIGHT + Main.UI.UICore.BUTTON_PADDING) + Main.UI.UICore.BUTTON_HEIGHT) / 2;
             int sx = Main.UI.UICore.BUTTON_WIDTH * 2 + Main.UI.UICore.BUTTON_PADDING * 3 + 50;
             #region Cricket
             
@@ -70,20 +70,20 @@ namespace Cricket.Main
             // Each row's arrow ids must match the switch cases in ProcessInput: 5/6 difficulty,
             // 14/15 variation, 914/915 deterioration, 1014/1015 hand. The last argument
             // (9000-9003) ties the row to the matching entry in tutorialIndex.
-            AddMultioptionButton(35, y, Utility.Graphics.OpenGL.INNER_WIDTH - 35, y + Main.UI.UICore.BUTTON_HEIGHT, 5, (int)Main.GameObject.OptionsManager.Instance.Level > 0, 6, (int)Main.GameObject.OptionsManager.Instance.Level < LEVEL.Length - 1, "DIFFICULTY", LEVEL[(int)Main.GameObject.OptionsManager.Instance.Level], null, 9000);
+            AddMultioptionButton(35, y, global::Utility.Graphics.OpenGL.INNER_WIDTH - 35, y + Main.UI.UICore.BUTTON_HEIGHT, 5, (int)Main.GameObject.OptionsManager.Instance.Level > 0, 6, (int)Main.GameObject.OptionsManager.Instance.Level < LEVEL.Length - 1, "DIFFICULTY", LEVEL[(int)Main.GameObject.OptionsManager.Instance.Level], null, 9000);
             // Each row advances by one button height plus padding. The last advance is unused, but
             // it keeps the step uniform if a row is added.
             y += Main.UI.UICore.BUTTON_HEIGHT + Main.UI.UICore.BUTTON_PADDING;
 
-            AddMultioptionButton(35, y, Utility.Graphics.OpenGL.INNER_WIDTH - 35, y + Main.UI.UICore.BUTTON_HEIGHT, 14, Main.GameObject.OptionsManager.Instance.PitchVariation > 0, 15, Main.GameObject.OptionsManager.Instance.PitchVariation < VARIATIONS.Length - 1, "VARIATION", VARIATIONS[Main.GameObject.OptionsManager.Instance.PitchVariation], null, 9001);
+            AddMultioptionButton(35, y, global::Utility.Graphics.OpenGL.INNER_WIDTH - 35, y + Main.UI.UICore.BUTTON_HEIGHT, 14, Main.GameObject.OptionsManager.Instance.PitchVariation > 0, 15, Main.GameObject.OptionsManager.Instance.PitchVariation < VARIATIONS.Length - 1, "VARIATION", VARIATIONS[Main.GameObject.OptionsManager.Instance.PitchVariation], null, 9001);
             y += Main.UI.UICore.BUTTON_HEIGHT + Main.UI.UICore.BUTTON_PADDING;
 
-            AddMultioptionButton(35, y, Utility.Graphics.OpenGL.INNER_WIDTH - 35, y + Main.UI.UICore.BUTTON_HEIGHT, 914, Main.GameObject.OptionsManager.Instance.Deterioration > 0, 915, Main.GameObject.OptionsManager.Instance.Deterioration < DETERIORATION.Length - 1, "DETERIORATION", DETERIORATION[Main.GameObject.OptionsManager.Instance.Deterioration], null, 9002);
+            AddMultioptionButton(35, y, global::Utility.Graphics.OpenGL.INNER_WIDTH - 35, y + Main.UI.UICore.BUTTON_HEIGHT, 914, Main.GameObject.OptionsManager.Instance.Deterioration > 0, 915, Main.GameObject.OptionsManager.Instance.Deterioration < DETERIORATION.Length - 1, "DETERIORATION", DETERIORATION[Main.GameObject.OptionsManager.Instance.Deterioration], null, 9002);
             y += Main.UI.UICore.BUTTON_HEIGHT + Main.UI.UICore.BUTTON_PADDING;
 
             // The HAND row reads and writes TiltControls, but labels it from STICK_CONTROLS. The
             // right arrow is enabled only below index 1, matching the clamp in cases 1015 and 603.
-            AddMultioptionButton(35, y, Utility.Graphics.OpenGL.INNER_WIDTH - 35, y + Main.UI.UICore.BUTTON_HEIGHT, 1014, Main.GameObject.OptionsManager.Instance.TiltControls > 0, 1015, Main.GameObject.OptionsManager.Instance.TiltControls < STICK_CONTROLS.Length - 1, "HAND", STICK_CONTROLS[Main.GameObject.OptionsManager.Instance.TiltControls], null, 9003);
+            AddMultioptionButton(35, y, global::Utility.Graphics.OpenGL.INNER_WIDTH - 35, y + Main.UI.UICore.BUTTON_HEIGHT, 1014, Main.GameObject.OptionsManager.Instance.TiltControls > 0, 1015, Main.GameObject.OptionsManager.Instance.TiltControls < STICK_CONTROLS.Length - 1, "HAND", STICK_CONTROLS[Main.GameObject.OptionsManager.Instance.TiltControls], null, 9003);
             y += Main.UI.UICore.BUTTON_HEIGHT + Main.UI.UICore.BUTTON_PADDING;
             #endregion
             
@@ -99,11 +99,11 @@ namespace Cricket.Main
                 // A mouse or touch press acts only when a row is under the cursor and no key is
                 // held. Enter acts only on the frame it goes down, compared with the previous
                 // frame, so holding it does not repeat.
-                if (Utility.Input.SDL.LeftButton && _index != -1 && keyPressed == false || Utility.Input.SDL.Key(Utility.Input.SDL.SDLK_ENTER) && !Utility.Input.SDL.OldKey(Utility.Input.SDL.SDLK_ENTER))
+                if (global::Utility.Input.SDL.LeftButton && _index != -1 && keyPressed == false || global::Utility.Input.SDL.Key(global::Utility.Input.SDL.SDLK_ENTER) && !global::Utility.Input.SDL.OldKey(global::Utility.Input.SDL.SDLK_ENTER))
                 {
                     // Input is cleared straight away, with a 300 delay value, so the same press is
                     // not handled again on the following frames while the menu rebuilds.
-                    Utility.Input.SDL.Clear(false, 300);
+                    global::Utility.Input.SDL.Clear(false, 300);
                     switch (_index)
                     {
                         #region Back
@@ -462,7 +462,7 @@ namespace Cricket.Main
             {
                 // Once the state is done, any click or key press clears the entire state stack,
                 // not just this screen.
-                if (Utility.Input.SDL.LeftButton || Utility.Input.SDL.RightButton || Utility.Input.SDL.KeyPressed)
+                if (global::Utility.Input.SDL.LeftButton || global::Utility.Input.SDL.RightButton || global::Utility.Input.SDL.KeyPressed)
                 {
                     Parent.RemoveAllStates();
                 }

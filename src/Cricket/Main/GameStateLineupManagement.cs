@@ -17,6 +17,7 @@ namespace Cricket.Main
 		int start;
 		/// <summary>Bar</summary>
 		Cricket.Main.UI.MenuTrackBar bar;
+		List<Cricket.Main.UI.MenuList> menu;
 		/// <summary>type.</summary>
 		public int type;
 		string selected = "-1";
@@ -100,7 +101,7 @@ namespace Cricket.Main
 			{
 				// Eligible players are the squad when one exists, otherwise unlocked players for
 				// human teams and the full roster for the rest.
-				List<string> top = GameObject.TeamManager.Instance.TeamList[team].Type == Cricket.Main.TEAMTYPE.HUMAN ? GameObject.TeamManager.Instance.TeamList[team].UnlockedPlayers : GameObject.TeamManager.Instance.TeamList[team].Players;
+				List<string> top = GameObject.TeamManager.Instance.Controls[team] == GameObject.TeamManager.Control.HUMAN_PLAYER ? GameObject.TeamManager.Instance.TeamList[team].UnlockedPlayers : GameObject.TeamManager.Instance.TeamList[team].Players;
 				if (GameObject.TeamManager.Instance.TeamList[team].Squad != null && GameObject.TeamManager.Instance.TeamList[team].Squad.Count > 0)
 				{
 					top = GameObject.TeamManager.Instance.TeamList[team].Squad;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Cricket.Main.GameObject;
+using Cricket.Main.UI;
 using Utility.Graphics;
 using Utility.Input;
 using CricketHeroesAndroid;

@@ -438,7 +438,7 @@ namespace Cricket.Main
                             // Insufficient funds
                             Busy = false;
                         }
-                    }, modeOverride: GSRequestType.Sync);
+                    });
                 }
             }, false);
         }

@@ -82,23 +82,23 @@ namespace Cricket.Main
                     switch (desc.Type)
                     {
                         case PlayerDescription.BowlerType.Fast:
-                            type = (desc.BowlingHand == PlayerDescription.BowlingHandList.Left ? "L" : "R") + "F";
+                            type = (desc.BowlingHand == PlayerDescription.HandType.Left ? "L" : "R") + "F";
                             break;
                         case PlayerDescription.BowlerType.FastMedium:
-                            type = (desc.BowlingHand == PlayerDescription.BowlingHandList.Left ? "L" : "R") + "FM";
+                            type = (desc.BowlingHand == PlayerDescription.HandType.Left ? "L" : "R") + "FM";
                             break;
                         case PlayerDescription.BowlerType.Medium:
-                            type = (desc.BowlingHand == PlayerDescription.BowlingHandList.Left ? "L" : "R") + "M";
+                            type = (desc.BowlingHand == PlayerDescription.HandType.Left ? "L" : "R") + "M";
                             break;
                         case PlayerDescription.BowlerType.MediumFast:
-                            type = (desc.BowlingHand == PlayerDescription.BowlingHandList.Left ? "L" : "R") + "MF";
+                            type = (desc.BowlingHand == PlayerDescription.HandType.Left ? "L" : "R") + "MF";
                             break;
                         case PlayerDescription.BowlerType.OffSpin:
-                            type = desc.BowlingHand == PlayerDescription.BowlingHandList.Left ? "LO" : "RO";
+                            type = desc.BowlingHand == PlayerDescription.HandType.Left ? "LO" : "RO";
                             break;
                         case PlayerDescription.BowlerType.LegSpin:
                             // A left-arm leg spinner is shown as CHN and a right-arm one as LS.
-                            type = desc.BowlingHand == PlayerDescription.BowlingHandList.Left ? "CHN" : "LS";
+                            type = desc.BowlingHand == PlayerDescription.HandType.Left ? "CHN" : "LS";
                             break;
                     }
                     ml = new MenuListValueColumns(

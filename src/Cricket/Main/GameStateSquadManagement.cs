@@ -46,7 +46,7 @@ namespace Cricket.Main
         private System.Collections.Generic.Dictionary<int, string> names;
         private int start;
         private string selected = "-1";
-        private MenuTrackBar bar;
+        private MenuTrackBar bar, _bar;
         /// <summary>
         /// Callback for none
         /// </summary>

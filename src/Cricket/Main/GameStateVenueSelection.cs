@@ -89,7 +89,7 @@ namespace Cricket.Main
             {
 			// Option ids start at 10 so they never clash with the fixed controls 0 to 3.
 			// ProcessInput subtracts 10 to get back the list position.
-			MenuOption menuOption = new MenuOption (60, 60 + j * (Main.UI.UICore.BUTTON_HEIGHT + 5), Utility.Graphics.OpenGL.INNER_WIDTH - 60, 60 + j * (Main.UI.UICore.BUTTON_HEIGHT + 5) + Main.UI.UICore.BUTTON_HEIGHT, k, 10 + i, false);            
+			MenuOption menuOption = new MenuOption (60, 60 + j * (Main.UI.UICore.BUTTON_HEIGHT + 5), global::Utility.Graphics.OpenGL.INNER_WIDTH - 60, 60 + j * (Main.UI.UICore.BUTTON_HEIGHT + 5) + Main.UI.UICore.BUTTON_HEIGHT, k, 10 + i, false);            
                     _option.Add(menuOption);
                     menuOption.Center = false;
                     menuOption.iconSprite = "flags";

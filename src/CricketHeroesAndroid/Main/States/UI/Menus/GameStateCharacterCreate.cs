@@ -91,7 +91,7 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
 
         public void RevertTexture()
         {
-            string f = playerInstance.TextureName();
+            string f = playerInstance.TextureName(false);
             if (model.Texture != null)
             {
 					
@@ -139,8 +139,8 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
 
         public void RefreshTexture()
         {
-            string f = playerInstance.TextureName();
-			playerInstance.SetTextureName();
+            string f = playerInstance.TextureName(false);
+			playerInstance.SetTextureName(false);
 			playerInstance.CreateTexture (0.5f, false, true);
             
             model.Texture = TextureManager.Instance.GetTexture(f, true);
@@ -356,7 +356,7 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
 
             AnimatedModel.SetScale(pd.WidthScale, pd.HeightScale, pd.WidthScale);
 
-            model.Render3D(Parent, new Vector3D(0.0f, -(float)Math.PI, angle), new Vector3D(-25,0, -20));
+            model.Render3D(Parent, new Vector3D(0.0f, -(float)Math.PI, angle), new Vector3D(-25,0, -20), "pose", 0.0f, false, false, false, true, false);
 
             angle += dir * ms * .01f;
             if (dir > 0 && angle > (float)(Math.PI) / 6)

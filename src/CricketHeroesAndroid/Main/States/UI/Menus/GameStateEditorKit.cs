@@ -97,7 +97,7 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus {
 		/// regenerated texture does not stack on top of a stale one with the same name.
 		/// </summary>
 		public void RevertTexture() {
-			string name = playerInstance.TextureName();
+			string name = playerInstance.TextureName(false);
 			if (model.Texture != null) {
 				model.Texture.Dispose();
 				// Filename is read after Dispose; it comes from the texture object itself.
@@ -115,8 +115,8 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus {
 		/// name; keep this order if the naming changes.
 		/// </summary>
 		public void RefreshTexture() {
-			string name = playerInstance.TextureName();
-			playerInstance.SetTextureName();
+			string name = playerInstance.TextureName(false);
+			playerInstance.SetTextureName(false);
 
 			playerInstance.CreateTexture(0.5f, false);
 			model.Texture = Resources.Textures.TextureManager.Instance.GetTexture(name, true, 1.0f);
@@ -125,12 +125,12 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus {
 
 		/// <summary>
 		/// The team list is built lazily on the first input frame, when TeamManager is loaded.
-		/// teams[teamIdx] throws if the player has no user teams.
+		/// teams[teamIdx] throws if there are no international teams.
 		/// </summary>
 		public override void ProcessInput(float ms) {
 			if (firstRun) {
 				foreach(var x in TeamManager.Instance.TeamList.Keys) {
-					if (TeamManager.Instance.TeamList[x].Type == TeamType.User) {
+					if (TeamManager.Instance.TeamList[x].Type == Team.TeamType.International) {
 						teams.Add(x);
 					}
 				}

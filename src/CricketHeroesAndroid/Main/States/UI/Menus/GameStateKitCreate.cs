@@ -103,7 +103,7 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
         /// </summary>
         public void RevertTexture()
         {
-            string f = playerInstance.TextureName();
+            string f = playerInstance.TextureName(false);
             if (model.Texture != null)
             {
 					
@@ -130,8 +130,8 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
         {
             // The name is read before SetTextureName, so the texture loaded below is the one under
             // this earlier name.
-            string f = playerInstance.TextureName();
-			playerInstance.SetTextureName();
+            string f = playerInstance.TextureName(false);
+			playerInstance.SetTextureName(false);
 			playerInstance.CreateTexture (0.5f, false, true);
             
             // The second argument is passed as true, which presumably bypasses a cached copy of
@@ -313,7 +313,7 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
 
 							// Shirt, pants and helmet always take C1, so the contrast colour only
 							// ever appears on trim.
-							Colour ant = Colour.GetContrast(teamInstance.C1);
+							Colour ant = Colour.GetContrast(teamInstance.C1, false);
 							teamInstance.Collar = c1 ? ant : teamInstance.C1;
 							teamInstance.ShoulderPatch = c2 ? ant : teamInstance.C1;
 							teamInstance.ShirtSleeve = ss ? ant : teamInstance.C1;
@@ -386,7 +386,7 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
             // Width and depth share WidthScale, so the build changes girth evenly.
             AnimatedModel.SetScale(pd.WidthScale, pd.HeightScale, pd.WidthScale);
 
-            model.Render3D(Parent, new Vector3D(0.0f, -(float)Math.PI, angle), new Vector3D(-25,0, -20));
+            model.Render3D(Parent, new Vector3D(0.0f, -(float)Math.PI, angle), new Vector3D(-25,0, -20), "pose", 0.0f, false, false, false, true, false);
 
             // Turns at 0.01 rad per ms, so a full PI/3 sweep takes about 105 ms of frame time.
             angle += dir * ms * .01f;
