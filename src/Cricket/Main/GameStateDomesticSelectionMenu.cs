@@ -15,6 +15,7 @@ namespace Cricket.Main
     private int start;
     private MenuTrackBar bar;
     private string selected = "-1";
+    private List<string> list;
 
     public GameStateDomesticSelectionMenu()
     {
@@ -26,7 +27,7 @@ namespace Cricket.Main
     {
       this._option = new List<MenuOption>();
       this._list = new List<MenuList>();
-      List<string> list = new List<string>();
+      list = new List<string>();
       foreach (string key in DomesticManager.Instance.DomesticList.Keys)
         list.Add(key);
       // The ordinal sort first gives ties on Location a fixed order by key; the selection pass
@@ -79,19 +80,14 @@ namespace Cricket.Main
       this.ModalRenderFadeOut((Action) (() =>
       {
         DomesticManager.Instance.Load(Game.APPFOLDER + Game.DomesticBDB);
-        // selected holds an option id, which is 10 above the league's position; the 10 is taken
-        // off only for this lookup and added back after it, so selected keeps the id format.
-        this.selected = (int.Parse(this.selected) - 10).ToString();
-        Domestic domestic = DomesticManager.Instance.DomesticList[this.selected];
-        this.selected = (int.Parse(this.selected) + 10).ToString();
+        // selected holds the league's position in the sorted list; the list gives its name.
+        Domestic domestic = DomesticManager.Instance.DomesticList[this.list[int.Parse(this.selected)]];
         this.Parent.InningNumber = 0;
         this.Parent.Mode = domestic.Type;
         this.Parent.TournamentTeams = domestic.Teams.Count;
         this.Parent.TournamentLocation = domestic.Location.ToUpper();
         this.Parent.TournamentName = "";
-        // DomesticLeague is stored in the same id form as selected, 10 above the league's
-        // position.
-        this.Parent.DomesticLeague = this.selected;
+        this.Parent.DomesticLeague = this.list[int.Parse(this.selected)];
         // The pool count comes from the first stage in StageSequence, so StageSequence must not be
         // empty.
         this.Parent.TournamentPools = domestic.Games[domestic.StageSequence[0]].Keys.Count;
@@ -102,7 +98,7 @@ namespace Cricket.Main
           TeamManager.Instance.TeamList[team].Squad = new List<string>();
         this.Parent.GenerateDomesticFixtures();
         this.Parent.AddState((GameState) new GameStateTournamentControlSelection(), false);
-      }), (Action) null, false);
+      }), null, false);
     }
 
     public override void ProcessInput(float ms)
@@ -113,9 +109,9 @@ namespace Cricket.Main
         this.UpdateListIndex(this.start);
       }
       this.ProcessESC(true, (Action) null, (Action) null);
-      if (Utility.Input.SDL.LeftButton && this._listIndex != -1 && this.error == 0)
+      if (global::Utility.Input.SDL.LeftButton && this._listIndex != -1 && this.error == 0)
       {
-        Utility.Input.SDL.Clear(false, 300);
+        global::Utility.Input.SDL.Clear(false, 300);
         string str = this._list[this._listIndex - this.start].Text;
         this._list[this._listIndex - this.start].Selected = !this._list[this._listIndex - this.start].Selected;
         if (this._list[this._listIndex - this.start].Selected)
@@ -124,16 +120,16 @@ namespace Cricket.Main
           this.selected = "-1";
         this.CreateMenu(false);
       }
-      else if (Utility.Input.SDL.LeftButton && this._index != -1 && this.error == 0)
+      else if (global::Utility.Input.SDL.LeftButton && this._index != -1 && this.error == 0)
       {
-        Utility.Input.SDL.Clear(false, 300);
+        global::Utility.Input.SDL.Clear(false, 300);
         switch (this._index)
         {
           case 0:
             if (this.start <= 0)
               break;
             --this.start;
-            this.bar.SetValue((float) this.start);
+            this.bar.SetValue(this.start);
             this.CreateMenu(false);
             break;
           case 1:
@@ -142,7 +138,7 @@ namespace Cricket.Main
             if (this.start + num >= DomesticManager.Instance.DomesticList.Count)
               break;
             ++this.start;
-            this.bar.SetValue((float) this.start);
+            this.bar.SetValue(this.start);
             this.CreateMenu(false);
             break;
           case 2:
@@ -153,13 +149,13 @@ namespace Cricket.Main
             {
               this.Parent.RemoveState();
               this.Parent.AddState((GameState) new GameStateModeMenu(), false);
-            }), (Action) null, false);
+            }), null, false);
             return;
         }
       }
-      else if (Utility.Input.SDL.LeftButton && this.error != 0)
+      else if (global::Utility.Input.SDL.LeftButton && this.error != 0)
       {
-        Utility.Input.SDL.Clear(false, 300);
+        global::Utility.Input.SDL.Clear(false, 300);
         this.error = 0;
       }
       // Ids 0 to 9 are buttons; anything higher is a league row, and tapping the row that is
@@ -189,7 +185,7 @@ namespace Cricket.Main
         else {
             BackgroundManager.Instance.Draw(this, true);
             UIHeaderManager.Instance.ShowHeader("SELECT DOMESTIC LEAGUE", true, "BACK", true, (Action)(() => this.ForceESC((Action)null)), "PLAY", this.selected != "-1", (Action)(() => this.Play()), GameState.AnimatingOut);
-            UICore.DrawWindow(20f, 50f, (float)(OpenGL.INNER_WIDTH - 20), (float)(OpenGL.INNER_HEIGHT - 45), (Action)null);
+            UICore.DrawWindow(20f, 50f, (float)(OpenGL.INNER_WIDTH - 20), (float)(OpenGL.INNER_HEIGHT - 45), null);
             // The cursor is set from selected on every frame; "-1" gives an index of -1, with no
             // offset added.
             if (this.selected != null)

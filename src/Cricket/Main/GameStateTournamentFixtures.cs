@@ -71,7 +71,7 @@ namespace Cricket.Main
 
       // The pool switcher appears only during a multi-pool group stage. It takes option indices 0
       // and 1, which ProcessInput maps to the previous and next pool.
-      if (Parent.IsTournament && Parent.TournamentStage == GameInstance.TournamentStages.Group && Parent.TournamentPools > 1)
+      if (Parent.IsTournament && Parent.TournamentStage == GameInstance.TournamentStages.Pool && Parent.TournamentPools > 1)
       {
         AddMultioptionButton(60, 60, OpenGL.INNER_WIDTH - 60, 60 + UICore.BUTTON_HEIGHT, 0, pool > 0, 1, pool < Parent.TournamentPools - 1, "POOL " + pName, null, null, 9999);
         height += UICore.BUTTON_HEIGHT + 5;
@@ -182,7 +182,7 @@ namespace Cricket.Main
             {
               // The date is captured before this fixture is counted against the day, so a rollover
               // only affects the following fixtures.
-              mini = time.Day.Pad(2, '0') + "-" + time.Month.Pad(2, '0');
+              mini = Strings.Pad(time.Day, 2, '0') + "-" + Strings.Pad(time.Month, 2, '0');
 
               int numberTournamentGamesPerDay = 1;
               if (i > numberTournamentGamesPerDay)

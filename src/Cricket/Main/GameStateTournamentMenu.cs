@@ -136,7 +136,7 @@ namespace Cricket.Main
         // Only national teams can be chosen as a location. The list must not be empty, or
         // locations[0] throws.
         foreach (string key in TeamManager.Instance.TeamList.Keys)
-          if (TeamManager.Instance.TeamList[key].Type == MenuCore.TEAM_NATIONAL)
+          if (TeamManager.Instance.TeamList[key].Type == Team.TeamType.International)
             locations.Add(key);
 
         location = locations[0];

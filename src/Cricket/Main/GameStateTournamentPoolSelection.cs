@@ -7,6 +7,7 @@ using Cricket.Main.UI;
 using Resources.Fonts;
 using Utility;
 using Utility.Graphics;
+using Graphics = Utility.Graphics;
 using Utility.Input;
 
 namespace Cricket.Main

@@ -32,7 +32,7 @@ namespace Cricket.Main
 		{
 			enterAnimate = false;
 			firstRun = true;
-			error = Error.None;
+			error = 0;
 			start = 0;
 		}
 
@@ -487,11 +487,11 @@ namespace Cricket.Main
 				CreateMenu();
 			}
 
-			if (error != Error.None)
+			if (error != 0)
 			{
 				if (SDL.MouseClicked == true || SDL.KeyPressed == true)
 				{
-					error = Error.None;
+					error = 0;
 				}
 			}
 			else

@@ -1,5 +1,4 @@
 using gfx = OpenTK.Graphics.OpenGL.GL;
-using stex = SpriteTexture;
 using System;
 using OpenTK.Graphics.OpenGL;
 using OpenTK;
@@ -55,7 +54,7 @@ namespace Cricket.Main
                 // on each rebuild.
                 fullList.Add(pair);
                 MenuList option = new MenuListImage(60,
-                    60 + (off * (UICore.BUTTON_HEIGHT + 5)), Utility.Graphics.OpenGL.INNER_WIDTH - 60,
+                    60 + (off * (UICore.BUTTON_HEIGHT + 5)), global::Utility.Graphics.OpenGL.INNER_WIDTH - 60,
                     60 + (off * (UICore.BUTTON_HEIGHT + 5)) + UICore.BUTTON_HEIGHT, pair,
                     off, "flags", "flags", TeamManager.Instance.TeamList[pair].Animation.ToUpper())
                 { Center = false };
@@ -184,8 +183,8 @@ namespace Cricket.Main
             else if (Parent.State.Count > 0 &&
                 Parent.PeekIntoState.GetType() != typeof(GameStateTournamentTeamSelection))
             {
-                UI.UICore.ShowProgress(0, 1, "Doing some plumbing", showText:
-                    Parent.Index == -1 || Parent.Child.Count > 0, logoSpinner: false);
+                UI.UICore.ShowProgress(0, 1, "Doing some plumbing",
+                    Parent.Index == -1 || Parent.Child.Count > 0);
                 return;
             }
 

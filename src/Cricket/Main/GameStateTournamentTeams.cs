@@ -198,15 +198,15 @@ namespace Cricket.Main {
 			// name equals GetTeam(team).
 			valid = new List<string>();
 			foreach (string k in Parent.TeamList.Keys) {
-				foreach (string j in Parent.TeamList[k].Keys) {
-					foreach (string _k in TeamManager.Instance.TeamList[j].Squad) {
+				foreach (string _j in Parent.TeamList[k].Keys) {
+					foreach (string _k in TeamManager.Instance.TeamList[_j].Squad) {
 						if (team == 0) {
 							if (!valid.Contains(_k))
 								valid.Add(_k);
 						} else {
 							// GetTeam walks every team on each call, so this repeats the full walk
 							// once per squad member.
-							if (j == GetTeam(team))
+							if (_j == GetTeam(team))
 								if (!valid.Contains(_k))
 									valid.Add(_k);
 						}

@@ -1,0 +1,76 @@
+using System;
+using Cricket.Main.GameObject;
+
+namespace CricketHeroesAndroid.Main.GameObject.Career.Traits {
+	/// <summary>
+	/// Bowling skill grows with the overs the bowler has bowled in the innings; other stats are unchanged.
+	/// </summary>
+	public class rhythm_bowler_attr : trait {
+		public string getTitle() {
+			return "Rhythm Bowler";
+		}
+		public string getDescr() {
+			return "You take a while to find your groove, but keep the ball in your hand and you only get better, over after over.";
+		}
+		public bool canAffectOthers(int type) {
+			return false;
+		}
+		public float calc_aggression(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_settled(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_placement(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_accuracy(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_speed(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_strength(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_power(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_stamina(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_timing(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_bowling_skill(object tmp) {
+			float ret = (float)tmp;
+
+			var inning = PlayerDescription.globalInstance.InningNumber;
+			var name = PlayerDescription.globalDescription.Name;
+			if (PlayerDescription.globalInstance.IsInningValid(inning) && PlayerDescription.globalInstance.InningStatistics[inning].Bowler.ContainsKey(name)) {
+				var overs = PlayerDescription.globalInstance.InningStatistics[inning].Bowler[name].Over.Count;
+				// From 0.95x in the first over, 0.02x more per over bowled, up to 1.05x.
+				ret = ret * Math.Min(1.05f, 0.95f + 0.02f * overs);
+			}
+
+			return ret;
+		}
+		public float calc_batting_skill(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+		public float calc_loft(object tmp) {
+			float ret = (float)tmp;
+			return ret;
+		}
+	}
+}
