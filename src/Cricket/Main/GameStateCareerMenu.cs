@@ -955,7 +955,7 @@ public class GameStateCareerMenu: GameStateMenu {
 
 		enterAnimate = true;
 		AnimateOut(ProcessVisual, () => {
-			AnimatedIn = false;
+			ResetAnimation();
 			enterAnimate = true;
 			shouldAnimate = true;
 			
@@ -989,7 +989,7 @@ public class GameStateCareerMenu: GameStateMenu {
 			
 		enterAnimate = true;
 		AnimateOut(ProcessVisual, () => {
-			AnimatedIn = false;
+			ResetAnimation();
 			enterAnimate = true;
 			shouldAnimate = true;
 			

@@ -24,6 +24,13 @@ namespace Cricket.Main
         protected int team;
 
         /// <summary>
+        /// Indices of the team button's arrows (AddMultioptionButton 0 and 1) and of the pull-out
+        /// switches, the same numbers the bowling and all-round screens use.
+        /// </summary>
+        protected enum MenuOptions { MINUS_BUTTON = 0, PLUS_BUTTON = 1 }
+        protected enum MenuOptions2 { SWITCH_COMPLETE = 9000, SWITCH_BATTING = 9001, SWITCH_BOWLING = 9002, SWITCH_ALLROUND = 9003 }
+
+        /// <summary>
         /// The dropdown slot count: index 0 is "all teams", then one slot per current team, then
         /// one per previous-season team not already current. A team that sits under two keys of
         /// TeamList is counted twice here but added once to names.

@@ -333,7 +333,7 @@ namespace Cricket.Main
 			if (valid.Count == 0) {
 				string text = "No player records yet.";
 				OpenGL.SetColour (Color.White);
-				Resources.Fonts.Font f = Theme.DefaultFont;
+				global::Resources.Fonts.Font f = Theme.DefaultFont;
 #if WINDOWS_UWP
 				f.Render (OpenGL.INNER_WIDTH / 2 - (int)(f.Measure (text).Width / 2), OpenGL.INNER_HEIGHT / 2 + (int)(f.Measure (text).Height / 2), text, false);
 #else

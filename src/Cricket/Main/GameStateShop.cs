@@ -21,6 +21,8 @@ namespace Cricket.Main
 		private List<string> valid;
 		private int start;
 		private int mode;
+		/// <summary>Index of the first tile drawn, whose row the tiles are scrolled up to; -1 draws from the top.</summary>
+		private int StartOption = -1;
 		private AnimatedModel model;
 		/// <summary>
 		/// Indexed by mode, so the four shop modes must keep the bats, pads, gloves, helmets order.
@@ -115,7 +117,7 @@ namespace Cricket.Main
 					file = "gloves.obj";
 				}
 
-				im.LoadOBJ("models" + Game.PATH_SEPARATOR + "misc" + Game.PATH_SEPARATOR + file);
+				im.LoadOBJ("models" + Game.PATH_SEPARATOR + "misc" + Game.PATH_SEPARATOR + file, "");
 
 				im.Texture = TextureManager.Instance.GetTexture("models" + Game.PATH_SEPARATOR + tex, true);
 				// Triangulate returns a new model, so the result must be reassigned before

@@ -34,6 +34,17 @@ namespace Cricket.Main {
         private string team;
         private PlayerDescription pd;
         private bool first = true;
+
+        /// <summary>
+        /// Option indices this view handles; LEFT and RIGHT are the arrows of the pool button.
+        /// </summary>
+        public static class Codes {
+            public const int CODE_LEFT = 0, CODE_RIGHT = 1, CODE_STANDINGS = 2, CODE_FIXTURES = 3, CODE_RECORDS = 4,
+                CODE_CAREER = 5, CODE_FILE = 6, CODE_QUIT = 7, CODE_PLAY = 8, CODE_UP = 9, CODE_DOWN = 10,
+                CODE_GAMEMENU = 11, CODE_TEAMS = 12, CODE_PLAYERS = 13, CODE_FIXTURE = 14, CODE_TABLE = 15,
+                CODE_SIMULATE = 16, CODE_SKIP = 17, CODE_ADVICE = 18, CODE_SAVE = 19;
+        }
+
         public GameStateTournamentView() {
 
             enterAnimate = false;
