@@ -91,6 +91,16 @@ namespace Cricket.Main
 			this._option.Add(new MenuOption(startX, y, startX + 100, y + UICore.BUTTON_HEIGHT, "R" + Strings.FormatMoney((int)existing[3]), 1000, true) { DisableHover = true });
 		}
 
+		/// <summary>
+		/// One frame run from the caller's modal, which ends once Action is set. Drawing comes
+		/// first: it picks the tapped offer row before ProcessInput clears the tap.
+		/// </summary>
+		public void Update(float ms, float ratio)
+		{
+			this.ProcessVisual(ms, ratio);
+			this.ProcessInput(ms);
+		}
+
 		public override void ProcessInput(float ms)
 		{
 			// The menu is built on the first input pass rather than in the constructor, which runs
