@@ -394,7 +394,7 @@ namespace Cricket.Main
       Toasts.Clear();
     }
 
-    public static void AddToast(string text, string imagePath = null, string sound = null, string speaker = null)
+    public static void AddToast(string text, string emoji = null, string sound = null, string speaker = null)
     {
       // A toast whose text matches one already queued is ignored.
       for (int i = 0; i < Toasts.Count; i++)
@@ -410,13 +410,13 @@ namespace Cricket.Main
 
         if (Toasts[i].SpeakerImage != null)
         {
-          Toasts.Insert(i, new Toast(text, imagePath, sound != null ? sound : "notify", speaker));
+          Toasts.Insert(i, new Toast(text, emoji, sound != null ? sound : "notify", speaker));
           return;
         }
       }
 
       if (!done)
-        Toasts.Add(new Toast(text, imagePath, sound != null ? sound : "notify", speaker));
+        Toasts.Add(new Toast(text, emoji, sound != null ? sound : "notify", speaker));
     }
 
     public void CheckToast()
