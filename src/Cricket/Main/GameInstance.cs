@@ -551,7 +551,7 @@ namespace Cricket.Main
         protected List<int[]> slogOver;
         protected List<int[]> fieldRestrictions;
         public int maxLegField;
-        protected Dictionary<string, bool> fieldSet;
+        protected Dictionary<string, bool> fieldSet = new Dictionary<string, bool>();
 
         protected int maxBattingPP;
         protected int maxBowlingPP;

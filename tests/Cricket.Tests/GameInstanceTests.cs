@@ -1,0 +1,123 @@
+using System;
+using System.IO;
+using Cricket.Main;
+using Cricket.Main.GameObject;
+using Utility.Input;
+using Xunit;
+
+namespace Cricket.Tests
+{
+    public class GameInstanceTests
+    {
+        public GameInstanceTests()
+        {
+            // The game's write folder (ApplicationData) goes to a folder of its own, as the host does.
+            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
+            {
+                string config = Path.Combine(Path.GetTempPath(), "cricket-tests-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(config);
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            }
+            Directory.CreateDirectory(Game.WriteFolder);
+            SDL.Start();
+        }
+
+        private static string Shipped(string name)
+        {
+            return Path.Combine(AppContext.BaseDirectory, "Assets", name);
+        }
+
+        [Fact]
+        public void StateStackKeepsOrderThroughAddSwitchAndRemove()
+        {
+            var game = new GameInstance(false);
+            var first = new GameState();
+            var second = new GameState();
+            var third = new GameState();
+
+            game.AddState(first, true);
+            game.AddState(second, true);
+            Assert.Same(game, second.Parent);
+            Assert.True(first.shouldAnimate);
+
+            second.SwitchState(true, third);
+            Assert.Equal(new[] { third, first }, game.State.ToArray());
+            Assert.Same(second, game.PrevState);
+
+            game.RemoveState();
+            Assert.Same(first, game.PeekIntoState);
+            Assert.Same(third, game.PrevState);
+        }
+
+        /// <summary>
+        /// A T20 innings in quick sim, ball by ball through AddBall as the delivery state does.
+        /// </summary>
+        [Fact]
+        public void InningCountsRunsWicketsAndOvers()
+        {
+            PlayerDescriptionManager.Instance.Load(Shipped("data/players.bdb"));
+            TeamManager.Instance.Load(Shipped("data/teams.bdb"), null, true);
+            FieldSettingManager.Instance.Load(Shipped("data/fields.bdb"));
+            PitchDescriptionManager.Instance.Load(Shipped("data/pitches.bdb"));
+
+            var game = new GameInstance(false);
+            game.isManager = true;
+            game.QuickSim = true;
+            game.QuickSimInn = 2;
+            foreach (string key in TeamManager.Instance.TeamList.Keys)
+            {
+                if (TeamManager.Instance.TeamList[key].Type != Team.TeamType.International) continue;
+                if (game.BattingTeam == null || game.BattingTeam.Length == 0 || game.BattingTeam == game.BowlingTeam) game.BattingTeam = key;
+                else if (game.BowlingTeam == null || game.BowlingTeam.Length == 0 || game.BowlingTeam == game.BattingTeam) game.BowlingTeam = key;
+            }
+            game.Mode = GameInstance.GameMode.T20;
+            game.PitchDescription = PitchDescriptionManager.Instance.PitchList[PitchDescriptionManager.Instance.GetAllVenues()[0]];
+            game.InningNumber = 0;
+            // What NewInning sets up, without the models and textures that need the GL view.
+            InningStatistics inn = game.InningStatistics[0] = new InningStatistics(game);
+            game.Batsman = new Player[] { new Player(), new Player() };
+            game.Bowler = new Player();
+            inn.Start();
+
+            Team batting = TeamManager.Instance.TeamList[game.BattingTeam];
+            Team bowling = TeamManager.Instance.TeamList[game.BowlingTeam];
+            game.Batsman[0].Name = inn.Batter1 = batting.Players[0];
+            game.Batsman[1].Name = inn.Batter2 = batting.Players[1];
+            game.Bowler.Name = inn.Bowler1 = bowling.Players[10];
+
+            // 4, wide, dot, 1 (strike changes), wicket, dot, 2: six legal balls, 8 runs, 1 wicket.
+            Ball(game, inn, BallStatistics.BallResult.Default, 4);
+            Ball(game, inn, BallStatistics.BallResult.Wide, 0);
+            Ball(game, inn, BallStatistics.BallResult.Dot, 0);
+            Ball(game, inn, BallStatistics.BallResult.Default, 1);
+            Assert.Equal(1, inn.Facing);
+            string striker = inn.Batter2;
+            Ball(game, inn, BallStatistics.BallResult.Wicket, 0, "bowled");
+            Assert.Equal(1, inn.Wickets);
+            Assert.Equal("bowled", inn.Batsman[striker].HowOut);
+            inn.Batter2 = batting.Players[2];
+            Ball(game, inn, BallStatistics.BallResult.Dot, 0);
+            Assert.Equal(0, inn.Over.Count);
+
+            Ball(game, inn, BallStatistics.BallResult.Default, 2);
+            Assert.Equal(8, inn.Runs);
+            Assert.Equal(1, inn.Over.Count);
+            Assert.Equal(8, inn.CountRuns(1));
+            Assert.Equal(1, inn.CountWickets(1));
+            Assert.Equal("1", inn.Summary());
+            Assert.Equal(5, inn.Batsman[batting.Players[0]].Runs);
+        }
+
+        private static void Ball(GameInstance game, InningStatistics inn, BallStatistics.BallResult result, int runs, string aux = "")
+        {
+            var ball = new BallStatistics();
+            ball.Result = result;
+            ball.Runs = runs;
+            ball.Aux = aux;
+            ball.Shot = "";
+            ball.ID = inn.Facing == 0 ? inn.Batter1 : inn.Batter2;
+            ball.Batsman = ball.ID;
+            inn.AddBall(ball, -1, 0f, game, new GameStateDeliver(0));
+        }
+    }
+}
