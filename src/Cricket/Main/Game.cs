@@ -862,8 +862,10 @@ namespace Cricket.Main
               break;
             case 31:
               GameObject.Config.SettingsManager.Instance.Load("settings.cfg");
-              Startup.CheckVersionUpgradeAndDeleteOldFiles();
+              // The upgrade steps reload statistics through the "main" connection that SetupDB
+              // opens, so the database is set up first.
               Startup.SetupDB();
+              Startup.CheckVersionUpgradeAndDeleteOldFiles();
               break;
           }
         }

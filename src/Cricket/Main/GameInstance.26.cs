@@ -357,9 +357,8 @@ namespace Cricket.Main
 				{
 					return false;
 				}
-				// True when the career player is batting at either end, bowling, or keeping. The
-				// keeper clause sits outside the innings and selection checks.
-				return IsCareer && WasSelected && state.Count > 0 && InningStatistics != null && InningNumber < InningStatistics.Length && InningNumber > -1 && InningStatistics[InningNumber] != null && ((InningStatistics[InningNumber].Batter1 != null && PlayerDescriptionManager.Instance.List.ContainsKey(InningStatistics[InningNumber].Batter1) && PlayerDescriptionManager.Instance.List[InningStatistics[InningNumber].Batter1].IsPlayer) || (InningStatistics[InningNumber].Batter2 != null && PlayerDescriptionManager.Instance.List.ContainsKey(InningStatistics[InningNumber].Batter2) && PlayerDescriptionManager.Instance.List[InningStatistics[InningNumber].Batter2].IsPlayer) || bowler.Name != null && PlayerDescriptionManager.Instance.List.ContainsKey(bowler.Name) && PlayerDescriptionManager.Instance.List[bowler.Name].IsPlayer) || WicketKeeper.Name != null && (PlayerDescriptionManager.Instance.List.ContainsKey(WicketKeeper.Name) && PlayerDescriptionManager.Instance.List[WicketKeeper.Name].IsPlayer);
+				// True when the career player is batting at either end, bowling, or keeping.
+				return IsCareer && WasSelected && state.Count > 0 && InningStatistics != null && InningNumber < InningStatistics.Length && InningNumber > -1 && InningStatistics[InningNumber] != null && ((InningStatistics[InningNumber].Batter1 != null && PlayerDescriptionManager.Instance.List.ContainsKey(InningStatistics[InningNumber].Batter1) && PlayerDescriptionManager.Instance.List[InningStatistics[InningNumber].Batter1].IsPlayer) || (InningStatistics[InningNumber].Batter2 != null && PlayerDescriptionManager.Instance.List.ContainsKey(InningStatistics[InningNumber].Batter2) && PlayerDescriptionManager.Instance.List[InningStatistics[InningNumber].Batter2].IsPlayer) || bowler.Name != null && PlayerDescriptionManager.Instance.List.ContainsKey(bowler.Name) && PlayerDescriptionManager.Instance.List[bowler.Name].IsPlayer || WicketKeeper.Name != null && (PlayerDescriptionManager.Instance.List.ContainsKey(WicketKeeper.Name) && PlayerDescriptionManager.Instance.List[WicketKeeper.Name].IsPlayer));
 			}
 		}
 		public bool ShouldField
