@@ -56,8 +56,8 @@ namespace Cricket.Main {
 		}
 
 		public Dictionary<string, List<Vector3D>> Field {
-			get { return field; }
-			set { field = value; }
+			get { return this.field; }
+			set { this.field = value; }
 		}
 
 		public Dictionary<string, int> Approach {

@@ -347,11 +347,11 @@ namespace Cricket.Main
     {
       get
       {
-        return field;
+        return this.field;
       }
       set
       {
-        field = value;
+        this.field = value;
       }
     }
     public float Speed

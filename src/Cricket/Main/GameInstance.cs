@@ -61,7 +61,7 @@ namespace Cricket.Main
         public TeamManager.Choice choice;
         public Ball.LengthState length;
         public Ball.LineState line;
-        public Queue<string> messageQueue;
+        public Queue<string> messageQueue = new Queue<string>();
         public Queue<Colour> colourQueue;
         public Queue<int> timeQueue;
         public int slideDir = 0;
@@ -631,7 +631,7 @@ namespace Cricket.Main
         public bool isManager = false;
         public string managerName;
         public string managerTeam;
-        public List<float> netHistory = null;
+        public List<float> netHistory = new List<float>();
 
         public PracticeMode isPracticing = PracticeMode.None;
         public PracticeBallSpeed practiceSpeed = PracticeBallSpeed.Medium;
@@ -656,9 +656,9 @@ namespace Cricket.Main
         public List<int[]> origSlogOver = null;
         public List<int[]> origFieldRestrictions = null;
 
-        public float[,,] roughOfs;
-        public float[,] rough;
-        public int[,] roughImg;
+        public float[,,] roughOfs = new float[ROUGH_W, ROUGH_H, 2];
+        public float[,] rough = new float[ROUGH_W, ROUGH_H];
+        public int[,] roughImg = new int[ROUGH_W, ROUGH_H];
         public int info = -1;
         public int distance = -1;
         public List<float> excitement = new List<float>();
@@ -698,7 +698,7 @@ namespace Cricket.Main
         public Vector3D circle = null;
         public List<float> wicketsSkill = null;
         public List<int> wicketsRuns = null;
-        public string[] officiatingUmpires = null;
+        public string[] officiatingUmpires = new string[2];
         public int inningNumberStart = 0;
         public int leftOver = 0;
         public int overStart = 0;
