@@ -1,0 +1,98 @@
+using System;
+using System.Drawing;
+using System.IO;
+using Android.Views;
+using Cricket.Main;
+using Cricket.Main.GameObject;
+using Cricket.Main.UI;
+using CricketHeroesAndroid;
+using Utility.Graphics;
+using Utility.Input;
+using Xunit;
+
+namespace Cricket.Tests
+{
+    public class MenuRulesTests : IDisposable
+    {
+        private readonly GameInstance game;
+
+        public MenuRulesTests()
+        {
+            // A fresh files folder (preferences: nothing bought) and write folder for each test.
+            string dir = Path.Combine(Path.GetTempPath(), "cricket-menus-" + Guid.NewGuid().ToString("N"));
+            Android.App.Application.Context = new Android.App.Application(dir, new Size(OpenGL.INNER_WIDTH, OpenGL.INNER_HEIGHT));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
+            Directory.CreateDirectory(Game.WriteFolder);
+            MainActivity.Instance = new MainActivity();
+            new Android.App.Instrumentation().CallActivityOnCreate(MainActivity.Instance, null);
+            OpenGL.width = OpenGL.INNER_WIDTH;
+            OpenGL.height = OpenGL.INNER_HEIGHT;
+            SDL.Start();
+            game = new GameInstance(false);
+        }
+
+        public void Dispose()
+        {
+            Game.Modal.Clear();
+            GameState.AnimatingOut = false;
+        }
+
+        // A finger down and up on the middle of the option with the given index, then one input frame.
+        private static void Tap(GameState s, int index)
+        {
+            MenuOption o = s._option.Find(m => m.Index == index);
+            float x = (o.X1 + o.X2) / 2, y = (o.Y1 + o.Y2) / 2;
+            SDL.TouchEvent(new MotionEvent(MotionEventActions.Down, x, y));
+            SDL.TouchEvent(new MotionEvent(MotionEventActions.Up, x, y));
+            s.ProcessInput(16f);
+        }
+
+        [Fact]
+        public void FormatMenuPlaysBeachOnlyWhenBought()
+        {
+            var menu = new GameStateFormatMenu { Parent = game };
+            game.State.Push(menu);
+            game.Mode = GameInstance.GameMode.T20;
+
+            Tap(menu, 11);
+            Assert.Equal(GameInstance.GameMode.T20, game.Mode);
+
+            MainActivity.Instance.EnableMode(GameInstance.GameMode.Beach);
+            menu.CreateMenu();
+            Tap(menu, 11);
+            Assert.Equal(GameInstance.GameMode.Beach, game.Mode);
+        }
+
+        [Fact]
+        public void QuickMatchStartsHongKongSixesOnlyWhenBought()
+        {
+            var menu = new GameStateQuickMatch { Parent = game };
+            game.State.Push(menu);
+            menu.CreateMenu();
+
+            Tap(menu, 5);
+            Assert.Empty(Game.Modal);
+
+            MainActivity.Instance.EnableMode(GameInstance.GameMode.HongKongSixes);
+            menu.CreateMenu();
+            Tap(menu, 5);
+            // The screen slides out into the match set-up.
+            Assert.Single(Game.Modal);
+        }
+
+        [Fact]
+        public void DifficultyChangeIsSavedToOptionsIniAndReadBack()
+        {
+            OptionsManager.Instance.Level = OptionsManager.DifficultyLevel.Normal;
+            var menu = new GameStateGamePlayOptionsMenu { Parent = game };
+            game.State.Push(menu);
+
+            Tap(menu, 6);
+            Assert.Equal(OptionsManager.DifficultyLevel.Hard, OptionsManager.Instance.Level);
+
+            OptionsManager.Instance.Level = OptionsManager.DifficultyLevel.Easy;
+            OptionsManager.Instance.Load(Game.APPFOLDER + Game.OptionsINI);
+            Assert.Equal(OptionsManager.DifficultyLevel.Hard, OptionsManager.Instance.Level);
+        }
+    }
+}
