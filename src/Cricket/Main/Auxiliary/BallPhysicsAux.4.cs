@@ -30,8 +30,8 @@ namespace Cricket.Main.Auxiliary
 		/// The bat during a shot: when the ball meets the bat (its box, widened by the swing of
 		/// the last frames) or comes into the shot's reach, it leaves the bat. Where it met the bat
 		/// and how well the shot was timed decide between a clean hit along the shot's direction
-		/// and an outside, faint, inside, top, bottom or leading edge. simAux learns whether the
-		/// ball went up in the air.
+		/// and an outside, faint, inside, top, bottom or leading edge. simAux says whether the
+		/// shot was meant to go over the top, and then whether the ball went up in the air.
 		/// </summary>
 		public void SimulateBatting(GameAux gameAux, BattingAux battingAux, BowlingAux bowlingAux, FieldingAux fieldingAux, SimAux simAux, GameStateDeliver caller)
 		{
@@ -88,6 +88,8 @@ namespace Cricket.Main.Auxiliary
 			dir = dir.Normalize();
 			// Late (early in the swing) goes squarer on the off side, early on the leg side.
 			dir.X += (0.5f - progress) * 2f * (1f - quality) * offSign;
+			// A shot meant to go over the top is played with the face opened upwards.
+			if (simAux != null && simAux.lofted) dir.Z += 0.35f;
 			dir = dir.Normalize();
 			float powerFactor = 0.75f + Math.Min(1f, caller.power / 100f) * 0.5f;
 			float outSpeed = inSpeed * 0.4f + shot.Power * (0.5f + 0.5f * quality) * powerFactor;
