@@ -1190,7 +1190,7 @@ namespace Cricket.Main.GameObject
 			tn = TeamManager.Instance.FindTeamName(Name, Instance.BattingTeam, Instance.BowlingTeam);
 			if (b == null) return false;
 
-			var c = b.Abbrev;
+			var c = TeamManager.Instance.TeamList[b].Abbrev;
 
 			sheet = a + c;
 
