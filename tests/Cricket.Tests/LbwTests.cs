@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Cricket.Main;
+using Cricket.Main.Auxiliary;
+using Cricket.Main.GameObject;
+using Cricket.Utility.Maths;
+using Xunit;
+
+namespace Cricket.Tests
+{
+    /// <summary>
+    /// The umpire's lbw judgement (GameAux) on a set scene: a right-hander's stumps at the origin,
+    /// the ball struck on the pad low, 12 in front of them, and travelling on at the stumps. The
+    /// stumps are made without their constructor, which loads textures and so needs a GL context.
+    /// </summary>
+    public class LbwTests
+    {
+        private readonly GameInstance game;
+        private readonly GameAux aux;
+        private readonly BattingAux batting;
+        private readonly BowlingAux bowling;
+        private readonly Ball ball;
+
+        public LbwTests()
+        {
+            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
+            {
+                string config = Path.Combine(Path.GetTempPath(), "cricket-tests-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(config);
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            }
+            Directory.CreateDirectory(Game.WriteFolder);
+            OptionsManager.LoadSpecial(Shipped("data/special.cfg"));
+            PlayerDescriptionManager.Instance.Load(Shipped("data/players.bdb"));
+            TeamManager.Instance.Load(Shipped("data/teams.bdb"), null, true);
+
+            game = new GameInstance(false);
+            string striker = TeamManager.Instance.TeamList[game.BattingTeam].Players.Find(p => PlayerDescriptionManager.Instance.List[p].BattingHand == PlayerDescription.HandType.Right);
+            game.Batsman = new Player[] { new Player { Name = striker }, new Player { Name = TeamManager.Instance.TeamList[game.BattingTeam].Players.Find(p => p != striker) } };
+            game.Bowler = new Player { Name = TeamManager.Instance.TeamList[game.BowlingTeam].Players[0] };
+            game.InningStatistics[0] = new InningStatistics(game);
+            game.OfficiatingUmpires = new string[2];
+            Stumps stumps = (Stumps)RuntimeHelpers.GetUninitializedObject(typeof(Stumps));
+            stumps.Position = new Vector3D(0, 0, 0);
+            game.Stumps = new Stumps[] { stumps, stumps };
+
+            ball = new Ball(true);
+            Ball.Set(game, ball);
+            ball.Position = new Vector3D(-2, 12, 1);
+            // The delivery passed over the stumps' line on its way down the pitch.
+            typeof(Ball).GetField("bowlPath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ball, new List<Vector3D> { new Vector3D(2, 30, 5) });
+
+            aux = new GameAux(game);
+            batting = new BattingAux(game, aux);
+            bowling = new BowlingAux(game, aux);
+            batting.hitPadAt = new Vector3D(-2, 12, 1);
+            batting.velocityAtPad = new Vector3D(0, -2, 0);
+        }
+
+        private static string Shipped(string name)
+        {
+            return Path.Combine(AppContext.BaseDirectory, "Assets", name);
+        }
+
+        [Fact]
+        public void PitchedInLineAndHittingIsOutInAMatchButNotInPractice()
+        {
+            ball.BouncedAt = new Vector3D(-2, 60, 0);
+            Assert.True(aux.GetLBWProb(batting, bowling) >= 0.5f);
+            Assert.True(aux.CheckLBW(batting, bowling));
+
+            aux.checkedLBW = false;
+            game.IsPracticing = GameInstance.PracticeMode.Batting;
+            Assert.False(aux.CheckLBW(batting, bowling));
+        }
+
+        [Fact]
+        public void PitchedOutsideLegIsNeverOut()
+        {
+            ball.BouncedAt = new Vector3D(10, 60, 0);
+            Assert.Equal(0f, aux.GetLBWProb(batting, bowling));
+            Assert.False(aux.CheckLBW(batting, bowling));
+        }
+    }
+}
