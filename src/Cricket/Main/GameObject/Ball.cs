@@ -40,8 +40,7 @@ namespace Cricket.Main.GameObject
             Thrown,
             Caught,
             AtRest,
-            Held,
-            Null
+            Held
         }
         public enum LengthState : int
         {
