@@ -2495,7 +2495,7 @@ namespace Cricket.Main
             }
         }
 
-        public string Summary(int max)
+        public string Summary(int max = -1)
         {
             int validCount = 0;
 
