@@ -1420,7 +1420,7 @@ namespace Cricket.Main
                 /// to dip onto it under the gravity it does give. Swing becomes spin about the upright axis,
                 /// seam or spin the side spin taken at pitching; 10 marks a value that was not chosen.
                 /// </summary>
-                void Release()
+                public void Release()
                 {
                     facing1 = Parent.InningStatistics[Parent.InningNumber].Facing;
                     facing2 = (facing1 + 1) % 2;
@@ -1467,7 +1467,7 @@ namespace Cricket.Main
                 /// left-hander, and MinHeight to MaxHeight scaled to his height, as BattingAux.IsValidHit
                 /// measures them), picked by his record against this bowler. With none in reach he leaves it.
                 /// </summary>
-                void ChooseShot(float ms)
+                public void ChooseShot(float ms)
                 {
                     Player striker = Parent.Batsman[facing1];
                     PlayerDescription pd = PlayerDescriptionManager.Instance.List[striker.Name];
