@@ -1098,7 +1098,7 @@ namespace Cricket.Main
 							{
 								// "(decl)" is added for an innings finished short of 10 wickets
 								// before the current innings, within the first three.
-								var currentOption2 = new UI.MenuOption(60, t1Score, OpenGL.INNER_WIDTH - 60, t1Score + UI.UICore.BUTTON_HEIGHT, Parent.InningStatistics[jj].Team1 + " " + Parent.InningStatistics[jj].Runs + (Parent.InningStatistics[jj].Wickets >= 10 ? " all out" : (" / " + Parent.InningStatistics[jj].Wickets + (Parent.InningStatistics[jj].Wickets < 10 && jj < Parent.InningNumber && jj < 3 ? " (decl)" : ""))) + " in " + Parent.InningStatistics[jj].Summary() + " overs");
+								var currentOption2 = new UI.MenuOption(60, t1Score, OpenGL.INNER_WIDTH - 60, t1Score + UI.UICore.BUTTON_HEIGHT, Parent.InningStatistics[jj].Team1 + " " + Parent.InningStatistics[jj].Runs + (Parent.InningStatistics[jj].Wickets >= 10 ? " all out" : (" / " + Parent.InningStatistics[jj].Wickets + (Parent.InningStatistics[jj].Wickets < 10 && jj < Parent.InningNumber && jj < 3 ? " (decl)" : ""))) + " in " + Parent.InningStatistics[jj].Summary(-1) + " overs");
 								currentOption2.forceNoHighlight = true;
 								currentOption2.overrideBackground = GameObject.TeamManager.Instance.TeamList[Parent.InningStatistics[jj].Team1].C1.ToColor;
 								currentOption2.overrideColor = Color.White;

@@ -363,7 +363,7 @@ namespace Cricket.Main
 			GL.Translate (0, -5, 0);
 
 			GL.Disable (All.Blend);
-			string q2 = "OVERS " + Parent.InningStatistics[iIdx].Summary ();
+			string q2 = "OVERS " + Parent.InningStatistics[iIdx].Summary (-1);
 
 			// Footer boxes are anchored to the bottom edge. The height comes from actDim, which
 			// holds the last runs string measured, or "A" when there are no rows.
