@@ -316,15 +316,6 @@ namespace Cricket.Main
 			}
 		}
 
-		/// <summary>
-		/// Called each frame the simulation view is drawn, before Render; it keeps the time the
-		/// view has been shown. Its buttons are handled by ProcessInput from the instance's update.
-		/// </summary>
-		public void Update(float ratio)
-		{
-			ticks += ratio;
-		}
-
 		public void Render(float ms)
 		{
 			ProcessVisual(ms, 0);
