@@ -1,3 +1,5 @@
+// This screen is built as the phone build was (its branches for other platforms name members that exist nowhere).
+#define ANDROID
 using System;
 using System.Drawing;
 using System.Collections.Generic;
