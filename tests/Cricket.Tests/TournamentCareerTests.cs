@@ -152,6 +152,19 @@ namespace Cricket.Tests
         }
 
         [Fact]
+        public void StandingsOfASinglePoolOfFourAreListed()
+        {
+            // The shipped Four Nations Cup: one pool of four, so no pool switcher above the table.
+            GameInstance g = Tournament(1, "Australia", "India", "Pakistan", "South Africa");
+            g.GenerateFixtures(1);
+            if (CricketHeroesAndroid.MainActivity.Instance == null)
+                CricketHeroesAndroid.MainActivity.Instance = new CricketHeroesAndroid.MainActivity();
+            var view = new GameStateTournamentView() { Parent = g };
+            view.CreateMenu();
+            Assert.Equal(4, view._option.Count(o => o is Cricket.Main.UI.MenuListValueColumns));
+        }
+
+        [Fact]
         public void SquadOfTheSetSizeKeepsAKeeper()
         {
             GameInstance g = Tournament(1, "India", "Australia");

@@ -469,12 +469,9 @@ namespace Cricket.Main {
                     var sp = 50;
                     var ew = 100;
                     var y2 = n;
-                    var o = teams.Count < 8 ? (showPool ? 4 : 0) : (showPool ? 5 : 1);
-                    // Index of the first standings row in _option depends on what was added before
-                    // it: with 8 or more teams the NEXT line comes first (+1), and with a pool
-                    // selector the multi-option button adds four entries (+4). Changing what
-                    // CreateMenu adds above the table shifts this index and breaks the casts
-                    // below.
+                    // Index of the first standings row in _option: after the pool selector (only
+                    // with more than one pool) and, with 8 or more teams, the NEXT line.
+                    var o = _option.FindIndex(e => e is MenuListValueColumns);
                     var x = ((MenuListValueColumns)_option[o]).ColumnStart;
                     // Each header is inserted just before its column's row entry, so after every
                     // Insert the index is incremented to point at that same row entry again. The
