@@ -275,7 +275,7 @@ namespace Cricket.Main
                 {
                     switch (PlayerDescriptionManager.Instance.ActiveBowlerDescription(this).Type)
                     {
-                        case PlayerDescription.BowlerType.FastestFast:
+                        case PlayerDescription.BowlerType.FastMedium:
                         case PlayerDescription.BowlerType.Fast:
                         case PlayerDescription.BowlerType.MediumFast:
                         case PlayerDescription.BowlerType.Medium:
@@ -296,8 +296,8 @@ namespace Cricket.Main
                             break;
                         // A bowler type not listed here leaves the keeper at (52, -10). The side
                         // shift below still applies.
-                        case PlayerDescription.BowlerType.FastSlow:
-                        case PlayerDescription.BowlerType.MediumSlow:
+                        case PlayerDescription.BowlerType.OffSpin:
+                        case PlayerDescription.BowlerType.LegSpin:
                             {
                                 this.wicketKeeper.Position = new Vector3D(52 - Cricket.Main.GameObject.PitchDescription.OFFSET, (int)(-25 - Cricket.Main.GameObject.PitchDescription.PITCH_LENGTH / 2) - 8, 0);
                             }
@@ -555,7 +555,7 @@ namespace Cricket.Main
             bowler.Position = new Vector3D(0, global::Utility.Graphics.OpenGL.INNER_HEIGHT / 2, 0);
             switch (PlayerDescriptionManager.Instance.ActiveBowlerDescription(this).Type)
             {
-                case PlayerDescription.BowlerType.FastestFast:
+                case PlayerDescription.BowlerType.FastMedium:
                 case PlayerDescription.BowlerType.Fast:
                 case PlayerDescription.BowlerType.MediumFast:
                 case PlayerDescription.BowlerType.Medium:
@@ -567,8 +567,8 @@ namespace Cricket.Main
                         bowler.Position = new Vector3D(10, 140 + 150 * (PlayerDescriptionManager.Instance.ActiveBowlerDescription(this).MaxSpeed / 100) - Cricket.Main.GameObject.PitchDescription.PITCH_LENGTH / 2, 0);
                         break;
                     }
-                case PlayerDescription.BowlerType.FastSlow:
-                case PlayerDescription.BowlerType.MediumSlow:
+                case PlayerDescription.BowlerType.OffSpin:
+                case PlayerDescription.BowlerType.LegSpin:
                     {
                         bowler.Animation = "runup_slow";
                         // Slow bowlers use a fixed short run-up at Y = 240 - PITCH_LENGTH/2.

@@ -538,7 +538,7 @@ namespace Cricket.Main
 			switch (PlayerDescriptionManager.Instance.ActiveBowlerDescription(this).Type)
 			{
 			case GameObject.PlayerDescription.BowlerType.Fast:
-			case GameObject.PlayerDescription.BowlerType.FastMixed:
+			case GameObject.PlayerDescription.BowlerType.FastMedium:
 				fast = true;
 				break;
 			}

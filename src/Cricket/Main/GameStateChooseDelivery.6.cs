@@ -67,8 +67,8 @@ namespace Cricket.Main
             land = new Vector3D();
             switch (pd.Type)
             {
-                case PlayerDescription.BowlerType.Spin:
-                case PlayerDescription.BowlerType.FastSpin:
+                case PlayerDescription.BowlerType.OffSpin:
+                case PlayerDescription.BowlerType.LegSpin:
                     {
                         switch (this.locked)
                         {
@@ -92,7 +92,7 @@ namespace Cricket.Main
                         land.Y += Parent.Stumps[0].Position.Y + 24.0f;
                         break;
                     }
-                case PlayerDescription.BowlerType.Standard:
+                case PlayerDescription.BowlerType.MediumFast:
                 case PlayerDescription.BowlerType.Fast:
                 case PlayerDescription.BowlerType.Medium:
                 case PlayerDescription.BowlerType.FastMedium:

@@ -128,7 +128,7 @@ namespace Cricket.Main
             
             PlayerDescription.BowlerType type = PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).Type;
 
-            if (type == PlayerDescription.BowlerType.WK_SLOW || type == PlayerDescription.BowlerType.SLOW)
+            if (type == PlayerDescription.BowlerType.OffSpin || type == PlayerDescription.BowlerType.LegSpin)
             {
                 skipSpeed = true;
             }

@@ -561,7 +561,7 @@ namespace Cricket.Main {
 
 				// This chain sets the same "BOWLER" that was already assigned for these types, so
 				// only spin types end up labelled differently.
-				if (pd.Type == PlayerDescription.BowlerType.FastFast)
+				if (pd.Type == PlayerDescription.BowlerType.Fast)
 					style = "BOWLER";
 				else if (pd.Type == PlayerDescription.BowlerType.FastMedium)
 					style = "BOWLER";

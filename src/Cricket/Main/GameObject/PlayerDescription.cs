@@ -1697,7 +1697,7 @@ namespace Cricket.Main.GameObject
 
 		public enum PlayerRole { Batsman, Bowler, AllRounder };
 
-		public enum BowlerType { Fast, MediumFast, FastMedium, Medium, OffSpin, LegSpin, FastestFast, FastFast, FastSlow, FastMixed, FastSpin, MediumSlow, Spin, Standard, SLOW, WK_SLOW };
+		public enum BowlerType { Fast, MediumFast, FastMedium, Medium, OffSpin, LegSpin };
 
 		public HandType BowlingHand { get { return bowlingHand; } set { bowlingHand = value; } }
 
