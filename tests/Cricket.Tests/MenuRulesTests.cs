@@ -28,6 +28,7 @@ namespace Cricket.Tests
             OpenGL.width = OpenGL.INNER_WIDTH;
             OpenGL.height = OpenGL.INNER_HEIGHT;
             SDL.Start();
+            Game.Modal.Clear();
             game = new GameInstance(false);
         }
 
