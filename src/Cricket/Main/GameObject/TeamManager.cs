@@ -20,7 +20,7 @@ namespace Cricket.Main.GameObject
 	[Serializable]
 	public class TeamManager
 	{
-		public enum Control { CPU, HumanKeyboard, HUMAN_PLAYER = HumanKeyboard, Yes = HumanKeyboard };
+		public enum Control { HumanKeyboard, CPU, HUMAN_PLAYER = HumanKeyboard, Yes = HumanKeyboard };
 		public enum Choice { Bat, Bowl };
 
 		public static Colour[] PALETTE = new Colour[] {
