@@ -89,13 +89,19 @@ namespace Cricket.Main
             {
                 PlayerDescription desc = PlayerDescriptionManager.Instance.List[players[i]];
                 MenuList ml = new MenuListValueColumns(
-                    60, 60 + (i * (UICore.BUTTON_HEIGHT + 5)),
-                    OpenGL.INNER_WIDTH - 60, 60 + (i * (UICore.BUTTON_HEIGHT + 5)) + UICore.BUTTON_HEIGHT, players[i],
+                    60, 90 + (i * (UICore.BUTTON_HEIGHT + 5)),
+                    OpenGL.INNER_WIDTH - 60, 90 + (i * (UICore.BUTTON_HEIGHT + 5)) + UICore.BUTTON_HEIGHT, players[i],
                     i, new string[] { "BATTING", "BOWLING" }, new object[] { (object)(desc.Timing / 100f), (object)(desc.Skill / 100f) }, new float[] { 100, 100 });
                 ml.Center = false;
                 ml.Selected = selected.Contains(players[i]);
                 _option.Add(ml);
             }
+
+            // Column headers over the first row, as the bowler selection has them.
+            int x = ((MenuListValueColumns)_option[0]).ColumnStart;
+            _option.Insert(0, new MenuOption(x, 60, x + 100, 85, "BATTING", -1, true) { overrideColor = System.Drawing.Color.DarkSlateGray });
+            x = ((MenuListValueColumns)_option[1]).GetColumnStart(1);
+            _option.Insert(1, new MenuOption(x, 60, x + 100, 85, "BOWLING", -1, true) { overrideColor = System.Drawing.Color.DarkSlateGray });
         }
 
         public override void ProcessInput(float ms)
