@@ -204,13 +204,14 @@ namespace Cricket.Main
 		#region Options
 
 		/// <summary>
-		/// Adds a row of three options: a "prev" arrow (leftIndex), the label "text: value" and a
-		/// "next" arrow (rightIndex). A disabled side cannot be tapped. The label takes taps only
+		/// Adds a row of four options: the row's frame, a "prev" arrow (leftIndex), the label
+		/// "text: value" and a "next" arrow (rightIndex). A disabled side cannot be tapped. The label takes taps only
 		/// when it gets an index (options with Index -1 are never selected).
 		/// </summary>
 		public void AddMultioptionButton(int x1, int y1, int x2, int y2, int leftIndex, bool leftEnabled, int rightIndex, bool rightEnabled, string text = null, string value = null, Font font = null, int index = -1, Colour colour = null)
 		{
 			int w = y2 - y1;
+			_option.Add(new MenuWindow(x1, y1, x2, y2, ""));
 			_option.Add(new MenuOptionImage(x1, y1, x1 + w, y2, leftIndex, !leftEnabled, "gui", "gui", "prev"));
 			MenuOption label = new MenuOption(x1 + w + MenuOption.BUFFER * 2, y1, x2 - w - MenuOption.BUFFER * 2, y2, text ?? "", index);
 			label.Value = value;
@@ -268,8 +269,8 @@ namespace Cricket.Main
 
 		/// <summary>
 		/// Follows the touch: a drag scrolls the options, a tap selects the Index of the option
-		/// under it (the pull-out first while it is shown) or -1. Without a tap the index stays,
-		/// so a key selection lasts until the next tap. changed gets each new index.
+		/// under it (the pull-out first while it is shown) or -1. Without a tap the index is -1
+		/// again, unless a key chose it. changed gets each new index.
 		/// </summary>
 		public void UpdateOptionIndex(List<MenuOption> options, Action<int> changed = null)
 		{
@@ -283,7 +284,11 @@ namespace Cricket.Main
 				lastDrag = -1f;
 
 			if (!SDL.LeftButton)
+			{
+				if (!keyPressed)
+					_index = -1;
 				return;
+			}
 
 			int idx = -1;
 			if (showPullout)
