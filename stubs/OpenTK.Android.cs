@@ -113,7 +113,7 @@ namespace OpenTK.Platform.Android
     }
 
     /// <summary>An OpenGL ES 1.1 context on Mesa's surfaceless EGL platform, with a pbuffer surface.</summary>
-    static class EglHeadless
+    public static class EglHeadless
     {
         const string L = "libEGL.so.1";
         [DllImport(L)] static extern IntPtr eglGetProcAddress(string name);

@@ -23,17 +23,8 @@ namespace Cricket.Tests
 
         public BallOutcomeTests()
         {
-            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
-            {
-                string config = Path.Combine(Path.GetTempPath(), "cricket-tests-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(config);
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-            }
-            Directory.CreateDirectory(Game.WriteFolder);
-            global::Utility.Input.SDL.Start();
-            OptionsManager.LoadSpecial(Shipped("data/special.cfg"));
-            PlayerDescriptionManager.Instance.Load(Shipped("data/players.bdb"));
-            TeamManager.Instance.Load(Shipped("data/teams.bdb"), null, true);
+            TestGame.Start();
+            TestGame.LoadRosters();
 
             game = new GameInstance(false, true);
             string striker = TeamManager.Instance.TeamList[game.BattingTeam].Players[0];
@@ -56,11 +47,6 @@ namespace Cricket.Tests
             batting = new BattingAux(game, aux);
             bowling = new BowlingAux(game, aux);
             fielding = new FieldingAux(game, aux);
-        }
-
-        private static string Shipped(string name)
-        {
-            return Path.Combine(AppContext.BaseDirectory, "Assets", name);
         }
 
         [Fact]

@@ -14,19 +14,7 @@ namespace Cricket.Tests
     {
         public DataManagerTests()
         {
-            // The game's write folder (ApplicationData) goes to a folder of its own, as the host does.
-            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
-            {
-                string config = Path.Combine(Path.GetTempPath(), "cricket-tests-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(config);
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-            }
-            Directory.CreateDirectory(Game.WriteFolder);
-        }
-
-        private static string Shipped(string name)
-        {
-            return Path.Combine(AppContext.BaseDirectory, "Assets", name);
+            TestGame.Start();
         }
 
         private static string Scratch(string text)
@@ -39,18 +27,18 @@ namespace Cricket.Tests
         [Fact]
         public void ShippedTablesLoad()
         {
-            SeriesDescriptionManager.Instance.Load(Shipped("data/series.bdb"));
-            PitchDescriptionManager.Instance.Load(Shipped("data/pitches.bdb"));
-            ShotDescriptionManager.Instance.Load(Shipped("data/shots.bdb"));
-            FieldSettingManager.Instance.Load(Shipped("data/fields.bdb"));
-            UmpireManager.Instance.Load(Shipped("data/umpires.bdb"));
-            DomesticManager.Instance.Load(Shipped("data/domestic.bdb"));
-            EquipmentDescriptionManager.Instance.Load(Shipped("equipment.bdb"));
-            SponsorshipDescriptionManager.Instance.Load(Shipped("data/sponsors.bdb"));
-            RegionalDescriptionManager.Instance.Load(Shipped("data/regional.bdb"));
-            InjuryDescriptionManager.Instance.Load(Shipped("data/injuries.bdb"));
-            CameraConfigManager.Instance.Load(Shipped("camera.cfg"));
-            SettingsManager.Instance.Load(Shipped("settings.cfg"));
+            SeriesDescriptionManager.Instance.Load(TestGame.Shipped("data/series.bdb"));
+            PitchDescriptionManager.Instance.Load(TestGame.Shipped("data/pitches.bdb"));
+            ShotDescriptionManager.Instance.Load(TestGame.Shipped("data/shots.bdb"));
+            FieldSettingManager.Instance.Load(TestGame.Shipped("data/fields.bdb"));
+            UmpireManager.Instance.Load(TestGame.Shipped("data/umpires.bdb"));
+            DomesticManager.Instance.Load(TestGame.Shipped("data/domestic.bdb"));
+            EquipmentDescriptionManager.Instance.Load(TestGame.Shipped("equipment.bdb"));
+            SponsorshipDescriptionManager.Instance.Load(TestGame.Shipped("data/sponsors.bdb"));
+            RegionalDescriptionManager.Instance.Load(TestGame.Shipped("data/regional.bdb"));
+            InjuryDescriptionManager.Instance.Load(TestGame.Shipped("data/injuries.bdb"));
+            CameraConfigManager.Instance.Load(TestGame.Shipped("camera.cfg"));
+            SettingsManager.Instance.Load(TestGame.Shipped("settings.cfg"));
 
             // Every shot the batting code knows (BattingAux.KNOWN_SHOTS) has a description.
             foreach (string shot in new[] { "defense_back", "drive_off", "drive_straight", "drive_on", "drive_off_back", "drive_straight_back", "drive_on_back", "cut", "upper_cut", "late_cut", "square_drive", "defense_front", "pull", "hook", "sweep", "reverse_sweep", "leg_glance" })
@@ -73,7 +61,7 @@ namespace Cricket.Tests
         public void FieldPresetsSaveAndLoadBack()
         {
             FieldSettingManager fields = FieldSettingManager.Instance;
-            fields.Load(Shipped("data/fields.bdb"));
+            fields.Load(TestGame.Shipped("data/fields.bdb"));
             FieldSetting fs = new FieldSetting();
             fs.Name = "USER-DEFINED" + fields.List.Count;
             fs.Position.Add(new Vector3D(-45.5f, 0.25f, 0));
@@ -97,7 +85,7 @@ namespace Cricket.Tests
         public void SponsorGearIsSavedWithTheShopList()
         {
             EquipmentDescriptionManager eq = EquipmentDescriptionManager.Instance;
-            eq.Load(Shipped("equipment.bdb"));
+            eq.Load(TestGame.Shipped("equipment.bdb"));
             eq.List.Add(EquipmentDescription.EQUIPMENT_TYPE.spa, new Dictionary<string, EquipmentDescription>());
             eq.List[EquipmentDescription.EQUIPMENT_TYPE.spa].Add("Fizzco OAK Spa Treatment", new EquipmentDescription() { Name = "Fizzco OAK Spa Treatment", Type = EquipmentDescription.EQUIPMENT_TYPE.spa, Cost = -1, Modifier = 0.75f });
 
@@ -114,7 +102,7 @@ namespace Cricket.Tests
         public void SettingsOutliveTheSession()
         {
             string name = Guid.NewGuid().ToString("N") + ".cfg";
-            File.Copy(Shipped("settings.cfg"), Game.WriteFolder + name);
+            File.Copy(TestGame.Shipped("settings.cfg"), Game.WriteFolder + name);
             SettingsManager.Instance.Load(name);
             Assert.False(SettingsManager.Instance.SettingIs("loaded-stats", "true"));
             SettingsManager.Instance.UpdateSetting("loaded-stats", "true");

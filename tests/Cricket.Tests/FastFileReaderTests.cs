@@ -35,11 +35,8 @@ namespace Cricket.Tests
         [Fact]
         public void ReadsADataFileFoundTheWayTheGameLooksItUp()
         {
-            // A file of the same name in the write folder stands in for the packaged asset. The
-            // write folder is put under the temp folder, as the host puts it under its data folder.
-            string config = Path.Combine(Path.GetTempPath(), "cricket-tests", ".config");
-            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-            Directory.CreateDirectory(config);
+            // A file of the same name in the write folder stands in for the packaged asset.
+            TestGame.Start();
             string name = "ffr_lookup_test.bdb";
             File.WriteAllText(Game.WriteFolder + name, "Australia\nIndia\n");
             using (FastFileReader r = new FastFileReader(Game.Asset("data" + Game.PATH_SEPARATOR + name)))

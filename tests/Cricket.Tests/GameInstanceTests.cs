@@ -11,20 +11,7 @@ namespace Cricket.Tests
     {
         public GameInstanceTests()
         {
-            // The game's write folder (ApplicationData) goes to a folder of its own, as the host does.
-            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
-            {
-                string config = Path.Combine(Path.GetTempPath(), "cricket-tests-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(config);
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-            }
-            Directory.CreateDirectory(Game.WriteFolder);
-            SDL.Start();
-        }
-
-        private static string Shipped(string name)
-        {
-            return Path.Combine(AppContext.BaseDirectory, "Assets", name);
+            TestGame.Start();
         }
 
         [Fact]
@@ -55,10 +42,10 @@ namespace Cricket.Tests
         [Fact]
         public void InningCountsRunsWicketsAndOvers()
         {
-            PlayerDescriptionManager.Instance.Load(Shipped("data/players.bdb"));
-            TeamManager.Instance.Load(Shipped("data/teams.bdb"), null, true);
-            FieldSettingManager.Instance.Load(Shipped("data/fields.bdb"));
-            PitchDescriptionManager.Instance.Load(Shipped("data/pitches.bdb"));
+            PlayerDescriptionManager.Instance.Load(TestGame.Shipped("data/players.bdb"));
+            TeamManager.Instance.Load(TestGame.Shipped("data/teams.bdb"), null, true);
+            FieldSettingManager.Instance.Load(TestGame.Shipped("data/fields.bdb"));
+            PitchDescriptionManager.Instance.Load(TestGame.Shipped("data/pitches.bdb"));
 
             var game = new GameInstance(false);
             game.isManager = true;

@@ -10,7 +10,7 @@ namespace Cricket.Tests
     {
         private static GameState Menu()
         {
-            SDL.Start();
+            TestGame.Start();
             var s = new GameState();
             s._option = new List<MenuOption>
             {

@@ -26,16 +26,8 @@ namespace Cricket.Tests
 
         public LbwTests()
         {
-            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
-            {
-                string config = Path.Combine(Path.GetTempPath(), "cricket-tests-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(config);
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-            }
-            Directory.CreateDirectory(Game.WriteFolder);
-            OptionsManager.LoadSpecial(Shipped("data/special.cfg"));
-            PlayerDescriptionManager.Instance.Load(Shipped("data/players.bdb"));
-            TeamManager.Instance.Load(Shipped("data/teams.bdb"), null, true);
+            TestGame.Start();
+            TestGame.LoadRosters();
 
             game = new GameInstance(false);
             string striker = TeamManager.Instance.TeamList[game.BattingTeam].Players.Find(p => PlayerDescriptionManager.Instance.List[p].BattingHand == PlayerDescription.HandType.Right);
@@ -58,11 +50,6 @@ namespace Cricket.Tests
             bowling = new BowlingAux(game, aux);
             batting.hitPadAt = new Vector3D(-2, 12, 1);
             batting.velocityAtPad = new Vector3D(0, -2, 0);
-        }
-
-        private static string Shipped(string name)
-        {
-            return Path.Combine(AppContext.BaseDirectory, "Assets", name);
         }
 
         [Fact]

@@ -20,20 +20,7 @@ namespace Cricket.Tests
     {
         public MatchRulesTests()
         {
-            // The game's write folder (ApplicationData) goes to a folder of its own, as the host does.
-            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
-            {
-                string config = Path.Combine(Path.GetTempPath(), "cricket-tests-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(config);
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-            }
-            Directory.CreateDirectory(Game.WriteFolder);
-            SDL.Start();
-        }
-
-        private static string Shipped(string name)
-        {
-            return Path.Combine(AppContext.BaseDirectory, "Assets", name);
+            TestGame.Start();
         }
 
         /// <summary>
@@ -42,10 +29,10 @@ namespace Cricket.Tests
         /// </summary>
         private static GameInstance Match()
         {
-            PlayerDescriptionManager.Instance.Load(Shipped("data/players.bdb"));
-            TeamManager.Instance.Load(Shipped("data/teams.bdb"), null, true);
-            ShotDescriptionManager.Instance.Load(Shipped("data/shots.bdb"));
-            OptionsManager.LoadSpecial(Shipped("data/special.cfg"));
+            PlayerDescriptionManager.Instance.Load(TestGame.Shipped("data/players.bdb"));
+            TeamManager.Instance.Load(TestGame.Shipped("data/teams.bdb"), null, true);
+            ShotDescriptionManager.Instance.Load(TestGame.Shipped("data/shots.bdb"));
+            OptionsManager.LoadSpecial(TestGame.Shipped("data/special.cfg"));
 
             var game = new GameInstance(false);
             game.isManager = true;

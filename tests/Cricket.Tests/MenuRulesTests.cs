@@ -21,14 +21,11 @@ namespace Cricket.Tests
             // A fresh files folder (preferences: nothing bought) and write folder for each test.
             string dir = Path.Combine(Path.GetTempPath(), "cricket-menus-" + Guid.NewGuid().ToString("N"));
             Android.App.Application.Context = new Android.App.Application(dir, new Size(OpenGL.INNER_WIDTH, OpenGL.INNER_HEIGHT));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
-            Directory.CreateDirectory(Game.WriteFolder);
+            TestGame.Start();
             MainActivity.Instance = new MainActivity();
             new Android.App.Instrumentation().CallActivityOnCreate(MainActivity.Instance, null);
             OpenGL.width = OpenGL.INNER_WIDTH;
             OpenGL.height = OpenGL.INNER_HEIGHT;
-            SDL.Start();
-            Game.Modal.Clear();
             game = new GameInstance(false);
         }
 

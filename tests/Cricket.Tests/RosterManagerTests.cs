@@ -12,25 +12,13 @@ namespace Cricket.Tests
     {
         public RosterManagerTests()
         {
-            // The game's write folder (ApplicationData) goes to a folder of its own, as the host does.
-            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
-            {
-                string config = Path.Combine(Path.GetTempPath(), "cricket-tests-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(config);
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-            }
-            Directory.CreateDirectory(Game.WriteFolder);
-        }
-
-        private static string Shipped(string name)
-        {
-            return Path.Combine(AppContext.BaseDirectory, "Assets", name);
+            TestGame.Start();
         }
 
         private static void LoadRosters()
         {
-            PlayerDescriptionManager.Instance.Load(Shipped("data/players.bdb"));
-            TeamManager.Instance.Load(Shipped("data/teams.bdb"), null, true);
+            PlayerDescriptionManager.Instance.Load(TestGame.Shipped("data/players.bdb"));
+            TeamManager.Instance.Load(TestGame.Shipped("data/teams.bdb"), null, true);
         }
 
         [Fact]
@@ -57,7 +45,7 @@ namespace Cricket.Tests
             }
             Assert.True(international >= 4);
             // The career calendar (GameInstance.LoadFTP) names teams that must exist.
-            foreach (string key in Game.AssetToLines(Shipped("data/ftp.bdb")))
+            foreach (string key in Game.AssetToLines(TestGame.Shipped("data/ftp.bdb")))
                 Assert.True(TeamManager.Instance.TeamList.ContainsKey(key), key);
             Assert.True(TeamManager.Instance.GetBowlingTeamSpinStrength("India") > 0);
             Assert.Equal(1, TeamManager.Instance.GetHemisphere("Northern Harbour Hawks"));
@@ -112,7 +100,7 @@ namespace Cricket.Tests
         {
             LoadRosters();
             int count = PlayerDescriptionManager.Instance.List.Count;
-            string[] lines = File.ReadAllLines(Shipped("data/players.bdb"));
+            string[] lines = File.ReadAllLines(TestGame.Shipped("data/players.bdb"));
             lines[2] = "old";
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bdb");
             File.WriteAllLines(path, lines);
@@ -124,7 +112,7 @@ namespace Cricket.Tests
         public void OptionsSaveWritesWhatLoadReads()
         {
             OptionsManager o = OptionsManager.Instance;
-            o.Load(Shipped("data/options.ini"));
+            o.Load(TestGame.Shipped("data/options.ini"));
             o.Level = OptionsManager.DifficultyLevel.Pro;
             o.MusicVolume = 0;
             o.LastProfile = "someone";
@@ -142,7 +130,7 @@ namespace Cricket.Tests
             Assert.False(o.SwipeControls);
             File.Delete(Game.WriteFolder + "roundtrip_options.ini");
 
-            OptionsManager.LoadSpecial(Shipped("data/special.cfg"));
+            OptionsManager.LoadSpecial(TestGame.Shipped("data/special.cfg"));
             Assert.Equal(0f, o.GetSpecial("ALLOW_REVERSE_REVERSE"));
             foreach (GameInstance.GameMode mode in Enum.GetValues(typeof(GameInstance.GameMode)))
                 Assert.Equal(1f, o.GetSpecial("SWING_AMOUNT_" + mode));
@@ -162,8 +150,8 @@ namespace Cricket.Tests
         public void GeneratedNamesComeFromTheCountryPools()
         {
             LoadRosters();
-            NameManager.Instance.Load(Shipped("data/names.bdb"));
-            SurnameManager.Instance.Load(Shipped("data/surnames.bdb"));
+            NameManager.Instance.Load(TestGame.Shipped("data/names.bdb"));
+            SurnameManager.Instance.Load(TestGame.Shipped("data/surnames.bdb"));
             // AgeRetirePlayers asks by the country's animation code, Regenerate by its team key.
             Assert.Contains(NameManager.Instance.GenerateName("rsa"), NameManager.Instance.List["south africa"]);
             Assert.Contains(NameManager.Instance.GetSurname("South Africa"), SurnameManager.Instance.List["south africa"]);

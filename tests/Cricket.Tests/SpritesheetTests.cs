@@ -28,11 +28,9 @@ namespace Cricket.Tests
         public void SheetIsParsedFoundByItsNameAndDroppedByItsPath()
         {
             // The application context and write folder the host would set up.
-            string data = Path.Combine(Path.GetTempPath(), "cricket-tests");
-            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(data, ".config"));
-            Directory.CreateDirectory(Path.Combine(data, ".config"));
+            TestGame.Start();
             if (Android.App.Application.Context == null)
-                Android.App.Application.Context = new Android.App.Application(data, new System.Drawing.Size(960, 540));
+                Android.App.Application.Context = new Android.App.Application(Path.Combine(Path.GetTempPath(), "cricket-tests"), new System.Drawing.Size(960, 540));
             string path = Path.Combine(Path.GetTempPath(), "set_test.ss");
             File.WriteAllText(path, Sheet);
 

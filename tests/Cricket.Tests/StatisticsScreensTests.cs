@@ -49,7 +49,7 @@ namespace Cricket.Tests
         [Fact]
         public void ManOfTheMatchWeighsWicketsAndFavoursTheWinners()
         {
-            SDL.Start();
+            TestGame.Start();
             var game = Match(GameInstance.GameMode.T20, 150, 8, 151, 4);
             foreach (string side in new[] { "ZZA", "ZZB" })
             {
@@ -76,7 +76,7 @@ namespace Cricket.Tests
         [Fact]
         public void FiveOversSimulatesToFiveOversAhead()
         {
-            SDL.Start();
+            TestGame.Start();
             var game = Match(GameInstance.GameMode.T20, 40, 1, 0, 0);
             game.InningNumber = 0;
             var menu = new GameStateSimulationMenu();
@@ -85,6 +85,7 @@ namespace Cricket.Tests
             // The buttons' layout needs the running activity; the choice is made by key instead.
             menu.firstRun = false;
             menu._index = 3;
+            menu.keyPressed = true;
             SDL.key[SDL.SDLK_ENTER] = true;
             menu.ProcessInput(0);
 

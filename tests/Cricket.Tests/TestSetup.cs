@@ -1,4 +1,47 @@
+using System;
+using System.IO;
+using System.Threading;
+using Cricket.Main;
+using Cricket.Main.GameObject;
+using OpenTK.Platform.Android;
 using Xunit;
 
 // The game keeps its state in singletons and one write folder: tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Cricket.Tests
+{
+    /// <summary>What every test starts from: the write folder of this test run, a GL context on the
+    /// test's thread (the game draws and loads textures as it goes), and no input, modal or
+    /// animation left by an earlier test.</summary>
+    public static class TestGame
+    {
+        static readonly string config = Path.Combine(Path.GetTempPath(), "cricket-tests-" + Guid.NewGuid().ToString("N"));
+        static readonly ThreadLocal<OpenTK.Graphics.GraphicsContext> gl =
+            new ThreadLocal<OpenTK.Graphics.GraphicsContext>(() => EglHeadless.Create(960, 540, 16));
+
+        public static void Start()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            Directory.CreateDirectory(Game.WriteFolder);
+            _ = gl.Value;
+            global::Utility.Input.SDL.Start();
+            Game.Modal.Clear();
+            GameState.AnimatingOut = false;
+        }
+
+        /// <summary>A file as the game ships it.</summary>
+        public static string Shipped(string name)
+        {
+            return Path.Combine(AppContext.BaseDirectory, "Assets", name);
+        }
+
+        /// <summary>The shipped players and teams, as a new match set-up loads them.</summary>
+        public static void LoadRosters()
+        {
+            OptionsManager.LoadSpecial(Shipped("data/special.cfg"));
+            PlayerDescriptionManager.Instance.Load(Shipped("data/players.bdb"));
+            TeamManager.Instance.Load(Shipped("data/teams.bdb"), null, true);
+        }
+    }
+}

@@ -13,22 +13,10 @@ namespace Cricket.Tests
     {
         public TournamentCareerTests()
         {
-            // The game's write folder (ApplicationData) goes to a folder of its own, as the host does.
-            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
-            {
-                string config = Path.Combine(Path.GetTempPath(), "cricket-tests-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(config);
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-            }
-            Directory.CreateDirectory(Game.WriteFolder);
-            PlayerDescriptionManager.Instance.Load(Shipped("data/players.bdb"));
-            TeamManager.Instance.Load(Shipped("data/teams.bdb"), null, true);
-            PitchDescriptionManager.Instance.Load(Shipped("data/pitches.bdb"));
-        }
-
-        private static string Shipped(string name)
-        {
-            return Path.Combine(AppContext.BaseDirectory, "Assets", name);
+            TestGame.Start();
+            PlayerDescriptionManager.Instance.Load(TestGame.Shipped("data/players.bdb"));
+            TeamManager.Instance.Load(TestGame.Shipped("data/teams.bdb"), null, true);
+            PitchDescriptionManager.Instance.Load(TestGame.Shipped("data/pitches.bdb"));
         }
 
         // A tournament set up as the selection screens leave it: teams dealt into pools A, B, ...
