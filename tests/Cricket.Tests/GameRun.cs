@@ -1,0 +1,57 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Threading;
+using Cricket.Main;
+using CricketHeroesAndroid;
+
+namespace Cricket.Tests
+{
+    /// <summary>The game started as the host starts it (a fresh phone: new files folder), driven
+    /// by the host's commands.</summary>
+    public sealed class GameRun : IDisposable
+    {
+        public readonly Phone Phone;
+
+        public GameRun()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "cricket-run-" + Guid.NewGuid().ToString("N"));
+            Phone = new Phone(data, new Size(960, 540));
+        }
+
+        /// <summary>The screen on top of the game's state stack (null before the game is loaded).</summary>
+        public GameState Top
+        {
+            get
+            {
+                try { return MainActivity.game?.instance?.PeekIntoState; }
+                catch (InvalidOperationException) { return null; }   // the frame thread changed the stack meanwhile
+            }
+        }
+
+        /// <summary>Lets the game run until the condition holds; false after the timeout.</summary>
+        public bool Until(Func<bool> condition, int timeoutMs = 60000)
+        {
+            var clock = Stopwatch.StartNew();
+            while (clock.ElapsedMilliseconds < timeoutMs)
+            {
+                if (condition()) return true;
+                Thread.Sleep(50);
+            }
+            return condition();
+        }
+
+        /// <summary>Runs host commands, one a line.</summary>
+        public void Do(params string[] commands)
+        {
+            foreach (string c in commands)
+                Phone.Run(c);
+        }
+
+        public void Dispose()
+        {
+            Phone.Quit();
+        }
+    }
+}
