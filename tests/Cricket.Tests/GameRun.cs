@@ -52,6 +52,12 @@ namespace Cricket.Tests
         public void Dispose()
         {
             Phone.Quit();
+            // The phone would end the process; here the game's own worker threads are stopped
+            // so that they leave the tests after this one alone.
+            GameInstance instance = MainActivity.game?.instance;
+            instance?.StopWorker();
+            instance?.StopBackground();
+            Thread.Sleep(500);
         }
     }
 }

@@ -29,8 +29,6 @@ namespace Cricket.Tests
         {
             // The application context and write folder the host would set up.
             TestGame.Start();
-            if (Android.App.Application.Context == null)
-                Android.App.Application.Context = new Android.App.Application(Path.Combine(Path.GetTempPath(), "cricket-tests"), new System.Drawing.Size(960, 540));
             string path = Path.Combine(Path.GetTempPath(), "set_test.ss");
             File.WriteAllText(path, Sheet);
 

@@ -24,6 +24,8 @@ namespace Cricket.Tests
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
             Directory.CreateDirectory(Game.WriteFolder);
+            if (Android.App.Application.Context == null)
+                Android.App.Application.Context = new Android.App.Application(config, new System.Drawing.Size(960, 540));
             _ = gl.Value;
             global::Utility.Input.SDL.Start();
             Game.Modal.Clear();
