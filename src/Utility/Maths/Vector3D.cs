@@ -65,6 +65,14 @@ namespace Cricket.Utility.Maths
 		}
 
 		/// <summary>
+		/// Scales the vector axis by axis, as the stump, bail and ellipsoid models are shaped.
+		/// </summary>
+		public Vector3D Multiply(Vector3D scale)
+		{
+			return new Vector3D(X * scale.X, Y * scale.Y, Z * scale.Z);
+		}
+
+		/// <summary>
 		/// Transforms the point by a 4x4 column-major GL matrix, as read back with GL.GetFloat. The
 		/// point's fourth coordinate is taken as 1, so the translation applies; W is kept as it
 		/// is. For example, a matrix from GL.Translate(5, 0, 0) moves (1, 2, 3) to (6, 2, 3).
