@@ -296,9 +296,9 @@ namespace Cricket.Main.UI
 
 				if (col)
 				{
-					// The text after the first four characters, with every ')' removed, is handed
-					// to Colour. A colour cell draws a filled swatch instead of text.
-					Colour c = new Colour(s.Substring(4).Replace(")", ""));
+					// The text after "RGB(", with every ')' removed, is handed to Colour. A colour
+					// cell draws a filled swatch instead of text.
+					Colour c = new Colour(s.Substring(s.IndexOf("RGB(") + 4).Replace(")", ""));
 					OpenGL.SetColour(c);
 					OpenGL.DrawBox(X1, Y1, X2 + 4, Y2 - 4);
 				}
