@@ -23,7 +23,7 @@ namespace Cricket.Tests
         public static void Start()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-            Directory.CreateDirectory(Game.WriteFolder);
+            Directory.CreateDirectory(config);   // the write folder is the config folder only once it exists
             if (Android.App.Application.Context == null)
                 Android.App.Application.Context = new Android.App.Application(config, new System.Drawing.Size(960, 540));
             _ = gl.Value;
