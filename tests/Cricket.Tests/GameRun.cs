@@ -58,6 +58,18 @@ namespace Cricket.Tests
             instance?.StopWorker();
             instance?.StopBackground();
             Thread.Sleep(500);
+            // The next run is a new process: a new game object (the activity keeps the running one
+            // otherwise), no textures of this run's GL context, no screen-wide overlay left.
+            MainActivity.game = null;
+            global::Resources.Textures.TextureManager.Instance.Clear(false);
+            global::Resources.Models.ModelCache.cache.Clear();
+            Game.Tutorial.Clear();
+            Game.TutorialState.Clear();
+            Game.TutorialTimestamp.Clear();
+            Game.Loader.Clear();
+            Game.Modal.Clear();
+            Game.ClearToasts();
+            GameState.StartShowingModalTutorial = false;
         }
     }
 }
