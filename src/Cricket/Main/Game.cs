@@ -50,8 +50,8 @@ namespace Cricket.Main
     public bool HasLoaded = false;
     public int AssetIndex = 0, ProcessingVersion = -1;
     public string[] ASSETS = {
-      "https://assets.example/asset.version.log",
-      "https://assets.example/asset.all.log"
+      "asset.version.log",
+      "asset.all.log"
     };
     private string StartupError = null;
     private int StartupRetries = 0;
@@ -59,7 +59,8 @@ namespace Cricket.Main
 
     //Game file paths
     public static String PATH_SEPARATOR = "/";
-    public static String ServerURL = "";
+    // The asset server the version check asks for ASSETS; launcher.cfg may name another.
+    public static String ServerURL = "https://assets.example/";
 
     public static string OptionsINI = "data" + Game.PATH_SEPARATOR + "options.ini";
     public static string SpecialCFG = "data" + Game.PATH_SEPARATOR + "special.cfg";
@@ -721,7 +722,7 @@ namespace Cricket.Main
         {
           WebClient wc = new WebClient();
           wc.DownloadStringCompleted += Wc_DownloadStringCompleted;
-          wc.DownloadStringAsync(new Uri(ASSETS[AssetIndex]));
+          wc.DownloadStringAsync(new Uri(ServerURL + ASSETS[AssetIndex]));
           CheckedVersion = 1;
         }
         if (resourceList.Count > 0)
@@ -927,7 +928,7 @@ namespace Cricket.Main
         {
           WebClient wc = new WebClient();
           wc.DownloadStringCompleted += Wc_DownloadStringCompleted;
-          wc.DownloadStringAsync(new Uri(ASSETS[AssetIndex]));
+          wc.DownloadStringAsync(new Uri(ServerURL + ASSETS[AssetIndex]));
         }
         return;
       }

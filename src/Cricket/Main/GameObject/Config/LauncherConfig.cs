@@ -29,6 +29,8 @@ namespace Cricket.Main.GameObject.Config
         OptionsManager.Instance.PixelWidth = float.Parse(r.ReadLine());
         OptionsManager.Instance.PixelHeight = float.Parse(r.ReadLine());
         OptionsManager.Instance.MinFrameRate = int.Parse(r.ReadLine());
+        // The asset server of the version check; without this line the built-in one stays.
+        Game.ServerURL = r.ReadLine() ?? Game.ServerURL;
         r.Close();
       }
       catch (Exception e)
