@@ -65,9 +65,15 @@ namespace Cricket.Main.GameObject.Config
             Save(file);
         }
 
+        /// <summary>
+        /// Forgets the tutorials seen (the "tutorial-" flags and the speed tip's), so they show
+        /// again; the database steps done stay, or the next start would run them again.
+        /// </summary>
         public void Clear()
         {
-            settings.Clear();
+            foreach (string key in new List<string>(settings.Keys))
+                if (key.StartsWith("tutorial-") || key == "delivery-speed")
+                    settings.Remove(key);
             Save(file);
         }
     }
