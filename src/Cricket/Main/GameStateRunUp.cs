@@ -790,8 +790,8 @@ namespace Cricket.Main
 
                 first = false;
 
-                // Shifts the bowler's release position by the last computed error, once per state.
-                PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).ActualPosition = PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).ActualPosition.Add (Parent.Circle);
+                // Shifts the bowler's release position by the last computed error (none before the first ball), once per state.
+                PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).ActualPosition = PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).ActualPosition.Add (Parent.Circle ?? new Vector3D());
             }
 
             // The bottom 35 pixels reveal the options only while the cursor is awake after recent
