@@ -112,9 +112,11 @@ namespace OpenTK.Platform.Android
         }
     }
 
-    /// <summary>An OpenGL ES 1.1 context on Mesa's surfaceless EGL platform, with a pbuffer surface.</summary>
+    /// <summary>An OpenGL ES 1.1 context on Mesa's surfaceless EGL platform, with a pbuffer surface. All contexts
+    /// of the process share their textures, as the phone's one context would keep them.</summary>
     public static class EglHeadless
     {
+        static IntPtr shared = IntPtr.Zero;
         const string L = "libEGL.so.1";
         [DllImport(L)] static extern IntPtr eglGetProcAddress(string name);
         [DllImport(L)] static extern IntPtr eglGetDisplay(IntPtr nativeDisplay);
@@ -144,7 +146,12 @@ namespace OpenTK.Platform.Android
             Check(eglChooseConfig(dpy, cfgAttribs, cfgs, 1, out int n) && n > 0, "eglChooseConfig");
             var surf = eglCreatePbufferSurface(dpy, cfgs[0], new[] { 0x3057 /*WIDTH*/, w, 0x3056 /*HEIGHT*/, h, EGL_NONE });
             Check(surf != IntPtr.Zero, "eglCreatePbufferSurface");
-            var ctx = eglCreateContext(dpy, cfgs[0], IntPtr.Zero, new[] { 0x3098 /*CONTEXT_CLIENT_VERSION*/, 1, EGL_NONE });
+            IntPtr ctx;
+            lock (typeof(EglHeadless))
+            {
+                ctx = eglCreateContext(dpy, cfgs[0], shared, new[] { 0x3098 /*CONTEXT_CLIENT_VERSION*/, 1, EGL_NONE });
+                if (shared == IntPtr.Zero) shared = ctx;
+            }
             Check(ctx != IntPtr.Zero && eglMakeCurrent(dpy, surf, surf, ctx), "eglCreateContext/eglMakeCurrent");
 
             // Hand the current context to OpenTK; the ES11 entry points load through eglGetProcAddress.

@@ -111,10 +111,13 @@ namespace Cricket.Tests
             Assert.True(SettingsManager.Instance.SettingIs("loaded-stats", "true"));
             Assert.True(SettingsManager.Instance.SettingIs("skip-swipe", "false"));
 
+            // Clearing (RESET TUTORIALS) forgets the tutorials seen and keeps the database steps done.
+            SettingsManager.Instance.UpdateSetting("tutorial-bowl-seam", "true");
             SettingsManager.Instance.Clear();
             SettingsManager.Instance.Load(name);
             File.Delete(Game.WriteFolder + name);
-            Assert.False(SettingsManager.Instance.SettingIs("loaded-stats", "true"));
+            Assert.False(SettingsManager.Instance.SettingIs("tutorial-bowl-seam", "true"));
+            Assert.True(SettingsManager.Instance.SettingIs("loaded-stats", "true"));
         }
 
         [Fact]

@@ -8,6 +8,11 @@ namespace Cricket.Tests
 {
     public class StatisticsScreensTests
     {
+        public StatisticsScreensTests()
+        {
+            TestGame.Start();
+        }
+
         private static GameInstance Match(GameInstance.GameMode mode, params int[] runsAndWickets)
         {
             var game = new GameInstance(false);
@@ -49,7 +54,6 @@ namespace Cricket.Tests
         [Fact]
         public void ManOfTheMatchWeighsWicketsAndFavoursTheWinners()
         {
-            TestGame.Start();
             var game = Match(GameInstance.GameMode.T20, 150, 8, 151, 4);
             foreach (string side in new[] { "ZZA", "ZZB" })
             {
@@ -76,7 +80,6 @@ namespace Cricket.Tests
         [Fact]
         public void FiveOversSimulatesToFiveOversAhead()
         {
-            TestGame.Start();
             var game = Match(GameInstance.GameMode.T20, 40, 1, 0, 0);
             game.InningNumber = 0;
             var menu = new GameStateSimulationMenu();

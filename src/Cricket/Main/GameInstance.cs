@@ -40,7 +40,7 @@ namespace Cricket.Main
         public bool HasStarted = false;
 
         public string matchResult = null;
-        public int Index = 0;
+        public int Index = -1;
         public List<string> ChildResult = new List<string>();
 
         [NonSerialized]

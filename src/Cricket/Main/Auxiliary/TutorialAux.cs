@@ -423,7 +423,7 @@ namespace Cricket.Main.Auxiliary
                 return;
             }
 
-            if (state.subState == GameStateChooseDelivery.ChooseDeliveryState.ChooseMovement)
+            if (state.subState == GameStateChooseDelivery.ChooseDeliveryState.ChooseBall)
             {
                 var sTutorial = "tutorial-bowl-seam";
                 if (!SettingsManager.Instance.SettingIs(sTutorial, "true"))
