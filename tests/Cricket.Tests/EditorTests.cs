@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using Android.Views;
+using Cricket.Main;
+using Cricket.Main.GameObject;
+using Cricket.Main.UI;
+using CricketHeroesAndroid;
+using CricketHeroesAndroid.Main.States.UI.Menus;
+using Utility.Graphics;
+using Utility.Input;
+using Xunit;
+
+namespace Cricket.Tests
+{
+    public class EditorJobTests
+    {
+        [Fact]
+        public void KitEditedAfterConnectingIsReadBackFromTheWriteFolder()
+        {
+            using var run = new GameRun();
+            Assert.True(run.Until(() => run.Top is GameStateTitle));
+            Assert.True(run.Until(() => { run.Do("tap 900 500", "wait 400"); return run.Top is GameStateMainMenu; }));
+            var menu = (GameStateMainMenu)run.Top;
+            Assert.True(run.Until(() => { run.Do("tap 78 24", "wait 800"); return menu.showPullout; }));
+            run.Do("tap 200 89");
+            Assert.True(run.Until(() => MainActivity.Instance.IsConnected));
+
+            // EDITORS (its first visit shows a hint, which a tap closes), then KIT.
+            run.Do("wait 1000", "tap 480 349");
+            Assert.True(run.Until(() => run.Top is GameStateEditorsMenu));
+            Assert.True(run.Until(() => { run.Do("wait 600", "tap 480 129"); return run.Top is GameStateEditorKit; }));
+            string before = TeamManager.Instance.TeamList["Australia"].Shirt.ToString();
+            run.Do("wait 1000", "tap 530 161", "wait 500", "tap 881 24");   // the shirt's next colour, SAVE
+            Assert.True(run.Until(() => run.Top is GameStateEditorsMenu), "SAVE leaves the kit editor");
+
+            string edited = TeamManager.Instance.TeamList["Australia"].Shirt.ToString();
+            Assert.NotEqual(before, edited);
+            // As at the next start: the write folder's teams.bdb stands in for the packaged one.
+            var teams = new TeamManager();
+            teams.Load(Game.TeamBDB);
+            Assert.Equal(edited, teams.TeamList["Australia"].Shirt.ToString());
+        }
+    }
+
+    public class EditorTests : IDisposable
+    {
+        private readonly GameInstance game;
+
+        public EditorTests()
+        {
+            TestGame.Start();
+            TestGame.LoadRosters();
+            MainActivity.Instance = new MainActivity();
+            new Android.App.Instrumentation().CallActivityOnCreate(MainActivity.Instance, null);
+            OpenGL.width = OpenGL.INNER_WIDTH;
+            OpenGL.height = OpenGL.INNER_HEIGHT;
+            game = new GameInstance(false);
+        }
+
+        public void Dispose()
+        {
+            // The saved tables would stand in for the packaged ones in the tests after this one.
+            File.Delete(Game.WriteFolder + "players.bdb");
+            File.Delete(Game.WriteFolder + "teams.bdb");
+            TestGame.LoadRosters();
+            Game.Modal.Clear();
+            GameState.AnimatingOut = false;
+        }
+
+        // A finger down and up on the middle of the option with the given index, then one input frame.
+        private static void Tap(GameState s, int index)
+        {
+            MenuOption o = s._option.Find(m => m.Index == index);
+            float x = (o.X1 + o.X2) / 2, y = (o.Y1 + o.Y2) / 2;
+            SDL.TouchEvent(new MotionEvent(MotionEventActions.Down, x, y));
+            SDL.TouchEvent(new MotionEvent(MotionEventActions.Up, x, y));
+            s.ProcessInput(16f);
+        }
+
+        [Fact]
+        public void CopyAddsADeletablePlayerToBothTablesAndDeleteTakesItOut()
+        {
+            Team team = TeamManager.Instance.TeamList["Australia"];
+            PlayerDescription source = PlayerDescriptionManager.Instance.List[team.Players[0]];
+            var editor = new GameStateStatsEditor("Australia") { Parent = game };
+            game.State.Push(editor);
+            editor.ProcessInput(16f);
+            Assert.True(editor._option.Find(o => o.Index == 104).Disabled, "a packaged player cannot be deleted");
+
+            Tap(editor, 105);   // COPY: "Player 1", selected
+            Tap(editor, 3);     // its batting skill +1
+            Tap(editor, 105);   // COPY again: "Player 2"
+            foreach (var list in new[] { team.Players, team.Squad, team.StartingLineup })
+                Assert.Contains("Player 2", list);
+            Tap(editor, 104);   // DELETE the selected copy
+            Assert.False(PlayerDescriptionManager.Instance.List.ContainsKey("Player 2"));
+            foreach (var list in new[] { team.Players, team.Squad, team.StartingLineup })
+                Assert.DoesNotContain("Player 2", list);
+
+            editor.Next();   // SAVE writes both tables; a new start reads them back
+            PlayerDescriptionManager.Instance.Load(Game.PlayerBDB);
+            TeamManager.Instance.Load(Game.TeamBDB);
+            Assert.Equal(source.OriginalTiming + 1, PlayerDescriptionManager.Instance.List["Player 1"].OriginalTiming);
+            Assert.False(PlayerDescriptionManager.Instance.List.ContainsKey("Player 2"));
+            Assert.Contains("Player 1", TeamManager.Instance.TeamList["Australia"].Players);
+            Assert.DoesNotContain("Player 2", TeamManager.Instance.TeamList["Australia"].Players);
+        }
+    }
+}
