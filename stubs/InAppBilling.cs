@@ -1,5 +1,5 @@
 // Stand-in for the store billing plugin (Plugin.InAppBilling): it connects, and a purchase
-// answers unpaid (null) unless a test has approved that product with ApprovePurchase.
+// answers a moment later, unpaid (null) unless a test has approved that product with ApprovePurchase.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -35,14 +35,15 @@ namespace Plugin.InAppBilling
 
         public Task<bool> ConnectAsync() => Task.FromResult(true);
 
-        public Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType)
+        public async Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType)
         {
+            await Task.Delay(500);   // the store's own purchase screen answers a moment later
             lock (approved)
             {
-                if (!approved.Remove(productId)) return Task.FromResult<InAppBillingPurchase>(null);
+                if (!approved.Remove(productId)) return null;
                 var purchase = new InAppBillingPurchase { ProductId = productId, PurchaseToken = Guid.NewGuid().ToString() };
                 unacknowledged.Add(purchase.PurchaseToken);
-                return Task.FromResult(purchase);
+                return purchase;
             }
         }
 
