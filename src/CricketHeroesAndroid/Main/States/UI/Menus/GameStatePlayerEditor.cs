@@ -100,14 +100,14 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
 
 
 	    /// <summary>
-	    /// Height thresholds in centimetres match UpdateBuild's ranges: 175..184 rolls back to 1,
-	    /// 185 and over to 2, for example 180 gives 1.
+	    /// Height is kept as ConvertHeight gives it; the thresholds match UpdateBuild's ranges:
+	    /// 175..184 cm rolls back to 1, 185 and over to 2, for example 180 cm gives 1.
 	    /// </summary>
 	    public int GuessBuild(PlayerDescription pd)
 	    {
-	        if (pd.Height >= 185.0f)
+	        if (pd.Height >= PlayerDescription.ConvertHeight(185))
 	            return 2;
-	        else if (pd.Height >= 175.0f)
+	        else if (pd.Height >= PlayerDescription.ConvertHeight(175))
 	            return 1;
 	        else
 	            return 0;
