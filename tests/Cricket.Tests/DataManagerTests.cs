@@ -111,10 +111,13 @@ namespace Cricket.Tests
             Assert.True(SettingsManager.Instance.SettingIs("loaded-stats", "true"));
             Assert.True(SettingsManager.Instance.SettingIs("skip-swipe", "false"));
 
+            SettingsManager.Instance.UpdateSetting("tutorial-GameStateMainMenu-0", "true");
             SettingsManager.Instance.Clear();
             SettingsManager.Instance.Load(name);
             File.Delete(Game.WriteFolder + name);
-            Assert.False(SettingsManager.Instance.SettingIs("loaded-stats", "true"));
+            // A reset forgets the tutorials seen, not the database steps done.
+            Assert.False(SettingsManager.Instance.SettingIs("tutorial-GameStateMainMenu-0", "true"));
+            Assert.True(SettingsManager.Instance.SettingIs("loaded-stats", "true"));
         }
 
         [Fact]

@@ -13,11 +13,13 @@ namespace Cricket.Tests
     public sealed class GameRun : IDisposable
     {
         public readonly Phone Phone;
+        /// <summary>The phone's files folder; a new run given it starts the game again on the same phone.</summary>
+        public readonly string Data;
 
-        public GameRun()
+        public GameRun(string data = null)
         {
-            string data = Path.Combine(Path.GetTempPath(), "cricket-run-" + Guid.NewGuid().ToString("N"));
-            Phone = new Phone(data, new Size(960, 540));
+            Data = data ?? Path.Combine(Path.GetTempPath(), "cricket-run-" + Guid.NewGuid().ToString("N"));
+            Phone = new Phone(Data, new Size(960, 540));
         }
 
         /// <summary>The screen on top of the game's state stack (null before the game is loaded).</summary>
@@ -58,6 +60,16 @@ namespace Cricket.Tests
             instance?.StopWorker();
             instance?.StopBackground();
             Thread.Sleep(500);
+            // Nor would its game, or a hint, modal or loader of this run, be left for the next one.
+            MainActivity.game = null;
+            global::Resources.Models.ModelCache.cache.Clear();
+            Game.Tutorial.Clear();
+            Game.TutorialState.Clear();
+            Game.TutorialTimestamp.Clear();
+            Game.Modal.Clear();
+            Game.Loader.Clear();
+            GameState.StartShowingModalTutorial = false;
+            GameState.AnimatingOut = false;
         }
     }
 }
