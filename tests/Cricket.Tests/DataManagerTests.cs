@@ -111,12 +111,12 @@ namespace Cricket.Tests
             Assert.True(SettingsManager.Instance.SettingIs("loaded-stats", "true"));
             Assert.True(SettingsManager.Instance.SettingIs("skip-swipe", "false"));
 
-            SettingsManager.Instance.UpdateSetting("tutorial-GameStateMainMenu-0", "true");
+            // Clearing (RESET TUTORIALS) forgets the tutorials seen and keeps the database steps done.
+            SettingsManager.Instance.UpdateSetting("tutorial-bowl-seam", "true");
             SettingsManager.Instance.Clear();
             SettingsManager.Instance.Load(name);
             File.Delete(Game.WriteFolder + name);
-            // A reset forgets the tutorials seen, not the database steps done.
-            Assert.False(SettingsManager.Instance.SettingIs("tutorial-GameStateMainMenu-0", "true"));
+            Assert.False(SettingsManager.Instance.SettingIs("tutorial-bowl-seam", "true"));
             Assert.True(SettingsManager.Instance.SettingIs("loaded-stats", "true"));
         }
 
