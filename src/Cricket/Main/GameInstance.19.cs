@@ -712,13 +712,21 @@ namespace Cricket.Main
         }
 
         /// <summary>
-        /// Draws the objects in list order, which is the draw order.
+        /// Draws the objects in list order, which is the draw order. Players, the ball and the
+        /// pitch draw through their own forms, which take the match (kit, ball of the over).
         /// </summary>
         public void DrawObjects(float ratio, List<GameObject.GameObject> objects)
         {
             foreach (GameObject.GameObject obj in objects)
             {
-                obj.Render(ratio);
+                if (obj is Player player)
+                    player.Render(ratio, Mode == GameMode.Test, this);
+                else if (obj is Ball ball)
+                    ball.Render(ratio, inningStatistics[inningNumber].Over.Count, bowler, Mode, this);
+                else if (obj is Pitch pitch)
+                    pitch.Render(ratio, this);
+                else
+                    obj.Render(ratio);
             }
         }
 
