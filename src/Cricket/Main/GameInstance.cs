@@ -787,8 +787,8 @@ namespace Cricket.Main
         public Vector3D WideFrameVel = null;
         public bool[] isVisible = null;
 
-        public float[] modelview = null;
-        public float[] projection = null;
+        public float[] modelview = new float[16];
+        public float[] projection = new float[16];
 
         List<GameObject.GameObject> toRender = new List<GameObject.GameObject>();
 
