@@ -399,8 +399,18 @@ namespace Resources.Models
             }
         }
 
+        /// <summary>
+        /// The frame's own box in model space (no transform), as new corners on every call, since
+        /// callers move them to where the model stands.
+        /// </summary>
         public Vector3D[] GetBoundingBox()
         {
+            bounds2 = new Vector3D[] { new Vector3D(float.MaxValue, float.MaxValue, float.MaxValue), new Vector3D(float.MinValue, float.MinValue, float.MinValue) };
+            for (int i = 0; i < VertexCount; i++)
+            {
+                bounds2[0] = new Vector3D(Math.Min(bounds2[0].X, vertexList[i, 0]), Math.Min(bounds2[0].Y, vertexList[i, 1]), Math.Min(bounds2[0].Z, vertexList[i, 2]));
+                bounds2[1] = new Vector3D(Math.Max(bounds2[1].X, vertexList[i, 0]), Math.Max(bounds2[1].Y, vertexList[i, 1]), Math.Max(bounds2[1].Z, vertexList[i, 2]));
+            }
             return bounds2;
         }
 
