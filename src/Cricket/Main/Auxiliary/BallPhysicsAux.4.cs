@@ -166,6 +166,7 @@ namespace Cricket.Main.Auxiliary
 			battingAux.offBat = v.Length();
 			battingAux.shot = batsman.Animation;
 			if (string.IsNullOrEmpty(battingAux.sshot)) battingAux.sshot = batsman.Animation;
+			caller.sshot2 = batsman.SubState.ToString();   // the stroke by name (ShotCoverDrive…), as the boundary's commentary reads it
 			battingAux.AddBattingHitEvent(batsman.Animation);
 			caller.timeAtHit = DateTime.Now;
 			caller.contactPoint = ball.Position.Copy();
