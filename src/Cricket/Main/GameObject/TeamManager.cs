@@ -443,7 +443,8 @@ namespace Cricket.Main.GameObject
 			return list;
 		}
 
-		/// <summary>Mean of the best six values, on the 0-100 scale; 0 for an empty team.</summary>
+		/// <summary>Mean of the best six values (skills are 0-100), as 0-1 the match models
+		/// reckon with; 0 for an empty team.</summary>
 		private static float TopSix(List<float> values)
 		{
 			values.Sort();
@@ -454,7 +455,7 @@ namespace Cricket.Main.GameObject
 			float sum = 0;
 			for (int i = 0; i < n; i++)
 				sum += values[i];
-			return sum / n;
+			return sum / n / 100f;
 		}
 
 		private static bool IsSpinner(PlayerDescription p)
@@ -512,7 +513,7 @@ namespace Cricket.Main.GameObject
 			return TopSix(v);
 		}
 
-		/// <summary>Batting and bowling strength together (0-100), kept until ClearTeamCache.</summary>
+		/// <summary>Batting and bowling strength together (0-1), kept until ClearTeamCache.</summary>
 		public float GetTeamStrength(string team)
 		{
 			if (team != null && strengthCache.ContainsKey(team))
