@@ -406,6 +406,14 @@ namespace Cricket.Main
                                                                               new string[] { "text" });
                 }
 
+                // The end of a match reads and writes each team's ranking here.
+                if (!DatabaseManager.Instance.DoesTableExist("main", "team_ranking"))
+                {
+                    DatabaseManager.Instance.CreateTable("main", "team_ranking", "id",
+                                                                              new string[] { "profile", "team", "score", "mode" },
+                                                                              new string[] { "text", "text", "real", "integer" });
+                }
+
                 if (!DatabaseManager.Instance.DoesTableExist("main", "achievements"))
                 {
                     DatabaseManager.Instance.CreateTable("main", "achievements", "id",
