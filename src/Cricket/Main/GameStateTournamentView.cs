@@ -908,6 +908,10 @@ namespace Cricket.Main {
                         if (forced || (Parent.TeamList[name][fixture.Team1].Control == TeamManager.Control.CPU && Parent.TeamList[name][fixture.Team2].Control == TeamManager.Control.CPU && ((!Parent.IsCareer && !Parent.isManager) || (!Parent.IsPlayerInTeam(fixture.Team1) && !Parent.IsPlayerInTeam(fixture.Team2))))) {
                             this.ProcessSim();
                             simulated = true;
+                            // The match has replaced this view, as in the career loop above: the
+                            // stage check below would take a pool's last fixture, just started, as
+                            // played and build the next stage over it.
+                            return;
                         }
                     }
 
