@@ -435,7 +435,8 @@ namespace Cricket.Main
             }};
             // The loader runs one chunk per call, so each chunk sees only the state left by
             // earlier chunks; step is captured by the closure and advances after the chunk
-            // returns.
+            // returns. It goes first in the queue: only the first loader runs each frame, and an
+            // autosave's own loader waits, running, for this one's callback.
             int step = 0;
             Action loader = null;
             loader = Game.AddLoader(() =>
@@ -452,7 +453,7 @@ namespace Cricket.Main
                         callback();
                 }
 
-            }, false, false);
+            }, false, true);
         }
 
         public int Day
