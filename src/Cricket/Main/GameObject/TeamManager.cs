@@ -365,9 +365,14 @@ namespace Cricket.Main.GameObject
 			return null;
 		}
 
-		public string FindTeamName(string player)
+		/// <summary>The team a result line names by its code ("AUS wins by ..."): its abbreviation
+		/// or its flag animation, in any case; null when none has it.</summary>
+		public string FindTeamName(string code)
 		{
-			return FindTeam(player);
+			foreach (string k in TeamList.Keys)
+				if (string.Equals(TeamList[k].Abbrev, code, StringComparison.OrdinalIgnoreCase) || string.Equals(TeamList[k].Animation, code, StringComparison.OrdinalIgnoreCase))
+					return k;
+			return null;
 		}
 
 		public string FindTeamName(string player, string team1, string team2)
