@@ -365,9 +365,14 @@ namespace Cricket.Main.GameObject
 			return null;
 		}
 
-		public string FindTeamName(string player)
+		/// <summary>The team a result line names by its code ("AUS wins by ..."): its abbreviation
+		/// or its flag animation, in any case; null when none has it.</summary>
+		public string FindTeamName(string code)
 		{
-			return FindTeam(player);
+			foreach (string k in TeamList.Keys)
+				if (string.Equals(TeamList[k].Abbrev, code, StringComparison.OrdinalIgnoreCase) || string.Equals(TeamList[k].Animation, code, StringComparison.OrdinalIgnoreCase))
+					return k;
+			return null;
 		}
 
 		public string FindTeamName(string player, string team1, string team2)
@@ -443,7 +448,8 @@ namespace Cricket.Main.GameObject
 			return list;
 		}
 
-		/// <summary>Mean of the best six values, on the 0-100 scale; 0 for an empty team.</summary>
+		/// <summary>Mean of the best six values (skills are 0-100), as 0-1 the match models
+		/// reckon with; 0 for an empty team.</summary>
 		private static float TopSix(List<float> values)
 		{
 			values.Sort();
@@ -454,7 +460,7 @@ namespace Cricket.Main.GameObject
 			float sum = 0;
 			for (int i = 0; i < n; i++)
 				sum += values[i];
-			return sum / n;
+			return sum / n / 100f;
 		}
 
 		private static bool IsSpinner(PlayerDescription p)
@@ -512,7 +518,7 @@ namespace Cricket.Main.GameObject
 			return TopSix(v);
 		}
 
-		/// <summary>Batting and bowling strength together (0-100), kept until ClearTeamCache.</summary>
+		/// <summary>Batting and bowling strength together (0-1), kept until ClearTeamCache.</summary>
 		public float GetTeamStrength(string team)
 		{
 			if (team != null && strengthCache.ContainsKey(team))
