@@ -379,7 +379,7 @@ namespace Cricket.Main.Auxiliary
 				if (player == null) continue;
 				if (ball.State == Ball.BallState.Bowled && i != 9) continue;
 				if (dazed.Contains(player.Name)) continue;
-				if (ball.State == Ball.BallState.Thrown && i == thrownBy && thrownFrom != null && bp.Sub(thrownFrom).Length() < 32f) continue;
+				if (ball.State == Ball.BallState.Thrown && i == thrownBy) continue;
 				if (!ignoreHeight && bp.Z > PlayerDescriptionManager.Instance.List[player.Name].Height) continue;
 				if (!DoesCollideWithPoint(player, bp)) continue;
 				BallCollision collision = new BallCollision();
@@ -613,10 +613,15 @@ namespace Cricket.Main.Auxiliary
 					dazeTime.RemoveAt(i);
 				}
 			}
-			// A chaser who has reached his mark is in place.
-			for (int i = 0; i < Parent.Fielders; i++)
-				if ((i == nominated || i == boundaryNominated) && !Parent.Fielder[i].Moving)
-					inPlace[Parent.Fielder[i].Name] = true;
+
+			// A chaser who has stopped short of a ball still loose is free to be picked again.
+			if (ball.State != Ball.BallState.Held && ball.State != Ball.BallState.Caught)
+				for (int i = 0; i < Parent.Fielders; i++)
+					if ((i == nominated || i == boundaryNominated) && !Parent.Fielder[i].Moving)
+					{
+						if (i == nominated) nominated = -1;
+						if (i == boundaryNominated) boundaryNominated = -1;
+					}
 
 			// Pads and body: until something has touched the ball.
 			if (!battingAux.hitPad && !battingAux.hitBody && (ball.State == Ball.BallState.Bowled || ball.State == Ball.BallState.Hit) && !ball.Thrown && heldBy == -1
@@ -684,6 +689,7 @@ namespace Cricket.Main.Auxiliary
 			{
 				passedKeeper = true;
 				ball.State = Ball.BallState.Hit;
+				if (pp == null) pp = ball.Position.Copy();   // the fielding reckons from where the ball got by
 			}
 
 			if (contact || passedKeeper)
@@ -766,8 +772,8 @@ namespace Cricket.Main.Auxiliary
 				if (Game.WicketFromRunout == 1 && !ballDone)
 				{
 					ballDone = true;
-					Game._WicketRunout(this, effector.Name, batsman);
-					Game.NextBall(battingAux, bowlingAux, this, caller);
+					// Recorded at once: NextBall waits while a run-out verdict stands (WicketFromRunout 1).
+					Game.WicketRunout(battingAux, bowlingAux, this, effector.Name, batsman, caller);
 				}
 			});
 		}
