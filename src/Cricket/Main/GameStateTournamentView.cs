@@ -691,6 +691,9 @@ namespace Cricket.Main {
 
                 firstRun = false;
 
+                // The pools as they are now, so the stage check below does not take this first
+                // pass for a change of stage and send the view back to the first pool.
+                prevPools = Parent.TournamentPools;
                 for (int i = 0; i < Parent.TournamentPools; i++) {
                     var name = Parent.GetPoolName(i);
                     var fixture = Parent.GetNextGame(name);
