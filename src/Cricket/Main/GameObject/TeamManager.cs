@@ -290,10 +290,12 @@ namespace Cricket.Main.GameObject
 			return instance.isManager && instance.BowlingTeam == instance.managerTeam;
 		}
 
-		/// <summary>Both sides are computer-controlled, so the match can run without input.</summary>
+		/// <summary>The match runs without input: both sides are computer-controlled, or it is
+		/// simulated from its start whoever plays (the toss then settles itself for a player's side
+		/// too).</summary>
 		public bool IsSimulated(GameInstance instance)
 		{
-			return IsCPUBatting(instance) && IsCPUBowling(instance);
+			return (IsCPUBatting(instance) && IsCPUBowling(instance)) || instance.SimulateFromStart;
 		}
 
 		/// <summary>The computer side of the match (the bowling side when both or neither are).</summary>
