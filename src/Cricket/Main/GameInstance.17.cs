@@ -123,8 +123,10 @@ namespace Cricket.Main {
 					
 					if (i > 0 && runs > inningStatistics[0].Runs) {
 						// A successful chase never ends all out. Between 1 and about 3 wickets are
-						// removed depending on pit.
+						// removed depending on pit, never below none (as the Test model keeps it):
+						// fewer than two batters in leave the runs below with no one to score them.
 						wickets -= 1 + (int) (mt.Next () % (3 * (1 - pit)));
+						wickets = Math.Max (0, wickets);
 					}
 
 					float ovr = -1.0f;
@@ -337,6 +339,7 @@ namespace Cricket.Main {
 					// ex keeps the innings ball count. sr is used up while balls are handed out
 					// and is reused later for bowling.
 					ex = sr;
+					int moves = 0;
 					
 					while (sr > 0) {
 						float des = 0;
@@ -421,7 +424,10 @@ namespace Cricket.Main {
 								}
 							}
 							
-							if (maxT != -1 && ciM != -1) {
+							// Balls are moved at most as often as the innings has balls: a total
+							// scored faster than the strike-rate check allows (a short chase of a
+							// big score) can never be balanced, and the loop would not end.
+							if (maxT != -1 && ciM != -1 && moves++ < ex) {
 								// Moves between 1 and min(balls-1, max(15% of balls, 6)) balls
 								// from the slowest scorer with at least 3 balls. The receiver gets
 								// one fewer than the donor loses, and sr++ hands out the remaining
@@ -957,9 +963,16 @@ namespace Cricket.Main {
 					}
 					
 					while (runs > 0) {
+						// Leftover runs go only to bowlers who stay under desPrice. When none can,
+						// the ceiling rises a run an over, or the loop would never finish.
+						bool under = false;
 						for (int k = 0; k < this.Expected; k++) {
-							// Leftover runs go only to bowlers who stay under desPrice. If none
-							// can, this loop does not finish.
+							under |= bti[k,0] > 0 && ((float) (bti[k,1] + 1) / (float) bti[k,0] * 6.0f) < desPrice;
+						}
+						if (!under) {
+							desPrice++;
+						}
+						for (int k = 0; k < this.Expected; k++) {
 							if (mt.NextDouble () < ((float) bti[k,1] / (float) copyRuns) && bti[k,0] > 0 && (((float) (bti[k,1] + 1) / (float) bti[k,0] * 6.0f) < desPrice)) {
 								bti[k,1]++;
 								runs--;
