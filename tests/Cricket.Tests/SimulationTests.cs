@@ -1,0 +1,67 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Cricket.Main;
+using Cricket.Main.GameObject;
+using Xunit;
+using MT = Cricket.Resources.Maths;
+
+namespace Cricket.Tests
+{
+    /// <summary>The fast simulation of a whole match, as a tournament's SIMULATE runs it.</summary>
+    public class SimulationTests
+    {
+        public SimulationTests()
+        {
+            TestGame.Start();
+            TestGame.LoadRosters();
+            PitchDescriptionManager.Instance.Load(TestGame.Shipped("data/pitches.bdb"));
+            if (CricketHeroesAndroid.MainActivity.Instance == null)
+                CricketHeroesAndroid.MainActivity.Instance = new CricketHeroesAndroid.MainActivity();
+        }
+
+        [Fact]
+        public async Task LopsidedMatchIsSimulatedToAResultWhoseScorecardsAddUp()
+        {
+            MT.MersenneTwister keep = MT.Random.Rand;
+            try
+            {
+                // The strongest national side against the weakest domestic one; with these draws
+                // the limited-overs model once never finished (runs nobody could take, a chase
+                // with fewer than no wickets, balls that could never be shared out).
+                foreach (GameInstance.GameMode mode in new[] { GameInstance.GameMode.T20, GameInstance.GameMode.OneDay, GameInstance.GameMode.Test })
+                    foreach (int seed in new[] { 2, 7 })
+                    {
+                        MT.Random.Rand = new MT.MersenneTwister(seed);
+                        var g = new GameInstance(false) { IsTournament = true };
+                        g.Mode = mode;
+                        g.BattingTeam = "Australia";
+                        g.BowlingTeam = "Northern Harbour Hawks";
+                        g.PitchDescription = PitchDescriptionManager.Instance.List.Values.ElementAt(MT.Random.Rand.Next() % PitchDescriptionManager.Instance.List.Count);
+                        Pitch.Instance(g).Description = g.PitchDescription;
+                        CricketHeroesAndroid.MainActivity.skippedAds = 0;
+                        Task sim = Task.Run(() => g.SuperFastSim(-1));
+                        Assert.Same(sim, await Task.WhenAny(sim, Task.Delay(10000)));
+                        await sim;
+
+                        string result = GameStateEndOfMatch.GetWinner(g);
+                        Assert.Matches(mode == GameInstance.GameMode.Test ? "wins by|drawn|tied" : "wins by", result);
+                        foreach (InningStatistics inn in g.InningStatistics.Where(i => i != null && i.Batsman.Count > 0))
+                        {
+                            Assert.InRange(inn.Wickets, 0, 10);
+                            Assert.Equal(inn.Runs, inn.Batsman.Values.Sum(b => b.Runs) + inn.Extras);
+                            Assert.Equal(inn.Runs, inn.Bowler.Values.Sum(b => b.Runs) + inn.Extras);
+                            Assert.Equal(inn.Wickets, inn.Batsman.Values.Count(b => !string.IsNullOrEmpty(b.HowOut)));
+                            Assert.Equal(inn.Wickets, inn.Bowler.Values.Sum(b => b.Wickets));
+                            Assert.Equal(inn.Batsman.Values.Sum(b => b.Balls), inn.Bowler.Values.Sum(b => b.Balls));
+                            if (mode != GameInstance.GameMode.Test)
+                                Assert.True(inn.Bowler.Values.Sum(b => b.Balls) <= g.MaximumOvers * 6);
+                        }
+                    }
+            }
+            finally
+            {
+                MT.Random.Rand = keep;
+            }
+        }
+    }
+}
