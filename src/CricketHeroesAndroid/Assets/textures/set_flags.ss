@@ -10,6 +10,8 @@
 <animation name="SPS"><frame><x>64</x><y>72</y><w>32</w><h>20</h></frame></animation>
 <animation name="ERE"><frame><x>96</x><y>72</y><w>32</w><h>20</h></frame></animation>
 <animation name="WDW"><frame><x>128</x><y>72</y><w>32</w><h>20</h></frame></animation>
+<animation name="CAL"><frame><x>0</x><y>24</y><w>32</w><h>20</h></frame></animation>
+<animation name="VEL"><frame><x>32</x><y>24</y><w>32</w><h>20</h></frame></animation>
 <animation name="SA"><frame><x>128</x><y>0</y><w>32</w><h>20</h></frame></animation>
 <animation name="NZ"><frame><x>160</x><y>0</y><w>32</w><h>20</h></frame></animation>
 <animation name="SL"><frame><x>192</x><y>0</y><w>32</w><h>20</h></frame></animation>
