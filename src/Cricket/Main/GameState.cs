@@ -990,10 +990,12 @@ namespace Cricket.Main
 		/// <summary>
 		/// Opens the phone's keyboard to edit Text, starting from text: each typed character or
 		/// deletion updates Text and calls changed; enter calls accept and back calls cancel, and
-		/// both close the keyboard.
+		/// both close the keyboard. The tap that opened it is used up, so the next frame does not
+		/// open it again.
 		/// </summary>
 		public void ShowKeyboard(Action changed, Action accept, Action cancel, string text)
 		{
+			SDL.Clear();
 			Text = text ?? "";
 			CricketHeroesAndroid.MainActivity.Instance.ShowOnscreenKeyboard(e =>
 			{

@@ -1528,7 +1528,8 @@ public class GameStateCareerMenu: GameStateMenu {
 						Parent.careerItem = new List<CareerItem>();
 						Parent.careerSponsorship = new List<CareerSponsorship>();
 						Parent.backup = new TournamentBackup();
-						
+						// A new career starts in domestic cricket, not on national duty.
+						Parent.toNational = false;
 						
 						Parent.TournamentLocation = TeamManager.Instance.TeamList[location].Animation.ToUpper();
 						int hemi = TeamManager.Instance.GetHemisphere(Parent.TournamentLocation);
