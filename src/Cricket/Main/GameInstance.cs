@@ -902,9 +902,8 @@ namespace Cricket.Main
         public int SquadSize { get; set; } = 0;
 
         /// <summary>
-        /// Per-instance caches are cleared first, then owned objects are disposed. Batsmen, umpires
-        /// and fielders are length-checked, while Bowler, WicketKeeper and both stumps are disposed
-        /// without any checks.
+        /// Per-instance caches are cleared first, then owned objects are disposed. The players and
+        /// stumps exist only once a match has begun (a tournament's hub disposes before its first).
         /// </summary>
         public void Dispose()
         {
@@ -929,7 +928,8 @@ namespace Cricket.Main
             if (Batsman != null && Batsman.Length > 1)
                 Batsman[1].Dispose();
 
-            Bowler.Dispose();
+            if (Bowler != null)
+                Bowler.Dispose();
 
             if (Umpires != null && Umpires.Length > 0)
                 Umpires[0].Dispose();
@@ -937,7 +937,8 @@ namespace Cricket.Main
             if (Umpires != null && Umpires.Length > 1)
                 Umpires[1].Dispose();
 
-            WicketKeeper.Dispose();
+            if (WicketKeeper != null)
+                WicketKeeper.Dispose();
 
             for (int i = 0; i < this.Fielders; i++)
             {
@@ -945,8 +946,11 @@ namespace Cricket.Main
                     Fielder[i].Dispose();
             }
 
-            Stumps[0].Dispose();
-            Stumps[1].Dispose();
+            if (Stumps != null)
+            {
+                Stumps[0].Dispose();
+                Stumps[1].Dispose();
+            }
 
             if (this.InningStatistics != null)
             {
