@@ -643,11 +643,13 @@ namespace Cricket.Main.GameObject
 		}
 
 		/// <summary>
-		/// Starts a career: the player p (named name, already made at level ± diff) joins the
-		/// strongest domestic team of location's country (or the national team when the country has
-		/// none) in place of its weakest member; every other player gets a fresh age (minAge plus up
-		/// to ageRange-1, plus 0-6) and normal form; then onDone runs. players/teams, when given,
-		/// replace the lists first.
+		/// Starts a career: the league is location's country's sides one tier above stage (as many
+		/// as the career menu shows); a side the team list lacks is made of new players around
+		/// level ± diff, and other domestic sides take no part. The player p (named name) joins the
+		/// strongest side of the league (the national team when the country has none) in place of
+		/// its weakest member; every other player gets a fresh age (minAge plus up to ageRange-1,
+		/// plus 0-6) and normal form; then onDone runs. players/teams, when given, replace the
+		/// lists first.
 		/// </summary>
 		public void GenerateCareer(Dictionary<string, PlayerDescription> players, Dictionary<string, Team> teams, string location, int stage, float level, float diff, PlayerDescription p, string name, int minAge, int ageRange, string region, Action onDone)
 		{
@@ -664,10 +666,18 @@ namespace Cricket.Main.GameObject
 			}
 
 			string country = FindCareerCountry(location);
+			MersenneTwister r = Cricket.Resources.Maths.Random.Rand;
+			Dictionary<string, string> league = RegionalDescriptionManager.Instance.GenerateTeamNames(country, stage + 1, (int)r.Next());
+			foreach (string k in new List<string>(TeamList.Keys))
+				if (TeamList[k].Type == Team.TeamType.Domestic && !league.ContainsValue(k))
+					TeamList.Remove(k);
+			foreach (string shortName in league.Keys)
+				if (!TeamList.ContainsKey(league[shortName]))
+					TeamList[league[shortName]] = MakeDomesticTeam(league[shortName], RegionalDescriptionManager.Instance.NamedList[shortName], country, level, diff, name, minAge, ageRange);
+
 			string home = null;
-			foreach (string k in TeamList.Keys)
-				if (TeamList[k].Type == Team.TeamType.Domestic && FindCareerCountry(k) == country
-					&& (home == null || GetTeamStrength(k) > GetTeamStrength(home)))
+			foreach (string k in league.Values)
+				if (home == null || GetTeamStrength(k) > GetTeamStrength(home))
 					home = k;
 			if (home == null)
 				home = country;
@@ -696,7 +706,6 @@ namespace Cricket.Main.GameObject
 			else
 				t.Players.Add(name);
 
-			MersenneTwister r = Cricket.Resources.Maths.Random.Rand;
 			foreach (string k in list.Keys)
 			{
 				if (k == name)
@@ -710,6 +719,43 @@ namespace Cricket.Main.GameObject
 
 			if (onDone != null)
 				onDone();
+		}
+
+		/// <summary>
+		/// A domestic side of the region made of new players (added to the player list): its
+		/// first XI holds its first keeper, and its kit is a palette colour with its contrast.
+		/// </summary>
+		private Team MakeDomesticTeam(string key, RegionalDescription rd, string country, float level, float diff, string careerPlayer, int minAge, int ageRange)
+		{
+			Dictionary<string, PlayerDescription> list = PlayerDescriptionManager.Instance.List;
+			Dictionary<string, PlayerDescription> made = GenerateTeam(list, null, country, level, diff, 16, 6, 5, 3, 2, null, careerPlayer, minAge, ageRange);
+			Team t = new Team();
+			t.Type = Team.TeamType.Domestic;
+			t.HomeGround = rd.Homeground;
+			t.Spritesheet = rd.Sheet;
+			t.Animation = rd.Animation;
+			t.Abbrev = "";
+			foreach (char c in key)
+				if (char.IsUpper(c) && t.Abbrev.Length < 5)
+					t.Abbrev += c;
+			t.C1 = PALETTE[Cricket.Resources.Maths.Random.Rand.Next() % PALETTE.Length];
+			t.C2 = t.C3 = Colour.GetContrast(t.C1, false);
+			t.Shirt = t.Pants = t.Helmet = t.C1;
+			t.Collar = t.ShoulderPatch = t.ShirtSleeve = t.ShirtStripe = t.ShirtSide = t.PantsStripe = t.C2;
+			foreach (string n in made.Keys)
+			{
+				list[n] = made[n];
+				t.Players.Add(n);
+				t.Squad.Add(n);
+				if (made[n].Keeper && t.Keeper == null)
+					t.Keeper = n;
+			}
+			t.Captain = t.Players[0];
+			foreach (string n in t.Players)
+				if (t.StartingLineup.Count < 10 && n != t.Keeper)
+					t.StartingLineup.Add(n);
+			t.StartingLineup.Add(t.Keeper);
+			return t;
 		}
 
 		private static void Replace(List<string> l, string from, string to)
