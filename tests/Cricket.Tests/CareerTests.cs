@@ -1,0 +1,72 @@
+using System;
+using System.Linq;
+using Cricket.Main;
+using Cricket.Main.GameObject;
+using CricketHeroesAndroid;
+using CricketHeroesAndroid.Main.States.UI.Menus;
+using Xunit;
+
+namespace Cricket.Tests
+{
+    public class CareerJobTests
+    {
+        // Runs the commands until the condition holds; a tap on empty space first puts away a hint.
+        static void Until(GameRun run, Func<bool> condition, string what, params string[] commands)
+        {
+            Assert.True(run.Until(() => { run.Do("tap 480 525", "wait 250"); run.Do(commands); return condition(); }), what + ", on " + run.Top?.GetType().Name);
+        }
+
+        // Taps, each given a few frames to be read.
+        static void Taps(GameRun run, params string[] points)
+        {
+            foreach (string xy in points)
+                run.Do("tap " + xy, "wait 300");
+        }
+
+        [Fact]
+        public void CareerIsMadeThroughItsScreensOnceConnected()
+        {
+            using var run = new GameRun();
+            Assert.True(run.Until(() => run.Top is GameStateTitle), "title, not " + run.Top);
+            Assert.True(run.Until(() => { run.Do("tap 900 500", "wait 400"); return run.Top is GameStateMainMenu; }));
+            var menu = (GameStateMainMenu)run.Top;
+            Assert.True(run.Until(() => { run.Do("tap 78 24", "wait 800"); return menu.showPullout; }));
+            run.Do("tap 200 89");
+            Assert.True(run.Until(() => MainActivity.Instance.IsConnected), "CONNECT signs in");
+
+            Until(run, () => run.Top is GameStateMatchMenu, "MATCH", "tap 480 140", "wait 400");
+            Until(run, () => run.Top is GameStateModeMenu, "NEW GAME", "tap 480 270", "wait 400");
+            Until(run, () => run.Top is GameStateCareerMenu, "CAREER", "tap 480 375", "wait 400");
+            var career = (GameStateCareerMenu)run.Top;
+            run.Do("wait 500", "tap 480 90", "wait 300", "text Ravi");
+            Taps(run, "870 160", "870 230", "870 230");   // India; bowling all-rounder
+            Assert.True(run.Until(() => career.type == 2, 5000));
+            run.Do("tap 880 24", "wait 1500");
+            Assert.True(run.Until(() => career.screen == 1 && !GameState.AnimatingOut, 5000));
+            Taps(run, "870 90", "870 230", "870 405", "870 405");   // left-handed; measured; finisher
+            run.Do("tap 880 24", "wait 1500");
+            Assert.True(run.Until(() => career.screen == 2 && !GameState.AnimatingOut, 5000));
+            Taps(run, "870 230", "870 300", "870 300", "870 475", "870 475", "870 475");   // seam; fast-medium; maverick
+            run.Do("tap 880 24");
+            Assert.True(run.Until(() => run.Top is GameStateCharacterCreate), "the career is made, then the face");
+            Until(run, () => run.Top is GameStateKitCreate, "face done", "tap 880 24", "wait 600");
+            Until(run, () => run.Top is GameStateTournamentView, "kit done", "tap 880 24", "wait 600");
+
+            GameInstance game = MainActivity.game.instance;
+            PlayerDescription p = PlayerDescriptionManager.Instance.List["Ravi"];
+            Assert.True(p.IsCareerPlayer);
+            Assert.Equal("Ravi", game.FindCareerPlayer());
+            Assert.Equal("India", p.Nationality);
+            Assert.Equal(PlayerDescription.HandType.Left, p.BattingHand);
+            Assert.Equal(PlayerDescription.BowlerType.FastMedium, p.Type);
+            Assert.Equal(new[] { "finisher", "maverick_bowler" }, p.Attributes);
+            // He plays for a side of India's league, which is the series the hub shows.
+            string team = game.FindPlayerTeam();
+            Assert.Equal(Team.TeamType.Domestic, TeamManager.Instance.TeamList[team].Type);
+            Assert.Equal("India", TeamManager.Instance.FindCareerCountry(team));
+            Assert.Contains(team, game.TeamList["A"].Keys);
+            Assert.Contains("COACH", p.Relationship.Keys);
+            Assert.True(game.IsCareer && game.careerStage == 1);
+        }
+    }
+}
