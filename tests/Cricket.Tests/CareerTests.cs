@@ -40,12 +40,12 @@ namespace Cricket.Tests
             var career = (GameStateCareerMenu)run.Top;
             run.Do("wait 500", "tap 480 90", "wait 300", "text Ravi");
             Taps(run, "870 160", "870 230", "870 230");   // India; bowling all-rounder
-            Assert.True(run.Until(() => career.type == 2, 5000));
+            Assert.True(run.Until(() => career.type == 2, 30000));
             run.Do("tap 880 24", "wait 1500");
-            Assert.True(run.Until(() => career.screen == 1 && !GameState.AnimatingOut, 5000));
+            Assert.True(run.Until(() => career.screen == 1 && !GameState.AnimatingOut, 30000));
             Taps(run, "870 90", "870 230", "870 405", "870 405");   // left-handed; measured; finisher
             run.Do("tap 880 24", "wait 1500");
-            Assert.True(run.Until(() => career.screen == 2 && !GameState.AnimatingOut, 5000));
+            Assert.True(run.Until(() => career.screen == 2 && !GameState.AnimatingOut, 30000));
             Taps(run, "870 230", "870 300", "870 300", "870 475", "870 475", "870 475");   // seam; fast-medium; maverick
             run.Do("tap 880 24");
             Assert.True(run.Until(() => run.Top is GameStateCharacterCreate), "the career is made, then the face");

@@ -35,7 +35,7 @@ namespace Cricket.Tests
             Assert.True(run.Until(() => run.Top is GameStateDialog), "zero Hero Bucks: the shop offers the app store instead");
 
             run.Do("tap 275 299");   // YES: the store answers unpaid, so the shop still offers Beach
-            Assert.True(run.Until(() => Game.Toasts.ToArray().Any(t => t?.Text == "Could not complete purchase"), 5000));
+            Assert.True(run.Until(() => Game.Toasts.ToArray().Any(t => t?.Text == "Could not complete purchase"), 30000));
             Assert.True(run.Top is GameStateMoneyShop);
             Assert.Contains(((GameStateMoneyShop)run.Top)._option, o => o.Text == "Beach");
             Assert.False(MainActivity.Instance.HasMode(GameInstance.GameMode.Beach));

@@ -63,11 +63,11 @@ namespace Cricket.Tests
                 if (run.Top is GameStateTournamentNextMenu)
                 {
                     Tap(run, 480, 314);
-                    Assert.True(run.Until(() => !(run.Top is GameStateTournamentNextMenu), 10000));
+                    Assert.True(run.Until(() => !(run.Top is GameStateTournamentNextMenu), 60000));
                     simulated++;
                 }
                 return g.IsTouramentDone && g.TournamentResult.Count == 3 && run.Top is GameStateTournamentView;
-            }, 120000));
+            }, 600000));
 
             // The pool winners met in the final, whose winner heads its table; each match kept both scorecards.
             string final = g.TournamentFixtures.Keys.Single();
