@@ -627,6 +627,8 @@ namespace Cricket.Main.Auxiliary
 			if (!battingAux.hitPad && !battingAux.hitBody && (ball.State == Ball.BallState.Bowled || ball.State == Ball.BallState.Hit) && !ball.Thrown && heldBy == -1
 				&& Math.Abs(ball.Position.Y - Parent.Batsman[facing].Position.Y) < 64f)
 			{
+				// Undrawn (quick simulation), the striker's boxes are brought up to date here.
+				if (Parent.QuickSim) Parent.Batsman[gameAux.GetOriginalFacingBatsman()].UpdateBoundingBox();
 				if (physicsAux.CheckPad(ms, gameAux, battingAux, bowlingAux, this, caller) && !battingAux.hit)
 					physicsAux.CheckResult(gameAux, bowlingAux, battingAux, this, caller, gameAux.CheckLBW(battingAux, bowlingAux));
 			}
