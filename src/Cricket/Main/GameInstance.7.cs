@@ -420,7 +420,7 @@ namespace Cricket.Main
           return true;
         }
 
-        public List<float> WaitTimes { get; set; }
+        public List<float> WaitTimes { get; set; } = new List<float>();
         /// <summary>
         /// Builds a round-robin schedule for each pool using the circle method. Team indices are
         /// turned into names through GetTeamName, and the whole cycle is repeated once per game in
