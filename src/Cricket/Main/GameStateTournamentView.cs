@@ -691,6 +691,9 @@ namespace Cricket.Main {
 
                 firstRun = false;
 
+                // The pools as they are now, so the stage check below does not take this first
+                // pass for a change of stage and send the view back to the first pool.
+                prevPools = Parent.TournamentPools;
                 for (int i = 0; i < Parent.TournamentPools; i++) {
                     var name = Parent.GetPoolName(i);
                     var fixture = Parent.GetNextGame(name);
@@ -908,6 +911,10 @@ namespace Cricket.Main {
                         if (forced || (Parent.TeamList[name][fixture.Team1].Control == TeamManager.Control.CPU && Parent.TeamList[name][fixture.Team2].Control == TeamManager.Control.CPU && ((!Parent.IsCareer && !Parent.isManager) || (!Parent.IsPlayerInTeam(fixture.Team1) && !Parent.IsPlayerInTeam(fixture.Team2))))) {
                             this.ProcessSim();
                             simulated = true;
+                            // The match has replaced this view, as in the career loop above: the
+                            // stage check below would take a pool's last fixture, just started, as
+                            // played and build the next stage over it.
+                            return;
                         }
                     }
 
