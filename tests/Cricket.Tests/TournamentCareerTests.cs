@@ -153,6 +153,36 @@ namespace Cricket.Tests
         }
 
         [Fact]
+        public void DomesticLeagueGoesOnToAFinalOfItsTopTwo()
+        {
+            // The league as the domestic selection screen starts it (a series of its stages).
+            DomesticManager.Instance.Load(TestGame.Shipped("data/domestic.bdb"));
+            Domestic cup = DomesticManager.Instance.DomesticList["Coastal Cup"];
+            var g = new GameInstance(false) { IsSeries = true, IsTournament = false };
+            g.Mode = cup.Type;
+            g.DomesticLeague = "Coastal Cup";
+            g.TournamentPools = cup.Games[cup.StageSequence[0]].Keys.Count;
+            g.ClearTeam();
+            g.GenerateDomesticFixtures();
+            Assert.Equal("League", g.DomesticStage);
+            Assert.Equal(6, g.TournamentFixtures["A"].Count);
+
+            string[] t = cup.Teams.ToArray();
+            PlayPool(g, "A", t[2], t[0]);
+            g.CheckDone("A");
+
+            // The last league fixture played, the final pairs first against second.
+            Assert.Equal("Final", g.DomesticStage);
+            Assert.False(g.IsTouramentDone);
+            TournamentFixture final = g.TournamentFixtures["F"].Single();
+            Assert.Equal(new[] { t[0], t[2] }.OrderBy(x => x), new[] { final.Team1, final.Team2 }.OrderBy(x => x));
+
+            PlayPool(g, "F", t[2]);
+            g.CheckDone("F");
+            Assert.True(g.IsTouramentDone);
+        }
+
+        [Fact]
         public void SquadOfTheSetSizeKeepsAKeeper()
         {
             GameInstance g = Tournament(1, "India", "Australia");
