@@ -70,6 +70,8 @@ namespace Cricket.Tests
             Game.Loader.Clear();
             GameState.StartShowingModalTutorial = false;
             GameState.AnimatingOut = false;
+            // Nor an autosave a finished tournament still owes to its next hub.
+            GameInstance.autoSave = false;
         }
     }
 }
