@@ -1138,10 +1138,11 @@ namespace Cricket.Main
             }
 
 
-            // Outside practice the state stays here until any key or click, and nothing else runs.
+            // Outside practice the state stays here until any key or click (a quick simulation
+            // goes straight on), and nothing else runs.
             if (waiting && Parent.IsPracticing == GameInstance.PracticeMode.None)
             {
-                if (SDL.KeyPressed || SDL.MouseClicked)
+                if (SDL.KeyPressed || SDL.MouseClicked || Parent.QuickSim)
                 {
                     SDL.Clear(false, 300);
                     waiting = false;
