@@ -198,6 +198,8 @@ namespace Cricket.Main
                                     Game.RemoveLoader(loader2);
 
                                     OptionsManager.Instance.Simulate = false;
+                                    // The match's players are made afresh before the save fills them in, as the in-game FILE menu does.
+                                    Parent.NewInning();
 
                                     Parent.LoadGame(Game.APPFOLDER + "auto.sv", false, GameInstance.PracticeMode.None, () =>
                                     {
@@ -295,6 +297,8 @@ namespace Cricket.Main
 
 
                         OptionsManager.Instance.Simulate = false;
+                        // The match's players are made afresh before the save fills them in, as the in-game FILE menu does.
+                        Parent.NewInning();
 
                         // selected is 1-based here while names is 0-based, hence the -1; loadAuto
                         // overrides the slot choice.
