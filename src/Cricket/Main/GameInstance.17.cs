@@ -6,8 +6,8 @@ namespace Cricket.Main {
 	public partial class GameInstance {
 		/// <summary>
 		/// Simulates up to two innings without ball-by-ball play. simIdx -1 runs both innings, 0 or
-		/// 1 runs only that innings. The result is written into inningStatistics[0] and [1]. Always
-		/// returns false.
+		/// 1 runs only that innings. The result is written into inningStatistics[0] and [1]. Returns
+		/// true when only the first innings was run, so the match goes on.
 		/// </summary>
 		private bool SuperFastODISim (int simIdx, string t1, string t2) {
 			var mt = Resources.Maths.Random.Rand;
@@ -1183,7 +1183,7 @@ namespace Cricket.Main {
 					t2 = tempiu;
 				}
 			}
-			return false;
+			return simIdx == 0;
 		}
 	}
 }

@@ -43,6 +43,9 @@ namespace Cricket.Main
                     // resumes at the bowler choice and the end-of-match state is never pushed.
                     if (SuperFastODISim(simIdx, battingTeam, bowlingTeam))
                     {
+                        // The sides are put back as they were: the innings change swaps them.
+                        BattingTeam = battingTeam;
+                        BowlingTeam = bowlingTeam;
                         GameState chooser = new GameStateChooseBowler();
                         chooser.Parent = this;
 
