@@ -457,12 +457,9 @@ namespace Cricket
                                     }
                                 }
                             }
-                            else
-                            {
-                                // Outside the career path, finishing depends on whether play
-                                // simulates until the next game.
-                                finish = Parent.SimulateUntilGame;
-                            }
+                            // Finishing depends on whether play simulates until the next game, in
+                            // a career too: the hub's Next simulates its computer-only fixtures so.
+                            finish = Parent.SimulateUntilGame;
                             // Per-match fielding counters reset for both teams, and
                             // PreviousExperience takes a snapshot so the experience gained can be
                             // shown later.

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Cricket.Main;
 using Cricket.Main.GameObject;
 using CricketHeroesAndroid;
 using CricketHeroesAndroid.Main.States.UI.Menus;
+using GameSparks.Core;
 using Xunit;
 
 namespace Cricket.Tests
@@ -30,9 +32,7 @@ namespace Cricket.Tests
             Assert.True(run.Until(() => run.Top is GameStateTitle), "title, not " + run.Top);
             Assert.True(run.Until(() => { run.Do("tap 900 500", "wait 400"); return run.Top is GameStateMainMenu; }));
             var menu = (GameStateMainMenu)run.Top;
-            Assert.True(run.Until(() => { run.Do("tap 78 24", "wait 800"); return menu.showPullout; }));
-            run.Do("tap 200 89");
-            Assert.True(run.Until(() => MainActivity.Instance.IsConnected), "CONNECT signs in");
+            Assert.True(run.Until(() => { run.Do("wait 500", menu.showPullout ? "tap 200 89" : "tap 78 24", "wait 800"); return MainActivity.Instance.IsConnected; }), "CONNECT signs in");
 
             Until(run, () => run.Top is GameStateMatchMenu, "MATCH", "tap 480 140", "wait 400");
             Until(run, () => run.Top is GameStateModeMenu, "NEW GAME", "tap 480 270", "wait 400");
@@ -67,6 +67,39 @@ namespace Cricket.Tests
             Assert.Contains(team, game.TeamList["A"].Keys);
             Assert.Contains("COACH", p.Relationship.Keys);
             Assert.True(game.IsCareer && game.careerStage == 1);
+
+            // His first match, simulated from the hub (NEXT, then SIMULATE, paid with the hero buck
+            // the test gives the account).
+            GSLocalBackend.GrantCurrency("hero_bucks", 1);
+            List<int> wear = p.Durability.ToList();
+            bool simulated = false;
+            Assert.True(run.Until(() =>
+            {
+                if (Game.Modal.Any(m => m.Method.Name.Contains("OfferSponsorship")))
+                    run.Do("wait 500", "tap 275 299");   // YES to a sponsor
+                else if (run.Top is GameStateTournamentNextMenu)
+                {
+                    run.Do("wait 700", "tap 480 315", "wait 500");
+                    simulated = true;
+                }
+                else if (run.Top is GameStateTournamentView && Game.Modal.Count == 0 && !game.SimulateUntilGame)
+                    run.Do("wait 700", "tap 880 24", "wait 500");
+                run.Do("wait 300");
+                return simulated && run.Top is GameStateEndOfMatch && Game.Modal.Count == 0;
+            }, 180000), "the match is simulated to its end, on " + run.Top?.GetType().Name);
+
+            // Each ball he faced wore every item by one and a half.
+            int balls = game.InningStatistics.Where(i => i != null && i.Batsman.ContainsKey("Ravi")).Sum(i => i.Batsman["Ravi"].Balls);
+            Assert.Equal(wear.Select(d => d - (int)(balls * 1.5f)), p.Durability);
+            float xp = p.Experience;
+            Assert.True(run.Until(() =>
+            {
+                run.Do(run.Top is GameStateEndOfMatch ? "tap 880 24" : "wait 300", "wait 500");
+                return run.Top is GameStateTournamentView && Game.Modal.Count == 0;
+            }), "back at the hub");
+            var hub = (GameStateTournamentView)run.Top;
+            Assert.True(run.Until(() => hub._option.Any(o => o.Text == "Experience||" + (int)xp + " / 100")), "the hub shows " + xp);
+            Assert.Contains(hub._option, o => o.Text == "Money||Rs" + Cricket.Resources.Strings.Strings.FormatMoney(p.Money * 83));
         }
     }
 }
