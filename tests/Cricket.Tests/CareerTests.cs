@@ -102,4 +102,71 @@ namespace Cricket.Tests
             Assert.Contains(hub._option, o => o.Text == "Money||Rs" + Cricket.Resources.Strings.Strings.FormatMoney(p.Money * 83));
         }
     }
+
+
+    public class CareerRulesTests
+    {
+        // The first of Australia's squad made the career player, as career creation leaves him.
+        private static PlayerDescription CareerPlayer()
+        {
+            TestGame.Start();
+            TestGame.LoadRosters();
+            EquipmentDescriptionManager.Instance.Load(TestGame.Shipped("equipment.bdb"));
+            SponsorshipDescriptionManager.Instance.Load(TestGame.Shipped("data/sponsors.bdb"));
+            RegionalDescriptionManager.Instance.Load(TestGame.Shipped("data/regional.bdb"));
+            PlayerDescription p = PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList["Australia"].Players[0]];
+            p.IsCareerPlayer = p.IsPlayer = true;
+            PlayerDescriptionManager.Instance.FixCareerPlayer();
+            return p;
+        }
+
+        [Fact]
+        public void TrainingShopAndSponsorsFollowTheCareerRules()
+        {
+            PlayerDescription p = CareerPlayer();
+            var g = new GameInstance(false) { isCareer = true, calendarYear = 2026, calendarMonth = 5, calendarDay = 20, careerSponsorship = new List<CareerSponsorship>() };
+
+            // The player's own plan is kept: batting sessions beyond the first raise his batting,
+            // a plan without any lowers it.
+            p.TrainTime = 8;
+            p.TrainBatting = 3; p.TrainBowling = 1; p.TrainWeights = 1; p.TrainCardio = 1; p.TrainStretch = 1; p.TrainFielding = 1;
+            float timing = p.OriginalTiming;
+            p.Train();
+            Assert.True(p.OriginalTiming > timing);
+            Assert.Equal(3, p.TrainBatting);
+            p.TrainBatting = 0;
+            timing = p.OriginalTiming;
+            p.Train();
+            Assert.True(p.OriginalTiming < timing);
+
+            // The shop sells bats that cost something; a bought bat is in his hand, new, and its
+            // cost leaves his savings.
+            p.AddEquipment("Koukaborra Kahuna Prodigy 40 Junior", EquipmentDescription.EQUIPMENT_TYPE.bat);
+            p.Money = 1000;
+            if (CricketHeroesAndroid.MainActivity.Instance == null)
+                CricketHeroesAndroid.MainActivity.Instance = new CricketHeroesAndroid.MainActivity();
+            var shop = new GameStateShop(0) { Parent = g };
+            shop.CreateMenu();
+            Assert.DoesNotContain(shop._option, o => o.Text == "Koukaborra Kahuna Prodigy 40 Junior");
+            var tile = shop._option.Single(o => o.Text == "Gonn & Moare Slayer 300");
+            Assert.True(shop._option.Single(o => o.Text == "Groy Legend Max").Disabled);   // 1200 is beyond his 1000
+            shop.selected = tile.Index - 10;
+            shop.Buy();
+            Assert.Equal("Gonn & Moare Slayer 300", p.Equipment[0]);
+            Assert.Equal(750, p.Money);
+            Assert.Equal(p.MaxDurability[0], p.Durability[0]);
+
+            // Rated at the top of the batting and bowling sponsors' band, he is offered one deal
+            // at a time, kept only if he says yes.
+            p.OriginalTiming = 100;
+            p.OriginalSkill = 100;
+            g.OfferSponsorship();
+            CareerSponsorship deal = g.careerSponsorship.Single();
+            Assert.Contains(deal.Name, new[] { "Blue Ridge Bats", "Swift Seam Co" });
+            Assert.Equal(new DateTime(2026, 5, 20), deal.Start);
+            g.ProcessNone();
+            Assert.Empty(g.careerSponsorship);
+            Game.Modal.Clear();
+        }
+    }
 }
