@@ -1369,6 +1369,9 @@ namespace CricketHeroesAndroid
 		protected override void OnPause()
 		{
 			Backup();
+			// The autosave Backup queues is written by the frame thread: the view is held once it is done.
+			for (int i = 0; i < 400 && Game.Loader.Count > 0; i++)
+				System.Threading.Thread.Sleep(25);
 			view.Pause();
 			UnregisterManagers();
 			

@@ -39,6 +39,7 @@ public class Phone
 {
     readonly Instrumentation system = new Instrumentation();
     public readonly Activity Activity;
+    bool paused;   // Android pauses an activity once: quit after pause does not pause it again
 
     public Phone(string data, Size size)
     {
@@ -94,8 +95,8 @@ public class Phone
             case "back": Activity.OnBackPressed(); break;
             case "wait": Thread.Sleep((int)n[0]); break;
             case "shot": if (!view.SaveFrame(a[1])) Console.Error.WriteLine("no frame shown yet"); break;
-            case "pause": system.CallActivityOnPause(Activity); break;
-            case "resume": system.CallActivityOnResume(Activity); break;
+            case "pause": if (!paused) system.CallActivityOnPause(Activity); paused = true; break;
+            case "resume": system.CallActivityOnResume(Activity); paused = false; break;
             case "quit": return false;
             default: Console.Error.WriteLine("unknown command: " + a[0]); break;
         }
@@ -104,7 +105,7 @@ public class Phone
 
     public void Quit()
     {
-        system.CallActivityOnPause(Activity);
+        if (!paused) system.CallActivityOnPause(Activity);
         system.CallActivityOnDestroy(Activity);
     }
 }
