@@ -254,9 +254,7 @@ namespace Cricket.Main
 				bool inHeader = !pullout && IsFixed(o);
 				if (inHeader && !allowInHeader)
 					continue;
-				int x = (int)(mx - (inHeader ? 0 : ox));
-				int y = (int)(my - (inHeader ? 0 : oy));
-				if (o.MouseOver(x, y))
+				if (OverMoved(o, mx, my, (int)(inHeader ? 0 : ox), (int)(inHeader ? 0 : oy)))
 					return o.Index;
 			}
 			return -1;
@@ -356,12 +354,21 @@ namespace Cricket.Main
 
 		/// <summary>
 		/// Up/down keys move _listIndex over the list rows start .. start + _list.Count - 1 while no
-		/// option is selected, and highlight that row.
+		/// option is selected, and a tap sets it to the row under it (-1 elsewhere, as _index is
+		/// for the options); the row is highlighted.
 		/// </summary>
 		public void UpdateListIndex(int start = 0)
 		{
 			if (_list == null || _list.Count == 0)
 				return;
+
+			if (SDL.LeftButton)
+			{
+				_listIndex = -1;
+				for (int i = 0; i < _list.Count && _index == -1; i++)
+					if (OverMoved(_list[i], SDL.MouseX, SDL.MouseY, (int)OffsetX, (int)scrollY))
+						_listIndex = start + i;
+			}
 
 			if (_index == -1)
 			{
@@ -620,6 +627,17 @@ namespace Cricket.Main
 			o.X1 += dx; o.X2 += dx; o.Y1 += dy; o.Y2 += dy;
 			o.Draw(_index, ms);
 			o.X1 -= dx; o.X2 -= dx; o.Y1 -= dy; o.Y2 -= dy;
+		}
+
+		/// <summary>
+		/// The touch test where the option is drawn (so a row scrolled onto the screen is inside it).
+		/// </summary>
+		private static bool OverMoved(MenuOption o, int mx, int my, int dx, int dy)
+		{
+			o.X1 += dx; o.X2 += dx; o.Y1 += dy; o.Y2 += dy;
+			bool over = o.MouseOver(mx, my);
+			o.X1 -= dx; o.X2 -= dx; o.Y1 -= dy; o.Y2 -= dy;
+			return over;
 		}
 
 		#endregion
