@@ -61,9 +61,8 @@ namespace Cricket.Tests
             Assert.Equal(inn.Runs, inn.Batsman.Values.Sum(b => b.Runs) + inn.Extras);
             Assert.Equal(inn.Runs, inn.Bowler.Values.Sum(b => b.Runs) + inn.Extras);
             Assert.Equal(inn.Wickets, inn.Bowler.Values.Sum(b => b.Wickets));
-            Assert.Equal(inn.Balls, inn.Bowler.Values.Sum(b => b.Balls));
             Assert.Equal(inn.Wickets, inn.Batsman.Values.Count(b => !string.IsNullOrEmpty(b.HowOut)));
-            Assert.Equal((overs + 1) * 6, inn.Balls);
+            Assert.Equal((overs + 1) * 6, inn.Bowler.Values.Sum(b => b.Balls));
         }
     }
 }

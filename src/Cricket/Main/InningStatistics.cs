@@ -2311,7 +2311,8 @@ namespace Cricket.Main
                             case BallStatistics.BallResult.Wide:
                             case BallStatistics.BallResult.WideLegBye:
                             case BallStatistics.BallResult.WideBye:
-                                count++;
+                                // The runs taken off a wide are wides too (AddBall scores 1 + Runs).
+                                count += 1 + b.Runs;
                                 break;
 
                             case BallStatistics.BallResult.FourWides:
