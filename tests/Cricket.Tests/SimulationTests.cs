@@ -53,8 +53,10 @@ namespace Cricket.Tests
                             Assert.Equal(inn.Wickets, inn.Batsman.Values.Count(b => !string.IsNullOrEmpty(b.HowOut)));
                             Assert.Equal(inn.Wickets, inn.Bowler.Values.Sum(b => b.Wickets));
                             Assert.Equal(inn.Batsman.Values.Sum(b => b.Balls), inn.Bowler.Values.Sum(b => b.Balls));
+                            // A limited-overs innings ends at ten wickets, at the last over or when the chase is won.
                             if (mode != GameInstance.GameMode.Test)
-                                Assert.True(inn.Bowler.Values.Sum(b => b.Balls) <= g.MaximumOvers * 6);
+                                Assert.True(inn.Bowler.Values.Sum(b => b.Balls) <= g.MaximumOvers * 6 && (inn.Wickets == 10 || inn.Bowler.Values.Sum(b => b.Balls) == g.MaximumOvers * 6 ||
+                                    inn == g.InningStatistics[1] && inn.Runs > g.InningStatistics[0].Runs));
                         }
                     }
             }
