@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Cricket.Main;
 using Cricket.Main.GameObject;
 using CricketHeroesAndroid;
 using CricketHeroesAndroid.Main.States.UI.Menus;
+using GameSparks.Core;
 using Xunit;
 
 namespace Cricket.Tests
@@ -30,9 +32,7 @@ namespace Cricket.Tests
             Assert.True(run.Until(() => run.Top is GameStateTitle), "title, not " + run.Top);
             Assert.True(run.Until(() => { run.Do("tap 900 500", "wait 400"); return run.Top is GameStateMainMenu; }));
             var menu = (GameStateMainMenu)run.Top;
-            Assert.True(run.Until(() => { run.Do("tap 78 24", "wait 800"); return menu.showPullout; }));
-            run.Do("tap 200 89");
-            Assert.True(run.Until(() => MainActivity.Instance.IsConnected), "CONNECT signs in");
+            Assert.True(run.Until(() => { run.Do("wait 500", menu.showPullout ? "tap 200 89" : "tap 78 24", "wait 800"); return MainActivity.Instance.IsConnected; }), "CONNECT signs in");
 
             Until(run, () => run.Top is GameStateMatchMenu, "MATCH", "tap 480 140", "wait 400");
             Until(run, () => run.Top is GameStateModeMenu, "NEW GAME", "tap 480 270", "wait 400");
@@ -67,6 +67,106 @@ namespace Cricket.Tests
             Assert.Contains(team, game.TeamList["A"].Keys);
             Assert.Contains("COACH", p.Relationship.Keys);
             Assert.True(game.IsCareer && game.careerStage == 1);
+
+            // His first match, simulated from the hub (NEXT, then SIMULATE, paid with the hero buck
+            // the test gives the account).
+            GSLocalBackend.GrantCurrency("hero_bucks", 1);
+            List<int> wear = p.Durability.ToList();
+            bool simulated = false;
+            Assert.True(run.Until(() =>
+            {
+                if (Game.Modal.Any(m => m.Method.Name.Contains("OfferSponsorship")))
+                    run.Do("wait 500", "tap 275 299");   // YES to a sponsor
+                else if (run.Top is GameStateTournamentNextMenu)
+                {
+                    run.Do("wait 700", "tap 480 315", "wait 500");
+                    simulated = true;
+                }
+                else if (run.Top is GameStateTournamentView && Game.Modal.Count == 0 && !game.SimulateUntilGame)
+                    run.Do("wait 700", "tap 880 24", "wait 500");
+                run.Do("wait 300");
+                return simulated && run.Top is GameStateEndOfMatch && Game.Modal.Count == 0;
+            }, 180000), "the match is simulated to its end, on " + run.Top?.GetType().Name);
+
+            // Each ball he faced wore every item by one and a half.
+            int balls = game.InningStatistics.Where(i => i != null && i.Batsman.ContainsKey("Ravi")).Sum(i => i.Batsman["Ravi"].Balls);
+            Assert.Equal(wear.Select(d => d - (int)(balls * 1.5f)), p.Durability);
+            float xp = p.Experience;
+            Assert.True(run.Until(() =>
+            {
+                run.Do(run.Top is GameStateEndOfMatch ? "tap 880 24" : "wait 300", "wait 500");
+                return run.Top is GameStateTournamentView && Game.Modal.Count == 0;
+            }), "back at the hub");
+            var hub = (GameStateTournamentView)run.Top;
+            Assert.True(run.Until(() => hub._option.Any(o => o.Text == "Experience||" + (int)xp + " / 100")), "the hub shows " + xp);
+            Assert.Contains(hub._option, o => o.Text == "Money||Rs" + Cricket.Resources.Strings.Strings.FormatMoney(p.Money * 83));
+        }
+    }
+
+
+    public class CareerRulesTests
+    {
+        // The first of Australia's squad made the career player, as career creation leaves him.
+        private static PlayerDescription CareerPlayer()
+        {
+            TestGame.Start();
+            TestGame.LoadRosters();
+            EquipmentDescriptionManager.Instance.Load(TestGame.Shipped("equipment.bdb"));
+            SponsorshipDescriptionManager.Instance.Load(TestGame.Shipped("data/sponsors.bdb"));
+            RegionalDescriptionManager.Instance.Load(TestGame.Shipped("data/regional.bdb"));
+            PlayerDescription p = PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList["Australia"].Players[0]];
+            p.IsCareerPlayer = p.IsPlayer = true;
+            PlayerDescriptionManager.Instance.FixCareerPlayer();
+            return p;
+        }
+
+        [Fact]
+        public void TrainingShopAndSponsorsFollowTheCareerRules()
+        {
+            PlayerDescription p = CareerPlayer();
+            var g = new GameInstance(false) { isCareer = true, calendarYear = 2026, calendarMonth = 5, calendarDay = 20, careerSponsorship = new List<CareerSponsorship>() };
+
+            // The player's own plan is kept: batting sessions beyond the first raise his batting,
+            // a plan without any lowers it.
+            p.TrainTime = 8;
+            p.TrainBatting = 3; p.TrainBowling = 1; p.TrainWeights = 1; p.TrainCardio = 1; p.TrainStretch = 1; p.TrainFielding = 1;
+            float timing = p.OriginalTiming;
+            p.Train();
+            Assert.True(p.OriginalTiming > timing);
+            Assert.Equal(3, p.TrainBatting);
+            p.TrainBatting = 0;
+            timing = p.OriginalTiming;
+            p.Train();
+            Assert.True(p.OriginalTiming < timing);
+
+            // The shop sells bats that cost something; a bought bat is in his hand, new, and its
+            // cost leaves his savings.
+            p.AddEquipment("Koukaborra Kahuna Prodigy 40 Junior", EquipmentDescription.EQUIPMENT_TYPE.bat);
+            p.Money = 1000;
+            if (CricketHeroesAndroid.MainActivity.Instance == null)
+                CricketHeroesAndroid.MainActivity.Instance = new CricketHeroesAndroid.MainActivity();
+            var shop = new GameStateShop(0) { Parent = g };
+            shop.CreateMenu();
+            Assert.DoesNotContain(shop._option, o => o.Text == "Koukaborra Kahuna Prodigy 40 Junior");
+            var tile = shop._option.Single(o => o.Text == "Gonn & Moare Slayer 300");
+            Assert.True(shop._option.Single(o => o.Text == "Groy Legend Max").Disabled);   // 1200 is beyond his 1000
+            shop.selected = tile.Index - 10;
+            shop.Buy();
+            Assert.Equal("Gonn & Moare Slayer 300", p.Equipment[0]);
+            Assert.Equal(750, p.Money);
+            Assert.Equal(p.MaxDurability[0], p.Durability[0]);
+
+            // Rated at the top of the batting and bowling sponsors' band, he is offered one deal
+            // at a time, kept only if he says yes.
+            p.OriginalTiming = 100;
+            p.OriginalSkill = 100;
+            g.OfferSponsorship();
+            CareerSponsorship deal = g.careerSponsorship.Single();
+            Assert.Contains(deal.Name, new[] { "Blue Ridge Bats", "Swift Seam Co" });
+            Assert.Equal(new DateTime(2026, 5, 20), deal.Start);
+            g.ProcessNone();
+            Assert.Empty(g.careerSponsorship);
+            Game.Modal.Clear();
         }
     }
 }
