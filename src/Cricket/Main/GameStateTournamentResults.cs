@@ -157,7 +157,9 @@ namespace Cricket.Main
 		{
 			// The file name holds the short date with "/" turned to "-" so the date cannot add
 			// path separators; a second export on the same day overwrites the first.
-			System.IO.StreamWriter file = new System.IO.StreamWriter(Game.APPFOLDER + "reports\\tournament_results-" + DateTime.Now.ToShortDateString().Replace("/", "-") + ".csv");
+			string path = Game.WriteFolder + "reports" + Game.PATH_SEPARATOR + "tournament_results-" + DateTime.Now.ToShortDateString().Replace("/", "-") + ".csv";
+			Game.EnsureFolderExists(path);
+			System.IO.StreamWriter file = new System.IO.StreamWriter(path);
 			file.WriteLine("Team1,Team2,Result");
 			int i = 0, count = 0, countN = 0;
 			

@@ -441,7 +441,9 @@ namespace Cricket.Main {
 			// The file name uses the short date with slashes turned into dashes, so a date
 			// separator does not form a path. A file with the same name on the same day is
 			// overwritten.
-			System.IO.StreamWriter sw = new System.IO.StreamWriter("reports\\" + "player_records-" + ((team == 0) ? "ALL" : GetTeam(team).Replace(" ", "_")) + "-" + DateTime.Now.ToShortDateString().Replace("/", "-") + ".csv");
+			string path = Game.WriteFolder + "reports" + Game.PATH_SEPARATOR + "player_records-" + ((team == 0) ? "ALL" : GetTeam(team).Replace(" ", "_")) + "-" + DateTime.Now.ToShortDateString().Replace("/", "-") + ".csv";
+			Game.EnsureFolderExists(path);
+			System.IO.StreamWriter sw = new System.IO.StreamWriter(path);
 			// Writes three sections in a fixed order. Each starts with "SECTION=count" followed by
 			// a header and one row per player, and the header and rows are left out when there are
 			// no players.

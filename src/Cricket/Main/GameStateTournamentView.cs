@@ -1422,7 +1422,9 @@ namespace Cricket.Main {
         public void Export() {
             // The date's slashes become dashes so the short date fits in a file name. There is one
             // file per day, so a later export that day overwrites it.
-            var writer = new System.IO.StreamWriter(Game.APPFOLDER + "reports\\tournament_standings-" + System.DateTime.Now.ToShortDateString().Replace("/", "-") + ".csv");
+            var path = Game.WriteFolder + "reports" + Game.PATH_SEPARATOR + "tournament_standings-" + System.DateTime.Now.ToShortDateString().Replace("/", "-") + ".csv";
+            Game.EnsureFolderExists(path);
+            var writer = new System.IO.StreamWriter(path);
 
             foreach (var g in Parent.TeamList.Keys) {
                 var pName = g;
@@ -1552,7 +1554,7 @@ namespace Cricket.Main {
 
             // The setup file has the league or tournament name, the mode as an integer, then one
             // team per line across all pools.
-            writer = new System.IO.StreamWriter(Game.APPFOLDER + "reports\\tournament_setup-" + System.DateTime.Now.ToShortDateString().Replace("/", "-") + ".csv");
+            writer = new System.IO.StreamWriter(Game.WriteFolder + "reports" + Game.PATH_SEPARATOR + "tournament_setup-" + System.DateTime.Now.ToShortDateString().Replace("/", "-") + ".csv");
             writer.WriteLine(Parent.DomesticLeague != null ? Parent.DomesticLeague : Parent.TournamentName);
             writer.WriteLine((int)Parent.Mode);
 
