@@ -207,11 +207,9 @@ namespace Cricket.Main
                                                                               new string[] { "profile", "game_id", "team1", "team2", "runs", "wickets", "mode" },
                                                                               new string[] { "text", "integer", "text", "text", "integer", "integer", "integer" });
                 }
-                else
                 {
-                    // This branch runs only for a table that already existed, to add the columns
-                    // that newer code writes. A freshly created table does not get these columns
-                    // from this branch.
+                    // The columns that newer code writes, for a table made just now as for one
+                    // that already existed; the end of a match inserts rows with all of them.
                     DatabaseManager.Instance.ExecuteCommand("main", "alter table innings_history add column inning integer");
                     DatabaseManager.Instance.ExecuteCommand("main", "alter table innings_history add column wides integer");
                     DatabaseManager.Instance.ExecuteCommand("main", "alter table innings_history add column noballs integer");
@@ -239,15 +237,13 @@ namespace Cricket.Main
 
 
                 // The created column list has no match_id, team1, team2, inning_id, how_out or
-                // minutes. Those columns are added only in the else branch, for a table that
-                // already existed.
+                // minutes. Those columns are added after it, as for a table that already existed.
                 if (!DatabaseManager.Instance.DoesTableExist("main", "batting_history"))
                 {
                     DatabaseManager.Instance.CreateTable("main", "batting_history", "id",
                                                                               new string[] { "profile", "player", "team", "runs", "balls", "fours", "sixes", "not_out", "balls_fifty", "balls_hundred", "mode" },
                                                                               new string[] { "text", "text", "text", "integer", "integer", "integer", "integer", "integer", "integer", "integer", "integer" });
                 }
-                else
                 {
                     DatabaseManager.Instance.ExecuteCommand("main", "alter table batting_history add column match_id integer");
                     DatabaseManager.Instance.ExecuteCommand("main", "alter table batting_history add column team1 text");
@@ -270,15 +266,13 @@ namespace Cricket.Main
                 }
                 catch (Exception) { }
 
-                // As with batting_history, the extra columns are added only when the table already
-                // existed before this run.
+                // As with batting_history, the extra columns are added after the table is made.
                 if (!DatabaseManager.Instance.DoesTableExist("main", "bowling_history"))
                 {
                     DatabaseManager.Instance.CreateTable("main", "bowling_history", "id",
                                                                               new string[] { "profile", "player", "team", "balls", "maidens", "runs", "wickets", "mode" },
                                                                               new string[] { "text", "text", "text", "integer", "integer", "integer", "integer", "integer" });
                 }
-                else
                 {
                     DatabaseManager.Instance.ExecuteCommand("main", "alter table bowling_history add column match_id integer");
                     DatabaseManager.Instance.ExecuteCommand("main", "alter table bowling_history add column team1 text");
@@ -334,10 +328,6 @@ namespace Cricket.Main
                                                                               new string[] { "profile", "game_id", "team1", "team2", "runs", "wickets", "mode" },
                                                                               new string[] { "text", "integer", "text", "text", "integer", "integer", "integer" });
                 }
-                else
-                {
-                    DatabaseManager.Instance.ExecuteCommand("main", "alter table innings_history add column inning integer");
-                }
                 try
                 {
                     DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_IH_profile ON innings_history(profile ASC)");
@@ -356,10 +346,6 @@ namespace Cricket.Main
                     DatabaseManager.Instance.CreateTable("main", "batting_history", "id",
                                                                               new string[] { "profile", "player", "team", "runs", "balls", "fours", "sixes", "not_out", "balls_fifty", "balls_hundred", "mode" },
                                                                               new string[] { "text", "text", "text", "integer", "integer", "integer", "integer", "integer", "integer", "integer", "integer" });
-                }
-                else
-                {
-                    DatabaseManager.Instance.ExecuteCommand("main", "alter table batting_history add column match_id integer");
                 }
                 try
                 {
