@@ -457,7 +457,7 @@ namespace Cricket.Main {
 
                 SwitchState(true,new GameStateChooseDelivery());
 
-                if(OptionsManager.Instance.AutoReplay) {
+                if(OptionsManager.Instance.AutoReplay && !Parent.QuickSim && !Parent.SimulateFromStart) {
                     GameStateReplay ph=new GameStateReplay(stat,prevState);
                     ph.Parent=Parent;
                     
