@@ -731,9 +731,6 @@ if(Child.Count > 0)
             // lastRatio is stored after the children run, so child instances always lag by one
             // frame.
             lastRatio = targetFPS;
-            // This keeps the quickSim value set during this frame, since line 721 puts it back, so
-            // the save at line 133 does not survive this frame.
-            oldQuickSim = quickSim;
                         #endregion
                         
                         #region T20 Simulate Part
@@ -766,6 +763,9 @@ if(Child.Count > 0)
                     }
                 }
                         #endregion
+            // This keeps the quickSim value set during this frame, StopNext's above included, since
+            // line 721 puts it back, so the save at line 133 does not survive this frame.
+            oldQuickSim = quickSim;
 
                 if(!renderedSim)
                 {

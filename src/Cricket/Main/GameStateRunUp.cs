@@ -1138,8 +1138,9 @@ namespace Cricket.Main
             }
 
 
-            // Outside practice the state stays here until any key or click, and nothing else runs.
-            if (waiting && Parent.IsPracticing == GameInstance.PracticeMode.None)
+            // Outside practice and quick simulation the state stays here until any key or click, and
+            // nothing else runs.
+            if (waiting && Parent.IsPracticing == GameInstance.PracticeMode.None && !Parent.QuickSim)
             {
                 if (SDL.KeyPressed || SDL.MouseClicked)
                 {
