@@ -192,11 +192,12 @@ namespace Cricket.Main
 								}
 							}
 						}
+						// Each bowler's row is written once, in the half of his own side.
 						for (int ii = 0; ii < Parent.InningStatistics[jj].BowlingOrder.Count; ii++)
 						{
 							string player = Parent.InningStatistics[jj].BowlingOrder[ii];
 							int iii = 0;
-							if (Parent.InningStatistics[jj].Bowler.ContainsKey(player))
+							if (Parent.InningStatistics[jj].Bowler.ContainsKey(player) && homeTeam2.Players.Contains(player))
 							{
 								if (!GameObject.OptionsManager.Instance.OnlyPlayer || GameObject.TeamManager.Instance.Controls[Parent.InningStatistics[jj].Team2] != GameObject.TeamManager.Control.CPU)
 								{
@@ -274,7 +275,7 @@ namespace Cricket.Main
 						{
 							string player = Parent.InningStatistics[jj].BowlingOrder[ii];
 							int iii = 0;
-							if (Parent.InningStatistics[jj].Bowler.ContainsKey(player))
+							if (Parent.InningStatistics[jj].Bowler.ContainsKey(player) && awayTeam.Players.Contains(player))
 							{
 								if (!GameObject.OptionsManager.Instance.OnlyPlayer || GameObject.TeamManager.Instance.Controls[Parent.InningStatistics[jj].Team2] != GameObject.TeamManager.Control.CPU)
 								{
