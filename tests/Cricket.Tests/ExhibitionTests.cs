@@ -28,11 +28,12 @@ namespace Cricket.Tests
 
         static bool Tap<T>(GameRun run, string text) where T : GameState => Tap<T>(run, o => o.Text == text);
 
-        /// <summary>Main menu → MATCH → NEW GAME → EXHIBITION → SLOG, NIGHT, the third ground,
+        /// <summary>Main menu → MATCH → NEW GAME → EXHIBITION → TWENTY-20, NIGHT, the third ground,
         /// the weather, the third and fourth sides, both given to the computer; their sides and
-        /// umpires are picked for them, the toss is automatic, and the match starts with them.</summary>
+        /// umpires are picked for them, the toss is automatic, the match starts with them, and,
+        /// each innings simulated from the in-match menu, ends on the end-of-match screen.</summary>
         [Fact]
-        public void ExhibitionChoicesReachTheMatch()
+        public void ExhibitionChoicesReachTheMatchAndItEnds()
         {
             using var run = new GameRun();
             Assert.True(run.Until(() => run.Top is GameStateTitle));
@@ -40,7 +41,7 @@ namespace Cricket.Tests
             Assert.True(Tap<GameStateMainMenu>(run, "MATCH"));
             Assert.True(Tap<GameStateMatchMenu>(run, "NEW GAME"));
             Assert.True(Tap<GameStateModeMenu>(run, "EXHIBITION"));
-            Assert.True(Tap<GameStateFormatMenu>(run, "SLOG"));
+            Assert.True(Tap<GameStateFormatMenu>(run, "TWENTY-20"));
             Assert.True(Tap<GameStateTimeMenu>(run, "NIGHT"));
 
             Assert.True(run.Until(() => run.Top is GameStateVenueSelection));
@@ -60,8 +61,8 @@ namespace Cricket.Tests
 
             GameInstance game = MainActivity.game.instance;
             Assert.True(run.Until(() => run.Top is GameStateVersus || run.Top is GameStateRunUp || run.Top is GameStateChooseBatsman, 30000));
-            Assert.Equal(GameInstance.GameMode.Slog, game.Mode);
-            Assert.Equal(5, game.MaximumOvers);
+            Assert.Equal(GameInstance.GameMode.T20, game.Mode);
+            Assert.Equal(20, game.MaximumOvers);
             Assert.Equal(1800, game.StartTime);
             Assert.Equal(venue, game.PitchDescription.Name);
             Assert.Equal(teams.OrderBy(t => t), new[] { game.BattingTeam, game.BowlingTeam }.OrderBy(t => t));
@@ -69,6 +70,29 @@ namespace Cricket.Tests
             // The picked XI is the side that bats.
             Assert.Equal(game.Expected, TeamManager.Instance.TeamList[game.BattingTeam].Players.Count);
             Assert.Same(TeamManager.Instance.TeamList[game.BattingTeam].Players, game.InningStatistics[0].BattingList);
+
+            // Each innings is simulated from the in-match menu (MATCH → SIMULATION → INNING) at its
+            // first ball (a delivery played live waits for a tap).
+            int simulated = -1;
+            Assert.True(run.Until(() =>
+            {
+                GameState top = run.Top;
+                if (Game.Tutorial.Count > 0)
+                    run.Do("tap 480 24", "wait 300");
+                else if (Game.Modal.Count > 0 || GameState.StartShowingModalTutorial || GameState.AnimatingOut)
+                    run.Do("wait 100");
+                else if (top is GameStateRunUp && game.InningNumber != simulated)
+                    run.Do("back", "wait 500");
+                else if (top is GameStateGameMenu) Tap<GameStateGameMenu>(run, "MATCH");
+                else if (top is GameStateGameMatchMenu) Tap<GameStateGameMatchMenu>(run, "SIMULATION");
+                else if (top is GameStateSimulationMenu) { simulated = game.InningNumber; Tap<GameStateSimulationMenu>(run, "INNING"); }
+                else if (top is GameStateVersus) run.Do("tap 480 270", "wait 300");
+                else if (top is GameStateMatchState) run.Do("tap 78 24", "wait 300");   // the innings break goes on from its header
+                return top is GameStateEndOfMatch;
+            }, 120000));
+            InningStatistics first = game.InningStatistics[0], second = game.InningStatistics[1];
+            Assert.Equal(teams.OrderBy(t => t), new[] { first.Team1, second.Team1 }.OrderBy(t => t));
+            Assert.True(second.Runs > first.Runs || second.Wickets == game.Wickets || second.Over.Count == game.MaximumOvers, "the chase ends with a result");
         }
     }
 }
