@@ -130,9 +130,13 @@ namespace Cricket.Main.GameObject
 			return gameInstance.Bowler.Name;
 		}
 
+		/// <summary>The bowler of the current ball; a blank description while the bowler is still the
+		/// unnamed "Player" (a human side picks him after the opening batsmen walk out, whose
+		/// scene reset asks for him).</summary>
 		public PlayerDescription ActiveBowlerDescription(GameInstance gameInstance)
 		{
-			return List[gameInstance.Bowler.Name];
+			PlayerDescription d;
+			return List.TryGetValue(gameInstance.Bowler.Name, out d) || gameInstance.Bowler.Name != "Player" ? List[gameInstance.Bowler.Name] : new PlayerDescription();
 		}
 
 		/// <summary>The batsman on strike.</summary>
