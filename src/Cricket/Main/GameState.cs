@@ -81,7 +81,6 @@ namespace Cricket.Main
 		// Swipe transition: an image that covers the screen between screens.
 		public static bool SwipedIn = false;
 		public static bool Swiping = false;
-		private static Action swipeModal;
 		private static string lastSwipe = "swipe";
 		private static float swipeX = 0f;
 
@@ -849,15 +848,14 @@ namespace Cricket.Main
 
 		private void ModalSwipe(bool swipeIn, Action callback, string name, bool render, bool loader)
 		{
-			// One swipe at a time: screens ask for it again on every frame they draw. A swipe whose
-			// modal was dropped (a loader clears the modals) is over.
-			if (Swiping && Game.Modal.Contains(swipeModal))
+			// One swipe at a time: screens ask for it again on every frame they draw.
+			if (Swiping)
 				return;
 			Swiping = true;
 			float speed = 50f;
 			swipeX = swipeIn ? -OpenGL.INNER_WIDTH : 0f;
 			Action modal = null;
-			modal = swipeModal = Game.AddModal(() =>
+			modal = Game.AddModal(() =>
 			{
 				if (render)
 					RenderBackground(2, false);
