@@ -215,6 +215,7 @@ namespace Cricket.Tests
         [Fact]
         public void CareerPlayerJoinsADomesticSideAndHisTraitCounts()
         {
+            RegionalDescriptionManager.Instance.Load(TestGame.Shipped("data/regional.bdb"));
             PlayerDescription p = TeamManager.Instance.GeneratePlayer("Test Career", "Australia", 0, 0.6f, 0.05f, true);
             p.Attributes = new List<string> { "slogger" };
             bool done = false;
