@@ -501,8 +501,9 @@ namespace Cricket.Main
 					dat.WriteLine((int)mode);
 			}
 
-			dat.WriteLine(fielder.Length);
-			for (int j = 0; j < fielder.Length; j++)
+			// A tournament hub has no fielders before its first match: none are written, as the reader allows.
+			dat.WriteLine(fielder == null ? 0 : fielder.Length);
+			for (int j = 0; fielder != null && j < fielder.Length; j++)
 			{
 				dat.WriteLine(fielder[j].Name);
 				// Positions are written as "x,y,z", current position first, then original
