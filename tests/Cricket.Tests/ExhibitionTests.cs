@@ -94,5 +94,25 @@ namespace Cricket.Tests
             Assert.Equal(teams.OrderBy(t => t), new[] { first.Team1, second.Team1 }.OrderBy(t => t));
             Assert.True(second.Runs > first.Runs || second.Wickets == game.Wickets || second.Over.Count == game.MaximumOvers, "the chase ends with a result");
         }
+
+        /// <summary>The computer's openers walk out before a human bowling side has named its
+        /// bowler; the match goes on to the human's bowler choice.</summary>
+        [Fact]
+        public void ComputerBattingFirstAgainstAHumanAttackReachesTheBowlerChoice()
+        {
+            using var run = new GameRun();
+            Assert.True(run.Until(() => run.Top is GameStateTitle));
+            Assert.True(run.Until(() => { run.Do("tap 480 270", "wait 400"); return run.Top is GameStateMainMenu; }));
+            Assert.True(Tap<GameStateMainMenu>(run, "MATCH"));
+            Assert.True(Tap<GameStateMatchMenu>(run, "QUICK MATCH"));
+            Assert.True(Tap<GameStateQuickMatch>(run, "SLOG"));
+            Assert.True(run.Until(() => { run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
+            GameInstance game = MainActivity.game.instance;
+            TeamManager.Instance.Controls[game.BattingTeam] = TeamManager.Control.CPU;
+            TeamManager.Instance.Controls[game.BowlingTeam] = TeamManager.Control.HumanKeyboard;
+            Assert.True(Tap<GameStateToss>(run, "HEADS"));
+            Assert.True(run.Until(() => { if (run.Top is GameStateVersus) run.Do("tap 480 270", "wait 300"); return run.Top is GameStateChooseBowler; }));
+            Assert.True(TeamManager.Instance.IsCPUBatting(game));
+        }
     }
 }
