@@ -107,10 +107,13 @@ namespace Cricket.Tests
             Assert.True(Tap<GameStateMatchMenu>(run, "QUICK MATCH"));
             Assert.True(Tap<GameStateQuickMatch>(run, "SLOG"));
             Assert.True(run.Until(() => { run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
+            // The computer tosses for both sides; once the sides are settled the bowling side is the human's.
             GameInstance game = MainActivity.game.instance;
-            TeamManager.Instance.Controls[game.BattingTeam] = TeamManager.Control.CPU;
-            TeamManager.Instance.Controls[game.BowlingTeam] = TeamManager.Control.HumanKeyboard;
+            foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
+                TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
             Assert.True(Tap<GameStateToss>(run, "HEADS"));
+            Assert.True(run.Until(() => run.Top is GameStateVersus));
+            TeamManager.Instance.Controls[game.BowlingTeam] = TeamManager.Control.HumanKeyboard;
             Assert.True(run.Until(() => { if (run.Top is GameStateVersus) run.Do("tap 480 270", "wait 300"); return run.Top is GameStateChooseBowler; }));
             Assert.True(TeamManager.Instance.IsCPUBatting(game));
         }
