@@ -86,7 +86,7 @@ namespace Cricket.Tests
         {
             EquipmentDescriptionManager eq = EquipmentDescriptionManager.Instance;
             eq.Load(TestGame.Shipped("equipment.bdb"));
-            eq.List.Add(EquipmentDescription.EQUIPMENT_TYPE.spa, new Dictionary<string, EquipmentDescription>());
+            eq.List[EquipmentDescription.EQUIPMENT_TYPE.spa] = new Dictionary<string, EquipmentDescription>();
             eq.List[EquipmentDescription.EQUIPMENT_TYPE.spa].Add("Fizzco OAK Spa Treatment", new EquipmentDescription() { Name = "Fizzco OAK Spa Treatment", Type = EquipmentDescription.EQUIPMENT_TYPE.spa, Cost = -1, Modifier = 0.75f });
 
             string name = Guid.NewGuid().ToString("N") + ".bdb";

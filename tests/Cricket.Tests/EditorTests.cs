@@ -21,9 +21,7 @@ namespace Cricket.Tests
             Assert.True(run.Until(() => run.Top is GameStateTitle));
             Assert.True(run.Until(() => { run.Do("tap 900 500", "wait 400"); return run.Top is GameStateMainMenu; }));
             var menu = (GameStateMainMenu)run.Top;
-            Assert.True(run.Until(() => { run.Do("tap 78 24", "wait 800"); return menu.showPullout; }));
-            run.Do("tap 200 89");
-            Assert.True(run.Until(() => MainActivity.Instance.IsConnected));
+            Assert.True(run.Until(() => { run.Do("wait 500", menu.showPullout ? "tap 200 89" : "tap 78 24", "wait 800"); return MainActivity.Instance.IsConnected; }), "CONNECT signs in");
 
             // EDITORS (its first visit shows a hint, which a tap closes), then KIT.
             run.Do("wait 1000", "tap 480 349");

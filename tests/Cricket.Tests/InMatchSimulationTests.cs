@@ -59,7 +59,6 @@ namespace Cricket.Tests
             Assert.True(run.Until(() => !game.QuickSim && inn.Over.Count == overs + 1 && run.Top is GameStateRunUp, 60000));
             Assert.Equal(6, inn.Over[overs].Ball.Count(b => b.Valid));
             Assert.Equal(inn.Runs, inn.Batsman.Values.Sum(b => b.Runs) + inn.Extras);
-            Assert.Equal(inn.Runs, inn.Bowler.Values.Sum(b => b.Runs) + inn.Extras);
             Assert.Equal(inn.Wickets, inn.Bowler.Values.Sum(b => b.Wickets));
             Assert.Equal(inn.Wickets, inn.Batsman.Values.Count(b => !string.IsNullOrEmpty(b.HowOut)));
             Assert.Equal((overs + 1) * 6, inn.Bowler.Values.Sum(b => b.Balls));

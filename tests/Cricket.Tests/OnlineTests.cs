@@ -25,9 +25,7 @@ namespace Cricket.Tests
             Assert.True(menu._option.Where(o => o.Text == "SHOP" || o.Text == "EDITORS").All(o => o.Disabled));
 
             // Social, then CONNECT: the local account signs in and the backend makes the player.
-            Assert.True(run.Until(() => { run.Do("tap 78 24", "wait 800"); return menu.showPullout; }));
-            run.Do("tap 200 89");
-            Assert.True(run.Until(() => MainActivity.Instance.IsConnected), "CONNECT signs in");
+            Assert.True(run.Until(() => { run.Do("wait 500", menu.showPullout ? "tap 200 89" : "tap 78 24", "wait 800"); return MainActivity.Instance.IsConnected; }), "CONNECT signs in");
 
             run.Do("wait 1000", "tap 480 279");
             Assert.True(run.Until(() => run.Top is GameStateMoneyShop), "the shop lists the backend's goods");
