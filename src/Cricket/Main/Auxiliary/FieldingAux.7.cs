@@ -614,13 +614,15 @@ namespace Cricket.Main.Auxiliary
 				}
 			}
 
-			// A chaser who has stopped short of a ball still loose is free to be picked again.
+			// A chaser who has stopped short of a ball still loose is free to be picked again, and
+			// the path he was sent along is dropped: the ball may have stopped off its prediction.
 			if (ball.State != Ball.BallState.Held && ball.State != Ball.BallState.Caught)
 				for (int i = 0; i < Parent.Fielders; i++)
 					if ((i == nominated || i == boundaryNominated) && !Parent.Fielder[i].Moving)
 					{
 						if (i == nominated) nominated = -1;
 						if (i == boundaryNominated) boundaryNominated = -1;
+						ClearCache();
 					}
 
 			// Pads and body: until something has touched the ball.
