@@ -98,7 +98,9 @@ namespace Cricket.Tests
                 return run.Top is GameStateTournamentView && Game.Modal.Count == 0;
             }), "back at the hub");
             var hub = (GameStateTournamentView)run.Top;
-            Assert.True(run.Until(() => hub._option.Any(o => o.Text == "Experience||" + (int)xp + " / 100")), "the hub shows " + xp);
+            // Past his next level's mark he moves up a level, and the hub shows the new mark.
+            Assert.True(xp > 0);
+            Assert.True(run.Until(() => hub._option.Any(o => o.Text == "Experience||" + (int)p.Experience + " / " + (int)p.NextExperience)), "the hub shows " + p.Experience);
             Assert.Contains(hub._option, o => o.Text == "Money||Rs" + Cricket.Resources.Strings.Strings.FormatMoney(p.Money * 83));
         }
     }

@@ -45,7 +45,8 @@ namespace Cricket.Tests
             Assert.True(run.Until(() => !(run.Top is GameStateFileMenu), 30000));
             Slot = SaveLoadTests.Slots(Data).First();
             Assert.StartsWith("VER", File.ReadLines(Slot).First());
-            Assert.True(File.Exists(Path.ChangeExtension(Slot, ".cloud")));
+            // The sky goes beside it where its maps were made (the graphics settings can leave them out).
+            Assert.Equal(game.clouds?.map1 != null, File.Exists(Path.ChangeExtension(Slot, ".cloud")));
         }
 
         public void Dispose() { }
