@@ -94,7 +94,9 @@ namespace Cricket.Tests
             float xp = p.Experience;
             Assert.True(run.Until(() =>
             {
-                run.Do(run.Top is GameStateEndOfMatch ? "tap 880 24" : "wait 300", "wait 500");
+                // A sponsor's offer can also come up on the way back: YES.
+                bool offer = Game.Modal.Any(m => m.Method.Name.Contains("OfferSponsorship"));
+                run.Do(offer ? "tap 275 299" : run.Top is GameStateEndOfMatch ? "tap 880 24" : "wait 300", "wait 500");
                 return run.Top is GameStateTournamentView && Game.Modal.Count == 0;
             }), "back at the hub");
             var hub = (GameStateTournamentView)run.Top;
