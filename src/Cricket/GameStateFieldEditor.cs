@@ -818,7 +818,7 @@ namespace Cricket
 						// Screen-to-field scale. The half-width is limited so the oval is no
 						// taller than 9:16 of its width. For h = 300 and w = 600, 300/600 = 0.5 is
 						// less than 0.5625, so w becomes 533.
-						int h = (int)(OpenGL.INNER_HEIGHT - 90) / 2;
+						int h = (int)(OpenGL.INNER_HEIGHT - UI.UIHeader.HEADER_HEIGHT * 2 - 20) / 2;
 						int w = (int)(OpenGL.INNER_WIDTH - 20) / 2;
 
 						if (((float)h / (float)w) < (9f / 16f))
