@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using Android.Views;
 using Cricket.Main;
 using Cricket.Main.GameObject;
 using Cricket.Main.UI;
 using CricketHeroesAndroid;
 using Utility.Graphics;
+using Utility.Input;
 using Xunit;
 
 namespace Cricket.Tests
@@ -96,6 +99,139 @@ namespace Cricket.Tests
             Assert.Equal(batting, game.BowlingTeam);
             Assert.Equal(batting, game.InningStatistics[1].Team2);
             Assert.True(run.Until(() => run.Top is GameStateMatchState));
+        }
+    }
+
+    /// <summary>The rules behind managing a side, through the screens' own code.</summary>
+    public class LineupRulesTests
+    {
+        readonly GameInstance game = new GameInstance(false);
+        readonly string team;
+
+        public LineupRulesTests()
+        {
+            // A fresh files folder and write folder, and the activity's fonts and sounds.
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "cricket-lineups-" + Guid.NewGuid().ToString("N"));
+            Android.App.Application.Context = new Android.App.Application(dir, new System.Drawing.Size(OpenGL.INNER_WIDTH, OpenGL.INNER_HEIGHT));
+            TestGame.Start();
+            MainActivity.Instance = new MainActivity();
+            new Android.App.Instrumentation().CallActivityOnCreate(MainActivity.Instance, null);
+            OpenGL.width = OpenGL.INNER_WIDTH;
+            OpenGL.height = OpenGL.INNER_HEIGHT;
+            TestGame.LoadRosters();
+            ProfileManager.Instance.Recreate("Lineup Tester");
+            game.isManager = true;
+            game.BattingTeam = team = TeamManager.Instance.TeamList.Keys.First(k => TeamManager.Instance.TeamList[k].Type == Team.TeamType.International);
+            game.BowlingTeam = TeamManager.Instance.TeamList.Keys.Last(k => TeamManager.Instance.TeamList[k].Type == Team.TeamType.International);
+            game.Mode = GameInstance.GameMode.T20;
+            game.InningNumber = 0;
+            game.InningStatistics[0] = new InningStatistics(game);
+            game.InningStatistics[0].Start();
+        }
+
+        // A finger down and up at a point, then one input frame of the screen on top.
+        static void Tap(GameState s, float x, float y)
+        {
+            SDL.TouchEvent(new MotionEvent(MotionEventActions.Down, x, y));
+            SDL.TouchEvent(new MotionEvent(MotionEventActions.Up, x, y));
+            s.ProcessInput(16f);
+        }
+
+        static void Tap(GameState s, Cricket.Main.UI.MenuOption o) => Tap(s, (o.X1 + o.X2) / 2, (o.Y1 + o.Y2) / 2);
+
+        /// <summary>An XI saved into a lineup file (SAVE) and read back from the list of the
+        /// team's files (LOAD) is the same XI in the same order.</summary>
+        [Fact]
+        public void SavedLineupLoadsAsTheSameXI()
+        {
+            TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
+            List<string> xi = TeamManager.Instance.TeamList[team].Players.Take(11).Reverse().ToList();
+            var save = new GameStateLineupManagement(0, xi, team) { Parent = game };
+            game.State.Push(save);
+            Tap(save, save._list[2]);
+            Tap(save, save._option.First(o => o.Text == "SAVE"));
+            Assert.Empty(game.State);
+
+            var loaded = new List<string> { "nobody" };
+            var load = new GameStateLineupManagement(1, loaded, team) { Parent = game };
+            game.State.Push(load);
+            Assert.Single(load._list);   // only this team's lineups are offered
+            Tap(load, load._list[0]);
+            Tap(load, load._option.First(o => o.Text == "LOAD"));
+            Assert.Equal(xi, loaded);
+        }
+
+        /// <summary>Two batsmen swapped on the batting order screen and kept (OK) are written to
+        /// the team's order file; the order read back from it is the order the side bats in.</summary>
+        [Fact]
+        public void BattingOrderFileSetsTheOrder()
+        {
+            var order = new GameStateBattingOrder(team) { Parent = game };
+            game.State.Push(order);
+            order.ProcessInput(16f);
+            List<string> players = TeamManager.Instance.TeamList[team].Players, before = new List<string>(players);
+            Tap(order, order._option.First(o => o.Text == before[0]));
+            Tap(order, order._option.First(o => o.Text == before[3]));
+            Assert.Equal(before[3], players[0]);
+            Assert.Equal(before[0], players[3]);
+            List<string> kept = new List<string>(players);
+            order.Next();
+
+            TestGame.LoadRosters();
+            Assert.Equal(before, TeamManager.Instance.TeamList[team].Players);
+            new GameStateBattingOrder(team) { Parent = game }.Preload();
+            Assert.Equal(kept, TeamManager.Instance.TeamList[team].Players);
+        }
+
+        /// <summary>The management menu offers the field to a side the player bowls for; powerplays
+        /// in a one-day match only with an allowance left, after the first powerplay and at an
+        /// over's start; a Test batting side may declare, and offer a draw in the last innings; a
+        /// Test bowling side takes the new ball at 80 overs.</summary>
+        [Fact]
+        public void ManagementOffersWhatTheFormatAllows()
+        {
+            Func<string[]> options = () =>
+            {
+                var m = new GameStateGameManageMenu { Parent = game };
+                m.CreateMenu();
+                Assert.Equal(m._option.Count, GameStateGameManageMenu.NumberOfOptions(game));
+                return m._option.Select(o => o.Text).ToArray();
+            };
+            TeamManager.Instance.Controls[game.BattingTeam] = TeamManager.Control.CPU;
+            TeamManager.Instance.Controls[game.BowlingTeam] = TeamManager.Control.CPU;
+            Assert.Empty(options());
+            TeamManager.Instance.Controls[game.BowlingTeam] = TeamManager.Control.HumanKeyboard;
+            Assert.Equal(new[] { "FIELD SETTING" }, options());
+            TeamManager.Instance.Controls[game.BattingTeam] = TeamManager.Control.HumanKeyboard;
+            Assert.Equal(new[] { "FIELD SETTING" }, options());
+
+            game.Mode = GameInstance.GameMode.OneDay;
+            InningStatistics inn = game.InningStatistics[0];
+            for (int i = 0; i < 15; i++) inn.Over.Add(new OverStatistics());
+            Assert.Equal(new[] { "FIELD SETTING" }, options());   // no powerplay allowance in this format
+            inn.BattingPowerplays = 1;
+            Assert.Equal(new[] { "FIELD SETTING", "TAKE BATTING PP" }, options());
+            inn.Over.RemoveAt(0);
+            Assert.Equal(new[] { "FIELD SETTING" }, options());   // too soon after the first powerplay
+            inn.Over.Add(new OverStatistics());
+            var menu = new GameStateGameManageMenu { Parent = game };
+            game.State.Push(menu);
+            menu.ProcessInput(16f);
+            Tap(menu, menu._option.First(o => o.Text == "TAKE BATTING PP"));
+            Assert.Equal(0, inn.BattingPowerplays);
+            Assert.Equal(new[] { 15, 20, 3 }, game.FieldRestrictions.Last());
+            Assert.Equal(new[] { "FIELD SETTING" }, menu._option.Select(o => o.Text));
+
+            game.Mode = GameInstance.GameMode.Test;
+            Assert.Equal(new[] { "FIELD SETTING", "DECLARE" }, options());
+            game.BallAge = 80;
+            Assert.Equal(new[] { "FIELD SETTING", "DECLARE", "TAKE NEW BALL" }, options());
+            TeamManager.Instance.Controls[game.BattingTeam] = TeamManager.Control.CPU;
+            Assert.Equal(new[] { "FIELD SETTING", "TAKE NEW BALL" }, options());
+            TeamManager.Instance.Controls[game.BattingTeam] = TeamManager.Control.HumanKeyboard;
+            game.InningNumber = 3;
+            game.InningStatistics[3] = new InningStatistics(game);
+            Assert.Equal(new[] { "FIELD SETTING", "DECLARE", "OFFER DRAW", "TAKE NEW BALL" }, options());
         }
     }
 }

@@ -257,10 +257,10 @@ namespace Cricket.Main
 				{
 					menu = this._list;
 
-					selected = _listIndex.ToString();
 					// Rebuild only the list when the option index has changed.
 					if (keyPressed)
 					{
+						selected = _listIndex.ToString();
 						// Only the list is rebuilt while the option index is unchanged, keeping
 						// the option buttons as they are.
 						CreateMenu(_index != prevIndex);
