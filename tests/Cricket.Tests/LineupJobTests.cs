@@ -140,7 +140,8 @@ namespace Cricket.Tests
         static void Tap(GameState s, Cricket.Main.UI.MenuOption o) => Tap(s, (o.X1 + o.X2) / 2, (o.Y1 + o.Y2) / 2);
 
         /// <summary>An XI saved into a lineup file (SAVE) and read back from the list of the
-        /// team's files (LOAD) is the same XI in the same order.</summary>
+        /// team's files (LOAD) is the same XI in the same order; ERASE asked NO keeps it, YES
+        /// takes it off the list.</summary>
         [Fact]
         public void SavedLineupLoadsAsTheSameXI()
         {
@@ -159,6 +160,32 @@ namespace Cricket.Tests
             Tap(load, load._list[0]);
             Tap(load, load._option.First(o => o.Text == "LOAD"));
             Assert.Equal(xi, loaded);
+
+            // ERASE asks first, its dialog run in a loop of its own on this thread; another thread
+            // answers it (and ends the loop if the answer does not): NO keeps the lineup, YES empties it.
+            global::Resources.Sprites.SpritesheetManager.Instance.AddSpriteSheet("textures/set_gui_default.ss");   // the dialog draws itself
+            var erase = new GameStateLineupManagement(1, loaded, team) { Parent = game };
+            game.State.Push(erase);
+            Tap(erase, erase._list[0]);
+            foreach (string answer in new[] { "NO", "YES" })
+            {
+                var answering = System.Threading.Tasks.Task.Run(() =>
+                {
+                    DateTime end = DateTime.Now.AddSeconds(30);
+                    while (!(game.PeekIntoState is GameStateDialog) && DateTime.Now < end) System.Threading.Thread.Sleep(20);
+                    if (game.PeekIntoState is GameStateDialog d)
+                    {
+                        MenuOption o = d._option.First(m => m.Text == answer);
+                        SDL.TouchEvent(new MotionEvent(MotionEventActions.Down, (o.X1 + o.X2) / 2, (o.Y1 + o.Y2) / 2));
+                        SDL.TouchEvent(new MotionEvent(MotionEventActions.Up, (o.X1 + o.X2) / 2, (o.Y1 + o.Y2) / 2));
+                    }
+                    while (game.PeekIntoState is GameStateDialog && DateTime.Now < end) System.Threading.Thread.Sleep(20);
+                    if (game.PeekIntoState is GameStateDialog) game.State.Pop();
+                });
+                Tap(erase, erase._option.First(o => o.Text == "ERASE"));
+                answering.Wait();
+                Assert.Equal(answer == "NO" ? 1 : 0, erase._list.Count);
+            }
         }
 
         /// <summary>Two batsmen swapped on the batting order screen and kept (OK) are written to
