@@ -139,9 +139,9 @@ namespace Cricket
                                                 }
                                                 else
                                                 {
-                                                    // On a failed spend the buttons are re-enabled, but
-                                                    // Busy is not cleared on this path.
+                                                    // On a failed spend the buttons are re-enabled.
                                                     disabled = false;
+                                                    Busy = false;
                                                     CreateMenu(false);
                                                     return;
                                                 }

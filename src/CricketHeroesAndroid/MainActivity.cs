@@ -618,11 +618,11 @@ namespace CricketHeroesAndroid
                                 {
                                     Game.AddToast(text, emoji: Emoji(emoji));
                                 }
+                            }
 
-                                if (callback != null)
-                                {
-                                    callback(response);
-                                }
+                            if (callback != null)
+                            {
+                                callback(response);
                             }
                         });
 

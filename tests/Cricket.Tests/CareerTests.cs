@@ -68,17 +68,26 @@ namespace Cricket.Tests
             Assert.Contains("COACH", p.Relationship.Keys);
             Assert.True(game.IsCareer && game.careerStage == 1);
 
-            // His first match, simulated from the hub (NEXT, then SIMULATE, paid with the hero buck
-            // the test gives the account).
-            GSLocalBackend.GrantCurrency("hero_bucks", 1);
+            // His first match, simulated from the hub (NEXT, then SIMULATE, paid with a hero buck
+            // the test gives the account once SIMULATE is refused on the account's none).
+            long Bucks() => System.Text.Json.JsonDocument.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(Android.App.Application.Context.FilesDir, "backend.json"))).RootElement.GetProperty("Currencies").GetProperty("hero_bucks").GetInt64();
             List<int> wear = p.Durability.ToList();
-            bool simulated = false;
+            bool simulated = false, granted = false;
             Assert.True(run.Until(() =>
             {
                 if (Game.Modal.Any(m => m.Method.Name.Contains("OfferSponsorship")))
                     run.Do("wait 500", "tap 275 299");   // YES to a sponsor
-                else if (run.Top is GameStateTournamentNextMenu)
+                else if (run.Top is GameStateTournamentNextMenu next)
                 {
+                    if (!granted)
+                    {
+                        // The spend fails: nothing is simulated, and the menu takes taps again.
+                        run.Do("wait 700", "tap 480 315", "wait 700", "tap 480 315", "wait 700");
+                        Assert.True(run.Until(() => !next.Busy && next._option.All(o => !o.Disabled)), "SIMULATE refused, the menu back");
+                        Assert.Same(next, run.Top);
+                        GSLocalBackend.GrantCurrency("hero_bucks", 2);
+                        granted = true;
+                    }
                     run.Do("wait 700", "tap 480 315", "wait 500");
                     simulated = true;
                 }
@@ -98,6 +107,7 @@ namespace Cricket.Tests
                 return run.Top is GameStateTournamentView && Game.Modal.Count == 0;
             }), "back at the hub");
             var hub = (GameStateTournamentView)run.Top;
+            Assert.Equal(1, Bucks());
             Assert.Equal(wear.Select(d => d - (int)(balls * 1.5f)), p.Durability);
             // Past his next level's mark he moves up a level, and the hub shows the new mark.
             Assert.True(run.Until(() => hub._option.Any(o => o.Text == "Experience||" + (int)p.Experience + " / " + (int)p.NextExperience)), "the hub shows " + p.Experience);
