@@ -133,6 +133,22 @@ namespace Cricket.Tests
         }
 
         [Fact]
+        public void TheToursProgrammeHoldsOnlyDatedFixtures()
+        {
+            PlayerDescription p = CareerPlayer();
+            var g = new GameInstance(false) { isCareer = true, calendarYear = 2026, calendarMonth = 4, calendarDay = 1 };
+            g.GenerateNextFTP();
+            // The tours the visitors cannot fit in are dropped; what is left is dated, and his
+            // country's tours are found on their dates and not after the last.
+            Assert.All(g.careerFTPYear, y => Assert.True(y >= 2026));
+            int last = g.careerFTPTeams.FindLastIndex(t => t.Split(',').Contains(p.Nationality));
+            g.calendarYear = g.careerFTPYear[last]; g.calendarMonth = g.careerFTPMonth[last]; g.calendarDay = g.careerFTPDay[last];
+            Assert.True(g.HasFTPGame());
+            g.calendarYear++;
+            Assert.False(g.HasFTPGame());
+        }
+
+        [Fact]
         public void TrainingShopAndSponsorsFollowTheCareerRules()
         {
             PlayerDescription p = CareerPlayer();

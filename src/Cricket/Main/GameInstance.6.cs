@@ -690,9 +690,12 @@ namespace Cricket.Main
                 }
                 else
                 {
-                    // Dropped fixtures become null; later code that splits careerFTPTeams has to
-                    // skip them.
-                    careerFTPTeams[k] = null;
+                    // A dropped fixture leaves all five lists, so every fixture kept has a date.
+                    careerFTPTeams.RemoveAt(k);
+                    careerFTPMode.RemoveAt(k);
+                    careerFTPDay.RemoveAt(k);
+                    careerFTPMonth.RemoveAt(k);
+                    careerFTPYear.RemoveAt(k--);
                 }
             }
 
