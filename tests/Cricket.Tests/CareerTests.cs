@@ -149,6 +149,25 @@ namespace Cricket.Tests
         }
 
         [Fact]
+        public void AtTheSeasonsEndTheOfferedPlayersMove()
+        {
+            PlayerDescription p = CareerPlayer();
+            TeamManager.Instance.TeamList["Australia"].Players.Remove(p.Name);
+            NameManager.Instance.Load(TestGame.Shipped("data/names.bdb"));
+            SurnameManager.Instance.Load(TestGame.Shipped("data/surnames.bdb"));
+            TeamManager.Instance.GenerateCareer(null, null, "India", 0, 0.6f, 0.05f, p, p.Name, 18, 12, null, null);
+            var g = new GameInstance(false) { isCareer = true, careerStage = 1, calendarYear = 2026, calendarMonth = 6, calendarDay = 2 };
+            // The sides above want the popular players past their mark (not him): they move, and
+            // the career goes on to its next series.
+            foreach (PlayerDescription o in PlayerDescriptionManager.Instance.List.Values)
+                o.Popularity = o == p ? 0 : 1;
+            bool next = false;
+            Assert.Equal(0, g.OfferVerticalTransfer(() => next = true));
+            Assert.True(next);
+            TeamManager.ToMove.Clear();
+        }
+
+        [Fact]
         public void TrainingShopAndSponsorsFollowTheCareerRules()
         {
             PlayerDescription p = CareerPlayer();

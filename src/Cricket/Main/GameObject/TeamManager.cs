@@ -655,9 +655,9 @@ namespace Cricket.Main.GameObject
 		/// as the career menu shows); a side the team list lacks is made of new players around
 		/// level ± diff, and other domestic sides take no part. The player p (named name) joins the
 		/// strongest side of the league (the national team when the country has none) in place of
-		/// its weakest member; every other player gets a fresh age (minAge plus up to ageRange-1,
-		/// plus 0-6) and normal form; then onDone runs. players/teams, when given, replace the
-		/// lists first.
+		/// its weakest member, and players left in no side leave the list; every other player gets
+		/// a fresh age (minAge plus up to ageRange-1, plus 0-6) and normal form; then onDone runs.
+		/// players/teams, when given, replace the lists first.
 		/// </summary>
 		public void GenerateCareer(Dictionary<string, PlayerDescription> players, Dictionary<string, Team> teams, string location, int stage, float level, float diff, PlayerDescription p, string name, int minAge, int ageRange, string region, Action onDone)
 		{
@@ -713,6 +713,9 @@ namespace Cricket.Main.GameObject
 			}
 			else
 				t.Players.Add(name);
+			foreach (string k in new List<string>(list.Keys))
+				if (FindTeam(k) == null)
+					list.Remove(k);
 
 			foreach (string k in list.Keys)
 			{
