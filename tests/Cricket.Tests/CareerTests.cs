@@ -164,6 +164,12 @@ namespace Cricket.Tests
             bool next = false;
             Assert.Equal(0, g.OfferVerticalTransfer(() => next = true));
             Assert.True(next);
+            // Past the mark and popular himself, he is the one asked, with the offer screen.
+            p.OriginalTiming = p.OriginalSkill = 100;
+            p.Popularity = 1;
+            Assert.Equal(1, g.OfferVerticalTransfer(() => { }));
+            Assert.Single(Game.Modal);
+            Game.Modal.Clear();
             TeamManager.ToMove.Clear();
         }
 
