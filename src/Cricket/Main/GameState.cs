@@ -460,12 +460,13 @@ namespace Cricket.Main
 		}
 
 		/// <summary>
-		/// Replaces this state by next on the instance's stack.
+		/// Replaces this state by next on the instance's stack. next passes AddState's checks
+		/// (over, innings and match ends), as the match loop's callers rely on.
 		/// </summary>
-		public void SwitchState(bool ignoreAll, GameState next)
+		public void SwitchState(bool immediate, GameState next)
 		{
 			Parent.RemoveState();
-			Parent.AddState(next, ignoreAll);
+			Parent.AddState(next);
 		}
 
 		#endregion
