@@ -27,13 +27,16 @@ namespace Cricket.Tests
             Assert.Same(game, second.Parent);
             Assert.True(first.shouldAnimate);
 
+            // A switch passes AddState's checks: with no innings left to play, the match is over.
             second.SwitchState(true, third);
-            Assert.Equal(new[] { third, first }, game.State.ToArray());
+            GameState end = game.PeekIntoState;
+            Assert.IsType<GameStateEndOfMatch>(end);
+            Assert.Equal(new[] { end, first }, game.State.ToArray());
             Assert.Same(second, game.PrevState);
 
             game.RemoveState();
             Assert.Same(first, game.PeekIntoState);
-            Assert.Same(third, game.PrevState);
+            Assert.Same(end, game.PrevState);
         }
 
         /// <summary>
