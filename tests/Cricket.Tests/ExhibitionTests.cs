@@ -36,8 +36,7 @@ namespace Cricket.Tests
         public void ExhibitionChoicesReachTheMatchAndItEnds()
         {
             using var run = new GameRun();
-            Assert.True(run.Until(() => run.Top is GameStateTitle));
-            Assert.True(run.Until(() => { run.Do("tap 480 270", "wait 400"); return run.Top is GameStateMainMenu; }));
+            Assert.True(run.ToMainMenu());
             Assert.True(Tap<GameStateMainMenu>(run, "MATCH"));
             Assert.True(Tap<GameStateMatchMenu>(run, "NEW GAME"));
             Assert.True(Tap<GameStateModeMenu>(run, "EXHIBITION"));
@@ -101,8 +100,7 @@ namespace Cricket.Tests
         public void ComputerBattingFirstAgainstAHumanAttackReachesTheBowlerChoice()
         {
             using var run = new GameRun();
-            Assert.True(run.Until(() => run.Top is GameStateTitle));
-            Assert.True(run.Until(() => { run.Do("tap 480 270", "wait 400"); return run.Top is GameStateMainMenu; }));
+            Assert.True(run.ToMainMenu());
             Assert.True(Tap<GameStateMainMenu>(run, "MATCH"));
             Assert.True(Tap<GameStateMatchMenu>(run, "QUICK MATCH"));
             Assert.True(Tap<GameStateQuickMatch>(run, "SLOG"));

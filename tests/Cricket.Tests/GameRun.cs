@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Cricket.Main;
 using CricketHeroesAndroid;
@@ -42,6 +43,35 @@ namespace Cricket.Tests
                 Thread.Sleep(50);
             }
             return condition();
+        }
+
+        /// <summary>The title screen, then taps past it to the main menu.</summary>
+        public bool ToMainMenu()
+        {
+            return Until(() => Top is GameStateTitle)
+                && Until(() => { Do("tap 480 270", "wait 400"); return Top is GameStateMainMenu; });
+        }
+
+        /// <summary>Taps this point while the screen T is on top; true once another screen is.</summary>
+        public bool TapWhile<T>(int x, int y) where T : GameState
+        {
+            return Until(() => { if (Top is T) Do($"tap {x} {y}", "wait 400"); return !(Top is T); }, 30000);
+        }
+
+        /// <summary>Taps the option carrying this text on the screen T on top (a first-time hint is
+        /// tapped away first) until that screen goes.</summary>
+        public bool TapOption<T>(string text) where T : GameState
+        {
+            return Until(() =>
+            {
+                if (Top is T menu && !GameState.AnimatingOut && Game.Modal.Count == 0 && Game.Tutorial.Count == 0)
+                {
+                    Cricket.Main.UI.MenuOption o = menu._option?.ToList().FirstOrDefault(m => m.Text == text);
+                    if (o != null) Do($"tap {(o.X1 + o.X2) / 2} {(o.Y1 + o.Y2) / 2}", "wait 400");
+                }
+                else if (Game.Tutorial.Count > 0) Do("tap 900 500", "wait 300");
+                return !(Top is T);
+            }, 30000);
         }
 
         /// <summary>Runs host commands, one a line.</summary>

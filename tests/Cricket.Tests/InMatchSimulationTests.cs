@@ -9,32 +9,16 @@ namespace Cricket.Tests
 {
     public class InMatchSimulationTests
     {
-        /// <summary>Taps the option carrying this text on the screen on top until that screen goes.</summary>
-        static bool TapOption<T>(GameRun run, string text) where T : GameState
-        {
-            return run.Until(() =>
-            {
-                if (run.Top is T menu && !GameState.AnimatingOut && Game.Modal.Count == 0 && Game.Tutorial.Count == 0)
-                {
-                    MenuOption o = menu._option.FirstOrDefault(m => m.Text == text);
-                    if (o != null) run.Do($"tap {(o.X1 + o.X2) / 2} {(o.Y1 + o.Y2) / 2}", "wait 400");
-                }
-                else if (Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
-                return !(run.Top is T);
-            }, 20000);
-        }
-
         /// <summary>A Twenty20 quick match played by the computer: at its first delivery, Back →
         /// MATCH → SIMULATION → 1 OVER bowls that over without the player and hands play back.</summary>
         [Fact]
         public void OneOverIsSimulatedFromTheInMatchMenu()
         {
             using var run = new GameRun();
-            Assert.True(run.Until(() => run.Top is GameStateTitle));
-            Assert.True(run.Until(() => { run.Do("tap 900 500", "wait 400"); return run.Top is GameStateMainMenu; }));
-            Assert.True(TapOption<GameStateMainMenu>(run, "MATCH"));
-            Assert.True(TapOption<GameStateMatchMenu>(run, "QUICK MATCH"));
-            Assert.True(TapOption<GameStateQuickMatch>(run, "TWENTY-20"));
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
+            Assert.True(run.TapOption<GameStateQuickMatch>("TWENTY-20"));
             Assert.True(run.Until(() => run.Top is GameStateShowWeather));
             Assert.True(run.Until(() => { if (run.Top is GameStateShowWeather) run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
             GameInstance game = MainActivity.game.instance;
@@ -51,9 +35,9 @@ namespace Cricket.Tests
             }, 60000));
             InningStatistics inn = game.InningStatistics[game.InningNumber];
             int overs = inn.Over.Count;
-            Assert.True(TapOption<GameStateGameMenu>(run, "MATCH"));
-            Assert.True(TapOption<GameStateGameMatchMenu>(run, "SIMULATION"));
-            Assert.True(TapOption<GameStateSimulationMenu>(run, "1 OVER"));
+            Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateGameMatchMenu>("SIMULATION"));
+            Assert.True(run.TapOption<GameStateSimulationMenu>("1 OVER"));
 
             // The over is bowled without the player, then the next delivery waits for him again.
             Assert.True(run.Until(() => !game.QuickSim && inn.Over.Count == overs + 1 && run.Top is GameStateRunUp, 60000));

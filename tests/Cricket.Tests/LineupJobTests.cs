@@ -14,21 +14,6 @@ namespace Cricket.Tests
 {
     public class LineupJobTests
     {
-        /// <summary>Taps the option carrying this text on the screen on top until that screen goes.</summary>
-        static bool TapOption<T>(GameRun run, string text) where T : GameState
-        {
-            return run.Until(() =>
-            {
-                if (run.Top is T menu && !GameState.AnimatingOut && Game.Modal.Count == 0 && Game.Tutorial.Count == 0)
-                {
-                    MenuOption o = menu._option?.FirstOrDefault(m => m.Text == text);
-                    if (o != null) run.Do($"tap {(o.X1 + o.X2) / 2} {(o.Y1 + o.Y2) / 2}", "wait 400");
-                }
-                else if (Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
-                return !(run.Top is T);
-            }, 20000);
-        }
-
         /// <summary>A Test quick match, both sides the player's at its first delivery: Back →
         /// MANAGEMENT → FIELD SETTING, a fielder dragged stands where he was dropped once the field
         /// is set; then MANAGEMENT → DECLARE ends the innings and the other side goes in.</summary>
@@ -36,11 +21,10 @@ namespace Cricket.Tests
         public void FielderIsPlacedAndDeclarationEndsTheInnings()
         {
             using var run = new GameRun();
-            Assert.True(run.Until(() => run.Top is GameStateTitle));
-            Assert.True(run.Until(() => { run.Do("tap 900 500", "wait 400"); return run.Top is GameStateMainMenu; }));
-            Assert.True(TapOption<GameStateMainMenu>(run, "MATCH"));
-            Assert.True(TapOption<GameStateMatchMenu>(run, "QUICK MATCH"));
-            Assert.True(TapOption<GameStateQuickMatch>(run, "TEST MATCH"));
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
+            Assert.True(run.TapOption<GameStateQuickMatch>("TEST MATCH"));
             Assert.True(run.Until(() => { if (run.Top is GameStateShowWeather) run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
             GameInstance game = MainActivity.game.instance;
             Assert.Equal(GameInstance.GameMode.Test, game.Mode);
@@ -57,8 +41,8 @@ namespace Cricket.Tests
                 TeamManager.Instance.Controls[team] = TeamManager.Control.HumanKeyboard;
             Assert.True(run.Until(() => { if (run.Top is GameStateRunUp || run.Top is GameStateChooseDelivery) run.Do("back", "wait 500");
                 else if (Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300"); return run.Top is GameStateGameMenu; }));
-            Assert.True(TapOption<GameStateGameMenu>(run, "MANAGEMENT"));
-            Assert.True(TapOption<GameStateGameManageMenu>(run, "FIELD SETTING"));
+            Assert.True(run.TapOption<GameStateGameMenu>("MANAGEMENT"));
+            Assert.True(run.TapOption<GameStateGameManageMenu>("FIELD SETTING"));
             Assert.True(run.Until(() => run.Top is GameStateFieldEditor));
 
             // The field drawn as the editor draws it: the pitch's middle at the screen's, the
@@ -93,7 +77,7 @@ namespace Cricket.Tests
 
             string batting = game.BattingTeam;
             InningStatistics first = game.InningStatistics[0];
-            Assert.True(TapOption<GameStateGameManageMenu>(run, "DECLARE"));
+            Assert.True(run.TapOption<GameStateGameManageMenu>("DECLARE"));
             Assert.Equal(1, game.InningNumber);
             Assert.Same(first, game.InningStatistics[0]);
             Assert.Equal(batting, game.BowlingTeam);

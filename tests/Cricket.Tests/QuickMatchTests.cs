@@ -9,26 +9,6 @@ namespace Cricket.Tests
 {
     public class QuickMatchTests
     {
-        /// <summary>Taps until the screen on top is no longer the one that was there.</summary>
-        static bool TapOn<T>(GameRun run, int x, int y) where T : GameState
-        {
-            return run.Until(() => { if (run.Top is T) run.Do($"tap {x} {y}", "wait 400"); return !(run.Top is T); }, 20000);
-        }
-
-        /// <summary>Taps the option of the menu on top until another screen is on top.</summary>
-        static bool Tap(GameRun run, string text)
-        {
-            GameState menu = run.Top;
-            return run.Until(() =>
-            {
-                var option = menu?._option?.ToList().FirstOrDefault(o => o.Text == text);
-                if (run.Top != menu) return true;
-                if (Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 400");   // a first-time hint
-                else if (option != null) run.Do($"tap {option.CenterX} {option.CenterY}", "wait 400");
-                return false;
-            }, 30000);
-        }
-
         /// <summary>Main menu → MATCH → QUICK MATCH → TWENTY-20 → weather → toss; the computer plays
         /// both sides, the first over ball by ball, then the in-match menu's SIMULATION bowls the rest
         /// (10 OVERS in the first innings, INNING in the second) through the innings break to the
@@ -38,13 +18,12 @@ namespace Cricket.Tests
         public void Twenty20QuickMatchIsPlayedToItsResult()
         {
             using var run = new GameRun();
-            Assert.True(run.Until(() => run.Top is GameStateTitle));
-            Assert.True(run.Until(() => { run.Do("tap 480 270", "wait 400"); return run.Top is GameStateMainMenu; }));
-            Assert.True(TapOn<GameStateMainMenu>(run, 480, 139), "MATCH");
-            Assert.True(TapOn<GameStateMatchMenu>(run, 480, 199), "QUICK MATCH");
-            Assert.True(Tap(run, "TWENTY-20"));
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapWhile<GameStateMainMenu>(480, 139), "MATCH");
+            Assert.True(run.TapWhile<GameStateMatchMenu>(480, 199), "QUICK MATCH");
+            Assert.True(run.TapOption<GameStateQuickMatch>("TWENTY-20"));
             Assert.True(run.Until(() => run.Top is GameStateShowWeather));
-            Assert.True(TapOn<GameStateShowWeather>(run, 480, 270), "the weather screen waits for a tap");
+            Assert.True(run.TapWhile<GameStateShowWeather>(480, 270), "the weather screen waits for a tap");
             Assert.True(run.Until(() => run.Top is GameStateToss));
 
             // The quick match picked one human side; the computer plays both from the toss on.
@@ -52,7 +31,7 @@ namespace Cricket.Tests
             Assert.Equal(GameInstance.GameMode.T20, game.Mode);
             foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
                 TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
-            Assert.True(TapOn<GameStateToss>(run, 275, 399), "HEADS, then the toss result");
+            Assert.True(run.TapWhile<GameStateToss>(275, 399), "HEADS, then the toss result");
 
             // The versus screen, each delivery ("Press any key for next delivery") and a wicket wait
             // for a tap, a replay for BACK; once the first over is bowled BACK opens the match menu.
@@ -68,9 +47,9 @@ namespace Cricket.Tests
                 else if (top is GameStateVersus || top is GameStateFallOfWicket) run.Do("tap 480 270", "wait 300");
                 else if (top is GameStateRunUp && !game.QuickSim) run.Do(bowled ? "back" : "tap 480 270", "wait 300");
                 else if (top is GameStateReplay) run.Do("back", "wait 300");
-                else if (top is GameStateGameMenu) Tap(run, "MATCH");
-                else if (top is GameStateGameMatchMenu) Tap(run, "SIMULATION");
-                else if (top is GameStateSimulationMenu) Tap(run, game.InningNumber == 0 ? "10 OVERS" : "INNING");
+                else if (top is GameStateGameMenu) run.TapOption<GameStateGameMenu>("MATCH");
+                else if (top is GameStateGameMatchMenu) run.TapOption<GameStateGameMatchMenu>("SIMULATION");
+                else if (top is GameStateSimulationMenu) run.TapOption<GameStateSimulationMenu>(game.InningNumber == 0 ? "10 OVERS" : "INNING");
                 else if (top is GameStateMatchState) run.Do("tap 78 25", "wait 500");
                 else if (top is GameStateEndOfMatch && top._option?.Count > 0)
                 {

@@ -20,14 +20,14 @@ namespace Cricket.Tests
         {
             using var run = new GameRun(Data);
             SaveLoadTests.ToMenu(run, 200);   // QUICK MATCH
-            Assert.True(SaveLoadTests.TapOn<GameStateQuickMatch>(run, 480, 89), "SLOG");
+            Assert.True(run.TapWhile<GameStateQuickMatch>(480, 89), "SLOG");
             Assert.True(run.Until(() => run.Top is GameStateShowWeather));
-            Assert.True(SaveLoadTests.TapOn<GameStateShowWeather>(run, 480, 270));
+            Assert.True(run.TapWhile<GameStateShowWeather>(480, 270));
             Assert.True(run.Until(() => run.Top is GameStateToss));
             GameInstance game = MainActivity.game.instance;
             foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
                 TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
-            Assert.True(SaveLoadTests.TapOn<GameStateToss>(run, 275, 399));
+            Assert.True(run.TapWhile<GameStateToss>(275, 399));
             // One ball is bowled; Back is taken while the next waits for its run-up.
             InningStatistics first = game.InningStatistics[0];
             Assert.True(run.Until(() =>
@@ -37,8 +37,8 @@ namespace Cricket.Tests
                 return first.CurrentOver.Ball.Count >= 1 && run.Top is GameStateRunUp;
             }, 120000));
             Assert.True(run.Until(() => { if (run.Top is GameStateRunUp) run.Do("back", "wait 700"); return run.Top is GameStateGameMenu; }, 20000));
-            Assert.True(SaveLoadTests.TapOn<GameStateGameMenu>(run, 480, 349), "FILE");
-            Assert.True(SaveLoadTests.TapOn<GameStateGameFileMenu>(run, 480, 245), "SAVE");
+            Assert.True(run.TapWhile<GameStateGameMenu>(480, 349), "FILE");
+            Assert.True(run.TapWhile<GameStateGameFileMenu>(480, 245), "SAVE");
             SaveLoadTests.Settle(run);
             State = SaveLoadTests.Snapshot(game);
             run.Do("tap 480 90", "wait 700", "tap 480 90");   // the first slot listed, twice
@@ -57,11 +57,6 @@ namespace Cricket.Tests
         readonly SavedMatch saved;
         public SaveLoadTests(SavedMatch saved) { this.saved = saved; }
 
-        public static bool TapOn<T>(GameRun run, int x, int y) where T : GameState
-        {
-            return run.Until(() => { if (run.Top is T) run.Do($"tap {x} {y}", "wait 400"); return !(run.Top is T); }, 20000);
-        }
-
         /// <summary>Lets a screen settle and taps away the hint it shows once.</summary>
         public static void Settle(GameRun run)
         {
@@ -75,10 +70,9 @@ namespace Cricket.Tests
         /// <summary>Main menu → MATCH → the match menu's option at y.</summary>
         public static void ToMenu(GameRun run, int y)
         {
-            Assert.True(run.Until(() => run.Top is GameStateTitle));
-            Assert.True(run.Until(() => { run.Do("tap 480 270", "wait 400"); return run.Top is GameStateMainMenu; }));
-            Assert.True(TapOn<GameStateMainMenu>(run, 480, 139), "MATCH");
-            Assert.True(TapOn<GameStateMatchMenu>(run, 480, y));
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapWhile<GameStateMainMenu>(480, 139), "MATCH");
+            Assert.True(run.TapWhile<GameStateMatchMenu>(480, y));
             Settle(run);
         }
 
