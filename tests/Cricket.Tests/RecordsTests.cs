@@ -1,0 +1,106 @@
+using System.Linq;
+using Cricket.Main;
+using Cricket.Main.GameObject;
+using Cricket.Main.UI;
+using CricketHeroesAndroid;
+using GameSparks.Core;
+using Xunit;
+
+namespace Cricket.Tests
+{
+    public class RecordsTests
+    {
+        // A tap once the screen has settled and any hint over it has been tapped away.
+        static void Tap(GameRun run, int x, int y)
+        {
+            run.Do("wait 700");
+            for (int i = 0; i < 10 && (Game.Tutorial.Count > 0 || GameState.AnimatingOut); i++) run.Do("tap 900 500", "wait 500");
+            run.Do("tap " + x + " " + y, "wait 400");
+        }
+
+        // Taps until the screen on top has given way to a T.
+        static void TapTo<T>(GameRun run, int x, int y)
+        {
+            GameState from = run.Top;
+            Assert.True(run.Until(() => { if (run.Top == from) Tap(run, x, y); return run.Top is T; }), typeof(T).Name);
+        }
+
+        /// <summary>A custom Twenty20 tournament with Australia the player's side: its first two
+        /// matches are simulated from NEXT MATCH, each ending on the match summary, which writes
+        /// the innings, batting and bowling history. The hub's RECORDS then lists every Australian
+        /// with the runs and wickets of both matches, as the history has them.</summary>
+        [Fact]
+        public void RecordsAfterTwoMatchesListWhatTheirHistoryHolds()
+        {
+            using var run = new GameRun();
+            Assert.True(run.Until(() => run.Top is GameStateTitle));
+            Assert.True(run.Until(() => { run.Do("tap 900 500", "wait 400"); return run.Top is GameStateMainMenu; }));
+            // Simulating the player's match is paid for online: sign in, and the test gives the bucks.
+            Tap(run, 77, 24); Tap(run, 200, 90);
+            Assert.True(run.Until(() => MainActivity.Instance.IsConnected));
+            GSLocalBackend.GrantCurrency("hero_bucks", 5);
+
+            // MATCH, NEW GAME, TOURNAMENT, CUSTOM: Twenty20, four teams in one pool.
+            TapTo<GameStateMatchMenu>(run, 480, 140);
+            TapTo<GameStateModeMenu>(run, 480, 270);
+            TapTo<GameStateTournamentSelectionMenu>(run, 480, 304);
+            Tap(run, 480, 154); TapTo<GameStateTournamentMenu>(run, 480, 154);
+            Tap(run, 65, 90); Tap(run, 65, 230); Tap(run, 65, 230); Tap(run, 65, 510);
+            TapTo<GameStateTournamentTeamSelection>(run, 880, 24);
+            foreach (int y in new[] { 90, 155, 220, 285 }) Tap(run, 480, y);
+            Assert.True(run.Until(() => { Tap(run, 880, 24); return run.Top is GameStateTournamentControlSelection; }));
+            Tap(run, 480, 90); Tap(run, 880, 24);
+            Assert.True(run.Until(() => Game.Modal.Count > 0));
+            Tap(run, 77, 24); Tap(run, 880, 24);
+            Assert.True(run.Until(() => run.Top is GameStateTournamentView));
+
+            GameInstance g = MainActivity.game.instance;
+            int summaries = 0;
+            GameState last = null;
+            Assert.True(run.Until(() =>
+            {
+                GameState top = run.Top;
+                bool idle = !g.SimulateUntilGame && Game.Loader.Count == 0;
+                if (top is GameStateTournamentView && idle) { if (summaries == 2) return true; Tap(run, 880, 24); }
+                if (top is GameStateTournamentNextMenu next)
+                {
+                    MenuOption o = next._option.First(m => m.Text == "SIMULATE");
+                    // Once: a second tap would land on the lineup and leave a player out.
+                    Tap(run, o.CenterX, o.CenterY);
+                    Assert.True(run.Until(() => !(run.Top is GameStateTournamentNextMenu)));
+                }
+                if (top is GameStateLineupSelection) Tap(run, 880, 24);
+                if (top is GameStateChooseBatOrField) Tap(run, 480, 235);
+                if (top is GameStateEndOfMatch && idle)
+                {
+                    if (top != last) summaries++;
+                    last = top;
+                    Tap(run, 880, 24);
+                }
+                return false;
+            }, 420000), $"{summaries} match summaries, {run.Top?.GetType().Name} on top");
+
+            // Both matches' innings, and the batting and bowling of each innings, are in the history.
+            var db = GameEngine.Database.DatabaseManager.Instance;
+            db.SetCaching("main", false);
+            var innings = db.ExecuteQuery("main", "select id, team1, team2 from innings_history");
+            Assert.Equal(4, innings.Count);
+            Assert.Equal(2, innings.Count(r => (string)r[1] == "Australia"));
+            Assert.Equal(4L, db.ExecuteQuery("main", "select count(distinct inning_id) from batting_history")[0][0]);
+            Assert.Equal(4L, db.ExecuteQuery("main", "select count(distinct inning_id) from bowling_history")[0][0]);
+
+            // Menu → RECORDS: the batting records, a line for each Australian who batted, with his runs
+            // from both matches.
+            Assert.True(run.Until(() => { if (run.Top is GameStateTournamentView) { Tap(run, 77, 24); Tap(run, 200, 159); } return run.Top is GameStateGamePlayerBattingRecords; }));
+            Assert.True(run.Until(() => run.Top._option.Count > 4));
+            string[] australians = TeamManager.Instance.TeamList["Australia"].Players.ToArray();
+            var batting = db.ExecuteQuery("main", "select player, sum(runs), count(*) from batting_history where balls > 0 group by player")
+                .Where(r => australians.Contains((string)r[0])).ToList();
+            Assert.Contains(batting, r => (long)r[2] == 2);
+            var listed = run.Top._option.OfType<MenuListValueColumns>().ToDictionary(o => o.Text, o => o.ColumnValues[0]);
+            foreach (var r in batting)
+                Assert.Equal(r[1].ToString(), listed[(string)r[0]]);
+            Assert.Equal(batting.Count, listed.Keys.Count(australians.Contains));
+        }
+    }
+}
