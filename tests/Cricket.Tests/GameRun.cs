@@ -45,11 +45,19 @@ namespace Cricket.Tests
             return condition();
         }
 
-        /// <summary>The title screen, then taps past it to the main menu.</summary>
+        /// <summary>The title screen, then taps past it to the main menu (off its buttons).</summary>
         public bool ToMainMenu()
         {
             return Until(() => Top is GameStateTitle)
-                && Until(() => { Do("tap 480 270", "wait 400"); return Top is GameStateMainMenu; });
+                && Until(() => { Do("tap 900 500", "wait 400"); return Top is GameStateMainMenu; });
+        }
+
+        /// <summary>A tap once the screen has settled and any hint over it has been tapped away.</summary>
+        public void TapSettled(int x, int y)
+        {
+            Do("wait 700");
+            for (int i = 0; i < 10 && (Game.Tutorial.Count > 0 || GameState.AnimatingOut); i++) Do("tap 900 500", "wait 500");
+            Do("tap " + x + " " + y, "wait 400");
         }
 
         /// <summary>Taps this point while the screen T is on top; true once another screen is.</summary>

@@ -10,19 +10,11 @@ namespace Cricket.Tests
 {
     public class RecordsTests
     {
-        // A tap once the screen has settled and any hint over it has been tapped away.
-        static void Tap(GameRun run, int x, int y)
-        {
-            run.Do("wait 700");
-            for (int i = 0; i < 10 && (Game.Tutorial.Count > 0 || GameState.AnimatingOut); i++) run.Do("tap 900 500", "wait 500");
-            run.Do("tap " + x + " " + y, "wait 400");
-        }
-
         // Taps until the screen on top has given way to a T.
         static void TapTo<T>(GameRun run, int x, int y)
         {
             GameState from = run.Top;
-            Assert.True(run.Until(() => { if (run.Top == from) Tap(run, x, y); return run.Top is T; }), typeof(T).Name);
+            Assert.True(run.Until(() => { if (run.Top == from) run.TapSettled(x, y); return run.Top is T; }), typeof(T).Name);
         }
 
         /// <summary>A custom Twenty20 tournament with Australia the player's side: its first two
@@ -33,10 +25,9 @@ namespace Cricket.Tests
         public void RecordsAfterTwoMatchesListWhatTheirHistoryHolds()
         {
             using var run = new GameRun();
-            Assert.True(run.Until(() => run.Top is GameStateTitle));
-            Assert.True(run.Until(() => { run.Do("tap 900 500", "wait 400"); return run.Top is GameStateMainMenu; }));
+            Assert.True(run.ToMainMenu());
             // Simulating the player's match is paid for online: sign in, and the test gives the bucks.
-            Tap(run, 77, 24); Tap(run, 200, 90);
+            run.TapSettled(77, 24); run.TapSettled(200, 90);
             Assert.True(run.Until(() => MainActivity.Instance.IsConnected));
             GSLocalBackend.GrantCurrency("hero_bucks", 5);
 
@@ -44,14 +35,14 @@ namespace Cricket.Tests
             TapTo<GameStateMatchMenu>(run, 480, 140);
             TapTo<GameStateModeMenu>(run, 480, 270);
             TapTo<GameStateTournamentSelectionMenu>(run, 480, 304);
-            Tap(run, 480, 154); TapTo<GameStateTournamentMenu>(run, 480, 154);
-            Tap(run, 65, 90); Tap(run, 65, 230); Tap(run, 65, 230); Tap(run, 65, 510);
+            run.TapSettled(480, 154); TapTo<GameStateTournamentMenu>(run, 480, 154);
+            run.TapSettled(65, 90); run.TapSettled(65, 230); run.TapSettled(65, 230); run.TapSettled(65, 510);
             TapTo<GameStateTournamentTeamSelection>(run, 880, 24);
-            foreach (int y in new[] { 90, 155, 220, 285 }) Tap(run, 480, y);
-            Assert.True(run.Until(() => { Tap(run, 880, 24); return run.Top is GameStateTournamentControlSelection; }));
-            Tap(run, 480, 90); Tap(run, 880, 24);
+            foreach (int y in new[] { 90, 155, 220, 285 }) run.TapSettled(480, y);
+            Assert.True(run.Until(() => { run.TapSettled(880, 24); return run.Top is GameStateTournamentControlSelection; }));
+            run.TapSettled(480, 90); run.TapSettled(880, 24);
             Assert.True(run.Until(() => Game.Modal.Count > 0));
-            Tap(run, 77, 24); Tap(run, 880, 24);
+            run.TapSettled(77, 24); run.TapSettled(880, 24);
             Assert.True(run.Until(() => run.Top is GameStateTournamentView));
 
             GameInstance g = MainActivity.game.instance;
@@ -61,21 +52,21 @@ namespace Cricket.Tests
             {
                 GameState top = run.Top;
                 bool idle = !g.SimulateUntilGame && Game.Loader.Count == 0;
-                if (top is GameStateTournamentView && idle) { if (summaries == 2) return true; Tap(run, 880, 24); }
+                if (top is GameStateTournamentView && idle) { if (summaries == 2) return true; run.TapSettled(880, 24); }
                 if (top is GameStateTournamentNextMenu next)
                 {
                     MenuOption o = next._option.First(m => m.Text == "SIMULATE");
                     // Once: a second tap would land on the lineup and leave a player out.
-                    Tap(run, o.CenterX, o.CenterY);
+                    run.TapSettled(o.CenterX, o.CenterY);
                     Assert.True(run.Until(() => !(run.Top is GameStateTournamentNextMenu)));
                 }
-                if (top is GameStateLineupSelection) Tap(run, 880, 24);
-                if (top is GameStateChooseBatOrField) Tap(run, 480, 235);
+                if (top is GameStateLineupSelection) run.TapSettled(880, 24);
+                if (top is GameStateChooseBatOrField) run.TapSettled(480, 235);
                 if (top is GameStateEndOfMatch && idle)
                 {
                     if (top != last) summaries++;
                     last = top;
-                    Tap(run, 880, 24);
+                    run.TapSettled(880, 24);
                 }
                 return false;
             }, 420000), $"{summaries} match summaries, {run.Top?.GetType().Name} on top");
@@ -91,7 +82,7 @@ namespace Cricket.Tests
 
             // Menu → RECORDS: the batting records, a line for each Australian who batted, with his runs
             // from both matches.
-            Assert.True(run.Until(() => { if (run.Top is GameStateTournamentView) { Tap(run, 77, 24); Tap(run, 200, 159); } return run.Top is GameStateGamePlayerBattingRecords; }));
+            Assert.True(run.Until(() => { if (run.Top is GameStateTournamentView) { run.TapSettled(77, 24); run.TapSettled(200, 159); } return run.Top is GameStateGamePlayerBattingRecords; }));
             Assert.True(run.Until(() => run.Top._option.Count > 4));
             string[] australians = TeamManager.Instance.TeamList["Australia"].Players.ToArray();
             var batting = db.ExecuteQuery("main", "select player, sum(runs), count(*) from batting_history where balls > 0 group by player")

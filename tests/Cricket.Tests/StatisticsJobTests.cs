@@ -25,11 +25,6 @@ namespace Cricket.Tests
             }, 30000);
         }
 
-        static bool TapAt<T>(GameRun run, int x, int y) where T : GameState
-        {
-            return run.Until(() => { if (run.Top is T) run.Do($"tap {x} {y}", "wait 400"); return !(run.Top is T); }, 30000);
-        }
-
         /// <summary>A Twenty20 quick match, CPU on both sides, two overs simulated through the match
         /// menu (SIMULATION, 1 OVER); then BACK → STATISTICS opens every batting, bowling and match
         /// screen the menus offer on it (a simulated innings has no ball-by-ball pictures).</summary>
@@ -37,18 +32,17 @@ namespace Cricket.Tests
         public void EveryStatisticsScreenOpensOnTheMatchBeingPlayed()
         {
             using var run = new GameRun();
-            Assert.True(run.Until(() => run.Top is GameStateTitle));
-            Assert.True(run.Until(() => { run.Do("tap 480 270", "wait 400"); return run.Top is GameStateMainMenu; }));
-            Assert.True(TapAt<GameStateMainMenu>(run, 480, 139), "MATCH");
-            Assert.True(TapAt<GameStateMatchMenu>(run, 480, 199), "QUICK MATCH");
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapWhile<GameStateMainMenu>(480, 139), "MATCH");
+            Assert.True(run.TapWhile<GameStateMatchMenu>(480, 199), "QUICK MATCH");
             Assert.True(Tap(run, "TWENTY-20"), "TWENTY-20");
             Assert.True(run.Until(() => run.Top is GameStateShowWeather));
-            Assert.True(TapAt<GameStateShowWeather>(run, 480, 270), "weather");
+            Assert.True(run.TapWhile<GameStateShowWeather>(480, 270), "weather");
             Assert.True(run.Until(() => run.Top is GameStateToss));
             GameInstance game = MainActivity.game.instance;
             foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
                 TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
-            Assert.True(TapAt<GameStateToss>(run, 275, 399), "toss");
+            Assert.True(run.TapWhile<GameStateToss>(275, 399), "toss");
 
             // Over by over through BACK → MATCH → SIMULATION → 1 OVER; a boundary's replay waits
             // for BACK, a first-time hint or the over's scorecard for a tap.
