@@ -717,6 +717,9 @@ namespace Cricket.Main
         /// </summary>
         public void DrawObjects(float ratio, List<GameObject.GameObject> objects)
         {
+            // Each player is a render batch of its own: its draw ends by turning off the colour
+            // and normal arrays it turned on, so the 2D drawing after it reads none of them.
+            Player.stopCache = true;
             foreach (GameObject.GameObject obj in objects)
             {
                 if (obj is Player player)
