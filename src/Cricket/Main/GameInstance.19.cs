@@ -720,6 +720,10 @@ namespace Cricket.Main
             // Each player is a render batch of its own: its draw ends by turning off the colour
             // and normal arrays it turned on, so the 2D drawing after it reads none of them.
             Player.stopCache = true;
+            // The ball reads the state on top; with none (between a removal and the next push on
+            // another thread) nothing is drawn, as NextStep draws nothing for an empty stack.
+            if (PeekIntoState == null)
+                return;
             foreach (GameObject.GameObject obj in objects)
             {
                 if (obj is Player player)
