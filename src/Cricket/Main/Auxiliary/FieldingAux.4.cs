@@ -199,8 +199,8 @@ namespace Cricket.Main.Auxiliary
 								if (!keeperAtStumps)
 								{
 									// The keeper moves only once the ball is more than 11 units in
-									// front of the stumps. A bowled ball is left alone.
-									if (Ball.Instance(Parent).Position.Y < Parent.Stumps[0].Position.Y - 11)
+									// front of the stumps, or to a ball at rest. A bowled ball is left alone.
+									if (Ball.Instance(Parent).Position.Y < Parent.Stumps[0].Position.Y - 11 || Ball.Instance(Parent).State == Ball.BallState.AtRest)
 									{ //ball about to hit stumps? don't move keeper
 										if (Ball.Instance(Parent).State != Ball.BallState.Bowled){
 											collision.Point.Z = 0;
@@ -215,11 +215,11 @@ namespace Cricket.Main.Auxiliary
 
 											keeperToStumps = false;
 
-											// An edge still far from the keeper is left alone, and
+											// An edge still far from the keeper and not at rest is left alone, and
 											// the window shrinks with Reflexes. For example, with
 											// Reflexes 80 the keeper holds while the ball is more
 											// than 80 units away.
-											if (battingAux.edged && Ball.Instance(Parent).Position.Y > Parent.WicketKeeper.Position.Y + 100 - 25 * PlayerDescriptionManager.Instance.List[Parent.WicketKeeper.Name].Reflexes / 100)
+											if (battingAux.edged && Ball.Instance(Parent).State != Ball.BallState.AtRest && Ball.Instance(Parent).Position.Y > Parent.WicketKeeper.Position.Y + 100 - 25 * PlayerDescriptionManager.Instance.List[Parent.WicketKeeper.Name].Reflexes / 100)
 											{
 												//do nothing
 											}

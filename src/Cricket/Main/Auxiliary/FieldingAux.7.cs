@@ -133,11 +133,13 @@ namespace Cricket.Main.Auxiliary
 
 		/// <summary>
 		/// Steps a copy of the ball until it leaves 98% of the boundary or stops, keeping every
-		/// point and velocity. The path is built once and kept until ClearCache.
+		/// point and velocity. The path is built once and kept until ClearCache; a ball at rest is
+		/// taken where it lies, which may be off the path predicted for it.
 		/// </summary>
 		public void CachePath(float delta)
 		{
-			if (cachedPath.Count > 0) return;
+			if (cachedPath.Count > 0 && Ball.Instance(Parent).State != Ball.BallState.AtRest) return;
+			ClearCache();
 			Vector3D centre = PitchCentre();
 			Ball tBall = Ball.Instance(Parent).Copy();
 			cachedPath.Add(tBall.Position.Copy());
