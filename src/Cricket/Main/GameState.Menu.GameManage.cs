@@ -27,7 +27,7 @@ namespace Cricket.Main
 			int total = 0;
 			if ( (Parent.IsCareer && performedBowlingActions ) || (!Parent.IsCareer && !TeamManager.Instance.IsCPUBowling(Parent)) )
 			{
-				if (!(Parent.InningStatistics == null || Parent.InningNumber < 0 || Parent.InningNumber > Parent.InningStatistics.Length || Parent.InningStatistics[Parent.InningNumber] == null))
+				if (Parent.IsInningValid(Parent.InningNumber))
 					total ++;
 			}
 			
@@ -73,7 +73,7 @@ namespace Cricket.Main
 			if (performedBowlingActions)
 			{
 				if ( (Parent.IsCareer && performedBowlingActions ) || (!Parent.IsCareer && !TeamManager.Instance.IsCPUBowling(Parent)) )
-				if (!(Parent.InningStatistics == null || Parent.InningNumber < 0 || Parent.InningNumber > Parent.InningStatistics.Length || Parent.InningStatistics[Parent.InningNumber] == null))
+				if (Parent.IsInningValid(Parent.InningNumber))
 				{
 					_option.Add(new MenuOption(OpenGL.INNER_WIDTH/2 - UICore.BUTTON_WIDTH/2, ybase, OpenGL.INNER_WIDTH/2 + UICore.BUTTON_WIDTH/2, ybase + UICore.BUTTON_HEIGHT, "FIELD SETTING", 1));
 					ybase += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
