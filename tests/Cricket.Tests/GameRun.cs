@@ -60,6 +60,13 @@ namespace Cricket.Tests
             Do("tap " + x + " " + y, "wait 400");
         }
 
+        /// <summary>Taps this point, once settled, while the screen it was on stays on top; true once a T is.</summary>
+        public bool TapTo<T>(int x, int y) where T : GameState
+        {
+            GameState from = Top;
+            return Until(() => { if (Top == from) TapSettled(x, y); return Top is T; });
+        }
+
         /// <summary>Taps this point while the screen T is on top; true once another screen is.</summary>
         public bool TapWhile<T>(int x, int y) where T : GameState
         {

@@ -10,13 +10,6 @@ namespace Cricket.Tests
 {
     public class RecordsTests
     {
-        // Taps until the screen on top has given way to a T.
-        static void TapTo<T>(GameRun run, int x, int y)
-        {
-            GameState from = run.Top;
-            Assert.True(run.Until(() => { if (run.Top == from) run.TapSettled(x, y); return run.Top is T; }), typeof(T).Name);
-        }
-
         /// <summary>A custom Twenty20 tournament with Australia the player's side: its first two
         /// matches are simulated from NEXT MATCH, each ending on the match summary, which writes
         /// the innings, batting and bowling history. The hub's RECORDS then lists every Australian
@@ -32,12 +25,12 @@ namespace Cricket.Tests
             GSLocalBackend.GrantCurrency("hero_bucks", 5);
 
             // MATCH, NEW GAME, TOURNAMENT, CUSTOM: Twenty20, four teams in one pool.
-            TapTo<GameStateMatchMenu>(run, 480, 140);
-            TapTo<GameStateModeMenu>(run, 480, 270);
-            TapTo<GameStateTournamentSelectionMenu>(run, 480, 304);
-            run.TapSettled(480, 154); TapTo<GameStateTournamentMenu>(run, 480, 154);
+            Assert.True(run.TapTo<GameStateMatchMenu>(480, 140), "GameStateMatchMenu");
+            Assert.True(run.TapTo<GameStateModeMenu>(480, 270), "GameStateModeMenu");
+            Assert.True(run.TapTo<GameStateTournamentSelectionMenu>(480, 304), "GameStateTournamentSelectionMenu");
+            run.TapSettled(480, 154); Assert.True(run.TapTo<GameStateTournamentMenu>(480, 154), "GameStateTournamentMenu");
             run.TapSettled(65, 90); run.TapSettled(65, 230); run.TapSettled(65, 230); run.TapSettled(65, 510);
-            TapTo<GameStateTournamentTeamSelection>(run, 880, 24);
+            Assert.True(run.TapTo<GameStateTournamentTeamSelection>(880, 24), "GameStateTournamentTeamSelection");
             foreach (int y in new[] { 90, 155, 220, 285 }) run.TapSettled(480, y);
             Assert.True(run.Until(() => { run.TapSettled(880, 24); return run.Top is GameStateTournamentControlSelection; }));
             run.TapSettled(480, 90); run.TapSettled(880, 24);

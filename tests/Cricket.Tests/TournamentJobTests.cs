@@ -20,15 +20,15 @@ namespace Cricket.Tests
             GSLocalBackend.GrantCurrency("hero_bucks", 5);
 
             // MATCH, NEW GAME, TOURNAMENT, CUSTOM: four teams in two pools, one game each, then the final.
-            run.TapSettled(480, 140); Assert.True(run.Until(() => run.Top is GameStateMatchMenu));
-            run.TapSettled(480, 270); Assert.True(run.Until(() => run.Top is GameStateModeMenu));
-            run.TapSettled(480, 304); Assert.True(run.Until(() => run.Top is GameStateTournamentSelectionMenu));
-            run.TapSettled(480, 154); run.TapSettled(480, 154); Assert.True(run.Until(() => run.Top is GameStateTournamentMenu));
+            Assert.True(run.TapTo<GameStateMatchMenu>(480, 140), "MATCH");
+            Assert.True(run.TapTo<GameStateModeMenu>(480, 270), "NEW GAME");
+            Assert.True(run.TapTo<GameStateTournamentSelectionMenu>(480, 304), "TOURNAMENT");
+            run.TapSettled(480, 154); Assert.True(run.TapTo<GameStateTournamentMenu>(480, 154), "CUSTOM");
             run.TapSettled(65, 230); run.TapSettled(65, 230); run.TapSettled(895, 370); run.TapSettled(65, 510);
-            run.TapSettled(880, 24); Assert.True(run.Until(() => run.Top is GameStateTournamentTeamSelection));
+            Assert.True(run.TapTo<GameStateTournamentTeamSelection>(880, 24), "NEXT");
             foreach (int y in new[] { 90, 155, 220, 285 }) run.TapSettled(480, y);
-            run.TapSettled(880, 24); Assert.True(run.Until(() => run.Top is GameStateTournamentPoolSelection));
-            run.TapSettled(880, 24); Assert.True(run.Until(() => run.Top is GameStateTournamentControlSelection));
+            Assert.True(run.TapTo<GameStateTournamentPoolSelection>(880, 24), "NEXT");
+            Assert.True(run.TapTo<GameStateTournamentControlSelection>(880, 24), "NEXT");
             // Australia is the player's side; its squad is picked on the squad screen.
             run.TapSettled(480, 90); run.TapSettled(880, 24);
             Assert.True(run.Until(() => Game.Modal.Count > 0));
@@ -57,8 +57,10 @@ namespace Cricket.Tests
                     Assert.True(run.Until(() => !(run.Top is GameStateTournamentNextMenu), 60000));
                     simulated++;
                 }
-                return g.IsTouramentDone && g.TournamentResult.Count == 3 && run.Top is GameStateTournamentView;
-            }, 600000));
+                // A NEXT tapped while the final was being simulated waits for the hub, which then
+                // leaves the finished tournament for the main menu.
+                return g.IsTouramentDone && g.TournamentResult.Count == 3 && (run.Top is GameStateTournamentView || run.Top is GameStateMainMenu);
+            }, 600000), "the tournament stopped on " + run.Top);
 
             // The pool winners met in the final, whose winner heads its table; each match kept both scorecards.
             string final = g.TournamentFixtures.Keys.Single();
