@@ -65,16 +65,6 @@ namespace Cricket.Tests
             GameState.AnimatingOut = false;
         }
 
-        // A finger down and up on the middle of the option with the given index, then one input frame.
-        private static void Tap(GameState s, int index)
-        {
-            MenuOption o = s._option.Find(m => m.Index == index);
-            float x = (o.X1 + o.X2) / 2, y = (o.Y1 + o.Y2) / 2;
-            SDL.TouchEvent(new MotionEvent(MotionEventActions.Down, x, y));
-            SDL.TouchEvent(new MotionEvent(MotionEventActions.Up, x, y));
-            s.ProcessInput(16f);
-        }
-
         [Fact]
         public void CopyAddsADeletablePlayerToBothTablesAndDeleteTakesItOut()
         {
@@ -85,12 +75,12 @@ namespace Cricket.Tests
             editor.ProcessInput(16f);
             Assert.True(editor._option.Find(o => o.Index == 104).Disabled, "a packaged player cannot be deleted");
 
-            Tap(editor, 105);   // COPY: "Player 1", selected
-            Tap(editor, 3);     // its batting skill +1
-            Tap(editor, 105);   // COPY again: "Player 2"
+            TestGame.Tap(editor, 105);   // COPY: "Player 1", selected
+            TestGame.Tap(editor, 3);     // its batting skill +1
+            TestGame.Tap(editor, 105);   // COPY again: "Player 2"
             foreach (var list in new[] { team.Players, team.Squad, team.StartingLineup })
                 Assert.Contains("Player 2", list);
-            Tap(editor, 104);   // DELETE the selected copy
+            TestGame.Tap(editor, 104);   // DELETE the selected copy
             Assert.False(PlayerDescriptionManager.Instance.List.ContainsKey("Player 2"));
             foreach (var list in new[] { team.Players, team.Squad, team.StartingLineup })
                 Assert.DoesNotContain("Player 2", list);

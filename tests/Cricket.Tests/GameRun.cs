@@ -52,6 +52,19 @@ namespace Cricket.Tests
                 && Until(() => { Do("tap 900 500", "wait 400"); return Top is GameStateMainMenu; });
         }
 
+        /// <summary>From the main menu: signs in (simulating the player's own match is paid for
+        /// online) with hero bucks the test gives the account, then MATCH, NEW GAME, TOURNAMENT, CUSTOM.</summary>
+        public bool ToCustomTournament()
+        {
+            TapSettled(77, 24); TapSettled(200, 90);
+            if (!Until(() => MainActivity.Instance.IsConnected)) return false;
+            GameSparks.Core.GSLocalBackend.GrantCurrency("hero_bucks", 5);
+            if (!TapTo<GameStateMatchMenu>(480, 140) || !TapTo<GameStateModeMenu>(480, 270) || !TapTo<GameStateTournamentSelectionMenu>(480, 304))
+                return false;
+            TapSettled(480, 154);
+            return TapTo<GameStateTournamentMenu>(480, 154);
+        }
+
         /// <summary>A tap once the screen has settled and any hint over it has been tapped away.</summary>
         public void TapSettled(int x, int y)
         {

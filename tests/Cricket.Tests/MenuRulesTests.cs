@@ -35,16 +35,6 @@ namespace Cricket.Tests
             GameState.AnimatingOut = false;
         }
 
-        // A finger down and up on the middle of the option with the given index, then one input frame.
-        private static void Tap(GameState s, int index)
-        {
-            MenuOption o = s._option.Find(m => m.Index == index);
-            float x = (o.X1 + o.X2) / 2, y = (o.Y1 + o.Y2) / 2;
-            SDL.TouchEvent(new MotionEvent(MotionEventActions.Down, x, y));
-            SDL.TouchEvent(new MotionEvent(MotionEventActions.Up, x, y));
-            s.ProcessInput(16f);
-        }
-
         [Fact]
         public void FormatMenuPlaysBeachOnlyWhenBought()
         {
@@ -52,12 +42,12 @@ namespace Cricket.Tests
             game.State.Push(menu);
             game.Mode = GameInstance.GameMode.T20;
 
-            Tap(menu, 11);
+            TestGame.Tap(menu, 11);
             Assert.Equal(GameInstance.GameMode.T20, game.Mode);
 
             MainActivity.Instance.EnableMode(GameInstance.GameMode.Beach);
             menu.CreateMenu();
-            Tap(menu, 11);
+            TestGame.Tap(menu, 11);
             Assert.Equal(GameInstance.GameMode.Beach, game.Mode);
         }
 
@@ -68,12 +58,12 @@ namespace Cricket.Tests
             game.State.Push(menu);
             menu.CreateMenu();
 
-            Tap(menu, 5);
+            TestGame.Tap(menu, 5);
             Assert.Empty(Game.Modal);
 
             MainActivity.Instance.EnableMode(GameInstance.GameMode.HongKongSixes);
             menu.CreateMenu();
-            Tap(menu, 5);
+            TestGame.Tap(menu, 5);
             // The screen slides out into the match set-up.
             Assert.Single(Game.Modal);
         }
@@ -85,7 +75,7 @@ namespace Cricket.Tests
             var menu = new GameStateGamePlayOptionsMenu { Parent = game };
             game.State.Push(menu);
 
-            Tap(menu, 6);
+            TestGame.Tap(menu, 6);
             Assert.Equal(OptionsManager.DifficultyLevel.Hard, OptionsManager.Instance.Level);
 
             OptionsManager.Instance.Level = OptionsManager.DifficultyLevel.Easy;

@@ -3,7 +3,6 @@ using Cricket.Main;
 using Cricket.Main.GameObject;
 using Cricket.Main.UI;
 using CricketHeroesAndroid;
-using GameSparks.Core;
 using Xunit;
 
 namespace Cricket.Tests
@@ -19,16 +18,8 @@ namespace Cricket.Tests
         {
             using var run = new GameRun();
             Assert.True(run.ToMainMenu());
-            // Simulating the player's match is paid for online: sign in, and the test gives the bucks.
-            run.TapSettled(77, 24); run.TapSettled(200, 90);
-            Assert.True(run.Until(() => MainActivity.Instance.IsConnected));
-            GSLocalBackend.GrantCurrency("hero_bucks", 5);
-
-            // MATCH, NEW GAME, TOURNAMENT, CUSTOM: Twenty20, four teams in one pool.
-            Assert.True(run.TapTo<GameStateMatchMenu>(480, 140), "GameStateMatchMenu");
-            Assert.True(run.TapTo<GameStateModeMenu>(480, 270), "GameStateModeMenu");
-            Assert.True(run.TapTo<GameStateTournamentSelectionMenu>(480, 304), "GameStateTournamentSelectionMenu");
-            run.TapSettled(480, 154); Assert.True(run.TapTo<GameStateTournamentMenu>(480, 154), "GameStateTournamentMenu");
+            Assert.True(run.ToCustomTournament());
+            // A custom tournament: Twenty20, four teams in one pool.
             run.TapSettled(65, 90); run.TapSettled(65, 230); run.TapSettled(65, 230); run.TapSettled(65, 510);
             Assert.True(run.TapTo<GameStateTournamentTeamSelection>(880, 24), "GameStateTournamentTeamSelection");
             foreach (int y in new[] { 90, 155, 220, 285 }) run.TapSettled(480, y);

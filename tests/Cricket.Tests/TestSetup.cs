@@ -45,5 +45,15 @@ namespace Cricket.Tests
             PlayerDescriptionManager.Instance.Load(Shipped("data/players.bdb"));
             TeamManager.Instance.Load(Shipped("data/teams.bdb"), null, true);
         }
+
+        /// <summary>A finger down and up on the middle of the option with the given index, then one input frame.</summary>
+        public static void Tap(GameState s, int index)
+        {
+            Cricket.Main.UI.MenuOption o = s._option.Find(m => m.Index == index);
+            float x = (o.X1 + o.X2) / 2, y = (o.Y1 + o.Y2) / 2;
+            global::Utility.Input.SDL.TouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, x, y));
+            global::Utility.Input.SDL.TouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, x, y));
+            s.ProcessInput(16f);
+        }
     }
 }

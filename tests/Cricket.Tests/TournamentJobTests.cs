@@ -1,7 +1,6 @@
 using System.Linq;
 using Cricket.Main;
 using CricketHeroesAndroid;
-using GameSparks.Core;
 using Xunit;
 
 namespace Cricket.Tests
@@ -13,17 +12,8 @@ namespace Cricket.Tests
         {
             using var run = new GameRun();
             Assert.True(run.ToMainMenu());
-            // Simulating a match the player takes part in is paid for online: sign in, and the
-            // test itself gives the account its hero bucks.
-            run.TapSettled(77, 24); run.TapSettled(200, 90);
-            Assert.True(run.Until(() => MainActivity.Instance.IsConnected));
-            GSLocalBackend.GrantCurrency("hero_bucks", 5);
-
-            // MATCH, NEW GAME, TOURNAMENT, CUSTOM: four teams in two pools, one game each, then the final.
-            Assert.True(run.TapTo<GameStateMatchMenu>(480, 140), "MATCH");
-            Assert.True(run.TapTo<GameStateModeMenu>(480, 270), "NEW GAME");
-            Assert.True(run.TapTo<GameStateTournamentSelectionMenu>(480, 304), "TOURNAMENT");
-            run.TapSettled(480, 154); Assert.True(run.TapTo<GameStateTournamentMenu>(480, 154), "CUSTOM");
+            Assert.True(run.ToCustomTournament());
+            // A custom tournament: four teams in two pools, one game each, then the final.
             run.TapSettled(65, 230); run.TapSettled(65, 230); run.TapSettled(895, 370); run.TapSettled(65, 510);
             Assert.True(run.TapTo<GameStateTournamentTeamSelection>(880, 24), "NEXT");
             foreach (int y in new[] { 90, 155, 220, 285 }) run.TapSettled(480, y);
