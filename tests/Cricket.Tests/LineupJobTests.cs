@@ -12,6 +12,80 @@ using Xunit;
 
 namespace Cricket.Tests
 {
+    public class LineupJobTests
+    {
+        /// <summary>A Test quick match played by the computer to a delivery, where the player takes
+        /// both sides and pauses: MANAGEMENT → FIELD SETTING, a fielder dragged stands where he was
+        /// dropped once the field is set (OK); then MANAGEMENT → DECLARE ends the innings.</summary>
+        [Fact]
+        public void FielderIsPlacedAndDeclarationEndsTheInnings()
+        {
+            using var run = new GameRun();
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
+            Assert.True(run.TapOption<GameStateQuickMatch>("TEST MATCH"));
+            Assert.True(run.Until(() => { if (run.Top is GameStateShowWeather) run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
+            GameInstance game = MainActivity.game.instance;
+            Assert.Equal(GameInstance.GameMode.Test, game.Mode);
+            Action<TeamManager.Control> control = c => { foreach (string t in new[] { game.BattingTeam, game.BowlingTeam }) TeamManager.Instance.Controls[t] = c; };
+            control(TeamManager.Control.CPU);
+            Assert.True(run.TapWhile<GameStateToss>(275, 399), "HEADS");
+            // Whatever screen is on top meanwhile (versus, replay, a ball in play), Back at a delivery.
+            Assert.True(run.Until(() =>
+            {
+                GameState top = run.Top;
+                if (Game.Tutorial.Count > 0 || Game.Modal.Count > 0) run.Do("wait 300", "tap 480 24");   // a hint waits for a tap
+                else if (GameState.StartShowingModalTutorial || GameState.AnimatingOut) run.Do("wait 100");
+                else if (top is GameStateRunUp || top is GameStateChooseDelivery) { control(TeamManager.Control.HumanKeyboard); run.Do("back", "wait 500"); }
+                else if (top is GameStateVersus) run.Do("tap 480 270", "wait 300");
+                else if (top is GameStateReplay) run.Do("back", "wait 300");
+                return top is GameStateGameMenu;
+            }, 120000), "the in-match menu");
+            Assert.True(run.TapOption<GameStateGameMenu>("MANAGEMENT"));
+            Assert.True(run.TapOption<GameStateGameManageMenu>("FIELD SETTING"));
+            Assert.True(run.Until(() => run.Top is GameStateFieldEditor editor && editor._option.Count > 0));   // its first frame has reset the field
+
+            // The field drawn as the editor draws it: the pitch's middle at the screen's, the
+            // boundary an oval between the headers.
+            int h = (OpenGL.INNER_HEIGHT - UIHeader.HEADER_HEIGHT * 2 - 20) / 2, w = (OpenGL.INNER_WIDTH - 20) / 2;
+            if ((float)h / w < 9f / 16f) w = (int)(h * 16 / 9f);
+            Field field = Field.Instance(game);
+            Cricket.Utility.Maths.Vector3D mid = Pitch.Instance(game).Position.Copy();
+            mid.X += PitchDescription.PITCH_WIDTH / 2;
+            mid.Y += PitchDescription.PITCH_LENGTH / 2;
+            Func<Player, (int x, int y)> screen = p => (OpenGL.INNER_WIDTH / 2 + (int)((p.Position.X - mid.X) / field.BoundaryRadiusW * w),
+                OpenGL.INNER_HEIGHT / 2 + (int)((p.Position.Y - mid.Y) / field.BoundaryRadiusH * h));
+            // A fielder on the left of the pitch is dragged to a place in the ring on that side
+            // (again if the frames missed the drag); the fielder nearest the drop stands under it.
+            (int x, int y) target = (OpenGL.INNER_WIDTH / 2 - w * 3 / 10, OpenGL.INNER_HEIGHT / 2 + h / 5);
+            Func<Player, int> away = p => Math.Abs(screen(p).x - target.x) + Math.Abs(screen(p).y - target.y);
+            Func<Player> nearest = () => game.Fielder.Take(game.Fielders).OrderBy(away).First();
+            Assert.True(run.Until(() =>
+            {
+                if (away(nearest()) <= 6) return true;
+                Player fielder = game.Fielder.Take(game.Fielders).Where(p => screen(p).x < OpenGL.INNER_WIDTH / 2 - 40).OrderBy(away).FirstOrDefault() ?? nearest();
+                if (Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
+                else run.Do($"drag {screen(fielder).x} {screen(fielder).y - 4} {target.x} {target.y}", "wait 500");
+                return false;
+            }, 30000), "a fielder stands where he was dropped");
+            Assert.True(run.Until(() => { if (run.Top is GameStateFieldEditor) run.Do(Game.Tutorial.Count > 0 ? "tap 900 500" : "tap 880 24", "wait 400"); return run.Top is GameStateGameManageMenu; }), "OK sets the field");
+            Player placed = nearest();
+            Assert.True(away(placed) <= 6, "he stays there");
+            Assert.Equal(placed.Position.X, placed.OriginalPosition.X);   // where he stands for the deliveries to come
+            Assert.Equal(placed.Position.Y, placed.OriginalPosition.Y);
+
+            string batting = game.BattingTeam;
+            InningStatistics first = game.InningStatistics[0];
+            Assert.True(run.TapOption<GameStateGameManageMenu>("DECLARE"));
+            Assert.Equal(1, game.InningNumber);
+            Assert.Same(first, game.InningStatistics[0]);
+            Assert.Equal(batting, game.BowlingTeam);
+            Assert.Equal(batting, game.InningStatistics[1].Team2);
+            Assert.True(run.Until(() => run.Top is GameStateMatchState));
+        }
+    }
+
     /// <summary>The rules behind managing a side, through the screens' own code.</summary>
     public class LineupRulesTests
     {
