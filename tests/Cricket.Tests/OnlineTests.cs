@@ -27,8 +27,7 @@ namespace Cricket.Tests
             // Social, then CONNECT: the local account signs in and the backend makes the player.
             Assert.True(run.Until(() => { run.Do("wait 500", menu.showPullout ? "tap 200 89" : "tap 78 24", "wait 800"); return MainActivity.Instance.IsConnected; }), "CONNECT signs in");
 
-            run.Do("wait 1000", "tap 480 279");
-            Assert.True(run.Until(() => run.Top is GameStateMoneyShop), "the shop lists the backend's goods");
+            Assert.True(run.TapTo<GameStateMoneyShop>(480, 279), "the shop lists the backend's goods");
             run.Do("wait 500", "tap 780 136", "wait 300", "tap 881 24");   // Beach, BUY
             Assert.True(run.Until(() => run.Top is GameStateDialog), "zero Hero Bucks: the shop offers the app store instead");
 
