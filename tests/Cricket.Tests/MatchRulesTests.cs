@@ -137,6 +137,25 @@ namespace Cricket.Tests
         }
 
         [Fact]
+        public void SimulatedWicketWithTheOversLastBallCallsTheNextBowler()
+        {
+            GameInstance game = Match();
+            game.Fielder = new Player[game.Fielders];
+            for (int i = 0; i < game.Fielders; i++) game.Fielder[i] = new Player { Position = new Vector3D(100 * i, 300, 0) };
+            game.WicketKeeper = new Player { Position = new Vector3D(0, 600, 0) };
+            game.QuickSim = true;
+            game.QuickSimEnd = 1000;
+            foreach (bool overEnd in new[] { false, true })
+            {
+                game.InningStatistics[0].OverEnd = overEnd;   // the wicket ball, already scored, was the over's sixth
+                var fall = new GameStateFallOfWicket(null, 0, null) { Parent = game };
+                game.State.Push(fall);
+                fall.ProcessInput(0);
+                Assert.IsType(overEnd ? typeof(GameStateChooseBowler) : typeof(GameStateChooseDelivery), game.PeekIntoState);
+            }
+        }
+
+        [Fact]
         public void UmpireSignalsTheBoundaryBeforeTheExtra()
         {
             var game = new GameInstance(false);

@@ -756,11 +756,11 @@ namespace Cricket.Main
 				if (this.Parent.InningStatistics[this.Parent.InningNumber].Wickets < this.Parent.Wickets
 					&& this.Parent.Mode != GameInstance.GameMode.Beach)
 				{
-					// The CPU picks the new batsman at once, and play goes straight to choosing
-					// the delivery.
+					// The CPU picks the new batsman at once, and play goes to the next bowler when
+					// this ball ended the over, otherwise straight to choosing the delivery.
 					if (Cricket.Main.GameObject.TeamManager.Instance.IsCPUBatting(this.Parent) || this.Parent.QuickSim)
 					{
-						newState = new GameStateChooseDelivery
+						newState = this.Parent.InningStatistics[this.Parent.InningNumber].OverEnd ? new GameStateChooseBowler { Parent = this.Parent } : new GameStateChooseDelivery
 						{
 							Parent = this.Parent
 						};
