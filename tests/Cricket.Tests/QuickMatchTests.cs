@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Cricket.Main;
 using Cricket.Main.GameObject;
@@ -8,39 +9,74 @@ namespace Cricket.Tests
 {
     public class QuickMatchTests
     {
-        /// <summary>Main menu → MATCH → QUICK MATCH → SLOG → weather → toss, then the computer plays
-        /// both sides ball by ball through the match states until the first over is bowled.</summary>
+        /// <summary>Main menu → MATCH → QUICK MATCH → TWENTY-20 → weather → toss; the computer plays
+        /// both sides, the first over ball by ball, then the in-match menu's SIMULATION bowls the rest (10 OVERS in the
+        /// first innings, INNING in the second) through the innings break to the end-of-match screen,
+        /// whose NEXT leads back to the main menu. The scorecard agrees with the balls, each innings
+        /// ends at its 20 overs or all out, and the result with the scores.</summary>
         [Fact]
-        public void SlogQuickMatchBowlsItsFirstOverBallByBall()
+        public void Twenty20QuickMatchIsPlayedToItsResult()
         {
             using var run = new GameRun();
             Assert.True(run.ToMainMenu());
             Assert.True(run.TapWhile<GameStateMainMenu>(480, 139), "MATCH");
             Assert.True(run.TapWhile<GameStateMatchMenu>(480, 199), "QUICK MATCH");
-            Assert.True(run.TapWhile<GameStateQuickMatch>(480, 89), "SLOG");
+            Assert.True(run.TapOption<GameStateQuickMatch>("TWENTY-20"));
             Assert.True(run.Until(() => run.Top is GameStateShowWeather));
             Assert.True(run.TapWhile<GameStateShowWeather>(480, 270), "the weather screen waits for a tap");
             Assert.True(run.Until(() => run.Top is GameStateToss));
 
             // The quick match picked one human side; the computer plays both from the toss on.
             GameInstance game = MainActivity.game.instance;
-            Assert.Equal(GameInstance.GameMode.Slog, game.Mode);
+            Assert.Equal(GameInstance.GameMode.T20, game.Mode);
             foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
                 TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
             Assert.True(run.TapWhile<GameStateToss>(275, 399), "HEADS, then the toss result");
 
-            // The versus screen and each delivery wait for a tap ("Press any key for next
-            // delivery"); a boundary's replay waits for BACK.
+            // The versus screen, each delivery ("Press any key for next delivery") and a wicket wait
+            // for a tap, a replay for BACK; once the first over is bowled BACK opens the match menu. The innings break goes on with its header
+            // button, the end of the match with NEXT once its summary is complete.
             InningStatistics first = game.InningStatistics[0];
+            InningStatistics[] innings = null;
+            List<string> summary = null;
             Assert.True(run.Until(() =>
             {
-                if (run.Top is GameStateVersus || run.Top is GameStateRunUp) run.Do("tap 480 270");
-                if (run.Top is GameStateReplay) run.Do("back", "wait 300");
-                try { return first.Over.Count >= 1 && first.Over[0].Ball.Count(b => b.Valid) >= 6; }
-                catch (System.ArgumentException) { return false; }   // the frame thread is adding a ball
-            }, 150000), "the first over is bowled");
+                GameState top = run.Top;
+                bool bowled = first.Over.Count >= 1;
+                if (Game.Tutorial.Count > 0 || Game.Modal.Count > 0) run.Do("tap 900 500", "wait 300");
+                else if (top is GameStateVersus || top is GameStateFallOfWicket) run.Do("tap 480 270", "wait 300");
+                else if (top is GameStateRunUp && !game.QuickSim) run.Do(bowled ? "back" : "tap 480 270", "wait 300");
+                else if (top is GameStateReplay) run.Do("back", "wait 300");
+                else if (top is GameStateGameMenu) run.TapOption<GameStateGameMenu>("MATCH");
+                else if (top is GameStateGameMatchMenu) run.TapOption<GameStateGameMatchMenu>("SIMULATION");
+                else if (top is GameStateSimulationMenu) run.TapOption<GameStateSimulationMenu>(game.InningNumber == 0 ? "10 OVERS" : "INNING");
+                else if (top is GameStateMatchState) run.Do("tap 78 25", "wait 500");
+                else if (top is GameStateEndOfMatch && top._option?.LastOrDefault()?.Text.StartsWith("Man of the Match: ") == true)
+                {
+                    innings ??= game.InningStatistics.ToArray();
+                    summary ??= top._option.Select(o => o.Text).ToList();
+                    run.Do("tap 882 25", "wait 500");
+                }
+                return top is GameStateMainMenu;
+            }, 400000), $"back at the main menu: {run.Top?.GetType().Name} on top, {game.InningNumber}: {first.Runs}/{first.Wickets} in {first.Over.Count}");
+
+            // The first innings, ball by ball: the over, batters and bowlers add up to its score.
             Assert.Equal(6, first.Over[0].Ball.Count(b => b.Valid));
-            Assert.Equal(5, game.MaximumOvers);
+            Assert.True(first.Over.Count == 20 || first.Wickets == 10, $"{first.Over.Count} overs, {first.Wickets} wickets");
+            Assert.Equal(first.Runs, first.Over.Sum(o => o.Runs) + first.CurrentOver.Runs);
+            Assert.Equal(first.Wickets, first.Over.Sum(o => o.Wickets) + first.CurrentOver.Wickets);
+            Assert.Equal(first.Runs, first.Batsman.Values.Sum(b => b.Runs) + first.Extras);
+            Assert.Equal(first.Wickets, first.Batsman.Values.Count(b => !string.IsNullOrEmpty(b.HowOut)));
+            Assert.Equal(first.CountValidBalls, first.Bowler.Values.Sum(b => b.Balls));
+            Assert.All(first.Bowler.Values, b => Assert.True(b.Balls <= 24, "a bowler bowls at most 4 overs"));
+
+            // The chase, and the result drawn from both scores.
+            InningStatistics second = innings[1];
+            Assert.Equal(first.Team2, second.Team1);
+            Assert.Equal(second.Runs, second.Batsman.Values.Sum(b => b.Runs) + second.Extras);
+            Assert.True(second.Runs > first.Runs || second.Wickets == 10 || second.CountValidBalls == 120);
+            string winner = second.Runs > first.Runs ? second.Team1 : first.Team1;
+            Assert.Contains(summary, s => s.StartsWith(winner + " wins by"));
         }
     }
 }
