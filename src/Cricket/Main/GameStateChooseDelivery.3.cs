@@ -99,6 +99,7 @@ namespace Cricket.Main
 				return;
 			}
 			if (!autoSet) {
+				HasSetField = true;
 				if (Parent.QuickSim) {
 					UpdateAll ();
 				} else {
