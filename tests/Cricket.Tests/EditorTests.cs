@@ -66,6 +66,36 @@ namespace Cricket.Tests
         }
 
         [Fact]
+        public void ATeamChosenAgainAfterItsEditorOpensItAndEachStatCanBeChangedBothWays()
+        {
+            var select = new GameStateEditorTeamSelect(1) { Parent = game };
+            game.State.Push(select);
+            select.ProcessInput(16f);
+            TestGame.Tap(select, 0);   // Australia chosen
+            TestGame.Tap(select, 0);   // chosen row: its stats editor
+            Assert.IsType<GameStateStatsEditor>(game.PeekIntoState);
+            game.State.Pop();          // SAVE or BACK
+            TestGame.Tap(select, 0);
+            TestGame.Tap(select, 0);
+            var editor = Assert.IsType<GameStateStatsEditor>(game.PeekIntoState);
+
+            PlayerDescription pd = PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList["Australia"].Players[0]];
+            pd.BattingHand = pd.BowlingHand = PlayerDescription.HandType.Right;
+            editor.ProcessInput(16f);
+            TestGame.Tap(editor, 14);   // batting hand: the left arrow
+            Assert.Equal(PlayerDescription.HandType.Left, pd.BattingHand);
+            TestGame.Tap(editor, 15);
+            Assert.Equal(PlayerDescription.HandType.Right, pd.BattingHand);
+            TestGame.Tap(editor, 103);  // BOWLING
+            TestGame.Tap(editor, 12);
+            Assert.Equal(PlayerDescription.HandType.Left, pd.BowlingHand);
+            TestGame.Tap(editor, 103);  // FIELDING
+            float accuracy = pd.Accuracy;
+            TestGame.Tap(editor, 2);
+            Assert.Equal(accuracy - 1, pd.Accuracy);
+        }
+
+        [Fact]
         public void CopyAddsADeletablePlayerToBothTablesAndDeleteTakesItOut()
         {
             Team team = TeamManager.Instance.TeamList["Australia"];

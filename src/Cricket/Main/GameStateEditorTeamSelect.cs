@@ -334,6 +334,7 @@ namespace Cricket.Main
                 Parent.AddState(new GameStateStatsEditor(selected[0]), false);                
             }
             selected.Clear();
+            CreateMenu();
         }
 
         public override void ProcessInput(float ms)

@@ -61,7 +61,7 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
 			y += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
 
 			AddMultioptionButton(40, y, Graphics.OpenGL.INNER_WIDTH - 40, y + UICore.BUTTON_HEIGHT,
-				14, pd.BattingHand != GameObject.PlayerDescription.HandType.Right, 15, pd.BattingHand != GameObject.PlayerDescription.HandType.Right, "HAND",
+				14, pd.BattingHand != GameObject.PlayerDescription.HandType.Left, 15, pd.BattingHand != GameObject.PlayerDescription.HandType.Right, "HAND",
 				pd.BattingHand.ToString());
 			y += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
 
@@ -138,7 +138,7 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
 			y += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
 
 			AddMultioptionButton(40, y, Graphics.OpenGL.INNER_WIDTH - 40, y + UICore.BUTTON_HEIGHT,
-				12, pd.BowlingHand != GameObject.PlayerDescription.HandType.Right, 13, pd.BowlingHand != GameObject.PlayerDescription.HandType.Right, "HAND",
+				12, pd.BowlingHand != GameObject.PlayerDescription.HandType.Left, 13, pd.BowlingHand != GameObject.PlayerDescription.HandType.Right, "HAND",
 				pd.BowlingHand.ToString());
 			y += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
 
@@ -266,7 +266,7 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
 		void CreateFieldingStatsMenu(int y)
 		{
 			AddMultioptionButton(40, y, Graphics.OpenGL.INNER_WIDTH - 40, y + UICore.BUTTON_HEIGHT,
-				2, pd.Accuracy > 100, 3, pd.Accuracy < 100, "SKILL", ((int)pd.Accuracy).ToString());
+				2, pd.Accuracy > 10, 3, pd.Accuracy < 100, "SKILL", ((int)pd.Accuracy).ToString());
 			y += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
 
 			AddMultioptionButton(40, y, Graphics.OpenGL.INNER_WIDTH - 40, y + UICore.BUTTON_HEIGHT,
