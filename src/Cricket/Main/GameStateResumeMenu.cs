@@ -518,9 +518,9 @@ namespace Cricket.Main
 
         private void DoLoad()
         {
-            // Option 10 is the AUTO entry, so it loads the autosave; any other index loads the
-            // selected slot.
-            if (_index == 10)
+            // Selection 0 is the AUTO entry (option 10), so it loads the autosave; any other
+            // selection loads its slot. LOAD in the header runs this with no option under the finger.
+            if (selected == "0")
             {
                 loadAuto = true;
                 Load();
