@@ -297,7 +297,7 @@ namespace CricketHeroesAndroid
 			{
 				if (!instance.IsTournament || (instance.IsTournament && !instance.IsTouramentDone))
 				{
-					if ((instance.IsCareer && instance.State.Count > 0) ||
+					if ((instance.IsCareer && instance.State.Count > 0 && instance.careerFTPTeams != null) ||
 						(!instance.IsCareer && instance.Bowler != null && instance.Bowler.Name != "Player" && instance.InningStatistics != null && instance.InningNumber < instance.InningStatistics.Length && instance.InningStatistics[instance.InningNumber] != null))
 	                    instance.AutoSave();
 				}
