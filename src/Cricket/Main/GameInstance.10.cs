@@ -718,6 +718,15 @@ namespace Cricket.Main
                             PlayerDescriptionManager.Instance.List[name].Stumpings = int.Parse(dat.ReadLine());
                             PlayerDescriptionManager.Instance.List[name].BattingForm = float.Parse(dat.ReadLine());
                             PlayerDescriptionManager.Instance.List[name].BowlingForm = float.Parse(dat.ReadLine());
+                            int seasons = int.Parse(dat.ReadLine());
+                            if (seasons > 0)
+                                PlayerDescriptionManager.Instance.List[name].careerHistory[mode] = new List<CareerDescription>();
+                            for (int j = 0; j < seasons; j++)
+                            {
+                                CareerDescription c = new CareerDescription();
+                                c.Load(dat);
+                                PlayerDescriptionManager.Instance.List[name].careerHistory[mode].Add(c);
+                            }
                         }
                     }
 

@@ -420,6 +420,11 @@ namespace Cricket.Main
                         dat.WriteLine(PlayerDescriptionManager.Instance.List[k].Stumpings);
                         dat.WriteLine(PlayerDescriptionManager.Instance.List[k].BattingForm);
                         dat.WriteLine(PlayerDescriptionManager.Instance.List[k].BowlingForm);
+                        // Then the player's seasons in this mode, which the records screens need: their count, then each.
+                        dat.WriteLine(PlayerDescriptionManager.Instance.List[k].careerHistory.ContainsKey(mode) ? PlayerDescriptionManager.Instance.List[k].careerHistory[mode].Count : 0);
+                        if (PlayerDescriptionManager.Instance.List[k].careerHistory.ContainsKey(mode))
+                            foreach (CareerDescription c in PlayerDescriptionManager.Instance.List[k].careerHistory[mode])
+                                c.Save(dat);
                     }
                 }
                 else
