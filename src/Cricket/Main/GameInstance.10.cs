@@ -193,8 +193,8 @@ namespace Cricket.Main
 
                     // A career name is cut to the part between the first '-' and the '@', then
                     // trimmed. For example, "Player - Cup @ Venue" becomes "Cup". Other names are
-                    // cut at the first " -". Both forms depend on those markers being present in
-                    // the saved name.
+                    // cut at the last " -" before any " @" ("CUSTOM - ODI - AUS @ ..." keeps "CUSTOM -
+                    // ODI"). Both forms depend on those markers being present in the saved name.
                     if (IsCareer)
                     {
                         tournamentName = tournamentName.Split('-')[1];
@@ -202,7 +202,7 @@ namespace Cricket.Main
                     }
                     else
                     {
-                        tournamentName = tournamentName.Remove(tournamentName.IndexOf(" -"));
+                        tournamentName = tournamentName.Remove(tournamentName.Split(" @")[0].LastIndexOf(" -"));
                     }
 
                     if (IsCareer)
