@@ -145,29 +145,17 @@ namespace Cricket.Tests
             Tap(load, load._option.First(o => o.Text == "LOAD"));
             Assert.Equal(xi, loaded);
 
-            // ERASE asks first, its dialog run in a loop of its own on this thread; another thread
-            // answers it (and ends the loop if the answer does not): NO keeps the lineup, YES empties it.
-            global::Resources.Sprites.SpritesheetManager.Instance.AddSpriteSheet("textures/set_gui_default.ss");   // the dialog draws itself
+            // ERASE asks first: its dialog goes on top, and the frame loop runs it as the screen on
+            // top; NO keeps the lineup, YES empties it.
             var erase = new GameStateLineupManagement(1, loaded, team) { Parent = game };
             game.State.Push(erase);
             Tap(erase, erase._list[0]);
             foreach (string answer in new[] { "NO", "YES" })
             {
-                var answering = System.Threading.Tasks.Task.Run(() =>
-                {
-                    DateTime end = DateTime.Now.AddSeconds(30);
-                    while (!(game.PeekIntoState is GameStateDialog) && DateTime.Now < end) System.Threading.Thread.Sleep(20);
-                    if (game.PeekIntoState is GameStateDialog d)
-                    {
-                        MenuOption o = d._option.First(m => m.Text == answer);
-                        SDL.TouchEvent(new MotionEvent(MotionEventActions.Down, (o.X1 + o.X2) / 2, (o.Y1 + o.Y2) / 2));
-                        SDL.TouchEvent(new MotionEvent(MotionEventActions.Up, (o.X1 + o.X2) / 2, (o.Y1 + o.Y2) / 2));
-                    }
-                    while (game.PeekIntoState is GameStateDialog && DateTime.Now < end) System.Threading.Thread.Sleep(20);
-                    if (game.PeekIntoState is GameStateDialog) game.State.Pop();
-                });
                 Tap(erase, erase._option.First(o => o.Text == "ERASE"));
-                answering.Wait();
+                var dialog = Assert.IsType<GameStateDialog>(game.PeekIntoState);
+                Tap(dialog, dialog._option.First(o => o.Text == answer));
+                Assert.Same(erase, game.PeekIntoState);
                 Assert.Equal(answer == "NO" ? 1 : 0, erase._list.Count);
             }
         }

@@ -330,21 +330,6 @@ namespace Cricket.Main
 							GameState d = new GameStateDialog("WARNING!", "Are you sure you want to erase this lineup?", new GameStateDialog.ProcessFunction(this.ProcessErase), new GameStateDialog.ProcessFunction(this.ProcessNone), true);
 							d.Parent = Parent;
 							Parent.State.Push(d);
-							// Runs the confirmation dialog in a blocking loop until it leaves the
-							// stack; ProcessErase or ProcessNone is run from inside it.
-							while (Parent.PeekIntoState == d)
-							{
-								global::Utility.Graphics.OpenGL.Init2D();
-								d.ProcessInput(ms);
-								d.ProcessVisual(ms, ms);
-
-								global::Utility.Graphics.OpenGL.Update();
-							    global::Utility.Graphics.OpenGL.Stop2D();
-								global::Utility.Input.SDL.Update();
-								UI.UICore.DoEvents();
-                                                        
-							}
-							
 							break;
 						case (4):
 							ModalRenderFadeOut(() => {
