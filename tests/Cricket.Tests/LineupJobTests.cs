@@ -86,6 +86,88 @@ namespace Cricket.Tests
         }
     }
 
+    public class SideSetupJobTests
+    {
+        /// <summary>Taps the option with this text on the screen on top, the list scrolled to its
+        /// end first when the option lies below the screen (to its top otherwise).</summary>
+        static void TapRow(GameRun run, string text)
+        {
+            Assert.True(run.Until(() => run.Top._option?.ToList().Any(m => m.Text == text) == true), text);   // once its first frame has built it
+            GameState s = run.Top;
+            MenuOption o = s._option.First(m => m.Text == text);
+            int bottom = s._option.Where(m => m.Y2 > UIHeader.HEADER_HEIGHT).Max(m => m.Y2);
+            int end = OpenGL.INNER_HEIGHT - 5;   // the screen's bottom border
+            int dy = o.Y2 > end ? end - bottom : 0;
+            for (int i = 0; i < 6; i++) run.Do(dy < 0 ? "drag 480 500 480 60" : "drag 480 100 480 540", "wait 200");
+            run.TapSettled((o.X1 + o.X2) / 2, (o.Y1 + o.Y2) / 2 + dy);
+        }
+
+        /// <summary>Four Nations Cup with Australia the player's side: its squad (AUTO) saved into
+        /// the first squad file, a player then left out and the file loaded back is the squad the
+        /// team keeps; at its first match the XI taken with a second keeper goes on to the batting
+        /// order, the keeper (the second one picked), the bowlers (back goes to the keeper), and
+        /// umpire selection (the tournament's own, on to the toss).</summary>
+        [Fact]
+        public void PickedSideGoesThroughOrderKeeperAndBowlersAndASquadIsSavedAndLoaded()
+        {
+            using var run = new GameRun();
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapTo<GameStateMatchMenu>(480, 140) && run.TapTo<GameStateModeMenu>(480, 270) && run.TapTo<GameStateTournamentSelectionMenu>(480, 304));
+            run.TapSettled(480, 89);
+            Assert.True(run.TapTo<GameStateTournamentControlSelection>(880, 24));
+            run.TapSettled(480, 90);   // Australia: the player's
+            run.TapSettled(880, 24);
+            Assert.True(run.Until(() => Game.Modal.Count > 0));
+            // The squad screen: AUTO, then at the list's end SAVE into the first file.
+            run.TapSettled(77, 24);
+            for (int i = 0; i < 6; i++) run.Do("drag 480 500 480 60", "wait 200");
+            Assert.True(run.TapTo<GameStateSquadManagement>(533, 520));
+            run.TapSettled(400, 75);
+            Assert.True(run.TapTo<GameStateTournamentControlSelection>(478, 520), "SAVE");
+            string file = Game.WriteFolder + Game.APPFOLDER + "squads/" + ProfileManager.Instance.ActiveProfile.Name.Replace(' ', '_') + "/squad0.sv";
+            List<string> saved = System.IO.File.ReadAllLines(file).Skip(1).ToList();
+            Assert.Equal(15, saved.Count);
+            run.TapSettled(300, 464);   // the last player left out
+            Assert.True(run.TapTo<GameStateSquadManagement>(428, 520));
+            run.TapSettled(400, 75);
+            Assert.True(run.TapTo<GameStateTournamentControlSelection>(478, 520), "LOAD");
+            for (int i = 0; i < 6; i++) run.Do("drag 480 100 480 540", "wait 200");
+            run.TapSettled(880, 24);
+            Assert.True(run.Until(() => run.Top is GameStateTournamentView));
+            Assert.Equal(saved, TeamManager.Instance.TeamList["Australia"].Squad);
+
+            // The first match, Australia's: NEXT, PLAY, the weather.
+            Assert.True(run.TapTo<GameStateTournamentNextMenu>(880, 24));
+            run.TapSettled(480, 244);
+            Func<bool> listed = () => run.Top is GameStateLineupSelection list && list._option.Count > 0;
+            Assert.True(run.Until(() => { if (!listed()) run.TapSettled(480, 70); return listed(); }));
+            MenuList[] rows = run.Top._option.OfType<MenuList>().ToArray();
+            string keeper = rows.First(o => o.Text.EndsWith("*") && !o.Selected).Text;
+            TapRow(run, rows.First(o => !o.Text.EndsWith("*") && o.Selected).Text);
+            TapRow(run, keeper);
+            keeper = keeper.TrimEnd('*');
+            for (int i = 0; i < 6; i++) run.Do("drag 480 100 480 540", "wait 200");
+            Assert.True(run.TapTo<GameStateBattingOrder>(880, 24));
+            Assert.True(run.TapTo<GameStateSelectKeeper>(880, 24));
+            TapRow(run, keeper + "*");
+            Assert.True(run.TapTo<GameStateSelectBowlers>(880, 24));
+            Assert.True(run.Until(() => { run.Do("back", "wait 1500"); return run.Top is GameStateSelectKeeper; }));
+            TapRow(run, keeper + "*");
+            Assert.True(run.TapTo<GameStateSelectBowlers>(880, 24));
+            Assert.True(run.Until(() => run.Top._option.ToList().Count(o => o.Index >= 0) >= 5));
+            foreach (MenuOption o in run.Top._option.Where(o => o.Index >= 0).Take(5).ToArray()) TapRow(run, o.Text);
+            Assert.True(run.TapWhile<GameStateSelectBowlers>(880, 24));
+            Assert.True(run.Until(() => run.Top is GameStateUmpireSelection || run.Top is GameStateToss));   // umpires picked for a tournament match
+
+            Team australia = TeamManager.Instance.TeamList["Australia"];
+            Assert.Equal(11, australia.Players.Count);
+            Assert.Contains(keeper, australia.Players);
+            Assert.Equal(keeper, australia.Keeper);
+            Assert.Equal(5, australia.Bowlers.Count);
+            Assert.All(australia.Bowlers, b => Assert.Contains(b, australia.Players));
+        }
+    }
+
     /// <summary>The rules behind managing a side, through the screens' own code.</summary>
     public class LineupRulesTests
     {

@@ -475,8 +475,9 @@ namespace Cricket.Main
 
 		/// <summary>
 		/// Slides the options (and the header) out to the right inside a modal that draws the
-		/// state with render each frame, then calls callback. The index is kept in prevIndex for
-		/// CreateMenu when the screen comes back.
+		/// state with render each frame, then calls callback. The modal goes before any other, so
+		/// a screen run by a modal slides out before that modal's next frame. The index is kept in
+		/// prevIndex for CreateMenu when the screen comes back.
 		/// </summary>
 		public void AnimateOut(RenderCallback render, Action callback)
 		{
@@ -508,7 +509,7 @@ namespace Cricket.Main
 					if (callback != null)
 						callback();
 				}
-			});
+			}, true);
 		}
 
 		/// <summary>

@@ -216,8 +216,8 @@ namespace Cricket.Main
 		}
 
 		/// <summary>
-		/// Takes the team's side, kept as its default for this mode; then the next team picks, or
-		/// the sides are kept and umpire selection follows (back from it, the last list shows).
+		/// Takes the team's side, kept as its default for this mode, and sets it up for the match
+		/// (Setup).
 		/// </summary>
 		public void Next()
 		{
@@ -225,7 +225,8 @@ namespace Cricket.Main
 			{
 				return;
 			}
-			picks[team] = new List<string>(selected);
+			Commit(team, selected);
+			picks[team] = TeamManager.Instance.TeamList[team].Players;
 			var defaults = Parent.LoadDefaults("defaults.cfg");
 			if (!defaults.ContainsKey((int)Parent.Mode))
 			{
@@ -233,7 +234,56 @@ namespace Cricket.Main
 			}
 			defaults[(int)Parent.Mode][team] = new List<string>(selected);
 			Parent.SaveDefaults("defaults.cfg", defaults);
+			Setup(0, 1);
+		}
 
+		/// <summary>
+		/// The side's batting order, its keeper (only when the XI holds more than one) and its
+		/// bowlers, each on top in a modal until done; cancelled, the step before shows again (the
+		/// list before the batting order). Then the next team picks, or the sides are kept and
+		/// umpire selection follows (back from it, the last list shows).
+		/// </summary>
+		void Setup(int step, int dir)
+		{
+			if (step == 1 && TeamManager.Instance.TeamList[team].Players.FindAll(p => PlayerDescriptionManager.Instance.List[p].Keeper).Count < 2)
+			{
+				step += dir;
+			}
+			if (step < 0)
+			{
+				return;
+			}
+			if (step < 3)
+			{
+				// dynamic: the three have Done and Canceled each of their own.
+				dynamic state = step == 0 ? new GameStateBattingOrder(team) : step == 1 ? (GameStateMenu)new GameStateSelectKeeper(team) : new GameStateSelectBowlers(team);
+				Parent.AddState(state, false);
+				state.ModalRenderFadeIn((Action)(() =>
+				{
+					Action modal1 = null;
+					modal1 = Game.AddModal(() =>
+					{
+						if (state.Done || state.Canceled)
+						{
+							state.ModalRenderFadeOut((Action)(() =>
+							{
+								Parent.RemoveState();
+								Setup(state.Canceled ? step - 1 : step + 1, state.Canceled ? -1 : 1);
+							}));
+							Game.RemoveModal(modal1);
+							return;
+						}
+						OpenGL.Init2D(true);
+						state.ProcessInput(1f);
+						state.ProcessVisual(1f, 1f);
+						OpenGL.Update();
+						OpenGL.Stop2D();
+						SDL.Update();
+						UICore.DoEvents();
+					});
+				}));
+				return;
+			}
 			if (current + 1 < teams.Count)
 			{
 				Begin(teams[++current]);

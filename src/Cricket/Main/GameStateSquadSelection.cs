@@ -18,6 +18,7 @@ namespace Cricket.Main
         private string team;
         private string pool;
         private int done = 0;
+        private bool managing = false;
 
         public List<string> selected = new List<string>();
 
@@ -102,6 +103,10 @@ namespace Cricket.Main
             _option.Insert(0, new MenuOption(x, 60, x + 100, 85, "BATTING", -1, true) { overrideColor = System.Drawing.Color.DarkSlateGray });
             x = ((MenuListValueColumns)_option[1]).GetColumnStart(1);
             _option.Insert(1, new MenuOption(x, 60, x + 100, 85, "BOWLING", -1, true) { overrideColor = System.Drawing.Color.DarkSlateGray });
+            x = OpenGL.INNER_WIDTH / 2 - 102;
+            int y = 90 + players.Count * (UICore.BUTTON_HEIGHT + 5);
+            _option.Add(new MenuOption(x, y + 5, x + 100, y + 35, "LOAD", 1000));
+            _option.Add(new MenuOption(x + 105, y + 5, x + 205, y + 35, "SAVE", 1001));
         }
 
         public override void ProcessInput(float ms)
@@ -114,9 +119,16 @@ namespace Cricket.Main
                 return;
             }
 
-            if (firstRun)
+            // The squad files screen on top runs in this screen's frame; back from it, the
+            // loaded squad shows.
+            if (Parent.PeekIntoState is GameStateSquadManagement)
             {
-                firstRun = false;
+                Parent.PeekIntoState.ProcessInput(ms);
+                return;
+            }
+            if (firstRun || managing)
+            {
+                firstRun = managing = false;
                 CreateMenu();
             }
 
@@ -126,6 +138,13 @@ namespace Cricket.Main
             {
                 SDL.Clear();
 
+                if (_index >= 1000)
+                {
+                    // The squad files screen loads into (type 1) or saves (type 0) this list.
+                    managing = true;
+                    Parent.AddState(new GameStateSquadManagement(_index == 1000 ? 1 : 0, selected, team), false);
+                    return;
+                }
                 // Row indices are positions in the player list; a full squad takes no one more.
                 string player = TeamManager.Instance.TeamList[team].Players[_index];
                 if (selected.Contains(player))
@@ -143,6 +162,11 @@ namespace Cricket.Main
 
         public override void ProcessVisual(float ms, float ms2)
         {
+            if (Parent.PeekIntoState is GameStateSquadManagement)
+            {
+                Parent.PeekIntoState.ProcessVisual(ms, ms2);
+                return;
+            }
             BackgroundManager.Instance.Draw(this);
             UIHeaderManager.Instance.ShowHeader(team + " - SELECT SQUAD " + selected.Count + "/" + Size, true, "Auto", true, () =>
             {
