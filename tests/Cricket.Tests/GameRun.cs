@@ -102,6 +102,23 @@ namespace Cricket.Tests
             }, 30000);
         }
 
+        /// <summary>On the screens that set a side picked by hand up after its XI: the batting
+        /// order as it stands, the first keeper, then bowlers until the screen takes OK.</summary>
+        public void SetUpSide()
+        {
+            GameState top = Top;
+            if (top is GameStateSelectKeeper) TapRow(top._option.First(o => o.Index >= 0));
+            if (top is GameStateSelectBowlers)
+            {
+                var rows = top._option.OfType<Cricket.Main.UI.MenuList>().Where(o => o.Index >= 0).ToList();
+                foreach (var o in rows.Where(o => !o.Selected).Take((Top.Parent.Mode == GameInstance.GameMode.Test ? 4 : 5) - rows.Count(o => o.Selected)))
+                    TapRow(o);
+            }
+            if (top is GameStateBattingOrder || top is GameStateSelectKeeper || top is GameStateSelectBowlers) TapSettled(880, 24);
+        }
+
+        void TapRow(Cricket.Main.UI.MenuOption o) => TapSettled((o.X1 + o.X2) / 2, (o.Y1 + o.Y2) / 2);
+
         /// <summary>Runs host commands, one a line.</summary>
         public void Do(params string[] commands)
         {

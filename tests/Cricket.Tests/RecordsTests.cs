@@ -45,6 +45,7 @@ namespace Cricket.Tests
                     Assert.True(run.Until(() => !(run.Top is GameStateTournamentNextMenu)));
                 }
                 if (top is GameStateLineupSelection) run.TapSettled(880, 24);
+                run.SetUpSide();
                 if (top is GameStateChooseBatOrField) run.TapSettled(480, 235);
                 if (top is GameStateEndOfMatch && idle)
                 {

@@ -34,8 +34,9 @@ namespace Cricket.Tests
                 if (run.Top is GameStateTournamentView && !g.SimulateUntilGame && Game.Loader.Count == 0 && Game.Modal.Count == 0 && !g.IsTouramentDone)
                     run.TapSettled(880, 24);
                 // The player's side still names its eleven and, winning the toss, bats or bowls.
-                if (run.Top is GameStateLineupSelection || run.Top is GameStateBattingOrder)
+                if (run.Top is GameStateLineupSelection)
                     run.TapSettled(880, 24);
+                run.SetUpSide();
                 if (run.Top is GameStateChooseBatOrField)
                     run.TapSettled(480, 235);
                 // The player sees the summary of his simulated match and goes on.
