@@ -65,8 +65,9 @@ namespace Cricket.Main.Auxiliary
 			float swing = 1f - Math.Abs(progress - 0.5f) * 2f;
 			float quality = Math.Max(0f, Math.Min(1f, swing * 0.5f + pd.Timing / 100f * 0.3f + battingAux.GetSettled(-1) * 0.2f));
 
+			// Off the bat's box the ball was met by the shot's reach: taken on the middle, timing decides.
 			float across, up;
-			if (bat != null)
+			if (onBat)
 			{
 				float half = Math.Max(0.5f, (bat[1].X - bat[0].X) / 2f);
 				across = (b.X - (bat[0].X + bat[1].X) / 2f) / half;
