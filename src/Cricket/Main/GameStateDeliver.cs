@@ -1389,6 +1389,11 @@ namespace Cricket.Main
                     {
                         if (human)
                         {
+                            // SetShot plays off the foot the ball's height where it reaches the striker calls for,
+                            // the foot the block key picks.
+                            expectedAt = expectedAt ?? Ball.Instance(Parent).FindPassPosition(1f, Parent.InningStatistics[Parent.InningNumber].Over.Count, PlayerDescriptionManager.Instance.List[Parent.Batsman[facing1].Name].BattingHand, Parent.Batsman[facing1].Position.Y, Parent).Copy();
+                            battingAux.expectedZ = expectedAt.Z;
+                            battingAux.back = battingAux.expectedZ >= 12.0f && !bowlingAux.spin;
                             SetShot();
                             simAux.lofted = battingAux.playedShot && locked == 2;
                         }
