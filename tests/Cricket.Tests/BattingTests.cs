@@ -1,0 +1,78 @@
+using Cricket.Main;
+using Cricket.Main.GameObject;
+using Cricket.Utility.Maths;
+using CricketHeroesAndroid;
+using Xunit;
+
+namespace Cricket.Tests
+{
+    public class BattingTests
+    {
+        /// <summary>MATCH → QUICK MATCH → SLOG, the player's side batting. The shot stick is tapped as each ball
+        /// comes (past the middle of the pitch). First its centre, the defensive shot (its key was also the
+        /// BROADCAST camera's, and the tap ended the game): the striker defends off the foot the ball's height
+        /// where it reaches him calls for, and the match goes on. Then, ball by ball, the stroke for the side the
+        /// ball will pass him (with the default BROADCAST camera: A off side, D leg side, X straight) until one
+        /// leaves the bat off its middle.</summary>
+        [Fact]
+        public void ShotStickStrokeHitsTheBall()
+        {
+            using var run = new GameRun();
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapWhile<GameStateMainMenu>(480, 139), "MATCH");
+            Assert.True(run.TapWhile<GameStateMatchMenu>(480, 199), "QUICK MATCH");
+            Assert.True(run.TapOption<GameStateQuickMatch>("SLOG"));
+            Assert.True(run.Until(() => run.Top is GameStateShowWeather));
+            Assert.True(run.TapWhile<GameStateShowWeather>(480, 270));
+            Assert.True(run.Until(() => run.Top is GameStateToss));
+            // The toss settles itself; then the side batting first is the player's.
+            GameInstance game = MainActivity.game.instance;
+            foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
+                TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
+            Assert.True(run.TapWhile<GameStateToss>(275, 399));
+            TeamManager.Instance.Controls[game.BattingTeam] = TeamManager.Control.HumanKeyboard;
+
+            GameStateDeliver seen = null, played = null, blocked = null;
+            Vector3D pass = null;
+            string block = null, foot = null;
+            int balls = 0, pick = 0;
+            run.Until(() =>
+            {
+                GameState top = run.Top;
+                Ball ball = Ball.Instance(game);
+                if (Game.Tutorial.Count > 0 || Game.Modal.Count > 0) run.Do("tap 900 500", "wait 300");
+                else if (top is GameStateChooseBatsman) run.Do("wait 700", $"tap 300 {119 + 65 * (pick++ % 7)}", "wait 500", "tap 880 24", "wait 700");
+                else if (top is GameStateReplay) run.Do("back", "wait 300");
+                else if (top is GameStateDeliver d && d != played && ball.State == Ball.BallState.Bowled)
+                {
+                    Player striker = game.Batsman[game.InningStatistics[game.InningNumber].Facing];
+                    PlayerDescription.HandType hand = PlayerDescriptionManager.Instance.List[striker.Name].BattingHand;
+                    if (d != seen && ball.Position.Y < 75)
+                    {
+                        seen = d;
+                        pass = ball.FindPassPosition(1f, game.InningStatistics[game.InningNumber].Over.Count, hand, striker.Position.Y, game).Copy();
+                    }
+                    if (d != seen || ball.Position.Y > 0) return false;
+                    float across = (pass.X - striker.Position.X) * (hand == PlayerDescription.HandType.Right ? 1 : -1);
+                    bool right = hand == PlayerDescription.HandType.Right;
+                    run.Do("tap " + (block == null ? "160 356" : across < -6 ? (right ? "100 356" : "220 356") : across > 6 ? (right ? "220 356" : "100 356") : "160 420"));
+                    played = d;
+                    balls++;
+                    if (block == null && run.Until(() => d.battingAux.playedShot, 2000))
+                    {
+                        block = striker.SubState.ToString();
+                        foot = pass.Z < 12f || d.bowlingAux.spin ? "ShotForwardDefensive" : "ShotBackfootDefensive";
+                        blocked = d;
+                    }
+                }
+                else if (top is GameStateVersus || top is GameStateFallOfWicket || top is GameStateRunUp) run.Do("tap 480 270", "wait 300");
+                else run.Do("wait 20");
+                return played != blocked && played.battingAux.hit && !played.battingAux.edged && !played.battingAux.insideEdge || balls > 12;
+            }, 400000);
+
+            Assert.Equal(foot, block);
+            Assert.True(played != blocked && played.battingAux.hit && !played.battingAux.edged && !played.battingAux.insideEdge,
+                $"a stroke met the ball off the middle of the bat in {balls} balls ({played?.battingAux.shot}, edged {played?.battingAux.edged})");
+        }
+    }
+}
