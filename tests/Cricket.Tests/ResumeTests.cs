@@ -23,14 +23,17 @@ namespace Cricket.Tests
             return (GameStateResumeMenu)run.Top;
         }
 
-        /// <summary>Taps the row once, then LOAD in the header, until the resume screen goes.</summary>
+        /// <summary>Taps the row until it is the choice, then LOAD in the header, until the resume screen goes.</summary>
         static void Load(GameRun run, MenuOption row)
         {
             var menu = (GameStateResumeMenu)run.Top;
-            run.TapSettled(480, row.CenterY);
             Assert.True(run.Until(() =>
             {
-                if (run.Top == menu && !GameStateResumeMenu.Loading) run.TapSettled(880, 24);
+                if (run.Top == menu && !GameStateResumeMenu.Loading)
+                {
+                    bool chosen = (string)typeof(GameStateResumeMenu).GetField("selected", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu) == (row.Index - 10).ToString();
+                    run.TapSettled(chosen ? 880 : 480, chosen ? 24 : row.CenterY);
+                }
                 return !(run.Top is GameStateResumeMenu);
             }, 60000), "LOAD, error " + menu.error);
         }
