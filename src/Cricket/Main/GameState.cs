@@ -900,7 +900,7 @@ namespace Cricket.Main
 					if (callback != null)
 						callback();
 				}
-			}, CricketHeroesAndroid.MainActivity.game.inModal);   // asked from inside a modal (Game runs only the first), it runs before that modal goes on
+			}, CricketHeroesAndroid.MainActivity.game?.inModal == true);   // asked from inside a modal (Game runs only the first), it runs before that modal goes on
 		}
 
 		/// <summary>
