@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Cricket.Main;
 using Cricket.Main.Auxiliary;
 using Cricket.Main.GameObject;
@@ -70,6 +71,28 @@ namespace Cricket.Tests
             Assert.Equal(BallStatistics.BallResult.NoBall, game.InningStatistics[0].LastBall.Result);
             Assert.Equal(1, game.InningStatistics[0].LastBall.Runs);
             Assert.True(Ball.Instance(game).FreeHit);
+        }
+
+        /// <summary>The quick simulation's wide (a would-be single turned into a wide the batsmen
+        /// run a bye off), then six dot balls: the bowler is charged the wide but not the bye, and
+        /// the wide is no ball faced.</summary>
+        [Fact]
+        public void ASimulatedWideIsTheBowlersAndNoBallFaced()
+        {
+            game.Mode = GameInstance.GameMode.T20;
+            game.PitchDescription = new PitchDescription();   // the over's end wears the pitch
+            for (int i = 0; i < 7; i++)
+            {
+                if (game.PeekIntoState != deliver) game.State.Push(deliver);
+                aux.NextBall(new BattingAux(game, aux) { hit = false, runs = i == 0 ? 1 : 0 }, new BowlingAux(game, aux) { isWide = i == 0 },
+                    new FieldingAux(game, aux), deliver);
+            }
+            InningStatistics inning = game.InningStatistics[0];
+            Assert.Equal(BallStatistics.BallResult.WideBye, inning.Over[0].Ball[0].Result);
+            Assert.Equal(2, inning.Runs);
+            Assert.Equal(1, inning.Byes);
+            Assert.Equal(1, inning.Bowler[game.Bowler.Name].Runs);
+            Assert.Equal(6, inning.Batsman.Values.Sum(b => b.Balls));
         }
     }
 }

@@ -613,6 +613,7 @@ namespace Cricket.Main {
 						case BallStatistics.BallResult.WideLegBye:
 						case BallStatistics.BallResult.WideBye:
 							wides++;
+							runs++;
 							break;
 						case BallStatistics.BallResult.Wide:
 							wides++;

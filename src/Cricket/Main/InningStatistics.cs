@@ -2830,7 +2830,7 @@ namespace Cricket.Main
             {
                 if (!batsman.ContainsKey(batsman1))
                     batsman.Add(batsman1, new BatsmanStatistics());
-                if (ball.Result != BallStatistics.BallResult.Wide && ball.Result != BallStatistics.BallResult.FourWides)
+                if (ball.Result != BallStatistics.BallResult.Wide && ball.Result != BallStatistics.BallResult.WideBye && ball.Result != BallStatistics.BallResult.WideLegBye && ball.Result != BallStatistics.BallResult.FourWides)
                     batsman[batsman1].Balls++;
                 if(ball.Result!=BallStatistics.BallResult.LegBye && ball.Result!=BallStatistics.BallResult.Bye)
                     batsman[batsman1].AddShotInfo(ball.Shot, instance.Bowler.Name, ball.Runs, GameObject.Ball.Instance(instance).Solid, GameObject.Ball.Instance(instance).Bouncer, instance);
@@ -2839,7 +2839,7 @@ namespace Cricket.Main
             {
                 if (!batsman.ContainsKey(batsman2))
                     batsman.Add(batsman2, new BatsmanStatistics());
-                if (ball.Result != BallStatistics.BallResult.Wide && ball.Result != BallStatistics.BallResult.FourWides)
+                if (ball.Result != BallStatistics.BallResult.Wide && ball.Result != BallStatistics.BallResult.WideBye && ball.Result != BallStatistics.BallResult.WideLegBye && ball.Result != BallStatistics.BallResult.FourWides)
                     batsman[batsman2].Balls++;
                 if(ball.Result!=BallStatistics.BallResult.LegBye && ball.Result!=BallStatistics.BallResult.Bye)
                     batsman[batsman2].AddShotInfo(ball.Shot, instance.Bowler.Name, ball.Runs, GameObject.Ball.Instance(instance).Solid, GameObject.Ball.Instance(instance).Bouncer, instance);
