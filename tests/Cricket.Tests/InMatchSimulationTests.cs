@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Cricket.Main;
 using Cricket.Main.GameObject;
 using Cricket.Main.UI;
@@ -46,6 +49,72 @@ namespace Cricket.Tests
             Assert.Equal(inn.Wickets, inn.Bowler.Values.Sum(b => b.Wickets));
             Assert.Equal(inn.Wickets, inn.Batsman.Values.Count(b => !string.IsNullOrEmpty(b.HowOut)));
             Assert.Equal((overs + 1) * 6, inn.Bowler.Values.Sum(b => b.Balls));
+        }
+
+        /// <summary>A Twenty20 quick match the player bats in, the openers picked by hand: at the first
+        /// delivery Back → MATCH → SIMULATION → 5 OVERS; then the opening partnership names both
+        /// openers, the bowlers' runs are the score less its byes and leg byes, the balls faced are
+        /// the balls bowled less the wides, and RUN RATE's line runs ball by ball to the score's rate.</summary>
+        [Fact]
+        public void FiveSimulatedOversAgreeWithTheScoreOnEveryScorecard()
+        {
+            using var run = new GameRun();
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
+            Assert.True(run.TapOption<GameStateQuickMatch>("TWENTY-20"));
+            Assert.True(run.Until(() => run.Top is GameStateShowWeather));
+            Assert.True(run.Until(() => { if (run.Top is GameStateShowWeather) run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
+            GameInstance game = MainActivity.game.instance;
+            foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
+                TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
+            Assert.True(run.TapWhile<GameStateToss>(275, 399), "HEADS");
+            TeamManager.Instance.Controls[game.BattingTeam] = TeamManager.Control.HumanKeyboard;
+
+            int pick = 0;
+            Assert.True(run.Until(() =>
+            {
+                GameState top = run.Top;
+                if (top is GameStateVersus || Game.Modal.Count > 0 || Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
+                else if (top is GameStateChooseBatsman) run.Do("wait 700", $"tap 300 {119 + 65 * pick++}", "wait 500", "tap 880 24", "wait 700");
+                else if (top is GameStateRunUp) run.Do("back", "wait 500");
+                return top is GameStateGameMenu;
+            }, 90000));
+            InningStatistics inn = game.InningStatistics[game.InningNumber];
+            Assert.Empty(inn.Over);
+            Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateGameMatchMenu>("SIMULATION"));
+            Assert.True(run.TapOption<GameStateSimulationMenu>("5 OVERS"));
+            Assert.True(run.Until(() => !game.QuickSim && inn.Over.Count == 5 && run.Top is GameStateRunUp, 120000));
+            Assert.True(run.Until(() =>
+            {
+                if (Game.Modal.Count > 0 || Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
+                else if (run.Top is GameStateRunUp) run.Do("back", "wait 500");
+                return run.Top is GameStateGameMenu;
+            }), run.Top?.GetType().Name);
+
+            PartnershipStatistics opening = inn.Partnership.Count > 0 ? inn.Partnership[0] : inn.CurrentPartnership;
+            Assert.Equal(inn.BattingOrder.Take(2).OrderBy(n => n), new[] { opening.Batter1, opening.Batter2 }.OrderBy(n => n));
+            List<BallStatistics> balls = inn.Over.SelectMany(o => o.Ball).ToList();
+            Assert.Equal(inn.Runs - inn.Byes - inn.LegByes, inn.Bowler.Values.Sum(b => b.Runs));
+            Assert.Equal(balls.Count(b => b.Result != BallStatistics.BallResult.Wide && b.Result != BallStatistics.BallResult.WideBye
+                && b.Result != BallStatistics.BallResult.WideLegBye && b.Result != BallStatistics.BallResult.FourWides), inn.Batsman.Values.Sum(b => b.Balls));
+
+            // The run rate after each valid ball, with the extras bowled up to it.
+            var upTo = new OverStatistics();
+            var expected = new List<double>();
+            foreach (BallStatistics b in balls)
+            {
+                upTo.Ball.Add(b);
+                if (b.Valid) expected.Add(Math.Round(upTo.Runs * 6.0 / (expected.Count + 1), 3));
+            }
+            Assert.Equal(Math.Round(inn.Runs / 5.0, 3), expected[29]);
+            Assert.True(run.TapOption<GameStateGameMenu>("STATISTICS"));
+            Assert.True(run.TapOption<GameStateGameStatsMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateGameMatchStatsMenu>("RUN RATE"));
+            Assert.True(run.Until(() => run.Top is GameStateRunRateScorecard card && !card.firstRun));
+            var line = ((List<List<float>>)typeof(GameStateRunRateScorecard).GetField("rr", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run.Top))[game.InningNumber];
+            Assert.Equal(expected, line.Select(r => Math.Round(r, 3)));
         }
     }
 }

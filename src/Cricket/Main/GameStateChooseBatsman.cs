@@ -760,14 +760,11 @@ namespace Cricket.Main {
                         Parent.InningStatistics[Parent.InningNumber].Batter2 = player;
                     }
 
-                    // Any empty partnership name gets the player. When both are empty, both are
-                    // set to this player.
+                    // The first empty partnership name gets the player.
                     if (Parent.InningStatistics[Parent.InningNumber].CurrentPartnership != null) {
                         if (String.IsNullOrEmpty(Parent.InningStatistics[Parent.InningNumber].CurrentPartnership.Batter1)) {
                             Parent.InningStatistics[Parent.InningNumber].CurrentPartnership.Batter1 = player;
-                        }
-
-                        if (String.IsNullOrEmpty(Parent.InningStatistics[Parent.InningNumber].CurrentPartnership.Batter2)) {
+                        } else if (String.IsNullOrEmpty(Parent.InningStatistics[Parent.InningNumber].CurrentPartnership.Batter2)) {
                             Parent.InningStatistics[Parent.InningNumber].CurrentPartnership.Batter2 = player;
                         }
                     }
@@ -851,9 +848,7 @@ namespace Cricket.Main {
                     if (Parent.InningStatistics[Parent.InningNumber].CurrentPartnership != null) {
                         if (String.IsNullOrEmpty(Parent.InningStatistics[Parent.InningNumber].CurrentPartnership.Batter1)) {
                             Parent.InningStatistics[Parent.InningNumber].CurrentPartnership.Batter1 = player;
-                        }
-
-                        if (String.IsNullOrEmpty(Parent.InningStatistics[Parent.InningNumber].CurrentPartnership.Batter2)) {
+                        } else if (String.IsNullOrEmpty(Parent.InningStatistics[Parent.InningNumber].CurrentPartnership.Batter2)) {
                             Parent.InningStatistics[Parent.InningNumber].CurrentPartnership.Batter2 = player;
                         }
                     }

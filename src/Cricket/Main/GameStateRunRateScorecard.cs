@@ -92,7 +92,7 @@ namespace Cricket.Main
                         // Six samples per completed over, so an over with extras still contributes
                         // exactly six points.
                         for (int j = 0; j < Parent.InningStatistics[i].Over.Count * 6; j++)
-                            this.rr[i].Add(Parent.InningStatistics[i].GetRunRateForBalls(j));
+                            this.rr[i].Add(Parent.InningStatistics[i].GetRunRateForBalls(j + 1));
                     }
                 }
                 // Undo the temporary add above so the innings statistics stay as they were.
