@@ -47,5 +47,45 @@ namespace Cricket.Tests
             Assert.Equal(inn.Wickets, inn.Batsman.Values.Count(b => !string.IsNullOrEmpty(b.HowOut)));
             Assert.Equal((overs + 1) * 6, inn.Bowler.Values.Sum(b => b.Balls));
         }
+
+        /// <summary>The second innings of a Twenty20 quick match, the player's side bowling (the first
+        /// innings simulated whole by INNING): 1 OVER from the in-match menu at his first delivery
+        /// choice bowls that over for him. The first quick sim of the program's run stopped at once
+        /// in any second innings (its innings limit started at 0, not at "none").</summary>
+        [Fact]
+        public void OneOverIsSimulatedInTheSecondInningsWithThePlayerBowling()
+        {
+            using var run = new GameRun();
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
+            Assert.True(run.TapOption<GameStateQuickMatch>("TWENTY-20"));
+            Assert.True(run.Until(() => { if (run.Top is GameStateShowWeather) run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
+            GameInstance game = MainActivity.game.instance;
+            TeamManager.Control human = TeamManager.Instance.Controls.Values.First(c => c != TeamManager.Control.CPU);
+            foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
+                TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
+            Assert.True(run.Until(() => { if (run.Top is GameStateToss) run.Do("tap 275 399", "wait 400"); return !(run.Top is GameStateToss); }), "HEADS");
+
+            // The first innings is simulated whole from its first delivery; at the break the side
+            // that fielded goes to the player, who picks its bowler.
+            bool chosen = false;
+            Assert.True(run.Until(() =>
+            {
+                GameState top = run.Top;
+                if (top is GameStateVersus || Game.Modal.Count > 0 || Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
+                else if ((top is GameStateRunUp || top is GameStateChooseDelivery) && game.InningNumber == 0) run.Do("back", "wait 500");
+                else if (top is GameStateGameMenu) run.TapOption<GameStateGameMenu>("MATCH");
+                else if (top is GameStateGameMatchMenu) run.TapOption<GameStateGameMatchMenu>("SIMULATION");
+                else if (top is GameStateSimulationMenu) chosen = game.InningNumber == 1 & run.TapOption<GameStateSimulationMenu>(game.InningNumber == 0 ? "INNING" : "1 OVER");
+                else if (top is GameStateMatchState) { TeamManager.Instance.Controls[game.BowlingTeam] = human; run.Do("tap 78 25", "wait 500"); }
+                else if (top is GameStateChooseBowler && top._option?.Count > 3) run.Do("tap 300 509", "wait 800", "tap 880 24", "wait 800");
+                else if (top is GameStateChooseDelivery && game.InningNumber == 1) run.Do("back", "wait 500");
+                return chosen;
+            }, 120000), $"1 OVER chosen in the second innings: {run.Top?.GetType().Name} on top, innings {game.InningNumber}");
+            InningStatistics inn = game.InningStatistics[1];
+            Assert.True(run.Until(() => inn.Over.Count == 1 && !game.QuickSim, 60000), $"{inn.Over.Count} overs, {inn.Balls} balls, {run.Top?.GetType().Name} on top");
+            Assert.Equal(6, inn.Over[0].Ball.Count(b => b.Valid));
+        }
     }
 }

@@ -679,7 +679,7 @@ namespace Cricket.Main
 
         public bool quickSim;
         public float quickSimEnd = 0;
-        public int quickSimInn = 0;
+        public int quickSimInn = -1;
         public bool usedSim = false;
         public bool simulateFromStart = false;
         public int lastPool = -1;
