@@ -252,7 +252,7 @@ namespace Cricket.Main
 							{
 								SpritesheetManager.Instance.ReloadSpritesheet(APPFOLDER + "textures" + Game.PATH_SEPARATOR + "set_pitch.ss");
 							}
-							else if (PitchDescription != null)
+							if (PitchDescription != null)
 							{
 								PitchDescription.Parent = this;
 							}
