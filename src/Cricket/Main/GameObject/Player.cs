@@ -1147,13 +1147,13 @@ namespace Cricket.Main.GameObject
 
 		/// <summary>
 		/// Picks the sheet and sprite for the role and makes sure a texture is loaded or being
-		/// built. It returns false while replaying, for child or simulated instances, while a build
+		/// built. It returns false while replaying, for child instances, while a build
 		/// is running, or for the default "Player" name. Update and Render skip the frame when it
 		/// returns false.
 		/// </summary>
 		public bool UpdateSheets(bool useLoader = true)
 		{
-			if (Instance == null || (Instance.Index > -1 || Instance.Child.Count > 0 || Instance.SimulateFromStart))
+			if (Instance == null || (Instance.Index > -1 || Instance.Child.Count > 0))
 				return false;
 			if (Creating)
 				return false;
