@@ -8,6 +8,28 @@ namespace Cricket.Tests
     public class TournamentJobTests
     {
         [Fact]
+        public void CustomTournamentOfComputerSidesPlaysItsFirstFixtureFromTheHub()
+        {
+            using var run = new GameRun();
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.ToCustomTournament());
+            // A Slog tournament of four teams in two pools, every side left to the computer.
+            run.TapSettled(65, 90); run.TapSettled(65, 90);
+            run.TapSettled(65, 230); run.TapSettled(65, 230); run.TapSettled(895, 370); run.TapSettled(65, 510);
+            Assert.True(run.TapTo<GameStateTournamentTeamSelection>(880, 24), "NEXT");
+            foreach (int y in new[] { 90, 155, 220, 285 }) run.TapSettled(480, y);
+            Assert.True(run.TapTo<GameStateTournamentPoolSelection>(880, 24), "NEXT");
+            Assert.True(run.TapTo<GameStateTournamentControlSelection>(880, 24), "NEXT");
+            Assert.True(run.TapTo<GameStateTournamentView>(880, 24), "OK");
+
+            // NEXT simulates the first fixture on the hub's own game and comes back to the hub with its result.
+            GameInstance g = MainActivity.game.instance;
+            Assert.Equal(GameInstance.GameMode.Slog, g.Mode);
+            Assert.True(run.TapWhile<GameStateTournamentView>(880, 24), "NEXT");
+            Assert.True(run.Until(() => g.TournamentResult.Count == 1 && run.Top is GameStateTournamentView, 600000), "the first fixture stopped on " + run.Top);
+        }
+
+        [Fact]
         public void CustomTournamentOfFourIsSimulatedFromItsHubToTheFinalsWinner()
         {
             using var run = new GameRun();
