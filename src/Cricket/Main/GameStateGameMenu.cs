@@ -37,11 +37,18 @@ namespace Cricket.Main
             // NumberOfOptions is evaluated once per build. The row count below and the presence of
             // MANAGEMENT have to agree with it.
             bool manage = GameStateGameManageMenu.NumberOfOptions(Parent) > 0;
-            // Centres 6 buttons (5 gaps) with management, or 5 buttons (4 gaps) without it.
-            int yPos = 20 + (OpenGL.INNER_HEIGHT - 20) / 2 - ((UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING) * (manage ? 5 : 4) + UICore.BUTTON_HEIGHT) / 2;
+            // MATCH and STATISTICS, like MANAGEMENT, need an innings: the tournament view's pause
+            // menu has none between matches.
+            bool match = Parent.IsInningValid(Parent.InningNumber);
+            // Centres 6 buttons (5 gaps) with both, one fewer without management, two fewer
+            // without an innings.
+            int yPos = 20 + (OpenGL.INNER_HEIGHT - 20) / 2 - ((UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING) * ((manage ? 1 : 0) + (match ? 2 : 0) + 2) + UICore.BUTTON_HEIGHT) / 2;
 
-            _option.Add(new MenuOption(OpenGL.INNER_WIDTH / 2 - UICore.BUTTON_WIDTH / 2, yPos, OpenGL.INNER_WIDTH / 2 + UICore.BUTTON_WIDTH / 2, yPos + UICore.BUTTON_HEIGHT, "MATCH", 1));
-            yPos += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
+            if (match)
+            {
+                _option.Add(new MenuOption(OpenGL.INNER_WIDTH / 2 - UICore.BUTTON_WIDTH / 2, yPos, OpenGL.INNER_WIDTH / 2 + UICore.BUTTON_WIDTH / 2, yPos + UICore.BUTTON_HEIGHT, "MATCH", 1));
+                yPos += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
+            }
             if (manage)
             {
                 // The id stays 2 even when the button is absent, so case 2 can only be reached
@@ -49,8 +56,11 @@ namespace Cricket.Main
                 _option.Add(new MenuOption(OpenGL.INNER_WIDTH / 2 - UICore.BUTTON_WIDTH / 2, yPos, OpenGL.INNER_WIDTH / 2 + UICore.BUTTON_WIDTH / 2, yPos + UICore.BUTTON_HEIGHT, "MANAGEMENT", 2));
                 yPos += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
             }
-            _option.Add(new MenuOption(OpenGL.INNER_WIDTH / 2 - UICore.BUTTON_WIDTH / 2, yPos, OpenGL.INNER_WIDTH / 2 + UICore.BUTTON_WIDTH / 2, yPos + UICore.BUTTON_HEIGHT, "STATISTICS", 3));
-            yPos += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
+            if (match)
+            {
+                _option.Add(new MenuOption(OpenGL.INNER_WIDTH / 2 - UICore.BUTTON_WIDTH / 2, yPos, OpenGL.INNER_WIDTH / 2 + UICore.BUTTON_WIDTH / 2, yPos + UICore.BUTTON_HEIGHT, "STATISTICS", 3));
+                yPos += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
+            }
             _option.Add(new MenuOption(OpenGL.INNER_WIDTH / 2 - UICore.BUTTON_WIDTH / 2, yPos, OpenGL.INNER_WIDTH / 2 + UICore.BUTTON_WIDTH / 2, yPos + UICore.BUTTON_HEIGHT, "OPTIONS", 4));
             yPos += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
             _option.Add(new MenuOption(OpenGL.INNER_WIDTH / 2 - UICore.BUTTON_WIDTH / 2, yPos, OpenGL.INNER_WIDTH / 2 + UICore.BUTTON_WIDTH / 2, yPos + UICore.BUTTON_HEIGHT, "FILE", 5));

@@ -655,9 +655,10 @@ namespace Cricket.Main.GameObject
 		/// as the career menu shows); a side the team list lacks is made of new players around
 		/// level ± diff, and other domestic sides take no part. The player p (named name) joins the
 		/// strongest side of the league (the national team when the country has none) in place of
-		/// its weakest member, and players left in no side leave the list; every other player gets
-		/// a fresh age (minAge plus up to ageRange-1, plus 0-6) and normal form; then onDone runs.
-		/// players/teams, when given, replace the lists first.
+		/// the weakest member of its first XI (so that he plays), and players left in no side
+		/// leave the list; every other player gets a fresh age (minAge plus up to ageRange-1, plus
+		/// 0-6) and normal form; then onDone runs. players/teams, when given, replace the lists
+		/// first.
 		/// </summary>
 		public void GenerateCareer(Dictionary<string, PlayerDescription> players, Dictionary<string, Team> teams, string location, int stage, float level, float diff, PlayerDescription p, string name, int minAge, int ageRange, string region, Action onDone)
 		{
@@ -700,7 +701,7 @@ namespace Cricket.Main.GameObject
 
 			Team t = TeamList[home];
 			string weakest = null;
-			foreach (string m in t.Players)
+			foreach (string m in t.StartingLineup.Count > 0 ? t.StartingLineup : t.Players)
 				if (list.ContainsKey(m) && (weakest == null || Math.Max(list[m].OriginalTiming, list[m].OriginalSkill) < Math.Max(list[weakest].OriginalTiming, list[weakest].OriginalSkill)))
 					weakest = m;
 			if (weakest != null)
@@ -734,17 +735,21 @@ namespace Cricket.Main.GameObject
 
 		/// <summary>
 		/// A domestic side of the region made of new players (added to the player list): its
-		/// first XI holds its first keeper, and its kit is a palette colour with its contrast.
+		/// first XI holds its first keeper and six who bowl (four bowlers, two all-rounders: with
+		/// one of them replaced by the career player the overs can still be shared out), its flag
+		/// one of TM1-TM10, as the season's rebuilt sides take (a result names its sides by flag,
+		/// so the region's country flag left every result to no side), and its kit is a palette
+		/// colour with its contrast.
 		/// </summary>
 		private Team MakeDomesticTeam(string key, RegionalDescription rd, string country, float level, float diff, string careerPlayer, int minAge, int ageRange)
 		{
 			Dictionary<string, PlayerDescription> list = PlayerDescriptionManager.Instance.List;
-			Dictionary<string, PlayerDescription> made = GenerateTeam(list, null, country, level, diff, 16, 6, 5, 3, 2, null, careerPlayer, minAge, ageRange);
+			Dictionary<string, PlayerDescription> made = GenerateTeam(list, null, country, level, diff, 16, 4, 4, 6, 2, null, careerPlayer, minAge, ageRange);
 			Team t = new Team();
 			t.Type = Team.TeamType.Domestic;
 			t.HomeGround = rd.Homeground;
 			t.Spritesheet = rd.Sheet;
-			t.Animation = rd.Animation;
+			t.Animation = "TM" + (1 + TeamList.Count % 10);
 			t.Abbrev = "";
 			foreach (char c in key)
 				if (char.IsUpper(c) && t.Abbrev.Length < 5)
