@@ -116,6 +116,69 @@ namespace Cricket.Tests
     }
 
 
+    public class CareerPlayTests
+    {
+        /// <summary>A batsman's career from the program's start: on the hub NEXT simulates the other
+        /// sides' fixtures before his (YES to a sponsor), then NEXT, PLAY starts his own match with him
+        /// in his side's XI. It goes on as the career allows: the next delivery called for while he is at
+        /// the crease, the rest simulated from the in-match menu, to the end-of-match screen, whose NEXT
+        /// brings the hub back with his side's result in the standings; the
+        /// hub's pause menu then offers nothing that needs an innings.</summary>
+        [Fact]
+        public void HisOwnMatchIsPlayedFromPlayToTheHub()
+        {
+            using var run = new GameRun();
+            Assert.True(run.ToMainMenu());
+            var menu = (GameStateMainMenu)run.Top;
+            Assert.True(run.Until(() => { run.Do("wait 500", menu.showPullout ? "tap 200 89" : "tap 78 24", "wait 800"); return MainActivity.Instance.IsConnected; }), "CONNECT signs in");
+            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateMatchMenu>("NEW GAME"));
+            Assert.True(run.TapOption<GameStateModeMenu>("CAREER"));
+            var career = (GameStateCareerMenu)run.Top;
+            run.Do("wait 500", "tap 480 90", "wait 300", "text Arjun", "tap 870 160", "wait 300", "tap 880 24", "wait 1500");   // India
+            Assert.True(run.Until(() => career.screen == 1 && !GameState.AnimatingOut, 30000));
+            run.Do("tap 880 24");
+            Assert.True(run.Until(() => run.Top is GameStateCharacterCreate), "the career is made, then the face");
+            Assert.True(run.TapWhile<GameStateCharacterCreate>(880, 24));
+            Assert.True(run.TapWhile<GameStateKitCreate>(880, 24));
+            Assert.True(run.Until(() => run.Top is GameStateTournamentView));
+
+            GameInstance game = MainActivity.game.instance;
+            PlayerDescription p = PlayerDescriptionManager.Instance.List["Arjun"];
+            string team = game.FindPlayerTeam();
+            TournamentTeam side = game.TeamList.Values.First(pool => pool.ContainsKey(team))[team];
+            bool selected = false, ended = false;
+            Assert.True(run.Until(() =>
+            {
+                GameState top = run.Top;
+                if (side.Played > 0 && top is GameStateTournamentView && Game.Modal.Count == 0 && !GameState.AnimatingOut)
+                    return true;
+                if (Game.Modal.Any(m => m.Method.Name.Contains("OfferSponsorship"))) run.Do("wait 500", "tap 275 299");
+                else if (Game.Tutorial.Count > 0 || Game.Modal.Any(m => m.Method.Name.Contains("Show") || m.Method.Name.Contains("ModalMessage"))) run.Do("tap 900 500");
+                else if (top is GameStateTournamentView && Game.Modal.Count == 0 && !game.SimulateUntilGame && !GameState.AnimatingOut) run.Do("wait 700", "tap 880 24");
+                else if (top is GameStateTournamentNextMenu) run.Do("wait 700", "tap 480 244");   // PLAY
+                else if (top is GameStateShowWeather || top is GameStateToss || top is GameStateVersus) run.Do("tap 900 500");
+                else if (top is GameStateRunUp) { selected |= game.WasSelected; run.Do(game.ShouldPlay ? "tap 700 300" : "back", "wait 1000"); }
+                else if (top is GameStateReplay || top is GameStateMatchState) run.Do("tap 77 24");
+                else if (top is GameStateGameMenu) run.TapOption<GameStateGameMenu>("MATCH");
+                else if (top is GameStateGameMatchMenu m) { if (m._option.Any(o => o.Text == "SIMULATION")) run.TapOption<GameStateGameMatchMenu>("SIMULATION"); else run.Do("back"); }
+                else if (top is GameStateSimulationMenu) run.TapOption<GameStateSimulationMenu>("INNING");
+                else if (top is GameStateEndOfMatch) { ended = true; run.Do("tap 880 24"); }
+                run.Do("wait 500");
+                return false;
+            }, 1500000), "his match is played back to the hub, on " + run.Top?.GetType().Name);
+            Assert.True(selected, "he plays in his own match");
+            Assert.Equal(1, side.Played);
+            Assert.True(ended, "the end-of-match screen");
+
+            // The hub's pause menu: no MATCH or STATISTICS without an innings.
+            Assert.True(run.Until(() => { run.Do("back", "wait 700"); return run.Top is GameStateGameMenu; }));
+            Assert.True(run.Until(() => run.Top._option != null));
+            Assert.Equal(new[] { "OPTIONS", "FILE", "QUIT" }, run.Top._option.Select(o => o.Text));
+        }
+    }
+
+
     public class CareerRulesTests
     {
         // The first of Australia's squad made the career player, as career creation leaves him.

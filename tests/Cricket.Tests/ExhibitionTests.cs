@@ -111,6 +111,7 @@ namespace Cricket.Tests
                 TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
             Assert.True(Tap<GameStateToss>(run, "HEADS"));
             Assert.True(run.Until(() => run.Top is GameStateVersus));
+            Assert.Equal(game.WonToss, TeamManager.Instance.CPUTeam(game));   // the side the toss screen names
             TeamManager.Instance.Controls[game.BowlingTeam] = TeamManager.Control.HumanKeyboard;
             Assert.True(run.Until(() => { if (run.Top is GameStateVersus) run.Do("tap 480 270", "wait 300"); return run.Top is GameStateChooseBowler; }));
             Assert.True(TeamManager.Instance.IsCPUBatting(game));

@@ -298,9 +298,11 @@ namespace Cricket.Main.GameObject
 			return (IsCPUBatting(instance) && IsCPUBowling(instance)) || instance.SimulateFromStart;
 		}
 
-		/// <summary>The computer side of the match (the bowling side when both or neither are).</summary>
+		/// <summary>The computer side of the match (the toss winner when both are, the bowling side when neither is).</summary>
 		public string CPUTeam(GameInstance instance)
 		{
+			if (IsCPUBatting(instance) && IsCPUBowling(instance) && instance.WonToss != null)
+				return instance.WonToss;
 			return IsCPUBatting(instance) && !IsCPUBowling(instance) ? instance.BattingTeam : instance.BowlingTeam;
 		}
 
