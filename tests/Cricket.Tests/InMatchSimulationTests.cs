@@ -156,5 +156,49 @@ namespace Cricket.Tests
             Assert.True(run.Until(() => inn.Over.Count == 1 && !game.QuickSim, 60000), $"{inn.Over.Count} overs, {inn.Balls} balls, {run.Top?.GetType().Name} on top");
             Assert.Equal(6, inn.Over[0].Ball.Count(b => b.Valid));
         }
+
+        /// <summary>A Slog quick match the player bats in (ball by ball, not statistical): at his
+        /// first delivery Back → MATCH → SIMULATION → 1 OVER. Every simulated ball leaves the
+        /// bowler's hand at the crease; it left from the ground at his mark, behind him, rolled and
+        /// could stop there with no one to field it, and the simulation waited for good.</summary>
+        [Fact]
+        public void SimulatedBallsInSlogLeaveTheBowlersHand()
+        {
+            using var run = new GameRun();
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
+            Assert.True(run.TapOption<GameStateQuickMatch>("SLOG"));
+            Assert.True(run.Until(() => { if (run.Top is GameStateShowWeather) run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
+            GameInstance game = MainActivity.game.instance;
+            foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
+                TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
+            Assert.True(run.TapWhile<GameStateToss>(275, 399), "HEADS");
+            TeamManager.Instance.Controls[game.BattingTeam] = TeamManager.Control.HumanKeyboard;
+
+            int pick = 0;
+            Assert.True(run.Until(() =>
+            {
+                GameState top = run.Top;
+                if (top is GameStateVersus || Game.Modal.Count > 0 || Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
+                else if (top is GameStateChooseBatsman) run.Do("wait 700", $"tap 300 {119 + 65 * pick++}", "wait 500", "tap 880 24", "wait 700");
+                else if (top is GameStateRunUp) run.Do("back", "wait 500");
+                return top is GameStateGameMenu;
+            }, 90000));
+            InningStatistics inn = game.InningStatistics[game.InningNumber];
+            Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateGameMatchMenu>("SIMULATION"));
+            Assert.True(run.TapOption<GameStateSimulationMenu>("1 OVER"));
+
+            // Where each simulated ball was let go.
+            var from = new Dictionary<GameState, Cricket.Utility.Maths.Vector3D>();
+            Assert.True(run.Until(() =>
+            {
+                if (run.Top is GameStateDeliver d && d.bowlingAux != null) from[d] = d.bowlingAux.deliverFrom;
+                return !game.QuickSim && inn.Over.Count == 1;
+            }, 120000), $"{inn.Balls} balls, {run.Top?.GetType().Name} on top");
+            Assert.NotEmpty(from);
+            Assert.All(from.Values, p => Assert.True(p.Z > 0 && p.Y < 170, $"let go at {p.X}, {p.Y}, {p.Z}"));
+        }
     }
 }

@@ -1804,8 +1804,8 @@ namespace Cricket.Main
             float sx = Parent.Stumps[0].Position.X;
 
 
-            // In simulation the bowler is placed at the crease and the delivery goes straight on.
-            // The error vector and concentration are set to zero.
+            // In simulation the bowler is placed at the crease, the ball in his hand as at a landing,
+            // and the delivery goes straight on. The error vector and concentration are set to zero.
             if (OptionsManager.Instance.Simulate || Parent.QuickSim)
             {
                 Parent.Bowler.Position.Y = 170 - Main.GameObject.PitchDescription.PITCH_LENGTH / 2;
@@ -1814,6 +1814,11 @@ namespace Cricket.Main
                 Parent.Bowler.Stop();
                 Parent.Bowler.SubState = Main.GameObject.Player.PlayerSubState.DirectionNorth;
                 Ball.Instance(Parent).State = Main.GameObject.Ball.BallState.Bowled;
+                Ball.Instance(Parent).Position = Parent.Bowler.Position.Copy();
+                Ball.Instance(Parent).Position.Y += 20;
+                Ball.Instance(Parent).Position.Z = PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).Height;
+                if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).BowlingHand == Main.GameObject.PlayerDescription.HandType.Right)
+                    Ball.Instance(Parent).Position.X += 16;
                 if (!Parent.QuickSim)
                 Process(ms);
                 if (OptionsManager.Instance.OUT_DEBUG && GameInstance.VERBOSE) GameInstance.NOPLn("LAND: " + Parent.Bowler.Position.Y);
