@@ -97,8 +97,9 @@ namespace Cricket.Tests
                 return simulated && run.Top is GameStateEndOfMatch && Game.Modal.Count == 0;
             }, 180000), "the match is simulated to its end, on " + run.Top?.GetType().Name);
 
-            // Each ball he faced wore every item by one and a half (seen once the end screen is done).
-            int balls = game.InningStatistics.Where(i => i != null && i.Batsman.ContainsKey("Ravi")).Sum(i => i.Batsman["Ravi"].Balls);
+            // Each ball he faced wore every item by one and a half, truncated in each innings (a tie's
+            // super over is one more; seen once the end screen is done).
+            int worn = game.InningStatistics.Where(i => i != null && i.Batsman.ContainsKey("Ravi")).Sum(i => (int)(i.Batsman["Ravi"].Balls * 1.5f));
             Assert.True(run.Until(() =>
             {
                 // A sponsor's offer can also come up on the way back: YES.
@@ -108,7 +109,7 @@ namespace Cricket.Tests
             }), "back at the hub");
             var hub = (GameStateTournamentView)run.Top;
             Assert.Equal(1, Bucks());
-            Assert.Equal(wear.Select(d => d - (int)(balls * 1.5f)), p.Durability);
+            Assert.Equal(wear.Select(d => d - worn), p.Durability);
             // Past his next level's mark he moves up a level, and the hub shows the new mark.
             Assert.True(run.Until(() => hub._option.Any(o => o.Text == "Experience||" + (int)p.Experience + " / " + (int)p.NextExperience)), "the hub shows " + p.Experience);
             Assert.Contains(hub._option, o => o.Text == "Money||Rs" + Cricket.Resources.Strings.Strings.FormatMoney(p.Money * 83));
