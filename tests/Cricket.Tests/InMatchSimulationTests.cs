@@ -51,19 +51,10 @@ namespace Cricket.Tests
             Assert.Equal((overs + 1) * 6, inn.Bowler.Values.Sum(b => b.Balls));
         }
 
-        /// <summary>A Twenty20 quick match the player bats in, the openers picked by hand: at the first
-        /// delivery Back → MATCH → SIMULATION → 5 OVERS; then the opening partnership names both
-        /// openers, the bowlers' runs are the score less its byes and leg byes, the balls faced are
-        /// the balls bowled less the wides, and RUN RATE's line runs ball by ball to the score's rate.</summary>
-        [Fact]
-        public void FiveSimulatedOversAgreeWithTheScoreOnEveryScorecard()
+        /// <summary>From the weather screen: the player's side wins the toss and bats, its openers
+        /// picked by hand; Back at the first run-up opens the pause menu.</summary>
+        private static GameInstance BatByHandToThePauseMenu(GameRun run)
         {
-            using var run = new GameRun();
-            Assert.True(run.ToMainMenu());
-            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
-            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
-            Assert.True(run.TapOption<GameStateQuickMatch>("TWENTY-20"));
-            Assert.True(run.Until(() => run.Top is GameStateShowWeather));
             Assert.True(run.Until(() => { if (run.Top is GameStateShowWeather) run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
             GameInstance game = MainActivity.game.instance;
             foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
@@ -80,6 +71,23 @@ namespace Cricket.Tests
                 else if (top is GameStateRunUp) run.Do("back", "wait 500");
                 return top is GameStateGameMenu;
             }, 90000));
+            return game;
+        }
+
+        /// <summary>A Twenty20 quick match the player bats in, the openers picked by hand: at the first
+        /// delivery Back → MATCH → SIMULATION → 5 OVERS; then the opening partnership names both
+        /// openers, the bowlers' runs are the score less its byes and leg byes, the balls faced are
+        /// the balls bowled less the wides, and RUN RATE's line runs ball by ball to the score's rate.</summary>
+        [Fact]
+        public void FiveSimulatedOversAgreeWithTheScoreOnEveryScorecard()
+        {
+            using var run = new GameRun();
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
+            Assert.True(run.TapOption<GameStateQuickMatch>("TWENTY-20"));
+            Assert.True(run.Until(() => run.Top is GameStateShowWeather));
+            GameInstance game = BatByHandToThePauseMenu(run);
             InningStatistics inn = game.InningStatistics[game.InningNumber];
             Assert.Empty(inn.Over);
             Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
@@ -169,22 +177,7 @@ namespace Cricket.Tests
             Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
             Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
             Assert.True(run.TapOption<GameStateQuickMatch>("SLOG"));
-            Assert.True(run.Until(() => { if (run.Top is GameStateShowWeather) run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
-            GameInstance game = MainActivity.game.instance;
-            foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
-                TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
-            Assert.True(run.TapWhile<GameStateToss>(275, 399), "HEADS");
-            TeamManager.Instance.Controls[game.BattingTeam] = TeamManager.Control.HumanKeyboard;
-
-            int pick = 0;
-            Assert.True(run.Until(() =>
-            {
-                GameState top = run.Top;
-                if (top is GameStateVersus || Game.Modal.Count > 0 || Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
-                else if (top is GameStateChooseBatsman) run.Do("wait 700", $"tap 300 {119 + 65 * pick++}", "wait 500", "tap 880 24", "wait 700");
-                else if (top is GameStateRunUp) run.Do("back", "wait 500");
-                return top is GameStateGameMenu;
-            }, 90000));
+            GameInstance game = BatByHandToThePauseMenu(run);
             InningStatistics inn = game.InningStatistics[game.InningNumber];
             Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
             Assert.True(run.TapOption<GameStateGameMatchMenu>("SIMULATION"));
