@@ -240,17 +240,21 @@ namespace Cricket.Tests
         [Fact]
         public void HisLeagueSidesFieldHimShareTheirOversAndAreToldApart()
         {
-            PlayerDescription p = CareerPlayer();
-            TeamManager.Instance.TeamList["Australia"].Players.Remove(p.Name);
-            NameManager.Instance.Load(TestGame.Shipped("data/names.bdb"));
-            SurnameManager.Instance.Load(TestGame.Shipped("data/surnames.bdb"));
-            TeamManager.Instance.GenerateCareer(null, null, "India", 0, 0.6f, 0.05f, p, p.Name, 18, 12, null, null);
-            List<Team> league = TeamManager.Instance.TeamList.Values.Where(t => t.Type == Team.TeamType.Domestic).ToList();
-            // He is in his side's first XI; every XI has five who bowl (twenty overs, four each at
-            // most); a result names its sides by flag, so no two share one.
-            Assert.Contains(p.Name, TeamManager.Instance.TeamList[TeamManager.Instance.FindTeam(p.Name)].StartingLineup);
-            Assert.All(league, t => Assert.True(t.StartingLineup.Count(n => PlayerDescriptionManager.Instance.List[n].Role != PlayerDescription.PlayerRole.Batsman) >= 5, t.Abbrev));
-            Assert.Equal(league.Count, league.Select(t => t.Animation).Distinct().Count());
+            // India's sides are made for the career; Australia's are shipped, each naming five bowlers.
+            foreach (string country in new[] { "India", "Australia" })
+            {
+                PlayerDescription p = CareerPlayer();
+                TeamManager.Instance.TeamList["Australia"].Players.Remove(p.Name);
+                NameManager.Instance.Load(TestGame.Shipped("data/names.bdb"));
+                SurnameManager.Instance.Load(TestGame.Shipped("data/surnames.bdb"));
+                TeamManager.Instance.GenerateCareer(null, null, country, 0, 0.6f, 0.05f, p, p.Name, 18, 12, null, null);
+                List<Team> league = TeamManager.Instance.TeamList.Values.Where(t => t.Type == Team.TeamType.Domestic).ToList();
+                // He is in his side's first XI; every XI has five who may bowl (twenty overs, four
+                // each at most); a result names its sides by flag, so no two share one.
+                Assert.Contains(p.Name, TeamManager.Instance.TeamList[TeamManager.Instance.FindTeam(p.Name)].StartingLineup);
+                Assert.All(league, t => Assert.True(t.StartingLineup.Count(n => t.Bowlers?.Count > 0 ? t.Bowlers.Contains(n) : PlayerDescriptionManager.Instance.List[n].Role != PlayerDescription.PlayerRole.Batsman) >= 5, t.Abbrev));
+                Assert.Equal(league.Count, league.Select(t => t.Animation).Distinct().Count());
+            }
         }
 
         [Fact]
