@@ -249,9 +249,10 @@ namespace Cricket.Tests
                 SurnameManager.Instance.Load(TestGame.Shipped("data/surnames.bdb"));
                 TeamManager.Instance.GenerateCareer(null, null, country, 0, 0.6f, 0.05f, p, p.Name, 18, 12, null, null);
                 List<Team> league = TeamManager.Instance.TeamList.Values.Where(t => t.Type == Team.TeamType.Domestic).ToList();
-                // He is in his side's first XI; every XI has five who may bowl (twenty overs, four
-                // each at most); a result names its sides by flag, so no two share one.
+                // He is in his side's first XI; every XI keeps its keeper and has five who may bowl
+                // (twenty overs, four each at most); a result names its sides by flag, so no two share one.
                 Assert.Contains(p.Name, TeamManager.Instance.TeamList[TeamManager.Instance.FindTeam(p.Name)].StartingLineup);
+                Assert.All(league, t => Assert.True(t.StartingLineup.Contains(t.Keeper) && PlayerDescriptionManager.Instance.List.ContainsKey(t.Keeper), t.Abbrev));
                 Assert.All(league, t => Assert.True(t.StartingLineup.Count(n => t.Bowlers?.Count > 0 ? t.Bowlers.Contains(n) : PlayerDescriptionManager.Instance.List[n].Role != PlayerDescription.PlayerRole.Batsman) >= 5, t.Abbrev));
                 Assert.Equal(league.Count, league.Select(t => t.Animation).Distinct().Count());
             }

@@ -657,8 +657,8 @@ namespace Cricket.Main.GameObject
 		/// as the career menu shows); a side the team list lacks is made of new players around
 		/// level ± diff, and other domestic sides take no part. The player p (named name) joins the
 		/// strongest side of the league (the national team when the country has none) in place of
-		/// the weakest member of its first XI outside its named bowlers (so that he plays and the
-		/// overs can still be shared out), and players left in no side
+		/// the weakest member of its first XI other than its keeper and named bowlers (so that he
+		/// plays, the side keeps wicket and the overs can still be shared out), and players left in no side
 		/// leave the list; every other player gets a fresh age (minAge plus up to ageRange-1, plus
 		/// 0-6) and normal form; then onDone runs. players/teams, when given, replace the lists
 		/// first.
@@ -705,7 +705,7 @@ namespace Cricket.Main.GameObject
 			Team t = TeamList[home];
 			string weakest = null;
 			foreach (string m in t.StartingLineup.Count > 0 ? t.StartingLineup : t.Players)
-				if (list.ContainsKey(m) && (t.Bowlers == null || !t.Bowlers.Contains(m)) && (weakest == null || Math.Max(list[m].OriginalTiming, list[m].OriginalSkill) < Math.Max(list[weakest].OriginalTiming, list[weakest].OriginalSkill)))
+				if (list.ContainsKey(m) && m != t.Keeper && (t.Bowlers == null || !t.Bowlers.Contains(m)) && (weakest == null || Math.Max(list[m].OriginalTiming, list[m].OriginalSkill) < Math.Max(list[weakest].OriginalTiming, list[weakest].OriginalSkill)))
 					weakest = m;
 			if (weakest != null)
 			{
