@@ -73,6 +73,8 @@ namespace Cricket.Tests
             Assert.Equal(foot, block);
             Assert.True(played != blocked && played.battingAux.hit && !played.battingAux.edged && !played.battingAux.insideEdge,
                 $"a stroke met the ball off the middle of the bat in {balls} balls ({played?.battingAux.shot}, edged {played?.battingAux.edged})");
+            // The stroke's power is added to the ball's rebound (0.4 of its speed, never above its speed from the hand).
+            Assert.True(played.battingAux.offBat > 0.5f * PlayerDescriptionManager.Instance.List[game.Bowler.Name].ActualSpeed / 40f, "off the bat at " + played.battingAux.offBat);
         }
     }
 }

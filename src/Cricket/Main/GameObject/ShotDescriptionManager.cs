@@ -9,7 +9,7 @@ namespace Cricket.Main.GameObject
     /// The batting shots from data/shots.bdb, keyed by the batsman animation that plays them. One
     /// value a line, one shot after another to the end of the file: animation, direction x, y, z
     /// (x below or at 0 is the off side), min x and width of the reach across the crease, min and
-    /// max height of the ball.
+    /// max height of the ball, power (the speed a well-timed stroke adds to the ball's rebound).
     /// </summary>
     public class ShotDescriptionManager
     {
@@ -48,6 +48,7 @@ namespace Cricket.Main.GameObject
                 s.Width = float.Parse(dat.ReadLine());
                 s.MinHeight = float.Parse(dat.ReadLine());
                 s.MaxHeight = float.Parse(dat.ReadLine());
+                s.Power = float.Parse(dat.ReadLine());
                 shotList[key] = s;
             }
             dat.Close();
