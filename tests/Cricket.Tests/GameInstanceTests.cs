@@ -98,6 +98,24 @@ namespace Cricket.Tests
             Assert.Equal(5, inn.Batsman[batting.Players[0]].Runs);
         }
 
+        /// <summary>Two balls into a chase of 20 overs: the HUD's "TO WIN n (m balls)" counts them
+        /// (it read 120 balls until the over ended), and the over being bowled, which the scorecards
+        /// put in the innings' overs while they draw, counts once in their OVERS line (it read 0.4).</summary>
+        [Fact]
+        public void TheOverBeingBowledCountsOnceInBallsLeftAndOvers()
+        {
+            var game = new GameInstance(false);
+            game.MaximumOvers = 20;
+            game.InningNumber = 1;
+            InningStatistics inn = game.InningStatistics[1] = new InningStatistics(game);
+            inn.CurrentOver.Ball.Add(new BallStatistics { Result = BallStatistics.BallResult.Dot });
+            inn.CurrentOver.Ball.Add(new BallStatistics { Result = BallStatistics.BallResult.Default, Runs = 4 });
+            Assert.Equal(118, game.BallsLeft);
+            inn.Over.Add(inn.CurrentOver);
+            Assert.Equal("0.2", inn.Summary(-1));
+            Assert.Equal(118, game.BallsLeft);
+        }
+
         private static void Ball(GameInstance game, InningStatistics inn, BallStatistics.BallResult result, int runs, string aux = "")
         {
             var ball = new BallStatistics();

@@ -2503,7 +2503,7 @@ namespace Cricket.Main
             for (int i = 0; i < over.Count; i++)
                 validCount += over[i].ValidBalls;
 
-            if (currentOver != null && currentOver.ValidBalls > 0)
+            if (currentOver != null && currentOver.ValidBalls > 0 && !over.Contains(currentOver))
                 validCount += currentOver.ValidBalls;
 
             if (max != -1)
@@ -3675,6 +3675,9 @@ namespace Cricket.Main
         public int BallsLeft(GameInstance instance)
         {
             int balls = instance.MaximumOvers * 6 - instance.InningStatistics[instance.InningNumber].CountValidBalls;
+
+            if (currentOver != null && !over.Contains(currentOver))
+                balls -= currentOver.ValidBalls;
 
             if (balls < 1)
                 return -1;
