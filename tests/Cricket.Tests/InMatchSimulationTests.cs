@@ -165,6 +165,43 @@ namespace Cricket.Tests
             Assert.Equal(6, inn.Over[0].Ball.Count(b => b.Valid));
         }
 
+        /// <summary>A Slog quick match, the first innings simulated whole by INNING, the player's side
+        /// batting in the second: after two live balls the HUD's "TO WIN n (m balls)" counts them
+        /// (it read 30 balls until the first over ended).</summary>
+        [Fact]
+        public void LiveBallsOfTheSecondInningsCountInTheBallsLeft()
+        {
+            using var run = new GameRun();
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
+            Assert.True(run.TapOption<GameStateQuickMatch>("SLOG"));
+            Assert.True(run.Until(() => { if (run.Top is GameStateShowWeather) run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
+            GameInstance game = MainActivity.game.instance;
+            TeamManager.Control human = TeamManager.Instance.Controls.Values.First(c => c != TeamManager.Control.CPU);
+            foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
+                TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
+            Assert.True(run.TapWhile<GameStateToss>(275, 399), "HEADS");
+
+            int pick = 0;
+            Assert.True(run.Until(() =>
+            {
+                GameState top = run.Top;
+                if (top is GameStateVersus || Game.Modal.Count > 0 || Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
+                else if ((top is GameStateRunUp || top is GameStateChooseDelivery) && game.InningNumber == 0) run.Do("back", "wait 500");
+                else if (top is GameStateGameMenu) run.TapOption<GameStateGameMenu>("MATCH");
+                else if (top is GameStateGameMatchMenu) run.TapOption<GameStateGameMatchMenu>("SIMULATION");
+                else if (top is GameStateSimulationMenu) run.TapOption<GameStateSimulationMenu>("INNING");
+                else if (top is GameStateMatchState) { TeamManager.Instance.Controls[game.BattingTeam] = human; run.Do("tap 78 25", "wait 500"); }
+                else if (top is GameStateChooseBatsman) run.Do("wait 700", $"tap 300 {119 + 65 * pick++}", "wait 500", "tap 880 24", "wait 700");
+                else if (top is GameStateReplay) run.Do("tap 77 24", "wait 500");
+                else if (top is GameStateRunUp && game.InningStatistics[1].CurrentOver.ValidBalls < 2) run.Do("tap 480 270", "wait 500");
+                return top is GameStateRunUp && game.InningNumber == 1 && game.InningStatistics[1].CurrentOver.ValidBalls == 2;
+            }, 240000), $"{run.Top?.GetType().Name} on top, innings {game.InningNumber}");
+            Assert.Empty(game.InningStatistics[1].Over);
+            Assert.Equal(game.MaximumOvers * 6 - 2, game.BallsLeft);
+        }
+
         /// <summary>A Slog quick match the player bats in (ball by ball, not statistical): at his
         /// first delivery Back → MATCH → SIMULATION → 1 OVER. Every simulated ball leaves the
         /// bowler's hand at the crease; it left from the ground at his mark, behind him, rolled and
