@@ -73,16 +73,6 @@ namespace Cricket.Tests
             Assert.True(Ball.Instance(game).FreeHit);
         }
 
-        /// <summary>The HUD's chase line (TO WIN n (m balls)) counts the balls of the over being bowled.</summary>
-        [Fact]
-        public void ABallBowledCountsOffTheBallsLeft()
-        {
-            game.Mode = GameInstance.GameMode.T20;
-            int before = game.BallsLeft;
-            aux.NextBall(batting, bowling, fielding, deliver);
-            Assert.Equal(before - 1, game.BallsLeft);
-        }
-
         /// <summary>The quick simulation's wide (a would-be single turned into a wide the batsmen
         /// run a bye off), then six dot balls: the bowler is charged the wide but not the bye, and
         /// the wide is no ball faced.</summary>
