@@ -264,6 +264,26 @@ namespace Cricket.Tests
             Assert.Equal(kept, TeamManager.Instance.TeamList[team].Players);
         }
 
+        /// <summary>An XI picked after an order was kept bats in that order: its players the file
+        /// names in the file's order, the two it does not name after them.</summary>
+        [Fact]
+        public void BattingOrderFileKeepsThePickedXI()
+        {
+            List<string> players = TeamManager.Instance.TeamList[team].Players, squad = new List<string>(players);
+            var order = new GameStateBattingOrder(team) { Parent = game };
+            game.State.Push(order);
+            order.ProcessInput(16f);
+            players.RemoveRange(11, players.Count - 11);
+            players.Reverse();
+            order.Next();
+            List<string> kept = new List<string>(players);
+            players.Remove(kept[0]);
+            players.Remove(kept[5]);
+            players.AddRange(new[] { squad[12], squad[11] });
+            new GameStateBattingOrder(team) { Parent = game }.Preload();
+            Assert.Equal(kept.Where(p => p != kept[0] && p != kept[5]).Concat(new[] { squad[12], squad[11] }), players);
+        }
+
         /// <summary>The management menu offers the field to a side the player bowls for; powerplays
         /// in a one-day match only with an allowance left, after the first powerplay and at an
         /// over's start; a Test batting side may declare, and offer a draw in the last innings; a

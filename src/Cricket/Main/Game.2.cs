@@ -64,15 +64,17 @@ namespace Cricket.Main
                 return;
 
             FastFileReader sr = new FastFileReader(save + Game.PATH_SEPARATOR + team + ".sv");
-            // The roster is rebuilt from the file, and names no longer in the player descriptions
-            // are dropped, so a stale file can shorten the lineup.
+            // The side's players are put in the file's order, names not in the side dropped;
+            // those the file does not name follow in their own order.
+            List<string> side = new List<string>(GameObject.TeamManager.Instance.TeamList[team].Players);
             GameObject.TeamManager.Instance.TeamList[team].Players.Clear();
             while (!sr.EndOfStream)
             {
                 String content = sr.ReadLine();
-                if (GameObject.PlayerDescriptionManager.Instance.List.ContainsKey(content))
+                if (side.Remove(content))
                     GameObject.TeamManager.Instance.TeamList[team].Players.Add(content);
             }
+            GameObject.TeamManager.Instance.TeamList[team].Players.AddRange(side);
             // Preload and SaveOrder build the same path, so a change to one must be made in the
             // other too.
             sr.Close();
