@@ -168,6 +168,39 @@ namespace Cricket.Tests
         }
     }
 
+    public class UmpireJobTests
+    {
+        /// <summary>An exhibition Twenty20, Australia the player's v India: the XI, its order and
+        /// bowlers as they stand, then umpire selection: OK with no umpire chosen stays there, two
+        /// chosen go on to the toss.</summary>
+        [Fact]
+        public void UmpiresAreChosenBeforeTheToss()
+        {
+            using var run = new GameRun();
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateMatchMenu>("NEW GAME"));
+            Assert.True(run.TapOption<GameStateModeMenu>("EXHIBITION"));
+            Assert.True(run.TapOption<GameStateFormatMenu>("TWENTY-20"));
+            Assert.True(run.TapOption<GameStateTimeMenu>("DAY"));
+            Assert.True(run.Until(() => run.Top is GameStateVenueSelection));
+            run.TapSettled(480, 89);
+            Assert.True(run.Until(() => { run.Do("tap 880 24", "wait 400"); return !(run.Top is GameStateVenueSelection); }));
+            Assert.True(run.Until(() => { run.Do("tap 480 500", "wait 400"); return run.Top is GameStateTeamSelection; }));
+            run.TapSettled(480, 89);
+            run.TapSettled(480, 154);
+            Assert.True(run.TapTo<GameStateControlSelection>(880, 24));
+            run.TapSettled(880, 24);
+            Assert.True(run.Until(() => { if (run.Top is GameStateLineupSelection l && l._option.Count > 0) run.TapSettled(880, 24); else run.SetUpSide(); return run.Top is GameStateUmpireSelection; }));
+            run.TapSettled(880, 24);
+            run.Do("wait 2000");
+            Assert.True(run.Top is GameStateUmpireSelection);
+            run.TapSettled(480, 89);
+            run.TapSettled(480, 219);
+            Assert.True(run.TapTo<GameStateToss>(880, 24));
+        }
+    }
+
     /// <summary>The rules behind managing a side, through the screens' own code.</summary>
     public class LineupRulesTests
     {

@@ -375,8 +375,7 @@ namespace Cricket.Main
 				ModalRenderFadeOut(() =>
 				{
 					Parent.RemoveState();
-					// Reads selected[0] and selected[1], so it needs two umpires chosen before it
-					// runs; with fewer it throws inside the fade callback.
+					// Reads selected[0] and selected[1]: OK is offered once two umpires are chosen.
 					Parent.OfficiatingUmpires[0] = selected[0];
 					Parent.OfficiatingUmpires[1] = selected[1];
 					if (Parent.IsTournament || Parent.IsSeries)
@@ -439,7 +438,7 @@ namespace Cricket.Main
 				return;
 			}
 			BackgroundManager.Instance.Draw(this);
-			UIHeaderManager.Instance.ShowHeader("SELECT UMPIRES", true, null, false, null, "OK", true, () =>
+			UIHeaderManager.Instance.ShowHeader("SELECT UMPIRES", true, null, false, null, "OK", selected.Count == 2, () =>
 			{
 				Next();
 			}, AnimatingOut);
