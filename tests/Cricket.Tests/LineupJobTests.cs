@@ -317,6 +317,25 @@ namespace Cricket.Tests
             Assert.Equal(kept.Where(p => p != kept[0] && p != kept[5]).Concat(new[] { squad[12], squad[11] }), players);
         }
 
+        /// <summary>Bowlers kept for a side that has since left one of them out: the bowlers screen
+        /// takes only the four still in its XI (the one left out would count to the five asked for,
+        /// though no one could give him the ball).</summary>
+        [Fact]
+        public void KeptBowlersAreTheXIsOwn()
+        {
+            List<string> players = TeamManager.Instance.TeamList[team].Players;
+            List<string> kept = players.Where(p => PlayerDescriptionManager.Instance.List[p].OriginalSkill >= 40).Take(5).ToList();
+            players.Remove(kept[4]);
+            string dir = Game.WriteFolder + Game.APPFOLDER + "bowling/" + ProfileManager.Instance.ActiveProfile.Name.Replace(' ', '_');
+            System.IO.Directory.CreateDirectory(dir);
+            System.IO.File.WriteAllLines(dir + "/" + team + ".sv", kept);
+            var bowlers = new GameStateSelectBowlers(team) { Parent = game };
+            game.State.Push(bowlers);
+            bowlers.ProcessInput(16f);
+            bowlers.Next();
+            Assert.Equal(kept.Take(4), TeamManager.Instance.TeamList[team].Bowlers);
+        }
+
         /// <summary>The management menu offers the field to a side the player bowls for; powerplays
         /// in a one-day match only with an allowance left, after the first powerplay and at an
         /// over's start; a Test batting side may declare, and offer a draw in the last innings; a

@@ -46,8 +46,8 @@ namespace Cricket.Main
             while (!reader.EndOfStream)
             {
                 String player = reader.ReadLine();
-                // Saved names no longer in the player database are dropped.
-                if (PlayerDescriptionManager.Instance.List.ContainsKey(player))
+                // Saved names no longer in the side are dropped.
+                if (TeamManager.Instance.TeamList[team].Players.Contains(player))
                     selected.Add(player);
             }
             reader.Close();
