@@ -336,6 +336,21 @@ namespace Cricket.Tests
             Assert.Equal(kept.Take(4), TeamManager.Instance.TeamList[team].Bowlers);
         }
 
+        /// <summary>The captain's bowler list offers only the bowlers chosen for his side.</summary>
+        [Fact]
+        public void OnlyTheChosenBowlersAreOffered()
+        {
+            Team side = TeamManager.Instance.TeamList[game.BowlingTeam];
+            side.Players.RemoveRange(11, side.Players.Count - 11);
+            side.Bowlers = side.Players.Where(p => PlayerDescriptionManager.Instance.List[p].OriginalSkill >= 40).Take(5).ToList();
+            game.WicketKeeper = new Player { Name = side.Players.First(p => PlayerDescriptionManager.Instance.List[p].Keeper) };
+            game.MaximumOvers = 20;
+            var choose = new GameStateChooseBowler { Parent = game };
+            choose.DetermineBar();
+            choose.CreateMenu();
+            Assert.Equal(side.Bowlers, choose._option.OfType<MenuList>().Where(o => !o.Disabled).Select(o => o.Text));
+        }
+
         /// <summary>The management menu offers the field to a side the player bowls for; powerplays
         /// in a one-day match only with an allowance left, after the first powerplay and at an
         /// over's start; a Test batting side may declare, and offer a draw in the last innings; a

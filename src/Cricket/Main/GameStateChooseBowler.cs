@@ -285,9 +285,9 @@ namespace Cricket.Main
 				}
 
 				// A row is greyed out when the player is the wicket-keeper, bowled the last over,
-				// or has reached one fifth of the maximum overs. This display cap ignores the
-				// Beach and Australia ODI rules that CanSelect applies.
-				if (name.CompareTo(Parent.WicketKeeper.Name) == 0 || name.CompareTo(Parent.InningStatistics[Parent.InningNumber].LastBowler) == 0 || (Parent.InningStatistics[Parent.InningNumber].Bowler.ContainsKey(name) && Parent.InningStatistics[Parent.InningNumber].Bowler[name].Over.Count >= (Parent.MaximumOvers/5)))
+				// has reached one fifth of the maximum overs, or CanSelect turns him down (not
+				// among the side's chosen bowlers, or no legal spread of the overs left after him).
+				if (name.CompareTo(Parent.WicketKeeper.Name) == 0 || name.CompareTo(Parent.InningStatistics[Parent.InningNumber].LastBowler) == 0 || (Parent.InningStatistics[Parent.InningNumber].Bowler.ContainsKey(name) && Parent.InningStatistics[Parent.InningNumber].Bowler[name].Over.Count >= (Parent.MaximumOvers/5)) || !CanSelect(TeamManager.Instance.TeamList[Parent.BowlingTeam].Players.IndexOf(name)))
 				{
 					option.Disabled = true;
 				}
