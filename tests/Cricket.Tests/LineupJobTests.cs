@@ -168,6 +168,39 @@ namespace Cricket.Tests
         }
     }
 
+    public class UmpireJobTests
+    {
+        /// <summary>An exhibition Twenty20, Australia the player's v India: the XI, its order and
+        /// bowlers as they stand, then umpire selection: OK with no umpire chosen stays there, two
+        /// chosen go on to the toss.</summary>
+        [Fact]
+        public void UmpiresAreChosenBeforeTheToss()
+        {
+            using var run = new GameRun();
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateMatchMenu>("NEW GAME"));
+            Assert.True(run.TapOption<GameStateModeMenu>("EXHIBITION"));
+            Assert.True(run.TapOption<GameStateFormatMenu>("TWENTY-20"));
+            Assert.True(run.TapOption<GameStateTimeMenu>("DAY"));
+            Assert.True(run.Until(() => run.Top is GameStateVenueSelection));
+            run.TapSettled(480, 89);
+            Assert.True(run.Until(() => { run.Do("tap 880 24", "wait 400"); return !(run.Top is GameStateVenueSelection); }));
+            Assert.True(run.Until(() => { run.Do("tap 480 500", "wait 400"); return run.Top is GameStateTeamSelection; }));
+            run.TapSettled(480, 89);
+            run.TapSettled(480, 154);
+            Assert.True(run.TapTo<GameStateControlSelection>(880, 24));
+            run.TapSettled(880, 24);
+            Assert.True(run.Until(() => { if (run.Top is GameStateLineupSelection l && l._option.Count > 0) run.TapSettled(880, 24); else run.SetUpSide(); return run.Top is GameStateUmpireSelection; }));
+            run.TapSettled(880, 24);
+            run.Do("wait 2000");
+            Assert.True(run.Top is GameStateUmpireSelection);
+            run.TapSettled(480, 89);
+            run.TapSettled(480, 219);
+            Assert.True(run.TapTo<GameStateToss>(880, 24));
+        }
+    }
+
     /// <summary>The rules behind managing a side, through the screens' own code.</summary>
     public class LineupRulesTests
     {
@@ -262,6 +295,60 @@ namespace Cricket.Tests
             Assert.Equal(before, TeamManager.Instance.TeamList[team].Players);
             new GameStateBattingOrder(team) { Parent = game }.Preload();
             Assert.Equal(kept, TeamManager.Instance.TeamList[team].Players);
+        }
+
+        /// <summary>An XI picked after an order was kept bats in that order: its players the file
+        /// names in the file's order, the two it does not name after them.</summary>
+        [Fact]
+        public void BattingOrderFileKeepsThePickedXI()
+        {
+            List<string> players = TeamManager.Instance.TeamList[team].Players, squad = new List<string>(players);
+            var order = new GameStateBattingOrder(team) { Parent = game };
+            game.State.Push(order);
+            order.ProcessInput(16f);
+            players.RemoveRange(11, players.Count - 11);
+            players.Reverse();
+            order.Next();
+            List<string> kept = new List<string>(players);
+            players.Remove(kept[0]);
+            players.Remove(kept[5]);
+            players.AddRange(new[] { squad[12], squad[11] });
+            new GameStateBattingOrder(team) { Parent = game }.Preload();
+            Assert.Equal(kept.Where(p => p != kept[0] && p != kept[5]).Concat(new[] { squad[12], squad[11] }), players);
+        }
+
+        /// <summary>Bowlers kept for a side that has since left one of them out: the bowlers screen
+        /// takes only the four still in its XI (the one left out would count to the five asked for,
+        /// though no one could give him the ball).</summary>
+        [Fact]
+        public void KeptBowlersAreTheXIsOwn()
+        {
+            List<string> players = TeamManager.Instance.TeamList[team].Players;
+            List<string> kept = players.Where(p => PlayerDescriptionManager.Instance.List[p].OriginalSkill >= 40).Take(5).ToList();
+            players.Remove(kept[4]);
+            string dir = Game.WriteFolder + Game.APPFOLDER + "bowling/" + ProfileManager.Instance.ActiveProfile.Name.Replace(' ', '_');
+            System.IO.Directory.CreateDirectory(dir);
+            System.IO.File.WriteAllLines(dir + "/" + team + ".sv", kept);
+            var bowlers = new GameStateSelectBowlers(team) { Parent = game };
+            game.State.Push(bowlers);
+            bowlers.ProcessInput(16f);
+            bowlers.Next();
+            Assert.Equal(kept.Take(4), TeamManager.Instance.TeamList[team].Bowlers);
+        }
+
+        /// <summary>The captain's bowler list offers only the bowlers chosen for his side.</summary>
+        [Fact]
+        public void OnlyTheChosenBowlersAreOffered()
+        {
+            Team side = TeamManager.Instance.TeamList[game.BowlingTeam];
+            side.Players.RemoveRange(11, side.Players.Count - 11);
+            side.Bowlers = side.Players.Where(p => PlayerDescriptionManager.Instance.List[p].OriginalSkill >= 40).Take(5).ToList();
+            game.WicketKeeper = new Player { Name = side.Players.First(p => PlayerDescriptionManager.Instance.List[p].Keeper) };
+            game.MaximumOvers = 20;
+            var choose = new GameStateChooseBowler { Parent = game };
+            choose.DetermineBar();
+            choose.CreateMenu();
+            Assert.Equal(side.Bowlers, choose._option.OfType<MenuList>().Where(o => !o.Disabled).Select(o => o.Text));
         }
 
         /// <summary>The management menu offers the field to a side the player bowls for; powerplays
