@@ -46,7 +46,7 @@ namespace Cricket.Tests
 
         /// <summary>A slog quick match, the computer on both sides, is paused after its first ball
         /// (the autosave) and the program quit; started again, RESUME → AUTO → LOAD brings the match
-        /// back at that ball, and it is bowled on.</summary>
+        /// back at that ball with its ground set up, and it is bowled on.</summary>
         [Fact]
         public void PausedMatchComesBackThroughAuto()
         {
@@ -75,12 +75,14 @@ namespace Cricket.Tests
                 run.Do("pause");
                 Assert.True(File.Exists(Path.Combine(data, ".config", "auto.sv")));
             }
+            Field.stadiumCount = 0;   // as in a program started anew
             using (var run = new GameRun(data))
             {
                 GameStateResumeMenu menu = ToResume(run);
                 Load(run, menu._option.Single(o => o.Text == "AUTO"));
                 GameInstance game = MainActivity.game.instance;
                 Assert.Equal(paused, Score(game));
+                Assert.NotEqual(0, Field.stadiumCount);   // with none, a match the player takes part in swipes "Loading stadium models" in on every frame
                 InningStatistics s = game.InningStatistics[game.InningNumber];
                 int balls = s.CurrentOver.Ball.Count + s.Over.Count * 6;
                 Assert.True(run.Until(() =>

@@ -765,15 +765,16 @@ namespace Cricket.Main
                     }
 
                     // The pitch spritesheet is reloaded only for a non-test resume into an innings
-                    // with statistics. The field is regenerated only in a practice mode.
+                    // with statistics. The field is set up for the pitch again (a program started anew has no
+                    // stadium for it, and the match screen then only swiped in); it keeps the water saved with it.
                     if (!test && InningNumber > -1 && InningStatistics != null && InningStatistics[InningNumber] != null)
                     {
                         global::Resources.Sprites.SpritesheetManager.Instance.ReloadSpritesheet(APPFOLDER + "textures" + Game.PATH_SEPARATOR + "set_pitch.ss");
-                        if (pmode != PracticeMode.None)
-                        {
-                            Field.Instance(this).Generate(PitchDescription, Index > -1 || Child.Count > 0, Mode);
-                            Field.Instance(this).SetInstance(this);
-                        }
+                        float[,] water = Field.Instance(this).water;
+                        Field.Instance(this).Generate(PitchDescription, Index > -1 || Child.Count > 0, Mode);
+                        Field.Instance(this).SetInstance(this);
+                        if (pmode == PracticeMode.None)
+                            Field.Instance(this).water = water;
                     }
 
                     started = true;
