@@ -790,6 +790,8 @@ namespace Cricket.Main
 
 			stump[0] = new GameObject.Stumps();
 			stump[1] = new GameObject.Stumps();
+			// Placed at once: the replay of the wicket that ended the last innings snapshots them.
+			ResetStumps();
 
 			batsman[0] = new GameObject.Player();
 			batsman[1] = new GameObject.Player();
