@@ -119,7 +119,7 @@ namespace Cricket.Tests
 
     public class CareerPlayTests
     {
-        /// <summary>A batsman's career from the program's start: on the hub NEXT simulates the other
+        /// <summary>A lower-order batsman's career from the program's start: on the hub NEXT simulates the other
         /// sides' fixtures before his (YES to a sponsor), then NEXT, PLAY starts his own match with him
         /// in his side's XI. It goes on as the career allows: the next delivery called for while he is at
         /// the crease, the rest simulated from the in-match menu, to the end-of-match screen, whose NEXT
@@ -138,6 +138,7 @@ namespace Cricket.Tests
             var career = (GameStateCareerMenu)run.Top;
             run.Do("wait 500", "tap 480 90", "wait 300", "text Arjun", "tap 870 160", "wait 300", "tap 880 24", "wait 1500");   // India
             Assert.True(run.Until(() => career.screen == 1 && !GameState.AnimatingOut, 30000));
+            Assert.True(run.Until(() => { run.Do("tap 870 160", "wait 500"); return career.order == 3; }, 30000), "ORDER: LOWER");
             run.Do("tap 880 24");
             Assert.True(run.Until(() => run.Top is GameStateCharacterCreate), "the career is made, then the face");
             Assert.True(run.TapWhile<GameStateCharacterCreate>(880, 24));

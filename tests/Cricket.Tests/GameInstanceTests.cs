@@ -42,6 +42,18 @@ namespace Cricket.Tests
         /// <summary>
         /// A T20 innings in quick sim, ball by ball through AddBall as the delivery state does.
         /// </summary>
+        /// <summary>The end-of-match screen clears each innings' over in progress; leaving the app there
+        /// autosaves the match, innings included.</summary>
+        [Fact]
+        public void AFinishedMatchsInningsIsSaved()
+        {
+            var inn = new InningStatistics(new GameInstance(false));
+            inn.Start();
+            inn.CurrentOver = null;
+            using var dat = new System.IO.StreamWriter(new System.IO.MemoryStream());
+            inn.Save(dat);
+        }
+
         [Fact]
         public void InningCountsRunsWicketsAndOvers()
         {

@@ -1224,7 +1224,8 @@ namespace Cricket.Main
             }
 
             currentPartnership.Save(dat);
-            currentOver.Save(dat);
+            // The end of the match clears the over in progress (GameStateEndOfMatch); it is then saved empty.
+            (currentOver ?? new OverStatistics()).Save(dat);
 
             dat.WriteLine(runs);
             dat.WriteLine(wickets);
