@@ -368,7 +368,8 @@ namespace Cricket.Main.Auxiliary
 		/// The player (index 0-10) whose box holds the ball this frame, below his own height unless
 		/// ignoreHeight. A
 		/// catch is a ball off the bat that has not bounced since; a delivery not yet played is
-		/// only taken by the keeper, and a thrower does not take his own throw.
+		/// only taken by the keeper, and a throw is not taken by its thrower, nor by a player within 32
+		/// of where it was thrown from.
 		/// </summary>
 		public BallCollision FindBallFielderCollision(BattingAux battingAux, float delta, bool ignoreHeight)
 		{
@@ -381,7 +382,7 @@ namespace Cricket.Main.Auxiliary
 				if (player == null) continue;
 				if (ball.State == Ball.BallState.Bowled && i != 9) continue;
 				if (dazed.Contains(player.Name)) continue;
-				if (ball.State == Ball.BallState.Thrown && i == thrownBy) continue;
+				if (ball.State == Ball.BallState.Thrown && (i == thrownBy || player.Position.Sub(thrownFrom).Length() < 32f)) continue;
 				if (!ignoreHeight && bp.Z > PlayerDescriptionManager.Instance.List[player.Name].Height) continue;
 				if (!DoesCollideWithPoint(player, bp)) continue;
 				BallCollision collision = new BallCollision();
