@@ -27,8 +27,9 @@ namespace Cricket.Tests
             {
                 // The strongest national side against the weakest domestic one; with these draws
                 // the limited-overs model once never finished (runs nobody could take, a chase
-                // with fewer than no wickets, balls that could never be shared out).
-                foreach (GameInstance.GameMode mode in new[] { GameInstance.GameMode.T20, GameInstance.GameMode.OneDay, GameInstance.GameMode.Test })
+                // with fewer than no wickets, balls that could never be shared out). A Slog match
+                // simulated to its end was left with no end-of-match screen.
+                foreach (GameInstance.GameMode mode in new[] { GameInstance.GameMode.Slog, GameInstance.GameMode.T20, GameInstance.GameMode.OneDay, GameInstance.GameMode.Test })
                     foreach (int seed in new[] { 2, 7 })
                     {
                         MT.Random.Rand = new MT.MersenneTwister(seed);
@@ -43,6 +44,7 @@ namespace Cricket.Tests
                         Assert.Same(sim, await Task.WhenAny(sim, Task.Delay(10000)));
                         await sim;
 
+                        Assert.IsType<GameStateEndOfMatch>(g.PeekIntoState);
                         string result = GameStateEndOfMatch.GetWinner(g);
                         Assert.Matches(mode == GameInstance.GameMode.Test ? "wins by|drawn|tied" : "wins by", result);
                         foreach (InningStatistics inn in g.InningStatistics.Where(i => i != null && i.Batsman.Count > 0))

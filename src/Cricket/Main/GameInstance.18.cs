@@ -58,7 +58,7 @@ namespace Cricket.Main
                 // limited-overs mode falls through and pushes nothing.
                 if (simIdx == -1 || simIdx == 1)
                 {
-                    if (mode == GameMode.None || mode == GameMode.Beach || mode == GameMode.T20 || mode == GameMode.OneDay)
+                    if (mode == GameMode.None || mode == GameMode.Slog || mode == GameMode.Beach || mode == GameMode.T20 || mode == GameMode.OneDay)
                     {
                         simulateFromStart = true;
 
