@@ -1,5 +1,6 @@
 // Stand-in for the ad network's Android SDK (Android.Gms.Ads): there is no network, so an
-// interstitial fails to load (no fill) a moment after it is asked for, and the listener hears it.
+// interstitial fails to load (no fill) a moment after it is asked for, and the listener hears it
+// on the game view's frame thread, between two frames.
 using System.Threading.Tasks;
 using Android.Content;
 
@@ -37,7 +38,7 @@ namespace Android.Gms.Ads
 
         public void LoadAd(AdRequest request)
         {
-            Task.Delay(500).ContinueWith(_ => AdListener?.OnAdFailedToLoad(ErrorCodeNoFill));
+            Task.Delay(500).ContinueWith(_ => OpenTK.Platform.Android.AndroidGameView.Post(() => AdListener?.OnAdFailedToLoad(ErrorCodeNoFill)));
         }
 
         public void Show() { }

@@ -2,6 +2,7 @@
 // AndroidGraphicsMode): a real OpenGL ES 1.1 context from Mesa through EGL's surfaceless
 // platform, drawing into a pbuffer of the view's size, run by its own frame thread.
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Drawing;
 using System.Runtime.InteropServices;
@@ -26,6 +27,16 @@ namespace OpenTK.Platform.Android
         readonly ManualResetEventSlim running = new ManualResetEventSlim(true);
         readonly object frameGate = new object();
         byte[] lastFrame;
+        static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
+        static int frameThreads;
+
+        /// <summary>Runs an action on the frame thread before its next frame, so that it does not run beside a
+        /// frame; with no frame thread running it runs at once.</summary>
+        public static void Post(Action action)
+        {
+            if (Volatile.Read(ref frameThreads) > 0) posted.Enqueue(action);
+            else action();
+        }
 
         public AndroidGameView(Context context) : base(context)
         {
@@ -59,6 +70,7 @@ namespace OpenTK.Platform.Android
         void Loop(double period)
         {
             CreateFrameBuffer();
+            Interlocked.Increment(ref frameThreads);
             Load?.Invoke(this, EventArgs.Empty);
             var clock = Stopwatch.StartNew();
             double last = 0;
@@ -66,6 +78,7 @@ namespace OpenTK.Platform.Android
             {
                 running.Wait();
                 if (stopping) break;
+                while (posted.TryDequeue(out Action action)) action();
                 double now = clock.Elapsed.TotalSeconds;
                 UpdateFrame?.Invoke(this, new FrameEventArgs(now - last));
                 RenderFrame?.Invoke(this, new FrameEventArgs(now - last));
@@ -73,6 +86,7 @@ namespace OpenTK.Platform.Android
                 int rest = (int)((now + period - clock.Elapsed.TotalSeconds) * 1000);
                 if (rest > 0) Thread.Sleep(rest);
             }
+            Interlocked.Decrement(ref frameThreads);
             GraphicsContext?.Dispose();
         }
 
