@@ -18,18 +18,9 @@ namespace Cricket.Tests
         public void ShotStickStrokeHitsTheBall()
         {
             using var run = new GameRun();
-            Assert.True(run.ToMainMenu());
-            Assert.True(run.TapWhile<GameStateMainMenu>(480, 139), "MATCH");
-            Assert.True(run.TapWhile<GameStateMatchMenu>(480, 199), "QUICK MATCH");
-            Assert.True(run.TapOption<GameStateQuickMatch>("SLOG"));
-            Assert.True(run.Until(() => run.Top is GameStateShowWeather));
-            Assert.True(run.TapWhile<GameStateShowWeather>(480, 270));
-            Assert.True(run.Until(() => run.Top is GameStateToss));
+            Assert.True(run.QuickMatchPastToss("SLOG", out _));
             // The toss settles itself; then the side batting first is the player's.
             GameInstance game = MainActivity.game.instance;
-            foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
-                TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
-            Assert.True(run.TapWhile<GameStateToss>(275, 399));
             TeamManager.Instance.Controls[game.BattingTeam] = TeamManager.Control.HumanKeyboard;
 
             GameStateDeliver seen = null, played = null, blocked = null;

@@ -100,16 +100,9 @@ namespace Cricket.Tests
         public void ComputerBattingFirstAgainstAHumanAttackReachesTheBowlerChoice()
         {
             using var run = new GameRun();
-            Assert.True(run.ToMainMenu());
-            Assert.True(Tap<GameStateMainMenu>(run, "MATCH"));
-            Assert.True(Tap<GameStateMatchMenu>(run, "QUICK MATCH"));
-            Assert.True(Tap<GameStateQuickMatch>(run, "SLOG"));
-            Assert.True(run.Until(() => { run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
             // The computer tosses for both sides; once the sides are settled the bowling side is the human's.
+            Assert.True(run.QuickMatchPastToss("SLOG", out _));
             GameInstance game = MainActivity.game.instance;
-            foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
-                TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
-            Assert.True(Tap<GameStateToss>(run, "HEADS"));
             Assert.True(run.Until(() => run.Top is GameStateVersus));
             Assert.Equal(game.WonToss, TeamManager.Instance.CPUTeam(game));   // the side the toss screen names
             TeamManager.Instance.Controls[game.BowlingTeam] = TeamManager.Control.HumanKeyboard;

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Cricket.Main;
+using Cricket.Main.GameObject;
 using CricketHeroesAndroid;
 
 namespace Cricket.Tests
@@ -63,6 +64,21 @@ namespace Cricket.Tests
                 return false;
             TapSettled(480, 154);
             return TapTo<GameStateTournamentMenu>(480, 154);
+        }
+
+        /// <summary>From the program's start: MATCH, QUICK MATCH, this format, the weather, then HEADS at the toss
+        /// with the computer set to play both sides; human is the control the quick match gave the player's side.</summary>
+        public bool QuickMatchPastToss(string format, out TeamManager.Control human)
+        {
+            human = TeamManager.Control.CPU;
+            if (!ToMainMenu() || !TapOption<GameStateMainMenu>("MATCH") || !TapOption<GameStateMatchMenu>("QUICK MATCH") || !TapOption<GameStateQuickMatch>(format)
+                || !Until(() => { if (Top is GameStateShowWeather) Do("tap 480 270", "wait 400"); return Top is GameStateToss; }))
+                return false;
+            GameInstance game = MainActivity.game.instance;
+            human = TeamManager.Instance.Controls.Values.First(c => c != TeamManager.Control.CPU);
+            foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
+                TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
+            return TapWhile<GameStateToss>(275, 399);
         }
 
         /// <summary>A tap once the screen has settled and any hint over it has been tapped away.</summary>

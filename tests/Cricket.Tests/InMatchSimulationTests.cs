@@ -18,16 +18,8 @@ namespace Cricket.Tests
         public void OneOverIsSimulatedFromTheInMatchMenu()
         {
             using var run = new GameRun();
-            Assert.True(run.ToMainMenu());
-            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
-            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
-            Assert.True(run.TapOption<GameStateQuickMatch>("TWENTY-20"));
-            Assert.True(run.Until(() => run.Top is GameStateShowWeather));
-            Assert.True(run.Until(() => { if (run.Top is GameStateShowWeather) run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
+            Assert.True(run.QuickMatchPastToss("TWENTY-20", out _));
             GameInstance game = MainActivity.game.instance;
-            foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
-                TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
-            Assert.True(run.Until(() => { if (run.Top is GameStateToss) run.Do("tap 275 399", "wait 400"); return !(run.Top is GameStateToss); }), "HEADS");
 
             // The versus screen waits for a tap, the first delivery's hint too; then Back pauses.
             Assert.True(run.Until(() =>
@@ -133,16 +125,8 @@ namespace Cricket.Tests
         public void OneOverIsSimulatedInTheSecondInningsWithThePlayerBowling()
         {
             using var run = new GameRun();
-            Assert.True(run.ToMainMenu());
-            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
-            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
-            Assert.True(run.TapOption<GameStateQuickMatch>("TWENTY-20"));
-            Assert.True(run.Until(() => { if (run.Top is GameStateShowWeather) run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
+            Assert.True(run.QuickMatchPastToss("TWENTY-20", out TeamManager.Control human));
             GameInstance game = MainActivity.game.instance;
-            TeamManager.Control human = TeamManager.Instance.Controls.Values.First(c => c != TeamManager.Control.CPU);
-            foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
-                TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
-            Assert.True(run.Until(() => { if (run.Top is GameStateToss) run.Do("tap 275 399", "wait 400"); return !(run.Top is GameStateToss); }), "HEADS");
 
             // The first innings is simulated whole from its first delivery; at the break the side
             // that fielded goes to the player, who picks its bowler.
@@ -172,16 +156,8 @@ namespace Cricket.Tests
         public void LiveBallsOfTheSecondInningsCountInTheBallsLeft()
         {
             using var run = new GameRun();
-            Assert.True(run.ToMainMenu());
-            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
-            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
-            Assert.True(run.TapOption<GameStateQuickMatch>("SLOG"));
-            Assert.True(run.Until(() => { if (run.Top is GameStateShowWeather) run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
+            Assert.True(run.QuickMatchPastToss("SLOG", out TeamManager.Control human));
             GameInstance game = MainActivity.game.instance;
-            TeamManager.Control human = TeamManager.Instance.Controls.Values.First(c => c != TeamManager.Control.CPU);
-            foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
-                TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
-            Assert.True(run.TapWhile<GameStateToss>(275, 399), "HEADS");
 
             int pick = 0;
             Assert.True(run.Until(() =>

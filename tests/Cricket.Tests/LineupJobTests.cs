@@ -21,16 +21,10 @@ namespace Cricket.Tests
         public void FielderIsPlacedAndDeclarationEndsTheInnings()
         {
             using var run = new GameRun();
-            Assert.True(run.ToMainMenu());
-            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
-            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
-            Assert.True(run.TapOption<GameStateQuickMatch>("TEST MATCH"));
-            Assert.True(run.Until(() => { if (run.Top is GameStateShowWeather) run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
+            Assert.True(run.QuickMatchPastToss("TEST MATCH", out _));
             GameInstance game = MainActivity.game.instance;
             Assert.Equal(GameInstance.GameMode.Test, game.Mode);
             Action<TeamManager.Control> control = c => { foreach (string t in new[] { game.BattingTeam, game.BowlingTeam }) TeamManager.Instance.Controls[t] = c; };
-            control(TeamManager.Control.CPU);
-            Assert.True(run.TapWhile<GameStateToss>(275, 399), "HEADS");
             // Whatever screen is on top meanwhile (versus, replay, a ball in play), Back at a delivery.
             Assert.True(run.Until(() =>
             {

@@ -18,20 +18,10 @@ namespace Cricket.Tests
         public void Twenty20QuickMatchIsPlayedToItsResult()
         {
             using var run = new GameRun();
-            Assert.True(run.ToMainMenu());
-            Assert.True(run.TapWhile<GameStateMainMenu>(480, 139), "MATCH");
-            Assert.True(run.TapWhile<GameStateMatchMenu>(480, 199), "QUICK MATCH");
-            Assert.True(run.TapOption<GameStateQuickMatch>("TWENTY-20"));
-            Assert.True(run.Until(() => run.Top is GameStateShowWeather));
-            Assert.True(run.TapWhile<GameStateShowWeather>(480, 270), "the weather screen waits for a tap");
-            Assert.True(run.Until(() => run.Top is GameStateToss));
-
             // The quick match picked one human side; the computer plays both from the toss on.
+            Assert.True(run.QuickMatchPastToss("TWENTY-20", out _));
             GameInstance game = MainActivity.game.instance;
             Assert.Equal(GameInstance.GameMode.T20, game.Mode);
-            foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
-                TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
-            Assert.True(run.TapWhile<GameStateToss>(275, 399), "HEADS, then the toss result");
 
             // The versus screen, each delivery ("Press any key for next delivery") and a wicket wait
             // for a tap, a replay for BACK; once the first over is bowled BACK opens the match menu. The innings break goes on with its header

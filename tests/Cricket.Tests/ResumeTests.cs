@@ -53,17 +53,8 @@ namespace Cricket.Tests
             string data = NewData(), paused;
             using (var run = new GameRun(data))
             {
-                Assert.True(run.ToMainMenu());
-                Assert.True(run.TapTo<GameStateMatchMenu>(480, 139), "MATCH");
-                Assert.True(run.TapTo<GameStateQuickMatch>(480, 199), "QUICK MATCH");
-                Assert.True(run.TapOption<GameStateQuickMatch>("SLOG"));
-                Assert.True(run.Until(() => run.Top is GameStateShowWeather));
-                Assert.True(run.TapWhile<GameStateShowWeather>(480, 270));
-                Assert.True(run.Until(() => run.Top is GameStateToss));
+                Assert.True(run.QuickMatchPastToss("SLOG", out _));
                 GameInstance game = MainActivity.game.instance;
-                foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
-                    TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
-                Assert.True(run.TapWhile<GameStateToss>(275, 399));
                 InningStatistics first = game.InningStatistics[0];
                 Assert.True(run.Until(() =>
                 {
