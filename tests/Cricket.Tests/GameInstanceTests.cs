@@ -39,9 +39,6 @@ namespace Cricket.Tests
             Assert.Same(end, game.PrevState);
         }
 
-        /// <summary>
-        /// A T20 innings in quick sim, ball by ball through AddBall as the delivery state does.
-        /// </summary>
         /// <summary>The end-of-match screen clears each innings' over in progress; leaving the app there
         /// autosaves the match, innings included.</summary>
         [Fact]
@@ -54,6 +51,9 @@ namespace Cricket.Tests
             inn.Save(dat);
         }
 
+        /// <summary>
+        /// A T20 innings in quick sim, ball by ball through AddBall as the delivery state does.
+        /// </summary>
         [Fact]
         public void InningCountsRunsWicketsAndOvers()
         {
