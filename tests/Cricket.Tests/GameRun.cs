@@ -66,12 +66,22 @@ namespace Cricket.Tests
             return TapTo<GameStateTournamentMenu>(480, 154);
         }
 
-        /// <summary>From the program's start: MATCH, QUICK MATCH, this format, the weather, then HEADS at the toss
+        /// <summary>OPTIONS → GAMEPLAY's rain turned off and saved, as that menu does: a rain delay, its
+        /// lost-overs message or a match abandoned in the rain would stop the balls a test waits for.</summary>
+        public void RainOff()
+        {
+            OptionsManager.Instance.AllowRain = false;
+            OptionsManager.Instance.Save(Game.APPFOLDER + Game.OptionsINI);
+        }
+
+        /// <summary>From the program's start, with rain off: MATCH, QUICK MATCH, this format, the weather, then HEADS at the toss
         /// with the computer set to play both sides; human is the control the quick match gave the player's side.</summary>
         public bool QuickMatchPastToss(string format, out TeamManager.Control human)
         {
             human = TeamManager.Control.CPU;
-            if (!ToMainMenu() || !TapOption<GameStateMainMenu>("MATCH") || !TapOption<GameStateMatchMenu>("QUICK MATCH") || !TapOption<GameStateQuickMatch>(format)
+            if (!ToMainMenu()) return false;
+            RainOff();
+            if (!TapOption<GameStateMainMenu>("MATCH") || !TapOption<GameStateMatchMenu>("QUICK MATCH") || !TapOption<GameStateQuickMatch>(format)
                 || !Until(() => { if (Top is GameStateShowWeather) Do("tap 480 270", "wait 400"); return Top is GameStateToss; }))
                 return false;
             GameInstance game = MainActivity.game.instance;

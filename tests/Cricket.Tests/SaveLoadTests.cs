@@ -20,6 +20,7 @@ namespace Cricket.Tests
         {
             using var run = new GameRun(Data);
             SaveLoadTests.ToMenu(run, 200);   // QUICK MATCH
+            run.RainOff();
             Assert.True(run.TapWhile<GameStateQuickMatch>(480, 89), "SLOG");
             Assert.True(run.Until(() => run.Top is GameStateShowWeather));
             Assert.True(run.TapWhile<GameStateShowWeather>(480, 270));

@@ -33,6 +33,7 @@ namespace Cricket.Tests
         {
             using var run = new GameRun();
             Assert.True(run.ToMainMenu());
+            run.RainOff();
             Assert.True(run.TapWhile<GameStateMainMenu>(480, 139), "MATCH");
             Assert.True(run.TapWhile<GameStateMatchMenu>(480, 199), "QUICK MATCH");
             Assert.True(Tap(run, "TWENTY-20"), "TWENTY-20");
