@@ -130,6 +130,7 @@ namespace Cricket.Tests
         {
             using var run = new GameRun();
             Assert.True(run.ToMainMenu());
+            run.RainOff();
             var menu = (GameStateMainMenu)run.Top;
             Assert.True(run.Until(() => { run.Do("wait 500", menu.showPullout ? "tap 200 89" : "tap 78 24", "wait 800"); return MainActivity.Instance.IsConnected; }), "CONNECT signs in");
             Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));

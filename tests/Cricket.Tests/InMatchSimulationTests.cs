@@ -43,10 +43,11 @@ namespace Cricket.Tests
             Assert.Equal((overs + 1) * 6, inn.Bowler.Values.Sum(b => b.Balls));
         }
 
-        /// <summary>From the weather screen: the player's side wins the toss and bats, its openers
+        /// <summary>From the weather screen, rain off: the player's side wins the toss and bats, its openers
         /// picked by hand; Back at the first run-up opens the pause menu.</summary>
         private static GameInstance BatByHandToThePauseMenu(GameRun run)
         {
+            run.RainOff();
             Assert.True(run.Until(() => { if (run.Top is GameStateShowWeather) run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
             GameInstance game = MainActivity.game.instance;
             foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
