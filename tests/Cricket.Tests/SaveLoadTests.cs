@@ -19,16 +19,8 @@ namespace Cricket.Tests
         public SavedMatch()
         {
             using var run = new GameRun(Data);
-            SaveLoadTests.ToMenu(run, 200);   // QUICK MATCH
-            run.RainOff();
-            Assert.True(run.TapWhile<GameStateQuickMatch>(480, 89), "SLOG");
-            Assert.True(run.Until(() => run.Top is GameStateShowWeather));
-            Assert.True(run.TapWhile<GameStateShowWeather>(480, 270));
-            Assert.True(run.Until(() => run.Top is GameStateToss));
+            Assert.True(run.QuickMatchPastToss("SLOG", out _));
             GameInstance game = MainActivity.game.instance;
-            foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
-                TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
-            Assert.True(run.TapWhile<GameStateToss>(275, 399));
             // One ball is bowled; Back is taken while the next waits for its run-up.
             InningStatistics first = game.InningStatistics[0];
             Assert.True(run.Until(() =>

@@ -32,18 +32,8 @@ namespace Cricket.Tests
         public void EveryStatisticsScreenOpensOnTheMatchBeingPlayed()
         {
             using var run = new GameRun();
-            Assert.True(run.ToMainMenu());
-            run.RainOff();
-            Assert.True(run.TapWhile<GameStateMainMenu>(480, 139), "MATCH");
-            Assert.True(run.TapWhile<GameStateMatchMenu>(480, 199), "QUICK MATCH");
-            Assert.True(Tap(run, "TWENTY-20"), "TWENTY-20");
-            Assert.True(run.Until(() => run.Top is GameStateShowWeather));
-            Assert.True(run.TapWhile<GameStateShowWeather>(480, 270), "weather");
-            Assert.True(run.Until(() => run.Top is GameStateToss));
+            Assert.True(run.QuickMatchPastToss("TWENTY-20", out _));
             GameInstance game = MainActivity.game.instance;
-            foreach (string team in new[] { game.BattingTeam, game.BowlingTeam })
-                TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
-            Assert.True(run.TapWhile<GameStateToss>(275, 399), "toss");
 
             // Over by over through BACK → MATCH → SIMULATION → 1 OVER; a boundary's replay waits
             // for BACK, a first-time hint or the over's scorecard for a tap.
