@@ -22,11 +22,12 @@ namespace Cricket.Tests
             Assert.True(run.TapTo<GameStateTournamentControlSelection>(880, 24), "NEXT");
             Assert.True(run.TapTo<GameStateTournamentView>(880, 24), "OK");
 
-            // NEXT simulates the first fixture on the hub's own game and comes back to the hub with its result.
+            // NEXT simulates the first fixture on the hub's own game and comes back to the hub with its result;
+            // it is played ball by ball at the frame rate (4 to 7 minutes here, more on a slower machine).
             GameInstance g = MainActivity.game.instance;
             Assert.Equal(GameInstance.GameMode.Slog, g.Mode);
             Assert.True(run.TapWhile<GameStateTournamentView>(880, 24), "NEXT");
-            Assert.True(run.Until(() => g.TournamentResult.Count == 1 && run.Top is GameStateTournamentView, 600000), "the first fixture stopped on " + run.Top);
+            Assert.True(run.Until(() => g.TournamentResult.Count == 1 && run.Top is GameStateTournamentView, 1200000), "the first fixture stopped on " + run.Top);
         }
 
         [Fact]
