@@ -2,6 +2,7 @@ using Cricket.Main;
 using Cricket.Main.GameObject;
 using Cricket.Utility.Maths;
 using CricketHeroesAndroid;
+using Utility.Input;
 using Xunit;
 
 namespace Cricket.Tests
@@ -11,9 +12,10 @@ namespace Cricket.Tests
         /// <summary>MATCH → QUICK MATCH → SLOG, the player's side batting. The shot stick is tapped as each ball
         /// comes (past the middle of the pitch). First its centre, the defensive shot (its key was also the
         /// BROADCAST camera's, and the tap ended the game): the striker defends off the foot the ball's height
-        /// where it reaches him calls for, and the match goes on. Then, ball by ball, the stroke for the side the
-        /// ball will pass him (with the default BROADCAST camera: A off side, D leg side, X straight) until one
-        /// leaves the bat off its middle.</summary>
+        /// where it reaches him calls for, and the match goes on; there F2, then F1 switch the camera (the camera
+        /// history they add to was never created, and a camera key ended the game). Then, ball by ball, the
+        /// stroke for the side the ball will pass him (with the default BROADCAST camera: A off side, D leg side,
+        /// X straight) until one leaves the bat off its middle.</summary>
         [Fact]
         public void ShotStickStrokeHitsTheBall()
         {
@@ -26,7 +28,7 @@ namespace Cricket.Tests
             GameStateDeliver seen = null, played = null, blocked = null;
             Vector3D pass = null;
             string block = null, foot = null;
-            int balls = 0, pick = 0;
+            int balls = 0, pick = 0, bowlerCamera = -1, broadcastCamera = -1;
             run.Until(() =>
             {
                 GameState top = run.Top;
@@ -54,6 +56,11 @@ namespace Cricket.Tests
                         block = striker.SubState.ToString();
                         foot = pass.Z < 12f || d.bowlingAux.spin ? "ShotForwardDefensive" : "ShotBackfootDefensive";
                         blocked = d;
+                        // A camera key (F2, then F1) switches the camera while the ball is in play.
+                        SDL.key[11] = true; run.Do("wait 200"); SDL.key[11] = false;
+                        bowlerCamera = OptionsManager.Instance.Camera;
+                        SDL.key[10] = true; run.Do("wait 200"); SDL.key[10] = false;
+                        broadcastCamera = OptionsManager.Instance.Camera;
                     }
                 }
                 else if (top is GameStateVersus || top is GameStateFallOfWicket || top is GameStateRunUp) run.Do("tap 480 270", "wait 300");
@@ -62,6 +69,7 @@ namespace Cricket.Tests
             }, 400000);
 
             Assert.Equal(foot, block);
+            Assert.Equal((1, 0), (bowlerCamera, broadcastCamera));
             Assert.True(played != blocked && played.battingAux.hit && !played.battingAux.edged && !played.battingAux.insideEdge,
                 $"a stroke met the ball off the middle of the bat in {balls} balls ({played?.battingAux.shot}, edged {played?.battingAux.edged})");
             // The stroke's power is added to the ball's rebound (0.4 of its speed, never above its speed from the hand).

@@ -79,7 +79,7 @@ namespace Cricket.Main
         public float commentarySpeed = 10f;
         float cameraTime = 0;
         int cameraDir = 0;
-        List<int> changes;
+        List<int> changes = new List<int>();
         public float barsTimer = 0f;
         public IsoModel[] Poles;
 
