@@ -15,6 +15,7 @@ namespace Cricket.Tests
         public readonly string Data = Path.Combine(Path.GetTempPath(), "cricket-save-" + Guid.NewGuid().ToString("N"));
         public readonly string Slot;
         public readonly string State;
+        public readonly float[] Field;
 
         public SavedMatch()
         {
@@ -34,6 +35,7 @@ namespace Cricket.Tests
             Assert.True(run.TapWhile<GameStateGameFileMenu>(480, 245), "SAVE");
             SaveLoadTests.Settle(run);
             State = SaveLoadTests.Snapshot(game);
+            Field = SaveLoadTests.Field(game);
             run.Do("tap 480 90", "wait 700", "tap 480 90");   // the first slot listed, twice
             Assert.True(run.Until(() => !(run.Top is GameStateFileMenu), 30000));
             Slot = SaveLoadTests.Slots(Data).First();
@@ -76,13 +78,27 @@ namespace Cricket.Tests
                 .Where(f => f.Extension == ".sv" && !f.Name.Contains("auto")).Select(f => f.FullName).ToArray();
         }
 
-        /// <summary>Score, overs, batsmen, bowler, weather and field of the innings under way.</summary>
+        /// <summary>Score, overs, batsmen, bowler, weather and fielders of the innings under way.</summary>
         public static string Snapshot(GameInstance g)
         {
             InningStatistics s = g.InningStatistics[g.InningNumber];
             return string.Join("|", g.InningNumber, s.Runs, s.Wickets, s.Over.Count, s.CurrentOver.Ball.Count(b => b.Valid), s.Batter1, s.Batter2,
                 g.Bowler.Name, g.wet, g.LightLevel, g.PitchDescription.Name, g.PitchDescription.Temperature, g.PitchDescription.Humidity,
-                string.Join(";", g.Fielder.Select(f => f.Name + "@" + f.OriginalPosition)));
+                string.Join(";", g.Fielder.Select(f => f.Name)));
+        }
+
+        /// <summary>Where each fielder stands (x, y).</summary>
+        public static float[] Field(GameInstance g)
+        {
+            return g.Fielder.SelectMany(f => new[] { f.OriginalPosition.X, f.OriginalPosition.Y }).ToArray();
+        }
+
+        /// <summary>The same innings and field; a load lines the slips up again behind the keeper
+        /// (ResetKeeper), which moves them a few units.</summary>
+        static void AssertResumed(string state, float[] field, GameInstance g)
+        {
+            Assert.Equal(state, Snapshot(g));
+            Assert.All(field.Zip(Field(g)), p => Assert.InRange(p.Second, p.First - 10, p.First + 10));
         }
 
         /// <summary>Taps the RESUME screen's row for the file (AUTO for the autosave) twice.</summary>
@@ -101,22 +117,25 @@ namespace Cricket.Tests
         {
             string auto = Path.Combine(saved.Data, ".config", "auto.sv");
             string paused;
+            float[] pausedField;
             using (var run = new GameRun(saved.Data))
             {
                 ToMenu(run, 340);   // RESUME
                 Resume(run, saved.Slot);
                 Assert.True(run.Until(() => !(run.Top is GameStateResumeMenu), 30000));
                 GameInstance game = MainActivity.game.instance;
-                Assert.Equal(saved.State, Snapshot(game));
+                AssertResumed(saved.State, saved.Field, game);
 
                 InningStatistics s = game.InningStatistics[game.InningNumber];
+                int bowled = s.CurrentOver.Ball.Count;
                 Assert.True(run.Until(() =>
                 {
                     if (run.Top is GameStateRunUp) run.Do("tap 480 270");
                     if (run.Top is GameStateReplay) run.Do("back", "wait 300");
-                    return s.CurrentOver.Ball.Count >= 1 && run.Top is GameStateRunUp;
+                    return s.CurrentOver.Ball.Count > bowled && run.Top is GameStateRunUp;
                 }, 120000), "a ball is bowled after the resume");
                 paused = Snapshot(game);
+                pausedField = Field(game);
                 Assert.NotEqual(saved.State, paused);
                 DateTime before = File.GetLastWriteTimeUtc(auto);
                 run.Do("pause");
@@ -127,7 +146,7 @@ namespace Cricket.Tests
                 ToMenu(run, 340);
                 Resume(run, auto);
                 Assert.True(run.Until(() => !(run.Top is GameStateResumeMenu), 30000));
-                Assert.Equal(paused, Snapshot(MainActivity.game.instance));
+                AssertResumed(paused, pausedField, MainActivity.game.instance);
             }
         }
 
@@ -171,7 +190,7 @@ namespace Cricket.Tests
 
             Resume(run, older);
             Assert.True(run.Until(() => !(run.Top is GameStateResumeMenu), 30000));
-            Assert.Equal(saved.State, Snapshot(MainActivity.game.instance));
+            AssertResumed(saved.State, saved.Field, MainActivity.game.instance);
             Assert.False(MainActivity.game.instance.UsedFastSim);
         }
     }
