@@ -771,7 +771,8 @@ namespace Cricket.Main.GameObject
 			if (String.IsNullOrEmpty(dst1))
 				dst1 = TextureName(test);
 
-			if (TextureManager.Instance.GetTexture(dst1) != null) { Creating = false; return; }
+			// A player whose name was cleared (his innings over) before the queued build ran has nothing to build.
+			if (TextureManager.Instance.GetTexture(dst1) != null || string.IsNullOrEmpty(Name)) { Creating = false; return; }
 			
 			// Seeded from the clock, so the per-pixel shading noise changes between runs.
 			System.Random rnd = new System.Random((int)DateTime.Now.Ticks);
