@@ -196,7 +196,8 @@ namespace Cricket.Main.Auxiliary
 						{
 							if (!Parent.WicketKeeper.Animation.StartsWith("dive"))
 							{
-								if (!keeperAtStumps)
+								// A keeper waiting at his stumps still goes to a ball at rest.
+								if (!keeperAtStumps || Ball.Instance(Parent).State == Ball.BallState.AtRest)
 								{
 									// The keeper moves only once the ball is more than 11 units in
 									// front of the stumps, or to a ball at rest. A bowled ball is left alone.
