@@ -1,5 +1,6 @@
 using Cricket.Main;
 using Cricket.Main.GameObject;
+using Cricket.Main.GameObject.Config;
 using Cricket.Utility.Maths;
 using CricketHeroesAndroid;
 using Utility.Input;
@@ -57,9 +58,10 @@ namespace Cricket.Tests
                         foot = pass.Z < 12f || d.bowlingAux.spin ? "ShotForwardDefensive" : "ShotBackfootDefensive";
                         blocked = d;
                         // A camera key (F2, then F1) switches the camera while the ball is in play.
-                        SDL.key[11] = true; run.Do("wait 200"); SDL.key[11] = false;
+                        int bowlerKey = CameraConfigManager.Instance.List[1].Key, broadcastKey = CameraConfigManager.Instance.List[0].Key;
+                        SDL.key[bowlerKey] = true; run.Do("wait 200"); SDL.key[bowlerKey] = false;
                         bowlerCamera = OptionsManager.Instance.Camera;
-                        SDL.key[10] = true; run.Do("wait 200"); SDL.key[10] = false;
+                        SDL.key[broadcastKey] = true; run.Do("wait 200"); SDL.key[broadcastKey] = false;
                         broadcastCamera = OptionsManager.Instance.Camera;
                     }
                 }
