@@ -44,6 +44,7 @@ namespace Cricket.Tests
         [Fact]
         public void AFinishedMatchsInningsIsSaved()
         {
+            TestGame.LoadRosters();   // its batsmen are looked up in the players, whatever an earlier test left loaded
             var inn = new InningStatistics(new GameInstance(false));
             inn.Start();
             inn.CurrentOver = null;
