@@ -12,6 +12,7 @@ namespace Cricket.Tests
             Assert.Equal(0.5f, bytes.Red);
             Assert.Equal(0.25f, bytes.Blue);
             Assert.Equal(1.0f, bytes.Alpha);
+            Assert.Equal(System.Drawing.Color.FromArgb(255, 127, 0, 63).ToArgb(), bytes.ToColor.ToArgb());
             var fractions = new Colour("0.5,1,0,0.5");
             Assert.Equal(1.0f, fractions.Green);
             Assert.Equal(0.5f, fractions.Alpha);

@@ -152,6 +152,22 @@ namespace Cricket.Tests
             Assert.Equal(4, view._option.Count(o => o is Cricket.Main.UI.MenuListValueColumns));
         }
 
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void StandingsScreenListsAPoolWithOrWithoutThePoolSwitcher(int pools)
+        {
+            // A career league is one pool in its pool stage: no switcher, so the table is the first thing listed.
+            GameInstance g = Tournament(pools, "Australia", "India", "Pakistan", "South Africa");
+            g.GenerateFixtures(1);
+            if (CricketHeroesAndroid.MainActivity.Instance == null)
+                CricketHeroesAndroid.MainActivity.Instance = new CricketHeroesAndroid.MainActivity();
+            var standings = new GameStateTournamentStandings() { Parent = g };
+            standings.CreateMenu();
+            Assert.Equal(4 / pools, standings._option.Count(o => o is Cricket.Main.UI.MenuListValueColumns));
+            Assert.Contains(standings._option, o => o.Text == "P");
+        }
+
         [Fact]
         public void DomesticLeagueGoesOnToAFinalOfItsTopTwo()
         {

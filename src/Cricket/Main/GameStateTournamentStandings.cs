@@ -374,7 +374,7 @@ namespace Cricket.Main
 				// Index of the first team row in _option: it is offset by 4 when the pool selector
 				// is present (one multi-option button) and by 1 more when the "NEXT" line precedes
 				// the rows. The values must stay in step with the option order built above.
-				int h = teams.Count < 8 ? (flag ? 4 : 0) : (flag ? 5 : 1);
+				int h = teams.Count < 8 ? (flag && Parent.TournamentPools > 1 ? 4 : 0) : (flag && Parent.TournamentPools > 1 ? 5 : 1);
 
 				#region Header labels above the columns
 

@@ -36,7 +36,7 @@ namespace Utility.Graphics
 		public float Length() { return (red + green + blue) / 3.0f; }
 
 		public static Colour SlateGray { get { return new Colour(Color.SlateGray); } }
-		public Color ToColor { get { return Color.FromArgb((int)(red * 255.0f), (int)(green * 255.0f), (int)(blue * 255.0f), (int)(alpha * 255.0f)); } }
+		public Color ToColor { get { return Color.FromArgb((int)(alpha * 255.0f), (int)(red * 255.0f), (int)(green * 255.0f), (int)(blue * 255.0f)); } }
 		public Colour Copy()
 		{
 			return new Colour(this);
