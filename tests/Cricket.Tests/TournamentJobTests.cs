@@ -1,5 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Cricket.Main;
+using Cricket.Main.GameObject;
+using Cricket.Main.UI;
 using CricketHeroesAndroid;
 using Xunit;
 
@@ -28,6 +32,30 @@ namespace Cricket.Tests
             Assert.Equal(GameInstance.GameMode.Slog, g.Mode);
             Assert.True(run.TapWhile<GameStateTournamentView>(880, 24), "NEXT");
             Assert.True(run.Until(() => g.TournamentResult.Count == 1 && run.Top is GameStateTournamentView, 1200000), "the first fixture stopped on " + run.Top);
+        }
+
+        [Fact]
+        public void SquadPickedForThePlayersSideIsWhatItsFixtureOffersForTheXI()
+        {
+            using var run = new GameRun();
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapTo<GameStateMatchMenu>(480, 140) && run.TapTo<GameStateModeMenu>(480, 270) && run.TapTo<GameStateTournamentSelectionMenu>(480, 304));
+            // Four Nations Cup, Australia the player's side: its squad (AUTO) is 15 of its 16.
+            run.TapSettled(480, 89);
+            Assert.True(run.TapTo<GameStateTournamentControlSelection>(880, 24));
+            run.TapSettled(480, 90); run.TapSettled(880, 24);
+            Assert.True(run.Until(() => Game.Modal.Count > 0));
+            run.TapSettled(77, 24); run.TapSettled(880, 24);
+            Assert.True(run.Until(() => run.Top is GameStateTournamentView));
+            List<string> squad = new List<string>(TeamManager.Instance.TeamList["Australia"].Squad);
+            Assert.Equal(15, squad.Count);
+
+            // Its first fixture (NEXT, PLAY) reloads the teams before the lineup lists the squad.
+            Assert.True(run.TapTo<GameStateTournamentNextMenu>(880, 24));
+            run.TapSettled(480, 244);
+            Func<bool> listed = () => run.Top is GameStateLineupSelection list && list._option.Count > 0;
+            Assert.True(run.Until(() => { if (!listed()) run.TapSettled(480, 70); return listed(); }));
+            Assert.Equal(squad.OrderBy(p => p), run.Top._option.OfType<MenuListValueColumns>().Select(o => o.Text.TrimEnd('*')).OrderBy(p => p));
         }
 
         [Fact]

@@ -85,8 +85,8 @@ namespace Cricket.Main.GameObject
 
 		/// <summary>
 		/// Replaces the team list with the table at path (a write-folder copy with the same file name
-		/// wins, as for every asset). Controls of teams that are still there are kept unless
-		/// resetControls is set; new teams start CPU-controlled.
+		/// wins, as for every asset). Controls and squads of teams that are still there are kept
+		/// unless resetControls is set; new teams start CPU-controlled.
 		/// </summary>
 		public void Load(string path, Action onDone, bool resetControls)
 		{
@@ -102,6 +102,9 @@ namespace Cricket.Main.GameObject
 			}
 			f.Close();
 
+			foreach (string k in list.Keys)
+				if (!resetControls && TeamList.ContainsKey(k))
+					list[k].Squad = TeamList[k].Squad;
 			TeamList = list;
 			strengthCache.Clear();
 			if (resetControls)
