@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Cricket.Main;
 using Cricket.Main.GameObject;
 using Utility.Input;
@@ -109,6 +110,40 @@ namespace Cricket.Tests
             Assert.Equal(1, inn.CountWickets(1));
             Assert.Equal("1", inn.Summary());
             Assert.Equal(5, inn.Batsman[batting.Players[0]].Runs);
+        }
+
+        /// <summary>A T20 chase of 5 won in the over's third ball (4, bowled, 2): the innings' end closes
+        /// that part-over into the bowler's figures too, so the bowling card adds up to the innings (it
+        /// lost the part-over's balls, runs and wicket).</summary>
+        [Fact]
+        public void AChaseWonMidOverKeepsItsPartOverOnTheBowlingCard()
+        {
+            TestGame.LoadRosters();
+            FieldSettingManager.Instance.Load(TestGame.Shipped("data/fields.bdb"));
+            PitchDescriptionManager.Instance.Load(TestGame.Shipped("data/pitches.bdb"));
+            var game = new GameInstance(false) { isManager = true, QuickSim = true, Mode = GameInstance.GameMode.T20, BattingTeam = "India", BowlingTeam = "Australia" };
+            game.PitchDescription = PitchDescriptionManager.Instance.PitchList[PitchDescriptionManager.Instance.GetAllVenues()[0]];
+            game.InningStatistics[0] = new InningStatistics(game) { Runs = 5 };
+            game.InningNumber = 1;
+            InningStatistics inn = game.InningStatistics[1] = new InningStatistics(game);
+            game.Batsman = new Player[] { new Player(), new Player() };
+            game.Bowler = new Player();
+            inn.Start();
+            game.Batsman[0].Name = inn.Batter1 = TeamManager.Instance.TeamList["India"].Players[0];
+            game.Batsman[1].Name = inn.Batter2 = TeamManager.Instance.TeamList["India"].Players[1];
+            game.Bowler.Name = inn.Bowler1 = TeamManager.Instance.TeamList["Australia"].Players[10];
+
+            Ball(game, inn, BallStatistics.BallResult.Default, 4);
+            Ball(game, inn, BallStatistics.BallResult.Wicket, 0, "bowled");
+            inn.Batter1 = TeamManager.Instance.TeamList["India"].Players[2];
+            Ball(game, inn, BallStatistics.BallResult.Default, 2);
+            game.AddState(new GameState());
+
+            Assert.IsType<GameStateEndOfMatch>(game.PeekIntoState);
+            Assert.Equal(3, inn.CountValidBalls);
+            Assert.Equal(inn.CountValidBalls, inn.Bowler.Values.Sum(b => b.Balls));
+            Assert.Equal(inn.Runs, inn.Bowler.Values.Sum(b => b.Runs) + inn.Extras);
+            Assert.Equal(inn.Wickets, inn.Bowler.Values.Sum(b => b.Wickets));
         }
 
         /// <summary>Two balls into a chase of 20 overs: the HUD's "TO WIN n (m balls)" counts them

@@ -179,6 +179,42 @@ namespace Cricket.Tests
             Assert.Equal(game.MaximumOvers * 6 - 2, game.BallsLeft);
         }
 
+        /// <summary>A Slog quick match, the first innings simulated whole by INNING from its first ball;
+        /// at the second innings' first delivery Back → STATISTICS → BOWLING → SCORECARD, its page for
+        /// the first innings keeps the figures the simulation gave: the bowlers' balls make the innings'
+        /// overs, their runs and the extras its total, their wickets the batsmen out not run out (every
+        /// bowler read 1-1-0-0, counted again from the simulation's blank balls).</summary>
+        [Fact]
+        public void AFastSimulatedInningsBowlingCardAddsUp()
+        {
+            using var run = new GameRun();
+            Assert.True(run.QuickMatchPastToss("SLOG", out _));
+            GameInstance game = MainActivity.game.instance;
+            Assert.True(run.Until(() =>
+            {
+                GameState top = run.Top;
+                if (top is GameStateVersus || Game.Modal.Count > 0 || Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
+                else if (top is GameStateRunUp || top is GameStateChooseDelivery) run.Do("back", "wait 500");
+                else if (top is GameStateGameMenu) run.TapOption<GameStateGameMenu>(game.InningNumber == 0 ? "MATCH" : "STATISTICS");
+                else if (top is GameStateGameMatchMenu) run.TapOption<GameStateGameMatchMenu>("SIMULATION");
+                else if (top is GameStateSimulationMenu) run.TapOption<GameStateSimulationMenu>("INNING");
+                else if (top is GameStateMatchState) run.Do("tap 78 25", "wait 500");
+                return top is GameStateGameStatsMenu;
+            }, 120000), $"{run.Top?.GetType().Name} on top, innings {game.InningNumber}");
+            Assert.True(run.TapOption<GameStateGameStatsMenu>("BOWLING"));
+            Assert.True(run.TapOption<GameStateGameBowlingStatsMenu>("SCORECARD"));
+            var page = typeof(GameStateBowlerScorecard).GetField("iIdx", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True(run.Until(() => { run.Do("tap 172 25", "wait 500"); return run.Top is GameStateBowlerScorecard card && (int)page.GetValue(card) == 0; }));
+            run.Do("wait 1000");
+
+            InningStatistics inn = game.InningStatistics[0];
+            Assert.True(inn.Simulated && inn.Runs > 0);
+            var listed = inn.BowlingOrder.Select(n => inn.Bowler[n]).ToList();
+            Assert.Equal(inn.CountValidBalls, listed.Sum(b => b.Balls));
+            Assert.Equal(inn.Runs, listed.Sum(b => b.Runs) + inn.Extras);
+            Assert.Equal(inn.Batsman.Values.Count(b => !string.IsNullOrEmpty(b.HowOut) && !b.HowOut.StartsWith("run out")), listed.Sum(b => b.Wickets));
+        }
+
         /// <summary>A Slog quick match the player bats in (ball by ball, not statistical): at his
         /// first delivery Back → MATCH → SIMULATION → 1 OVER. Every simulated ball leaves the
         /// bowler's hand at the crease; it left from the ground at his mark, behind him, rolled and

@@ -1112,6 +1112,9 @@ namespace Cricket.Main {
 									swingLeg /= om;
 								}
 
+								if (!inningStatistics[i].BowlingOrder.Contains (name)) {
+									inningStatistics[i].BowlingOrder.Add (name);
+								}
 								if (inningStatistics[i].Bowler.ContainsKey (name)) {
 									BowlerStatistics batStat = inningStatistics[i].Bowler[name];
 									

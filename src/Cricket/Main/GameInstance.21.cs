@@ -139,6 +139,8 @@ namespace Cricket.Main {
                                     //end of previous over
                                     if (this.InningStatistics[this.InningNumber].CurrentOver != null && this.InningStatistics[this.InningNumber].CurrentOver.Ball.Count > 0) {
                                         this.InningStatistics[this.InningNumber].Over.Add (this.InningStatistics[this.InningNumber].CurrentOver);
+                                        this.InningStatistics[this.InningNumber].Bowler[this.Bowler.Name].Over.Add (this.InningStatistics[this.InningNumber].CurrentOver);
+                                        this.InningStatistics[this.InningNumber].Bowler[this.Bowler.Name].Recalculate ();
                                         this.InningStatistics[this.InningNumber].CurrentOver = new OverStatistics ();
                                     }
 

@@ -482,8 +482,10 @@ namespace Cricket.Main
 								}
 								GL.Translate(-15f, 0f, 0f);
 								// Recalculate runs before Economy is read, so the figure reflects
-								// the over that was added temporarily.
-								if (this.calc)
+								// the over that was added temporarily. A simulated innings keeps the
+								// figures the simulation gave its bowlers (the fast one's overs are
+								// blank balls).
+								if (this.calc && !Parent.InningStatistics[this.iIdx].Simulated)
 								{
 									Parent.InningStatistics[this.iIdx].Bowler[text3].Recalculate();
 								}
