@@ -63,5 +63,19 @@ namespace Cricket.Tests
             s.ForceESC();
             Assert.True(escaped);
         }
+
+        [Fact]
+        public void SwipeRunsAfterAnEarlierSwipesModalWasDropped()
+        {
+            TestGame.Start();
+            var s = new GameState();
+            s.ModalSwipeIn(null, "swipe", false);
+            Game.Modal.Clear();   // as the weather screen and Game.AddLoader drop pending modals
+            bool ran = false;
+            s.ModalSwipeIn(() => ran = true, "swipe", false);
+            for (int i = 0; i < 100 && !ran && Game.Modal.Count > 0; i++)
+                Game.Modal[0]();
+            Assert.True(ran);
+        }
     }
 }

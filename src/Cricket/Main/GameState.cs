@@ -80,7 +80,8 @@ namespace Cricket.Main
 
 		// Swipe transition: an image that covers the screen between screens.
 		public static bool SwipedIn = false;
-		public static bool Swiping = false;
+		public static bool Swiping { get { return Game.Modal.Contains(swipeModal); } }
+		private static Action swipeModal;
 		private static string lastSwipe = "swipe";
 		private static float swipeX = 0f;
 
@@ -871,11 +872,10 @@ namespace Cricket.Main
 			// One swipe at a time: screens ask for it again on every frame they draw.
 			if (Swiping)
 				return;
-			Swiping = true;
 			float speed = 50f;
 			swipeX = swipeIn ? -OpenGL.INNER_WIDTH : 0f;
 			Action modal = null;
-			modal = Game.AddModal(() =>
+			swipeModal = modal = Game.AddModal(() =>
 			{
 				if (render)
 					RenderBackground(2, false);
@@ -888,7 +888,6 @@ namespace Cricket.Main
 				if ((swipeIn && swipeX >= 0) || (!swipeIn && swipeX >= OpenGL.INNER_WIDTH))
 				{
 					Game.RemoveModal(modal);
-					Swiping = false;
 					SwipedIn = swipeIn;
 					swipeX = 0f;
 					if (swipeIn && loader)
