@@ -44,8 +44,8 @@ namespace Cricket.Tests
         }
 
         /// <summary>From the weather screen, rain off: the player's side wins the toss and bats, its openers
-        /// picked by hand; Back at the first run-up opens the pause menu.</summary>
-        private static GameInstance BatByHandToThePauseMenu(GameRun run)
+        /// picked by hand; after byHand balls faced by hand, Back at the run-up opens the pause menu.</summary>
+        private static GameInstance BatByHandToThePauseMenu(GameRun run, int byHand = 0)
         {
             run.RainOff();
             Assert.True(run.Until(() => { if (run.Top is GameStateShowWeather) run.Do("tap 480 270", "wait 400"); return run.Top is GameStateToss; }));
@@ -61,6 +61,8 @@ namespace Cricket.Tests
                 GameState top = run.Top;
                 if (top is GameStateVersus || Game.Modal.Count > 0 || Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
                 else if (top is GameStateChooseBatsman) run.Do("wait 700", $"tap 300 {119 + 65 * pick++}", "wait 500", "tap 880 24", "wait 700");
+                else if (top is GameStateReplay) run.Do("tap 77 24", "wait 500");
+                else if (top is GameStateRunUp && game.InningStatistics[game.InningNumber].Balls < byHand) run.Do("tap 480 270", "wait 500");
                 else if (top is GameStateRunUp) run.Do("back", "wait 500");
                 return top is GameStateGameMenu;
             }, 90000));
@@ -242,6 +244,27 @@ namespace Cricket.Tests
             }, 120000), $"{inn.Balls} balls, {run.Top?.GetType().Name} on top");
             Assert.NotEmpty(from);
             Assert.All(from.Values, p => Assert.True(p.Z > 0 && p.Y < 170, $"let go at {p.X}, {p.Y}, {p.Z}"));
+        }
+
+        /// <summary>A Slog quick match the player bats in: two balls faced by hand, then Back → MATCH →
+        /// SIMULATION → INNING plays the rest ball by ball, and the batsmen score off the bat (the
+        /// striker waited for the player's shot keys, so no stroke was played and only extras came).</summary>
+        [Fact]
+        public void SimulatedSlogInningsAfterBallsByHandScoresOffTheBat()
+        {
+            using var run = new GameRun();
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
+            Assert.True(run.TapOption<GameStateQuickMatch>("SLOG"));
+            GameInstance game = BatByHandToThePauseMenu(run, 2);
+            InningStatistics inn = game.InningStatistics[0];
+            Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateGameMatchMenu>("SIMULATION"));
+            Assert.True(run.TapOption<GameStateSimulationMenu>("INNING"));
+            Assert.True(run.Until(() => game.InningNumber == 1 || run.Top is GameStateMatchState, 300000), $"{inn.Balls} balls, {run.Top?.GetType().Name} on top");
+            Assert.True(inn.Batsman.Values.Sum(b => b.Runs) > 0, $"{inn.Runs}/{inn.Wickets}, extras {inn.Extras}");
+            Assert.Equal(inn.Runs, inn.Batsman.Values.Sum(b => b.Runs) + inn.Extras);
         }
     }
 }

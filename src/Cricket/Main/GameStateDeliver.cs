@@ -1384,7 +1384,7 @@ namespace Cricket.Main
                         Release();
                     }
 
-                    bool human = !TeamManager.Instance.IsCPUBatting(Parent);
+                    bool human = !TeamManager.Instance.IsCPUBatting(Parent) && !Parent.QuickSim;
                     if (!battingAux.playedShot && Ball.Instance(Parent).State == GameObject.Ball.BallState.Bowled)
                     {
                         if (human)
@@ -1634,7 +1634,7 @@ namespace Cricket.Main
 												{
                                                     this.validRun = 1;
 
-													if ((TeamManager.Instance.IsCPUBatting(Parent) || OptionsManager.Instance.Simulate || makeRun))
+													if ((TeamManager.Instance.IsCPUBatting(Parent) || OptionsManager.Instance.Simulate || Parent.QuickSim || makeRun))
 													{
 														this.battingAux.run = true;
 														this.ran = true;

@@ -715,7 +715,7 @@ namespace Cricket.Main.Auxiliary
 			if (ballDone) return;
 
 			// The CPU (or a simulated side) decides on its runs every frame the ball is in play.
-			if ((contact || passedKeeper) && (TeamManager.Instance.IsCPUBatting(Parent) || OptionsManager.Instance.Simulate))
+			if ((contact || passedKeeper) && (TeamManager.Instance.IsCPUBatting(Parent) || OptionsManager.Instance.Simulate || Parent.QuickSim))
 				caller.processRun = true;
 
 			// Runs: both batsmen home at the far ends is one run; home after turning back is none.
