@@ -137,7 +137,7 @@ namespace Cricket.Tests
             Assert.True(run.Until(() => { if (!listed()) run.TapSettled(480, 70); return listed(); }));
             MenuList[] rows = run.Top._option.OfType<MenuList>().ToArray();
             string keeper = rows.First(o => o.Text.EndsWith("*") && !o.Selected).Text;
-            TapRow(run, rows.First(o => !o.Text.EndsWith("*") && o.Selected).Text);
+            TapRow(run, rows.First(o => !o.Text.EndsWith("*") && o.Selected && PlayerDescriptionManager.Instance.List[o.Text].OriginalSkill < 40).Text);   // a batsman out: the bowlers stay
             TapRow(run, keeper);
             keeper = keeper.TrimEnd('*');
             for (int i = 0; i < 6; i++) run.Do("drag 480 100 480 540", "wait 200");
