@@ -163,7 +163,7 @@ namespace Cricket.Tests
             Thread.Sleep(500);
             // Nor would its game, or a hint, modal or loader of this run, be left for the next one.
             MainActivity.game = null;
-            GameInstance.ActiveInstance = null;
+            GameInstance.ActiveInstance?.State.Clear();
             global::Resources.Models.ModelCache.cache.Clear();
             Game.Tutorial.Clear();
             Game.TutorialState.Clear();
