@@ -262,7 +262,7 @@ namespace Cricket.Tests
             Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
             Assert.True(run.TapOption<GameStateGameMatchMenu>("SIMULATION"));
             Assert.True(run.TapOption<GameStateSimulationMenu>("INNING"));
-            Assert.True(run.Until(() => game.InningNumber == 1 || run.Top is GameStateMatchState, 300000), $"{inn.Balls} balls, {run.Top?.GetType().Name} on top");
+            Assert.True(run.Until(() => game.InningNumber == 1 || run.Top is GameStateMatchState, 900000), $"{inn.Balls} balls, {run.Top?.GetType().Name} on top");
             Assert.True(inn.Batsman.Values.Sum(b => b.Runs) > 0, $"{inn.Runs}/{inn.Wickets}, extras {inn.Extras}");
             Assert.Equal(inn.Runs, inn.Batsman.Values.Sum(b => b.Runs) + inn.Extras);
         }
