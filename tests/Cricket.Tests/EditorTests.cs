@@ -38,6 +38,26 @@ namespace Cricket.Tests
             teams.Load(Game.TeamBDB);
             Assert.Equal(edited, teams.TeamList["Australia"].Shirt.ToString());
         }
+
+        [Fact]
+        public void PlayersEditorOpensTheFirstPlayerOnHisStoredBuildAndASaveOfHisLooksKeepsIt()
+        {
+            using var run = new GameRun();
+            Assert.True(run.ToMainMenu());
+            var menu = (GameStateMainMenu)run.Top;
+            Assert.True(run.Until(() => { run.Do("wait 500", menu.showPullout ? "tap 200 89" : "tap 78 24", "wait 800"); return MainActivity.Instance.IsConnected; }), "CONNECT signs in");
+            run.Do("wait 1000", "tap 480 349");
+            Assert.True(run.Until(() => run.Top is GameStateEditorsMenu));
+            Assert.True(run.Until(() => { run.Do("wait 600", "tap 480 199"); return run.Top is GameStateEditorTeamSelect; }));
+            Assert.True(run.Until(() => { run.Do("wait 600", "tap 480 219", "wait 300", "tap 881 24"); return run.Top is GameStatePlayerEditor; }));   // Pakistan, OK
+            string name = TeamManager.Instance.TeamList["Pakistan"].Players[0];   // shipped at 194 cm: lanky
+            Assert.True(run.Until(() => run.Top._option.Find(o => o.Text == "BUILD")?.Value == "LANKY", 5000));
+            run.Do("wait 1000", "tap 530 299", "wait 500", "tap 881 24");   // hair colour only, SAVE
+            Assert.True(run.Until(() => run.Top is GameStateEditorTeamSelect), "SAVE leaves the editor");
+            var players = new PlayerDescriptionManager();
+            players.Load(Game.PlayerBDB);
+            Assert.True(players.List[name].Height >= PlayerDescription.ConvertHeight(185));
+        }
     }
 
     public class EditorTests : IDisposable

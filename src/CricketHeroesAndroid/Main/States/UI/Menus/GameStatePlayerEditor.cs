@@ -163,6 +163,7 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
 
 				player = players[playerIdx];
 	            pd = PlayerDescriptionManager.Instance.List[player];
+	            build = GuessBuild(pd);
 				
 
 	            CreateMenu();
