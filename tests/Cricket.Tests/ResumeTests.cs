@@ -85,6 +85,33 @@ namespace Cricket.Tests
             }
         }
 
+        /// <summary>In one run: a slog quick match is paused after its first ball (the autosave) and
+        /// quit to the main menu; RESUME → AUTO → LOAD brings the same sides back, and the fielding
+        /// side's textures, freed by the load's new innings, are read again from their files.</summary>
+        [Fact]
+        public void SidesLoadedAgainInTheSameRunHaveTheirTextures()
+        {
+            using var run = new GameRun();
+            Assert.True(run.QuickMatchPastToss("SLOG", out _));
+            InningStatistics first = MainActivity.game.instance.InningStatistics[0];
+            Assert.True(run.Until(() =>
+            {
+                if (run.Top is GameStateVersus || (run.Top is GameStateRunUp && first.CurrentOver.Ball.Count < 1)) run.Do("tap 480 270");
+                if (run.Top is GameStateReplay) run.Do("back", "wait 300");
+                return first.CurrentOver.Ball.Count >= 1 && run.Top is GameStateRunUp;
+            }, 120000));
+            run.Do("pause", "resume");
+            Assert.True(run.Until(() => { if (run.Top is GameStateRunUp) run.Do("back", "wait 700"); return run.Top is GameStateGameMenu; }, 20000));
+            Assert.True(run.TapTo<GameStateDialog>(480, 419), "QUIT");
+            Assert.True(run.TapTo<GameStateMainMenu>(275, 299), "YES");
+            Assert.True(run.TapTo<GameStateMatchMenu>(480, 139), "MATCH");
+            Assert.True(run.TapTo<GameStateResumeMenu>(480, 339), "RESUME");
+            Load(run, ((GameStateResumeMenu)run.Top)._option.Single(o => o.Text == "AUTO"));
+            GameInstance game = MainActivity.game.instance;
+            Assert.True(run.Until(() => game.Fielder.Append(game.Bowler).All(p => global::Resources.Textures.TextureManager.Instance.GetTexture(p.TextureName(false)) != null), 30000),
+                "the fielders' and bowler's textures are loaded");
+        }
+
         /// <summary>CAREER sets the game's career flag before the career exists; a pause on its
         /// first screen writes no autosave and leaves that screen on top.</summary>
         [Fact]

@@ -109,6 +109,7 @@ namespace Resources.Textures
 			}
 			foreach (string name in names)
 				RemoveTexture(name);
+			Cricket.Main.GameObject.Player.ClearFileCache();
 		}
 
 		/// <summary>
