@@ -146,6 +146,43 @@ namespace Cricket.Tests
             Assert.Equal(inn.Wickets, inn.Bowler.Values.Sum(b => b.Wickets));
         }
 
+        /// <summary>A Test's first innings declared after three balls of an over (4, bowled, 2): the
+        /// declaration closes that part-over into the bowler's figures too, so the bowling card adds
+        /// up to the innings (his line lost the part-over's balls, runs and wicket).</summary>
+        [Fact]
+        public void ADeclarationMidOverKeepsItsPartOverOnTheBowlingCard()
+        {
+            TestGame.LoadRosters();
+            FieldSettingManager.Instance.Load(TestGame.Shipped("data/fields.bdb"));
+            PitchDescriptionManager.Instance.Load(TestGame.Shipped("data/pitches.bdb"));
+            var game = new GameInstance(false) { isManager = true, QuickSim = true, Mode = GameInstance.GameMode.Test, BattingTeam = "India", BowlingTeam = "Australia" };
+            game.PitchDescription = PitchDescriptionManager.Instance.PitchList[PitchDescriptionManager.Instance.GetAllVenues()[0]];
+            InningStatistics inn = game.InningStatistics[0] = new InningStatistics(game);
+            game.Batsman = new Player[] { new Player(), new Player() };
+            game.Bowler = new Player();
+            inn.Start();
+            game.Batsman[0].Name = inn.Batter1 = TeamManager.Instance.TeamList["India"].Players[0];
+            game.Batsman[1].Name = inn.Batter2 = TeamManager.Instance.TeamList["India"].Players[1];
+            game.Bowler.Name = inn.Bowler1 = TeamManager.Instance.TeamList["Australia"].Players[10];
+
+            Ball(game, inn, BallStatistics.BallResult.Default, 4);
+            Ball(game, inn, BallStatistics.BallResult.Wicket, 0, "bowled");
+            inn.Batter1 = TeamManager.Instance.TeamList["India"].Players[2];
+            Ball(game, inn, BallStatistics.BallResult.Default, 2);
+            // The next innings' fielders take their poses from the fielder's model (the GL view's
+            // start loads it); it and its texture are let go again, as a finished run lets them go.
+            var model = global::Resources.Models.ModelCache.LoadModel("models/fielder/fielder.cc3d", "fielder", new[] { 0.175f, 0.175f, 0.175f }, true, true);
+            game.Declare();
+            global::Resources.Models.ModelCache.UnloadModel("fielder");
+            global::Resources.Textures.TextureManager.Instance.RemoveTexture(model.textureName);
+
+            Assert.Equal(1, game.InningNumber);
+            Assert.Equal(3, inn.CountValidBalls);
+            Assert.Equal(inn.CountValidBalls, inn.Bowler.Values.Sum(b => b.Balls));
+            Assert.Equal(inn.Runs, inn.Bowler.Values.Sum(b => b.Runs) + inn.Extras);
+            Assert.Equal(inn.Wickets, inn.Bowler.Values.Sum(b => b.Wickets));
+        }
+
         /// <summary>Two balls into a chase of 20 overs: the HUD's "TO WIN n (m balls)" counts them
         /// (it read 120 balls until the over ended), and the over being bowled, which the scorecards
         /// put in the innings' overs while they draw, counts once in their OVERS line (it read 0.4).</summary>

@@ -75,6 +75,8 @@ namespace Cricket.Main
 			if(InningStatistics[InningNumber].CurrentOver != null && InningStatistics[InningNumber].CurrentOver.Ball.Count > 0)
 			{
 				InningStatistics[InningNumber].Over.Add(InningStatistics[InningNumber].CurrentOver);
+				InningStatistics[InningNumber].Bowler[Bowler.Name].Over.Add(InningStatistics[InningNumber].CurrentOver);
+				InningStatistics[InningNumber].Bowler[Bowler.Name].Recalculate();
 				InningStatistics[InningNumber].CurrentOver = new Main.OverStatistics();
 			}
 
