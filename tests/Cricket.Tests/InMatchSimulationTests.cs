@@ -217,6 +217,44 @@ namespace Cricket.Tests
             Assert.Equal(inn.Batsman.Values.Count(b => !string.IsNullOrEmpty(b.HowOut) && !b.HowOut.StartsWith("run out")), listed.Sum(b => b.Wickets));
         }
 
+        /// <summary>A Twenty20 quick match played by the computer: at its first delivery Back → MATCH →
+        /// SIMULATION → 1 OVER, then balls live until the over in progress has runs off the bat; Back →
+        /// STATISTICS → BOWLING → SCORECARD: the bowlers' runs are the score less its byes and leg byes
+        /// (the current bowler's line counted the over in progress's balls but not its runs).</summary>
+        [Fact]
+        public void TheOverInProgressAfterASimulatedOverCountsOnTheBowlingCard()
+        {
+            using var run = new GameRun();
+            Assert.True(run.QuickMatchPastToss("TWENTY-20", out _));
+            GameInstance game = MainActivity.game.instance;
+            Assert.True(run.Until(() =>
+            {
+                if (run.Top is GameStateVersus || Game.Modal.Count > 0 || Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
+                else if (run.Top is GameStateRunUp) run.Do("back", "wait 500");
+                return run.Top is GameStateGameMenu;
+            }, 60000));
+            InningStatistics inn = game.InningStatistics[game.InningNumber];
+            Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateGameMatchMenu>("SIMULATION"));
+            Assert.True(run.TapOption<GameStateSimulationMenu>("1 OVER"));
+            Assert.True(run.Until(() =>
+            {
+                GameState top = run.Top;
+                if (Game.Modal.Count > 0 || Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
+                else if (top is GameStateReplay) run.Do("tap 77 24", "wait 500");
+                else if (top is GameStateRunUp && !game.QuickSim) run.Do(inn.CurrentOver.Ball.Any(b => b.Result == BallStatistics.BallResult.Default && b.Runs > 0) ? "back" : "tap 480 270", "wait 500");
+                return top is GameStateGameMenu;
+            }, 240000), $"{run.Top?.GetType().Name} on top, {inn.Over.Count} overs");
+            Assert.True(run.TapOption<GameStateGameMenu>("STATISTICS"));
+            Assert.True(run.TapOption<GameStateGameStatsMenu>("BOWLING"));
+            Assert.True(run.TapOption<GameStateGameBowlingStatsMenu>("SCORECARD"));
+            Assert.True(run.Until(() => run.Top is GameStateBowlerScorecard));
+            run.Do("wait 1000");
+
+            Assert.True(inn.Simulated);
+            Assert.Equal(inn.Runs - inn.Byes - inn.LegByes, inn.Bowler.Values.Sum(b => b.Runs));
+        }
+
         /// <summary>A Slog quick match the player bats in (ball by ball, not statistical): at his
         /// first delivery Back → MATCH → SIMULATION → 1 OVER. Every simulated ball leaves the
         /// bowler's hand at the crease; it left from the ground at his mark, behind him, rolled and

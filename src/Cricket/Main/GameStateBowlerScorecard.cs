@@ -484,8 +484,8 @@ namespace Cricket.Main
 								// Recalculate runs before Economy is read, so the figure reflects
 								// the over that was added temporarily. A simulated innings keeps the
 								// figures the simulation gave its bowlers (the fast one's overs are
-								// blank balls).
-								if (this.calc && !Parent.InningStatistics[this.iIdx].Simulated)
+								// blank balls), but for an over in progress, bowled ball by ball.
+								if (this.calc && (!Parent.InningStatistics[this.iIdx].Simulated || text3.CompareTo(Parent.Bowler.Name) == 0 && Parent.InningStatistics[num14].CurrentOver.Ball.Count > 0))
 								{
 									Parent.InningStatistics[this.iIdx].Bowler[text3].Recalculate();
 								}
