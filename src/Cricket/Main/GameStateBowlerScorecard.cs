@@ -511,8 +511,8 @@ namespace Cricket.Main
 								}
 								else
 								{
-									size2 = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[text3].Over.Count.ToString() ?? "");
-									Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - size2.Width - num8 - num - num8 - num2 - num8 - num3 - num8 - num4 - num8 - num5 - num8 - num6), (float)(num10 + num12 + num13 * num12 - 2), Parent.InningStatistics[this.iIdx].Bowler[text3].Over.Count.ToString() ?? "", false);
+									size2 = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[text3].OverSummary);
+									Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - size2.Width - num8 - num - num8 - num2 - num8 - num3 - num8 - num4 - num8 - num5 - num8 - num6), (float)(num10 + num12 + num13 * num12 - 2), Parent.InningStatistics[this.iIdx].Bowler[text3].OverSummary, false);
 								}
 								num10 += 5;
 								num13++;
