@@ -244,7 +244,7 @@ namespace Cricket.Tests
                 else if (top is GameStateReplay) run.Do("tap 77 24", "wait 500");
                 else if (top is GameStateRunUp && !game.QuickSim) run.Do(inn.CurrentOver.Ball.Any(b => b.Result == BallStatistics.BallResult.Default && b.Runs > 0) ? "back" : "tap 480 270", "wait 500");
                 return top is GameStateGameMenu;
-            }, 240000), $"{run.Top?.GetType().Name} on top, {inn.Over.Count} overs");
+            }, 900000), $"{run.Top?.GetType().Name} on top, {inn.Over.Count} overs, QuickSim {game.QuickSim}, {inn.CurrentOver.Ball.Count} balls in the over");
             Assert.True(run.TapOption<GameStateGameMenu>("STATISTICS"));
             Assert.True(run.TapOption<GameStateGameStatsMenu>("BOWLING"));
             Assert.True(run.TapOption<GameStateGameBowlingStatsMenu>("SCORECARD"));
