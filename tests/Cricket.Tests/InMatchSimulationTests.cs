@@ -218,33 +218,33 @@ namespace Cricket.Tests
         }
 
         /// <summary>A Twenty20 quick match played by the computer: at its first delivery Back → MATCH →
-        /// SIMULATION → 1 OVER, then balls live until the over in progress has runs off the bat; Back →
-        /// STATISTICS → BOWLING → SCORECARD: the bowlers' runs are the score less its byes and leg byes
-        /// (the current bowler's line counted the over in progress's balls but not its runs).</summary>
+        /// SIMULATION → 1 OVER; at the next delivery Back, and a four off the bat is recorded in the over
+        /// in progress as a delivery records it; STATISTICS → BOWLING → SCORECARD: the bowlers' runs are
+        /// the score less its byes and leg byes (the current bowler's line counted the over in
+        /// progress's balls but not its runs).</summary>
         [Fact]
         public void TheOverInProgressAfterASimulatedOverCountsOnTheBowlingCard()
         {
             using var run = new GameRun();
             Assert.True(run.QuickMatchPastToss("TWENTY-20", out _));
             GameInstance game = MainActivity.game.instance;
-            Assert.True(run.Until(() =>
+            Func<bool> toMenu = () =>
             {
                 if (run.Top is GameStateVersus || Game.Modal.Count > 0 || Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
                 else if (run.Top is GameStateRunUp) run.Do("back", "wait 500");
                 return run.Top is GameStateGameMenu;
-            }, 60000));
+            };
+            Assert.True(run.Until(toMenu, 60000));
             InningStatistics inn = game.InningStatistics[game.InningNumber];
+            int overs = inn.Over.Count;
             Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
             Assert.True(run.TapOption<GameStateGameMatchMenu>("SIMULATION"));
             Assert.True(run.TapOption<GameStateSimulationMenu>("1 OVER"));
-            Assert.True(run.Until(() =>
-            {
-                GameState top = run.Top;
-                if (Game.Modal.Count > 0 || Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
-                else if (top is GameStateReplay) run.Do("tap 77 24", "wait 500");
-                else if (top is GameStateRunUp && !game.QuickSim) run.Do(inn.CurrentOver.Ball.Any(b => b.Result == BallStatistics.BallResult.Default && b.Runs > 0) ? "back" : "tap 480 270", "wait 500");
-                return top is GameStateGameMenu;
-            }, 900000), $"{run.Top?.GetType().Name} on top, {inn.Over.Count} overs, QuickSim {game.QuickSim}, {inn.CurrentOver.Ball.Count} balls in the over");
+            Assert.True(run.Until(() => !game.QuickSim && inn.Over.Count == overs + 1 && run.Top is GameStateRunUp, 60000));
+            Assert.True(run.Until(toMenu, 60000));
+            var four = new BallStatistics { Result = BallStatistics.BallResult.Default, Runs = 4, Aux = "", Shot = "" };
+            four.ID = four.Batsman = inn.Facing == 0 ? inn.Batter1 : inn.Batter2;
+            inn.AddBall(four, -1, 0f, game, new GameStateDeliver(0));
             Assert.True(run.TapOption<GameStateGameMenu>("STATISTICS"));
             Assert.True(run.TapOption<GameStateGameStatsMenu>("BOWLING"));
             Assert.True(run.TapOption<GameStateGameBowlingStatsMenu>("SCORECARD"));
