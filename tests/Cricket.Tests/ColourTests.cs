@@ -1,3 +1,7 @@
+using System.IO;
+using Cricket.Main;
+using Resources.Textures;
+using SkiaSharp;
 using Utility.Graphics;
 using Xunit;
 
@@ -16,6 +20,24 @@ namespace Cricket.Tests
             var fractions = new Colour("0.5,1,0,0.5");
             Assert.Equal(1.0f, fractions.Green);
             Assert.Equal(0.5f, fractions.Alpha);
+        }
+
+        [Fact]
+        public void KitReadBackFromItsFileUploadsItsColoursAsRgba()
+        {
+            // A kit texture is built as Rgba8888 and saved; read back from its file, it is uploaded
+            // as GL Rgba, so its bytes must be red, green, blue, alpha as built.
+            TestGame.Start();
+            string file = Game.WriteFolder + "kit_read_back.png";
+            using (var kit = new SKBitmap(1, 1, SKColorType.Rgba8888, SKAlphaType.Opaque))
+            {
+                kit.SetPixel(0, 0, new SKColor(85, 138, 105));
+                Bitmap.Save(kit, file);
+            }
+            var texture = new Texture(file, new TextureDescription());
+            Assert.Equal(new byte[] { 85, 138, 105, 255 }, texture.Bitmap.Bytes);
+            texture.Dispose();
+            File.Delete(file);
         }
     }
 }

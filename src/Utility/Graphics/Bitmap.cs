@@ -54,7 +54,7 @@ namespace Utility.Graphics
         /// <summary>
         /// Paths outside WriteFolder are tried as assets first, then under WriteFolder with a
         /// leading "." and "/" removed; paths already inside WriteFolder are read directly. Returns
-        /// null when the file does not exist.
+        /// null when the file does not exist. The bitmap is Rgba8888, the byte order Texture uploads.
         /// </summary>
         public static SKBitmap Load(String filename)
         {
@@ -106,7 +106,8 @@ namespace Utility.Graphics
                     return null;
                 }
             }
-            return img;
+            using (img)
+                return img?.Copy(SKColorType.Rgba8888);
         }
     }
 }
