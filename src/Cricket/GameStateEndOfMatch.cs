@@ -1596,8 +1596,8 @@ namespace Cricket
                                 map.Wickets.Add(Parent.BowlingTeam, Parent.InningStatistics[0].Wickets);
                                 // Overs are stored as whole overs plus a fraction, so 3 legal
                                 // balls gives .5, not .3.
-                                map.Overs.Add(Parent.BattingTeam, abandon ? 0 : Parent.InningStatistics[1].Over.Count + ((float)Parent.InningStatistics[1].ValidBalls / 6f));
-                                map.Overs.Add(Parent.BowlingTeam, Parent.InningStatistics[0].Over.Count + ((float)Parent.InningStatistics[0].ValidBalls / 6f));
+                                map.Overs.Add(Parent.BattingTeam, abandon ? 0 : Parent.InningStatistics[1].CountValidBalls / 6f);
+                                map.Overs.Add(Parent.BowlingTeam, Parent.InningStatistics[0].CountValidBalls / 6f);
 
                                 string team = null;
 

@@ -131,9 +131,7 @@ namespace Cricket.Tests
             // The end of a match writes each innings, and each batter's and bowler's figures in it,
             // to the history tables the records and the new-batsman card read.
             TestGame.LoadRosters();
-            // The history tables of this test's own database (a game run before may have set up its own).
-            Cricket.Main.GameObject.Config.SettingsManager.Instance.UpdateSetting("migrated-db", "false");
-            typeof(GameInstance).Assembly.GetType("Cricket.Main.Startup").GetMethod("SetupDB").Invoke(null, null);
+            TestGame.SetupDB();
             ProfileManager.Instance.Recreate("Tester");
             string[] sides = TeamManager.Instance.TeamList.Where(t => t.Value.Players.Count >= 11).Select(t => t.Key).Take(2).ToArray();
             var game = new GameInstance(false);

@@ -46,6 +46,19 @@ namespace Cricket.Tests
             TeamManager.Instance.Load(Shipped("data/teams.bdb"), null, true);
         }
 
+        /// <summary>The game's database in this run's write folder, its tables set up as the game's start does
+        /// (a game run before may have left the setting that they are set up, with a database of its own).</summary>
+        public static void SetupDB()
+        {
+            var setup = typeof(GameInstance).Assembly.GetType("Cricket.Main.Startup").GetMethod("SetupDB");
+            setup.Invoke(null, null);
+            if (!GameEngine.Database.DatabaseManager.Instance.DoesTableExist("main", "team_ranking"))
+            {
+                Cricket.Main.GameObject.Config.SettingsManager.Instance.UpdateSetting("migrated-db", "false");
+                setup.Invoke(null, null);
+            }
+        }
+
         /// <summary>A finger down and up on the middle of the option with the given index, then one input frame.</summary>
         public static void Tap(GameState s, int index)
         {

@@ -110,6 +110,46 @@ namespace Cricket.Tests
             Assert.Equal(new[] { "India", "Pakistan", "Australia" }, g.GetTopTeams("A"));
         }
 
+        [Theory]
+        [InlineData(4)]   // played: the part-over is closed into Over while ValidBalls still holds its 4 balls
+        [InlineData(0)]   // the fast simulation: its short last over is in Over and ValidBalls is 0
+        public void ChaseWonMidOverStoresTheOversBowledForTheNetRunRate(int validBalls)
+        {
+            GameInstance g = Tournament(1, "Australia", "India");
+            g.GenerateFixtures(1);
+            g.MaximumOvers = 20;
+            g.currentFixture = g.TournamentFixtures["A"][0];
+            g.BattingTeam = "India";
+            g.BowlingTeam = "Australia";
+            g.DuckworthLewisRuns = -1;
+            // As the hub's NEXT plays a computer-only fixture: its end of match stores the result at once.
+            g.SimulateUntilGame = true;
+            g.InningStatistics = new InningStatistics[2];
+            // Australia 120/9 in 20 overs; India chase it, 121/4 in 18.4 overs.
+            for (int i = 0; i < 2; i++)
+            {
+                var inning = new InningStatistics(g) { Team1 = i == 0 ? "Australia" : "India", Team2 = i == 0 ? "India" : "Australia", Runs = 120 + i, Wickets = 9 - 5 * i };
+                for (int b = 0; b < (i == 0 ? 120 : 112); b++)
+                {
+                    if (b % 6 == 0) inning.Over.Add(new OverStatistics());
+                    inning.Over[inning.Over.Count - 1].Ball.Add(new BallStatistics());
+                }
+                g.InningStatistics[i] = inning;
+            }
+            g.InningStatistics[1].ValidBalls = validBalls;
+            g.InningNumber = 1;
+            Pitch.Instance(g).Description = new PitchDescription();
+            // The result also rates the sides, in the profile's own database.
+            TestGame.SetupDB();
+            ProfileManager.Instance.Recreate("Tester");
+            var end = new GameStateEndOfMatch { Parent = g };
+            g.State.Push(end);
+            end.ProcessInput(0);
+
+            Assert.Equal(18f + 4f / 6f, g.TeamList["A"]["India"].Result.Single().Overs["India"], 3);
+            Assert.Equal(121f / (18f + 4f / 6f) - 120f / 20f, g.TeamList["A"]["India"].CalculateNRR(20), 3);
+        }
+
         [Fact]
         public void PoolWinnersGoThroughSemisToAFinal()
         {
