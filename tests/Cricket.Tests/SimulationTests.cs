@@ -51,7 +51,8 @@ namespace Cricket.Tests
                         {
                             Assert.InRange(inn.Wickets, 0, 10);
                             Assert.Equal(inn.Runs, inn.Batsman.Values.Sum(b => b.Runs) + inn.Extras);
-                            Assert.Equal(inn.Runs, inn.Bowler.Values.Sum(b => b.Runs) + inn.Extras);
+                            // A bowler's runs hold his wides.
+                            Assert.Equal(inn.Runs, inn.Bowler.Values.Sum(b => b.Runs) + inn.Extras - inn.Wides);
                             Assert.Equal(inn.Wickets, inn.Batsman.Values.Count(b => !string.IsNullOrEmpty(b.HowOut)));
                             Assert.Equal(inn.Wickets, inn.Bowler.Values.Sum(b => b.Wickets));
                             Assert.Equal(inn.Batsman.Values.Sum(b => b.Balls), inn.Bowler.Values.Sum(b => b.Balls));
@@ -66,6 +67,23 @@ namespace Cricket.Tests
             {
                 MT.Random.Rand = keep;
             }
+        }
+
+        /// <summary>A wide that runs to the boundary is charged to the bowler as a plain wide is: its
+        /// five runs go to his runs as well as his wides (his runs left it out).</summary>
+        [Fact]
+        public void AWideToTheBoundaryIsChargedToTheBowlersRuns()
+        {
+            var over = new OverStatistics();
+            over.Ball.Add(new BallStatistics { Result = BallStatistics.BallResult.Wide });
+            over.Ball.Add(new BallStatistics { Result = BallStatistics.BallResult.FourWides });
+            over.Ball.Add(new BallStatistics { Result = BallStatistics.BallResult.Default, Runs = 4 });
+            var bowler = new BowlerStatistics();
+            bowler.Over.Add(over);
+            bowler.Recalculate();
+
+            Assert.Equal(6, bowler.Wides);
+            Assert.Equal(over.Runs, bowler.Runs);
         }
     }
 }

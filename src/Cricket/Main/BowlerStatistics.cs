@@ -619,13 +619,14 @@ namespace Cricket.Main {
 							wides++;
 							runs += over[i].Ball[j].Runs + 1;
 							break;
-						// FourNoBalls and FourWides add five to the tally, not four, and add
-						// nothing to runs.
+						// FourNoBalls and FourWides add five to the tally, not four. FourNoBalls
+						// adds nothing to runs; FourWides adds the same five, as a wide does.
 						case BallStatistics.BallResult.FourNoBalls:
 							noballs+=5;
 							break;
 						case BallStatistics.BallResult.FourWides:
 							wides += 5;
+							runs += 5;
 							break;
 						case BallStatistics.BallResult.Default:
 							runs += over[i].Ball[j].Runs;

@@ -943,6 +943,7 @@ namespace Cricket.Main {
                     for (int t = 0; t < 11; t++) {
                         if (wheresBowled[t, 0] > 0 && random.NextDouble() < 1 - ((wheresBowled[t, 3] + 1) / (float)widesCount) + 0.1f) {
                             wheresBowled[t, 3]++;
+                            wheresBowled[t, 1]++;
                             nb--;
                             break;
                         }

@@ -989,6 +989,7 @@ namespace Cricket.Main {
 							// keeps it positive until the share passes 1.1.
 							if (bti[k,0] > 0 && mt.NextDouble () < ((float) (1 - ((float) ((bti[k,3] + 1) / (float) ocsw)) + 0.1f))) {
 								bti[k,3]++;
+								bti[k,1]++;
 								wd--;
 								break;
 							}
