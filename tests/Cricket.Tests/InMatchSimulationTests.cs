@@ -213,7 +213,7 @@ namespace Cricket.Tests
             Assert.True(inn.Simulated && inn.Runs > 0);
             var listed = inn.BowlingOrder.Select(n => inn.Bowler[n]).ToList();
             Assert.Equal(inn.CountValidBalls, listed.Sum(b => b.Balls));
-            Assert.Equal(inn.Runs, listed.Sum(b => b.Runs) + inn.Extras);
+            Assert.Equal(inn.Runs, listed.Sum(b => b.Runs) + inn.Extras - inn.Wides);
             Assert.Equal(inn.Batsman.Values.Count(b => !string.IsNullOrEmpty(b.HowOut) && !b.HowOut.StartsWith("run out")), listed.Sum(b => b.Wickets));
         }
 
@@ -303,6 +303,38 @@ namespace Cricket.Tests
             Assert.True(run.Until(() => game.InningNumber == 1 || run.Top is GameStateMatchState, 900000), $"{inn.Balls} balls, {run.Top?.GetType().Name} on top");
             Assert.True(inn.Batsman.Values.Sum(b => b.Runs) > 0, $"{inn.Runs}/{inn.Wickets}, extras {inn.Extras}");
             Assert.Equal(inn.Runs, inn.Batsman.Values.Sum(b => b.Runs) + inn.Extras);
+        }
+
+        /// <summary>A Slog quick match the player bats in: a ball faced by hand, then Back → MATCH →
+        /// SIMULATION → INNING; while the umpire signals the first simulated four or six, the side is
+        /// made all out, so that ball ends the innings. The innings break follows with no replay (the
+        /// new innings cleared QuickSim before the boundary's replay check, and an empty replay opened
+        /// over the break).</summary>
+        [Fact]
+        public void ASimulatedInningsEndingInABoundaryOpensNoReplay()
+        {
+            using var run = new GameRun();
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
+            Assert.True(run.TapOption<GameStateQuickMatch>("SLOG"));
+            GameInstance game = BatByHandToThePauseMenu(run, 1);
+            InningStatistics inn = game.InningStatistics[0];
+            Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateGameMatchMenu>("SIMULATION"));
+            Assert.True(run.TapOption<GameStateSimulationMenu>("INNING"));
+
+            // The innings ends when the ball is recorded, after the signal.
+            GameState under = null;
+            Assert.True(run.Until(() =>
+            {
+                GameState top = run.Top;
+                if (top is GameStateUmpireAnimation && under is GameStateBoundary && Game.Modal.Count > 0) inn.Wickets = game.Wickets;
+                else if (top != null) under = top;
+                return game.InningNumber == 1;
+            }, 600000), $"{inn.Balls} balls, {run.Top?.GetType().Name} on top");
+            Assert.True(run.Until(() => run.Top is GameStateReplay || run.Top is GameStateMatchState m && !m.firstRun, 60000), run.Top?.GetType().Name);
+            Assert.IsType<GameStateMatchState>(run.Top);
         }
     }
 }

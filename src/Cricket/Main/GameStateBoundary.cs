@@ -455,9 +455,10 @@ namespace Cricket.Main {
                     Parent.InningStatistics[Parent.InningNumber].Facing=currentFacing;
                 }
 
+                bool quickSim=Parent.QuickSim;
                 SwitchState(true,new GameStateChooseDelivery());
 
-                if(OptionsManager.Instance.AutoReplay && !Parent.QuickSim && !Parent.SimulateFromStart) {
+                if(OptionsManager.Instance.AutoReplay && !quickSim && !Parent.SimulateFromStart) {
                     GameStateReplay ph=new GameStateReplay(stat,prevState);
                     ph.Parent=Parent;
                     
