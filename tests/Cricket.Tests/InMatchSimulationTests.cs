@@ -69,6 +69,21 @@ namespace Cricket.Tests
             return game;
         }
 
+        /// <summary>A Slog quick match the player bats in: the balls faced by hand, then Back → MATCH →
+        /// SIMULATION → INNING.</summary>
+        private static GameInstance SimulateSlogInningAfterBallsByHand(GameRun run, int byHand)
+        {
+            Assert.True(run.ToMainMenu());
+            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
+            Assert.True(run.TapOption<GameStateQuickMatch>("SLOG"));
+            GameInstance game = BatByHandToThePauseMenu(run, byHand);
+            Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateGameMatchMenu>("SIMULATION"));
+            Assert.True(run.TapOption<GameStateSimulationMenu>("INNING"));
+            return game;
+        }
+
         /// <summary>A Twenty20 quick match the player bats in, the openers picked by hand: at the first
         /// delivery Back → MATCH → SIMULATION → 5 OVERS; then the opening partnership names both
         /// openers, the bowlers' runs are the score less its byes and leg byes, the balls faced are
@@ -291,15 +306,8 @@ namespace Cricket.Tests
         public void SimulatedSlogInningsAfterBallsByHandScoresOffTheBat()
         {
             using var run = new GameRun();
-            Assert.True(run.ToMainMenu());
-            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
-            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
-            Assert.True(run.TapOption<GameStateQuickMatch>("SLOG"));
-            GameInstance game = BatByHandToThePauseMenu(run, 2);
+            GameInstance game = SimulateSlogInningAfterBallsByHand(run, 2);
             InningStatistics inn = game.InningStatistics[0];
-            Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
-            Assert.True(run.TapOption<GameStateGameMatchMenu>("SIMULATION"));
-            Assert.True(run.TapOption<GameStateSimulationMenu>("INNING"));
             Assert.True(run.Until(() => game.InningNumber == 1 || run.Top is GameStateMatchState, 900000), $"{inn.Balls} balls, {run.Top?.GetType().Name} on top");
             Assert.True(inn.Batsman.Values.Sum(b => b.Runs) > 0, $"{inn.Runs}/{inn.Wickets}, extras {inn.Extras}");
             Assert.Equal(inn.Runs, inn.Batsman.Values.Sum(b => b.Runs) + inn.Extras);
@@ -314,15 +322,8 @@ namespace Cricket.Tests
         public void ASimulatedInningsEndingInABoundaryOpensNoReplay()
         {
             using var run = new GameRun();
-            Assert.True(run.ToMainMenu());
-            Assert.True(run.TapOption<GameStateMainMenu>("MATCH"));
-            Assert.True(run.TapOption<GameStateMatchMenu>("QUICK MATCH"));
-            Assert.True(run.TapOption<GameStateQuickMatch>("SLOG"));
-            GameInstance game = BatByHandToThePauseMenu(run, 1);
+            GameInstance game = SimulateSlogInningAfterBallsByHand(run, 1);
             InningStatistics inn = game.InningStatistics[0];
-            Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
-            Assert.True(run.TapOption<GameStateGameMatchMenu>("SIMULATION"));
-            Assert.True(run.TapOption<GameStateSimulationMenu>("INNING"));
 
             // The innings ends when the ball is recorded, after the signal.
             GameState under = null;
