@@ -162,7 +162,7 @@ namespace Cricket.Tests
                 else if (top is GameStateTournamentNextMenu) run.Do("wait 700", "tap 480 244");   // PLAY
                 else if (top is GameStateShowWeather || top is GameStateToss || top is GameStateVersus) run.Do("tap 900 500");
                 else if (top is GameStateRunUp) { selected |= game.WasSelected; run.Do(game.ShouldPlay ? "tap 700 300" : "back", "wait 1000"); }
-                else if (top is GameStateReplay || top is GameStateMatchState) run.Do("tap 77 24");
+                else if (top is GameStateReplay r && r.prevNames.Count > 0 || top is GameStateMatchState) run.Do("tap 77 24");
                 else if (top is GameStateGameMenu) run.TapOption<GameStateGameMenu>("MATCH");
                 else if (top is GameStateGameMatchMenu m) { if (m._option.Any(o => o.Text == "SIMULATION")) run.TapOption<GameStateGameMatchMenu>("SIMULATION"); else run.Do("back"); }
                 else if (top is GameStateSimulationMenu) run.TapOption<GameStateSimulationMenu>("INNING");

@@ -61,7 +61,7 @@ namespace Cricket.Tests
                 GameState top = run.Top;
                 if (top is GameStateVersus || Game.Modal.Count > 0 || Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
                 else if (top is GameStateChooseBatsman) run.Do("wait 700", $"tap 300 {119 + 65 * pick++}", "wait 500", "tap 880 24", "wait 700");
-                else if (top is GameStateReplay) run.Do("tap 77 24", "wait 500");
+                else if (top is GameStateReplay r && r.prevNames.Count > 0) run.Do("tap 77 24", "wait 500");
                 else if (top is GameStateRunUp && game.InningStatistics[game.InningNumber].Balls < byHand) run.Do("tap 480 270", "wait 500");
                 else if (top is GameStateRunUp) run.Do("back", "wait 500");
                 return top is GameStateGameMenu;
@@ -188,7 +188,7 @@ namespace Cricket.Tests
                 else if (top is GameStateSimulationMenu) run.TapOption<GameStateSimulationMenu>("INNING");
                 else if (top is GameStateMatchState) { TeamManager.Instance.Controls[game.BattingTeam] = human; run.Do("tap 78 25", "wait 500"); }
                 else if (top is GameStateChooseBatsman) run.Do("wait 700", $"tap 300 {119 + 65 * pick++}", "wait 500", "tap 880 24", "wait 700");
-                else if (top is GameStateReplay) run.Do("tap 77 24", "wait 500");
+                else if (top is GameStateReplay r && r.prevNames.Count > 0) run.Do("tap 77 24", "wait 500");
                 else if (top is GameStateRunUp && game.InningStatistics[1].CurrentOver.ValidBalls < 2) run.Do("tap 480 270", "wait 500");
                 return top is GameStateRunUp && game.InningNumber == 1 && game.InningStatistics[1].CurrentOver.ValidBalls == 2;
             }, 240000), $"{run.Top?.GetType().Name} on top, innings {game.InningNumber}");
