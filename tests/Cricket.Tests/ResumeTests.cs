@@ -85,6 +85,28 @@ namespace Cricket.Tests
             }
         }
 
+        /// <summary>A slog quick match is paused once under way (the autosave); started again, the
+        /// first thing done is RESUME → AUTO → LOAD, and the stumps' texture has a GL name.</summary>
+        [Fact]
+        public void StumpsResumedInANewRunHaveTheirTexture()
+        {
+            string data = NewData();
+            using (var run = new GameRun(data))
+            {
+                Assert.True(run.QuickMatchPastToss("SLOG", out _));
+                Assert.True(run.Until(() => { if (run.Top is GameStateVersus) run.Do("tap 480 270"); return run.Top is GameStateRunUp; }, 60000));
+                run.Do("pause");
+            }
+            global::Resources.Textures.TextureManager.Instance.RemoveTexture("textures\\stump_texture.bmp");   // as in a program started anew
+            global::Resources.Textures.TextureManager.Instance.RemoveTexture("textures\\bail_texture.png");
+            using (var run = new GameRun(data))
+            {
+                GameStateResumeMenu menu = ToResume(run);
+                Load(run, menu._option.Single(o => o.Text == "AUTO"));
+                Assert.NotEqual(0, global::Resources.Textures.TextureManager.Instance.GetTexture("textures\\stump_texture.bmp").IDPtr[0]);
+            }
+        }
+
         /// <summary>In one run: a slog quick match is paused after its first ball (the autosave) and
         /// quit to the main menu; RESUME → AUTO → LOAD brings the same sides back, and the fielding
         /// side's textures, freed by the load's new innings, are read again from their files.</summary>
