@@ -83,6 +83,12 @@ namespace Cricket.Main
 		void Commit(string t, List<string> side)
 		{
 			TeamManager.Instance.TeamList[t].Players = new List<string>(side);
+			// The match's keeper is the team's Keeper: one left out of the XI gives way to its last
+			// keeper, or with none its last player.
+			if (!side.Contains(TeamManager.Instance.TeamList[t].Keeper))
+			{
+				TeamManager.Instance.TeamList[t].Keeper = side.FindLast(p => PlayerDescriptionManager.Instance.List[p].Keeper) ?? side[side.Count - 1];
+			}
 		}
 
 		/// <summary>
