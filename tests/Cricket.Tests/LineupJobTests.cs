@@ -80,43 +80,6 @@ namespace Cricket.Tests
         }
     }
 
-    public class KeeperJobTests
-    {
-        /// <summary>Four Nations Cup, Australia the player's side (squad AUTO), its first fixture v
-        /// South Africa, whose squad leaves out its named keeper: once both XIs are kept, each
-        /// side's keeper is a player of its XI, the team the match draws him for (no frame dropped).</summary>
-        [Fact]
-        public void KeeperLeftOutOfTheXIGivesWayToOneOfIt()
-        {
-            using var run = new GameRun();
-            Assert.True(run.ToMainMenu());
-            Assert.True(run.TapTo<GameStateMatchMenu>(480, 140) && run.TapTo<GameStateModeMenu>(480, 270) && run.TapTo<GameStateTournamentSelectionMenu>(480, 304));
-            run.TapSettled(480, 89);
-            Assert.True(run.TapTo<GameStateTournamentControlSelection>(880, 24));
-            run.TapSettled(480, 90); run.TapSettled(880, 24);
-            Assert.True(run.Until(() => Game.Modal.Count > 0));
-            run.TapSettled(77, 24); run.TapSettled(880, 24);
-            Assert.True(run.Until(() => run.Top is GameStateTournamentView));
-            Assert.DoesNotContain("Stefan Mbelethu", TeamManager.Instance.TeamList["South Africa"].Squad);
-            Assert.True(run.TapTo<GameStateTournamentNextMenu>(880, 24));
-            run.TapSettled(480, 244);
-            Assert.True(run.Until(() =>
-            {
-                if (run.Top is GameStateLineupSelection l && l._option.Count > 0) run.TapSettled(880, 24);   // the XI as it stands
-                else if (run.Top is GameStateLineupSelection) run.TapSettled(480, 70);   // the weather over it
-                else run.SetUpSide();
-                return run.Top is GameStateUmpireSelection || run.Top is GameStateToss;
-            }), "stopped on " + run.Top);
-            GameInstance game = MainActivity.game.instance;
-            foreach (string t in new[] { "Australia", "South Africa" })
-            {
-                Team side = TeamManager.Instance.TeamList[t];
-                Assert.Contains(side.Keeper, side.Players);
-                Assert.Equal(t, TeamManager.Instance.FindTeam(side.Keeper, game.BattingTeam, game.BowlingTeam));
-            }
-        }
-    }
-
     public class SideSetupJobTests
     {
         /// <summary>Taps the option with this text on the screen on top, the list scrolled to its

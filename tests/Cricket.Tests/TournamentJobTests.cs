@@ -35,7 +35,7 @@ namespace Cricket.Tests
         }
 
         [Fact]
-        public void SquadPickedForThePlayersSideIsWhatItsFixtureOffersForTheXI()
+        public void SquadPickedForThePlayersSideIsWhatItsFixtureOffersForTheXIAndEachXIHoldsItsKeeper()
         {
             using var run = new GameRun();
             Assert.True(run.ToMainMenu());
@@ -56,6 +56,23 @@ namespace Cricket.Tests
             Func<bool> listed = () => run.Top is GameStateLineupSelection list && list._option.Count > 0;
             Assert.True(run.Until(() => { if (!listed()) run.TapSettled(480, 70); return listed(); }));
             Assert.Equal(squad.OrderBy(p => p), run.Top._option.OfType<MenuListValueColumns>().Select(o => o.Text.TrimEnd('*')).OrderBy(p => p));
+
+            // South Africa's squad leaves out its named keeper: once both XIs are kept, each side's keeper is a
+            // player of its XI, the team the match draws him for (no frame dropped).
+            Assert.DoesNotContain("Stefan Mbelethu", TeamManager.Instance.TeamList["South Africa"].Squad);
+            Assert.True(run.Until(() =>
+            {
+                if (listed()) run.TapSettled(880, 24);   // the XI as it stands
+                else if (run.Top is GameStateLineupSelection) run.TapSettled(480, 70);   // the weather over it
+                else run.SetUpSide();
+                return run.Top is GameStateUmpireSelection || run.Top is GameStateToss;
+            }), "stopped on " + run.Top);
+            foreach (string t in new[] { "Australia", "South Africa" })
+            {
+                Team side = TeamManager.Instance.TeamList[t];
+                Assert.Contains(side.Keeper, side.Players);
+                Assert.Equal(t, TeamManager.Instance.FindTeam(side.Keeper, MainActivity.game.instance.BattingTeam, MainActivity.game.instance.BowlingTeam));
+            }
         }
 
         [Fact]
