@@ -383,8 +383,7 @@ namespace Cricket.Main
             Loading = true;
             // The stumps' textures are made here on the GL thread; the worker's NewInning would
             // otherwise make them first in a run with no match yet, without a GL name.
-            global::Resources.Textures.TextureManager.Instance.AddTexture("textures\\stump_texture.bmp", new global::Resources.Textures.TextureDescription(), 1f);
-            global::Resources.Textures.TextureManager.Instance.AddTexture("textures\\bail_texture.png", new global::Resources.Textures.TextureDescription(), 1f);
+            Stumps.AddTextures();
             Parent.WorkerQueue.Enqueue(new GameInstance.WorkBundle(this, null, "GameStateResumeMenu.Load", false));
         }
 

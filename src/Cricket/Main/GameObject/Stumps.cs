@@ -655,6 +655,15 @@ namespace Cricket.Main.GameObject
 		}
 
 		/// <summary>
+		/// Adds the stump and bail textures; made on the GL thread, they get their GL name.
+		/// </summary>
+		public static void AddTextures()
+		{
+			global::Resources.Textures.TextureManager.Instance.AddTexture("textures\\stump_texture.bmp", new global::Resources.Textures.TextureDescription(), 1f);
+			global::Resources.Textures.TextureManager.Instance.AddTexture("textures\\bail_texture.png", new global::Resources.Textures.TextureDescription(), 1f);
+		}
+
+		/// <summary>
 		/// Builds two box meshes (index 0 stump, index 1 bail), shapes them, and registers them in
 		/// ModelCache once under "stump" and "bail". Later instances reuse the cached models.
 		/// </summary>
@@ -667,8 +676,7 @@ namespace Cricket.Main.GameObject
 			frame = 0;
 			replay = new List<GameObjectReplay>();
 			List<IsoModel> mList = new List<IsoModel>();
-			global::Resources.Textures.TextureManager.Instance.AddTexture("textures\\stump_texture.bmp", new global::Resources.Textures.TextureDescription(), 1f);
-			global::Resources.Textures.TextureManager.Instance.AddTexture("textures\\bail_texture.png", new global::Resources.Textures.TextureDescription(), 1f);
+			AddTextures();
 			for (int i = 0; i < 2; i++)
 			{
 				IsoModel si = new IsoModel();
