@@ -2517,9 +2517,10 @@ namespace Cricket.Main.GameObject
                         }
                     }
                     // Wind acts only above height 8 and on unthrown balls in live play. It rises
-                    // with (height / 100) squared up to 100 and falls with speed.
+                    // with (height / 100) squared up to 100 and falls with speed; a ball stopped
+                    // by a catch gets none, as it would divide by zero.
                     if (!sim && !thrown)
-                        if (abt.Z > 8f)
+                        if (abt.Z > 8f && Velocity.Length() > 0f)
                         {
                             velocity = velocity.Add(Physics.Physics.ApplyWind(cPos, Pitch.Instance(instance).Description.Wind, 0.0250f / (float)Velocity.Length() * (float)Math.Pow(Math.Min(1f, (Position.Z) / 100), 2) * (flip ? -1 : 1)).Multiply(ratio * 0.125f * 0.75f));
                         }
@@ -3167,7 +3168,7 @@ namespace Cricket.Main.GameObject
                         }
                     }
                     if (!sim && !thrown)
-                        if (abt.Z > 8f)
+                        if (abt.Z > 8f && Velocity.Length() > 0f)
                         {
                             velocity = velocity.Add(Physics.Physics.ApplyWind(cPos, Pitch.Instance(instance).Description.Wind, 0.0250f / (float)Velocity.Length() * (float)Math.Pow(Math.Min(1f, (Position.Z) / 100), 2) * (flip ? -1 : 1)).Multiply(ratio * 0.125f * 0.75f));
                         }
