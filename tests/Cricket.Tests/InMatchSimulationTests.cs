@@ -169,9 +169,11 @@ namespace Cricket.Tests
 
         /// <summary>A Slog quick match, the first innings simulated whole by INNING, the player's side
         /// batting in the second: after two live balls the HUD's "TO WIN n (m balls)" counts them
-        /// (it read 30 balls until the first over ended).</summary>
+        /// (it read 30 balls until the first over ended). Then Back → MATCH → REPLAY: with the innings
+        /// number moved past the last innings, as the ball that ends the match moves it before its replay
+        /// plays, the replay still draws its scene (Display returned at its first gate).</summary>
         [Fact]
-        public void LiveBallsOfTheSecondInningsCountInTheBallsLeft()
+        public void LiveBallsOfTheSecondInningsCountInTheBallsLeftAndTheirReplayIsDrawnPastTheLastInnings()
         {
             using var run = new GameRun();
             Assert.True(run.QuickMatchPastToss("SLOG", out TeamManager.Control human));
@@ -194,6 +196,16 @@ namespace Cricket.Tests
             }, 240000), $"{run.Top?.GetType().Name} on top, innings {game.InningNumber}");
             Assert.Empty(game.InningStatistics[1].Over);
             Assert.Equal(game.MaximumOvers * 6 - 2, game.BallsLeft);
+
+            Assert.True(run.Until(() => { if (run.Top is GameStateRunUp) run.Do("back", "wait 500"); return run.Top is GameStateGameMenu; }));
+            Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
+            Assert.True(run.TapOption<GameStateGameMatchMenu>("REPLAY"));
+            Assert.True(run.Until(() => run.Top is GameStateReplay r && r.prevNames.Count > 0));
+            lock (GameInstance.drawLock) game.InningNumber = 2;
+            GameInstance.onfield = false;
+            run.Do("wait 500");
+            Assert.True(GameInstance.onfield);
+            lock (GameInstance.drawLock) Assert.Equal(2, game.InningNumber);
         }
 
         /// <summary>A Slog quick match, the first innings simulated whole by INNING from its first ball;
