@@ -32,16 +32,16 @@ namespace Cricket.Main
 			// the lock never see a half-updated frame.
 			lock (drawLock)
 			{
-				// The wicket or boundary that ends the match has moved inningNumber past the last
-				// innings before its replay plays; the replay draws the innings it came from.
-				if (!IsInningValid(inningNumber) && IsInningValid(inningNumber - 1) && state.Count > 0 && state.Peek().GetType() == typeof(GameStateReplay))
-				{
-					inningNumber--;
-					try { return Display(ratio, forceCinematic); }
-					finally { inningNumber++; }
-				}
 				if (!IsInningValid(inningNumber))
 				{
+					// The wicket or boundary that ends the match has moved inningNumber past the
+					// last innings before its replay plays; the replay draws the innings it came from.
+					if (IsInningValid(inningNumber - 1) && state.Count > 0 && state.Peek().GetType() == typeof(GameStateReplay))
+					{
+						inningNumber--;
+						try { return Display(ratio, forceCinematic); }
+						finally { inningNumber++; }
+					}
 					return false;
 				}
 				if (state.Count == 0)
