@@ -142,6 +142,31 @@ namespace Cricket.Tests
             Assert.False(PlayerDescriptionManager.Instance.List.ContainsKey("Player 2"));
             Assert.Contains("Player 1", TeamManager.Instance.TeamList["Australia"].Players);
             Assert.DoesNotContain("Player 2", TeamManager.Instance.TeamList["Australia"].Players);
+            PlayerDescription copy = PlayerDescriptionManager.Instance.List["Player 1"];
+            Assert.Equal((source.Nationality, source.Weight, true), (copy.Nationality, copy.Weight, copy.CanDelete));
+
+            // PLAYERS → Australia → the copy; the first frame makes the preview from the bowler's
+            // model, RANDOM takes skins from the regions: the game's start loads both.
+            RegionalDescriptionManager.Instance.Load(TestGame.Shipped("data/regional.bdb"));
+            var looks = new GameStatePlayerEditor("Australia") { Parent = game };
+            game.State.Push(looks);
+            looks.ProcessInput(16f);
+            var model = global::Resources.Models.ModelCache.LoadModel("models/bowler/bowler.cc3d", "bowler", new[] { 0.175f, 0.175f, 0.175f }, true, true);
+            looks.RenderPlayer(16f);
+            for (int n = 1; n < TeamManager.Instance.TeamList["Australia"].Players.Count; n++)
+                TestGame.Tap(looks, 101);
+            Assert.Equal("Player 1", looks._option.Find(o => o.Text == "PLAYER").Value);
+            foreach (var (action, y) in new[] { (MotionEventActions.Down, 500), (MotionEventActions.Move, 400), (MotionEventActions.Move, 60), (MotionEventActions.Up, 60) })
+            {   // a drag up to the list's end
+                SDL.TouchEvent(new MotionEvent(action, 300, y));
+                looks.ProcessInput(16f);
+            }
+            SDL.TouchEvent(new MotionEvent(MotionEventActions.Down, 300, 415));   // RANDOM, the last row
+            SDL.TouchEvent(new MotionEvent(MotionEventActions.Up, 300, 415));
+            looks.ProcessInput(16f);
+            Assert.NotEqual(0, copy.Face + copy.Eye + copy.EyeColour + copy.Hair + copy.Brows + copy.Mouth + copy.FacialHair);   // RANDOM gave looks to the copy, made with none
+            global::Resources.Models.ModelCache.UnloadModel("bowler");
+            global::Resources.Textures.TextureManager.Instance.RemoveTexture(model.textureName);
         }
     }
 }

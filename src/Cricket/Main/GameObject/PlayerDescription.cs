@@ -1450,8 +1450,8 @@ namespace Cricket.Main.GameObject
 		}
 
 		/// <summary>
-		/// Copies only attributes and awards into a fresh player with default equipment. Name,
-		/// statistics, career and relationships are not copied.
+		/// Copies only nationality, attributes and awards into a fresh player with default
+		/// equipment. Name, statistics, career and relationships are not copied.
 		/// </summary>
 		public PlayerDescription Copy()
 		{
@@ -1478,6 +1478,8 @@ namespace Cricket.Main.GameObject
 			ret.ReverseSwing = ReverseSwing;
 			ret.BowlingControl = BowlingControl;
 			ret.Height = height;
+			ret.Weight = weight;
+			ret.Nationality = nationality;
 			ret.Keeper = keeper;
 			ret.BattingHand = battingHand;
 			ret.Power = power;

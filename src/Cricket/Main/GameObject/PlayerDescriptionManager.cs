@@ -9,9 +9,9 @@ namespace Cricket.Main.GameObject
 	/// <summary>
 	/// Holds every player of players.bdb by name. A record is one value per line: the player's
 	/// description (name to attributes, see Write), then a line 0 or 1 telling whether the career
-	/// part follows (form, experience, injuries, training, statistics, history, equipment,
-	/// relationships, career seasons). The packaged table leaves the career part out; Save always
-	/// writes it. The file holds one record after another to its end.
+	/// part follows (the editors' delete flag, form, experience, injuries, training, statistics,
+	/// history, equipment, relationships, career seasons). The packaged table leaves the career
+	/// part out; Save always writes it. The file holds one record after another to its end.
 	/// </summary>
 	[Serializable]
 	public class PlayerDescriptionManager
@@ -338,6 +338,7 @@ namespace Cricket.Main.GameObject
 				return p;
 
 			p.IsPlayer = B(f.ReadLine());
+			p.CanDelete = B(f.ReadLine());
 			p.IsCareerPlayer = B(f.ReadLine());
 			p.Reclassified = B(f.ReadLine());
 			p.Level = int.Parse(f.ReadLine());
@@ -556,6 +557,7 @@ namespace Cricket.Main.GameObject
 
 			w.WriteLine(1);
 			w.WriteLine(p.IsPlayer ? 1 : 0);
+			w.WriteLine(p.CanDelete ? 1 : 0);
 			w.WriteLine(p.IsCareerPlayer ? 1 : 0);
 			w.WriteLine(p.Reclassified ? 1 : 0);
 			w.WriteLine(p.Level);
