@@ -308,5 +308,17 @@ namespace Cricket.Tests
             Assert.Empty(g.careerSponsorship);
             Game.Modal.Clear();
         }
+
+        [Fact]
+        public void HisSkillPointsAreKeptByTheSave()
+        {
+            // The save game writes each player's record and a career load reads it back.
+            PlayerDescription p = CareerPlayer();
+            p.Points = 4;
+            var w = new System.IO.StringWriter();
+            PlayerDescriptionManager.Instance.Save(w, p.Name, null);
+            var f = new Cricket.Utility.FastFileReader(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(w.ToString())));
+            Assert.Equal(4, PlayerDescriptionManager.Instance.LoadSingle(f, null).Points);
+        }
     }
 }

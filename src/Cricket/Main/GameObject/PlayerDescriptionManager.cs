@@ -346,6 +346,7 @@ namespace Cricket.Main.GameObject
 			p.NextExperience = float.Parse(f.ReadLine());
 			p.PreviousExperience = float.Parse(f.ReadLine());
 			p.StartExperience = float.Parse(f.ReadLine());
+			p.Points = int.Parse(f.ReadLine());
 			p.BattingForm = float.Parse(f.ReadLine());
 			p.BowlingForm = float.Parse(f.ReadLine());
 			p.Injury = float.Parse(f.ReadLine());
@@ -565,6 +566,7 @@ namespace Cricket.Main.GameObject
 			w.WriteLine(p.NextExperience);
 			w.WriteLine(p.PreviousExperience);
 			w.WriteLine(p.StartExperience);
+			w.WriteLine(p.Points);
 			w.WriteLine(p.BattingForm);
 			w.WriteLine(p.BowlingForm);
 			w.WriteLine(p.Injury);
