@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using Cricket.Main;
 using Cricket.Main.UI;
+using CricketHeroesAndroid;
 using Utility.Input;
 using Xunit;
 
@@ -76,6 +78,44 @@ namespace Cricket.Tests
             for (int i = 0; i < 100 && !ran && Game.Modal.Count > 0; i++)
                 Game.Modal[0]();
             Assert.True(ran);
+        }
+
+        /// <summary>A Slog quick match played by the computer: after its first ball the side is made all
+        /// out and the innings ends as the last wicket's GameStateFallOfWicket ends it (INNINGS BREAK,
+        /// whose new innings blanks the batsmen's names, then the ball's replay on top). Left with the
+        /// back key, the replay puts back the names it found (it left the last innings' batsmen, so the
+        /// computer picked no openers and the next delivery threw on an empty name).</summary>
+        [Fact]
+        public void BackKeyOnTheReplayOfAnInningsEndingBallPutsTheBatsmensNamesBack()
+        {
+            using var run = new GameRun();
+            Assert.True(run.QuickMatchPastToss("SLOG", out _));
+            GameInstance game = MainActivity.game.instance;
+            Assert.True(run.Until(() =>
+            {
+                GameState top = run.Top;
+                if (top is GameStateVersus || Game.Modal.Count > 0 || Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
+                else if (top is GameStateReplay) run.Do("tap 77 24", "wait 500");
+                else if (top is GameStateRunUp && game.InningStatistics[0].Balls == 0) run.Do("tap 480 270", "wait 500");
+                return top is GameStateRunUp && game.InningStatistics[0].Balls > 0;
+            }, 120000), run.Top?.GetType().Name);
+
+            string[] names = null;
+            Action end = null;
+            end = Game.AddModal(() =>   // on the frame thread, between its steps
+            {
+                Game.Modal.Remove(end);
+                game.InningStatistics[0].Wickets = game.Wickets;
+                GameState top = game.PeekIntoState;
+                game.RemoveAllStates();
+                top.SwitchState(true, new GameStateMatchState("INNINGS BREAK", true, false));
+                names = new[] { game.Batsman[0].Name, game.Batsman[1].Name };
+                game.State.Push(new GameStateReplay(null, null) { Parent = game });
+            });
+            Assert.True(run.Until(() => run.Top is GameStateReplay r && r.prevNames.Count > 0));
+            run.Do("back", "wait 500");
+            Assert.IsType<GameStateMatchState>(run.Top);
+            Assert.Equal(names, new[] { game.Batsman[0].Name, game.Batsman[1].Name });
         }
     }
 }

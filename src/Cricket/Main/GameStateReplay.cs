@@ -298,7 +298,7 @@ namespace Cricket.Main
                 _index = 1;
             }
 
-            ProcessESC();
+            ProcessESC(false, null, Back);
 
             if (SDL.LeftButton && _index != -1)
             {
@@ -404,8 +404,8 @@ namespace Cricket.Main
         }
 
         /// <summary>
-        /// This is the header "Back" path. Unlike the Escape path, it restores player names and
-        /// runs immediately with no fade.
+        /// This is the header "Back" path and the back key's. Unlike case 3, it restores player
+        /// names and runs immediately with no fade.
         /// </summary>
         public void Back()
         {
