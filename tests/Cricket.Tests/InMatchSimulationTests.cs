@@ -283,9 +283,12 @@ namespace Cricket.Tests
         }
 
         /// <summary>A Slog quick match the player bats in (ball by ball, not statistical): at his
-        /// first delivery Back → MATCH → SIMULATION → 1 OVER. Every simulated ball leaves the
+        /// first delivery, once the non-striker walks out, Back → MATCH → SIMULATION → 1 OVER. Every simulated ball leaves the
         /// bowler's hand at the crease; it left from the ground at his mark, behind him, rolled and
-        /// could stop there with no one to field it, and the simulation waited for good.</summary>
+        /// could stop there with no one to field it, and the simulation waited for good. A run-out
+        /// review of the first simulated ball leaves the non-striker as he was: it replayed the frames
+        /// left from the run-up by hand (a quick simulation records none) and left him on their last
+        /// one, walking on with no end to his walk, and the ball never ended.</summary>
         [Fact]
         public void SimulatedBallsInSlogLeaveTheBowlersHand()
         {
@@ -296,17 +299,36 @@ namespace Cricket.Tests
             Assert.True(run.TapOption<GameStateQuickMatch>("SLOG"));
             GameInstance game = BatByHandToThePauseMenu(run);
             InningStatistics inn = game.InningStatistics[game.InningNumber];
+            // Back to the run-up until Back finds the non-striker walking out to back up.
+            Assert.True(run.Until(() =>
+            {
+                if (run.Top is GameStateGameMenu && !game.Batsman[(inn.Facing + 1) % 2].Moving) run.Do("back", "wait 100");
+                else if (run.Top is GameStateRunUp && game.Batsman[(inn.Facing + 1) % 2].Moving) run.Do("back", "wait 300");
+                return run.Top is GameStateGameMenu && game.Batsman[(inn.Facing + 1) % 2].Moving;
+            }, 60000));
             Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
             Assert.True(run.TapOption<GameStateGameMatchMenu>("SIMULATION"));
             Assert.True(run.TapOption<GameStateSimulationMenu>("1 OVER"));
 
-            // Where each simulated ball was let go.
+            // Where each simulated ball was let go; the first is sent to a run-out review.
             var from = new Dictionary<GameState, Cricket.Utility.Maths.Vector3D>();
+            Player nonStriker = null; Cricket.Utility.Maths.Vector3D before = null;
             Assert.True(run.Until(() =>
             {
-                if (run.Top is GameStateDeliver d && d.bowlingAux != null) from[d] = d.bowlingAux.deliverFrom;
-                return !game.QuickSim && inn.Over.Count == 1;
-            }, 120000), $"{inn.Balls} balls, {run.Top?.GetType().Name} on top");
+                lock (GameInstance.drawLock)
+                {
+                    if (run.Top is GameStateDeliver d && d.bowlingAux != null) from[d] = d.bowlingAux.deliverFrom;
+                    if (nonStriker == null && run.Top is GameStateDeliver r && r.fieldingAux != null && Game.Modal.Count == 0)
+                    {
+                        nonStriker = game.Batsman[(inn.Facing + 1) % 2];
+                        before = nonStriker.Position.Copy();
+                        r.gameAux.CheckUDRS_RunOut(r.fieldingAux, () => { });
+                    }
+                }
+                return nonStriker != null && Game.Modal.Count == 0;
+            }, 120000));
+            Assert.Equal(before.ToString(), nonStriker.Position.ToString());
+            Assert.True(run.Until(() => !game.QuickSim && inn.Over.Count == 1, 120000), $"{inn.Balls} balls, {run.Top?.GetType().Name} on top");
             Assert.NotEmpty(from);
             Assert.All(from.Values, p => Assert.True(p.Z > 0 && p.Y < 170, $"let go at {p.X}, {p.Y}, {p.Z}"));
         }

@@ -1805,7 +1805,8 @@ namespace Cricket.Main
 
 
             // In simulation the bowler is placed at the crease, the ball in his hand as at a landing,
-            // and the delivery goes straight on. The error vector and concentration are set to zero.
+            // and the delivery goes straight on. The error vector and concentration are set to zero, and the
+            // replays cleared as a run-up by hand clears them (a run-out review replays them; a quick sim records none).
             if (OptionsManager.Instance.Simulate || Parent.QuickSim)
             {
                 Parent.Bowler.Position.Y = 170 - Main.GameObject.PitchDescription.PITCH_LENGTH / 2;
@@ -1829,6 +1830,7 @@ namespace Cricket.Main
                 PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).Circle = new Vector3D();
                 Parent.Circle = new Vector3D();
                 Parent.Concentration = 0;
+                ClearReplays();
 
                 SwitchState(true, new GameStateDeliver(locked));
                 return true;
