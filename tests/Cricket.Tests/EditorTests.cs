@@ -161,8 +161,9 @@ namespace Cricket.Tests
                 SDL.TouchEvent(new MotionEvent(action, 300, y));
                 looks.ProcessInput(16f);
             }
-            SDL.TouchEvent(new MotionEvent(MotionEventActions.Down, 300, 415));   // RANDOM, the last row
-            SDL.TouchEvent(new MotionEvent(MotionEventActions.Up, 300, 415));
+            int randomY = OpenGL.INNER_HEIGHT - 35;   // RANDOM, the last row, at the list's end (415 on an 800x450 screen)
+            SDL.TouchEvent(new MotionEvent(MotionEventActions.Down, 300, randomY));
+            SDL.TouchEvent(new MotionEvent(MotionEventActions.Up, 300, randomY));
             looks.ProcessInput(16f);
             Assert.NotEqual(0, copy.Face + copy.Eye + copy.EyeColour + copy.Hair + copy.Brows + copy.Mouth + copy.FacialHair);   // RANDOM gave looks to the copy, made with none
             global::Resources.Models.ModelCache.UnloadModel("bowler");
