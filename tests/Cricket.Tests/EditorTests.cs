@@ -144,6 +144,8 @@ namespace Cricket.Tests
             Assert.DoesNotContain("Player 2", TeamManager.Instance.TeamList["Australia"].Players);
             PlayerDescription copy = PlayerDescriptionManager.Instance.List["Player 1"];
             Assert.Equal((source.Nationality, source.Weight, true), (copy.Nationality, copy.Weight, copy.CanDelete));
+            PlayerDescription shipped = PlayerDescriptionManager.Instance.List[source.Name];   // the match multiplies by form and divides by fitness
+            Assert.Equal((shipped.Skill, shipped.BattingForm, shipped.Fitness), (copy.Skill, copy.BattingForm, copy.Fitness));
 
             // PLAYERS → Australia → the copy; the first frame makes the preview from the bowler's
             // model, RANDOM takes skins from the regions: the game's start loads both.

@@ -1450,8 +1450,8 @@ namespace Cricket.Main.GameObject
 		}
 
 		/// <summary>
-		/// Copies only nationality, attributes and awards into a fresh player with default
-		/// equipment. Name, statistics, career and relationships are not copied.
+		/// Copies only nationality, attributes, form, fitness and awards into a fresh player with
+		/// default equipment. Name, statistics, career and relationships are not copied.
 		/// </summary>
 		public PlayerDescription Copy()
 		{
@@ -1500,6 +1500,9 @@ namespace Cricket.Main.GameObject
 			ret.FieldSpeed = fieldSpeed;
 			ret.Reflexes = reflexes;
 			ret.Rash = rash;
+			ret.BattingForm = battingForm;
+			ret.BowlingForm = bowlingForm;
+			ret.Fitness = fitness;
 			return ret;
 		}
 
