@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Android.Views;
 using Cricket.Main;
 using Cricket.Main.GameObject;
@@ -170,6 +172,27 @@ namespace Cricket.Tests
             Assert.NotEqual(0, copy.Face + copy.Eye + copy.EyeColour + copy.Hair + copy.Brows + copy.Mouth + copy.FacialHair);   // RANDOM gave looks to the copy, made with none
             global::Resources.Models.ModelCache.UnloadModel("bowler");
             global::Resources.Textures.TextureManager.Instance.RemoveTexture(model.textureName);
+        }
+
+        [Fact]
+        public void TheVersusBowlingRatingTakesTheBestBowlersWhereverTheyStandInTheXI()
+        {
+            List<float> Ratings()
+            {
+                game.BattingTeam = "Pakistan";
+                game.BowlingTeam = "South Africa";
+                var versus = new GameStateVersus { Parent = game };
+                game.State.Push(versus);
+                versus.ProcessVisual(16f, 16f);
+                game.State.Pop();
+                return ((List<float>)typeof(GameStateVersus).GetField("t1v", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(versus)).ConvertAll(v => (float)Math.Round(v, 4));
+            }
+            global::Resources.Sprites.SpritesheetManager.Instance.AddSpriteSheet("textures/set_flags.ss");
+            List<float> shipped = Ratings();
+            List<string> xi = TeamManager.Instance.TeamList["Pakistan"].Players;
+            xi.Add(xi[0]);   // the first man put last, as a lineup's pick of a new man (a STATS copy) stands
+            xi.RemoveAt(0);
+            Assert.Equal(shipped, Ratings());
         }
     }
 }

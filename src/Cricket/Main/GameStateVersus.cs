@@ -408,6 +408,7 @@ namespace Cricket.Main
 								
 								oldIndex[i] = oldIndex[j];
 								oldIndex[j] = t;
+								p1 = p3;
 							}
 							
 							if(PlayerDescriptionManager.Instance.List[p4].Skill > PlayerDescriptionManager.Instance.List[p2].Skill)
@@ -416,6 +417,7 @@ namespace Cricket.Main
 								
 								oldIndex2[i] = oldIndex2[j];
 								oldIndex2[j] = t;
+								p2 = p4;
 							}
 						}
 					}
@@ -490,6 +492,7 @@ namespace Cricket.Main
 									
 									oldIndex[i] = oldIndex[j];
 									oldIndex[j] = tm;
+									p1 = p3;
 								}
 								
 								if(
@@ -500,6 +503,7 @@ namespace Cricket.Main
 									
 									oldIndex2[i] = oldIndex2[j];
 									oldIndex2[j] = tm;
+									p2 = p4;
 								}
 							}
 						}
