@@ -299,12 +299,13 @@ namespace Cricket.Tests
             Assert.True(run.TapOption<GameStateQuickMatch>("SLOG"));
             GameInstance game = BatByHandToThePauseMenu(run);
             InningStatistics inn = game.InningStatistics[game.InningNumber];
+            Player NonStriker() => game.Batsman[(inn.Facing + 1) % 2];
             // Back to the run-up until Back finds the non-striker walking out to back up.
             Assert.True(run.Until(() =>
             {
-                if (run.Top is GameStateGameMenu && !game.Batsman[(inn.Facing + 1) % 2].Moving) run.Do("back", "wait 100");
-                else if (run.Top is GameStateRunUp && game.Batsman[(inn.Facing + 1) % 2].Moving) run.Do("back", "wait 300");
-                return run.Top is GameStateGameMenu && game.Batsman[(inn.Facing + 1) % 2].Moving;
+                if (run.Top is GameStateGameMenu && !NonStriker().Moving) run.Do("back", "wait 100");
+                else if (run.Top is GameStateRunUp && NonStriker().Moving) run.Do("back", "wait 300");
+                return run.Top is GameStateGameMenu && NonStriker().Moving;
             }, 60000));
             Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
             Assert.True(run.TapOption<GameStateGameMatchMenu>("SIMULATION"));
@@ -320,7 +321,7 @@ namespace Cricket.Tests
                     if (run.Top is GameStateDeliver d && d.bowlingAux != null) from[d] = d.bowlingAux.deliverFrom;
                     if (nonStriker == null && run.Top is GameStateDeliver r && r.fieldingAux != null && Game.Modal.Count == 0)
                     {
-                        nonStriker = game.Batsman[(inn.Facing + 1) % 2];
+                        nonStriker = NonStriker();
                         before = nonStriker.Position.Copy();
                         r.gameAux.CheckUDRS_RunOut(r.fieldingAux, () => { });
                     }
