@@ -303,7 +303,8 @@ namespace Cricket.Tests
             // Back to the run-up until Back finds the non-striker walking out to back up.
             Assert.True(run.Until(() =>
             {
-                if (run.Top is GameStateGameMenu && !NonStriker().Moving) run.Do("back", "wait 100");
+                if (Game.Modal.Count > 0 || Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
+                else if (run.Top is GameStateGameMenu && !NonStriker().Moving) run.Do("back", "wait 100");
                 else if (run.Top is GameStateRunUp && NonStriker().Moving) run.Do("back", "wait 300");
                 return run.Top is GameStateGameMenu && NonStriker().Moving;
             }, 60000));
