@@ -323,7 +323,7 @@ namespace Cricket
 					FieldSettingManager.Instance.List[FieldSettingManager.Instance.Index].Position[i] = new Vector3D(angle2, d1, 0);
 				}
 
-				FieldSettingManager.Instance.Save(Game.FieldsBDB);
+				FieldSettingManager.Instance.Save(Game.APPFOLDER + Game.FieldsBDB);
 			}
 
 			public override void ProcessInput(float ms)
@@ -453,7 +453,7 @@ namespace Cricket
 										float angle = (FieldSettingManager.Instance.List[FieldSettingManager.Instance.Index].Position[i].X / 360f) * (float)Math.PI * 2;
 										float dist = FieldSettingManager.Instance.List[FieldSettingManager.Instance.Index].Position[i].Y;
 
-										string pos = Parent.InningStatistics[Parent.InningNumber].FindPosition(angle, dist, Parent, Parent.InningStatistics[Parent.InningNumber].prevBowler != null && PlayerDescriptionManager.Instance.List.ContainsKey(Parent.InningStatistics[Parent.InningNumber].prevBowler) &&
+										string pos = Parent.InningStatistics[Parent.InningNumber].FindPosition((FieldSettingManager.Instance.List[FieldSettingManager.Instance.Index].Position[i].X + 360f) % 360f, dist, Parent, Parent.InningStatistics[Parent.InningNumber].prevBowler != null && PlayerDescriptionManager.Instance.List.ContainsKey(Parent.InningStatistics[Parent.InningNumber].prevBowler) &&
 											(PlayerDescriptionManager.Instance.List[Parent.InningStatistics[Parent.InningNumber].prevBowler].Type.ToString().ToLower().IndexOf("spin") != -1));
 
 										// Positions whose name contains "slip" are pulled in to a
@@ -514,7 +514,7 @@ namespace Cricket
 										float angle = (FieldSettingManager.Instance.List[FieldSettingManager.Instance.Index].Position[i].X / 360f) * (float)Math.PI * 2;
 										float dist = FieldSettingManager.Instance.List[FieldSettingManager.Instance.Index].Position[i].Y;
 
-										string pos = Parent.InningStatistics[Parent.InningNumber].FindPosition(angle, dist, Parent, Parent.InningStatistics[Parent.InningNumber].prevBowler != null && PlayerDescriptionManager.Instance.List.ContainsKey(Parent.InningStatistics[Parent.InningNumber].prevBowler) &&
+										string pos = Parent.InningStatistics[Parent.InningNumber].FindPosition((FieldSettingManager.Instance.List[FieldSettingManager.Instance.Index].Position[i].X + 360f) % 360f, dist, Parent, Parent.InningStatistics[Parent.InningNumber].prevBowler != null && PlayerDescriptionManager.Instance.List.ContainsKey(Parent.InningStatistics[Parent.InningNumber].prevBowler) &&
 											(PlayerDescriptionManager.Instance.List[Parent.InningStatistics[Parent.InningNumber].prevBowler].Type.ToString().ToLower().IndexOf("spin") != -1));
 
 										if (pos.ToLower().IndexOf("slip") != -1)
@@ -612,7 +612,7 @@ namespace Cricket
 											var midPos = (Pitch.Instance(Parent).Position.X + (PitchDescription.PITCH_WIDTH / 2)) -
 												Parent.Fielder[i].Position.X;
 
-											Parent.Fielder[i].Position.X = (Pitch.Instance(Parent).Position.X + (PitchDescription.PITCH_WIDTH / 2)) - midPos;
+											Parent.Fielder[i].Position.X = (Pitch.Instance(Parent).Position.X + (PitchDescription.PITCH_WIDTH / 2)) + midPos;
 										}
 									}
 
@@ -680,23 +680,6 @@ namespace Cricket
 									if (FieldSettingManager.Instance.Index > 0)
 									{
 										FieldSettingManager.Instance.Index = FieldSettingManager.Instance.Index - 1;
-									}
-
-									//v1.39 save field changes to field in list
-									if (FieldSettingManager.Instance.Valid)
-									{
-										for (int i = 0; i < Parent.Fielders; i++)
-										{
-											float angle = (float)Math.Atan2(Parent.Fielder[i].Position.Y - pp.Y, Parent.Fielder[i].Position.X - pp.X);
-											float angle2 = (float)(angle / (Math.PI * 2)) * 360;
-
-											float xx = (Parent.Fielder[i].Position.X - pp.X) / Pitch.Instance(Parent).Description.BoundarySizeW;
-											float yy = (Parent.Fielder[i].Position.Y - pp.Y) / Pitch.Instance(Parent).Description.BoundarySizeH;
-
-											var d1 = (float)Math.Sqrt(yy * yy + xx * xx);
-
-											FieldSettingManager.Instance.List[FieldSettingManager.Instance.Index].Position[i] = new Vector3D(angle2, d1, 0);
-										}
 									}
 
 									n = FieldSettingManager.Instance.List[FieldSettingManager.Instance.Index].Name;
@@ -913,7 +896,7 @@ namespace Cricket
 						var midPos = (Pitch.Instance(Parent).Position.X + (PitchDescription.PITCH_WIDTH / 2)) -
 							Parent.Fielder[i].Position.X;
 
-						Parent.Fielder[i].Position.X = (Pitch.Instance(Parent).Position.X + (PitchDescription.PITCH_WIDTH / 2)) - midPos;
+						Parent.Fielder[i].Position.X = (Pitch.Instance(Parent).Position.X + (PitchDescription.PITCH_WIDTH / 2)) + midPos;
 					}
 				}
 			}
@@ -1004,10 +987,11 @@ namespace Cricket
 
 				// Wagon Wheel
 				string id1 = Parent.Batsman[facing].Name;
-				BatsmanStatistics bs = Parent.InningStatistics[Parent.InningNumber].Batsman[id1];
+				BatsmanStatistics bs = Parent.InningStatistics[Parent.InningNumber].Batsman.ContainsKey(id1) ? Parent.InningStatistics[Parent.InningNumber].Batsman[id1] : null;
 				float maxx = 0;
 
-				// A null check on bs follows this loop, but the loop itself reads bs.RunsScored.
+				// bs and bs.RunsScored are checked before this loop reads them.
+				if ((bs != null) && (bs.RunsScored != null))
 				foreach (string key in bs.RunsScored.Keys)
 				{
 					if (bs.RunsScored[key] > maxx)
