@@ -767,7 +767,7 @@ namespace Cricket.Main.Auxiliary
                                                 this.Parent.InningStatistics[this.Parent.InningNumber].Batsman[this.Parent.Batsman[gameAux.ofacing].Name].ReduceSettledness(0.9f);
                                             }
                                             else if ((ballbbox[0].X >= bbox[0].X && ballbbox[1].X <= bbox[1].X) &&
-                                                ballbbox[0].Z > bbox[1].Z)
+                                                ballbbox[0].Z <= bbox[1].Z)
                                             {
                                                 this.Parent.Batsman[this.Parent.InningStatistics[this.Parent.InningNumber].Facing].RepeatAnimation = false;
                                                 this.Parent.Batsman[this.Parent.InningStatistics[this.Parent.InningNumber].Facing].State = Cricket.Main.GameObject.Player.PlayerState.Hitting;
@@ -866,14 +866,14 @@ namespace Cricket.Main.Auxiliary
                                         Cricket.Utility.Maths.Vector3D icenter = new Cricket.Utility.Maths.Vector3D((start + length) / 2f, (brays[0].Y + (brays[1].Y - brays[0].Y) * 0.25f), brays[1].Z * 0.75f);
                                         Cricket.Utility.Maths.Vector3D hdir = ahit.Sub(icenter).Normalize().Multiply(intercept);
                                         Cricket.Utility.Maths.Vector3D fs = surf.Copy().Normalize().Multiply(surface);
-                                        Cricket.Utility.Maths.Vector3D fz = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Normalize().Multiply(trajectory);
+                                        Cricket.Utility.Maths.Vector3D fz = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Copy().Normalize().Multiply(trajectory);
                                         if (Cricket.Main.GameObject.OptionsManager.Instance.OUT_DEBUG && GameInstance.VERBOSE)
                                         {
                                             GameInstance.NOPLn("RATIO: " + rspeed.ToString());
                                         }
                                         float Syy = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y;
                                         Cricket.Utility.Maths.Vector3D velP = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Copy();
-                                        Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity = fs.Normalize().Multiply(rspeed);
+                                        Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity = hdir.Add(fs).Add(fz).Normalize().Multiply(rspeed);
                                         if (Syy > 0f)
                                         {
                                             Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y = Math.Abs(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y);
