@@ -142,7 +142,7 @@ namespace Cricket.Main.Auxiliary {
 			// Strike rate is centred on 100 and clamped to ±30, so after dividing by 30
 			// aggressiveFactor lies in -1..1. Example: strike rate 130 or more gives 1, 85 gives
 			// -0.5.
-			float aggressiveFactor = PlayerDescriptionManager.Instance.ActiveBatsmanDescription(Parent).DefaultStrikeRate(Parent.Mode) - 100f;
+			float aggressiveFactor = PlayerDescriptionManager.Instance.List[Parent.Batsman[facing].Name].DefaultStrikeRate(Parent.Mode) - 100f;
 
 			if(aggressiveFactor < -30f)
 				aggressiveFactor = -30f;
@@ -152,7 +152,7 @@ namespace Cricket.Main.Auxiliary {
 
 			aggressiveFactor /= 30;
 
-			float timing = (PlayerDescriptionManager.Instance.ActiveBatsmanDescription(Parent).Timing / 100f);
+			float timing = (PlayerDescriptionManager.Instance.List[Parent.Batsman[facing].Name].Timing / 100f);
 			timing = (float)Math.Min(timing, 0.95f);
 
 			float tempTiming = timing;
@@ -228,7 +228,7 @@ namespace Cricket.Main.Auxiliary {
 					
 			ttd = pd.ApplyTrait(ttd, "calc_settled");
 
-			ttd = settled;
+			settled = ttd;
 
 			ttd *= tempTiming;
 
@@ -337,14 +337,14 @@ namespace Cricket.Main.Auxiliary {
 			Vector3D bballVel = Ball.Instance(Parent).Velocity.Copy();
 
 			// Defensive shots use fixed borders: a right-hander covers -4..6 from the batsman, a
-			// left-hander 10..14.
+			// left-hander -6..4.
 			if(Parent.Batsman[facing].Animation.StartsWith("defense")) {
 				if(rh) {
 					minx = - DEFENSE_LEFT_BORDER;
 					maxx = minx + DEFENSE_RIGHT_BORDER;
 				} else {
-					minx = DEFENSE_RIGHT_BORDER;
-					maxx = minx + DEFENSE_LEFT_BORDER;
+					maxx = DEFENSE_LEFT_BORDER;
+					minx = maxx - DEFENSE_RIGHT_BORDER;
 				}
 			} else {
 				if(rh) {
@@ -556,8 +556,6 @@ namespace Cricket.Main.Auxiliary {
 				return false;
 			}
 
-			this.lastCheckRunback = DateTime.Now;
-
 			float ms = GameAux.GetLastDelta();
 
 			int facing = this.Game.GetFacingBatsman();
@@ -609,6 +607,8 @@ namespace Cricket.Main.Auxiliary {
 
 			if((DateTime.Now.Subtract(this.lastCheckRunback).TotalMilliseconds < EXPECTED_RUNBACK_DELAY))
 				return false;
+
+			this.lastCheckRunback = DateTime.Now;
 
 			int batsmanDiff = 100;
 
