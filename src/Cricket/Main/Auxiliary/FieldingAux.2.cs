@@ -52,9 +52,9 @@ namespace Cricket.Main.Auxiliary
 				num = ((!(Ball.Instance(Parent).Position.X < Parent.Stumps[1].Position.X)) ? (Parent.Stumps[1].Position.X - 10f) : (Parent.Stumps[1].Position.X + 10f));
 				// The Y target is 10 units past the stumps whichever side the ball is on.
 				num2 = ((!(Ball.Instance(Parent).Position.Y < Parent.Stumps[1].Position.Y)) ? (Parent.Stumps[1].Position.Y + 10f) : (Parent.Stumps[1].Position.Y + 10f));
-				float num3 = Parent.Bowler.Position.X - Parent.Stumps[0].Position.X;
-				float num4 = Parent.Bowler.Position.Y - Parent.Stumps[0].Position.Y;
-				// The distance is measured to Stumps[0], not Stumps[1] used for the target; within
+				float num3 = Parent.Bowler.Position.X - Parent.Stumps[1].Position.X;
+				float num4 = Parent.Bowler.Position.Y - Parent.Stumps[1].Position.Y;
+				// The distance is measured to Stumps[1], the same stumps used for the target; within
 				// 16 units the bowler counts as arrived.
 				if (Math.Sqrt(num3 * num3 + num4 * num4) < 16.0)
 				{
