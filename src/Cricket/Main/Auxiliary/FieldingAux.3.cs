@@ -413,6 +413,10 @@ namespace Cricket.Main.Auxiliary
 																											{
 																												float boundaryX = (catchPosition1.X - (Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2)) / Field.Instance(Parent).BoundaryRadiusW;
 																												float boundaryY = (catchPosition1.Y - (Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2)) / Field.Instance(Parent).BoundaryRadiusH;
+																												float boundaryLength = (float)Math.Sqrt(boundaryX * boundaryX + boundaryY * boundaryY);
+
+																												boundaryX /= boundaryLength;
+																												boundaryY /= boundaryLength;
 
 																												catchPosition1.X = boundaryX * Field.Instance(Parent).BoundaryRadiusW * .98f + (Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2);
 																												catchPosition1.Y = boundaryY * Field.Instance(Parent).BoundaryRadiusH * .98f + (Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2);
