@@ -134,9 +134,11 @@ namespace Cricket.Main.Auxiliary
             {
                 var ms2 = ms;
 
-                var r = MoveBoundaryFielders(ms2, ((!sch) && (update && ((DateTime.Now - lastFieldCheckTime2).TotalMilliseconds >= 250 || firstBoundCheck))) && boundaryNominated == -1, battingAux);
+                var doSearch = ((!sch) && (update && ((DateTime.Now - lastFieldCheckTime2).TotalMilliseconds >= 250 || firstBoundCheck))) && boundaryNominated == -1;
+                var r = MoveBoundaryFielders(ms2, doSearch, battingAux);
                 firstBoundCheck = false;
-                lastFieldCheckTime2 = DateTime.Now;
+                if (doSearch)
+                    lastFieldCheckTime2 = DateTime.Now;
 
                 if (r != null)
                 {
@@ -161,8 +163,8 @@ namespace Cricket.Main.Auxiliary
                                             // is treated as the keeper's own slot in the
                                             // nominations.
                                             if (!battingAux.edged && !keeperToStumps && Parent.WicketKeeper.Moving && nominated != 9 && boundaryNominated != 9)
-                                                if (Cricket.Resources.Maths.Maths.IsPointInsideEllipse(GameObject.Ball.Instance(Parent).Position.X, GameObject.Ball.Instance(Parent).Position.Y, Parent.PitchDescription.BoundarySizeW * 0.6f, Parent.PitchDescription.BoundarySizeH * 0.6f, GameObject.Pitch.Instance(Parent).Position.X + GameObject.PitchDescription.PITCH_WIDTH / 2, GameObject.Pitch.Instance(Parent).Position.Y + GameObject.PitchDescription.PITCH_LENGTH / 2) &&
-                                                    !Cricket.Resources.Maths.Maths.IsPointInsideEllipse(GameObject.Ball.Instance(Parent).Position.X, GameObject.Ball.Instance(Parent).Position.Y, Parent.PitchDescription.BoundarySizeW * 0.7f, Parent.PitchDescription.BoundarySizeH * 0.7f, GameObject.Pitch.Instance(Parent).Position.X + GameObject.PitchDescription.PITCH_WIDTH / 2, GameObject.Pitch.Instance(Parent).Position.Y + GameObject.PitchDescription.PITCH_LENGTH / 2))
+                                                if (Cricket.Resources.Maths.Maths.IsPointInsideEllipse(GameObject.Ball.Instance(Parent).Position.X, GameObject.Ball.Instance(Parent).Position.Y, Parent.PitchDescription.BoundarySizeW * 0.7f, Parent.PitchDescription.BoundarySizeH * 0.7f, GameObject.Pitch.Instance(Parent).Position.X + GameObject.PitchDescription.PITCH_WIDTH / 2, GameObject.Pitch.Instance(Parent).Position.Y + GameObject.PitchDescription.PITCH_LENGTH / 2) &&
+                                                    !Cricket.Resources.Maths.Maths.IsPointInsideEllipse(GameObject.Ball.Instance(Parent).Position.X, GameObject.Ball.Instance(Parent).Position.Y, Parent.PitchDescription.BoundarySizeW * 0.6f, Parent.PitchDescription.BoundarySizeH * 0.6f, GameObject.Pitch.Instance(Parent).Position.X + GameObject.PitchDescription.PITCH_WIDTH / 2, GameObject.Pitch.Instance(Parent).Position.Y + GameObject.PitchDescription.PITCH_LENGTH / 2))
                                                 {
                                                     Parent.WicketKeeper.Stop();
                                                     MoveKeeperToStumps(battingAux, false);
@@ -269,7 +271,7 @@ namespace Cricket.Main.Auxiliary
                         for (int i = 0; i < Parent.Fielders; i++)
                             if (Parent.Fielder[i].FieldPosition.ToLower().IndexOf("slip") != -1)
                             {
-                                slipAssigned = false;
+                                slipAssigned = s_idx != -1;
                                 // This idx is only a starting value. The inner loop below replaces
                                 // it with the slip nearest in X, so the digit in the position name
                                 // does not decide the choice.
