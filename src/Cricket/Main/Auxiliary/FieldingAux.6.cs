@@ -121,19 +121,19 @@ namespace Cricket.Main.Auxiliary
                                         // The review result is counted against the side's
                                         // referrals before the dismissal is settled. Index 0 holds
                                         // the batting side's review counters.
-                                        if (!Game.caughtUDRS)
+                                        if (Game.caughtUDRS)
                                         {
                                             // incorrect call, use up referral
                                             Parent.InningStatistics[Parent.InningNumber].ReferralsLeft[0]--;
                                             Parent.InningStatistics[Parent.InningNumber].ReferralsFailed[0]++;
-
-                                            // This changes the captured local, which _CheckWicket
-                                            // reads inside this callback.
-                                            wicket = false;
                                         }
                                         else
                                         {
                                             Parent.InningStatistics[Parent.InningNumber].ReferralsSuccessful[0]++;
+
+                                            // This changes the captured local, which _CheckWicket
+                                            // reads inside this callback.
+                                            wicket = false;
                                         }
 
                                         // This is the only place this path settles the dismissal.
@@ -175,6 +175,10 @@ namespace Cricket.Main.Auxiliary
                                             isOut = _CheckWicket(wicket, bowlingAux, battingAux, bc, caller, callback);
                                             return;
                                         });
+                                    }
+                                    else
+                                    {
+                                        isOut = _CheckWicket(wicket, bowlingAux, battingAux, bc, caller, callback);
                                     }
                                 });
                                 // This return keeps the verdict from being settled twice while the
@@ -261,6 +265,10 @@ namespace Cricket.Main.Auxiliary
                                         isOut = _CheckWicket(wicket, bowlingAux, battingAux, bc, caller, callback);
                                         return;
                                     });
+                                }
+                                else
+                                {
+                                    isOut = _CheckWicket(wicket, bowlingAux, battingAux, bc, caller, callback);
                                 }
                             });
                             return;
