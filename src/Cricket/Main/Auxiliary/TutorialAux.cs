@@ -135,7 +135,7 @@ namespace Cricket.Main.Auxiliary
         public static void RenderTutorialReturn(GameState state = null, bool checkInput = true, Action callback = null)
         {
             UI.UICore.ModalMessageAsModal(
-                "You're out of your crease! Tap Back to return.", 150, () => { }, state, checkInput, checkInput, () => { }
+                "You're out of your crease! Tap Back to return.", 150, () => { }, state, checkInput, checkInput, callback ?? (() => { })
             );
         }
 
@@ -149,7 +149,7 @@ namespace Cricket.Main.Auxiliary
         public static void RenderTutorialBatMove(GameState state = null, bool checkInput = true, Action callback = null)
         {
             UI.UICore.ModalMessageAsModal(
-                "You can move around the crease by swiping the right stick.", 150, () => { }, state, checkInput, checkInput, () => { }
+                "You can move around the crease by swiping the right stick.", 150, () => { }, state, checkInput, checkInput, callback ?? (() => { })
             );
         }
 
@@ -227,7 +227,7 @@ namespace Cricket.Main.Auxiliary
                             Game.PATH_SEPARATOR + "360_Right_Stick.png", "Push the stick to play a shot", 225f, 70f
                         );
                     }
-                }, state, checkInput, checkInput, () => { }
+                }, state, checkInput, checkInput, callback ?? (() => { })
             );
         }
 
@@ -275,7 +275,7 @@ namespace Cricket.Main.Auxiliary
                             "controls" + Game.PATH_SEPARATOR + "360_Right_Stick.png", "Push to field", 225f, 70f
                         );
                     }
-                }, state, checkInput, checkInput, () => { }
+                }, state, checkInput, checkInput, callback ?? (() => { })
             );
         }
 
@@ -326,7 +326,7 @@ namespace Cricket.Main.Auxiliary
             UI.UICore.ModalMessageAsModal(
                 "Great, you've adjusted the seam position. Now pick a speed from the list on the left of your screen. " +
                 "NOTE: you can still adjust the seam position before picking your speed.",
-                0, () => { }, state, checkInput, checkInput, () => { }
+                0, () => { }, state, checkInput, checkInput, callback ?? (() => { })
             );
         }
 
@@ -355,7 +355,7 @@ namespace Cricket.Main.Auxiliary
                             "controls" + Game.PATH_SEPARATOR + "360_Right_Stick.png", "Push the stick to adjust your pace", 225f, 70f
                         );
                     }
-                }, state, checkInput, checkInput, () => { }
+                }, state, checkInput, checkInput, callback ?? (() => { })
             );
         }
 
@@ -724,6 +724,10 @@ namespace Cricket.Main.Auxiliary
                                                     true,
                                                     () => state.ModalRenderFadeIn(() => { }, Theme.Darkest, false)
                                                 );
+                                            }
+                                            else
+                                            {
+                                                state.ModalRenderFadeIn(() => { }, Theme.Darkest, false);
                                             }
                                         }
                                     ),
