@@ -383,8 +383,8 @@ namespace Cricket.Main
 		}
 
 		/// <summary>
-		/// Averages up to the seven newest entries for the last line and length. The loop stops at
-		/// index 1, so the oldest entry is never counted, and a single entry yields 0.
+		/// Averages up to the seven newest entries for the last line and length. A single entry
+		/// yields its own value.
 		/// </summary>
 		public float GetMovementInfo(string bowler, GameInstance Parent)
 		{
@@ -394,7 +394,7 @@ namespace Cricket.Main
 			}
 			float num = 0f;
 			int num2 = 0;
-			for (int num3 = movement[Ball.Instance(Parent).LastLine][Ball.Instance(Parent).LastLength][bowler].Count - 1; num3 >= Math.Max(1, movement[Ball.Instance(Parent).LastLine][Ball.Instance(Parent).LastLength][bowler].Count - 7); num3--)
+			for (int num3 = movement[Ball.Instance(Parent).LastLine][Ball.Instance(Parent).LastLength][bowler].Count - 1; num3 >= Math.Max(0, movement[Ball.Instance(Parent).LastLine][Ball.Instance(Parent).LastLength][bowler].Count - 7); num3--)
 			{
 				num += movement[Ball.Instance(Parent).LastLine][Ball.Instance(Parent).LastLength][bowler][num3];
 				num2++;
@@ -787,7 +787,7 @@ namespace Cricket.Main
 			}
 			for (int k = 0; k < list.Count; k++)
 			{
-				if (shotHits.ContainsKey(shotList[k]) && shotBalls.ContainsKey(shotList[k]))
+				if (shotHits.ContainsKey(bowler) && shotHits[bowler].ContainsKey(shotList[k]) && shotBalls.ContainsKey(bowler) && shotBalls[bowler].ContainsKey(shotList[k]))
 				{
 					// The weight is multiplied by the hit rate, which is floored at 0.01 so a
 					// poorly hit shot keeps a small chance.
@@ -973,7 +973,7 @@ namespace Cricket.Main
 			}
 			for (int k = 0; k < list.Count; k++)
 			{
-				if (shotHits.ContainsKey(shotList[k]) && shotBalls.ContainsKey(shotList[k]) && shotBalls[bowler][shotList[k]] > 0)
+				if (shotHits.ContainsKey(bowler) && shotHits[bowler].ContainsKey(shotList[k]) && shotBalls.ContainsKey(bowler) && shotBalls[bowler].ContainsKey(shotList[k]) && shotBalls[bowler][shotList[k]] > 0)
 				{
 					float num5 = (float)shotHits[bowler][shotList[k]] / (float)shotBalls[bowler][shotList[k]];
 					if (num5 < 0.01f)
@@ -1418,19 +1418,19 @@ namespace Cricket.Main
 				dat.AppendLine(key3);
 				// This writes a single line per bowler for the shot table, and Deserialize reads
 				// exactly one line back for each bowler.
-				dat.AppendLine(string.Concat(shotBalls[key3]));
+				dat.AppendLine(string.Concat(shotBalls[key3].Count));
 			}
 			dat.AppendLine(string.Concat(shotRuns.Keys.Count));
 			foreach (string key4 in shotRuns.Keys)
 			{
 				dat.AppendLine(key4);
-				dat.AppendLine(string.Concat(shotRuns[key4]));
+				dat.AppendLine(string.Concat(shotRuns[key4].Count));
 			}
 			dat.AppendLine(string.Concat(shotHits.Keys.Count));
 			foreach (string key5 in shotHits.Keys)
 			{
 				dat.AppendLine(key5);
-				dat.AppendLine(string.Concat(shotHits[key5]));
+				dat.AppendLine(string.Concat(shotHits[key5].Count));
 			}
 			dat.AppendLine(string.Concat(wheel.Length));
 			for (int i = 0; i < wheel.Length; i++)
