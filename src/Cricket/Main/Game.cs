@@ -405,7 +405,7 @@ namespace Cricket.Main
       bool done = false;
 
       //Try insert before any with a speaker
-      for (int i = 0; i < Toasts.Count - 1; i++)
+      for (int i = 0; i < Toasts.Count; i++)
       {
         if (speaker != null) continue;
 
@@ -751,9 +751,11 @@ namespace Cricket.Main
                 }
                 byte[] dataFile = webClient.DownloadData(resourceList[0].Split('@')[0]);
                 EnsureFolderExists(Game.WriteFolder + path + PATH_SEPARATOR);
-                BinaryWriter binWriter = new BinaryWriter(new FileStream(Game.WriteFolder + path + PATH_SEPARATOR + filename, FileMode.Create));
-                binWriter.Write(dataFile);
-                binWriter.Close();
+                using (BinaryWriter binWriter = new BinaryWriter(new FileStream(Game.WriteFolder + path + PATH_SEPARATOR + filename, FileMode.Create)))
+                {
+                  binWriter.Write(dataFile);
+                  binWriter.Close();
+                }
               }
               break;
             }
@@ -990,6 +992,7 @@ namespace Cricket.Main
 
     public void LoadFromRemote()
     {
+      CheckedVersion = 0;
       LoadingFromRemote = true;
       Loading = true;
     }
