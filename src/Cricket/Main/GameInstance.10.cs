@@ -86,11 +86,11 @@ namespace Cricket.Main
                 (Action)delegate () {
                     string versionLine = dat.ReadLine();
 
-                    // This parses the version before checking for the VER prefix, taking
+                    // This parses the version only when the line has the VER prefix, taking
                     // everything after the first three characters with dots removed. For example,
                     // "VER30.11" becomes 3011. For an older save without the prefix, the whole
                     // first line is the UniqueID (see the else branch).
-                    ver = int.Parse(versionLine.Substring(3).Replace(".", ""));
+                    ver = versionLine.StartsWith("VER") ? int.Parse(versionLine.Substring(3).Replace(".", "")) : -1;
 
                     if (versionLine.StartsWith("VER"))
                     {
@@ -728,6 +728,14 @@ namespace Cricket.Main
                                 PlayerDescriptionManager.Instance.List[name].careerHistory[mode].Add(c);
                             }
                         }
+                        else
+                        {
+                            for (int skip = 0; skip < 23; skip++)
+                                dat.ReadLine();
+                            int seasons = int.Parse(dat.ReadLine());
+                            for (int j = 0; j < seasons; j++)
+                                new CareerDescription().Load(dat);
+                        }
                     }
 
                     UICore.ShowProgress(7, 7, "Resuming game");
@@ -932,6 +940,10 @@ namespace Cricket.Main
                     // rethrown if none is given.
                     Game.RemoveLoader(loader);
                     Game.suppressNextRender = false;
+                    if (dat != null)
+                    {
+                        dat.Close();
+                    }
                     if (error != null)
                     {
                         error();
