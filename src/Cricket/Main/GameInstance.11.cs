@@ -23,6 +23,8 @@ namespace Cricket.Main
 			isHosting = false;
 			GameObject.PitchDescriptionManager.Instance.Load(APPFOLDER + Game.PitchesBDB);
 			FastFileReader dat = new FastFileReader(Game.Asset(filename));
+			try
+			{
 			string version = dat.ReadLine();
 			// A "1" flag means the pitch-wear block follows: six scalars, then ROUGH_W * ROUGH_H
 			// cells of four lines each. Any other value means the block is absent and the next
@@ -195,9 +197,9 @@ namespace Cricket.Main
 				for (int i = 0; i < teamSize; i++)
 				{
 					string playerName = dat.ReadLine();
-					// Only a name already in the player list has its 23 stat lines read here. For
-					// any other name those lines are left unread, and the next loop pass reads the
-					// first of them as a player name.
+					// Only a name already in the player list has its 23 stat lines applied here. For
+					// any other name those lines are read and discarded, so the next loop pass still
+					// starts at a player name.
 					if (GameObject.PlayerDescriptionManager.Instance.List.ContainsKey(playerName))
 					{
 						GameObject.PlayerDescriptionManager.Instance.List[playerName].Runs = Int32.Parse(dat.ReadLine());
@@ -224,6 +226,11 @@ namespace Cricket.Main
 						GameObject.PlayerDescriptionManager.Instance.List[playerName].Stumpings = Int32.Parse(dat.ReadLine());
 						GameObject.PlayerDescriptionManager.Instance.List[playerName].BattingForm = float.Parse(dat.ReadLine());
 						GameObject.PlayerDescriptionManager.Instance.List[playerName].BowlingForm = float.Parse(dat.ReadLine());
+					}
+					else
+					{
+						for (int skip = 0; skip < 23; skip++)
+							dat.ReadLine();
 					}
 				}
 			}
@@ -262,7 +269,11 @@ namespace Cricket.Main
 				GameObject.PlayerDescriptionManager.Instance.FixCareerPlayer();
 				GameObject.PlayerDescriptionManager.Instance.AssignPreferredBattingOrders();
 			}
-			dat.Close();
+			}
+			finally
+			{
+				dat.Close();
+			}
 
 			FieldSet.Clear();
 			// Every on-field object gets the Test flag matching the mode. The null checks let this
