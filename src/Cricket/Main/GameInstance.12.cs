@@ -176,7 +176,7 @@ namespace Cricket.Main {
 				if(wicketKeeper == null)
 					wicketKeeper = new Player();
 				wicketKeeper.Name = dat.ReadLine();
-				if(TeamManager.Instance.TeamList.ContainsKey(BowlingTeam)) {
+				if(BowlingTeam != null && TeamManager.Instance.TeamList.ContainsKey(BowlingTeam)) {
 					if(TeamManager.Instance.TeamList[BowlingTeam].Keeper == null || String.IsNullOrEmpty(TeamManager.Instance.TeamList[BowlingTeam].Keeper)) {
 						TeamManager.Instance.TeamList[BowlingTeam].Keeper = wicketKeeper.Name;
 					}
@@ -385,9 +385,6 @@ namespace Cricket.Main {
 			if(length != 0) {
 				if(wicketKeeper == null) wicketKeeper = new Player();
 				wicketKeeper.Name = dat.ReadLine();
-				if(TeamManager.Instance.TeamList[BowlingTeam].Keeper == null) {
-					TeamManager.Instance.TeamList[BowlingTeam].Keeper = wicketKeeper.Name;
-				}
 				string[] toBreak = dat.ReadLine().Split(',');
 				wicketKeeper.Position = new Vector3D(Single.Parse(toBreak[0]), Single.Parse(toBreak[1]), Single.Parse(toBreak[2]));
 				toBreak = dat.ReadLine().Split(',');
@@ -538,12 +535,12 @@ namespace Cricket.Main {
 					isOutOfBoundary = true;
 				}
 				if(isInBoundary && count > toFix) {
-					Fielder[i].Position.X = Pitch.Instance(this).Position.X + (float)Math.Cos(angle) * 0.5f * 0.9f * Field.Instance(this).BoundaryRadiusW;
-					Fielder[i].Position.Y = Pitch.Instance(this).Position.Y + (float)Math.Sin(angle) * 0.5f * 0.9f * Field.Instance(this).BoundaryRadiusH;
+					Fielder[i].Position.X = Pitch.Instance(this).Position.X + PitchDescription.PITCH_WIDTH / 2 + (float)Math.Cos(angle) * 0.5f * 0.9f * Field.Instance(this).BoundaryRadiusW;
+					Fielder[i].Position.Y = Pitch.Instance(this).Position.Y + PitchDescription.PITCH_LENGTH / 2 + (float)Math.Sin(angle) * 0.5f * 0.9f * Field.Instance(this).BoundaryRadiusH;
 					Fielder[i].Position.Z = 0;
 				} else if (isOutOfBoundary) {
-					Fielder[i].Position.X = Pitch.Instance(this).Position.X + (float)Math.Cos(angle) * 0.95f * Field.Instance(this).BoundaryRadiusW;
-					Fielder[i].Position.Y = Pitch.Instance(this).Position.Y + (float)Math.Sin(angle) * 0.95f * Field.Instance(this).BoundaryRadiusH;
+					Fielder[i].Position.X = Pitch.Instance(this).Position.X + PitchDescription.PITCH_WIDTH / 2 + (float)Math.Cos(angle) * 0.95f * Field.Instance(this).BoundaryRadiusW;
+					Fielder[i].Position.Y = Pitch.Instance(this).Position.Y + PitchDescription.PITCH_LENGTH / 2 + (float)Math.Sin(angle) * 0.95f * Field.Instance(this).BoundaryRadiusH;
 					Fielder[i].Position.Z = 0;
 				}
 			}
@@ -552,7 +549,7 @@ namespace Cricket.Main {
 		public bool MustTakeBattingPowerplay() {
 			if(inningStatistics[inningNumber].BattingPowerplays > 0) {
 				int bowlerRequired = inningStatistics[inningNumber].BattingPowerplays * ppDuration + inningStatistics[inningNumber].BowlingPowerplays * ppDuration;
-				return inningStatistics[inningNumber].Over.Count >= MaximumOvers - ppDuration * 3;
+				return inningStatistics[inningNumber].Over.Count >= MaximumOvers - bowlerRequired;
 			}
 			return false;
 		}
@@ -560,7 +557,7 @@ namespace Cricket.Main {
 		public bool MustTakeBowlingPowerplay() { 
 			if(inningStatistics[inningNumber].BowlingPowerplays > 0) {
 				int bowlerRequired = inningStatistics[inningNumber].BattingPowerplays * ppDuration + inningStatistics[inningNumber].BowlingPowerplays * ppDuration;
-				return inningStatistics[inningNumber].Over.Count >= MaximumOvers - ppDuration * 3;
+				return inningStatistics[inningNumber].Over.Count >= MaximumOvers - bowlerRequired;
 			}
 			return false;
 		}
@@ -606,7 +603,7 @@ namespace Cricket.Main {
 
 		public int IsPowerplay {
 			get {
-				if (inningNumber < inningStatistics.Length) {
+				if (inningNumber >= 0 && inningNumber < inningStatistics.Length) {
 					for (int a = 0; a < slogOver.Count; a++) {
 						if (inningStatistics[inningNumber] != null && inningStatistics[inningNumber].Over.Count >= slogOver[a][0] && inningStatistics[inningNumber].Over.Count < slogOver[a][1] && slogOver[a].Length > 2) {
 							return slogOver[a][2];
