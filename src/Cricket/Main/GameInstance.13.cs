@@ -308,8 +308,9 @@ namespace Cricket.Main
 						inningStatistics [inningNumber].Slog.Add (new int[]{ 0, 10 });
 					this.origSlogOver = new List<int[]> ();
 					origSlogOver.Add (new int[]{ 0, 10 });
-					// This adds to the existing FieldRestrictions list rather than replacing it,
-					// unlike the other limited-overs cases.
+					// The FieldRestrictions list is replaced, as in the other limited-overs
+					// cases.
+					FieldRestrictions = new List<int[]> ();
 					FieldRestrictions.Add (new int[]{ 0, 9, 2 });
 					FieldRestrictions.Add (new int[]{ 10, 39, 4 });
 					FieldRestrictions.Add (new int[]{ 40, 50, 5 });
@@ -455,7 +456,7 @@ namespace Cricket.Main
 		{
 			if (this.mode == GameMode.OneDay) {
 				if (this.oldMaximumOvers == 45)
-					return GameMode.Pro45;
+					return this.isSplit ? GameMode.Split : GameMode.Pro45;
 				else
 				if (this.oldMaximumOvers == 40)
 					return GameMode.Pro40;
