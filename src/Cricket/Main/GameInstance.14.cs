@@ -186,7 +186,7 @@ namespace Cricket.Main
 						this.maxLegField = 5;
 
                             this.origFieldRestrictions = new List<int[]>();
-						this.origFieldRestrictions.Add(new int[] { 0, 9, 6 });
+						this.origFieldRestrictions.Add(new int[] { 0, 9, 2 });
                                                                                                  
                             }
 					
