@@ -92,14 +92,15 @@ namespace Cricket.Main {
                         }
                     }
                 }
-                // In the fourth innings, if the side that batted second is batting and already
-                // leads, the match ends with no play. Otherwise that side chases a target of the
-                // deficit plus one.
+                // In the fourth innings, if the batting side (the side that batted second, or the
+                // side that enforced the follow-on) already leads, the match ends with no play.
+                // Otherwise that side chases a target of the deficit plus one.
                 if (inningIdx >= 3) {
-                    if (t1 != startingTeam && followOnTeamRuns > startingTeamRuns) {
+                    float lead = t1 != startingTeam ? followOnTeamRuns - startingTeamRuns : startingTeamRuns - followOnTeamRuns;
+                    if (lead > 0) {
                         winner = t1;
-                    } else if (t1 != startingTeam) {
-                        fixedTarget = startingTeamRuns - followOnTeamRuns + 1;
+                    } else {
+                        fixedTarget = 1 - lead;
                     }
                 }
                 // The innings is thrown away when the match is already decided or fewer than one
@@ -249,14 +250,16 @@ namespace Cricket.Main {
 
                 
                 // The run rate is kept near the band 2 to 4 runs an over, moved by the strength
-                // gap, and the total is rebuilt from it.
+                // gap, and outside a chase the total is rebuilt from it.
                 if (avgRunPerPlayer > 4 + battingStrength - bowlingStrength) {
                     avgRunPerPlayer = (4 + battingStrength - bowlingStrength) * (1 - chanceFactor + ((float)random.NextDouble() * chanceFactor * 2) + ((float)random.NextDouble() * drainIt));
                 }
                 if (avgRunPerPlayer < 2 + battingStrength - bowlingStrength) {
                     avgRunPerPlayer = (2 + battingStrength - bowlingStrength) * (1 - chanceFactor + ((float)random.NextDouble() * chanceFactor * 2) + ((float)random.NextDouble() * Math.Max(0, drainIt)));
                 }
-                runs = (int)(avgRunPerPlayer * avgErucial);
+                if (!targetBowled) {
+                    runs = (int)(avgRunPerPlayer * avgErucial);
+                }
                 // Landing exactly on the tie score counts as the chase being won.
                 if (fixedTarget > -1f && runs == fixedTarget && wickets < 10) {
                     runs = (int)Math.Ceiling(fixedTarget) + 1 + (random.Next() % 3);
@@ -346,6 +349,7 @@ namespace Cricket.Main {
                         float defRunsFactor = 1 - NewStartingTeamRuns / (float)defTarget;
                         runs = (int)NewStartingTeamRuns;
                         avgErucial *= defRunsFactor;
+                        inningStatistics[inningIdx].Runs = runs;
                     }
 
                 }
@@ -369,8 +373,8 @@ namespace Cricket.Main {
                 } else if (inningIdx == 3 && random.NextDouble() < avgErucial / 120) {
                     wickets -= 1 + (random.Next() % ((int)Math.Ceiling(1f + avgErucial / 50f)));
                 }
-                // Using fewer overs than remain means the fourth innings was bowled out.
-                if (inningIdx == 3 && avgErucial < max) {
+                // Outside a won chase, using fewer overs than remain means the fourth innings was bowled out.
+                if (inningIdx == 3 && !targetBowled && avgErucial < max) {
                     wickets = 10;
                 }
                 wickets = Math.Max(0, wickets);
@@ -464,8 +468,8 @@ namespace Cricket.Main {
                     }
                     // Sorts the batsmen by share from highest to lowest, so the first draws go to
                     // the most likely scorers.
-                    for (int q = 0; q < 11; q++) {
-                        for (int r = q + 1; r < 11; r++) {
+                    for (int q = 0; q < Math.Min(11, wickets + 2); q++) {
+                        for (int r = q + 1; r < Math.Min(11, wickets + 2); r++) {
                             if (myleftOvers[maxRunIndexes[r]] > myleftOvers[maxRunIndexes[q]]) {
                                 int temp = maxRunIndexes[q];
                                 maxRunIndexes[q] = maxRunIndexes[r];
@@ -803,6 +807,8 @@ namespace Cricket.Main {
                                 float maxSpeed = GameStatePlayerRecords.GetMaxSpeed(player, this);
                                 percentages[z] *= 0.9f + (0.1f * maxSpeed / 150);
                             }
+                        } else {
+                            percentages[z] = 0;
                         }
                         sum_avg += percentages[z];
                     }
@@ -932,7 +938,7 @@ namespace Cricket.Main {
                 }
                 // In an all-out innings the last fall of wicket is the full total.
                 if (leaveWickets == 10) {
-                    dividedStates[leaveWickets] = normalRuns;
+                    dividedStates[leaveWickets - 1] = normalRuns;
                 }
                 // The counts are swapped on purpose. noBalls holds wides and widesCount holds nb,
                 // and the two loops below give out nb into column 3 and wides into column 4 to
@@ -1048,11 +1054,11 @@ namespace Cricket.Main {
                     }
                 }
 #endregion
-                // After the third innings is all out, checks whether the side that batted first
+                // After the second innings is all out, checks whether the side that batted first
                 // leads by the follow-on margin: 200, or 150 for 3–4 days and 100 for 2 days. If
                 // so, the same sides keep batting and bowling.
                 bool followOns = false;
-                if (inningIdx == 2 && wickets == 10) {
+                if (inningIdx == 1 && leaveWickets == 10) {
                     String startingTeamA_ = inningStatistics[0].Team1;
                     String followOnTeamA_ = inningStatistics[0].Team2;
                     int startingTeamRunsA_ = 0;
