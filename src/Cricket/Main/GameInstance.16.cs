@@ -312,7 +312,9 @@ namespace Cricket.Main {
 				dec = (2 + battingStrength - bowlingStrength) * (1f - randomLimit + (float)r.NextDouble() * randomLimit * 2 + (float)r.NextDouble() * Math.Max(0, bounceyness));
 			}
 
-			totalRuns = (int)((float)dec * (float)oversToDecl);
+			if (!chased) {
+				totalRuns = (int)((float)dec * (float)oversToDecl);
+			}
 
 			if (required > -1 && totalRuns == required && totalWickets < 10) {
 				totalRuns = (int)Math.Ceiling(required) + 1 + (r.Next() % 3);
@@ -416,8 +418,9 @@ namespace Cricket.Main {
 				totalWickets -= 1 + (r.Next() % (int)Math.Ceiling(1f + oversToDecl / 50f));
 			}
 
-			// A fourth innings finishing before the overs run out is recorded as all out.
-			if (i == 3 && oversToDecl < maxBallsPossible) {
+			// A fourth innings that falls short and finishes before the overs run out is recorded
+			// as all out.
+			if (i == 3 && !chased && oversToDecl < maxBallsPossible) {
 				totalWickets = 10;
 			}
 			totalWickets = Math.Max(0, totalWickets);
@@ -533,7 +536,7 @@ namespace Cricket.Main {
 			}
 
 			if (i > 0 && totalRuns > inningStatistics[0].Runs) {
-				totalWickets -= 1 + (int)(r.Next() % (3f * (1f - bounceyness)));
+				totalWickets = Math.Max(0, totalWickets - (1 + (int)(r.Next() % (3f * (1f - bounceyness)))));
 			}
 
 			// overs holds a run rate, while maxOvers holds the overs used and feeds the returned
