@@ -297,8 +297,8 @@ namespace Cricket.Main {
 							scoringFactor[n] = Math.Max (0.01f, scoringFactor[n]);
 							scoringFactor[n] = Math.Min (0.3f, scoringFactor[n]);
 							
-							// iniMt stores the position in the sorted order, not the batter index,
-							// so this halves whoever currently sits at index n.
+							// iniMt stores the batter index of the last scorer, so this halves
+							// that batter.
 							if (iniMt == n) {
 								scoringFactor[n] *= 0.5f;
 							}
@@ -327,7 +327,7 @@ namespace Cricket.Main {
 						
 						for (int k = 0; k < Math.Min (this.Expected, wickets + 2); k++) {
 							if (mt.NextDouble () < scoringFactor[order[k]]) {
-								iniMt = k;
+								iniMt = order[k];
 								
 								ati[order[k], 0]++;
 								runs--;
@@ -443,9 +443,8 @@ namespace Cricket.Main {
 						}
 					}
 					
-					// outs adds to any value already stored for this innings, which is 0 on the
-					// first pass.
-					int outs = this.InningStatistics[i].Wickets + wickets;
+					// outs is the wicket count already stored for this innings.
+					int outs = this.InningStatistics[i].Wickets;
 					
 					if (outs < 10 && (Math.Min (this.Expected, outs + 2) - 1 > 0)) {
 						// Marks up to two not-out batters. Flags already set in ati column 4 count
@@ -959,7 +958,7 @@ namespace Cricket.Main {
 					
 					if (strike == 10) {
 						// With all ten wickets down, the last entry is the full total.
-						pwicket[strike]=copyRuns;
+						pwicket[strike - 1]=copyRuns;
 					}
 					
 					while (runs > 0) {
