@@ -857,7 +857,7 @@ namespace Cricket.Main
                         // The fourth-innings chasing side refuses a draw while the required rate
                         // per remaining over (of 90) is below 4 + (wickets in hand)/4. For
                         // example, with 8 wickets in hand the limit is 6.
-                        float runRate = status / (90 - this.over);
+                        float runRate = status / Math.Max(1, 90 - this.over);
                         if (runRate < 4 + (10 - (inningStatistics[inningNumber].Wickets)) / 4)
                         {
                             return false;
@@ -901,7 +901,7 @@ namespace Cricket.Main
                 {
                     if (InningNumber == 3)
                     {
-                        float runRate = status / (90 - this.over);
+                        float runRate = status / Math.Max(1, 90 - this.over);
                         if (runRate < 4 + (10 - (inningStatistics[inningNumber].Wickets)) / 4)
                         {
                             return false;
