@@ -45,7 +45,7 @@ set => teams = value; }
         public int Factorial(int n)
         {
             int ret = 1;
-            for (int i = 2; i < n; i++)
+            for (int i = 2; i <= n; i++)
             {
                 ret *= i;
             }
@@ -472,9 +472,9 @@ set => teams = value; }
             g.IsSeries = false;
             g.IsTournament = false;
             g.IsCareer = false;
-            // The start time follows this instance's mode, not the fixture's mode. Test games
+            // The start time follows the fixture's mode. Test games
             // begin at 10:00 and others at 10:30.
-            if (mode == GameMode.Test)
+            if (g.Mode == GameMode.Test)
             {
                 TimeManager.Instance.SetTime(g, 10, 0, 0);
                 g.StartTime = 1000;
