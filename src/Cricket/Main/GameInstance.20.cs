@@ -319,7 +319,7 @@ namespace Cricket.Main
 				if(this.inningStatistics[3].Team1.CompareTo(team1) == 0)
 				{
 					runs += this.inningStatistics[3].Runs;
-					wickets2 += this.inningStatistics[3].Wickets;
+					wickets1 += this.inningStatistics[3].Wickets;
 				}
 				else
 				{
