@@ -259,7 +259,6 @@ namespace Cricket.Main {
                                     }
 
                                     inningStatistics[this.inningNumber].OverEnd = false;
-                                    isFlipped = !isFlipped;
                                 }
                                 else if(state.Count == 0 && this.inningStatistics[this.inningNumber].OverEnd && 
                                     (newState.GetType().ToString()) == (typeof (GameStateChooseDelivery)).ToString()) {
@@ -680,31 +679,12 @@ namespace Cricket.Main {
                                                     GameStateModalDialog dialog = new GameStateModalDialog ("INFO", BowlingTeam + " has taken the new ball.", false, true);
 
                                                     dialog.Parent = this;
-                                                    dialog.Show (false, () => {
-                                                        inningStatistics[inningNumber].OverEnd = false;
-                                                        isFlipped = !isFlipped;
-
-                                                        if (inningBreak != 0)
-                                                            return;
-
-                                                        if ((newState.GetType ().ToString ()) != (typeof (GameStateFallOfWicket)).ToString () &&
-                                                            (newState.GetType ().ToString ()) != (typeof (GameStateChooseBatsman)).ToString ()) {
-                                                            newState = new GameStateChooseBowler ();
-                                                        }
-                                                        else {
-#if DEBUG
-                                                            if (OptionsManager.Instance.OUT_DEBUG && VERBOSE)
-                                                                NOPLn ("NEWSTATE: " + newState.GetType () ?.ToString ());
-#endif
-                                                        }
-                                                    });
-
-                                                    return;
+                                                    dialog.Show (false);
                                                 }
                                             }
                                         }
                                     }
-                                    else if (this.ballAge == 80) {
+                                    if (this.ballAge == 80) {
                                         if (!TeamManager.Instance.IsCPUBowling (this) && !canDeclare) {
                                             GameStateModalDialog dialog = new GameStateModalDialog ("INFO", "The new ball is available.", false, true);
 
@@ -909,7 +889,7 @@ namespace Cricket.Main {
                                 }
                             }
 
-                            if ((newState == null || newState.GetType ().ToString ().CompareTo ("GameStateEndOfMatch") != 0) && canDeclare && CanDeclare () && TeamManager.Instance.IsCPUBatting (this)) {
+                            if ((newState == null || newState.GetType ().Name.CompareTo ("GameStateEndOfMatch") != 0) && canDeclare && CanDeclare () && TeamManager.Instance.IsCPUBatting (this)) {
                                 Declare ();
                                 return;
                             }
