@@ -159,8 +159,8 @@ namespace Cricket.Main
 				float lumels = 0;
 
 				float hr = TimeManager.Instance.Hour(this) + TimeManager.Instance.Minute(this) / 60.0f;
-				// Light rises to 9 at hour 5, climbs toward 15 by hour 14, then starts at 14 and
-				// falls to 8 by hour 19, dropping after that. At hour 10 the value is 12.33. Cloud
+				// Light rises to 9 at hour 5, climbs toward 15 by hour 14, then falls from 15 to 9
+				// by hour 19, dropping after that. At hour 10 the value is 12.33. Cloud
 				// cover then subtracts twice its value.
 				if (hr < 5)
 				{
@@ -172,7 +172,7 @@ namespace Cricket.Main
 				}
 				else if (hr < 19)
 				{
-					lumels = 14 - (hr - 14) / 5 * 6;
+					lumels = 15 - (hr - 14) / 5 * 6;
 				}
 				else
 				{
@@ -500,6 +500,8 @@ namespace Cricket.Main
 					{
 						GameState gs = new GameStateChooseDelivery();
 						gs.Parent = this;
+						if (state.Peek().GetType() == typeof(GameStateRainDelay))
+							state.Pop();
 						state.Push(gs);
 					}
 				}
@@ -690,11 +692,15 @@ namespace Cricket.Main
 						});
 
 						canvas.DrawImage(bmp, new SKRect(frm.X1, frm.Y1, frm.X2, frm.Y2), new SKRect(w, h, w + PitchDescription.PITCH_WIDTH / 10.0f * (0.5f + r*0.5f)*2, h + PitchDescription.PITCH_LENGTH / 20.0f * (0.5f + r*0.5f)*2), paint);
+						var filter = paint.ColorFilter;
+						paint.Dispose();
+						filter.Dispose();
 					}
 				}
 			}
 
 			canvas.Dispose();
+			bmp.Dispose();
 
 			OpenTK.Graphics.ES11.GL.BindTexture(OpenTK.Graphics.ES11.All.Texture2D, pitchId[0]);
 			// The whole bitmap is uploaded again on every call, then the texture is unbound.
