@@ -132,7 +132,7 @@ namespace Cricket.Main
                 // one velocity step ahead of him.
                 Vector3D E = Batsman[i].Position;
                 E = E.Add(Batsman[i].GetCenter());
-                Vector3D v = Batsman[i].Velocity;
+                Vector3D v = new Vector3D(Batsman[i].Velocity.X, Batsman[i].Velocity.Y, Batsman[i].Velocity.Z);
                 // A near-zero velocity would put the eye and the look target at the same point,
                 // which leaves LookAt with no view direction. Forcing X to 1 makes the camera look
                 // sideways instead.
@@ -157,7 +157,7 @@ namespace Cricket.Main
             {
                 // The camera looks at the batsman who is standing still. If batsman 0 is moving,
                 // it picks batsman 1.
-                var facing = Batsman[0].Moving ? 0 : 1;
+                var facing = Batsman[0].Moving ? 1 : 0;
 
                 bool Outside = Follow().X < Pitch.Instance(this).Position.X - 20 ||
                                Follow().X > Pitch.Instance(this).Position.X + PitchDescription.PITCH_WIDTH + 20 ||
@@ -683,12 +683,12 @@ namespace Cricket.Main
 
                             if (Ball.Instance(this).State == Ball.BallState.Held) // Straight to crease
                             {
-                                LookAt(-lormevex.X + lormevexLook.X, lormevex.Y + lormevexLook.Y, 32,
+                                LookAt(-lormevex.X - lormevexLook.X, lormevex.Y + lormevexLook.Y, 32,
                                     -Stumps[1].Position.X, Stumps[1].Position.Y, 12, 0, 0, 1);
                             }
                             else
                             {
-                                LookAt(-lormevex.X + lormevexLook.X, lormevex.Y + lormevexLook.Y, 32, -Follow().X,
+                                LookAt(-lormevex.X - lormevexLook.X, lormevex.Y + lormevexLook.Y, 32, -Follow().X,
                                     Follow().Y, hasBattingCardView ? 32 : Follow().Z,
                                     0, 0, 1);
                             }
