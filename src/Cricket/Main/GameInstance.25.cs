@@ -132,7 +132,7 @@ namespace Cricket.Main
 						int inningLimit = ((mode == GameMode.Test) ? 4 : (IsSuperOver ? 4 : 2));
 						if (started && state.Count > 0 && inningNumber < inningLimit && (!state.Peek().GetType().IsSubclassOf(typeof(GameStateMenu)) | isReplay))
 						{
-							bool crowdLoaded = OptionsManager.Instance.AmbientVolume > 0.01 && SoundManager.Instance.FindSound("music\\crowd" + crowdSample + ".ogg") != null;
+							bool crowdLoaded = OptionsManager.Instance.AmbientVolume > 0.01 && SoundManager.Instance.FindSound("music" + Game.PATH_SEPARATOR + "crowd" + crowdSample + ".ogg") != null;
 							// A new crowd loop starts when none has been picked, the picked one is
 							// not loaded, or it has gone silent and is not fading. rnd.Next() is
 							// never negative, so the sample index is 0..CROWD_SOUNDS-1.
@@ -559,7 +559,7 @@ namespace Cricket.Main
 													}
 													timingAid = aid;
 												}
-												string previousAid = aid;
+												string previousAid = string.IsNullOrEmpty(deliver.battingAux.battingAid) ? aid : deliver.battingAux.battingAid;
 												// Contact outcomes override the timing verdict. A
 												// ball past the batsman, or a pad or body hit
 												// without bat, is MISS.
@@ -690,7 +690,7 @@ namespace Cricket.Main
 												// batsmen's lateral X and its horizontal axis from
 												// their length Y. Y is clamped 20 units inside each
 												// end of the pitch.
-												int dotY = frameTop + (int)(Batsman[i].Position.X - Pitch.Instance(this).Position.X / (float)PitchDescription.PITCH_WIDTH * (float)(frameBottom - frameTop) + (float)(dotSize / 2)) + 9;
+												int dotY = frameTop + (int)((Batsman[i].Position.X - Pitch.Instance(this).Position.X) / (float)PitchDescription.PITCH_WIDTH * (float)(frameBottom - frameTop) + (float)(dotSize / 2)) + 9;
 												int dotX = frameLeft + (int)((Math.Max(minY, Math.Min(maxY, Batsman[i].Position.Y)) - Pitch.Instance(this).Position.Y) / (float)PitchDescription.PITCH_LENGTH * (float)(frameRight - frameLeft)) + dotSize / 2;
 												// Dots are kept at least dotSize inside the top and
 												// bottom of the frame.
@@ -1126,7 +1126,7 @@ namespace Cricket.Main
 									Cricket.Main.Game.Immediate();
 								}
 							}
-							else if (state.Count == 0 || state.Peek().GetType() != typeof(GameStateRainDelay))
+							else if (isPracticing != PracticeMode.None && (state.Count == 0 || state.Peek().GetType() != typeof(GameStateRainDelay)))
 							{
 								// The net-practice panel is drawn shifted by -5 and the shift is
 								// undone after the rating.
