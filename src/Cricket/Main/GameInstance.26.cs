@@ -210,7 +210,7 @@ namespace Cricket.Main
                 {
                     return false;
                 }
-				if (IsCareer && state.Count > 0 && InningStatistics != null && InningNumber < InningStatistics.Length && InningStatistics[InningNumber] != null)
+				if (IsCareer && state.Count > 0 && InningStatistics != null && InningNumber < InningStatistics.Length && InningNumber > -1 && InningStatistics[InningNumber] != null)
 				{
 					for (int i = 0; i < TeamManager.Instance.TeamList[BattingTeam].Players.Count; i++)
 					{
@@ -244,7 +244,7 @@ namespace Cricket.Main
 					return false;
 				}
 				string player = FindCareerPlayer ();
-				return (TeamManager.Instance.TeamList.ContainsKey(BattingTeam) && TeamManager.Instance.TeamList[BattingTeam].Players.Contains (player))||(TeamManager.Instance.TeamList.ContainsKey(BowlingTeam) && TeamManager.Instance.TeamList[BowlingTeam].Players.Contains (player));
+				return (BattingTeam != null && TeamManager.Instance.TeamList.ContainsKey(BattingTeam) && TeamManager.Instance.TeamList[BattingTeam].Players.Contains (player))||(BowlingTeam != null && TeamManager.Instance.TeamList.ContainsKey(BowlingTeam) && TeamManager.Instance.TeamList[BowlingTeam].Players.Contains (player));
 			}
 		}
 		public bool ShouldKeep
