@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Runtime;
 using System.Runtime.CompilerServices;
@@ -100,13 +101,12 @@ namespace Cricket.Main
             {
                 mom = (4.0f - mod) * 4.0f + 20.0f * (2.0f - tim) - (sr * mod);
             }
-            // When adjust is 0 (a pitch with no spin, seam or swing), mom is 0 and Balls / 0 is
-            // infinity or NaN; Min and Max clamp infinity to 1, and NaN is carried through to the
-            // result.
+            // When adjust is 0 (a pitch with no spin, seam or swing), mom is 0 and the settle
+            // fraction is taken as 1, the same value Min gives for Balls / 0 when Balls is above 0.
             mom *= adjust;
             // The settle fraction Balls / mom is capped at 1 and then scaled by temp. Truncating
             // to an int percentage rounds down to 0.01 steps.
-            int val = (int)(temp * Math.Max(0.0f, Math.Min(1.0f, bat.Balls / mom) * 100.0f));
+            int val = (int)(temp * Math.Max(0.0f, Math.Min(1.0f, mom != 0.0f ? bat.Balls / mom : 1.0f) * 100.0f));
             var ret = val / 100.0f;
             // Shorter formats get a flat bonus capped at 1.0; Beach, Slog and HongKongSixes
             // already returned early, so that branch is not reached here.
@@ -435,7 +435,7 @@ namespace Cricket.Main
             NetAdjust = 1.0f;
 
             FastFileReader r = new FastFileReader(Game.Asset(APPFOLDER + "speed.cfg"));
-            speed = float.Parse(r.ReadLine());
+            speed = float.Parse(r.ReadLine(), CultureInfo.InvariantCulture);
             r.Close();
             Speed = speed;            
         }
