@@ -376,7 +376,7 @@ namespace Cricket.Main
       set
       {
         noball = value;
-        if (noball && result != BallResult.NoBall && result != BallResult.FourNoBalls)
+        if (noball && result != BallResult.NoBall && result != BallResult.FourNoBalls && result != BallResult.NoBallBye && result != BallResult.NoBallLegBye)
         {
           result = BallResult.NoBall;
         }
