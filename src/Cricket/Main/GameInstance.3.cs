@@ -507,6 +507,10 @@ namespace Cricket.Main
 
                                 foreach (string planet in teams.Keys)
                                 {
+                                    if (!fixture.ContainsKey(planet))
+                                        fixture.Add(planet, new List<TournamentFixture>());
+                                    if (!gameNumber.ContainsKey(planet))
+                                        gameNumber.Add(planet, 0);
                                     // Each pool pairs its top team against its bottom team, second
                                     // against second-to-last, and so on.
                                     for (int i = 0; i < teams[planet].Count / 2; i++)
