@@ -463,18 +463,20 @@ namespace Cricket.Main
 
                 if (fullName.Length > 0)
                 {
-                    // There is no duplicate guard here. Two generated names matching the same
-                    // existing team would make the Add at 411 throw.
-                    toRemove.Add(fullName);
-
+                    // A second generated name matching the same existing team is skipped, so the
+                    // Add calls below cannot throw on a duplicate key.
                     string newName = teamNames[name];
                     string[] words1 = newName.Split(' ');
                     string[] words2 = fullName.Split(' ');
 
                     string finalName = words1[0] + " " + words2[1] + " " + (words1.Length > 2 ? words1[2] : words2[2]);
 
-                    finalNames2.Add(name, finalName);
-                    finalNames1.Add(fullName, finalName);
+                    if (!finalNames2.ContainsKey(name) && !finalNames1.ContainsKey(fullName))
+                    {
+                        toRemove.Add(fullName);
+                        finalNames2.Add(name, finalName);
+                        finalNames1.Add(fullName, finalName);
+                    }
                 }
             }
 
