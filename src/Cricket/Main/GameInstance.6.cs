@@ -24,11 +24,11 @@ namespace Cricket.Main
         {
             // get team list, kick out classic ones
             List<string> removeMe = new List<string>();
-            // Every team that is not Domestic is dropped from the live team list before the
-            // rebuild, so only domestic teams survive alongside the ones rebuilt from teamPlayers.
+            // Every Domestic team is dropped from the live team list before the rebuild, so only
+            // non-domestic teams survive alongside the ones rebuilt from teamPlayers.
             foreach (string t in TeamManager.Instance.TeamList.Keys)
             {
-                if (TeamManager.Instance.TeamList[t].Type != Team.TeamType.Domestic)
+                if (TeamManager.Instance.TeamList[t].Type == Team.TeamType.Domestic)
                 {
                     removeMe.Add(t);
                 }
@@ -54,11 +54,11 @@ namespace Cricket.Main
             int iAnimationCounter = 0;
 
             // now rebuild from file
+            // takenPalettes holds the base colours already used in this rebuild; it is emptied
+            // once every palette entry is taken.
+            List<int> takenPalettes = new List<int>();
             foreach (string t in teamPlayers.Keys)
             {
-                // takenPalettes is recreated for every team and never filled, so the retry loop
-                // below never fires and two teams can draw the same base colour.
-                List<int> takenPalettes = new List<int>();
 
                 // get display name --> shortname transformation
                 string tmp = "";
@@ -111,11 +111,14 @@ namespace Cricket.Main
 
                 // Index is always within PALETTE because of the modulo; r.Next() is non-negative,
                 // so the result is never negative.
+                if (takenPalettes.Count >= TeamManager.PALETTE.Length)
+                    takenPalettes.Clear();
                 int uniformColour = r.Next() % TeamManager.PALETTE.Length;
                 while (takenPalettes.Contains(uniformColour))
                 {
                     uniformColour = r.Next() % TeamManager.PALETTE.Length;
                 }
+                takenPalettes.Add(uniformColour);
                 newTeam.C1 = TeamManager.PALETTE[uniformColour];
                 // C2 is the contrast of C1; every kit part below is either C1 or this contrast, so
                 // a kit only ever has two colours.
@@ -165,7 +168,7 @@ namespace Cricket.Main
                         PlayerDescriptionManager.Instance.List[p.Key] = p.Value;
                     }
                 }
-                // Add throws if t is already a key, for example a surviving domestic team with the
+                // Add throws if t is already a key, for example a surviving team with the
                 // same name.
                 TeamManager.Instance.TeamList.Add(t, newTeam);
             }
