@@ -167,9 +167,9 @@ namespace Cricket.Main
                     for( int i = pd.careerHistory[game].Count - 1; i >= 0; i-- )
                       if( pd.careerHistory[game][i].year == calendarYear )
                       {
-                        // The highest run total wins. Because the test is >=, a later entry or
-                        // player with the same runs replaces the earlier leader.
-                        if( pd.careerHistory[game][i].runs >= awardImprovement || (pd.careerHistory[game][i].runs == awardImprovement && pd.careerHistory[game][i].innings < best) )
+                        // The highest run total wins. On equal runs, the entry with fewer
+                        // innings replaces the earlier leader.
+                        if( pd.careerHistory[game][i].runs > awardImprovement || (pd.careerHistory[game][i].runs == awardImprovement && pd.careerHistory[game][i].innings < best) )
                         {
                           awardImprovement = pd.careerHistory[game][i].runs;
                           best = pd.careerHistory[game][i].innings;
@@ -209,9 +209,9 @@ namespace Cricket.Main
                     for( int i = pd.careerHistory[game].Count - 1; i >= 0; i-- )
                       if( pd.careerHistory[game][i].year == calendarYear )
                       {
-                        // This follows the same rule as batting: most wickets wins, and an equal
-                        // total seen later replaces the current leader.
-                        if( pd.careerHistory[game][i].wickets >= awardImprovement || (pd.careerHistory[game][i].wickets == awardImprovement && pd.careerHistory[game][i].balls < best) )
+                        // This follows the same rule as batting: most wickets wins, and on an
+                        // equal total the entry with fewer balls replaces the current leader.
+                        if( pd.careerHistory[game][i].wickets > awardImprovement || (pd.careerHistory[game][i].wickets == awardImprovement && pd.careerHistory[game][i].balls < best) )
                         {
                           awardImprovement = pd.careerHistory[game][i].wickets;
                           best = pd.careerHistory[game][i].balls;
