@@ -572,6 +572,7 @@ namespace Cricket.Main
             {
                 if (this.InningStatistics[2].Wickets == Wickets)
                 {
+                    status = "Match ongoing";
                     if (team1Innings == 2 && team2Innings == 1)
                     {
                         if (team1Runs < team2Runs)
@@ -630,11 +631,18 @@ namespace Cricket.Main
                             status = team2 + " wins by " + (Wickets - this.InningStatistics[3].Wickets) + " wickets.";
                         else if (team1Runs == team2Runs)
                             status = "Match tied.";
-                        else
+                        else if (this.Day >= 5 && this.Over >= 90)
                             status = "Match drawn.";
+                        else
+                            status = "Match ongoing";
                     }
                     else if (team1Runs == team2Runs)
-                        status = "Match tied.";
+                    {
+                        if (this.Day >= 5 && this.Over >= 90)
+                            status = "Match drawn.";
+                        else
+                            status = "Match ongoing";
+                    }
                     else
                         status = "Match drawn.";
                 }
