@@ -561,7 +561,7 @@ namespace Cricket.Main.GameObject
 
 	        noise = new FastNoise((int)DateTime.Now.Ticks);
 
-	        noise.SetNoiseType(FastNoise.NoiseType.WhiteNoise);
+	        noise.SetNoiseType(FastNoise.NoiseType.SimplexFractal);
 
 	        freq = 0.015f;
 	        persist = 0.65f;
@@ -769,7 +769,8 @@ namespace Cricket.Main.GameObject
 
 			GenerateTextures = true;
 
-            BinaryReader reader = new BinaryReader(new FileStream(filename.Replace(".sv", ".cloud"), FileMode.Open));
+            using (BinaryReader reader = new BinaryReader(new FileStream(filename.Replace(".sv", ".cloud"), FileMode.Open)))
+            {
 
             width = reader.ReadInt32();
             height = reader.ReadInt32();
@@ -816,6 +817,7 @@ namespace Cricket.Main.GameObject
                 rain.Add(Rain.Load(reader));
 
             reader.Close();
+            }
 
             noise = new FastNoise((int)DateTime.Now.Ticks);
             noise.SetNoiseType(FastNoise.NoiseType.SimplexFractal);
@@ -967,8 +969,11 @@ namespace Cricket.Main.GameObject
                                     }
                                 }
 
-                                FilterImage(textureData);
-                                FilterImage(textureData);
+                                lock (locker)
+                                {
+                                    FilterImage(textureData);
+                                    FilterImage(textureData);
+                                }
 
                                 updatedTexture = true;
 
