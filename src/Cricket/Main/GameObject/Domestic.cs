@@ -392,9 +392,9 @@ namespace Cricket.Main.GameObject
                             }
 
                             shouldApply = stats[index1].Runs > stats[index2].Runs;
-                            // The second check only fails when index2's Team1 sorts before team;
-                            // it is not an equality test.
-                            shouldApply = shouldApply && stats[index1].Team1.CompareTo(team) == 0 && !(stats[index2].Team1.CompareTo(team) == -1);
+                            // The second check requires index2's Team1 to be a different side
+                            // from team.
+                            shouldApply = shouldApply && stats[index1].Team1.CompareTo(team) == 0 && stats[index2].Team1.CompareTo(team) != 0;
                             // Awarded only while scoring innings index1, so the bonus is not
                             // counted once per innings.
                             shouldApply = shouldApply && index == index1;
