@@ -203,7 +203,7 @@ public class IsoModel
 	{
 		// RemoveCenter, RemoveGround and the loaders walk or build tris by index; the removal
 		// loops run backwards so that RemoveAt does not shift triangles not yet visited. These
-		// removals leave texCoord entries in place, so texCoord is no longer aligned with tris.
+		// removals drop the matching texCoord entry as well, so texCoord stays aligned with tris.
 		for (int i = tris.Count - 1; i >= 0; i--)
 		{
 			int p1 = tris[i][0];
@@ -222,6 +222,9 @@ public class IsoModel
 			if (val <= 1)
 			{
 				tris.RemoveAt(i);
+
+				if (i < texCoord.Count)
+					texCoord.RemoveAt(i);
 			}
 		}
 	}
@@ -243,6 +246,9 @@ public class IsoModel
 			if (v1 <= threshold && v2 <= threshold && v3 <= threshold)
 			{
 				tris.RemoveAt(i);
+
+				if (i < texCoord.Count)
+					texCoord.RemoveAt(i);
 			}
 		}
 	}
@@ -578,7 +584,7 @@ public class IsoModel
 
 				int c = lst.Count;
 
-				while (!line.StartsWith("#") && line.StartsWith("v"))
+				while (!line.StartsWith("#") && line.StartsWith("v "))
 				{
 					line = line.Substring(2);
 					string[] parse = line.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
@@ -625,7 +631,7 @@ public class IsoModel
 
 				int n2 = tris.Count;
 
-				while (!f1.EndOfStream && line.IndexOf("#") == -1)
+				while (line != null && line.IndexOf("#") == -1)
 				{
 					if (line.StartsWith("f"))
 					{
@@ -1409,9 +1415,9 @@ public class IsoModel
 					t = texCoord[i][2];
 				}
 
-				int i1 = model.AddVertex(v, epsilon);
-				int i2 = model.AddVertex(w, epsilon);
-				int i3 = model.AddVertex(u, epsilon);
+				int i1 = model.AddVertex(v.Copy(), epsilon);
+				int i2 = model.AddVertex(w.Copy(), epsilon);
+				int i3 = model.AddVertex(u.Copy(), epsilon);
 
 				model.AddPolygon(new int[] { i1, i2, i3 });
 
@@ -1447,10 +1453,10 @@ public class IsoModel
 					b = texCoord[i][3];
 				}
 
-				int i1 = model.AddVertex(v, epsilon);
-				int i2 = model.AddVertex(w, epsilon);
-				int i3 = model.AddVertex(u, epsilon);
-				int i4 = model.AddVertex(c, epsilon);
+				int i1 = model.AddVertex(v.Copy(), epsilon);
+				int i2 = model.AddVertex(w.Copy(), epsilon);
+				int i3 = model.AddVertex(u.Copy(), epsilon);
+				int i4 = model.AddVertex(c.Copy(), epsilon);
 
 				// A quad is split along the fan from its first corner (1-2-3 and 1-3-4), and its
 				// UVs are split the same way.
@@ -1594,16 +1600,16 @@ public class IsoModel
 
 			if (p1 == vertex)
 			{
-				// This returns the vertex index it matched, not the triangle index.
-				return p1;
+				// This returns the index of the first triangle that uses the vertex.
+				return i;
 			}
 			else if (p2 == vertex)
 			{
-				return p2;
+				return i;
 			}
 			else if (p3 == vertex)
 			{
-				return p3;
+				return i;
 			}
 		}
 		return -1;
