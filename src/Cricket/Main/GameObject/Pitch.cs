@@ -148,7 +148,7 @@ namespace Cricket.Main.GameObject
             }
 
             GL.Enable(All.Blend);
-            GL.BlendFunc(All.OneMinusSrcAlpha, All.SrcAlpha);
+            GL.BlendFunc(All.SrcAlpha, All.OneMinusSrcAlpha);
 
             pitch.Render3D(Parent, rotation, translation, "base", 0, false, false, false, true);
 
