@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Text;
 using Android.Media;
 using Cricket.Main.UI;
@@ -302,7 +303,7 @@ namespace Cricket.Main.GameObject
         /// </summary>
         static string VectorText(Vector3D v, string empty)
         {
-            return v != null ? v.X + "," + v.Y + "," + v.Z : empty;
+            return v != null ? v.X.ToString(CultureInfo.InvariantCulture) + "," + v.Y.ToString(CultureInfo.InvariantCulture) + "," + v.Z.ToString(CultureInfo.InvariantCulture) : empty;
         }
 
         /// <summary>
@@ -316,7 +317,7 @@ namespace Cricket.Main.GameObject
                 index++;
                 return current;
             }
-            var v = new Vector3D(float.Parse(parts[index]), float.Parse(parts[index + 1]), float.Parse(parts[index + 2]));
+            var v = new Vector3D(float.Parse(parts[index], CultureInfo.InvariantCulture), float.Parse(parts[index + 1], CultureInfo.InvariantCulture), float.Parse(parts[index + 2], CultureInfo.InvariantCulture));
             index += 3;
             return v;
         }
@@ -328,15 +329,15 @@ namespace Cricket.Main.GameObject
         static void ReadInto(Vector3D v, string line)
         {
             string[] parts = line.Split(',');
-            v.X = float.Parse(parts[0]);
-            v.Y = float.Parse(parts[1]);
-            v.Z = float.Parse(parts[2]);
+            v.X = float.Parse(parts[0], CultureInfo.InvariantCulture);
+            v.Y = float.Parse(parts[1], CultureInfo.InvariantCulture);
+            v.Z = float.Parse(parts[2], CultureInfo.InvariantCulture);
         }
 
         /// <summary>
         /// Reads the comma list written by Serialize(). The field order must match that method
-        /// exactly, since positions are not labelled. Numbers use the current culture, so a save
-        /// written under one culture may not parse under another.
+        /// exactly, since positions are not labelled. Numbers use the invariant culture, so a save
+        /// parses the same under any culture.
         /// </summary>
         public void Deserialize(string data)
         {
@@ -352,18 +353,18 @@ namespace Cricket.Main.GameObject
             abt = ReadVector(parts, ref i, abt);
             previousPosition = ReadVector(parts, ref i, previousPosition);
             frame = int.Parse(parts[i++]);
-            timer = float.Parse(parts[i++]);
-            alpha = float.Parse(parts[i++]);
-            angle = float.Parse(parts[i++]);
+            timer = float.Parse(parts[i++], CultureInfo.InvariantCulture);
+            alpha = float.Parse(parts[i++], CultureInfo.InvariantCulture);
+            angle = float.Parse(parts[i++], CultureInfo.InvariantCulture);
             atDefense = ReadVector(parts, ref i, atDefense);
             // Flags count as true only when the token is exactly "1". Any other token, including
             // the "A" that Serialize writes for a false test flag, reads as false.
             inAir = parts[i++] == "1";
-            dx = float.Parse(parts[i++]);
-            dy = float.Parse(parts[i++]);
+            dx = float.Parse(parts[i++], CultureInfo.InvariantCulture);
+            dy = float.Parse(parts[i++], CultureInfo.InvariantCulture);
             fieldPosition = parts[i++];
-            maxTimer = float.Parse(parts[i++]);
-            power = float.Parse(parts[i++]);
+            maxTimer = float.Parse(parts[i++], CultureInfo.InvariantCulture);
+            power = float.Parse(parts[i++], CultureInfo.InvariantCulture);
             state = (PlayerState)int.Parse(parts[i++]);
             subState = (PlayerSubState)int.Parse(parts[i++]);
             role = (PlayerRole)int.Parse(parts[i++]);
@@ -378,9 +379,9 @@ namespace Cricket.Main.GameObject
             targetAnimation = parts[i++];
             velocity = ReadVector(parts, ref i, velocity);
             originalPos = ReadVector(parts, ref i, originalPos);
-            lastApproachX = float.Parse(parts[i++]);
+            lastApproachX = float.Parse(parts[i++], CultureInfo.InvariantCulture);
             test = parts[i++] == "1";
-            score = float.Parse(parts[i++]);
+            score = float.Parse(parts[i++], CultureInfo.InvariantCulture);
             scoreCount = int.Parse(parts[i++]);
             hit = int.Parse(parts[i++]);
             faced = int.Parse(parts[i++]);
@@ -412,7 +413,7 @@ namespace Cricket.Main.GameObject
                 VectorText(throwDir, "A"), VectorText(catchDir, "A"),
             };
             foreach (var value in values)
-                sb.Append(value).Append(',');
+                sb.Append(System.Convert.ToString(value, CultureInfo.InvariantCulture)).Append(',');
             return sb.ToString();
         }
 
@@ -449,8 +450,9 @@ namespace Cricket.Main.GameObject
         }
 
         /// <summary>
-        /// Reads in place into the position, source, target, velocity and originalPos vectors. Each
-        /// of those must already be non-null before this is called.
+        /// Reads in place into the position, source, target, velocity and originalPos vectors. The
+        /// position, velocity and originalPos must already be non-null; a missing source or target
+        /// is created first.
         /// </summary>
         public void Deserialize(System.IO.StringReader dat)
         {
@@ -468,8 +470,8 @@ namespace Cricket.Main.GameObject
             animationDone = dat.ReadLine().CompareTo("1") == 0;
             repeatAnimation = dat.ReadLine().CompareTo("1") == 0;
             moving = dat.ReadLine().CompareTo("1") == 0;
-            ReadInto(sourcePosition, dat.ReadLine());
-            ReadInto(targetPosition, dat.ReadLine());
+            ReadInto(sourcePosition ?? (sourcePosition = new Vector3D()), dat.ReadLine());
+            ReadInto(targetPosition ?? (targetPosition = new Vector3D()), dat.ReadLine());
             targetAnimation = dat.ReadLine();
             ReadInto(velocity, dat.ReadLine());
             ReadInto(originalPos, dat.ReadLine());
@@ -781,12 +783,10 @@ namespace Cricket.Main.GameObject
 				float skC = role == PlayerRole.Umpire ? (UmpireManager.Instance.UmpireList[Name].skin / 100f) : (PlayerDescriptionManager.Instance.List[Name].SkinColour / 100f);
 
 				// Linear interpolation between neighbouring skin tones. For a skin value of 50,
-				// skC is 0.5, p is 9 and q is 10. t is 0.5 minus 9/17, which is about -0.029, so
-				// the blend weights p slightly more than 1. p scales by the table length while t
-				// divides by the length minus one, so t can fall slightly below zero.
-				int p = (int)Math.Min(skC * baseSkin.Length, baseSkin.Length - 1);
+				// skC is 0.5, its place on the table is 8.5, so p is 8, q is 9 and t is 0.5.
+				int p = (int)Math.Min(skC * (baseSkin.Length - 1), baseSkin.Length - 1);
 				int q = Math.Min(p + 1, baseSkin.Length - 1);
-				float t = skC - ((float)p)/(baseSkin.Length - 1);
+				float t = skC * (baseSkin.Length - 1) - p;
 				int skR = (int)(baseSkin[p].R * (1 - t) + baseSkin[q].R * t);
 				int skG = (int)(baseSkin[p].G * (1 - t) + baseSkin[q].G * t);
 				int skB = (int)(baseSkin[p].B * (1 - t) + baseSkin[q].B * t);
@@ -806,6 +806,7 @@ namespace Cricket.Main.GameObject
 				// helmet use it.
 				Team t1 = TeamManager.Instance.TeamList[role == PlayerRole.Batsman ? Instance.BattingTeam : Instance.BowlingTeam];
 
+				SkiaSharp.SKBitmap bmp = null;
 				try {
 					int w = 1024;
 					int h = 1024;
@@ -813,7 +814,7 @@ namespace Cricket.Main.GameObject
 					// kit0 is the batting kit and kit1 is for all other roles.
 					int bo = role == PlayerRole.Batsman ? 0 : 1;
 
-					var bmp = new SkiaSharp.SKBitmap((int)(w * scale), (int)(h * scale), SkiaSharp.SKColorType.Rgba8888, SkiaSharp.SKAlphaType.Opaque);
+					bmp = new SkiaSharp.SKBitmap((int)(w * scale), (int)(h * scale), SkiaSharp.SKColorType.Rgba8888, SkiaSharp.SKAlphaType.Opaque);
 					SkiaSharp.SKBitmap face = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "face0.png");
 					SkiaSharp.SKBitmap kit = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "kit" + bo + ".png");
 
@@ -900,27 +901,33 @@ namespace Cricket.Main.GameObject
 						// area. Dividing x1 and y1 by scale turns them back into unscaled canvas
 						// units, because the canvas matrix scales again.
 						cnv.DrawBitmap(feat, x1 / scale + 186 + 158 - feat.Width / 2, y1 / scale + 226 + 99 - feat.Height / 2);
+						feat.Dispose();
 					}
 
 					int eyC = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].eyes : PlayerDescriptionManager.Instance.List[Name].Eye;
 					SkiaSharp.SKBitmap eyes = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "eyes" + eyC + ".png");
 					cnv.DrawBitmap(eyes, x1 / scale + 271 + 72 - eyes.Width / 2, y1 / scale + 295 + 21 - eyes.Height / 2);
+					eyes.Dispose();
 					int broC = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].brows : PlayerDescriptionManager.Instance.List[Name].Brows;
 					SkiaSharp.SKBitmap brow = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "brows" + broC + ".png");
 					cnv.DrawBitmap(brow, x1 / scale + 256 + 77 - brow.Width / 2, y1 / scale + 272 + 15 - brow.Height / 2);
+					brow.Dispose();
 					int mouC = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].mouth : PlayerDescriptionManager.Instance.List[Name].Mouth;
 					SkiaSharp.SKBitmap mouth = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "mouth" + mouC + ".png");
 					cnv.DrawBitmap(mouth, x1 / scale + 297 + 43 - mouth.Width / 2, y1 / scale + 370 + 14 - mouth.Height / 2);
+					mouth.Dispose();
 					int faC = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].facialHair : PlayerDescriptionManager.Instance.List[Name].FacialHair;
 					// A facial hair value of 7 or above means none.
 					if (faC < 7) {
 						SkiaSharp.SKBitmap faH = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "beard" + faC + ".png");
 						cnv.DrawBitmap(faH, x1 / scale + 290 + 50 - faH.Width / 2, y1 / scale + 360 + 29 - faH.Height / 2);
+						faH.Dispose();
 					}
 
 					if (fC > 2) {
 						SkiaSharp.SKBitmap feat = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "feature" + fC + ".png");
 						cnv.DrawBitmap(feat, x1 / scale + 186 + 158 - feat.Width / 2, y1 / scale + 226 + 99 - feat.Height / 2);
+						feat.Dispose();
 					}
 
 					cnv.ResetMatrix();
@@ -1087,7 +1094,9 @@ namespace Cricket.Main.GameObject
 						bmp?.Dispose();
 					}
 				} catch (Exception ex) {
-					GameInstance.NOP(ex.Message);
+					Crashes.TrackError(ex);
+					bmp?.Dispose();
+					check[dst1] = true;
 				}
 			}
 
@@ -1136,12 +1145,12 @@ namespace Cricket.Main.GameObject
 						type.Face + "_" + type.Hair + "_" + type.Eye + "_" + type.EyeColour + "_" + type.Brows + "_" + type.Mouth + "_" + type.FacialHair + "_" + type.Bat + "_" + TeamManager.Instance.TeamList[Instance.BowlingTeam].Kit + ".png";
 			} else if (role == PlayerRole.Bowler) {
 				PlayerDescription type = Name == "Player" ? null : PlayerDescriptionManager.Instance.List[Name];
-				dst = Game.WriteFolder + "Cricketer_skin_character1_" + (test ? "_test_" : "") + "_" +
+				dst = Game.WriteFolder + "Cricketer_skin_bowler1_" + (test ? "_test_" : "") + "_" +
 						TeamManager.Instance.TeamList[Instance.BowlingTeam].Animation + skC + "_" +
 						type.Face + "_" + type.Hair + "_" + type.Eye + "_" + type.EyeColour + "_" + type.Brows + "_" + type.Mouth + "_" + type.FacialHair + "_" + type.Bat + "_" + TeamManager.Instance.TeamList[Instance.BowlingTeam].Kit + ".png";
 			} else {
 				Umpire type = UmpireManager.Instance.UmpireList[Name];
-				dst = Game.WriteFolder + "Cricketer_skin_character1_" + type.skin + "_" + type.eyeColour + "_" + type.eyes + "_" + type.face + "_" + type.facialHair + "_" + type.mouth + ".png";
+				dst = Game.WriteFolder + "Cricketer_skin_character1_" + type.skin + "_" + type.eyeColour + "_" + type.eyes + "_" + type.face + "_" + type.facialHair + "_" + type.mouth + "_" + type.hair + "_" + type.brows + ".png";
 			}
 			return dst;
 		}
@@ -2777,9 +2786,10 @@ namespace Cricket.Main.GameObject
 					}
 					}
 
-				// This reads model.Animations without a null check, so the sprite-only path
-				// depends on a model existing for the role.
-				if (frame == 0 || frame == model.Animations[animation].Frames.Count - 1) {
+				// The last frame comes from the model when it has this animation, otherwise from
+				// the sprite sheet.
+				int lastFrame = model != null ? (model.Animations.ContainsKey(animation) ? model.Animations[animation].Frames.Count - 1 : -1) : SpritesheetManager.Instance.GetSpriteSheet(sheet).Sprites[sprite].Animations[animation].FrameCount - 1;
+				if (frame == 0 || frame == lastFrame) {
                     if (!repeatAnimation)
                     {
 						AnimationDone = true;
@@ -3047,6 +3057,7 @@ namespace Cricket.Main.GameObject
 		/// It is skipped during re-entry and while the texture is still being built.
 		/// </summary>
 		public bool Render(float ratio, bool isTest, GameInstance instance = null) {
+			if (instance == null) instance = this.instance;
 			bool ended = false;
 			if (Rendering) {
 				return false;
