@@ -146,6 +146,7 @@ namespace Cricket.Main.GameObject
 			p.DY = DY;
 			p.DZ = DZ;
 			p.Dive = Dive != null ? Dive.Copy() : null;
+			p.Direction = Direction != null ? Direction.Copy() : null;
 			p.AtDefense = AtDefense != null ? AtDefense.Copy() : null;
 			p.HitDir = HitDir != null ? HitDir.Copy() : null;
 			p.PrevFrame = PrevFrame;
