@@ -91,8 +91,10 @@ namespace Cricket.Main.GameObject
         if ((this.position[i].Z <= 0 && this.velocity[i].Z < 0) || this.life[i] <= 0)
         {
           this.position.RemoveAt(i);
+          this.prevPosition.RemoveAt(i);
           this.velocity.RemoveAt(i);
           this.life.RemoveAt(i);
+          this.rand.RemoveAt(i);
         }
       }
     }
