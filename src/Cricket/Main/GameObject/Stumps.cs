@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 using Cricket.Resources.Maths;
@@ -49,10 +50,11 @@ namespace Cricket.Main.GameObject
 			string[] d = data.Split(',');
 			int count = 0;
 			h = int.Parse(d[count++]);
-			border = float.Parse(d[count++]);
+			border = float.Parse(d[count++], CultureInfo.InvariantCulture);
 			state = (StumpState)int.Parse(d[count++]);
-			// A count of zero keeps whatever list the field already holds; only a positive count
-			// replaces it.
+			// Reset() clears every list first, so a count of zero leaves it null; only a positive
+			// count creates it.
+			Reset();
 			int c = int.Parse(d[count++]);
 			if (c > 0)
 			{
@@ -68,7 +70,7 @@ namespace Cricket.Main.GameObject
 				}
 				else
 				{
-					offset.Add(new Vector3D(float.Parse(d[count++]), float.Parse(d[count++]), float.Parse(d[count++])));
+					offset.Add(new Vector3D(float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)));
 				}
 			}
 			c = int.Parse(d[count++]);
@@ -84,7 +86,7 @@ namespace Cricket.Main.GameObject
 				}
 				else
 				{
-					rotation.Add(new Vector3D(float.Parse(d[count++]), float.Parse(d[count++]), float.Parse(d[count++])));
+					rotation.Add(new Vector3D(float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)));
 				}
 			}
 			c = int.Parse(d[count++]);
@@ -100,7 +102,7 @@ namespace Cricket.Main.GameObject
 				}
 				else
 				{
-					rvelocity.Add(new Vector3D(float.Parse(d[count++]), float.Parse(d[count++]), float.Parse(d[count++])));
+					rvelocity.Add(new Vector3D(float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)));
 				}
 			}
 			c = int.Parse(d[count++]);
@@ -116,7 +118,7 @@ namespace Cricket.Main.GameObject
 				}
 				else
 				{
-					velocity.Add(new Vector3D(float.Parse(d[count++]), float.Parse(d[count++]), float.Parse(d[count++])));
+					velocity.Add(new Vector3D(float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)));
 				}
 			}
 			c = int.Parse(d[count++]);
@@ -132,7 +134,7 @@ namespace Cricket.Main.GameObject
 				}
 				else
 				{
-					brotation.Add(new Vector3D(float.Parse(d[count++]), float.Parse(d[count++]), float.Parse(d[count++])));
+					brotation.Add(new Vector3D(float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)));
 				}
 			}
 			c = int.Parse(d[count++]);
@@ -148,7 +150,7 @@ namespace Cricket.Main.GameObject
 				}
 				else
 				{
-					boffset.Add(new Vector3D(float.Parse(d[count++]), float.Parse(d[count++]), float.Parse(d[count++])));
+					boffset.Add(new Vector3D(float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)));
 				}
 			}
 			c = int.Parse(d[count++]);
@@ -164,7 +166,7 @@ namespace Cricket.Main.GameObject
 				}
 				else
 				{
-					bvelocity.Add(new Vector3D(float.Parse(d[count++]), float.Parse(d[count++]), float.Parse(d[count++])));
+					bvelocity.Add(new Vector3D(float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)));
 				}
 			}
 			c = int.Parse(d[count++]);
@@ -180,11 +182,11 @@ namespace Cricket.Main.GameObject
 				}
 				else
 				{
-					brvelocity.Add(new Vector3D(float.Parse(d[count++]), float.Parse(d[count++]), float.Parse(d[count++])));
+					brvelocity.Add(new Vector3D(float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)));
 				}
 			}
 			// dir must be the last three tokens, matching the tail written by Serialize().
-			dir = new float[] {float.Parse(d[count++]), float.Parse(d[count++]), float.Parse(d[count++])};
+			dir = new float[] {float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)};
 		}
 
 		/// <summary>
@@ -194,48 +196,48 @@ namespace Cricket.Main.GameObject
 		public string Serialize()
 		{
 			string data = "";
-			data += h.ToString() + "," + border.ToString() + "," + ((int)state).ToString() + ",";
+			data += h.ToString() + "," + border.ToString(CultureInfo.InvariantCulture) + "," + ((int)state).ToString() + ",";
 			data += (offset!=null?offset.Count:0).ToString() + ",";
 			for (int i = 0; offset != null && i < offset.Count; i++)
 			{
-				data += (offset[i] != null ? offset[i].X.ToString() + "," + offset[i].Y.ToString() + "," + offset[i].Z.ToString() : "A") + ",";
+				data += (offset[i] != null ? offset[i].X.ToString(CultureInfo.InvariantCulture) + "," + offset[i].Y.ToString(CultureInfo.InvariantCulture) + "," + offset[i].Z.ToString(CultureInfo.InvariantCulture) : "A") + ",";
 			}
 			data += (rotation != null ? rotation.Count : 0).ToString() + ",";
 			for (int i = 0; rotation != null && i < rotation.Count; i++)
 			{
-				data += (rotation[i] != null ? rotation[i].X.ToString() + "," + rotation[i].Y.ToString() + "," + rotation[i].Z.ToString() : "A") + ",";
+				data += (rotation[i] != null ? rotation[i].X.ToString(CultureInfo.InvariantCulture) + "," + rotation[i].Y.ToString(CultureInfo.InvariantCulture) + "," + rotation[i].Z.ToString(CultureInfo.InvariantCulture) : "A") + ",";
 			}
 			data += (rvelocity != null ? rvelocity.Count : 0).ToString() + ",";
 			for (int i = 0; rvelocity != null && i < rvelocity.Count; i++)
 			{
-				data += (rvelocity[i] != null ? rvelocity[i].X.ToString() + "," + rvelocity[i].Y.ToString() + "," + rvelocity[i].Z.ToString() : "A") + ",";
+				data += (rvelocity[i] != null ? rvelocity[i].X.ToString(CultureInfo.InvariantCulture) + "," + rvelocity[i].Y.ToString(CultureInfo.InvariantCulture) + "," + rvelocity[i].Z.ToString(CultureInfo.InvariantCulture) : "A") + ",";
 			}
 			data += (velocity != null ? velocity.Count : 0).ToString() + ",";
 			for (int i = 0; velocity != null && i < velocity.Count; i++)
 			{
-				data += (velocity[i] != null ? velocity[i].X.ToString() + "," + velocity[i].Y.ToString() + "," + velocity[i].Z.ToString() : "A") + ",";
+				data += (velocity[i] != null ? velocity[i].X.ToString(CultureInfo.InvariantCulture) + "," + velocity[i].Y.ToString(CultureInfo.InvariantCulture) + "," + velocity[i].Z.ToString(CultureInfo.InvariantCulture) : "A") + ",";
 			}
 			data += (brotation != null ? brotation.Count : 0).ToString() + ",";
 			for (int i = 0; brotation != null && i < brotation.Count; i++)
 			{
-				data += (brotation[i]!=null?brotation[i].X.ToString() + "," + brotation[i].Y.ToString() + "," + brotation[i].Z.ToString():"A") + ",";
+				data += (brotation[i]!=null?brotation[i].X.ToString(CultureInfo.InvariantCulture) + "," + brotation[i].Y.ToString(CultureInfo.InvariantCulture) + "," + brotation[i].Z.ToString(CultureInfo.InvariantCulture):"A") + ",";
 			}
 			data += (boffset != null ? boffset.Count : 0).ToString() + ",";
 			for (int i = 0; boffset != null && i < boffset.Count; i++)
 			{
-				data += (boffset[i] != null ? boffset[i].X.ToString() + "," + boffset[i].Y.ToString() + "," + boffset[i].Z.ToString() : "A") + ",";
+				data += (boffset[i] != null ? boffset[i].X.ToString(CultureInfo.InvariantCulture) + "," + boffset[i].Y.ToString(CultureInfo.InvariantCulture) + "," + boffset[i].Z.ToString(CultureInfo.InvariantCulture) : "A") + ",";
 			}
 			data += (bvelocity != null ? bvelocity.Count : 0).ToString() + ",";
 			for (int i = 0; bvelocity != null && i < bvelocity.Count; i++)
 			{
-				data += (bvelocity[i] != null ? bvelocity[i].X.ToString() + "," + bvelocity[i].Y.ToString() + "," + bvelocity[i].Z.ToString() : "A") + ",";
+				data += (bvelocity[i] != null ? bvelocity[i].X.ToString(CultureInfo.InvariantCulture) + "," + bvelocity[i].Y.ToString(CultureInfo.InvariantCulture) + "," + bvelocity[i].Z.ToString(CultureInfo.InvariantCulture) : "A") + ",";
 			}
 			data += (brvelocity != null ? brvelocity.Count : 0).ToString() + ",";
 			for (int i = 0; brvelocity != null && i < brvelocity.Count; i++)
 			{
-				data += (brvelocity[i] != null ? brvelocity[i].X.ToString() + "," + brvelocity[i].Y.ToString() + "," + brvelocity[i].Z.ToString() : "A") + ",";
+				data += (brvelocity[i] != null ? brvelocity[i].X.ToString(CultureInfo.InvariantCulture) + "," + brvelocity[i].Y.ToString(CultureInfo.InvariantCulture) + "," + brvelocity[i].Z.ToString(CultureInfo.InvariantCulture) : "A") + ",";
 			}
-			data += dir[0].ToString() + "," + dir[1].ToString() + "," + dir[2].ToString();
+			data += dir[0].ToString(CultureInfo.InvariantCulture) + "," + dir[1].ToString(CultureInfo.InvariantCulture) + "," + dir[2].ToString(CultureInfo.InvariantCulture);
 			return data;
 		}
 
@@ -635,7 +637,7 @@ namespace Cricket.Main.GameObject
 		/// </summary>
 		public void Serialize(System.Text.StringBuilder dat)
 		{
-			dat.AppendLine(abt.X.ToString() + "," + abt.Y.ToString() + "," + abt.Z.ToString());
+			dat.AppendLine(abt.X.ToString(CultureInfo.InvariantCulture) + "," + abt.Y.ToString(CultureInfo.InvariantCulture) + "," + abt.Z.ToString(CultureInfo.InvariantCulture));
 			dat.AppendLine(animation);
 			dat.AppendLine(frame.ToString() + "");
 		}
@@ -647,9 +649,9 @@ namespace Cricket.Main.GameObject
 		{
 			string s = dat.ReadLine();
 			string[] d = s.Split(',');
-			abt.X = float.Parse(d[0]);
-			abt.Y = float.Parse(d[1]);
-			abt.Z = float.Parse(d[2]);
+			abt.X = float.Parse(d[0], CultureInfo.InvariantCulture);
+			abt.Y = float.Parse(d[1], CultureInfo.InvariantCulture);
+			abt.Z = float.Parse(d[2], CultureInfo.InvariantCulture);
 			animation = dat.ReadLine();
 			frame = int.Parse(dat.ReadLine());
 		}
@@ -1194,12 +1196,15 @@ namespace Cricket.Main.GameObject
 									velocity[i].X = cv.X;
 									velocity[i].Y = cv.Y;
 								}
-								// This reads the box from the previous frame's matrices. A stump
+								// This reads this stump's box from the previous frame's matrix. A stump
 								// below the ground has its tipping spin halved.
-								Vector3D[] v = GetBoundingBox();
-								if(v[0].Z<0f || v[1].Z<0f)
+								if (i < matrix.Count)
 								{
-									rvelocity[i].X *= 0.5f;
+									Vector3D[] v = global::Resources.Models.ModelCache.FetchModel("stump").GetBoundingBox("base", 0, matrix[i]);
+									if(v[0].Z<0f || v[1].Z<0f)
+									{
+										rvelocity[i].X *= 0.5f;
+									}
 								}
 								// Tilt about X is held within +-pi/2, so a stump ends lying flat
 								// instead of rotating through the ground.
