@@ -578,7 +578,7 @@ namespace Cricket.Main {
             }
 
             if(!this.didRebound && !this.backInside && IsPointInsideEllipse(ballp.X,ballp.Y,Field.Instance(Parent).BoundaryRadiusW+70.0f-ballVel, Field.Instance(Parent).BoundaryRadiusH + 70.0f - ballVel, centre.X, centre.Y) && Ball.Instance(Parent).Position.Z<10){
-                Vector3D normal = new Vector3D(ballp.X-0,ballp.Y-0,0).Normalize();
+                Vector3D normal = new Vector3D(ballp.X-centre.X,ballp.Y-centre.Y,0).Normalize();
                 Vector3D ballVell = Ball.Instance(Parent).Velocity.Copy();
                     // Recalculate velocity
                     Vector3D ballVel_ =  ballVell.Sub(normal.Multiply(Vector3D.Dot(normal,ballVell,false)*2.0f));
