@@ -474,7 +474,10 @@ namespace Cricket.Main
 									// The current over is added to the current bowler's list only
 									// for this row, so OverSummary counts the partial over. It is
 									// removed again after the summary is drawn below.
-									Parent.InningStatistics[this.iIdx].Bowler[text3].Over.Add(Parent.InningStatistics[num14].CurrentOver);
+									if (this.iIdx == num14 && Parent.InningStatistics[this.iIdx].CurrentOver != null)
+									{
+										Parent.InningStatistics[this.iIdx].Bowler[text3].Over.Add(Parent.InningStatistics[this.iIdx].CurrentOver);
+									}
 								}
 								else
 								{
@@ -485,7 +488,7 @@ namespace Cricket.Main
 								// the over that was added temporarily. A simulated innings keeps the
 								// figures the simulation gave its bowlers (the fast one's overs are
 								// blank balls), but for an over in progress, bowled ball by ball.
-								if (this.calc && (!Parent.InningStatistics[this.iIdx].Simulated || text3.CompareTo(Parent.Bowler.Name) == 0 && Parent.InningStatistics[num14].CurrentOver.Ball.Count > 0))
+								if (this.calc && (!Parent.InningStatistics[this.iIdx].Simulated || text3.CompareTo(Parent.Bowler.Name) == 0 && Parent.InningStatistics[num14].CurrentOver != null && Parent.InningStatistics[num14].CurrentOver.Ball.Count > 0))
 								{
 									Parent.InningStatistics[this.iIdx].Bowler[text3].Recalculate();
 								}
@@ -507,7 +510,10 @@ namespace Cricket.Main
 									Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - size2.Width - num8 - num - num8 - num2 - num8 - num3 - num8 - num4 - num8 - num5 - num8 - num6), (float)(num10 + num12 + num13 * num12 - 2), Parent.InningStatistics[this.iIdx].Bowler[text3].OverSummary, false);
 									// This undoes the Add above. Any early return between the two
 									// would leave the over in the bowler's list for good.
-									Parent.InningStatistics[this.iIdx].Bowler[text3].Over.Remove(Parent.InningStatistics[num14].CurrentOver);
+									if (this.iIdx == num14 && Parent.InningStatistics[this.iIdx].CurrentOver != null)
+									{
+										Parent.InningStatistics[this.iIdx].Bowler[text3].Over.Remove(Parent.InningStatistics[this.iIdx].CurrentOver);
+									}
 								}
 								else
 								{
