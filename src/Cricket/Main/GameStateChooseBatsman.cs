@@ -344,8 +344,10 @@ namespace Cricket.Main {
                     }
                 }
 
-                GameInstance.NOPLn("REMOVED: " + bat.Players[removeIndex]);
-                bat.Players.Remove(bat.Players[removeIndex]);
+                if (removeIndex > -1) {
+                    GameInstance.NOPLn("REMOVED: " + bat.Players[removeIndex]);
+                    bat.Players.Remove(bat.Players[removeIndex]);
+                }
             }
 
             // No known player was found, which means nobody is left to bat, so the innings break
@@ -705,7 +707,7 @@ namespace Cricket.Main {
             SDL.Clear(false, 300);
             SDL.ResetMouse();
 
-            bool change = _index > 10 && TeamManager.Instance.TeamList[Parent.BattingTeam].Players.Count > 11;
+            bool change = stage > 0 || (TeamManager.Instance.TeamList[Parent.BattingTeam].Players.IndexOf(player) > 10 && TeamManager.Instance.TeamList[Parent.BattingTeam].Players.Count > 11);
             if (change) stage++;
 
             if (!change || stage == 1) {
