@@ -657,7 +657,7 @@ namespace Cricket.Main
 						int index = -1;
 						for(int i = 0; i < team.Players.Count; i++)
 						{
-							if(PlayerDescriptionManager.Instance.List[team.Players[i]].Timing < lowestValue)
+							if(i != _index && PlayerDescriptionManager.Instance.List[team.Players[i]].Timing < lowestValue)
 							{
 								lowestValue = (int)PlayerDescriptionManager.Instance.List[team.Players[i]].Timing;
 								index = i;
@@ -1099,7 +1099,7 @@ namespace Cricket.Main
 			}
 
 			int index;
-			for (index = 0; index < 5 && minBar > 20; )
+			for (index = 0; index < 6 && minBar > 20; )
 			{
 				index = 0;
 				for (int i = 0; i < Parent.Expected; i++)
