@@ -233,7 +233,7 @@ namespace Cricket.Main {
                 // unless hit off-side. Against spin, or with no batsman name, both stay banned
                 // unless the spin boost below lifts them.
                 int wh = Parent.InningStatistics[Parent.InningNumber].Facing;
-                if (!spin && !string.IsNullOrEmpty(Parent.Batsman[wh].Name)) {
+                if (!spin && !string.IsNullOrEmpty(Parent.Batsman[wh].Name) && Parent.InningStatistics[Parent.InningNumber].Batsman.ContainsKey(Parent.Batsman[wh].Name)) {
                     if (Parent.InningStatistics[Parent.InningNumber].Batsman[Parent.Batsman[wh].Name].LegBatPad == 0)
                         banned.Add("short");
                     if (Parent.InningStatistics[Parent.InningNumber].Batsman[Parent.Batsman[wh].Name].OffBatPad == 0)
@@ -710,6 +710,11 @@ namespace Cricket.Main {
                         if (Parent.Fielder[adjustFields[_index]].Name != null)
                             add = false;
 
+                        for (int f = 0; f < Parent.Fielders; f++) {
+                            if (name.Equals(Parent.Fielder[f].Name))
+                                add = false;
+                        }
+
                         if (add) {
                             Parent.Fielder[adjustFields[_index]].Name = name;
                             Parent.Fielder[adjustFields[_index]].Stamina = Math.Min(Parent.Fielder[adjustFields[_index]].Stamina + 0.001f * (Parent.Fielder[adjustFields[_index]].Stamina / 10f) * (Parent.Fielder[adjustFields[_index]].Stamina/10f), 10);
@@ -990,10 +995,10 @@ namespace Cricket.Main {
                             if (keys[tmpOrder[i]].IndexOf("slip") != -1 && allowedSlip.Length > 0 && keys[tmpOrder[i]].CompareTo(allowedSlip) != 0)
                                 reject = true;
                             
-                            // Outside Test, only numbered slips up to "2nd" pass. This relies on
-                            // the first character of a slip name being a digit.
+                            // Outside Test, only numbered slips up to "2nd" pass. Slip names that
+                            // do not start with a digit are rejected.
                             if (keys[tmpOrder[i]].IndexOf("slip") != -1 && Parent.Mode != GameInstance.GameMode.Test) {
-                                if (int.Parse(keys[tmpOrder[i]][0]+"") > 2)
+                                if (!char.IsDigit(keys[tmpOrder[i]][0]) || int.Parse(keys[tmpOrder[i]][0]+"") > 2)
                                     reject = true;
                             }
 
@@ -1160,7 +1165,7 @@ namespace Cricket.Main {
                                             alter += (1 - alter) * runRate / ((5 + maxOutside * 2.0f));
                                             if (alter > 1) alter = 1;
                                             if (total > 0) {
-                                                alter -= ((1 - r4 / total) * 0.125f);
+                                                alter -= ((1 - (float)r4 / total) * 0.125f);
                                                 if (alter > 1) alter = 1;
                                             }
                                         }
@@ -1177,6 +1182,10 @@ namespace Cricket.Main {
 
                                     targetx = (float)(Pitch.Instance(Parent).Position.X + Math.Cos(angle) * (dist * Field.Instance(Parent).BoundaryRadiusW * alter));
                                     targety = (float)(Pitch.Instance(Parent).Position.Y + Math.Sin(angle) * (dist * Field.Instance(Parent).BoundaryRadiusH * alter));
+                                    if (keys[tmpOrder[i]].ToLower().IndexOf("slip") == -1) {
+                                        targetx += PitchDescription.PITCH_WIDTH / 2;
+                                        targety += PitchDescription.PITCH_LENGTH / 2;
+                                    }
                                     if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).Type == PlayerDescription.BowlerType.LegSpin ||
                                         PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).Type == PlayerDescription.BowlerType.OffSpin) {
                                         if (keys[tmpOrder[i]].IndexOf("slip") != -1) {
