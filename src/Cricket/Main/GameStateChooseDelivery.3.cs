@@ -24,7 +24,6 @@ namespace Cricket.Main
 				// its original position; below that the field counts as already animated.
 				if (Parent.Fielder [i].OriginalPosition.Sub (Parent.Fielder [i].Position).Length () > 10.0f) {
 					shouldAnimate = true;
-					break;
 				}
 			}
 			if (!shouldAnimate) {
