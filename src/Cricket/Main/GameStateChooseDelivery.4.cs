@@ -290,7 +290,7 @@ namespace Cricket.Main
 								} else {
 									if (description.Type == PlayerDescription.BowlerType.LegSpin || description.Type == PlayerDescription.BowlerType.OffSpin) {
 										if (r.NextDouble () < (description.Skill / 100f) * 0.1f) {
-											output = "st|" + Object.TeamManager.Instance.TeamList [Parent.BattingTeam].Keeper + "|b|" + Parent.InningStatistics [Parent.InningNumber].Bowler1;
+											output = "st|" + Object.TeamManager.Instance.TeamList [Parent.BowlingTeam].Keeper + "|b|" + Parent.InningStatistics [Parent.InningNumber].Bowler1;
 										} else {
 											output = "b|" + Parent.InningStatistics [Parent.InningNumber].Bowler1;
 										}
@@ -1871,7 +1871,9 @@ namespace Cricket.Main
 					bool pitf = isLeft && !isRightBatsman || (!isLeft && isRightBatsman);
 					if (description.Type == PlayerDescription.BowlerType.OffSpin || description.Type == PlayerDescription.BowlerType.LegSpin) {
 						float controller = 1f;
-						v.X -= Object.Pitch.Instance (Parent).Description.Wind.X * (Parent.IsFlipped ? -1 : 1) * controller;
+						if (Object.Pitch.Instance (Parent).Description.Wind != null) {
+							v.X -= Object.Pitch.Instance (Parent).Description.Wind.X * (Parent.IsFlipped ? -1 : 1) * controller;
+						}
 						if (Object.Pitch.Instance (Parent).Description.Wind != null) {
 							if (Parent.IsFlipped) {
 								v.X += (Object.Pitch.Instance (Parent).Description.Wind.X) * special / 40;
@@ -2089,7 +2091,7 @@ namespace Cricket.Main
 						} else {
 							Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).SeamPosition = (float)Math.Asin (0.35f * Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing);
 						}
-					} else if (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam > 0f && Math.Abs (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam) < 10f) {
+					} else if (Math.Abs (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam) > 0f && Math.Abs (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam) < 10f) {
 						Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).SeamPosition = (float)Math.Asin (0.1f * Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam);
 					}
 					if (PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualCrossSeam > 0.0f && PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualCrossSeam < 10.0f) {
@@ -2266,8 +2268,8 @@ namespace Cricket.Main
 								statistics.seamOff += (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam > 0f ? Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam : 0f);
 								statistics.seamLeg -= (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam < 0f ? Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam : 0f);
 								if (Math.Abs (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing > 0f ? Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing : 0f) < 0.01f) {
-									if (Math.Abs (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing > 0f ? Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam : 0f) < 0.01f) {
-										statistics.reverse += 1f - Math.Min (1f, (Math.Abs (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam) + Math.Abs (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam)) / 2f);
+									if (Math.Abs (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam > 0f ? Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam : 0f) < 0.01f) {
+										statistics.reverse += 1f - Math.Min (1f, (Math.Abs (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam) + Math.Abs (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing)) / 2f);
 									}
 								}
 							} else {
