@@ -192,7 +192,8 @@ namespace Cricket.Main
 
                         OpenGL.Stop3D();
                     }
-
+                    else
+                    {
                     OpenGL.SetColour(Color.White);
                     OpenGL.Init3D(60, 1, 10000, false);
                     Parent.LookAt(0, -7, 0, 0, 0, 0, 0, 0, 1);
@@ -214,6 +215,7 @@ namespace Cricket.Main
                     Cricket.Main.GameObject.Ball.Instance(Parent).Cache4 = 10000;
 
                     OpenGL.Stop3D();
+                    }
                 }
                 else if (subState == ChooseDeliveryState.ChooseApproach)
                 {
@@ -358,7 +360,7 @@ namespace Cricket.Main
 
                     // Draws the label four times, offset by one pixel in each direction in black,
                     // to form an outline before the white text goes on top.
-                    GL.Color4((byte)0, (byte)0, (byte)0, (byte)1);
+                    GL.Color4((byte)0, (byte)0, (byte)0, (byte)255);
                     georgia16.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2 - 1, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2, sMessage, false);
                     georgia16.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2 + 1, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2, sMessage, false);
                     georgia16.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2 - 1, sMessage, false);
@@ -407,7 +409,7 @@ namespace Cricket.Main
                     UICore.DrawWindow(OpenGL.INNER_WIDTH / 2 - s.Width / 2 - 10, OpenGL.INNER_HEIGHT / 2 - 33,
                         OpenGL.INNER_WIDTH / 2 + s.Width / 2 + 10, OpenGL.INNER_HEIGHT / 2 - 3, null);
 
-                    GL.Color4((byte)0, (byte)0, (byte)0, (byte)1);
+                    GL.Color4((byte)0, (byte)0, (byte)0, (byte)255);
                     georgia16.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2 - 1, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2, sMessage, false);
                     georgia16.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2 + 1, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2, sMessage, false);
                     georgia16.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2 - 1, sMessage, false);
