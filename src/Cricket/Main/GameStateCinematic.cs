@@ -134,16 +134,6 @@ namespace Cricket.Main
             OpenGL.RenderPolygon(new float[,] { { 0, OpenGL.INNER_HEIGHT - h1 }, { OpenGL.INNER_WIDTH, OpenGL.INNER_HEIGHT - h1 }, { OpenGL.INNER_WIDTH, OpenGL.INNER_HEIGHT }, { 0, OpenGL.INNER_HEIGHT } });
             OpenGL.SetColour(Color.White);
             
-            if (stage == 2)
-            {
-                time2 += ms * accel2;
-                accel2 *= 1.1f; //Speedup over time
-                if (time2 > 50)
-                {
-                    time2 = 50;
-                    stage++;
-                }
-            }
             var s = GetText() != null ? UI.Theme.HeaderFont.Measure(GetText()) : UI.Theme.ZeroSize;
             if (stage == 2)
             {
