@@ -1017,7 +1017,7 @@ namespace Cricket.Main
                                         if (battingAux.locked == 5)
                                         {
                                             power = 35 + (r.Next() % 15);
-                                            this.battingAux.backFoot = false;
+                                            this.battingAux.backFoot = true;
                                             Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].SubState = PlayerSubState.ShotHook; // too far away to cut
                                         }
                                         else
