@@ -82,12 +82,12 @@ namespace Cricket.Main
             }
 
             int yOffset = 60;
-            // Bowler row uses ids 2 and 3; this indexes BowlingOrder[iIdx2] directly, so iIdx2
-            // must be a valid index when this runs.
-            AddMultioptionButton(155, yOffset, OpenGL.INNER_WIDTH - 190 + 35, yOffset + 30, 2, (iIdx2 > 0), 3, (iIdx2 < Parent.InningStatistics[iIdx].BowlingOrder.Count - 1), "BOWLER", Parent.InningStatistics[iIdx].BowlingOrder[iIdx2]);
+            // Bowler row uses ids 2 and 3; while nobody has bowled (iIdx2 of -1) it shows the
+            // current bowler.
+            AddMultioptionButton(155, yOffset, OpenGL.INNER_WIDTH - 190 + 35, yOffset + 30, 2, (iIdx2 > 0), 3, (iIdx2 < Parent.InningStatistics[iIdx].BowlingOrder.Count - 1), "BOWLER", (iIdx2 != -1) ? Parent.InningStatistics[iIdx].BowlingOrder[iIdx2] : Parent.Bowler.Name);
             yOffset += 35;
             // Over row uses ids 10 and 11; iIdx3 of -1 means the bowler has no completed overs.
-            AddMultioptionButton(155, yOffset, OpenGL.INNER_WIDTH - 190 + 35, yOffset + 30, 10, (iIdx3 > 0), 11, (iIdx3 < Parent.InningStatistics[iIdx].Bowler[Parent.InningStatistics[iIdx].BowlingOrder[iIdx2]].Over.Count - 1), "OVER",
+            AddMultioptionButton(155, yOffset, OpenGL.INNER_WIDTH - 190 + 35, yOffset + 30, 10, (iIdx3 > 0), 11, (iIdx2 != -1 && iIdx3 < Parent.InningStatistics[iIdx].Bowler[Parent.InningStatistics[iIdx].BowlingOrder[iIdx2]].Over.Count - 1), "OVER",
                 (iIdx3 != -1) ? (iIdx3 + 1).ToString() : "Has not bowled yet");
 
         }
