@@ -37,6 +37,7 @@ namespace Cricket.Main
         private List<string> selected;
 
         private MenuTrackBar bar;
+        int lastKeyListIndex = -1;
 
         private bool firstRun = true;
 
@@ -116,7 +117,7 @@ namespace Cricket.Main
                 if (selected.Contains(key))
                     l.Selected = true;
 
-                if (TeamManager.Instance.TeamList[key].Type == type)
+                if (!onlyList && TeamManager.Instance.TeamList[key].Type == type)
                 {
                     _option.Add(l);
                     b++;
@@ -153,13 +154,13 @@ namespace Cricket.Main
 
             if (keyPressed)
             {
-                if (_listIndex != _listIndex && _index != prevIndex && !ignoreSelect)
+                if (_listIndex != lastKeyListIndex && _index != prevIndex && !ignoreSelect)
                 {
                     _index = -1;
                 }
-                _listIndex = _listIndex;
+                lastKeyListIndex = _listIndex;
 
-                if (!ignoreSelect && _index == -1 && SDL.Key(SDL.SDLK_ENTER) && !SDL.OldKey(SDL.SDLK_ENTER))
+                if (!ignoreSelect && _index == -1 && SDL.Key(SDL.SDLK_ENTER) && !SDL.OldKey(SDL.SDLK_ENTER) && _listIndex - start >= 0 && _listIndex - start < _list.Count)
                 {
                     // At most one team is held; choosing another replaces it, and choosing the
                     // same one removes it.
@@ -265,7 +266,8 @@ namespace Cricket.Main
                     if (start > 0)
                     {
                         start--;
-                        bar.SetValue(start);
+                        if (bar != null)
+                            bar.SetValue(start);
                         CreateMenu();
                     }
                 }
@@ -286,7 +288,8 @@ namespace Cricket.Main
                     if (start + num < cnt)
                     {
                         start++;
-                        bar.SetValue(start);
+                        if (bar != null)
+                            bar.SetValue(start);
                         CreateMenu();
                     }
                 }
