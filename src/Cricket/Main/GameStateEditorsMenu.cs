@@ -80,6 +80,8 @@ namespace Cricket.Main
 						AnimateOut(ProcessVisual, delegate { Parent.AddState(new GameStateEditorTeamSelect(1)); });
 						break;
 					case 3://upload
+						if (uploading)
+							break;
 						uploading = true;
 						// Integer division rounds down, so rosters under 1024 characters in total
 						// report 0KB.
@@ -88,9 +90,9 @@ namespace Cricket.Main
 						// Teams upload first and players only after it succeeds; the event then
 						// links both returned ids. Either failure stops the chain and restores the
 						// share label.
-						MainActivity.Instance.GameSparkUploadData(null, delegate(string teamID)
+						MainActivity.Instance.GameSparkUploadData(MainActivity.Instance.CompressData(GameObject.TeamManager.Serialized), delegate(string teamID)
 						{
-							MainActivity.Instance.GameSparkUploadData(null, delegate(string playerID)
+							MainActivity.Instance.GameSparkUploadData(MainActivity.Instance.CompressData(GameObject.PlayerDescriptionManager.Serialized), delegate(string playerID)
 							{
 								Dictionary<string, object> data = new Dictionary<string, object>();
 								data.Add("teams", teamID);
