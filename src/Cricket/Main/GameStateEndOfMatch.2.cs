@@ -145,7 +145,8 @@ namespace Cricket.Main
             }
 
             // The divisor is the number of players who qualified, not a fixed six.
-            bowlingStrength /= bowlingStrengthCount;
+            if (bowlingStrengthCount > 0)
+                bowlingStrength /= bowlingStrengthCount;
 
             return bowlingStrength;
         }
