@@ -100,9 +100,9 @@ namespace Cricket.Main
             }
 
             string winner = GetWinner(instance);
-            // The match is decided by a prefix match on the result text. A team name that is a
-            // prefix of the other team's name would select the first branch.
-            if (winner.StartsWith(homeTeam))
+            // The match is decided by a prefix match on the result text. When both team names
+            // match, the longer name is taken as the winner.
+            if (winner.StartsWith(homeTeam) && !(awayTeam.Length > homeTeam.Length && winner.StartsWith(awayTeam)))
             {
                 // The keys are copied first because assigning through the indexer while
                 // enumerating Keys invalidates the enumerator.
