@@ -77,8 +77,9 @@ namespace Cricket.Main
                       + str;
                 if (!Directory.Exists(dir))
                     Directory.CreateDirectory(dir);
-                Directory.SetCurrentDirectory(dir);
             }
+            if (dir.Length > 0)
+                Directory.SetCurrentDirectory(dir);
 
             return new StreamWriter(stringsSplit[stringsSplit.Length - 1]);
         }
@@ -735,7 +736,7 @@ namespace Cricket.Main
             // Only international teams have their ranking written back.
             if (TeamManager.Instance.TeamList[team].Type == Team.TeamType.International)
                 DatabaseManager.Instance.ExecuteCommand("main",
-                    "update team_ranking set score = " + score + " where team=\"" + EscapeSql(team) + "\" and " +
+                    "update team_ranking set score = " + score.ToString(System.Globalization.CultureInfo.InvariantCulture) + " where team=\"" + EscapeSql(team) + "\" and " +
 
                     "mode = " + ((int)Parent.Mode).ToString() + " and " +
                     "profile=\"" + EscapeSql(ProfileManager.Instance.ActiveProfile.Name) + "\"");
@@ -764,9 +765,8 @@ namespace Cricket.Main
 
                 s1 += 1 * Math.Max(0, (20 + a + ((s2 - s1) * .05f)));
                 a = 0;
-                // Math.Min(0, ...) leaves s2 unchanged unless the gap term drops below -20. That
-                // happens when s1 exceeds s2 by more than 400.
-                s2 -= 1 * Math.Min(0, (20 + a + ((s2 - s1) * .05f)));
+                // The loser drops by 20 plus 5% of the rating gap, and never gains.
+                s2 -= 1 * Math.Max(0, (20 + a + ((s2 - s1) * .05f)));
 
                 if (s1 < 0)
                     s1 = 0;
@@ -785,7 +785,7 @@ namespace Cricket.Main
                 var a = 0;
 
                 s1 += d1 * Math.Max(0, (20 + a + ((m - n) * .05f)));
-                s2 -= d2 * Math.Min(0, (20 + a + ((m - n) * .05f)));
+                s2 += d2 * Math.Max(0, (20 + a + ((m - n) * .05f)));
 
                 if (s1 < 0)
                     s1 = 0;
