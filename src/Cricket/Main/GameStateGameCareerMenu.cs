@@ -361,9 +361,7 @@ namespace Cricket.Main
 
             OpenGL.SetColour(Colour.White);
             font.Render(x1 + 10, y1 + 10 + size.Height, summary.Name);
-            // The sign is chosen from Boost > 0 while the number keeps its own sign, so zero shows
-            // "-0" and a negative boost shows a doubled minus.
-            font.Render(x1 + 5, y1 + 10 + size.Height * 2 + 10, (summary.Boost > 0 ? "+" : "-") + summary.Boost.ToString() + "% to " + summary.Description);
+            font.Render(x1 + 5, y1 + 10 + size.Height * 2 + 10, (summary.Boost > 0 ? "+" : "") + summary.Boost.ToString() + "% to " + summary.Description);
         }
 
         public void ShowMenu()
@@ -415,7 +413,7 @@ namespace Cricket.Main
                     AddContentButton(bx, bsp, bx + width, bsp + UICore.ROW_HEIGHT, gear.Name, WEAR[condition], null, 9000);
                     bsp += UICore.ROW_HEIGHT + 5;
 
-                    string c = gear.Description + "||" + (gear.Boost > 0 ? "+" : "-") + gear.Boost.ToString() + "%";
+                    string c = gear.Description + "||" + (gear.Boost > 0 ? "+" : "") + gear.Boost.ToString() + "%";
                     _option.Add(new MenuOption(bx, bsp, bx + width, bsp + UICore.ROW_HEIGHT, c, -1, true) { forceFont = Theme.DefaultFont, forceNoHighlight = true, overrideBackground = System.Drawing.Color.SlateGray, overrideColor = System.Drawing.Color.White });
                     bsp += UICore.ROW_HEIGHT + 5;
                 }
