@@ -164,7 +164,7 @@ namespace Cricket.Main
 
 					// DIFF is batting average minus bowling average, for example 32.5 - 24.0 =
 					// 8.5, shown as 8. The int cast truncates toward zero.
-					float stat_netAve = (stat_battingAve >= 0 && stat_bowlingAve >= 0) ? stat_battingAve - stat_bowlingAve : -1;
+					float stat_netAve = (stat_battingAve >= 0 && stat_bowlingAve >= 0) ? stat_battingAve - stat_bowlingAve : -9999;
 					int stat_compareAve = (int)stat_netAve;
 					string modeString = GameInstance.GAME_MODE_ID[(int)mode];
 
