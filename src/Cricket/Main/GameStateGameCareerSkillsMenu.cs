@@ -149,10 +149,10 @@ namespace Cricket.Main
         public override void CreateMenu(bool onlyList = false)
         {
             // Tutorial
-            if (pd.Points > 0)
+            if (pd.Points > 0 && !firstRun)
             {
-                // This replaces the first-visit tutorial that was set in ProcessInput once
-                // CreateMenu runs.
+                // On later visits this replaces any tutorial set earlier; the first-visit
+                // tutorial from ProcessInput is kept.
                 tutorialIndex = new List<int>() { -1 };
                 tutorialText = new List<string>() { "You have points that you can spend on upgrading your skills. Each skill upgrade requires 1 point."};
             }
@@ -189,8 +189,8 @@ namespace Cricket.Main
                 if (pd.Points > 0)
                 {
                     tutorialIndex = new List<int>() { -1, -1};
-                    // This text is built on the first visit before CreateMenu runs. When points
-                    // remain, CreateMenu then overwrites it.
+                    // This text is built on the first visit before CreateMenu runs. CreateMenu
+                    // leaves it in place on the first run.
                     tutorialText = new List<string>() { "Looks like this is your first time here. You have "+pd.Points.ToString()+" to spend."
                     , "Every skill takes 1 point to upgrade."};
                 }
