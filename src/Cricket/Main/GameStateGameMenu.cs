@@ -123,9 +123,6 @@ namespace Cricket.Main
                             GameState gameState = new GameStateDialog("WARNING!", "Are you sure you want to quit your game?", ProcessQuit, ProcessNone);
                             gameState.Parent = base.Parent;
                             Parent.State.Push(gameState);
-                            // Practice mode is cleared when the quit dialog opens, whatever the
-                            // answer turns out to be.
-                            Parent.IsPracticing = GameInstance.PracticeMode.None;
                             break;
                     }
                 }
@@ -158,6 +155,7 @@ namespace Cricket.Main
             Parent.AddState(new GameStateMainMenu());
 
             Parent.Mode = GameInstance.GameMode.None;
+            Parent.IsPracticing = GameInstance.PracticeMode.None;
         }
         public void ProcessNone()
         {
