@@ -153,8 +153,8 @@ namespace Cricket.Main
                 }
 
                 // Diff is batting average minus bowling average, truncated to int; e.g. 32.7 -
-                // 21.4 = 11.3 gives 11. If either average is negative (no value), it becomes -1.
-                int diff = (int)(avb >= 0 && ave >= 0 ? avb - ave : -1f);
+                // 21.4 = 11.3 gives 11. If either average is negative (no value), it becomes -9999.
+                int diff = (int)(avb >= 0 && ave >= 0 ? avb - ave : -9999f);
                 // Row ids start at 10 and rise with count, so they never clash with the selector
                 // ids 0 and 1 or the pullout ids 9000 and up; taps on them fall through to
                 // HandleTap.
