@@ -344,7 +344,7 @@ namespace Cricket.Main
             }
 
             // This is a swap-based selection sort: after pass i, position i holds the best of the
-            // rest. The tie on season runs and average is checked even when cumulative is on.
+            // rest. Ties on runs are broken on the average from the same view.
             for (int i = 0; i < valid.Count; i++)
             {
                 for (int j = i + 1; j < valid.Count; j++)
@@ -355,7 +355,7 @@ namespace Cricket.Main
                         valid[j] = valid[i];
                         valid[i] = temp;
                     }
-                    else if (PlayerDescriptionManager.Instance.List[valid[j]].Runs == PlayerDescriptionManager.Instance.List[valid[i]].Runs && PlayerDescriptionManager.Instance.List[valid[j]].BattingAverage > PlayerDescriptionManager.Instance.List[valid[i]].BattingAverage || (cumulative && PlayerDescriptionManager.Instance.List[valid[j]].GetTotalCareer(Parent.Mode).runs == PlayerDescriptionManager.Instance.List[valid[i]].GetTotalCareer(Parent.Mode).runs && PlayerDescriptionManager.Instance.List[valid[j]].GetTotalCareer(Parent.Mode).BattingAve > PlayerDescriptionManager.Instance.List[valid[i]].GetTotalCareer(Parent.Mode).BattingAve))
+                    else if ((!cumulative && PlayerDescriptionManager.Instance.List[valid[j]].Runs == PlayerDescriptionManager.Instance.List[valid[i]].Runs && PlayerDescriptionManager.Instance.List[valid[j]].BattingAverage > PlayerDescriptionManager.Instance.List[valid[i]].BattingAverage) || (cumulative && PlayerDescriptionManager.Instance.List[valid[j]].GetTotalCareer(Parent.Mode).runs == PlayerDescriptionManager.Instance.List[valid[i]].GetTotalCareer(Parent.Mode).runs && PlayerDescriptionManager.Instance.List[valid[j]].GetTotalCareer(Parent.Mode).BattingAve > PlayerDescriptionManager.Instance.List[valid[i]].GetTotalCareer(Parent.Mode).BattingAve))
                     {
                         string temp = valid[j];
                         valid[j] = valid[i];
