@@ -308,7 +308,7 @@ namespace Cricket.Main
 						valid[y] = valid[x];
 						valid[x] = temp;
 					} else if ((!cumulative && PlayerDescriptionManager.Instance.List[valid[y]].Wickets == PlayerDescriptionManager.Instance.List[valid[x]].Wickets && PlayerDescriptionManager.Instance.List[valid[y]].BowlingAverage < PlayerDescriptionManager.Instance.List[valid[x]].BowlingAverage) ||
-								(cumulative && PlayerDescriptionManager.Instance.List[valid[y]].GetTotalCareer(Parent.Mode).wickets == PlayerDescriptionManager.Instance.List[valid[x]].GetTotalCareer(Parent.Mode).wickets && PlayerDescriptionManager.Instance.List[valid[y]].GetTotalCareer(Parent.Mode).BowlingAve > PlayerDescriptionManager.Instance.List[valid[x]].GetTotalCareer(Parent.Mode).BowlingAve)) {
+								(cumulative && PlayerDescriptionManager.Instance.List[valid[y]].GetTotalCareer(Parent.Mode).wickets == PlayerDescriptionManager.Instance.List[valid[x]].GetTotalCareer(Parent.Mode).wickets && PlayerDescriptionManager.Instance.List[valid[y]].GetTotalCareer(Parent.Mode).BowlingAve < PlayerDescriptionManager.Instance.List[valid[x]].GetTotalCareer(Parent.Mode).BowlingAve)) {
 						string temp = valid[y];
 						valid[y] = valid[x];
 						valid[x] = temp;
