@@ -43,13 +43,13 @@ namespace Cricket.Main
             }
             _option = new List<MenuOption>();
             // This is true when the second entry of the state stack is a tournament view. It then
-            // decides the menu ahead of the format branches, but only when practising, because the
-            // first branch takes every non-practice match.
+            // decides the menu ahead of the format branches, but only outside practice, because the
+            // first branch takes every practice session.
             bool testMixedTeamTournament = Parent.State.Count > 1 && Parent.State.ToArray()[1].GetType() == typeof(GameStateTournamentView);
-            // Every non-practice match stops here, so the format branches below are reached only
-            // while practising. This also makes the extra practice check in the limited-overs
-            // branch always false.
-            if (Parent.IsPracticing == GameInstance.PracticeMode.None)
+            // Every practice session stops here, so the format branches below are reached only
+            // outside practice. This also makes the extra practice check in the limited-overs
+            // branch always true.
+            if (Parent.IsPracticing != GameInstance.PracticeMode.None)
             {
                 int numItems = 0;
                 // With numItems at 0, only the 30-pixel height of the QUIT button is centred.
@@ -345,6 +345,7 @@ namespace Cricket.Main
             // Simulation is turned off before the match is torn down so it is not carried into the
             // main menu.
             OptionsManager.Instance.Simulate = false;
+            Parent.IsPracticing = GameInstance.PracticeMode.None;
             Parent.Dispose();
             if (Parent.Cloud != null)
             {
@@ -475,9 +476,8 @@ namespace Cricket.Main
                         var state = new GameStateDialog("WARNING!", "Are you sure you want to quit your game?", ProcessQuit, ProcessNone);
                         state.Parent = Parent;
                         Parent.State.Push(state);
-                        // Practice mode is cleared as soon as the quit prompt is shown, before the
-                        // player confirms, and it stays cleared after cancelling.
-                        Parent.IsPracticing = GameInstance.PracticeMode.None;
+                        // Practice mode is cleared only when the player confirms the quit, and it
+                        // is kept after cancelling.
                         break;
                     case 6:
 						AnimateOut(ProcessVisual, () => {
