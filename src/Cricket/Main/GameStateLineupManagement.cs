@@ -168,16 +168,19 @@ namespace Cricket.Main
 				DirectoryInfo d = new DirectoryInfo(Game.WriteFolder + Game.APPFOLDER + "lineups" + Game.PATH_SEPARATOR + GameObject.ProfileManager.Instance.ActiveProfile.Name.Replace(' ', '_'));
 				FileInfo[] Files = d.GetFiles();
 
-				// Fewer than 20 files tops the folder up by writing placeholders named lineup0 to
-				// lineupN-1 from zero, so an existing file with one of those names is overwritten
-				// with "EMPTY".
+				// Fewer than 20 files tops the folder up by writing placeholders named lineupN from
+				// zero, skipping any name that already exists.
 				if (Files.Length < 20)
 				{
-					for (int i = 0; i < (20 - Files.Length); i++)
+					for (int i = 0, made = 0; made < (20 - Files.Length); i++)
 					{
-						StreamWriter w = new StreamWriter(Game.WriteFolder + Game.APPFOLDER + "lineups" + Game.PATH_SEPARATOR + GameObject.ProfileManager.Instance.ActiveProfile.Name.Replace(' ', '_') + Game.PATH_SEPARATOR + "lineup" + i.ToString() + ".sv");
+						string placeholder = Game.WriteFolder + Game.APPFOLDER + "lineups" + Game.PATH_SEPARATOR + GameObject.ProfileManager.Instance.ActiveProfile.Name.Replace(' ', '_') + Game.PATH_SEPARATOR + "lineup" + i.ToString() + ".sv";
+						if (File.Exists(placeholder))
+							continue;
+						StreamWriter w = new StreamWriter(placeholder);
 						w.WriteLine("EMPTY");
 						w.Close();
+						made++;
 					}
 
 					Files = d.GetFiles();
@@ -260,7 +263,7 @@ namespace Cricket.Main
 					// Rebuild only the list when the option index has changed.
 					if (keyPressed)
 					{
-						selected = _listIndex.ToString();
+						selected = _listIndex == -1 ? "-1" : (start + _listIndex).ToString();
 						// Only the list is rebuilt while the option index is unchanged, keeping
 						// the option buttons as they are.
 						CreateMenu(_index != prevIndex);
@@ -281,7 +284,7 @@ namespace Cricket.Main
 				// Determine the selected state
 				if (_list[_listIndex].Selected)
 				{
-					selected = _listIndex.ToString();
+					selected = (start + _listIndex).ToString();
 				}
 				else
 				{
@@ -305,7 +308,8 @@ namespace Cricket.Main
 							if (start > 0)
 							{
 								start--;
-								bar.SetValue(start);
+								if (bar != null)
+									bar.SetValue(start);
 								CreateMenu();
 							}
 							break;
@@ -316,7 +320,8 @@ namespace Cricket.Main
 							if (start + perpage < files.Count)
 							{
 								start++;
-								bar.SetValue(start);
+								if (bar != null)
+									bar.SetValue(start);
 								CreateMenu();
 							}
 							break;
