@@ -289,10 +289,10 @@ namespace Cricket.Main
                 else
                     box = Colour.YellowGreen;
 
-                // The null check reads innings li, which is the latest innings, but the loop reads
-                // Slog of the innings being shown. Each Slog entry from index 1 on is a [start,
+                // The null check and the loop both read Slog of the innings being shown. Each Slog
+                // entry from index 1 on is a [start,
                 // end) range of overs drawn in blue.
-                if (Parent.InningStatistics[li].Slog != null)
+                if (Parent.InningStatistics[iIdx].Slog != null)
                 {
                     for (int s = 1; s < Parent.InningStatistics[iIdx].Slog.Count; s++)
                     {
