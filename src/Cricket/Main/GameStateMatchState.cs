@@ -87,7 +87,7 @@ namespace Cricket.Main
 					Team battingSquad = TeamManager.Instance.TeamList[team];
 					Team bowlingSquad = TeamManager.Instance.TeamList[team2];
 					int highest = int.MinValue;
-					int lowest = int.MinValue;
+					int lowest = int.MaxValue;
 					for (int p = 0; p < Parent.Expected; p++)
 					{
 						if (Parent.InningStatistics[0].Batsman[battingSquad.Players[p]].Runs < lowest)
@@ -202,7 +202,7 @@ namespace Cricket.Main
 					Team battingSquad = TeamManager.Instance.TeamList[team];
 					Team bowlingSquad = TeamManager.Instance.TeamList[team2];
 					int highest = int.MinValue;
-					int lowest = int.MinValue;
+					int lowest = int.MaxValue;
 					// Any exception while scanning the first innings is swallowed. The cutoff is
 					// then worked out from whatever extremes were reached.
 					try
@@ -271,7 +271,7 @@ namespace Cricket.Main
 					battingSquad = TeamManager.Instance.TeamList[team2];
 					bowlingSquad = TeamManager.Instance.TeamList[team];
 					highest = int.MinValue;
-					lowest = int.MinValue;
+					lowest = int.MaxValue;
 					for (int p = 0; p < Parent.Expected; p++)
 					{
 						if (Parent.InningStatistics[1].Batsman[battingSquad.Players[p]].Runs < lowest)
@@ -437,7 +437,7 @@ namespace Cricket.Main
 				Team battingSquad = TeamManager.Instance.TeamList[battingName];
 				Team bowlingSquad = TeamManager.Instance.TeamList[bowlingName];
 				int highest = int.MinValue;
-				int lowest = int.MinValue;
+				int lowest = int.MaxValue;
 				for (int p = 0; p < Parent.Expected; p++)
 				{
 					if (Parent.InningStatistics[inning].Batsman[battingSquad.Players[p]].Runs < lowest)
