@@ -54,9 +54,8 @@ namespace Cricket.Main
 				
 			if (options)
 			{
-				// Wraps to OpenGL.Width, while Render wraps to INNER_WIDTH. Line counts can
-				// differ, which moves the buttons relative to the text.
-				List <string> ary = UICore.Split(message, OpenGL.Width - 100);
+				// Wraps to INNER_WIDTH, as Render does, so the buttons line up with the text.
+				List <string> ary = UICore.Split(message, OpenGL.INNER_WIDTH - 100);
 				
 				int totHeight = 0;
 				
@@ -262,6 +261,9 @@ namespace Cricket.Main
 			{
 				OpenGL.Init2D();
 
+				bool pushed = overlay || !(IsChildInstance() || Parent.QuickSim);
+				bool closed = false;
+
 				// The parameter shadows the field: false calls ProcessVisual, which draws the
 				// parent when the field is false. True skips the parent.
 				if (!overlay)
@@ -282,9 +284,12 @@ namespace Cricket.Main
 				{
 					running = false;
 					Parent.inModal = false;
-					// Together with the pop below, this pops twice on the closing frame and once
-					// on other frames.
-					OpenGL.PopState();
+					// On the closing frame this pop takes the place of the one below.
+					if (pushed)
+					{
+						OpenGL.PopState();
+					}
+					closed = true;
 					Showing = false;
 					Game.RemoveModal(action);
 
@@ -295,7 +300,10 @@ namespace Cricket.Main
 				}
 
 				OpenGL.Stop2D();
-				OpenGL.PopState();
+				if (pushed && !closed)
+				{
+					OpenGL.PopState();
+				}
 			});
 		}
 	}
