@@ -372,13 +372,13 @@ namespace Cricket.Main { [Serializable]
                     String message = "-";
                     // Strike rate is runs (column 1) divided by balls faced (column 2), times 100;
                     // the local is named runs but holds balls faced. When balls faced is 0 the
-                    // divisor becomes -1, so the rate goes negative and "-" is shown instead of
-                    // dividing by zero. Example: 45 runs off 30 balls gives 150.00.
+                    // divisor becomes -1 and "-" is shown instead of dividing by zero. Example:
+                    // 45 runs off 30 balls gives 150.00.
                     float runs = float.Parse(result[0][2].ToString());
 
                     float strikeRate = (float.Parse(result[0][1].ToString()) /
                         ((runs > 0) ? runs : -1) * 100);
-                    message = (strikeRate >= 0) ? strikeRate.ToString("f2") : "-";
+                    message = (runs > 0 && strikeRate >= 0) ? strikeRate.ToString("f2") : "-";
 
                     font.Render(640, OpenGL.INNER_HEIGHT - 10 + (font.Measure("P").Height / 2), message);
                 }
@@ -400,7 +400,7 @@ namespace Cricket.Main { [Serializable]
 
                     float strikeRate = float.Parse(result[0][1].ToString()) /
                         ((runs > 0) ? runs : -1);
-                    message = (strikeRate >= 0) ? strikeRate.ToString("f2") : "-";
+                    message = (runs > 0 && strikeRate >= 0) ? strikeRate.ToString("f2") : "-";
 
                     font.Render(740, OpenGL.INNER_HEIGHT - 10 + (font.Measure("P").Height / 2), message);
                 }
