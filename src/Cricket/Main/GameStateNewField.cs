@@ -101,9 +101,9 @@ namespace Cricket.Main{
 		for (int i = 0; i < Parent.Fielders; i++){
 			// Check if this fielder is moving
 			if (Parent.Fielder[i].Moving && Parent.Fielder[i].UpdateSheets(true)){
-				// Stop the fielder when further than 10 from the original position
-				if (Parent.Fielder[i].Position.Sub(Parent.Fielder[i].OriginalPosition).Length() > 10){
-					// After moving more than 10 units from the original position, the fielder is
+				// Stop the fielder once within 10 of the original position
+				if (Parent.Fielder[i].Position.Sub(Parent.Fielder[i].OriginalPosition).Length() <= 10){
+					// Once within 10 units of the original position, the fielder is
 					// stopped. The snap-back below then places them.
 					Parent.Fielder[i].Stop();
 				}
