@@ -119,7 +119,7 @@ namespace Cricket.Main
 				int index = this._index;
 				if (index != 0)
 				{
-					if (index == 1)
+					if (index == 1 && this.Selected != null)
 					{
 						this.Action = 1;
 						return;
