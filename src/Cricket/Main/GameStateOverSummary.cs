@@ -122,6 +122,7 @@ namespace Cricket.Main
           if (this.iIdx <= 0)
             break;
           --this.iIdx;
+          this.start = 0;
           this.firstRun = true;
           this.bar = (MenuTrackBar) null;
           this.CreateMenu(false);
@@ -132,6 +133,7 @@ namespace Cricket.Main
           if (this.iIdx >= maxIdx)
             break;
           ++this.iIdx;
+          this.start = 0;
           this.firstRun = true;
           this.bar = (MenuTrackBar) null;
           this.CreateMenu(false);
