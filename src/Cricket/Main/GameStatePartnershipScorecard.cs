@@ -283,8 +283,8 @@ namespace Cricket.Main
 				}
 				
 				string n = name + " / " + name2;
-				// The asterisk marks the last row when fewer than 10 partnerships are listed.
-				if (i == p.Count - 1&&p.Count<10) {
+				// The asterisk marks a row where both batters have no dismissal text.
+				if (Parent.InningStatistics[iIdx].Batsman[p[i].Batter1].HowOut.Length == 0 && Parent.InningStatistics[iIdx].Batsman[p[i].Batter2].HowOut.Length == 0) {
 					n += "*";
 				}
 				
