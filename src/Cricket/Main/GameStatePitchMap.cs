@@ -44,6 +44,7 @@ namespace Cricket.Main
         }
 
         int fidx = -1;
+        string fbowler;
         public override void CreateMenu(bool onlyList = false)
         {
             // Walks back from the current innings to the latest one that exists and has
@@ -120,6 +121,7 @@ Parent.InningStatistics[iIdx].BowlingOrder[iIdx2]);
                         bowler = Parent.InningStatistics[iIdx].BowlingOrder[iIdx2];
 
                     fidx = iIdx;
+                    fbowler = bowler;
                     // The unfinished current over is appended to the bowler's overs so live
                     // deliveries show on the map. Back removes it again using fidx, so fidx must
                     // keep the innings it was added to.
@@ -132,7 +134,7 @@ Parent.InningStatistics[iIdx].BowlingOrder[iIdx2]);
                     {
                         // With two hand types, an over count of 1 selects right handers (0), and
                         // two or more selects left handers (1).
-                        iIdx3 = Parent.InningStatistics[iIdx].Bowler[bowler].Over.Count - 1;
+                        iIdx3 = Math.Min(Parent.InningStatistics[iIdx].Bowler[bowler].Over.Count - 1, 1);
                     }
                 }
 
@@ -218,9 +220,8 @@ Parent.InningStatistics[iIdx].BowlingOrder[iIdx2]);
                     break;
                 }
             }
-            // This removal uses the live bowler's name, which has to match the name the over was
-            // appended under in ProcessInput.
-            string bowler = Parent.Bowler.Name;
+            // This removal uses the name the over was appended under in ProcessInput.
+            string bowler = fbowler ?? Parent.Bowler.Name;
             if (states.Length > 1
                 && found)
             {
