@@ -292,8 +292,7 @@ namespace Cricket.Main
 				x += 105;
 			}
 			valid = new System.Collections.Generic.List<string>();
-			// Any exception, such as FindTeam returning null for a player with no team, ends the
-			// scan. Players added before it stay in the list.
+			// Any exception ends the scan. Players added before it stay in the list.
 			try
 			{
 				foreach (String pd in PlayerDescriptionManager.Instance.List.Keys)
@@ -302,21 +301,21 @@ namespace Cricket.Main
 						// A batting row needs at least one innings. Season totals count when
 						// cumulative is off, and career totals for Parent.Mode count when it is
 						// on.
-						if (((!cumulative && PlayerDescriptionManager.Instance.List[pd].Innings > 0) || (cumulative && PlayerDescriptionManager.Instance.List[pd].GetTotalCareer(Parent.Mode).innings > 0)) && (team == 0 || FindTeam(pd).CompareTo(GetTeam(team)) == 0))
+						if (((!cumulative && PlayerDescriptionManager.Instance.List[pd].Innings > 0) || (cumulative && PlayerDescriptionManager.Instance.List[pd].GetTotalCareer(Parent.Mode).innings > 0)) && (team == 0 || String.Compare(FindTeam(pd), GetTeam(team)) == 0))
 							valid.Add(pd);
 					}
 					else if (mode == 1)
 					{
 						// Here the season ball count is checked in both settings, and the career
 						// count is also checked when cumulative is on.
-						if (((PlayerDescriptionManager.Instance.List[pd].Balls > 0) || (cumulative && PlayerDescriptionManager.Instance.List[pd].GetTotalCareer(Parent.Mode).balls > 0)) && (team == 0 || FindTeam(pd).CompareTo(GetTeam(team)) == 0))
+						if (((PlayerDescriptionManager.Instance.List[pd].Balls > 0) || (cumulative && PlayerDescriptionManager.Instance.List[pd].GetTotalCareer(Parent.Mode).balls > 0)) && (team == 0 || String.Compare(FindTeam(pd), GetTeam(team)) == 0))
 							valid.Add(pd);
 					}
 					else if (mode == 2)
 					{
 						// Fielding rows use season totals only, whatever the cumulative setting.
 						if (PlayerDescriptionManager.Instance.List[pd].Catches > 0 || PlayerDescriptionManager.Instance.List[pd].Stumpings > 0 || PlayerDescriptionManager.Instance.List[pd].Runouts > 0)
-							if (team == 0 || FindTeam(pd).CompareTo(GetTeam(team)) == 0)
+							if (team == 0 || String.Compare(FindTeam(pd), GetTeam(team)) == 0)
 								valid.Add(pd);
 					}
 			}
@@ -356,7 +355,7 @@ namespace Cricket.Main
 							valid[j] = valid[i];
 							valid[i] = s;
 						}
-						else if (((!cumulative && PlayerDescriptionManager.Instance.List[valid[j]].Wickets == PlayerDescriptionManager.Instance.List[valid[i]].Wickets && PlayerDescriptionManager.Instance.List[valid[j]].BowlingAverage < PlayerDescriptionManager.Instance.List[valid[i]].BowlingAverage) || (cumulative && PlayerDescriptionManager.Instance.List[valid[j]].GetTotalCareer(Parent.Mode).wickets == PlayerDescriptionManager.Instance.List[valid[i]].GetTotalCareer(Parent.Mode).wickets && PlayerDescriptionManager.Instance.List[valid[j]].GetTotalCareer(Parent.Mode).BowlingAve > PlayerDescriptionManager.Instance.List[valid[i]].GetTotalCareer(Parent.Mode).BowlingAve)))
+						else if (((!cumulative && PlayerDescriptionManager.Instance.List[valid[j]].Wickets == PlayerDescriptionManager.Instance.List[valid[i]].Wickets && PlayerDescriptionManager.Instance.List[valid[j]].BowlingAverage < PlayerDescriptionManager.Instance.List[valid[i]].BowlingAverage) || (cumulative && PlayerDescriptionManager.Instance.List[valid[j]].GetTotalCareer(Parent.Mode).wickets == PlayerDescriptionManager.Instance.List[valid[i]].GetTotalCareer(Parent.Mode).wickets && PlayerDescriptionManager.Instance.List[valid[j]].GetTotalCareer(Parent.Mode).BowlingAve < PlayerDescriptionManager.Instance.List[valid[i]].GetTotalCareer(Parent.Mode).BowlingAve)))
 						{
 							String s = valid[j];
 							valid[j] = valid[i];
@@ -403,7 +402,7 @@ namespace Cricket.Main
 				if (PlayerDescriptionManager.Instance.List[valid[i]].IsPlayer)
 				{
 					int rows = 10;
-					start = Math.Max(0, i - (rows));
+					start = Math.Max(0, i - (rows - 1));
 					break;
 				}
 		}
@@ -1329,13 +1328,13 @@ namespace Cricket.Main
 				foreach (String t in Parent.PrevTeams[time][pool].Keys)
 					poolTeams.Add(t);
 				int posOffsetX = 0;
-				// Widest entry is taken by text height here, so the name column starts at a fixed
-				// offset.
+				// Widest entry is taken by text width here, so the name column fits the longest
+				// name.
 				for (int i = 0; i < poolTeams.Count; i++)
 				{
 					int ptn = posOffsetX;
 					Size rSize = defaultFont.Measure(poolTeams[i]);
-					posOffsetX = Math.Max(ptn, rSize.Height);
+					posOffsetX = Math.Max(ptn, rSize.Width);
 				}
 				int row2PosX2 = OpenGL.INNER_WIDTH - 25 - posOffsetX - 20;
 				// Column count for the table: Test drops NRR, and a domestic league with points
