@@ -27,9 +27,9 @@ namespace Cricket.Main
 
 		public override void ProcessVisual(float ms, float ms2)
 		{
-			// Skips drawing during any simulation mode, when Index is -1 or higher, or when child
-			// states exist.
-			if (Parent.SimulateFromStart || Parent.SimulateUntilNextFormat || Parent.SimulateUntilGame || Parent.Index >= -1 || Parent.Child.Count > 0)
+			// Skips drawing during any simulation mode, in a child match (Index is not -1), or when
+			// child matches exist.
+			if (Parent.SimulateFromStart || Parent.SimulateUntilNextFormat || Parent.SimulateUntilGame || Parent.Index != -1 || Parent.Child.Count > 0)
 				return;
 
 			global::Resources.Fonts.Font font = Theme.DefaultFont;
