@@ -75,14 +75,18 @@ namespace Cricket.Main
                     if (infos[i].FullName.IndexOf("auto") == -1 && infos[i].Extension.CompareTo(".sv") == 0)
                     {
                         String filename = infos[i].FullName;
-                        StreamReader sr = new StreamReader(filename);
+                        using (StreamReader sr = new StreamReader(filename))
+                        {
                         String line = sr.ReadLine();
                         if (line != null && line.IndexOf("VER") != -1)
                         {
                             // The version after "VER" is scaled by 1000 to an int, so "2.728"
-                            // becomes 2728 and passes the check below; a non-numeric version
-                            // throws from float.Parse.
-                            int ver = (int)(float.Parse(line.Substring(3)) * 1000);
+                            // becomes 2728 and passes the check below; a file with a non-numeric
+                            // version is skipped.
+                            float verF;
+                            if (!float.TryParse(line.Substring(3), out verF))
+                                continue;
+                            int ver = (int)(verF * 1000);
                             line = sr.ReadLine();
                             line = sr.ReadLine();
                             // Versioned files keep the label on the seventh line after the header,
@@ -115,6 +119,7 @@ namespace Cricket.Main
                         // The key is the count after adding, minus one, so the first file gets 0,
                         // the second 1, and so on.
                         names.Add(files.Count - 1, filename);
+                        }
                     }
                 }
             }
@@ -365,6 +370,7 @@ namespace Cricket.Main
                             CricketHeroesAndroid.MainActivity.Instance.UploadBrokenSave(true);
 
                             error = 1;
+                            loadAuto = false;
                             Loading = false;
                             // Working is cleared on both success and failure; otherwise DoWork
                             // would return early forever.
@@ -457,7 +463,7 @@ namespace Cricket.Main
                                 if (start > 0)
                                 {
                                     start--;
-                                    bar.SetValue(start);
+                                    bar?.SetValue(start);
                                 }
                                 SDL.Clear();
                                 CreateMenu();
@@ -471,7 +477,7 @@ namespace Cricket.Main
                                 if (start + c < files.Count)
                                 {
                                     start++;
-                                    bar.SetValue(start);
+                                    bar?.SetValue(start);
                                 }
                                 SDL.Clear();
                                 CreateMenu();
