@@ -137,19 +137,19 @@ namespace Cricket.Main
             else if (keyPressed)
             {
                 prevIndex = _listIndex;
-                if (_listIndex > -1)
+                if (_index > -1)
                 {
                     // Keyboard selection is exclusive: exactly the focused row is marked as
                     // selected.
-                    for (int i = 0; i < _list.Count; i++)
+                    for (int i = 2; i < _option.Count; i++)
                     {
-                        _list[i].Selected = false;
-                        if (i == _listIndex)
+                        ((MenuListValueColumns)_option[i]).Selected = false;
+                        if (i - 2 == _index)
                         {
-                            _list[i].Selected = true;
+                            ((MenuListValueColumns)_option[i]).Selected = true;
                         }
                     }
-                    String a1 = _list[_listIndex].Text;
+                    String a1 = _option[_index + 2].Text;
                     if (a1.EndsWith("*"))
                         a1 = a1.Substring(0, a1.Length - 1);
                     selected = (a1).ToString();
