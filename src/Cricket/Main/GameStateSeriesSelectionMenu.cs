@@ -170,6 +170,8 @@ namespace Cricket.Main
 
 			ProcessESC(true);
 
+			bool rowClick = (SDL.LeftButton) && (_listIndex == -1) && (error == 0);
+
 			if ((SDL.LeftButton) && (_listIndex != -1) && (error == 0))
 			{
 				SDL.Clear();
@@ -242,7 +244,7 @@ namespace Cricket.Main
 
 			// Tapping a row whose index equals the current selection plays it; a first tap only
 			// selects it.
-			if (_index > 9)
+			if (rowClick && (_index > 9))
 			{
 				Next();
 				CreateMenu();
