@@ -65,7 +65,7 @@ namespace Cricket.Main
             UpdateOptionIndexByKey();
 
             ProcessESC();
-            if ((SDL.LeftButton && _index != -1 && !keyPressed) || (SDL.Key(SDL.SDLK_ENTER) && !SDL.OldKey(SDL.SDLK_ENTER)))
+            if ((SDL.LeftButton && _index != -1 && !keyPressed) || (SDL.Key(SDL.SDLK_ENTER) && !SDL.OldKey(SDL.SDLK_ENTER) && _index != -1))
             {
                 SDL.Clear();
                 // Ids 1 to 4 open GameStateShop with a zero-based category; id 5 is the exchange.
