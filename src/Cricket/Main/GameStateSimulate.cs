@@ -488,7 +488,7 @@ namespace Cricket.Main
 			{
 				GameInstance child = ((GameInstance)Parent.Child[i]);
 
-				if (child.InningStatistics != null && child.InningNumber < child.InningStatistics.Length && child.InningStatistics[child.InningNumber] != null)
+				if (child.InningStatistics != null && child.InningNumber >= 0 && child.InningNumber < child.InningStatistics.Length && child.InningStatistics[child.InningNumber] != null)
 				{
 					if (child.Mode == GameInstance.GameMode.Test)
 					{
@@ -626,7 +626,6 @@ namespace Cricket.Main
 						else
 						{
 							GL.Translate(0, offset - start, 0);
-							offset += offset - start;
 						}
 
 						text = GenerateText(((GameInstance)Parent.Child[i]), i + 2);
