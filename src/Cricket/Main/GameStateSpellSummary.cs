@@ -61,9 +61,9 @@ namespace Cricket.Main
                 this.AddMultioptionButton(155, 8, OpenGL.INNER_WIDTH - (155 + 35) + 35, UIHeader.HEADER_HEIGHT - 8, 0, (iIdx > 0), 1, (iIdx < iIndex));
 
             int cv = 60;
-            // The bowler picker assumes iIdx2 is a valid BowlingOrder index once the menu is
-            // built.
-            this.AddMultioptionButton(155, cv, OpenGL.INNER_WIDTH - (155 + 35) + 35, cv + 30, 2, (iIdx2 > 0), 3, (iIdx2 < Parent.InningStatistics[iIdx].BowlingOrder.Count - 1), "BOWLER", Parent.InningStatistics[iIdx].BowlingOrder[iIdx2]);
+            // The bowler picker shows the current bowler while nobody is in the bowling order
+            // (iIdx2 is -1).
+            this.AddMultioptionButton(155, cv, OpenGL.INNER_WIDTH - (155 + 35) + 35, cv + 30, 2, (iIdx2 > 0), 3, (iIdx2 < Parent.InningStatistics[iIdx].BowlingOrder.Count - 1), "BOWLER", iIdx2 != -1 ? Parent.InningStatistics[iIdx].BowlingOrder[iIdx2] : Parent.Bowler.Name);
             cv += 35;
             string sp;
             if (iIdx2 != -1)
@@ -79,7 +79,7 @@ namespace Cricket.Main
             else
                 sp = "First over";
             // Next spell is enabled only while more than ten overs remain beyond the window start.
-            this.AddMultioptionButton(155, cv, OpenGL.INNER_WIDTH - (155 + 35) + 35, cv + 30, 10, (iIdx3 > 0), 11, (iIdx3 < Parent.InningStatistics[iIdx].Bowler[Parent.InningStatistics[iIdx].BowlingOrder[iIdx2]].Over.Count - 10), "SPELL", sp);
+            this.AddMultioptionButton(155, cv, OpenGL.INNER_WIDTH - (155 + 35) + 35, cv + 30, 10, (iIdx3 > 0), 11, (iIdx2 != -1 && iIdx3 < Parent.InningStatistics[iIdx].Bowler[Parent.InningStatistics[iIdx].BowlingOrder[iIdx2]].Over.Count - 10), "SPELL", sp);
             cv += 35;
         }
 
@@ -179,9 +179,10 @@ namespace Cricket.Main
                     break;
                 }
 
-            // Removal is keyed by the current bowler's name, matching the name used when the over
-            // was added if that bowler was the initial selection.
+            // Removal is keyed by the same name used when the over was added on entry.
             string name = Parent.Bowler.Name;
+            if (!Parent.InningStatistics[fidx].BowlingOrder.Contains(name) && Parent.InningStatistics[fidx].BowlingOrder.Count > 0)
+                name = Parent.InningStatistics[fidx].BowlingOrder[0];
             if (s.Length > 1 && first)
             {
                 if (Parent.InningStatistics[fidx].CurrentOver != null && Parent.InningStatistics[fidx].CurrentOver.Ball.Count > 0)
