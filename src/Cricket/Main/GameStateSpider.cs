@@ -104,7 +104,7 @@ namespace Cricket.Main
 				AddMultioptionButton(155, 8, OpenGL.INNER_WIDTH - 190 + 35, UIHeader.HEADER_HEIGHT - 8, 0, iIdx > 0, 1, iIdx < number);
 			}
 
-			string name = Parent.InningStatistics[iIdx].BattingOrder[iIdx2];
+			string name = Parent.InningStatistics[iIdx].BattingOrder.Count > 0 ? Parent.InningStatistics[iIdx].BattingOrder[Math.Max(iIdx2, 0)] : "";
 			string displayname = name;
 
 			// A player counts as having batted if he has faced a ball or is one of the two current
@@ -523,7 +523,14 @@ namespace Cricket.Main
 
 						for (int i = 0; i < scoreKeys.Count; i++)
 						{
-							OpenGL.SetColour(Theme.SpiderColourList[scoreKeys[i]], false);
+							if (scoreKeys[i] < Theme.SpiderColourList.Length)
+							{
+								OpenGL.SetColour(Theme.SpiderColourList[scoreKeys[i]], false);
+							}
+							else
+							{
+								OpenGL.SetColour(Color.White, false);
+							}
 							Theme.DefaultFont.Render(left + (scorePadding * i), top - 2 - 3, scoreKeys[i].ToString(), false);
 							int value = display ? Parent.InningStatistics[iIdx].Batsman[name].Breakdown.ContainsKey(scoreKeys[i]) ? Parent.InningStatistics[iIdx].Batsman[name].Breakdown[scoreKeys[i]] : 0 : 0;
 							OpenGL.SetColour(Color.White, false);
