@@ -59,11 +59,9 @@ namespace Cricket.Main
         {
             try
             {
-                // Writes to squad<selected>.sv under a per-profile folder. Spaces in the profile
-                // name become underscores, matching the folder CreateMenu creates.
-                StreamWriter stream = new StreamWriter(Game.WriteFolder + Game.APPFOLDER +
-                       "squads" + Game.PATH_SEPARATOR + GameObject.ProfileManager.Instance.ActiveProfile.Name.Replace(' ', '_') + Game.PATH_SEPARATOR +
-                       "squad" + selected + ".sv");
+                // Writes to the slot file that names maps the selected list index to, in the
+                // per-profile folder CreateMenu creates.
+                StreamWriter stream = new StreamWriter(names[int.Parse(selected)]);
                 // The header line starts with the team name and a dash. CreateMenu splits on the
                 // first '-' to filter slots by team, so the team name should not contain '-'.
                 stream.WriteLine(team + " - " + GameInstance.GAME_MODE_ID[(int)Parent.Mode] + " @ " + DateTime.Now.ToShortDateString() + " - " + Strings.Pad(DateTime.Now.Hour, 2) + ":" + Strings.Pad(DateTime.Now.Minute, 2));
@@ -75,7 +73,7 @@ namespace Cricket.Main
             {
                 error = 1;
             }
-            Parent.RemoveState();
+            if (error == 0) Parent.RemoveState();
         }
 
         /// <summary>
@@ -88,7 +86,7 @@ namespace Cricket.Main
                 FastFileReader reader = new FastFileReader(names[int.Parse(selected)]);
                 // Skips the header line; each remaining line is a player key.
                 reader.ReadLine();
-                selected2.Clear();
+                List<string> loaded = new List<string>();
                 while (!reader.EndOfStream)
                 {
                     string line = reader.ReadLine();
@@ -96,16 +94,18 @@ namespace Cricket.Main
                     // loads as a partial squad.
                     if (Main.GameObject.PlayerDescriptionManager.Instance.List.ContainsKey(line))
                     {
-                        selected2.Add(line);
+                        loaded.Add(line);
                     }
                 }
                 reader.Close();
+                selected2.Clear();
+                selected2.AddRange(loaded);
             }
             catch (Exception e)
             {
                 error = 1;
             }
-            Parent.RemoveState();
+            if (error == 0) Parent.RemoveState();
         }
         /// <summary>
         /// type 0 is the save screen and shows every slot; any other value is the load screen,
@@ -159,18 +159,20 @@ namespace Cricket.Main
                     "squads" + Game.PATH_SEPARATOR + GameObject.ProfileManager.Instance.ActiveProfile.Name.Replace(' ', '_'));
                 FileInfo[] list = info.GetFiles();
 
-                // Tops the folder up to at least 20 files by writing squad0 upward. Because this
-                // overwrites from index 0, existing squadN.sv files in that range are reset to
-                // EMPTY.
+                // Tops the folder up to at least 20 files by writing squad0 upward, skipping
+                // squadN.sv files that already exist.
                 if (list.Length < 20)
                 {
-                    for (int i = 0; i < (20 - list.Length); i++)
+                    for (int i = 0, made = 0; made < (20 - list.Length); i++)
                     {
-                        StreamWriter stream = new StreamWriter(Game.WriteFolder + Game.APPFOLDER +
+                        string path = Game.WriteFolder + Game.APPFOLDER +
                             "squads" + Game.PATH_SEPARATOR + GameObject.ProfileManager.Instance.ActiveProfile.Name.Replace(' ', '_') + Game.PATH_SEPARATOR +
-                            "squad" + i + ".sv");
+                            "squad" + i + ".sv";
+                        if (File.Exists(path)) continue;
+                        StreamWriter stream = new StreamWriter(path);
                         stream.WriteLine("EMPTY");
                         stream.Close();
+                        made++;
                     }
                     // Files are listed again so the new slots are included.
                     list = info.GetFiles();
@@ -260,7 +262,7 @@ namespace Cricket.Main
                 {
                     _listIndex = _listIndex;
                     // With keyboard navigation, the highlighted row becomes the selection.
-                    selected = _listIndex.ToString();
+                    selected = _listIndex == -1 ? "-1" : (start + _listIndex).ToString();
                     if (keyPressed)
                     {
                         CreateMenu(_index != prevIndex);
@@ -278,7 +280,7 @@ namespace Cricket.Main
                 // Clicking a row toggles it; clicking it again clears the selection.
                 _list[_listIndex].Selected = !_list[_listIndex].Selected;
                 if (_list[_listIndex].Selected)
-                    selected = _listIndex.ToString();
+                    selected = (start + _listIndex).ToString();
                 else
                     selected = "-1";
                 CreateMenu();
