@@ -41,8 +41,23 @@ namespace Cricket.Main
             this.CreateMenu();
 
             selected = new List<string>();
-            // This loop only ends once two distinct teams pass every test, so it never returns if
-            // fewer than two options qualify.
+            int qualifying = 0;
+            foreach (MenuOption o in this._option)
+            {
+                if (!String.IsNullOrEmpty(o.Text)
+                    && TeamManager.Instance.TeamList.ContainsKey(o.Text)
+                    && TeamManager.Instance.TeamList[o.Text].Players != null
+                    && TeamManager.Instance.GetBattingTeamStrength(o.Text) >= minSkill
+                    && TeamManager.Instance.GetBowlingTeamStrength(o.Text) >= minSkill
+                    && TeamManager.Instance.TeamList[o.Text].Players.Count >= Parent.Expected)
+                {
+                    qualifying++;
+                }
+            }
+            // The draw is skipped when fewer than two options qualify.
+            if (qualifying < 2)
+                return;
+            // This loop only ends once two distinct teams pass every test.
             while (selected.Count < 2)
             {
                 int index = Random.Rand.Next() % this._option.Count;
@@ -91,8 +106,8 @@ namespace Cricket.Main
         }
         /// <summary>
         /// With onlyList true, the saved index and the option list are kept and only _list is
-        /// rebuilt. Items are still appended to _option and fullList on every call, so both grow
-        /// with each rebuild.
+        /// rebuilt. Rows are appended to _option only on a full rebuild, and fullList lists each
+        /// team once.
         /// </summary>
         public override void CreateMenu(bool onlyList = false)
         {
@@ -156,7 +171,8 @@ namespace Cricket.Main
             {
                 // Every remaining team is added to fullList whatever its type, so an index into
                 // fullList does not match the position in _option.
-                this.fullList.Add(key);
+                if (!this.fullList.Contains(key))
+                    this.fullList.Add(key);
 
                 MenuList item;
 
@@ -181,7 +197,8 @@ namespace Cricket.Main
 
                 if (TeamManager.Instance.TeamList[key].Type == this.type)
                 {
-                    _option.Add(item);
+                    if (!onlyList)
+                        _option.Add(item);
                     j++;
                 }
                 if (TeamManager.Instance.TeamList[key].Type == this.type)
@@ -383,7 +400,8 @@ namespace Cricket.Main
                         break;
                     case 2:
                         {
-                            Next(overrideIdx);
+                            if (selected.Count == 2)
+                                Next(overrideIdx);
                         }
                         break;
                     case 3:
