@@ -131,6 +131,17 @@ namespace Cricket.Main
             }
         }
 
+        private bool HumanSquadPending()
+        {
+            if (!string.IsNullOrEmpty(Parent.DomesticLeague))
+                return false;
+            foreach (string pool in Parent.Teams.Keys)
+                foreach (string team in Parent.Teams[pool].Keys)
+                    if (TeamManager.Instance.TeamList[team].Squad.Count == 0 && Parent.TeamList[pool][team].Control == TeamManager.Control.HUMAN_PLAYER)
+                        return true;
+            return false;
+        }
+
         /// <summary>
         /// Teams with an empty squad get one: a human team outside a domestic league picks it on a
         /// modal screen, every other team is auto-filled.
@@ -147,6 +158,9 @@ namespace Cricket.Main
                     {
                         if(string.IsNullOrEmpty(Parent.DomesticLeague) && Parent.TeamList[pool][team].Control == TeamManager.Control.HUMAN_PLAYER)
                         {
+                            // One squad screen at a time; the others open after it finishes.
+                            if (flag)
+                                continue;
                             flag = true;
                             GameStateSquadSelection state = new GameStateSquadSelection(false, team, pool);
                             state.Parent = Parent;
@@ -163,6 +177,12 @@ namespace Cricket.Main
                                         state.ModalRenderFadeOut(() =>
                                         {
                                             this.fadedOut = false;
+
+                                            if (HumanSquadPending())
+                                            {
+                                                Next(ms);
+                                                return;
+                                            }
 
                                             // transition to series
                                             Parent.RemoveAllStates();
