@@ -91,6 +91,11 @@ namespace Cricket.Main
           time = new DateTime(Parent.calendarYear, Parent.calendarMonth, Parent.calendarDay);
           for (int i = 0; i < start; i++)
           {
+            // As in the listing below, every fixture counts toward the day, but only the ones
+            // after the next game move the date on.
+            ++gameInDay;
+            if (i <= Parent.TournamentGameNumber[pName])
+              continue;
             // From the third fixture on, a game can share a day with another only when neither
             // team played in either of the two fixtures before it. This allows two games a day
             // instead of one.
@@ -131,17 +136,14 @@ namespace Cricket.Main
                 time = time.AddDays(3);
               else
                 time = time.AddDays(2);
-              // The reset happens before the increment below, so a new day starts with a count of
-              // 1.
               gameInDay = 0;
             }
-            ++gameInDay;
           }
         }
 
         int opt = 0;
-        // Every fixture is listed, not a page of Max rows. start only shifts the projected dates.
-        for (int i = 0; i < Parent.TournamentFixtures[pName].Count; i++)
+        // Fixtures are listed from start onward, and the projected dates follow on from the skipped games.
+        for (int i = start; i < Parent.TournamentFixtures[pName].Count; i++)
         {
           string desc = Parent.TournamentFixtures[pName][i].Team1 + " vs " + Parent.TournamentFixtures[pName][i].Team2 + " at " + Parent.TournamentFixtures[pName][i].Venue;
           // An empty team name marks a bye, and the line then shows only the team that sits out.
@@ -253,12 +255,12 @@ namespace Cricket.Main
 
     public override void ProcessInput(float ms)
     {
-      // On the first pass the pool is always reset to the first valid one, which overrides the
-      // constructor's _pool argument.
+      // On the first pass the pool is reset to the first valid one only when it has no team list.
       if (firstRun)
       {
         firstRun = false;
-        pool = Parent.FindFirstPool();
+        if (!Parent.TeamList.ContainsKey(Parent.GetPoolName(pool)))
+          pool = Parent.FindFirstPool();
         CreateMenu();
       }
 
