@@ -147,8 +147,11 @@ namespace Cricket.Main
 
 					// Add before Remove so the team value is read from the old pool while it still
 					// exists; Add throws if the name is already in the next pool.
-					Parent.TeamList[nextPool].Add(name, Parent.TeamList[teamPool][name]);
-					Parent.TeamList[teamPool].Remove(name);
+					if (nextPool != teamPool)
+					{
+						Parent.TeamList[nextPool].Add(name, Parent.TeamList[teamPool][name]);
+						Parent.TeamList[teamPool].Remove(name);
+					}
 					// Rebuilt so option indexes and texts reflect the new pool layout.
 					CreateMenu();
 
