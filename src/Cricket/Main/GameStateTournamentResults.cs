@@ -160,6 +160,8 @@ namespace Cricket.Main
 			string path = Game.WriteFolder + "reports" + Game.PATH_SEPARATOR + "tournament_results-" + DateTime.Now.ToShortDateString().Replace("/", "-") + ".csv";
 			Game.EnsureFolderExists(path);
 			System.IO.StreamWriter file = new System.IO.StreamWriter(path);
+			try
+			{
 			file.WriteLine("Team1,Team2,Result");
 			int i = 0, count = 0, countN = 0;
 			
@@ -176,7 +178,11 @@ namespace Cricket.Main
 				file.WriteLine(left + "," + right + "," + result);
 				
 			}
-			file.Close();
+			}
+			finally
+			{
+				file.Close();
+			}
 		}
 
 		/// <summary>
