@@ -143,6 +143,7 @@ namespace Cricket.Main
 
 			ProcessESC();
 			// Enter
+			bool clicked = SDL.LeftButton;
 			if (SDL.LeftButton)
 			{
 				if (_listIndex != -1 && error == 0)
@@ -213,7 +214,7 @@ namespace Cricket.Main
 			}
 			// Any preset or custom row (id 10 or above) goes through Next: the first click selects
 			// it, a second click on the same row starts it.
-			if (_index > 9)
+			if (clicked && _index > 9)
 			{
 				Next();
 				CreateMenu(false);
