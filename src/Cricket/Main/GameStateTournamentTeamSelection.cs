@@ -135,8 +135,8 @@ namespace Cricket.Main
             ModalRenderFadeOut(() =>
             {
                 int current = 0;
-                // Integer division: with 8 picks and 3 pools the step is 2, so only 6 teams are
-                // placed and the last 2 picks are dropped. With 8 picks and 2 pools, each pool
+                // Integer division: with 8 picks and 3 pools the step is 2, and the 2 remaining
+                // picks go one each to the first pools. With 8 picks and 2 pools, each pool
                 // gets 4 teams.
                 int step = teams / Parent.TournamentPools;
                 Parent.ClearTeam();
@@ -145,7 +145,7 @@ namespace Cricket.Main
                     // Pools are named by uppercase letter from 65 ('A'), so pool 0 is "A" and pool
                     // 1 is "B".
                     string pool = ((char)(65 + i)) + "";
-                    for (int j = 0; j < step; j++)
+                    for (int j = 0; j < step + (i < teams % Parent.TournamentPools ? 1 : 0); j++)
                     {
                         Parent.AddTeam(pool, selected[current], TeamManager.Control.CPU);
                         // The squad is cleared for every team placed in a pool, so later screens
