@@ -239,9 +239,8 @@ namespace Cricket.Main {
 			float height = (OpenGL.INNER_HEIGHT - 90 - 55) / (float)size - 10;
 			int i = 0;
 			int j = 0;
-			// A row is created for every player, not only the visible page; the start offset is
-			// not used here.
-			for (int y = 0; y < valid.Count; y++) {
+			// A row is created only for the visible page, beginning at the start offset.
+			for (int y = start; y < valid.Count && y < start + size; y++) {
 				string star = "";
 				if (PlayerDescriptionManager.Instance.List[valid[y]].Keeper)
 					star = "*";
