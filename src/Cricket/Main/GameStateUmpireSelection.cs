@@ -18,6 +18,7 @@ namespace Cricket.Main
 		string team;
 
 		MenuTrackBar bar;
+		int lastKeyListIndex = -1;
 		public int done = 0;
 
 		#region Properties
@@ -84,6 +85,7 @@ namespace Cricket.Main
 						item.Highlighted = true;
 					}
 					_option.Add(item);
+					_list.Add(item);
 					listV.Add(names[i]);
 					k++;
 				}
@@ -247,11 +249,11 @@ namespace Cricket.Main
 			}
 			else if (keyPressed)
 			{
-				if (_listIndex != _listIndex && _index != prevIndex && !ignoreSelect)
+				if (_listIndex != lastKeyListIndex && _index != prevIndex && !ignoreSelect)
 				{
 					_index = -1;
 				}
-				_listIndex = _listIndex;
+				lastKeyListIndex = _listIndex;
 				if (!ignoreSelect)
 				{
 					if (_index == -1
@@ -370,6 +372,10 @@ namespace Cricket.Main
 		}
 		public void Next()
 		{
+			if (selected.Count < 2)
+			{
+				return;
+			}
 			try
 			{
 				ModalRenderFadeOut(() =>
