@@ -245,6 +245,7 @@ namespace Cricket.Main
                 this.UpdateListIndex(0);
             }
             this.ProcessESC();
+            bool activate = SDL.LeftButton || SDL.Key(SDL.SDLK_ENTER) && !SDL.OldKey(SDL.SDLK_ENTER);
             if (SDL.LeftButton && this._listIndex != -1)
             {
                 SDL.Clear();
@@ -290,15 +291,17 @@ namespace Cricket.Main
                     CreateMenu();
                 }
                 else
-                            start = bar.Max - max;
+                            start = Math.Max(0, bar.Max - max);
                         break;
                     case 2:
+                        if (selected == "-1")
+                            break;
                         this.ModalRenderFadeOut(new Action(delegate ()
                         {
                             // Apply the chosen ground to the pitch, reload its textures and build
                             // the field unless the match simulates from the start, then show the
                             // weather before team selection.
-                            this.Parent.PitchDescription = PitchDescriptionManager.Instance.PitchList[selected];
+                            this.Parent.PitchDescription = PitchDescriptionManager.Instance.PitchList[listV[int.Parse(selected)]];
                             ((PitchDescription)this.Parent.PitchDescription).Parent = this.Parent;
                             Pitch.Instance(Parent).Description = Parent.PitchDescription;
                             if(Parent.SimulateFromStart)
@@ -335,7 +338,7 @@ namespace Cricket.Main
             }
             // An option id above 9 is a venue row. Pressing the row that is already selected
             // starts the match, so a second tap on the same venue means play.
-            if (this._index > 9)
+            if (this._index > 9 && activate)
             {
                 string next = (this._index - 10).ToString();
                 if (next == selected)
@@ -349,9 +352,9 @@ namespace Cricket.Main
         {
             this.ModalRenderFadeOut(new Action(delegate ()
             {
-                // The selected value is a list position, so start is subtracted to index into the
-                // current _option list.
-                string s = _option[int.Parse(selected) - start].Text;
+                // The selected value is a list position, which indexes the venue names held in
+                // listV.
+                string s = listV[int.Parse(selected)];
                     this.Parent.PitchDescription = PitchDescriptionManager.Instance.PitchList[s];
                     ((PitchDescription)this.Parent.PitchDescription).Parent = this.Parent;
                     Pitch.Instance(Parent).Description = Parent.PitchDescription;
@@ -438,7 +441,7 @@ namespace Cricket.Main
                     int x = (int)SDL.MouseX + 30;
                     int y = (int)SDL.MouseY;
                     int x2 = x + maxWidth + 10 + 110;
-                    int y2 = y + p.Height * 5 + 25;
+                    int y2 = y + p.Height * 6 + 25;
                     // If the tooltip would run past the bottom edge, shift the whole frame up by
                     // the overflow.
                     if (y2 > OpenGL.INNER_HEIGHT)
