@@ -458,10 +458,10 @@ namespace Cricket.Main
 					
 					int TRBCount = 0;
 				
-					int[] oldIndex = new int[TeamManager.Instance.TeamList[t1].Players.Count];
-					int[] oldIndex2 = new int[TeamManager.Instance.TeamList[t1].Players.Count];
+					int[] oldIndex = new int[TeamManager.Instance.TeamList[t2].Players.Count];
+					int[] oldIndex2 = new int[TeamManager.Instance.TeamList[t2].Players.Count];
 		
-					for(int i = 0; i < TeamManager.Instance.TeamList[t1].Players.Count; i++)
+					for(int i = 0; i < TeamManager.Instance.TeamList[t2].Players.Count; i++)
 					{
 							oldIndex[i] = i;
 							oldIndex2[i] = i;
@@ -815,12 +815,12 @@ namespace Cricket.Main
 						
 						
 						
-						UICore.DrawWindow(OpenGL.INNER_WIDTH / 4 - W / 2 - 10 + 5, 150 + i * h2 - 2, OpenGL.INNER_WIDTH / 4 + W / 2 + 10 - 5, 150 + i * h2 + size.Height + 220, null);
+						UICore.DrawWindow(OpenGL.INNER_WIDTH / 4 - W / 2 - 10 + 5, 150 + i * h2 - 2, OpenGL.INNER_WIDTH / 4 + W / 2 + 10 - 5, 150 + i * h2 + size.Height + 2, null);
 						OpenGL.SetColour(Color.White, false);
 						Theme.DefaultFont.Render(OpenGL.INNER_WIDTH / 4 - font.Measure(s).Width / 2, 150 + i * h2 + size.Height, s, false);
 					
 						OpenGL.SetColour(Color.White, false);
-						UICore.DrawWindow(OpenGL.INNER_WIDTH * 3 / 4 - W / 2 - 10 + 5, 150 + i * h2 - 2, OpenGL.INNER_WIDTH * 3 / 4 + W / 2 + 10 - 5, 150 + i * h2 + size.Height + 220, null);
+						UICore.DrawWindow(OpenGL.INNER_WIDTH * 3 / 4 - W / 2 - 10 + 5, 150 + i * h2 - 2, OpenGL.INNER_WIDTH * 3 / 4 + W / 2 + 10 - 5, 150 + i * h2 + size.Height + 2, null);
 						OpenGL.SetColour(Color.White, false);
 						
 						Theme.DefaultFont.Render(OpenGL.INNER_WIDTH * 3 / 4 - font.Measure(ss).Width / 2, 150 + i * h2 + size.Height, ss, false);
