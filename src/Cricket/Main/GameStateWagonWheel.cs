@@ -104,6 +104,9 @@ namespace Cricket.Main
 					}
 				}
 
+				if (this.iIdx2 == -1)
+					this.iIdx2 = 0;
+
 				CreateMenu();
 			}
 
