@@ -256,6 +256,7 @@ namespace Cricket.Main
 
             // A side with no runs gets a zero coefficient; its worm is not drawn, and this avoids
             // scaling against an rMax of zero.
+            if (rMax / yDivisions < 1) { rMax = 2 * yDivisions; }
             yCoef = r11 == 0 ? 0 : ((float)(OpenGL.INNER_HEIGHT - 70 - 43) / rMax);
             yCoef2 = r21 == 0 ? 0 : ((float)(OpenGL.INNER_HEIGHT - 70 - 43) / rMax);
 
@@ -442,10 +443,10 @@ namespace Cricket.Main
                         float[,] value = new float[tCount, 2];
                         for (int j = 0; j < tCount; j++)
                         {
-                            value[j, 0] = xOffset;
+                            value[j, 0] = xOffset2 + 10f;
                             value[j, 1] = key + j * 9;
 
-                            float dx = SDL.MouseX - (xOffset + 10f);
+                            float dx = SDL.MouseX - (xOffset2 + 10f);
                             float dy = SDL.MouseY - (key + j * 9);
                             float dist = (float)Math.Sqrt(dx * dx + dy * dy);
                             if (dist < minDist && dist < 10f)
@@ -519,9 +520,9 @@ namespace Cricket.Main
             {
                 if (i % oversGap == 0)
                 {
-                    // Width is measured for i/6 while i itself is drawn, so labels with more than
-                    // one digit sit slightly off centre.
-                    System.Drawing.Size textSize = font.Measure((i / 6).ToString());
+                    // Width is measured for the same label that is drawn, so each label sits
+                    // centred on its grid line.
+                    System.Drawing.Size textSize = font.Measure(i.ToString());
 
                     OpenGL.SetColour(System.Drawing.Color.Yellow);
                     Theme.DefaultFont.Render((int)xOffset + (int)(i * xGap2) - textSize.Width / 2, OpenGL.INNER_HEIGHT - 20, i.ToString());
