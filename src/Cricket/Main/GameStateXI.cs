@@ -145,9 +145,9 @@ namespace Cricket.Main
             int height = s.Height + 20;
             int halfHeight = height / 2;
 
-            // The box starts half a height below y1 and is itself only half a height tall.
+            // The box starts half a height below y1 and is one full height tall.
             y1 += halfHeight;
-            int y2 = y1 + halfHeight;
+            int y2 = y1 + height;
 
             OpenGL.SetColour(Colour.White);
             UICore.DrawWindow(x1, y1, x2, y2);
