@@ -217,19 +217,18 @@ namespace Cricket.Main
                     DatabaseManager.Instance.ExecuteCommand("main", "alter table innings_history add column byes integer");
                     DatabaseManager.Instance.ExecuteCommand("main", "alter table innings_history add column balls integer");
                 }
-                // The statements run in order inside one try. The first CREATE INDEX that fails,
-                // for example because the index already exists, skips every index after it in this
-                // block, and the failure is swallowed.
+                // The statements run in order inside one try; an index that already exists is
+                // left as it is, so the indexes after it are still made.
                 try
                 {
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_IH_profile ON innings_history(profile ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_IH_team1 ON innings_history(team1 ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_IH_team2 ON innings_history(team2 ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_IH_runs ON innings_history(runs ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_IH_wickets ON innings_history(wickets ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_IH_mode ON innings_history(mode ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_IH_game_id ON innings_history(game_id ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_IH_inning ON innings_history(inning ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_IH_profile ON innings_history(profile ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_IH_team1 ON innings_history(team1 ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_IH_team2 ON innings_history(team2 ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_IH_runs ON innings_history(runs ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_IH_wickets ON innings_history(wickets ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_IH_mode ON innings_history(mode ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_IH_game_id ON innings_history(game_id ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_IH_inning ON innings_history(inning ASC)");
                 }
                 catch (Exception) { }
 
@@ -254,15 +253,15 @@ namespace Cricket.Main
                 }
                 try
                 {
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH_profile ON batting_history(profile ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH_player ON batting_history(player ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH_team ON batting_history(team ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH_runs ON batting_history(runs ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH_not_out ON batting_history(not_out ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH_mode ON batting_history(mode ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH_match_id ON batting_history(match_id ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH_inning_id ON batting_history(inning_id ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH_how_out ON batting_history(how_out ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH_profile ON batting_history(profile ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH_player ON batting_history(player ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH_team ON batting_history(team ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH_runs ON batting_history(runs ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH_not_out ON batting_history(not_out ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH_mode ON batting_history(mode ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH_match_id ON batting_history(match_id ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH_inning_id ON batting_history(inning_id ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH_how_out ON batting_history(how_out ASC)");
                 }
                 catch (Exception) { }
 
@@ -285,16 +284,16 @@ namespace Cricket.Main
                 }
                 try
                 {
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH2_profile ON bowling_history(profile ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH2_player ON bowling_history(player ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH2_team ON bowling_history(team ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH2_wickets ON bowling_history(wickets ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH2_runs ON bowling_history(runs ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH2_mode ON bowling_history(mode ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH2_team1 ON bowling_history(team1 ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH2_team2 ON bowling_history(team2 ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH2_match_id ON bowling_history(match_id ASC)");
-                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX Idx_BH2_inning_id ON bowling_history(inning_id ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH2_profile ON bowling_history(profile ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH2_player ON bowling_history(player ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH2_team ON bowling_history(team ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH2_wickets ON bowling_history(wickets ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH2_runs ON bowling_history(runs ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH2_mode ON bowling_history(mode ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH2_team1 ON bowling_history(team1 ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH2_team2 ON bowling_history(team2 ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH2_match_id ON bowling_history(match_id ASC)");
+                    DatabaseManager.Instance.ExecuteCommand("main", "CREATE INDEX IF NOT EXISTS Idx_BH2_inning_id ON bowling_history(inning_id ASC)");
                 }
                 catch (Exception) { }
 
@@ -415,15 +414,15 @@ namespace Cricket.Main
 
             }
 
-            // Unlike ReloadStats, this does not delete existing rows first. It relies on the flag
-            // to avoid inserting the same statistics twice.
+            // ReloadStats deletes existing rows first, so a later reset of the flag does not
+            // insert the same statistics twice; without its tables the lines are replayed alone.
             if (!Main.GameObject.Config.SettingsManager.Instance.SettingIs("loaded-stats", "true"))
             {
-                string[] lines = Game.AssetToLines(Game.StatsSQL);
-                foreach (var l in lines)
-                {
-                    DatabaseManager.Instance.ExecuteCommand("main", l);
-                }
+                if (DatabaseManager.Instance.DoesTableExist("main", "espn_bat"))
+                    ReloadStats();
+                else
+                    foreach (var l in Game.AssetToLines(Game.StatsSQL))
+                        DatabaseManager.Instance.ExecuteCommand("main", l);
                 // The flag is set only after every line has run. A failure partway leaves it
                 // unset, and the lines are replayed from the start next time.
                 Main.GameObject.Config.SettingsManager.Instance.UpdateSetting("loaded-stats", "true");
