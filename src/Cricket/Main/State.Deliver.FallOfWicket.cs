@@ -59,6 +59,9 @@ namespace Cricket.Main
 		int fidx = -1;
 		int pfidx = -1;
 
+		[NonSerialized]
+		private bool relationshipAdjusted;
+
 		private int facing1;
 
 		private int frames = 0;
@@ -704,8 +707,9 @@ namespace Cricket.Main
 			// A lofted dismissal with aggressiveness under 200 lowers the striker's relationship
 			// with the non-striker by 1.
 			if (State != null && State.simAux != null && State.battingAux != null
-				&& State.simAux.lofted)
+				&& State.simAux.lofted && !this.relationshipAdjusted)
 			{
+				this.relationshipAdjusted = true;
 				string batsman = this.Parent.Batsman[this.ofacing].Name;
 				string nonstriker = this.Parent.Batsman[(this.ofacing + 1) % 2].Name;
 
@@ -747,7 +751,9 @@ namespace Cricket.Main
 				{
 					// Clearing the name leaves an empty crease slot for ChooseBatsman to fill.
 					// LastFacing is stored 1-based (1 or 2).
-					this.Parent.Batsman[ofacing].Name = "";
+					int outIdx = this.Stat != null && this.Parent.Batsman[(ofacing + 1) % 2].Name == this.Stat.ID
+						? (ofacing + 1) % 2 : ofacing;
+					this.Parent.Batsman[outIdx].Name = "";
 					this.Parent.InningStatistics[this.Parent.InningNumber].LastFacing = ofacing == 0 ? 1 : 2;
 				}
 
