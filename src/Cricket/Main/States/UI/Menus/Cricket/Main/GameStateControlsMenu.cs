@@ -37,9 +37,9 @@ namespace Cricket.Main.States.UI.Menus.Cricket.Main
             int x = OpenGL.INNER_WIDTH / 2 - (UICore.BUTTON_WIDTH + UICore.BUTTON_PADDING + UICore.BUTTON_WIDTH) / 2;
             // The index 1 and 2 given to each option match the cases that switch mode in
             // ProcessInput.
-            _option.Add(new MenuOption(x, y, x + UICore.BUTTON_WIDTH / 2, y + UICore.BUTTON_HEIGHT, "BATTING", 1));
+            _option.Add(new MenuOption(x, y, x + UICore.BUTTON_WIDTH, y + UICore.BUTTON_HEIGHT, "BATTING", 1));
             x += UICore.BUTTON_WIDTH + UICore.BUTTON_PADDING;
-            _option.Add(new MenuOption(x, y, x + UICore.BUTTON_WIDTH / 2, y + UICore.BUTTON_HEIGHT, "BOWLING", 2));
+            _option.Add(new MenuOption(x, y, x + UICore.BUTTON_WIDTH, y + UICore.BUTTON_HEIGHT, "BOWLING", 2));
         }
 
         public void ProcessNone()
