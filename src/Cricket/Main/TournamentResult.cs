@@ -59,9 +59,9 @@ namespace Cricket.Main
 
                 float bb = float.Parse(s[7]);
                 int balls = (int)bb;
-                // Overs are stored as overs.balls, e.g. 12.4 gives 12*6+4 = 76 balls. Float
-                // rounding can make the tenth-digit come out one short.
-                balls = balls * 6 + (int)((bb - balls) * 10);
+                // Overs are stored as overs.balls, e.g. 12.4 gives 12*6+4 = 76 balls. The
+                // tenth-digit is rounded to absorb float error.
+                balls = balls * 6 + (int)Math.Round((bb - balls) * 10);
 
                 OverStatistics os = new OverStatistics();
                 // Rebuilds empty balls only so that over counts match; ball detail is not
@@ -197,7 +197,7 @@ namespace Cricket.Main
 
                     float bb = float.Parse(s[1]);
                     int balls = (int)bb;
-                    balls = balls * 6 + (int)((bb - balls) * 10);
+                    balls = balls * 6 + (int)Math.Round((bb - balls) * 10);
 
                     OverStatistics os = new OverStatistics();
                     while (balls > 0)
