@@ -101,12 +101,16 @@ namespace Cricket.Main.UI
 				UI.UICore.DrawUIComponent(X1, Y1, X2, Y2, sprite, true, true, false);
 			}
 
-			// These lookups index Animation directly and run before the ContainsKey test below.
-			float width = Resources.Sprites.SpritesheetManager.Instance.GetSpriteSheet(Spritesheet).Sprites[Sprite].Animations[Animation].Frames[0].Width;
-			float height = Resources.Sprites.SpritesheetManager.Instance.GetSpriteSheet(Spritesheet).Sprites[Sprite].Animations[Animation].Frames[0].Height;
+			// These lookups index Animation only after the ContainsKey test below.
+			float width = 0f;
+			float height = 0f;
 
 			if (Resources.Sprites.SpritesheetManager.Instance.GetSpriteSheet(Spritesheet).Sprites[Sprite].Animations.ContainsKey(Animation))
+			{
+				width = Resources.Sprites.SpritesheetManager.Instance.GetSpriteSheet(Spritesheet).Sprites[Sprite].Animations[Animation].Frames[0].Width;
+				height = Resources.Sprites.SpritesheetManager.Instance.GetSpriteSheet(Spritesheet).Sprites[Sprite].Animations[Animation].Frames[0].Height;
 				Resources.Sprites.SpritesheetManager.Instance.GetSpriteSheet(Spritesheet).BlitSprite2DAlpha4(Sprite, Animation, 0, X1 + 14, (Y1 + Y2) / 2 - 12, width / (height / 24f), 24f);
+			}
 			
 			Resources.Fonts.Font scFont = UI.UICore.IsTabletDevice || Y2 - Y1 + 1 < UI.UICore.BUTTON_HEIGHT ? Theme.DefaultFont75 : Theme.DefaultFont;
 			if (!Justify)
