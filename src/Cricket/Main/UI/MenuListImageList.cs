@@ -134,10 +134,9 @@ namespace Cricket.Main.UI
 			
 			float width = Resources.Sprites.SpritesheetManager.Instance.GetSpriteSheet(Spritesheet).Sprites[Sprite].Animations[Animation[Current]].Frames[0].Width;
 			float height = Resources.Sprites.SpritesheetManager.Instance.GetSpriteSheet(Spritesheet).Sprites[Sprite].Animations[Animation[Current]].Frames[0].Height;
-			// The frame width and height are swapped here, so the icon box is the frame's height
-			// wide and its width tall.
-			float w2 = height;
-			float h2 = width;
+			// The icon box takes the frame's width and height.
+			float w2 = width;
+			float h2 = height;
 			
 			Resources.Fonts.Font scFont = UI.UICore.IsTabletDevice || Y2 - Y1 + 1 < UI.UICore.BUTTON_HEIGHT ? Theme.DefaultFont75 : Theme.DefaultFont;
 			Size m = scFont.Measure(Text);
