@@ -177,8 +177,8 @@ namespace Cricket.Main.UI {
 				OpenGL.SetColour(TextColour);
 			}
 			// The label gets the row width minus every column width and its 15 px gap; this loop
-			// reads ColumnWidths[i] for each name, so ColumnWidths must be non-null with at least
-			// as many entries as ColumnNames.
+			// reads ColumnWidths[i] for each name when ColumnWidths is set, otherwise the measured
+			// ColumnWidth.
 			int textWidth = X2 - X1 + 1;
 			int maxWidth = 0;
 			for (int i = 0; i < ColumnNames.Count; i++) {
@@ -186,7 +186,7 @@ namespace Cricket.Main.UI {
 				if (measured.Width > maxWidth) {
 					maxWidth = measured.Width;
 				}
-				textWidth -= (int)(ColumnWidths[i] + 15);
+				textWidth -= (int)((ColumnWidths != null ? ColumnWidths[i] : ColumnWidth) + 15);
 			}
 			string text = Text;
 			bool dot = false;
@@ -204,8 +204,8 @@ namespace Cricket.Main.UI {
 			// The value area is drawn 2 px inset at top and bottom and restored after the loop.
 			Y1 += 2; Y2 -= 2;
 			for (int j = 0; j < ColumnValues.Count; j++) {
-				// A null value is skipped unless Always is set; with Always and a null value, the
-				// GetType call below throws.
+				// A null value is skipped unless Always is set; with Always, a null value is drawn
+				// as empty text.
 				if ((ColumnValues[j] != null || Always)) {
 					if (Widths != null) {
 						w2 = (int)Widths[j];
@@ -213,9 +213,9 @@ namespace Cricket.Main.UI {
 					}
 					// Strings are drawn centred in their column; any other value is parsed as a
 					// float in 0..1 and drawn as a progress bar.
-					if (ColumnValues[j].GetType() == typeof(string)) {
-						Size measured = main.Measure(ColumnValues[j].ToString());
-						main.Render(xStart + w2 / 2 - measured.Width / 2, (Y1 + Y2) / 2 + measured.Height / 2, ColumnValues[j].ToString(), false);
+					if (ColumnValues[j] == null || ColumnValues[j].GetType() == typeof(string)) {
+						Size measured = main.Measure(Convert.ToString(ColumnValues[j]));
+						main.Render(xStart + w2 / 2 - measured.Width / 2, (Y1 + Y2) / 2 + measured.Height / 2, Convert.ToString(ColumnValues[j]), false);
 					} else {
 						UICore.DrawProgressBar(xStart, Y1 + 4, xStart + w2, Y2 - 4, 0f, 1f, float.Parse(ColumnValues[j].ToString()));
 					}
