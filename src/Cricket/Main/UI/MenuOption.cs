@@ -102,7 +102,7 @@ namespace Cricket.Main.UI
 
 		public virtual string GetSound()
 		{
-			string t = Text.ToLower();
+			string t = (Text ?? "").ToLower();
 
 			// Text is compared in lower case. The "list" sound applies to options wider than half
 			// the inner screen.
@@ -741,6 +741,7 @@ namespace Cricket.Main.UI
 			{
 				_colour = Colour.White;
 			}
+			Colour = _colour;
 
 			Convert = _convert;
 			IsInteger = _IsInteger;
