@@ -303,14 +303,14 @@ namespace Cricket.Main.UI
                 .Frames[0].Height, x2 - x1 - (right ? SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Width : 0) - (left ? SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Width : 0), y2 - y1 - 2 * SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height, false, false);
             }
 
-            if (left && !right)
+            if (left)
             {
                 SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSpriteScale2D("gui", prefix + "_left", 0, x1, y1 + SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height,
                     SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Width,
                     y2 - y1 - 2 * SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height, false, left);
             }
 
-            if (right && !left)
+            if (right)
             {
                 SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSpriteScale2D("gui", prefix + "_right", 0, x2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Width,
                     y1 + SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height,
@@ -1387,7 +1387,7 @@ namespace Cricket.Main.UI
                 f.Render(OpenGL.INNER_WIDTH / 2 - tSize.Width / 2, OpenGL.INNER_HEIGHT - Theme.SmallBottomBorder - 15 + tSize.Height / 2, msg);
             }
             else
-                _ShowFooter();
+                _ShowFooter(msg);
 
             // Also call events
             DoEvents();
@@ -1399,10 +1399,8 @@ namespace Cricket.Main.UI
 
         public static void _ShowFooter(string msg = null)
         {
-            // min 0 and max 0 make the ratio (1 - 0) / (0 - 0), which is infinity in float math.
-            // The width check passes, and the int cast of an infinite width is left to the
-            // runtime.
-            DrawProgressBar(50, OpenGL.INNER_HEIGHT - 30 - Theme.SmallBottomBorder, OpenGL.INNER_WIDTH - 50, OpenGL.INNER_HEIGHT - Theme.SmallBottomBorder, 0, 0, 1);
+            // min 0, max 1 and value 0 give a ratio of 0, so only the empty bar is drawn.
+            DrawProgressBar(50, OpenGL.INNER_HEIGHT - 30 - Theme.SmallBottomBorder, OpenGL.INNER_WIDTH - 50, OpenGL.INNER_HEIGHT - Theme.SmallBottomBorder, 0, 1, 0);
             if (msg == null || msg.Length == 0)
             {
                 msg = "Doing some plumbing";
@@ -1445,12 +1443,11 @@ namespace Cricket.Main.UI
                     "texture://." + Game.PATH_SEPARATOR + "textures" + Game.PATH_SEPARATOR + "ribbon.png", false, true, true, true);
 
                 OpenGL.SetColour(Theme.DarkShadow, false);
-                // The text moves by -xOfs while the ribbon moves by +xOfs, so the two only line up
-                // when xOfs is zero.
-                f.RenderBorder(w / 2 - s.Width / 2 - xOfs, h - 2 - yOfs, text, 2);
+                // The text moves by +xOfs like the ribbon, so the two stay lined up.
+                f.RenderBorder(w / 2 - s.Width / 2 + xOfs, h - 2 - yOfs, text, 2);
 
                 OpenGL.SetColour(System.Drawing.Color.White, false);
-                f.Render(w / 2 - s.Width / 2 - xOfs, h - 2 - yOfs, text);
+                f.Render(w / 2 - s.Width / 2 + xOfs, h - 2 - yOfs, text);
             }
             if (total > 132)
                 total = 0;
