@@ -40,8 +40,8 @@ namespace CricketHeroesAndroid.Main.UI
             Parent.LookAt(0, watcher.Watch, 0, 0, 0, 0, 0, 0, 1);
 
             GL.Light(All.Light0, All.Ambient, TimeManager.Ambient.array);
-            GL.Light(All.Light0, All.Position, new float[] { 50, 50, -50 });
-            GL.Light(All.Light0, All.Diffuse, new float[] { 0.5f, 0.5f, 0.1f });
+            GL.Light(All.Light0, All.Position, new float[] { 50, 50, -50, 1 });
+            GL.Light(All.Light0, All.Diffuse, new float[] { 0.5f, 0.5f, 0.1f, 1.0f });
             GL.ShadeModel(All.Smooth);
 
             GL.Enable(All.ColorMaterial);
