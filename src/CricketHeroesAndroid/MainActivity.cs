@@ -88,6 +88,7 @@ namespace CricketHeroesAndroid
 
 		public bool IsConnected;
 		public bool IsConnecting;
+		private Action<bool> gameSparksAvailableHandler = null;
 
 		public static string ANDROID_PLAY_URL = "https://play.google.com/store/apps/details?id=com.melrivex.cricketheroes";
 				
@@ -648,6 +649,11 @@ namespace CricketHeroesAndroid
 				return;
 			}
 
+			if (!this.IsConnected)
+			{
+				return;
+			}
+
 			Android.Content.ISharedPreferencesEditor editor = prefs.Edit();
 
 			editor.PutBoolean(achievement, true);
@@ -740,12 +746,19 @@ namespace CricketHeroesAndroid
 				{
 					if (!response.HasErrors)
 					{
-						byte[] compressed = await DownloadFile(response.Url);
-                        string unzipped = DecompressData(compressed);
+						try
+						{
+							byte[] compressed = await DownloadFile(response.Url);
+							string unzipped = DecompressData(compressed);
 
-						System.IO.File.WriteAllText(Game.WriteFolder + "save" + slot + ".sv", unzipped);
+							System.IO.File.WriteAllText(Game.WriteFolder + "save" + slot + ".sv", unzipped);
 
-                        Game.AddToast("Fetched saved game " + id + " for debugging");
+							Game.AddToast("Fetched saved game " + id + " for debugging");
+						}
+						catch (Exception ex)
+						{
+							Game.AddToast("Could not fetch saved game " + id + " for debugging");
+						}
 					}
 					else
 					{
@@ -805,7 +818,7 @@ namespace CricketHeroesAndroid
 			{
                 using (Java.Util.Zip.ZipOutputStream zipFile = new Java.Util.Zip.ZipOutputStream(stream))
                 {
-					byte[] bytes = System.Text.Encoding.ASCII.GetBytes(data);
+					byte[] bytes = System.Text.Encoding.UTF8.GetBytes(data);
 
                     Java.Util.Zip.ZipEntry newfile = new Java.Util.Zip.ZipEntry("save.sv");
 
@@ -830,9 +843,11 @@ namespace CricketHeroesAndroid
                 byte[] compressed = CompressData(data);
 				GetUploadUrlRequest request = GameSparks.Api.GSHelper.GetUploadUrlRequestAndUploadFile(compressed, "save.zip");
 
-                UploadCompleteMessage.Listener +=
-                                        (response) =>
+                Action<UploadCompleteMessage> handler = null;
+                handler = (response) =>
 				{
+					UploadCompleteMessage.Listener -= handler;
+
 					if (!response.HasErrors)
 					{
 						GameInstance.ProcessCrashLog(response.UploadId);
@@ -854,6 +869,7 @@ namespace CricketHeroesAndroid
 						callback();
 					}
 				};
+				UploadCompleteMessage.Listener += handler;
 
 				request.Send((response2) =>
 				{
@@ -911,7 +927,7 @@ namespace CricketHeroesAndroid
 			{
 				string lastLoadedSave = prefs.GetString("last_load", null);
 
-				if (lastLoadedSave != null)
+				if (lastLoadedSave != null && System.IO.File.Exists(lastLoadedSave))
 				{
                     string crashLog = System.IO.File.ReadAllText(lastLoadedSave);
                     GameSparkUploadSave(crashLog, null);
@@ -1117,9 +1133,10 @@ namespace CricketHeroesAndroid
 
 			TestAndroid.GSPlatform platform = new TestAndroid.GSPlatform(MainActivity.Instance);
 			
+			GS.GameSparksAvailable -= gameSparksAvailableHandler;
 			GS.Initialise(platform);
 			
-			GS.GameSparksAvailable += (isAvailable) =>
+			gameSparksAvailableHandler = (isAvailable) =>
 			{
 				if (isAvailable)
 				{
@@ -1195,6 +1212,7 @@ namespace CricketHeroesAndroid
 					this.ResetMenus();
 				}
 			};
+			GS.GameSparksAvailable += gameSparksAvailableHandler;
 		}
 
 		public void ResetMenus()
