@@ -187,7 +187,7 @@ namespace GameEngine.Resources.Sound
         {
             get
             {
-                return ( IsAmbient() ? Cricket.Main.GameObject.OptionsManager.Instance.AmbientVolume : ExpectedVolume );
+                return ( IsAmbient() ? Cricket.Main.GameObject.OptionsManager.Instance.AmbientVolume : Cricket.Main.GameObject.OptionsManager.Instance.AmbientVolume );
             }
         }
 
@@ -212,7 +212,7 @@ namespace GameEngine.Resources.Sound
 
                     // At zero a looped sound keeps playing silently, a one-shot is stopped, and
                     // the return skips the Finished check.
-                    if( Volume < 0 )
+                    if( Volume <= 0 )
                     {
                         Volume = 0;
                         Fade = FadeEffect.None;
