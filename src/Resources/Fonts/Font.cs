@@ -220,11 +220,12 @@ namespace Resources.Fonts {
         /// scales drawing.
         /// </summary>
         private void LoadFont(string filename, string filename2, float resize = 1 /*--adjust scale */) {
+            FastFileReader ffr = null;
             try {
                 dim = new Dictionary<int, int[]>();
                 loc = new Dictionary<int, int[]>();
 
-                FastFileReader ffr = new FastFileReader(Game.Asset(filename2));
+                ffr = new FastFileReader(Game.Asset(filename2));
                 string line = ffr.ReadLine();
                 int pts = 10;
                 // The first line may carry a PTS= entry. The value read is not used, and the
@@ -256,6 +257,7 @@ namespace Resources.Fonts {
                     dim.Add(index, new int[] { Math.Max(4, startSpacing - 4) - ReduceBorders/2, endSpacing - spacingOffset * 2 });
                 }
                 ffr.Close();
+                ffr = null;
 
                 this.filename = filename;
                 Texture tex = Bitmap.ToTexture(filename, 1);
@@ -269,6 +271,8 @@ namespace Resources.Fonts {
                 if (GameInstance.VERBOSE) GameInstance.NOPLn(ex.Message);
                 if (GameInstance.VERBOSE) GameInstance.NOPLn(ex.StackTrace);
                 LogManager.Instance.AddMessage(2, "CREATE FONT -> " + ex.Message);
+                if (null != ffr)
+                    ffr.Close();
             }
         }
 
@@ -279,10 +283,11 @@ namespace Resources.Fonts {
         public void Reload() {
             Texture ret;
             ret = Bitmap.ToTexture(filename, 1);
-            if(null != ret)
+            if(null != ret) {
                 ret.Dispose();
-            ret.LoadTextureBMP(filename, true, new TextureDescription(), 1);
-            textureID = ret.IDPtr;
+                ret.LoadTextureBMP(filename, true, new TextureDescription(), 1);
+                textureID = ret.IDPtr;
+            }
         }
     }
 
