@@ -302,6 +302,8 @@ namespace Resources.Models
             }
             // The normals are read in the same Dictionary key and frame order that SaveNormals
             // wrote them. Changing the animation set in between breaks the mapping.
+            try
+            {
             foreach (string key in this.Animations.Keys)
             {
                 for (int j = 0; j < Animations[key].Frames.Count; j++)
@@ -311,7 +313,11 @@ namespace Resources.Models
                     Animations[key].Frames[j].LoadNormals(br);
                 }
             }
-            br.Close();
+            }
+            finally
+            {
+                br.Close();
+            }
         }
 
 
@@ -538,8 +544,9 @@ namespace Resources.Models
 				else
 					path = null;
 
-				// The path is joined with a backslash here, but the texture file path below joins
-				// it again with PATH_SEPARATOR.
+				// The path is joined with a backslash here to form the texture name, and the
+				// texture file path below joins the path and file name with PATH_SEPARATOR.
+				string textureFile = textureName;
 				textureName = path + "\\" + textureName;
 				if (GameInstance.ActiveInstance != null)
 				{
@@ -548,13 +555,13 @@ namespace Resources.Models
 					// instance, the texture is loaded immediately.
 					GameInstance.ActiveInstance.JobQueue.Enqueue(new GameInstance.WorkBundle(null, delegate
 					{
-						TextureManager.Instance.AddTexture(textureName, path + Game.PATH_SEPARATOR + textureName);
+						TextureManager.Instance.AddTexture(textureName, path + Game.PATH_SEPARATOR + textureFile);
 						Texture = TextureManager.Instance.GetTexture(textureName, true);
 					}, "AnimatedModel.LoadC3D"));
 				}
 				else
 				{
-					TextureManager.Instance.AddTexture(textureName, path + Game.PATH_SEPARATOR + textureName);
+					TextureManager.Instance.AddTexture(textureName, path + Game.PATH_SEPARATOR + textureFile);
 					Texture = TextureManager.Instance.GetTexture(textureName, true);
 				}
 				if (texCount == 0)
@@ -1047,6 +1054,7 @@ namespace Resources.Models
 			{
 				GL.ActiveTexture(All.Texture0);
 				GL.BindTexture(All.Texture2D, 0);
+				LastTexture = -1;
 				GL.Disable(All.Texture2D);
 				GL.DisableClientState(All.TextureCoordArray);
 
