@@ -135,9 +135,6 @@ namespace Cricket
                                 GameState dialog = new GameStateDialog("WARNING!", "Are you sure you want to quit your game?", ProcessQuit, ProcessNone, true);
                                 dialog.Parent = base.Parent;
                                 Parent.State.Push(dialog);
-                                // Practice mode is cleared as soon as the dialog opens, before the
-                                // player has confirmed.
-                                Parent.IsPracticing = GameInstance.PracticeMode.None;
                                 return;
                             default:
                                 return;
