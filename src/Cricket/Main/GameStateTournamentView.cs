@@ -1069,7 +1069,6 @@ namespace Cricket.Main {
                             GameState gs1 = new GameStateDialog("WARNING!", "Are you sure you want to quit your game?", new GameStateDialog.ProcessFunction(this.ProcessQuit), new GameStateDialog.ProcessFunction(this.ProcessNone), true);
                             gs1.Parent = Parent;
                             Parent.State.Push(gs1);
-                            Parent.IsPracticing = GameInstance.PracticeMode.None;
                             break;
 
                         case Codes.CODE_LEFT:
@@ -1836,8 +1835,8 @@ namespace Cricket.Main {
                 OpenGL.Init3D(60, 1f, 10000f);
                 Parent.LookAt(0, watcher.Watch, 0, 0, 0, 0, 0, 0, 1);
                 OpenTK.Graphics.ES11.GL.Light(All.Light0, All.Ambient, TimeManager.Ambient.array);
-                OpenTK.Graphics.ES11.GL.Light(All.Light0, All.Position, new float[] { 50, 50, -50 });
-                OpenTK.Graphics.ES11.GL.Light(All.Light0, All.Diffuse, new float[] { 0.5f, 0.5f, 0.1f });
+                OpenTK.Graphics.ES11.GL.Light(All.Light0, All.Position, new float[] { 50, 50, -50, 1.0f });
+                OpenTK.Graphics.ES11.GL.Light(All.Light0, All.Diffuse, new float[] { 0.5f, 0.5f, 0.1f, 1.0f });
                 OpenTK.Graphics.ES11.GL.ShadeModel(All.Smooth);
                 OpenTK.Graphics.ES11.GL.Enable(All.ColorMaterial);
                 OpenTK.Graphics.ES11.GL.Enable(All.Lighting);
