@@ -269,13 +269,18 @@ namespace Cricket.Main
           if (files[index].FullName.IndexOf("auto") == -1 && files[index].Extension.CompareTo(".sv") == 0)
           {
             string fullName = files[index].FullName;
-            StreamReader streamReader = new StreamReader(fullName);
+            using (StreamReader streamReader = new StreamReader(fullName))
+            {
             string getLine = streamReader.ReadLine();
             if (getLine != null && getLine.IndexOf("VER") != -1)
             {
               // The version number follows VER and is scaled by 1000, so VER2.728 gives 2728.
-              // Files above 2727 have one more header line before the description.
-              int num = (int) (float.Parse(getLine.Substring(3)) * 1000f);
+              // Files above 2727 have one more header line before the description; a file with a
+              // non-numeric version is skipped.
+              float verF;
+              if (!float.TryParse(getLine.Substring(3), out verF))
+                continue;
+              int num = (int) (verF * 1000f);
               getLine = streamReader.ReadLine();
               getLine = streamReader.ReadLine();
               getLine = streamReader.ReadLine();
@@ -295,6 +300,7 @@ namespace Cricket.Main
             streamReader.Close();
             this.files.Add(fullName, getLine.Replace(": ", ":0"));
             this.names.Add(this.files.Count - 1, fullName);
+            }
           }
         }
       }
