@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
+using System.Globalization;
 using System.Diagnostics;
 
 namespace Cricket.Main.GameObject
@@ -354,8 +355,8 @@ namespace Cricket.Main.GameObject
         /// </summary>
         public void Serialize(StringBuilder dat)
         {
-            dat.AppendLine(angle.ToString() + "," + angle2.ToString() + "," + angle3.ToString());
-            dat.AppendLine(AngleInc.ToString() + "," + AngleInc2.ToString() + "," + AngleInc3.ToString());
+            dat.AppendLine(angle.ToString(CultureInfo.InvariantCulture) + "," + angle2.ToString(CultureInfo.InvariantCulture) + "," + angle3.ToString(CultureInfo.InvariantCulture));
+            dat.AppendLine(AngleInc.ToString(CultureInfo.InvariantCulture) + "," + AngleInc2.ToString(CultureInfo.InvariantCulture) + "," + AngleInc3.ToString(CultureInfo.InvariantCulture));
             dat.AppendLine(this.bounced ? "1" : "0");
             dat.AppendLine(this.thrown ? "1" : "0");
             dat.AppendLine(this.direction.ToString());
@@ -367,11 +368,11 @@ namespace Cricket.Main.GameObject
             dat.AppendLine(this.freehit ? "1" : "0");
             dat.AppendLine(this.oneForOver.ToString());
             if (abt != null)
-                dat.AppendLine(abt.X.ToString() + "," + abt.Y.ToString() + "," + abt.Z.ToString());
+                dat.AppendLine(abt.X.ToString(CultureInfo.InvariantCulture) + "," + abt.Y.ToString(CultureInfo.InvariantCulture) + "," + abt.Z.ToString(CultureInfo.InvariantCulture));
             else
                 dat.AppendLine("0,0,0");
             if (previousPosition != null)
-                dat.AppendLine(previousPosition.X.ToString() + "," + previousPosition.Y.ToString() + "," + previousPosition.Z.ToString());
+                dat.AppendLine(previousPosition.X.ToString(CultureInfo.InvariantCulture) + "," + previousPosition.Y.ToString(CultureInfo.InvariantCulture) + "," + previousPosition.Z.ToString(CultureInfo.InvariantCulture));
             else
                 dat.AppendLine("0,0,0");
             dat.AppendLine(this.animation);
@@ -384,14 +385,14 @@ namespace Cricket.Main.GameObject
         {
             string str = dat.ReadLine();
             string[] ss = str.Split(',');
-            angle = float.Parse(ss[0]);
-            angle2 = float.Parse(ss[1]);
-            angle3 = float.Parse(ss[2]);
+            angle = float.Parse(ss[0], CultureInfo.InvariantCulture);
+            angle2 = float.Parse(ss[1], CultureInfo.InvariantCulture);
+            angle3 = float.Parse(ss[2], CultureInfo.InvariantCulture);
             ss = dat.ReadLine().Split(',');
 
-            AngleInc = float.Parse(ss[0]);
-            AngleInc2 = float.Parse(ss[1]);
-            AngleInc3 = float.Parse(ss[2]);
+            AngleInc = float.Parse(ss[0], CultureInfo.InvariantCulture);
+            AngleInc2 = float.Parse(ss[1], CultureInfo.InvariantCulture);
+            AngleInc3 = float.Parse(ss[2], CultureInfo.InvariantCulture);
             this.bounced = dat.ReadLine().CompareTo("1") == 0;
             this.thrown = dat.ReadLine().CompareTo("1") == 0;
             this.direction = float.Parse(dat.ReadLine());
@@ -403,13 +404,13 @@ namespace Cricket.Main.GameObject
             this.freehit = dat.ReadLine().CompareTo("1") == 0;
             this.oneForOver = int.Parse(dat.ReadLine());
             string[] s = dat.ReadLine().Split(',');
-            this.abt.X = float.Parse(s[0]);
-            this.abt.Y = float.Parse(s[1]);
-            this.abt.Z = float.Parse(s[2]);
+            this.abt.X = float.Parse(s[0], CultureInfo.InvariantCulture);
+            this.abt.Y = float.Parse(s[1], CultureInfo.InvariantCulture);
+            this.abt.Z = float.Parse(s[2], CultureInfo.InvariantCulture);
             s = dat.ReadLine().Split(',');
-            this.PreviousPosition.X = float.Parse(s[0]);
-            this.PreviousPosition.Y = float.Parse(s[1]);
-            this.PreviousPosition.Z = float.Parse(s[2]);
+            this.PreviousPosition.X = float.Parse(s[0], CultureInfo.InvariantCulture);
+            this.PreviousPosition.Y = float.Parse(s[1], CultureInfo.InvariantCulture);
+            this.PreviousPosition.Z = float.Parse(s[2], CultureInfo.InvariantCulture);
             this.animation = dat.ReadLine();
             this.frame = int.Parse(dat.ReadLine());
         }
