@@ -462,8 +462,8 @@ namespace Cricket.Main
 
                 OpenGL.Init3D(60, 1.0f, 10000.0f);
                 GL.Light(All.Light0, All.Ambient, TimeManager.Ambient.array);
-                GL.Light(All.Light0, All.Position, new float[] { 50, 50, -50 });
-                GL.Light(All.Light0, All.Diffuse, new float[] { 0.5f, 0.5f, 0.1f });
+                GL.Light(All.Light0, All.Position, new float[] { 50, 50, -50, 1.0f });
+                GL.Light(All.Light0, All.Diffuse, new float[] { 0.5f, 0.5f, 0.1f, 1.0f });
                 GL.ShadeModel(All.Smooth);
                 GL.Enable(All.ColorMaterial);
                 GL.Enable(All.Lighting);
