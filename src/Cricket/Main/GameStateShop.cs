@@ -422,8 +422,8 @@ namespace Cricket.Main
 
 			OpenGL.Init3D();
 			GL.Light(All.Light0, All.Ambient, TimeManager.Ambient.array);
-			GL.Light(All.Light0, All.Position, new float[] { 50.0f, 50.0f, -50.0f });
-			GL.Light(All.Light0, All.Diffuse, new float[] { 0.5f, 0.5f, 0.1f });
+			GL.Light(All.Light0, All.Position, new float[] { 50.0f, 50.0f, -50.0f, 1.0f });
+			GL.Light(All.Light0, All.Diffuse, new float[] { 0.5f, 0.5f, 0.1f, 1.0f });
 			GL.ShadeModel(All.Smooth);
 			GL.Enable(All.ColorMaterial);
 			GL.Enable(All.Lighting);
