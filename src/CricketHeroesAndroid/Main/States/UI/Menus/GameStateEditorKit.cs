@@ -341,8 +341,8 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus {
 			Utility.Graphics.OpenGL.Init3D(60.0f, 1.0f, 10000.0f, false);
 
 			OpenTK.Graphics.ES11.GL.Light(OpenTK.Graphics.ES11.All.Light0, OpenTK.Graphics.ES11.All.Ambient, TimeManager.Ambient.array);
-			OpenTK.Graphics.ES11.GL.Light(OpenTK.Graphics.ES11.All.Light0, OpenTK.Graphics.ES11.All.Position, new float[] { 50.0f, 50.0f, -50.0f });
-			OpenTK.Graphics.ES11.GL.Light(OpenTK.Graphics.ES11.All.Light0, OpenTK.Graphics.ES11.All.Diffuse, new float[] { 0.5f, 0.5f, 0.1f });
+			OpenTK.Graphics.ES11.GL.Light(OpenTK.Graphics.ES11.All.Light0, OpenTK.Graphics.ES11.All.Position, new float[] { 50.0f, 50.0f, -50.0f, 1.0f });
+			OpenTK.Graphics.ES11.GL.Light(OpenTK.Graphics.ES11.All.Light0, OpenTK.Graphics.ES11.All.Diffuse, new float[] { 0.5f, 0.5f, 0.1f, 1.0f });
 			OpenTK.Graphics.ES11.GL.ShadeModel(OpenTK.Graphics.ES11.All.Smooth);
 
 			OpenTK.Graphics.ES11.GL.Enable(OpenTK.Graphics.ES11.All.ColorMaterial);
