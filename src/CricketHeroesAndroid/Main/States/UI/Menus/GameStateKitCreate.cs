@@ -357,8 +357,8 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
 
 			GL.Light (All.Light0, All.Ambient, TimeManager.Ambient.array);
 
-			GL.Light (All.Light0, All.Position, new float[3] { 50, 50, -50 });
-			GL.Light (All.Light0, All.Diffuse, new float[3] { 0.5f, 0.5f, 0.1f });
+			GL.Light (All.Light0, All.Position, new float[4] { 50, 50, -50, 1.0f });
+			GL.Light (All.Light0, All.Diffuse, new float[4] { 0.5f, 0.5f, 0.1f, 1.0f });
 			GL.ShadeModel (All.Smooth);
 			GL.Enable(All.ColorMaterial);
 			GL.Enable(All.Lighting);
