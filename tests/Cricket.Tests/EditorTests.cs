@@ -118,6 +118,19 @@ namespace Cricket.Tests
         }
 
         [Fact]
+        public void AKeyMovingToATeamKeepsOneRowPerTeam()
+        {
+            var select = new GameStateEditorTeamSelect(1) { Parent = game };
+            game.State.Push(select);
+            select.ProcessInput(16f);
+            int rows = select._option.Count;
+            SDL.SetKey(SDL.SDLK_RIGHT, true);   // the first option gets the key's highlight
+            select.ProcessInput(16f);
+            SDL.SetKey(SDL.SDLK_RIGHT, false);
+            Assert.Equal(rows, select._option.Count);
+        }
+
+        [Fact]
         public void CopyAddsADeletablePlayerToBothTablesAndDeleteTakesItOut()
         {
             Team team = TeamManager.Instance.TeamList["Australia"];
