@@ -40,6 +40,24 @@ namespace Cricket.Tests
             Assert.Same(end, game.PrevState);
         }
 
+        /// <summary>A match saved and loaded on a phone whose language writes 1,5 for 1.5.</summary>
+        [Fact]
+        public void StumpsSavedWhereTheDecimalSeparatorIsACommaComeBackInPlace()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var stumps = new Stumps { Position = new Cricket.Utility.Maths.Vector3D(1.5f, 2.25f, 0f) };
+                var dat = new System.Text.StringBuilder();
+                stumps.Serialize(dat);
+                var loaded = new Stumps { Position = new Cricket.Utility.Maths.Vector3D() };   // a match's stumps stand somewhere
+                loaded.Deserialize(new StringReader(dat.ToString()));
+                Assert.Equal((1.5f, 2.25f, 0f), (loaded.Position.X, loaded.Position.Y, loaded.Position.Z));
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        }
+
         /// <summary>The end-of-match screen clears each innings' over in progress; leaving the app there
         /// autosaves the match, innings included.</summary>
         [Fact]
