@@ -269,6 +269,24 @@ namespace Cricket.Tests
             }
         }
 
+        /// <summary>Scrolled down one row (the down arrow), the first row on screen is the second
+        /// slot: a lineup saved there goes to that slot, not to the first.</summary>
+        [Fact]
+        public void ARowTappedAfterScrollingIsTheSlotSaved()
+        {
+            TeamManager.Instance.Controls[team] = TeamManager.Control.CPU;
+            List<string> xi = TeamManager.Instance.TeamList[team].Players.Take(11).ToList();
+            var save = new GameStateLineupManagement(0, xi, team) { Parent = game };
+            game.State.Push(save);
+            Tap(save, save._option.First(o => o.Index == 1));
+            Tap(save, save._list[0]);
+            Tap(save, save._option.First(o => o.Text == "SAVE"));
+
+            var again = new GameStateLineupManagement(0, xi, team) { Parent = game };
+            Assert.Equal("EMPTY", again._list[0].Text);
+            Assert.StartsWith(team + " - ", again._list[1].Text);
+        }
+
         /// <summary>Two batsmen swapped on the batting order screen and kept (OK) are written to
         /// the team's order file; the order read back from it is the order the side bats in.</summary>
         [Fact]

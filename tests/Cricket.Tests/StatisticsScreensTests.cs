@@ -78,6 +78,19 @@ namespace Cricket.Tests
         }
 
         [Fact]
+        public void AWinRaisesTheWinnersRatingAndLowersTheLosers()
+        {
+            TestGame.SetupDB();
+            ProfileManager.Instance.Recreate("Ranking Tester");
+            var end = new GameStateEndOfMatch { Parent = Match(GameInstance.GameMode.T20, 150, 8, 151, 4) };
+            var calculate = typeof(GameStateEndOfMatch).GetMethod("CalculateScores", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            // Both start on 1000, at a neutral venue: ZZB gains 20, and ZZA gives 20 less 5% of
+            // the gap that opens (20), so 19.
+            var scores = (float[])calculate.Invoke(end, new object[] { "ZZB", "ZZA", "", true });
+            Assert.Equal(new[] { 1020f, 981f }, scores);
+        }
+
+        [Fact]
         public void FiveOversSimulatesToFiveOversAhead()
         {
             var game = Match(GameInstance.GameMode.T20, 40, 1, 0, 0);
