@@ -118,7 +118,7 @@ namespace Cricket.Tests
             Assert.True(run.TapTo<GameStateSquadManagement>(533, 520));
             run.TapSettled(400, 75);
             Assert.True(run.TapTo<GameStateTournamentControlSelection>(478, 520), "SAVE");
-            string file = Game.WriteFolder + Game.APPFOLDER + "squads/" + ProfileManager.Instance.ActiveProfile.Name.Replace(' ', '_') + "/squad0.sv";
+            string file = new System.IO.DirectoryInfo(Game.WriteFolder + Game.APPFOLDER + "squads/" + ProfileManager.Instance.ActiveProfile.Name.Replace(' ', '_')).GetFiles()[0].FullName;   // the first file listed
             List<string> saved = System.IO.File.ReadAllLines(file).Skip(1).ToList();
             Assert.Equal(15, saved.Count);
             run.TapSettled(300, 464);   // the last player left out
@@ -285,6 +285,20 @@ namespace Cricket.Tests
             var again = new GameStateLineupManagement(0, xi, team) { Parent = game };
             Assert.Equal("EMPTY", again._list[0].Text);
             Assert.StartsWith(team + " - ", again._list[1].Text);
+        }
+
+        /// <summary>A squad saved in the first squad file is kept when the squad screen tops the
+        /// profile's folder up to twenty files.</summary>
+        [Fact]
+        public void SavedSquadIsKeptWhenTheFolderIsToppedUp()
+        {
+            ProfileManager.Instance.Recreate("Squad Keeper " + Guid.NewGuid().ToString("N"));
+            string dir = Game.WriteFolder + Game.APPFOLDER + "squads" + Game.PATH_SEPARATOR + ProfileManager.Instance.ActiveProfile.Name.Replace(' ', '_');
+            string[] squad = new[] { team + " - T20 @ 1/1/2026 - 10:00" }.Concat(TeamManager.Instance.TeamList[team].Players.Take(15)).ToArray();
+            System.IO.File.WriteAllLines(dir + Game.PATH_SEPARATOR + "squad0.sv", squad);
+            new GameStateSquadManagement(1, new List<string>(), team) { Parent = game };
+            Assert.Equal(squad, System.IO.File.ReadAllLines(dir + Game.PATH_SEPARATOR + "squad0.sv"));
+            Assert.Equal(20, System.IO.Directory.GetFiles(dir).Length);
         }
 
         /// <summary>Two batsmen swapped on the batting order screen and kept (OK) are written to

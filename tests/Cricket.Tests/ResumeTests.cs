@@ -38,6 +38,31 @@ namespace Cricket.Tests
             }, 60000), "LOAD, error " + menu.error);
         }
 
+        /// <summary>A save file whose version line is not a number is left off the resume list;
+        /// the screen still opens with the other saves.</summary>
+        [Fact]
+        public void SaveWithAnUnreadableVersionIsLeftOut()
+        {
+            Android.App.Application.Context = new Android.App.Application(NewData(), new System.Drawing.Size(960, 540));
+            TestGame.Start();
+            MainActivity.Instance = new MainActivity();
+            new Android.App.Instrumentation().CallActivityOnCreate(MainActivity.Instance, null);
+            string bad = Game.WriteFolder + "resume-" + Guid.NewGuid().ToString("N") + ".sv", good = Game.WriteFolder + "resume-" + Guid.NewGuid().ToString("N") + ".sv";
+            try
+            {
+                File.WriteAllLines(bad, new[] { "VERx", "1", "2", "3", "4", "5", "6", "BROKEN" });
+                File.WriteAllLines(good, new[] { "EMPTY" });
+                var menu = new GameStateResumeMenu();
+                Assert.DoesNotContain(menu._option, o => o.Text == "BROKEN");
+                Assert.Contains(menu._option, o => o.Text == "EMPTY");
+            }
+            finally
+            {
+                File.Delete(bad);
+                File.Delete(good);
+            }
+        }
+
         static string Score(GameInstance g)
         {
             InningStatistics s = g.InningStatistics[g.InningNumber];
