@@ -52,6 +52,18 @@ namespace Cricket.Tests
         }
 
         [Fact]
+        public void TapOnAnImageOnlyToggleSelectsIt()
+        {
+            var s = new GameState { Parent = game };
+            // The practice run-up's toggles show only an image: they have no Text.
+            s._option = new System.Collections.Generic.List<MenuOption> { new MenuOptionImageOver(700, 200, 725, 225, 11, false, "gui", "gui", "batter_left", "Left-handed batsman") };
+            SDL.TouchEvent(new MotionEvent(MotionEventActions.Down, 712, 212));
+            SDL.TouchEvent(new MotionEvent(MotionEventActions.Up, 712, 212));
+            s.UpdateOptionIndex();
+            Assert.Equal(11, s._index);
+        }
+
+        [Fact]
         public void QuickMatchStartsHongKongSixesOnlyWhenBought()
         {
             var menu = new GameStateQuickMatch { Parent = game };

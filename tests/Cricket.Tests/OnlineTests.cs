@@ -125,6 +125,18 @@ namespace Cricket.Tests
         }
 
         [Fact]
+        public void AchievementEarnedOfflineIsReportedOnceConnected()
+        {
+            activity.IsConnected = false;
+            activity.GameSparkAchievement("event_centurion", "Score a 100 in any format");
+            activity.IsConnected = true;
+            activity.GameSparkAchievement("event_centurion", "Score a 100 in any format");
+
+            ListAchievementsResponse list = Fetch<ListAchievementsResponse>(activity.GameSparkListAchievements);
+            Assert.Contains(list.Achievements, a => a.Name == "Centurion" && a.Earned == true);
+        }
+
+        [Fact]
         public void AdIsShownEveryMaxAdsthCallAndNeverWithoutAds()
         {
             MainActivity.game = new Game { instance = game };
