@@ -58,6 +58,17 @@ namespace Cricket.Tests
             finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
         }
 
+        /// <summary>A tournament or series loaded with no innings played has inning number -1; no
+        /// powerplay is on then.</summary>
+        [Fact]
+        public void NoPowerplayBeforeTheFirstInnings()
+        {
+            var game = new GameInstance(false);
+            game.Mode = GameInstance.GameMode.OneDay;
+            game.InningNumber = -1;
+            Assert.Equal(-1, game.IsPowerplay);
+        }
+
         /// <summary>The end-of-match screen clears each innings' over in progress; leaving the app there
         /// autosaves the match, innings included.</summary>
         [Fact]

@@ -55,6 +55,8 @@ namespace Cricket.Tests
                             Assert.Equal(inn.Runs, inn.Bowler.Values.Sum(b => b.Runs) + inn.Extras - inn.Wides);
                             Assert.Equal(inn.Wickets, inn.Batsman.Values.Count(b => !string.IsNullOrEmpty(b.HowOut)));
                             Assert.Equal(inn.Wickets, inn.Bowler.Values.Sum(b => b.Wickets));
+                            // One fall of wicket a wicket: an all-out innings has ten, not eleven.
+                            Assert.InRange(inn.FallOfWicket.Count, 0, inn.Wickets);
                             Assert.Equal(inn.Batsman.Values.Sum(b => b.Balls), inn.Bowler.Values.Sum(b => b.Balls));
                             // A limited-overs innings ends at ten wickets, at the last over or when the chase is won.
                             if (mode != GameInstance.GameMode.Test)
