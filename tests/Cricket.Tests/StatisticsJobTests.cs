@@ -177,5 +177,19 @@ namespace Cricket.Tests
             Assert.Equal(2, bowling.Count);
             Assert.Equal(new object[] { 6L, 8L, 1L, 1L }, bowling[0]);
         }
+
+        /// <summary>A batter's figures written after a recorded shot are read back whole.</summary>
+        [Fact]
+        public void ABattersFiguresWrittenAfterAShotReadBack()
+        {
+            var bs = new BatsmanStatistics { Runs = 4, Balls = 2 };
+            bs.AddShotInfo("leave", "A Bowler", 0, false, false, null);
+            var text = new System.Text.StringBuilder();
+            bs.Serialize(text);
+            var copy = new BatsmanStatistics();
+            copy.Deserialize(new System.IO.StringReader(text.ToString()));
+            Assert.Equal(4, copy.Runs);
+            Assert.Equal(2, copy.Balls);
+        }
     }
 }
