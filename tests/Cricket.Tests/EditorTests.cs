@@ -207,5 +207,26 @@ namespace Cricket.Tests
             xi.RemoveAt(0);
             Assert.Equal(shipped, Ratings());
         }
+
+        [Fact]
+        public void TheVersusRatingsOfABowlingSideWithMorePlayersThanTheBattingSideAreWorkedOut()
+        {
+            List<float> Ratings()
+            {
+                game.BattingTeam = "Pakistan";
+                game.BowlingTeam = "South Africa";
+                var versus = new GameStateVersus { Parent = game };
+                game.State.Push(versus);
+                versus.ProcessVisual(16f, 16f);
+                game.State.Pop();
+                return ((List<float>)typeof(GameStateVersus).GetField("t2v", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(versus)).ConvertAll(v => (float)Math.Round(v, 4));
+            }
+            global::Resources.Sprites.SpritesheetManager.Instance.AddSpriteSheet("textures/set_flags.ss");
+            List<string> xi = TeamManager.Instance.TeamList["Pakistan"].Players;
+            while (xi.Count >= TeamManager.Instance.TeamList["South Africa"].Players.Count)
+                xi.RemoveAt(xi.Count - 1);   // the batting side has fewer players than the bowling side
+            List<float> rated = Ratings();
+            Assert.All(rated, v => Assert.InRange(v, 0.01f, 1f));
+        }
     }
 }
