@@ -158,5 +158,30 @@ namespace Cricket.Tests
             // Loser under 100: -1; the stack rule only counts innings 0 (runs of the first side above 0).
             Assert.Equal(-1f, d.CalculateSecondary("Sharks", "Hawks won by 90 runs", 1, stats), 3);
         }
+
+        /// <summary>A runs-over-runs bonus goes to the side whose innings beat the other side's,
+        /// whichever name sorts first (it was denied when the other side's name sorted first).</summary>
+        [Fact]
+        public void DomesticRunsOverRunsBonusIgnoresNameOrder()
+        {
+            string path = Scratch("Run League\nAUS\nT20\nnone\n4\n2\n3\n1\n2\nHawks\nSharks\n1\n" +
+                "W:>,0,1:1\n" +
+                "1\nLeague\n0\n1\nA\n1\nHawks\nSharks\n");
+            DomesticManager.Instance.Load(path);
+            File.Delete(path);
+            Domestic d = DomesticManager.Instance.DomesticList["Run League"];
+
+            InningStatistics sharks = (InningStatistics)RuntimeHelpers.GetUninitializedObject(typeof(InningStatistics));
+            sharks.Team1 = "Sharks";
+            sharks.Team2 = "Hawks";
+            sharks.Runs = 180;
+            InningStatistics hawks = (InningStatistics)RuntimeHelpers.GetUninitializedObject(typeof(InningStatistics));
+            hawks.Team1 = "Hawks";
+            hawks.Team2 = "Sharks";
+            hawks.Runs = 90;
+            InningStatistics[] stats = { sharks, hawks };
+
+            Assert.Equal(1f, d.CalculateSecondary("Sharks", "Sharks won by 90 runs", 0, stats), 3);
+        }
     }
 }

@@ -230,6 +230,40 @@ namespace Cricket.Tests
             Assert.Equal(118, game.BallsLeft);
         }
 
+        /// <summary>A Test on day 2: a side all out in the third innings while still ahead, a
+        /// follow-on side chasing in the fourth, and a fourth innings level with wickets in hand
+        /// are all still going (they read "", drawn and tied).</summary>
+        [Fact]
+        public void TestStatusKeepsAnUnfinishedMatchOngoing()
+        {
+            var game = new GameInstance(false) { Mode = GameInstance.GameMode.Test, Day = 2, Over = 10 };
+            void Inn(int i, string bat, string bowl, int runs, int wickets)
+            {
+                InningStatistics inn = game.InningStatistics[i] = new InningStatistics(game);
+                inn.Team1 = bat;
+                inn.Team2 = bowl;
+                inn.Runs = runs;
+                inn.Wickets = wickets;
+                inn.CurrentOver.Ball.Add(new BallStatistics { Result = BallStatistics.BallResult.Dot });
+            }
+            Inn(0, "India", "Australia", 300, 10);
+            Inn(1, "Australia", "India", 150, 10);
+            Inn(2, "India", "Australia", 100, 10);
+            Assert.Equal("Match ongoing", game.GetTestStatus());
+
+            Inn(0, "India", "Australia", 100, 10);
+            Inn(1, "Australia", "India", 150, 10);
+            Inn(2, "Australia", "India", 200, 10);
+            Inn(3, "India", "Australia", 50, 2);
+            Assert.Equal("Match ongoing", game.GetTestStatus());
+
+            Inn(0, "India", "Australia", 200, 10);
+            Inn(1, "Australia", "India", 250, 10);
+            Inn(2, "India", "Australia", 150, 10);
+            Inn(3, "Australia", "India", 100, 4);
+            Assert.Equal("Match ongoing", game.GetTestStatus());
+        }
+
         private static void Ball(GameInstance game, InningStatistics inn, BallStatistics.BallResult result, int runs, string aux = "")
         {
             var ball = new BallStatistics();
