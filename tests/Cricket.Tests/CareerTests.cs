@@ -175,7 +175,16 @@ namespace Cricket.Tests
             Assert.True(ended, "the end-of-match screen");
 
             // The hub's pause menu: no MATCH or STATISTICS without an innings.
-            Assert.True(run.Until(() => { run.Do("back", "wait 700"); return run.Top is GameStateGameMenu; }));
+            // A tutorial or modal that comes up at the hub is closed first, and Back waits for the
+            // other fixtures' simulation to end, as the loop above does before tapping.
+            Assert.True(run.Until(() =>
+            {
+                if (Game.Modal.Any(m => m.Method.Name.Contains("OfferSponsorship"))) run.Do("wait 500", "tap 275 299");
+                else if (Game.Tutorial.Count > 0 || Game.Modal.Count > 0) run.Do("tap 900 500");
+                else if (!game.SimulateUntilGame && !GameState.AnimatingOut) run.Do("back");
+                run.Do("wait 700");
+                return run.Top is GameStateGameMenu;
+            }, 300000));
             Assert.True(run.Until(() => run.Top._option != null));
             Assert.Equal(new[] { "OPTIONS", "FILE", "QUIT" }, run.Top._option.Select(o => o.Text));
         }
