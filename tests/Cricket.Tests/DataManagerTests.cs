@@ -129,6 +129,16 @@ namespace Cricket.Tests
             File.Delete(path);
         }
 
+        /// <summary>An innings of team1 against team2 with the runs given, nothing else set.</summary>
+        static InningStatistics Innings(string team1, string team2, int runs)
+        {
+            InningStatistics inning = (InningStatistics)RuntimeHelpers.GetUninitializedObject(typeof(InningStatistics));
+            inning.Team1 = team1;
+            inning.Team2 = team2;
+            inning.Runs = runs;
+            return inning;
+        }
+
         [Fact]
         public void DomesticPointsRules()
         {
@@ -143,14 +153,8 @@ namespace Cricket.Tests
             Assert.Equal(0f, d.CalculatePrimary("Sharks", "Hawks won by 20 runs"));
             Assert.Equal(3f, d.CalculatePrimary("Sharks", "Match tied"));
 
-            InningStatistics hawks = (InningStatistics)RuntimeHelpers.GetUninitializedObject(typeof(InningStatistics));
-            hawks.Team1 = "Hawks";
-            hawks.Team2 = "Sharks";
-            hawks.Runs = 180;
-            InningStatistics sharks = (InningStatistics)RuntimeHelpers.GetUninitializedObject(typeof(InningStatistics));
-            sharks.Team1 = "Sharks";
-            sharks.Team2 = "Hawks";
-            sharks.Runs = 90;
+            InningStatistics hawks = Innings("Hawks", "Sharks", 180);
+            InningStatistics sharks = Innings("Sharks", "Hawks", 90);
             InningStatistics[] stats = { hawks, sharks };
 
             // Winner over 150: 1, plus the stack award 0.01 * 180.
@@ -171,14 +175,8 @@ namespace Cricket.Tests
             File.Delete(path);
             Domestic d = DomesticManager.Instance.DomesticList["Run League"];
 
-            InningStatistics sharks = (InningStatistics)RuntimeHelpers.GetUninitializedObject(typeof(InningStatistics));
-            sharks.Team1 = "Sharks";
-            sharks.Team2 = "Hawks";
-            sharks.Runs = 180;
-            InningStatistics hawks = (InningStatistics)RuntimeHelpers.GetUninitializedObject(typeof(InningStatistics));
-            hawks.Team1 = "Hawks";
-            hawks.Team2 = "Sharks";
-            hawks.Runs = 90;
+            InningStatistics sharks = Innings("Sharks", "Hawks", 180);
+            InningStatistics hawks = Innings("Hawks", "Sharks", 90);
             InningStatistics[] stats = { sharks, hawks };
 
             Assert.Equal(1f, d.CalculateSecondary("Sharks", "Sharks won by 90 runs", 0, stats), 3);

@@ -187,45 +187,37 @@ namespace Cricket.Tests
             global::Resources.Textures.TextureManager.Instance.RemoveTexture(model.textureName);
         }
 
+        /// <summary>The versus screen's ratings (the field named: t1v for the batting side, t2v for
+        /// the bowling side) for Pakistan batting against South Africa.</summary>
+        List<float> VersusRatings(string field)
+        {
+            global::Resources.Sprites.SpritesheetManager.Instance.AddSpriteSheet("textures/set_flags.ss");
+            game.BattingTeam = "Pakistan";
+            game.BowlingTeam = "South Africa";
+            var versus = new GameStateVersus { Parent = game };
+            game.State.Push(versus);
+            versus.ProcessVisual(16f, 16f);
+            game.State.Pop();
+            return ((List<float>)typeof(GameStateVersus).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(versus)).ConvertAll(v => (float)Math.Round(v, 4));
+        }
+
         [Fact]
         public void TheVersusBowlingRatingTakesTheBestBowlersWhereverTheyStandInTheXI()
         {
-            List<float> Ratings()
-            {
-                game.BattingTeam = "Pakistan";
-                game.BowlingTeam = "South Africa";
-                var versus = new GameStateVersus { Parent = game };
-                game.State.Push(versus);
-                versus.ProcessVisual(16f, 16f);
-                game.State.Pop();
-                return ((List<float>)typeof(GameStateVersus).GetField("t1v", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(versus)).ConvertAll(v => (float)Math.Round(v, 4));
-            }
-            global::Resources.Sprites.SpritesheetManager.Instance.AddSpriteSheet("textures/set_flags.ss");
-            List<float> shipped = Ratings();
+            List<float> shipped = VersusRatings("t1v");
             List<string> xi = TeamManager.Instance.TeamList["Pakistan"].Players;
             xi.Add(xi[0]);   // the first man put last, as a lineup's pick of a new man (a STATS copy) stands
             xi.RemoveAt(0);
-            Assert.Equal(shipped, Ratings());
+            Assert.Equal(shipped, VersusRatings("t1v"));
         }
 
         [Fact]
         public void TheVersusRatingsOfABowlingSideWithMorePlayersThanTheBattingSideAreWorkedOut()
         {
-            List<float> Ratings()
-            {
-                game.BattingTeam = "Pakistan";
-                game.BowlingTeam = "South Africa";
-                var versus = new GameStateVersus { Parent = game };
-                game.State.Push(versus);
-                versus.ProcessVisual(16f, 16f);
-                game.State.Pop();
-                return ((List<float>)typeof(GameStateVersus).GetField("t2v", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(versus)).ConvertAll(v => (float)Math.Round(v, 4));
-            }
-            global::Resources.Sprites.SpritesheetManager.Instance.AddSpriteSheet("textures/set_flags.ss");
             List<string> xi = TeamManager.Instance.TeamList["Pakistan"].Players;
             while (xi.Count >= TeamManager.Instance.TeamList["South Africa"].Players.Count)
                 xi.RemoveAt(xi.Count - 1);   // the batting side has fewer players than the bowling side
-            List<float> rated = Ratings();
+            List<float> rated = VersusRatings("t2v");
             Assert.All(rated, v => Assert.InRange(v, 0.01f, 1f));
         }
     }
