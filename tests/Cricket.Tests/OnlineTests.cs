@@ -31,8 +31,10 @@ namespace Cricket.Tests
             run.Do("wait 500", "tap 780 136", "wait 300", "tap 881 24");   // Beach, BUY
             Assert.True(run.Until(() => run.Top is GameStateDialog), "zero Hero Bucks: the shop offers the app store instead");
 
-            run.Do("tap 275 299");   // YES: the store answers unpaid, so the shop still offers Beach
-            Assert.True(run.Until(() => Game.Toasts.ToArray().Any(t => t?.Text == "Could not complete purchase"), 30000));
+            // YES, again while the dialog stays: a touch in its first frame is cleared with the change of screen.
+            // The store answers unpaid, so the shop still offers Beach.
+            Assert.True(run.TapWhile<GameStateDialog>(275, 299), "YES closes the dialog");
+            Assert.True(run.Until(() => Game.Toasts.ToArray().Any(t => t?.Text == "Could not complete purchase"), 30000), "the unpaid toast, on " + run.Top?.GetType().Name);
             Assert.True(run.Top is GameStateMoneyShop);
             Assert.Contains(((GameStateMoneyShop)run.Top)._option, o => o.Text == "Beach");
             Assert.False(MainActivity.Instance.HasMode(GameInstance.GameMode.Beach));
