@@ -113,7 +113,8 @@ namespace Cricket.Tests
                 game.State.Push(new GameStateReplay(null, null) { Parent = game });
             });
             Assert.True(run.Until(() => run.Top is GameStateReplay r && r.prevNames.Count > 0));
-            run.Do("back", "wait 500");
+            // Back again while the replay stays: a key in its first frame is cleared with the change of screen.
+            Assert.True(run.Until(() => { if (run.Top is GameStateReplay) run.Do("back", "wait 500"); return !(run.Top is GameStateReplay); }, 10000));
             Assert.IsType<GameStateMatchState>(run.Top);
             Assert.Equal(names, new[] { game.Batsman[0].Name, game.Batsman[1].Name });
         }
