@@ -609,18 +609,22 @@ namespace Cricket.Main
 		/// </summary>
 		public void RenderPullout(float ms)
 		{
-			if (_pullout == null || _pullout.Count == 0)
+			// A backend callback may build a new pull-out beside this frame (the main menu's CreateMenu), so the
+			// list is read by index, as RenderOptions does, and a row still being added is left for the next frame.
+			List<MenuOption> pullout = _pullout;
+			if (pullout == null || pullout.Count == 0)
 				return;
 
 			int bottom = 0;
-			foreach (MenuOption o in _pullout)
-				bottom = Math.Max(bottom, o.Y2);
+			for (int i = 0; i < pullout.Count; i++)
+				bottom = Math.Max(bottom, pullout[i]?.Y2 ?? 0);
 
 			float px = PulloutX, py = PulloutY;
 			OpenGL.SetColour(Color.White);
 			UICore.DrawWindow(px - UICore.BUTTON_PADDING, py - UICore.BUTTON_PADDING, px + UICore.BUTTON_WIDTH + UICore.BUTTON_PADDING, py + bottom + UICore.BUTTON_PADDING);
-			foreach (MenuOption o in _pullout)
-				DrawMoved(o, (int)px, (int)py, ms);
+			for (int i = 0; i < pullout.Count; i++)
+				if (pullout[i] != null)
+					DrawMoved(pullout[i], (int)px, (int)py, ms);
 		}
 
 		// Draws an option moved by dx, dy and puts it back, so its own bounds (used by its
