@@ -28,8 +28,12 @@ namespace Cricket.Tests
             Assert.True(run.Until(() => { run.Do("wait 500", menu.showPullout ? "tap 200 89" : "tap 78 24", "wait 800"); return MainActivity.Instance.IsConnected; }), "CONNECT signs in");
 
             Assert.True(run.TapTo<GameStateMoneyShop>(480, 279), "the shop lists the backend's goods");
-            run.Do("wait 500", "tap 780 136", "wait 300", "tap 881 24");   // Beach, BUY
-            Assert.True(run.Until(() => run.Top is GameStateDialog), "zero Hero Bucks: the shop offers the app store instead");
+            // Beach, then BUY, each again while the shop stays: a touch in its first frame is cleared with the change of screen.
+            Assert.True(run.Until(() =>
+            {
+                if (run.Top is GameStateMoneyShop shop) run.Do("wait 500", shop.selected == -1 ? "tap 780 136" : "tap 881 24", "wait 300");
+                return run.Top is GameStateDialog;
+            }), "zero Hero Bucks: the shop offers the app store instead");
 
             // YES, again while the dialog stays: a touch in its first frame is cleared with the change of screen.
             // The store answers unpaid, so the shop still offers Beach.
