@@ -185,8 +185,8 @@ namespace Cricket.Tests
             Resume(run, damaged);
             Assert.True(run.Until(() => menu.error == 1, 30000), "the load failure is shown");
             Assert.Same(menu, run.Top);
-            run.Do("tap 480 270", "wait 700");
-            Assert.Equal(0, menu.error);
+            run.Do("tap 480 270");
+            Assert.True(run.Until(() => menu.error == 0, 10000), "a tap dismisses the load failure");
 
             Resume(run, older);
             Assert.True(run.Until(() => !(run.Top is GameStateResumeMenu), 30000));
