@@ -26,11 +26,15 @@ namespace Cricket.Tests
             Assert.True(run.Until(() => { run.Do("wait 500", menu.showPullout ? "tap 200 89" : "tap 78 24", "wait 800"); return MainActivity.Instance.IsConnected; }), "CONNECT signs in");
 
             // EDITORS (its first visit shows a hint, which a tap closes), then KIT.
-            run.Do("wait 1000", "tap 480 349");
+            run.Do("wait 1000");
+            Assert.True(run.TapWhile<GameStateMainMenu>(480, 349), "EDITORS");
             Assert.True(run.Until(() => run.Top is GameStateEditorsMenu));
             Assert.True(run.Until(() => { run.Do("wait 600", "tap 480 129"); return run.Top is GameStateEditorKit; }));
-            string before = TeamManager.Instance.TeamList["Australia"].Shirt.ToString();
-            run.Do("wait 1000", "tap 530 161", "wait 500", "tap 881 24");   // the shirt's next colour, SAVE
+            Func<string> shirt = () => TeamManager.Instance.TeamList["Australia"].Shirt.ToString();
+            string before = shirt();
+            run.Do("wait 1000");   // the shirt's next colour, SAVE
+            Assert.True(run.Until(() => { if (shirt() == before) run.Do("tap 530 161", "wait 500"); return shirt() != before; }), "the shirt's next colour");
+            Assert.True(run.TapWhile<GameStateEditorKit>(881, 24), "SAVE");
             Assert.True(run.Until(() => run.Top is GameStateEditorsMenu), "SAVE leaves the kit editor");
 
             string edited = TeamManager.Instance.TeamList["Australia"].Shirt.ToString();
@@ -48,13 +52,15 @@ namespace Cricket.Tests
             Assert.True(run.ToMainMenu());
             var menu = (GameStateMainMenu)run.Top;
             Assert.True(run.Until(() => { run.Do("wait 500", menu.showPullout ? "tap 200 89" : "tap 78 24", "wait 800"); return MainActivity.Instance.IsConnected; }), "CONNECT signs in");
-            run.Do("wait 1000", "tap 480 349");
+            run.Do("wait 1000");
+            Assert.True(run.TapWhile<GameStateMainMenu>(480, 349), "EDITORS");
             Assert.True(run.Until(() => run.Top is GameStateEditorsMenu));
             Assert.True(run.Until(() => { run.Do("wait 600", "tap 480 199"); return run.Top is GameStateEditorTeamSelect; }));
             Assert.True(run.Until(() => { run.Do("wait 600", "tap 480 219", "wait 300", "tap 881 24"); return run.Top is GameStatePlayerEditor; }));   // Pakistan, OK
             string name = TeamManager.Instance.TeamList["Pakistan"].Players[0];   // shipped at 194 cm: lanky
             Assert.True(run.Until(() => run.Top._option.Find(o => o.Text == "BUILD")?.Value == "LANKY", 5000));
-            run.Do("wait 1000", "tap 530 299", "wait 500", "tap 881 24");   // hair colour only, SAVE
+            run.Do("wait 1000", "tap 530 299", "wait 500");   // hair colour only, SAVE
+            Assert.True(run.TapWhile<GameStatePlayerEditor>(881, 24), "SAVE");
             Assert.True(run.Until(() => run.Top is GameStateEditorTeamSelect), "SAVE leaves the editor");
             var players = new PlayerDescriptionManager();
             players.Load(Game.PlayerBDB);

@@ -57,8 +57,14 @@ namespace Cricket.Tests
         /// online) with hero bucks the test gives the account, then MATCH, NEW GAME, TOURNAMENT, CUSTOM.</summary>
         public bool ToCustomTournament()
         {
-            TapSettled(77, 24); TapSettled(200, 90);
-            if (!Until(() => MainActivity.Instance.IsConnected)) return false;
+            // Social, then CONNECT, again while no sign-in is under way: a tap in the pull-out's
+            // slide or a screen's first frame is lost.
+            if (!Until(() =>
+            {
+                if (Top is GameStateMainMenu m && Game.Modal.Count == 0 && !MainActivity.Instance.IsConnecting && !MainActivity.Instance.IsConnected)
+                    TapSettled(m.showPullout ? 200 : 77, m.showPullout ? 90 : 24);
+                return MainActivity.Instance.IsConnected;
+            })) return false;
             GameSparks.Core.GSLocalBackend.GrantCurrency("hero_bucks", 5);
             if (!TapTo<GameStateMatchMenu>(480, 140) || !TapTo<GameStateModeMenu>(480, 270) || !TapTo<GameStateTournamentSelectionMenu>(480, 304))
                 return false;

@@ -70,8 +70,8 @@ namespace Cricket.Tests
                 ToOptions(run);
                 const string seen = "tutorial-GameStateMainMenu-0";
                 Assert.True(SettingsManager.Instance.SettingIs(seen, "true"), "a first start showed the menu's hint");
-                run.Do("tap 480 349");   // RESET TUTORIALS
-                Assert.True(run.Until(() => ShowingHintOf<GameStateOptionsMenu>()), "the reset is confirmed");
+                // RESET TUTORIALS, again until its confirmation shows (a tap in the menu's first frame is lost).
+                Assert.True(run.Until(() => { if (!ShowingHintOf<GameStateOptionsMenu>()) run.Do("tap 480 349", "wait 400"); return ShowingHintOf<GameStateOptionsMenu>(); }), "the reset is confirmed");
                 Assert.False(SettingsManager.Instance.SettingIs(seen, "true"));
                 Until(run, () => run.Top is GameStateMainMenu, "back on the main menu", "tap 480 500", "wait 300", "back", "wait 400");
                 Assert.True(run.Until(() => ShowingHintOf<GameStateMainMenu>()), "the menu's hint shows again");
