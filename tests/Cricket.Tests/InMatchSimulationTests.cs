@@ -203,8 +203,7 @@ namespace Cricket.Tests
             Assert.True(run.Until(() => run.Top is GameStateReplay r && r.prevNames.Count > 0));
             lock (GameInstance.drawLock) game.InningNumber = 2;
             GameInstance.onfield = false;
-            run.Do("wait 500");
-            Assert.True(GameInstance.onfield);
+            Assert.True(run.Until(() => GameInstance.onfield, 10000), "the replay draws its scene");   // however slow the frames
             lock (GameInstance.drawLock) Assert.Equal(2, game.InningNumber);
         }
 
