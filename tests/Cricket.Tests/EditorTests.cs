@@ -27,12 +27,12 @@ namespace Cricket.Tests
 
             // EDITORS (its first visit shows a hint, which a tap closes), then KIT.
             run.Do("wait 1000");
-            Assert.True(run.TapWhile<GameStateMainMenu>(480, 349), "EDITORS");
-            Assert.True(run.Until(() => run.Top is GameStateEditorsMenu));
+            Assert.True(run.TapTo<GameStateEditorsMenu>(480, 349), "EDITORS");
             Assert.True(run.Until(() => { run.Do("wait 600", "tap 480 129"); return run.Top is GameStateEditorKit; }));
             Func<string> shirt = () => TeamManager.Instance.TeamList["Australia"].Shirt.ToString();
             string before = shirt();
-            run.Do("wait 1000");   // the shirt's next colour, SAVE
+            run.Do("wait 1000");
+            // The shirt's next colour, then SAVE.
             Assert.True(run.Until(() => { if (shirt() == before) run.Do("tap 530 161", "wait 500"); return shirt() != before; }), "the shirt's next colour");
             Assert.True(run.TapWhile<GameStateEditorKit>(881, 24), "SAVE");
             Assert.True(run.Until(() => run.Top is GameStateEditorsMenu), "SAVE leaves the kit editor");
@@ -53,8 +53,7 @@ namespace Cricket.Tests
             var menu = (GameStateMainMenu)run.Top;
             Assert.True(run.Until(() => { run.Do("wait 500", menu.showPullout ? "tap 200 89" : "tap 78 24", "wait 800"); return MainActivity.Instance.IsConnected; }), "CONNECT signs in");
             run.Do("wait 1000");
-            Assert.True(run.TapWhile<GameStateMainMenu>(480, 349), "EDITORS");
-            Assert.True(run.Until(() => run.Top is GameStateEditorsMenu));
+            Assert.True(run.TapTo<GameStateEditorsMenu>(480, 349), "EDITORS");
             Assert.True(run.Until(() => { run.Do("wait 600", "tap 480 199"); return run.Top is GameStateEditorTeamSelect; }));
             Assert.True(run.Until(() => { run.Do("wait 600", "tap 480 219", "wait 300", "tap 881 24"); return run.Top is GameStatePlayerEditor; }));   // Pakistan, OK
             string name = TeamManager.Instance.TeamList["Pakistan"].Players[0];   // shipped at 194 cm: lanky
