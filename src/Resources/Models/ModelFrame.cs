@@ -112,15 +112,15 @@ namespace Resources.Models
             ModelFrame frame = new ModelFrame();
             frame.model = this.model;
             frame.vertexList = new float[this.VertexCount, 3];
-            frame.projectedList = new float[this.VertexCount, 3];
+            frame.projectedList = this.projectedList != null ? new float[this.VertexCount, 3] : null;
             if (colourList != null)
             {
                 frame.colourList = new float[this.ColourCount, 4];
             }
 
-            if (this.faceNormalList != null | !(this.faceNormalList.Length / 3 == this.FaceNormalCount))
+            if (this.faceNormalList != null)
             {
-                frame.faceNormalList = new float[this.FaceNormalCount, 3];
+                frame.faceNormalList = new float[this.faceNormalList.GetLength(0), this.faceNormalList.GetLength(1)];
             }
 
             if (this.vertexNormalList != null)
@@ -135,7 +135,10 @@ namespace Resources.Models
                     frame.vertexList[i, j] = this.vertexList[i, j];
                     // projectedList is copied along with the vertices, so the copy keeps whatever
                     // PrepareVertices last stored.
-                    frame.projectedList[i, j] = this.projectedList[i, j];
+                    if (this.projectedList != null)
+                    {
+                        frame.projectedList[i, j] = this.projectedList[i, j];
+                    }
                 }
             }
 
@@ -150,9 +153,9 @@ namespace Resources.Models
                 }
             }
 
-            for (int i = 0; i < this.FaceNormalCount; i++)
+            for (int i = 0; this.faceNormalList != null && i < this.faceNormalList.GetLength(0); i++)
             {
-                for (int j = 0; j < 3; j++)
+                for (int j = 0; j < this.faceNormalList.GetLength(1); j++)
                 {
                     frame.faceNormalList[i, j] = this.faceNormalList[i, j];
                 }
@@ -941,8 +944,11 @@ namespace Resources.Models
 
                     // Swapping the first and last index reverses the winding in place. This
                     // changes the model's shared triangleList for every frame.
-                    this.model.triangleList[i, 0] = (ushort)triangle2;
-                    this.model.triangleList[i, 2] = (ushort)triangle0;
+                    if (fix)
+                    {
+                        this.model.triangleList[i, 0] = (ushort)triangle2;
+                        this.model.triangleList[i, 2] = (ushort)triangle0;
+                    }
 
                     invalid = true;
                 }
@@ -950,6 +956,7 @@ namespace Resources.Models
 
             if ((invalid & fix))
             {
+                this.CalculatedFaceNormals = false;
                 this.CalculateFaceNormals(this.model);
             }
         }
