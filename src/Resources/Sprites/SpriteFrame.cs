@@ -267,9 +267,10 @@ namespace Resources.Sprites
 
 		public void RenderLists(bool cacheStart = true, bool cacheEnd = true)
 		{
-			// A non-empty batch takes priority. With cacheEnd false, nothing is drawn and the
+			// A non-empty batch is handled first. With cacheEnd false, nothing is drawn and the
 			// quads stay queued. With cacheEnd true, the whole batch is drawn in one call and then
 			// the counters are reset.
+			bool drawSingle = cvertices == 0 || (cacheStart && cacheEnd);
 			if (cvertices > 0)
 			{
 				if (cacheEnd)
@@ -292,7 +293,7 @@ namespace Resources.Sprites
 					ctriangles = 0;
 				}
 			}
-			else
+			if (drawSingle)
 			{
 				// With cacheStart false, the client states and the texture-coordinate pointer are
 				// assumed to be left set by an earlier call. Only the vertex pointer is updated
