@@ -762,9 +762,9 @@ namespace Resources.Sprites
 		}
 
 		/// <summary>
-		/// The blend factors are set as OneMinusSrcAlpha then SrcAlpha, the reverse order of the
-		/// other alpha draws. With a=1 and opaque pixels, that order writes the destination colour
-		/// unchanged.
+		/// The blend factors are set as SrcAlpha then OneMinusSrcAlpha, the same order as the
+		/// other alpha draws. With a=1 and opaque pixels, the sprite colour replaces the
+		/// destination colour.
 		/// </summary>
 		public void BlitSprite3DAlpha(String name, String animation, Int32 frame, float x, float y, float a)
 		{
@@ -775,7 +775,7 @@ namespace Resources.Sprites
 			Apply();
 			GL.Color4(1.0f, 1.0f, 1.0f, a);
 			GL.Enable(All.Blend);
-			GL.BlendFunc(All.OneMinusSrcAlpha, All.SrcAlpha);
+			GL.BlendFunc(All.SrcAlpha, All.OneMinusSrcAlpha);
 			spriteList[name].Animations[animation].Frames[frame].texture = tex;
 			spriteList[name].Animations[animation].Frames[frame].BlitSprite3D(x, y, tex.Width, tex.Height, true, true);
 			Undo();
