@@ -70,6 +70,8 @@ namespace Resources.Textures
 
         public Texture(SKBitmap bmp, TextureDescription description)
         {
+            this.width = bmp.Width;
+            this.height = bmp.Height;
             LoadTextureBitmap(bmp, false, description);
         }
 
@@ -341,7 +343,9 @@ namespace Resources.Textures
             // Width and Height then report the scaled size.
             if(resize != 1)
             {
+                SKBitmap original = bmp;
                 bmp = bmp.Resize(new SKImageInfo((int)(bmp.Width*resize), (int)(bmp.Height * resize)), SKBitmapResizeMethod.Box);
+                original.Dispose();
             }
             if (bmp != null)
             {
