@@ -39,14 +39,14 @@ namespace Utility.Graphics
         }
 
         /// <summary>
-        /// PNG output is lossless, so the quality value 80 has no effect; OpenWrite does not
-        /// truncate, so bytes of a longer existing file stay past the new data.
+        /// PNG output is lossless, so the quality value 80 has no effect; an existing file is
+        /// truncated and replaced by the new data.
         /// </summary>
         public static void Save(SKBitmap bitmap, String filename)
         {
             using (var image = SKImage.FromBitmap(bitmap))
             using (var data = image.Encode(SKImageEncodeFormat.Png, 80))
-            using (var stream = File.OpenWrite(filename))
+            using (var stream = File.Create(filename))
             {
                 data.SaveTo(stream);
             }
