@@ -64,7 +64,7 @@ namespace Utility.Graphics
 			lookat = new Vector3D(0.0f, 0.0f, -1.0f);
 			up = new Vector3D(0.0f, 1.0f, 0.0f);
 
-			OpenGL.Init3D(60.0f, 1.0f, 10000.0f, false);
+			OpenGL.Init3D(fov, nearZ, farZ, false);
 
 			modelView = new float[16];
 
@@ -122,25 +122,25 @@ namespace Utility.Graphics
 		public float Roll
 		{
 			get { return roll; }
-			set { roll = value; }
+			set { roll = value; Rotate(0.0f, 0.0f, 0.0f); }
 		}
 
 		public float Pitch
 		{
 			get { return pitch; }
-			set { pitch = value; }
+			set { pitch = value; Rotate(0.0f, 0.0f, 0.0f); }
 		}
 
 		public float Heading
 		{
 			get { return heading; }
-			set { heading = value; }
+			set { heading = value; Rotate(0.0f, 0.0f, 0.0f); }
 		}
 
 		public Vector3D Origin
 		{
 			get { return origin; }
-			set { origin = value; }
+			set { origin = value; update = true; }
 		}
 
 		public virtual void MoveForward(float speed)
