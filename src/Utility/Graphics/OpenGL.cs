@@ -126,7 +126,7 @@ namespace Utility.Graphics
 			Vector3D wt = source.Multiply(m);
 
 			float w = (source.X * m[3] + source.Y * m[7] + source.Z * m[11] + m[15]);
-			if (Math.Abs(w - 1) < 0.0001f)
+			if (Math.Abs(w - 1) > 0.0001f)
 				wt = wt.Multiply(1 / w);
 
 			return wt;
@@ -286,7 +286,15 @@ namespace Utility.Graphics
 				polygonList[0, 3] = 2;
 			}
 			GL.EnableClientState(All.ColorArray); // Turn on the color wanter
-			GL.ColorPointer(3, All.Float,0,colours);
+			float[,] rgba = new float[colours.GetLength(0), 4];
+			for (int i = 0; i < colours.GetLength(0); ++i)
+			{
+				rgba[i, 0] = colours[i, 0];
+				rgba[i, 1] = colours[i, 1];
+				rgba[i, 2] = colours[i, 2];
+				rgba[i, 3] = colours.GetLength(1) > 3 ? colours[i, 3] : 1.0f;
+			}
+			GL.ColorPointer(4, All.Float,0,rgba);
 			GL.EnableClientState(All.VertexArray);
 			GL.VertexPointer(2, All.Float, 0, vertices);
 			
