@@ -38,15 +38,18 @@ namespace Utility.Input
         /// </summary>
         public static int KeyToID(string key)
         {
-            if (ResourceID.ContainsKey(key))
+            lock (ResourceID)
             {
-                return ResourceID[key];
-            }
-            else
-            {
-                int id = Cricket.Main.Game.Context.Resources.GetIdentifier(key, "raw", Cricket.Main.Game.Context.PackageName);
-                ResourceID.Add(key, id);
-                return id;
+                if (ResourceID.ContainsKey(key))
+                {
+                    return ResourceID[key];
+                }
+                else
+                {
+                    int id = Cricket.Main.Game.Context.Resources.GetIdentifier(key, "raw", Cricket.Main.Game.Context.PackageName);
+                    ResourceID.Add(key, id);
+                    return id;
+                }
             }
         }
         public static void PrepareSound(string key)
@@ -701,7 +704,11 @@ namespace Utility.Input
             else if (e.Action.ToString().ToLower().IndexOf("up") != -1 || e.Action.ToString().ToLower().IndexOf("cancel") != -1)
             {
                 // clear it
-                if (Touch.ContainsKey(id))
+                if (e.Action.ToString().ToLower().IndexOf("cancel") != -1)
+                {
+                    Touch.Clear();
+                }
+                else if (Touch.ContainsKey(id))
                 {
                     Touch.Remove(id);
                 }
@@ -760,6 +767,7 @@ namespace Utility.Input
                     oldMouseX = mouseX;
                     oldMouseY = mouseY;
                     up = false;
+                    power = 32;
                     int dirKey = -1;
                     // Power state 4: a horizontal move beyond SWIPE_SENSITIVITY (50) presses the
                     // configured left or right key.
@@ -788,7 +796,6 @@ namespace Utility.Input
 
 
                     float dist = (int)Math.Sqrt(xdiff * xdiff + ydiff * ydiff);
-                    power = 32;
                     // Every processed move clears all keys first, so at most the one direction key
                     // stays pressed.
                     Array.Clear(key, 0, key.Length);
