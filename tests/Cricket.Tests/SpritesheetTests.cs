@@ -8,7 +8,7 @@ namespace Cricket.Tests
     public class SpritesheetTests
     {
         // A texture name holding "|" is not loaded, so no GL context is needed. Sheets write
-        // paths with "\" (a "/" would end the tag), read back as "/".
+        // paths with "\", read back as "/".
         const string Sheet =
             "<spritesheet name=\"testsheet\">\n" +
             "\t<sprite name=\"gui\">\n" +

@@ -191,6 +191,7 @@ namespace Utility.XML {
 			// A minimal parser: no comments, declarations, CDATA or entities. Attributes are split
 			// on spaces, so a quoted value that contains a space is broken apart.
 			FastFileReader reader = new FastFileReader(Game.Asset(filename));
+			try {
 			ArrayList tags2 = new ArrayList();
 			
 			// Holds the previous character but is never read.
@@ -254,7 +255,8 @@ namespace Utility.XML {
 						}
 					}
 					// Opening tag: nodes open until a '/' follows '<'. A self-closing tag like
-					// <a/> is therefore taken as a closing tag named "a".
+					// <a/> is therefore taken as a closing tag named "a"; with attributes,
+					// <a b="c"/>, it stays open and the '/' is kept in its last attribute.
 					if(isOpenTag) {
 						isValue = true;
 						tags2.Add(t);
@@ -336,7 +338,7 @@ namespace Utility.XML {
 
 					isCloseTag = isOpenTag = isAttribute = false;
 				}
-				else if(r == '/' && isOpenTag) {
+				else if(r == '/' && isOpenTag && !isAttribute) {
 					isOpenTag = false;
 					isCloseTag = true;
 					isValue = false;
@@ -368,11 +370,12 @@ namespace Utility.XML {
 			}
 			if (tags2.Count > 0)
 				return XML_ERROR_NONTERMINATED_TAG;
-			// The reader is closed only on success; every error return leaves it open.
-			reader.Close();
 			currentNode = null;
 			return XML_OK;
-
+			} finally {
+				// The reader is closed on every return and on any exception.
+				reader.Close();
+			}
 		}
 
 		/// <summary>
@@ -500,7 +503,7 @@ namespace Utility.XML {
 
 					isCloseTag = isOpenTag = isAttribute = false;
 				}
-				else if (r == '/' && isOpenTag) {
+				else if (r == '/' && isOpenTag && !isAttribute) {
 					isOpenTag = false;
 					isCloseTag = true;
 					isValue = false;
