@@ -157,10 +157,13 @@ namespace CricketHeroesAndroid
 
         public static void PrepareSound(int key)
 		{
-			if (!sounds.ContainsKey(key))
+			lock (sounds)
 			{
-				int loaded = soundPool.Load(Instance, key, 1);
-				sounds.Add(key, loaded);
+				if (!sounds.ContainsKey(key))
+				{
+					int loaded = soundPool.Load(Instance, key, 1);
+					sounds.Add(key, loaded);
+				}
 			}
 		}
 
