@@ -14,9 +14,9 @@ namespace Cricket.Main.Auxiliary
 			// Skip when the ball is heading mostly up the Y axis (|vy| more than 1.5 times |vx|)
 			// and is not yet past the bowler plus 8 units, meaning it is still coming toward the
 			// bowler's end.
-			bool flag = Ball.Instance(Parent).Velocity.Y > 0f && Math.Abs(Ball.Instance(Parent).Velocity.Y) > 1.5f * Math.Abs(Ball.Instance(Parent).Velocity.X);
-			flag &= Ball.Instance(Parent).Position.Y < Parent.Bowler.Position.Y + 8f;
-			if (flag)
+			bool ballComingToBowler = Ball.Instance(Parent).Velocity.Y > 0f && Math.Abs(Ball.Instance(Parent).Velocity.Y) > 1.5f * Math.Abs(Ball.Instance(Parent).Velocity.X);
+			ballComingToBowler &= Ball.Instance(Parent).Position.Y < Parent.Bowler.Position.Y + 8f;
+			if (ballComingToBowler)
 			{
 				return;
 			}
@@ -37,53 +37,53 @@ namespace Cricket.Main.Auxiliary
 				Parent.Bowler.Stop();
 				return;
 			}
-			float num = 0f;
-			float num2 = 0f;
+			float targetX = 0f;
+			float targetY = 0f;
 			if (Ball.Instance(Parent).State == Ball.BallState.Held && heldBy == 0)
 			{
-				num = Parent.Stumps[1].Position.X;
-				num2 = Parent.Stumps[1].Position.Y;
+				targetX = Parent.Stumps[1].Position.X;
+				targetY = Parent.Stumps[1].Position.Y;
 			}
 			else
 			{
 				// Aim for a point 10 units beside the bowler's stumps on the side facing the ball,
 				// so the bowler does not stand on the wicket. Both branches of the Y choice give
 				// the same +10 offset.
-				num = ((!(Ball.Instance(Parent).Position.X < Parent.Stumps[1].Position.X)) ? (Parent.Stumps[1].Position.X - 10f) : (Parent.Stumps[1].Position.X + 10f));
+				targetX = ((!(Ball.Instance(Parent).Position.X < Parent.Stumps[1].Position.X)) ? (Parent.Stumps[1].Position.X - 10f) : (Parent.Stumps[1].Position.X + 10f));
 				// The Y target is 10 units past the stumps whichever side the ball is on.
-				num2 = ((!(Ball.Instance(Parent).Position.Y < Parent.Stumps[1].Position.Y)) ? (Parent.Stumps[1].Position.Y + 10f) : (Parent.Stumps[1].Position.Y + 10f));
-				float num3 = Parent.Bowler.Position.X - Parent.Stumps[1].Position.X;
-				float num4 = Parent.Bowler.Position.Y - Parent.Stumps[1].Position.Y;
+				targetY = ((!(Ball.Instance(Parent).Position.Y < Parent.Stumps[1].Position.Y)) ? (Parent.Stumps[1].Position.Y + 10f) : (Parent.Stumps[1].Position.Y + 10f));
+				float offsetX = Parent.Bowler.Position.X - Parent.Stumps[1].Position.X;
+				float offsetY = Parent.Bowler.Position.Y - Parent.Stumps[1].Position.Y;
 				// The distance is measured to Stumps[1], the same stumps used for the target; within
 				// 16 units the bowler counts as arrived.
-				if (Math.Sqrt(num3 * num3 + num4 * num4) < 16.0)
+				if (Math.Sqrt(offsetX * offsetX + offsetY * offsetY) < 16.0)
 				{
 					bowlerAtStumps = true;
 					return;
 				}
 			}
-			Vector3D vector3D = new Vector3D(num, num2, 0f);
-			Vector3D vector3D2 = null;
-			if (Parent.Bowler.Position.Sub(vector3D).Length() > 7f)
+			Vector3D target = new Vector3D(targetX, targetY, 0f);
+			Vector3D destination = null;
+			if (Parent.Bowler.Position.Sub(target).Length() > 7f)
 			{
 				bowlerToStumps = true;
-				vector3D2 = vector3D;
-				vector3D2.Z = 0f;
-				Vector3D vector3D3 = Parent.Bowler.Position.Copy();
+				destination = target;
+				destination.Z = 0f;
+				Vector3D savedPosition = Parent.Bowler.Position.Copy();
 				// MoveTo plus Update(1f) acts as a trial step: the bowler's old position is
 				// restored below, so this call only tests whether the move would get anywhere.
-				Parent.Bowler.MoveTo(lastDelta, vector3D2, PlayerDescriptionManager.Instance.List[Parent.Bowler.Name].AdjustedFieldSpeed * 0.75f * (1f + GetAdjustedFielderSpeedForLevel), Parent.Mode, Parent);
+				Parent.Bowler.MoveTo(lastDelta, destination, PlayerDescriptionManager.Instance.List[Parent.Bowler.Name].AdjustedFieldSpeed * 0.75f * (1f + GetAdjustedFielderSpeedForLevel), Parent.Mode, Parent);
 				Parent.Bowler.Update(1f, false);
 				// If the trial step moved less than one full speed unit, or movement stopped,
 				// treat the bowler as already at the stumps.
-				if (!Parent.Bowler.Moving || Parent.Bowler.Position.Sub(vector3D3).Length() < PlayerDescriptionManager.Instance.List[Parent.Bowler.Name].AdjustedFieldSpeed * (1f + GetAdjustedFielderSpeedForLevel))
+				if (!Parent.Bowler.Moving || Parent.Bowler.Position.Sub(savedPosition).Length() < PlayerDescriptionManager.Instance.List[Parent.Bowler.Name].AdjustedFieldSpeed * (1f + GetAdjustedFielderSpeedForLevel))
 				{
 					bowlerAtStumps = true;
 					bowlerToStumps = false;
 				}
 				// Restore the saved position so the trial step leaves no lasting displacement this
 				// frame.
-				Parent.Bowler.Position = vector3D3;
+				Parent.Bowler.Position = savedPosition;
 			}
 			else
 			{
@@ -113,70 +113,70 @@ namespace Cricket.Main.Auxiliary
 			}
 			if (battingAux.edged && Ball.Instance(Parent).State == Ball.BallState.Hit && !Parent.WicketKeeper.IsDiving() && nominated == -1 && boundaryNominated == -1)
 			{
-				Vector3D vector3D = null;
-				vector3D = ((Parent.Mode != GameInstance.GameMode.Test) ? Ball.Instance(Parent).FindPassPosition(lastDelta, Parent.InningStatistics[Parent.InningNumber].Over.Count, PlayerDescription.HandType.Right, Parent.WicketKeeper.Position.Y, Parent) : Ball.Instance(Parent).FindPassPositionTest(lastDelta, Parent.BallAge, Parent.Day, PlayerDescription.HandType.Right, Parent.WicketKeeper.Position.Y, Parent));
-				vector3D.Z = 0f;
+				Vector3D passPosition = null;
+				passPosition = ((Parent.Mode != GameInstance.GameMode.Test) ? Ball.Instance(Parent).FindPassPosition(lastDelta, Parent.InningStatistics[Parent.InningNumber].Over.Count, PlayerDescription.HandType.Right, Parent.WicketKeeper.Position.Y, Parent) : Ball.Instance(Parent).FindPassPositionTest(lastDelta, Parent.BallAge, Parent.Day, PlayerDescription.HandType.Right, Parent.WicketKeeper.Position.Y, Parent));
+				passPosition.Z = 0f;
 				// Shift the intercept point 8 units left, matching the right-hand pass position
 				// found above.
-				vector3D.X -= 8f;
+				passPosition.X -= 8f;
 				keeperToStumps = false;
 				// The keeper only reacts when the ball is nearer than 100 minus 25 times
 				// Reflexes/100 units beyond the keeper; at Reflexes 100 that reach is 75 units, at
 				// 0 it is 100.
 				if (!battingAux.edged || !(Ball.Instance(Parent).Position.Y > Parent.WicketKeeper.Position.Y + 100f - 25f * (float)PlayerDescriptionManager.Instance.List[Parent.WicketKeeper.Name].Reflexes / 100f))
 				{
-					Parent.WicketKeeper.MoveTo(lastDelta, vector3D, PlayerDescriptionManager.Instance.List[Parent.WicketKeeper.Name].AdjustedFieldSpeed * 1f * (1f + GetAdjustedFielderSpeedForLevel), Parent.Mode, Parent);
+					Parent.WicketKeeper.MoveTo(lastDelta, passPosition, PlayerDescriptionManager.Instance.List[Parent.WicketKeeper.Name].AdjustedFieldSpeed * 1f * (1f + GetAdjustedFielderSpeedForLevel), Parent.Mode, Parent);
 				}
 				return;
 			}
-			float num = 0f;
-			float num2 = 0f;
+			float targetX = 0f;
+			float targetY = 0f;
 			if (Ball.Instance(Parent).State == Ball.BallState.Held && heldBy == 1)
 			{
-				num = Parent.Stumps[0].Position.X;
-				num2 = Parent.Stumps[0].Position.Y;
+				targetX = Parent.Stumps[0].Position.X;
+				targetY = Parent.Stumps[0].Position.Y;
 			}
 			else
 			{
-				num = ((!(Ball.Instance(Parent).Position.X < Parent.Stumps[0].Position.X)) ? (Parent.Stumps[0].Position.X - 10f) : (Parent.Stumps[0].Position.X + 10f));
+				targetX = ((!(Ball.Instance(Parent).Position.X < Parent.Stumps[0].Position.X)) ? (Parent.Stumps[0].Position.X - 10f) : (Parent.Stumps[0].Position.X + 10f));
 				// Both branches pick 30 units short of the stumps in Y, so the keeper waits in
 				// front of the wicket either way.
-				num2 = ((!(Ball.Instance(Parent).Position.Y < Parent.Stumps[0].Position.Y) || !battingAux.running || battingAux.runningBack) ? (Parent.Stumps[0].Position.Y - 30f) : (Parent.Stumps[0].Position.Y - 30f));
-				float num3 = Parent.WicketKeeper.Position.X - Parent.Stumps[0].Position.X;
-				float num4 = Parent.WicketKeeper.Position.Y - Parent.Stumps[0].Position.Y;
-				if (Math.Sqrt(num3 * num3 + num4 * num4) < 16.0)
+				targetY = ((!(Ball.Instance(Parent).Position.Y < Parent.Stumps[0].Position.Y) || !battingAux.running || battingAux.runningBack) ? (Parent.Stumps[0].Position.Y - 30f) : (Parent.Stumps[0].Position.Y - 30f));
+				float offsetX = Parent.WicketKeeper.Position.X - Parent.Stumps[0].Position.X;
+				float offsetY = Parent.WicketKeeper.Position.Y - Parent.Stumps[0].Position.Y;
+				if (Math.Sqrt(offsetX * offsetX + offsetY * offsetY) < 16.0)
 				{
 					keeperAtStumps = true;
 					return;
 				}
 			}
-			Vector3D vector3D2 = new Vector3D(num, num2, 0f);
-			Vector3D vector3D3 = null;
+			Vector3D target = new Vector3D(targetX, targetY, 0f);
+			Vector3D destination = null;
 			if (attacked.ContainsKey(Parent.WicketKeeper.Name))
 			{
 				// Clear the keeper's attack flag so a previous chase does not carry over once he
 				// heads back to the stumps.
 				attacked[Parent.WicketKeeper.Name] = false;
 			}
-			if (Parent.WicketKeeper.Position.Sub(vector3D2).Length() > 7f)
+			if (Parent.WicketKeeper.Position.Sub(target).Length() > 7f)
 			{
 				if (!Parent.WicketKeeper.Moving)
 				{
 					keeperToStumps = true;
-					vector3D3 = vector3D2;
-					vector3D3.Z = 0f;
-					Vector3D vector3D4 = Parent.WicketKeeper.Position.Copy();
+					destination = target;
+					destination.Z = 0f;
+					Vector3D savedPosition = Parent.WicketKeeper.Position.Copy();
 					if (!battingAux.edged || !(Ball.Instance(Parent).Position.Y > Parent.WicketKeeper.Position.Y + 100f - 25f * (float)PlayerDescriptionManager.Instance.List[Parent.WicketKeeper.Name].Reflexes / 100f))
 					{
 						// Same trial-step pattern as the bowler, but at half the keeper's adjusted
 						// speed; the saved position is restored afterwards.
-						Parent.WicketKeeper.MoveTo(lastDelta, vector3D3, PlayerDescriptionManager.Instance.List[Parent.WicketKeeper.Name].AdjustedFieldSpeed * (1f + GetAdjustedFielderSpeedForLevel) * 0.5f, Parent.Mode, Parent);
-						if (!Parent.WicketKeeper.Moving || Parent.WicketKeeper.Position.Sub(vector3D4).Length() < PlayerDescriptionManager.Instance.List[Parent.WicketKeeper.Name].AdjustedFieldSpeed * (1f + GetAdjustedFielderSpeedForLevel))
+						Parent.WicketKeeper.MoveTo(lastDelta, destination, PlayerDescriptionManager.Instance.List[Parent.WicketKeeper.Name].AdjustedFieldSpeed * (1f + GetAdjustedFielderSpeedForLevel) * 0.5f, Parent.Mode, Parent);
+						if (!Parent.WicketKeeper.Moving || Parent.WicketKeeper.Position.Sub(savedPosition).Length() < PlayerDescriptionManager.Instance.List[Parent.WicketKeeper.Name].AdjustedFieldSpeed * (1f + GetAdjustedFielderSpeedForLevel))
 						{
 							keeperAtStumps = true;
 							keeperToStumps = false;
 						}
-						Parent.WicketKeeper.Position = vector3D4;
+						Parent.WicketKeeper.Position = savedPosition;
 					}
 				}
 			}
@@ -240,16 +240,16 @@ namespace Cricket.Main.Auxiliary
 			ignore.Add(10);
 			PrepareFieldingCache(battingAux, false, false);
 			ignore.Clear();
-			bool flag = false;
+			bool someoneCanReact = false;
 			for (int i = 0; i < fi.Count; i++)
 			{
 				if (CanFielderReact(fi[i], fp[i]))
 				{
-					flag = true;
+					someoneCanReact = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!someoneCanReact)
 			{
 				return null;
 			}
@@ -263,19 +263,19 @@ namespace Cricket.Main.Auxiliary
 			PrepareFieldingCache(battingAux, ignore, false);
 			// While the ball is in flight after a throw, reuse the cached best position instead of
 			// searching again.
-			Vector3D vector3D = ((Ball.Instance(Parent).State == Ball.BallState.Thrown) ? bestPositionCached : null);
-			if (vector3D == null)
+			Vector3D bestPosition = ((Ball.Instance(Parent).State == Ball.BallState.Thrown) ? bestPositionCached : null);
+			if (bestPosition == null)
 			{
-				vector3D = FindBestPosition(ms, Parent.InningStatistics[Parent.InningNumber].Over.Count, Ball.Instance(Parent).Position.Copy(), false, Parent, false);
+				bestPosition = FindBestPosition(ms, Parent.InningStatistics[Parent.InningNumber].Over.Count, Ball.Instance(Parent).Position.Copy(), false, Parent, false);
 			}
-			if (vector3D != null)
+			if (bestPosition != null)
 			{
 				// The chosen fielder's index is carried in Z of the returned point; it is read out
 				// and Z reset to 0 before use.
-				int index = (int)vector3D.Z;
-				vector3D.Z = 0f;
+				int index = (int)bestPosition.Z;
+				bestPosition.Z = 0f;
 				ballCollision.Index = index;
-				ballCollision.Point = vector3D;
+				ballCollision.Point = bestPosition;
 				if (index < 9 && Parent.Fielder[index].IsSlip() && battingAux.edged)
 				{
 					// A slip meeting an edge keeps his own Y, so he moves only sideways to the
@@ -294,49 +294,49 @@ namespace Cricket.Main.Auxiliary
 		{
 			// Offsets from the pitch centre are scaled by the elliptical boundary radii, so 1.0
 			// means the point lies on the boundary.
-			float num = (pos.X - (Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2)) / Field.Instance(Parent).BoundaryRadiusW;
-			float num2 = (pos.Y - (Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2)) / Field.Instance(Parent).BoundaryRadiusH;
-			return (float)Math.Sqrt(num * num + num2 * num2);
+			float ratioX = (pos.X - (Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2)) / Field.Instance(Parent).BoundaryRadiusW;
+			float ratioY = (pos.Y - (Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2)) / Field.Instance(Parent).BoundaryRadiusH;
+			return (float)Math.Sqrt(ratioX * ratioX + ratioY * ratioY);
 		}
 
 		public static bool DoesCollideWithPoint(Player player, Vector3D tp)
 		{
-			bool flag = false;
+			bool collides = false;
 			Vector3D bounds = SpriteFrame.GetBounds(player.Position.X, player.Position.Y, 16f, PlayerDescriptionManager.Instance.List[player.Name].Height, player.Angle);
 			if (player.IsDiving())
 			{
-				int num = (int)bounds.X;
-				int num2 = (int)bounds.Y;
-				int num3 = num + (int)bounds.Z;
-				int num4 = num2 + (int)bounds.W;
+				int minX = (int)bounds.X;
+				int minY = (int)bounds.Y;
+				int maxX = minX + (int)bounds.Z;
+				int maxY = minY + (int)bounds.W;
 				Vector3D velocity = player.Velocity;
 				if (velocity.X < 0f)
 				{
 					// A diving player's box is stretched 8 units in each direction he is moving
 					// along.
-					num += Math.Sign(velocity.X) * 8;
+					minX += Math.Sign(velocity.X) * 8;
 				}
 				if (velocity.X > 0f)
 				{
-					num3 += Math.Sign(velocity.X) * 8;
+					maxX += Math.Sign(velocity.X) * 8;
 				}
 				if (velocity.Y < 0f)
 				{
-					num2 += Math.Sign(velocity.Y) * 8;
+					minY += Math.Sign(velocity.Y) * 8;
 				}
 				if (velocity.Y > 0f)
 				{
-					num4 += Math.Sign(velocity.Y) * 8;
+					maxY += Math.Sign(velocity.Y) * 8;
 				}
-				flag = !(tp.X < (float)num) && !(tp.X > (float)num3) && !(tp.Y < (float)num2) && !(tp.Y > (float)num4);
+				collides = !(tp.X < (float)minX) && !(tp.X > (float)maxX) && !(tp.Y < (float)minY) && !(tp.Y > (float)maxY);
 			}
 			else
 			{
 				// A standing player's hit box is fixed: 4 units margin round a 20 by 36 area from
 				// his position, ignoring height and angle.
-				flag = !(tp.X < player.Position.X - 4f) && !(tp.X > player.Position.X + 24f) && !(tp.Y < player.Position.Y - 4f) && !(tp.Y > player.Position.Y + 36f + 4f);
+				collides = !(tp.X < player.Position.X - 4f) && !(tp.X > player.Position.X + 24f) && !(tp.Y < player.Position.Y - 4f) && !(tp.Y > player.Position.Y + 36f + 4f);
 			}
-			return flag;
+			return collides;
 		}
 	}
 }
