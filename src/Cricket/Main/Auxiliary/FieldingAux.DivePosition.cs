@@ -246,9 +246,9 @@ namespace Cricket.Main.Auxiliary
 																			float ballVelocityX = Ball.Instance(Parent).Velocity.X;
 																			float ballVelocityY = Ball.Instance(Parent).Velocity.Y;
 																			Vector3D catchPosition1 = null;
-																			var ball1 = Ball.Instance(Parent).Position.Copy();
-																			ball1.Z = 0;
-																			float d2 = ball1.Sub(Parent.Fielder[f].ActualPosition).Length();
+																			var groundBall = Ball.Instance(Parent).Position.Copy();
+																			groundBall.Z = 0;
+																			float d2 = groundBall.Sub(Parent.Fielder[f].ActualPosition).Length();
 
 																			if (catchingPositionIsShort)
 																			{
@@ -355,10 +355,10 @@ namespace Cricket.Main.Auxiliary
 																								// zero ball speed would not move the point.
 																								while (nowD < iniD)
 																								{
-																									Vector3D v1 = Ball.Instance(Parent).Position.Add(catchPosition1).Normalize().Multiply(
+																									Vector3D step = Ball.Instance(Parent).Position.Add(catchPosition1).Normalize().Multiply(
 																									Ball.Instance(Parent).Velocity.Length());
 
-																									catchPosition1 = catchPosition1.Add(v1);
+																									catchPosition1 = catchPosition1.Add(step);
 
 																									nowD = Ball.Instance(Parent).Position.Sub(catchPosition1).Length();
 																								}
@@ -428,13 +428,13 @@ namespace Cricket.Main.Auxiliary
 																											float distanceToBall = Parent.Fielder[f].ActualPosition.Sub(ballOriginalPlace).Length();
 																											Vector3D catchPosition2 = catchPosition3.Copy();
 																											float time = Parent.Fielder[f].ActualPosition.Sub(catchPosition3).Length() / (PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].AdjustedFieldSpeed * delta * (1 + GetAdjustedFielderSpeedForLevel));
-																											var ball2 = Ball.Instance(Parent).Copy();
+																											var simulatedBall = Ball.Instance(Parent).Copy();
 
 																											// Simulates a copy of the ball for as many frames as
 																											// the fielder needs. The live ball is untouched.
 																											for (int t = 0; t < time; t++)
 																											{
-																												ball2.Update(false, delta, 1, PlayerDescription.HandType.Left, null, false, false, 0, GameInstance.GameMode.None, Parent, true);
+																												simulatedBall.Update(false, delta, 1, PlayerDescription.HandType.Left, null, false, false, 0, GameInstance.GameMode.None, Parent, true);
 																											}
 
 																											Vector3D runTo1 = Ball.Instance(Parent).Position.Copy();
@@ -526,8 +526,8 @@ namespace Cricket.Main.Auxiliary
 																												{
 																													double fieldingProb3 = Rand.NextDouble();
 																													float c = Parent.Mode == GameInstance.GameMode.Test ? .5f : .25f;
-																													float v1 = (1 - PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].Reflexes / 100);
-																													float w1 = Ball.Instance(Parent).Velocity.Length() / 5;
+																													float reflexLack = (1 - PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].Reflexes / 100);
+																													float speedFactor = Ball.Instance(Parent).Velocity.Length() / 5;
 																													int fr = 1,
 																														mv = !Ball.Instance(Parent).Bounced && Parent.Fielder[f].Animation.IndexOf("dive") != -1 ? 1 : 0;
 
@@ -536,7 +536,7 @@ namespace Cricket.Main.Auxiliary
 																													// 0.5 in Test mode and 0.25 otherwise. Example:
 																													// Reflexes 60, speed 2, not diving, limited overs:
 																													// 0.25*(0.4+0.4) = 0.2.
-																													if (!(fieldingProb3 > c * (v1 + w1 * (fr + mv))))
+																													if (!(fieldingProb3 > c * (reflexLack + speedFactor * (fr + mv))))
 																														continue;
 																												}
 

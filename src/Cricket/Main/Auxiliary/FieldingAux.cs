@@ -262,31 +262,31 @@ namespace Cricket.Main.Auxiliary
 
                 float distanceToRun = 0;
                 // result[0] and result[1] are the distances left to each end. The batsman's Y
-                // velocity decides which end is the direction of travel (s00) and which is behind
-                // (s11).
+                // velocity decides which end is the direction of travel (leftToStumps0) and which is behind
+                // (leftToStumps1).
                 float[] result = battingAI.GetToRunDistance(false);
-                var s0 = result[0];
-                var s1 = result[1];
+                var leftForBatsman0 = result[0];
+                var leftForBatsman1 = result[1];
 
-                distanceToRun = Math.Min(s0, s1);
+                distanceToRun = Math.Min(leftForBatsman0, leftForBatsman1);
 
-                var s00 = Parent.Batsman[0].Velocity.Y <= 0 ? s0 : s1;
-                var s11 = Parent.Batsman[0].Velocity.Y <= 0 ? s1 : s0;
+                var leftToStumps0 = Parent.Batsman[0].Velocity.Y <= 0 ? leftForBatsman0 : leftForBatsman1;
+                var leftToStumps1 = Parent.Batsman[0].Velocity.Y <= 0 ? leftForBatsman1 : leftForBatsman0;
                 var ballPos = Ball.Instance(Parent).Position.Copy();
                 ballPos.Z = 0;
 
                 // The end with more than 20 units still to run is chosen as the run-out target,
                 // preferring the larger remaining distance. If neither end exceeds 20, runCheck
                 // stays false and no run-out is tried from this branch.
-                if (s00 > s11)
+                if (leftToStumps0 > leftToStumps1)
                 {
-                    if (s00 > 20)
+                    if (leftToStumps0 > 20)
                     {
                         toTop = true;
                         runCheck = true;
                         target = Parent.Stumps[0].Position.Copy();
                     }
-                    else if (s11 > 20)
+                    else if (leftToStumps1 > 20)
                     {
                         toTop = false;
                         runCheck = true;
@@ -295,13 +295,13 @@ namespace Cricket.Main.Auxiliary
                 }
                 else
                 {
-                    if (s11 > 20)
+                    if (leftToStumps1 > 20)
                     {
                         toTop = false;
                         runCheck = true;
                         target = Parent.Stumps[1].Position.Copy();
                     }
-                    else if (s00 > 20)
+                    else if (leftToStumps0 > 20)
                     {
                         toTop = true;
                         runCheck = true;
