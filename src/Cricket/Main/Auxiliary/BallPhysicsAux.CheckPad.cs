@@ -129,9 +129,9 @@ namespace Cricket.Main.Auxiliary
 
                             if (start > length)
                             {
-                                float swap2 = start;
+                                float swap = start;
                                 start = length;
-                                length = swap2;
+                                length = swap;
                             }
                             // BAD means no contact: no X overlap with the trimmed band, or the
                             // bottom of the ball is above the top of the pad.
@@ -144,9 +144,9 @@ namespace Cricket.Main.Auxiliary
 
                             if (start > length)
                             {
-                                float swap2 = start;
+                                float swap = start;
                                 start = length;
-                                length = swap2;
+                                length = swap;
                             }
                             BAD = ballStart > length + BR || ballEnd < start || ballbbox[0].Z > bbox[1].Z;
                         }
@@ -453,23 +453,23 @@ namespace Cricket.Main.Auxiliary
                                 }
                                 else if (battingAux.hit && (float)Math.Sqrt(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X + Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y) < 1f)
                                 {
-                                    // After a shot, trip is how far horizontal speed falls short
+                                    // After a shot, speedShortfall is how far horizontal speed falls short
                                     // of 1. The ball is driven down and its horizontal speed
                                     // raised to get it moving.
-                                    float trip = (1f - (float)Math.Sqrt(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X + Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y));
-                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z -= (1f * (1f - trip * 0.325f));
-                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X *= (1f + (1f - trip * 0.325f));
-                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y *= (1f + (1f - trip * 0.325f));
+                                    float speedShortfall = (1f - (float)Math.Sqrt(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X + Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y));
+                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z -= (1f * (1f - speedShortfall * 0.325f));
+                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X *= (1f + (1f - speedShortfall * 0.325f));
+                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y *= (1f + (1f - speedShortfall * 0.325f));
                                 }
-                                float fh3 = (float)Math.Sqrt(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X + Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y);
+                                float horizontalSpeed = (float)Math.Sqrt(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X + Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y);
                                 // The horizontal speed floor is 1 + min(5,|f|)/8 for an unhit
                                 // ball, or 2 + min(5,|f|)/4 after a shot. With |f| = 4 that is 1.5
                                 // or 3.
-                                float chk = (battingAux.hit) ? (2f + Math.Min(5f, f.Length()) / 4f) : (1f + Math.Min(5f, f.Length()) / 8f);
-                                if (fh3 < chk)
+                                float speedFloor = (battingAux.hit) ? (2f + Math.Min(5f, f.Length()) / 4f) : (1f + Math.Min(5f, f.Length()) / 8f);
+                                if (horizontalSpeed < speedFloor)
                                 {
-                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X *= chk / fh3;
-                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y *= chk / fh3;
+                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X *= speedFloor / horizontalSpeed;
+                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y *= speedFloor / horizontalSpeed;
                                 }
                                 // After a shot, a ball heading mostly toward +Y is slowed by
                                 // 1/(1+|Vy|).
@@ -481,8 +481,8 @@ namespace Cricket.Main.Auxiliary
                                 // x1.198.
                                 if (battingAux.hit)
                                 {
-                                    float rahs = Cricket.Main.GameObject.PlayerDescriptionManager.Instance.List[this.Parent.Batsman[of].Name].Rash;
-                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Multiply(1f + rahs * 0.33f);
+                                    float rashness = Cricket.Main.GameObject.PlayerDescriptionManager.Instance.List[this.Parent.Batsman[of].Name].Rash;
+                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Multiply(1f + rashness * 0.33f);
                                 }
                                 // Leg or off is read from the exit X direction, and the rule is
                                 // mirrored for left-handers.
@@ -552,21 +552,21 @@ namespace Cricket.Main.Auxiliary
                                 // balls gain up to about 2x.
                                 if (Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z > 0)
                                 {
-                                    float spz = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Length();
-                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Normalize().Multiply(spz - Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z);
+                                    float speed = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Length();
+                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Normalize().Multiply(speed - Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z);
                                     Cricket.Utility.Maths.Vector3D sbv = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity;
-                                    float z3 = (1f - (float)Math.Min(0.9f, Math.Sqrt(sbv.X * sbv.X + sbv.Y * sbv.Y)));
-                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X *= (1f + (z3));
-                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y *= (1f + (z3));
-                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z *= (1f + (z3));
+                                    float boost = (1f - (float)Math.Min(0.9f, Math.Sqrt(sbv.X * sbv.X + sbv.Y * sbv.Y)));
+                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X *= (1f + (boost));
+                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y *= (1f + (boost));
+                                    Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z *= (1f + (boost));
                                 }
                                 // X and Y are weighted by their share of |X| + |min(0,Y)|. X = 2,
                                 // Y = -2 becomes 1, -1. Any positive Y ends up zero.
                                 float vely = Math.Min(0f, Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y);
                                 float velx = Math.Abs(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X);
-                                float sum2 = Math.Abs(vely) + velx;
-                                vely = vely / sum2;
-                                velx = velx / sum2;
+                                float weightSum = Math.Abs(vely) + velx;
+                                vely = vely / weightSum;
+                                velx = velx / weightSum;
                                 Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X * Math.Abs(velx);
                                 Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y * Math.Abs(vely);
                                 Cricket.Utility.Maths.Vector3D nv = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity;
@@ -635,9 +635,9 @@ namespace Cricket.Main.Auxiliary
 
                             if (start > length)
                             {
-                                float swap2 = start;
+                                float swap = start;
                                 start = length;
-                                length = swap2;
+                                length = swap;
                             }
                             BAD = ballStart > length || ballEnd < start + BL || ballbbox[0].Z > bbox[1].Z;
                         }
@@ -658,9 +658,9 @@ namespace Cricket.Main.Auxiliary
 
                             if (start > length)
                             {
-                                float swap2 = start;
+                                float swap = start;
                                 start = length;
-                                length = swap2;
+                                length = swap;
                             }
                             BAD = ballStart > length + BR || ballEnd < start || ballbbox[0].Z > bbox[1].Z;
                         }
@@ -708,28 +708,28 @@ namespace Cricket.Main.Auxiliary
                                         // of the facing batsman.
                                         if (this.Parent.InningStatistics[this.Parent.InningNumber].Batsman[this.Parent.Batsman[of].Name].headDamage >= 1f)
                                         {
-                                            BallStatistics stat0 = new BallStatistics();
-                                            stat0.BResult = BallStatistics.BatResult.None;
-                                            stat0.SpeedOffBat = -1f;
-                                            stat0.Batsman = this.Parent.Batsman[gameAux.ofacing].Name;
-                                            stat0.Shot = battingAux.sshot;
-                                            stat0.Intro = this.Parent.Bowler.Name + " to " + Cricket.Resources.Strings.Strings.Strip(this.Parent.Batsman[gameAux.ofacing].Name) + ":";
-                                            gameAux.UpdateField(battingAux, fieldingAux, Cricket.Main.GameObject.Ball.Instance(this.Parent).Position, ref stat0);
+                                            BallStatistics retiredStat = new BallStatistics();
+                                            retiredStat.BResult = BallStatistics.BatResult.None;
+                                            retiredStat.SpeedOffBat = -1f;
+                                            retiredStat.Batsman = this.Parent.Batsman[gameAux.ofacing].Name;
+                                            retiredStat.Shot = battingAux.sshot;
+                                            retiredStat.Intro = this.Parent.Bowler.Name + " to " + Cricket.Resources.Strings.Strings.Strip(this.Parent.Batsman[gameAux.ofacing].Name) + ":";
+                                            gameAux.UpdateField(battingAux, fieldingAux, Cricket.Main.GameObject.Ball.Instance(this.Parent).Position, ref retiredStat);
                                             // In Beach mode the event is recorded as a Defend
                                             // costing 5 runs, not a retirement, and settledness
                                             // takes an extra cut.
-                                            stat0.Result = (this.Parent.Mode == GameInstance.GameMode.Beach) ? BallStatistics.BallResult.Default : BallStatistics.BallResult.Wicket;
-                                            stat0.Runs = (this.Parent.Mode == GameInstance.GameMode.Beach) ? -5 : 0;
-                                            if (stat0.Runs == -5)
+                                            retiredStat.Result = (this.Parent.Mode == GameInstance.GameMode.Beach) ? BallStatistics.BallResult.Default : BallStatistics.BallResult.Wicket;
+                                            retiredStat.Runs = (this.Parent.Mode == GameInstance.GameMode.Beach) ? -5 : 0;
+                                            if (retiredStat.Runs == -5)
                                             {
                                                 this.Parent.InningStatistics[this.Parent.InningNumber].Batsman[this.Parent.Batsman[gameAux.ofacing].Name].ReduceSettledness(0.25f);
                                             }
-                                            stat0.ID = this.Parent.Batsman[this.Parent.InningStatistics[this.Parent.InningNumber].Facing].Name;
-                                            stat0.Aux = "retired hurt|" + Cricket.Resources.Strings.Strings.Strip(this.Parent.Bowler.Name);
-                                            stat0.Speed = Cricket.Main.GameObject.PlayerDescriptionManager.Instance.ActiveBowlerDescription(this.Parent).ActualSpeed;
-                                            Cricket.Utility.Maths.Vector3D ball3 = Cricket.Main.GameObject.Ball.Instance(this.Parent).Position.Copy();
-                                            ball3.Z = 0f;
-                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Distance = gameAux.CalculateDistanceFromPitch(ball3);
+                                            retiredStat.ID = this.Parent.Batsman[this.Parent.InningStatistics[this.Parent.InningNumber].Facing].Name;
+                                            retiredStat.Aux = "retired hurt|" + Cricket.Resources.Strings.Strings.Strip(this.Parent.Bowler.Name);
+                                            retiredStat.Speed = Cricket.Main.GameObject.PlayerDescriptionManager.Instance.ActiveBowlerDescription(this.Parent).ActualSpeed;
+                                            Cricket.Utility.Maths.Vector3D groundBall = Cricket.Main.GameObject.Ball.Instance(this.Parent).Position.Copy();
+                                            groundBall.Z = 0f;
+                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Distance = gameAux.CalculateDistanceFromPitch(groundBall);
                                             // The fall-of-wicket state runs only outside practice.
                                             // The state stack is cleared first, so this delivery's
                                             // state is dropped.
@@ -740,7 +740,7 @@ namespace Cricket.Main.Auxiliary
                                                 this.Parent.Fade = 0f;
                                                 gameAux.UpdateReplays();
                                                 this.Parent.State.Clear();
-                                                GameState fallOfWicket = new GameStateFallOfWicket(stat0, 0, caller);
+                                                GameState fallOfWicket = new GameStateFallOfWicket(retiredStat, 0, caller);
                                                 fallOfWicket.Parent = this.Parent;
                                                 this.Parent.State.Push(fallOfWicket);
                                             }
@@ -878,14 +878,14 @@ namespace Cricket.Main.Auxiliary
                                         {
                                             Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y = Math.Abs(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y);
                                         }
-                                        float fg1 = (float)Math.Sqrt(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X + Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y);
+                                        float horizontalSpeed = (float)Math.Sqrt(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X + Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y);
                                         // The floor is 1 + |v|/8 for an unhit ball, or 2 + |v|/4
-                                        // after a shot. The fg1 > 0 test avoids dividing by zero.
-                                        float fm1 = (battingAux.hit) ? (2f + velP.Length() / 4f) : (1f + velP.Length() / 8f);
-                                        if (fg1 < fm1 && fg1 > 0)
+                                        // after a shot. The horizontalSpeed > 0 test avoids dividing by zero.
+                                        float speedFloor = (battingAux.hit) ? (2f + velP.Length() / 4f) : (1f + velP.Length() / 8f);
+                                        if (horizontalSpeed < speedFloor && horizontalSpeed > 0)
                                         {
-                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X *= fm1 / fg1;
-                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y *= fm1 / fg1;
+                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X *= speedFloor / horizontalSpeed;
+                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y *= speedFloor / horizontalSpeed;
                                         }
                                         if (battingAux.hit && Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Length() < 1f)
                                         {
@@ -916,30 +916,30 @@ namespace Cricket.Main.Auxiliary
                                         {
                                             Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Multiply(1f + Math.Abs(velP.X));
                                         }
-                                        float fh4;
+                                        float speedShortfall;
                                         if (battingAux.hit && (float)Math.Sqrt(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X + Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y) < 1f)
                                         {
-                                            fh4 = (1f - (float)Math.Sqrt(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X + Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y));
-                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z -= (1f * (1f - fh4 * 0.5f));
-                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X *= (1f + (1f - fh4 * 0.5f));
-                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y *= (1f + (1f - fh4 * 0.5f));
+                                            speedShortfall = (1f - (float)Math.Sqrt(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X + Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y));
+                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z -= (1f * (1f - speedShortfall * 0.5f));
+                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X *= (1f + (1f - speedShortfall * 0.5f));
+                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y *= (1f + (1f - speedShortfall * 0.5f));
                                         }
                                         // Lift off the body is capped at 1.25.
                                         if (Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z > 1.25f)
                                         {
                                             Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z = 1.25f;
                                         }
-                                        float fh3 = (float)Math.Sqrt(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X + Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y);
-                                        float chk = (2f + velP.Length() / 4f);
-                                        if (fh3 < chk && fh3 > 0)
+                                        float horizontalSpeedNow = (float)Math.Sqrt(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X + Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y * Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y);
+                                        float shotSpeedFloor = (2f + velP.Length() / 4f);
+                                        if (horizontalSpeedNow < shotSpeedFloor && horizontalSpeedNow > 0)
                                         {
-                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X *= chk / fh3;
-                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y *= chk / fh3;
+                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X *= shotSpeedFloor / horizontalSpeedNow;
+                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y *= shotSpeedFloor / horizontalSpeedNow;
                                         }
                                         if (Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z > 0)
                                         {
-                                            float spz = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Length();
-                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Normalize().Multiply(spz - Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z);
+                                            float speed = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Length();
+                                            Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Normalize().Multiply(speed - Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z);
                                         }
                                         // The trigger test divides |z| by 15 while the applied cap
                                         // divides it by 3. A ball can therefore pass the test and
