@@ -422,11 +422,11 @@ namespace Cricket.Main.Auxiliary
 				List<Vector3D> prevBallTrail = Ball.Instance(Parent).Trail;                                                //Remember prev trail
 				int sound = 0; int idx3 = -1;
 				//Loop de loop
-				int i2 = 0;
+				int pathIndex = 0;
 				Action modal1 = null; modal1 = Game.AddModal(() => {
 					// The replay ends when the path runs out or when the beam has drawn 49
 					// samples.
-					if (i2 >= tmpPath.Count || count >= 49)
+					if (pathIndex >= tmpPath.Count || count >= 49)
 					{
 						Game.shouldRender = false;																			//Get back into the game
 						Game.RemoveModal(modal1);
@@ -462,15 +462,15 @@ namespace Cricket.Main.Auxiliary
 						});
 						return;
 					}
-					ballTrail.Add(tmpPath[i2]);
+					ballTrail.Add(tmpPath[pathIndex]);
 					Ball.Instance(Parent).Trail = ballTrail;
-					Ball.Instance(Parent).Position = tmpPath[i2].Copy();
+					Ball.Instance(Parent).Position = tmpPath[pathIndex].Copy();
 					// Finds the latest recorded ball frame within 1 unit of this path point. The
 					// search resumes after the last match, so the batsman's replay only moves
 					// forward.
 					for (int i = Math.Max(idx3 + 1, 0); i < Ball.Instance(Parent).Replay.Count; i++)                            //Calculate nearest ball replay
 						if (Ball.Instance(Parent).Replay[i] != null)
-							if (Ball.Instance(Parent).Replay[i].Position.Sub(tmpPath[i2]).Length() < 1)
+							if (Ball.Instance(Parent).Replay[i].Position.Sub(tmpPath[pathIndex]).Length() < 1)
 								idx3 = i;
 					if (idx3 != -1)
 					{
@@ -491,7 +491,7 @@ namespace Cricket.Main.Auxiliary
 					GL.Disable(All.Blend);																					//Disable alpha blending for misc. graphics
 					// The edge trace is drawn only within 5 path points either side of where the
 					// ball passed the bat. It grows by 5 samples per frame.
-					if (i2 >= ballPassed - 5 && i2 <= ballPassed + 5)														//Draw the ball beam
+					if (pathIndex >= ballPassed - 5 && pathIndex <= ballPassed + 5)														//Draw the ball beam
 					{
 						count += 5;
 						// This is integer division: (150 - 8) / 50 = 2, so each sample is 2 pixels
@@ -517,7 +517,7 @@ namespace Cricket.Main.Auxiliary
 					Game.shouldRender = false;																				//Pause Game
 					OpenGL.Post();																							//Display Graphics
 					Game.Sleep(200);																						//Wait a little time before next frame
-					i2 ++;                                                                                                  //Increment counter
+					pathIndex ++;                                                                                                  //Increment counter
 				}, false);
 			});
 		}
@@ -578,7 +578,7 @@ namespace Cricket.Main.Auxiliary
 				Font f = UI.Theme.DefaultFont;
 				Vector3D obp = Ball.Instance(Parent).Position.Copy(); Vector3D obv = Ball.Instance(Parent).Velocity.Copy(); 
 				bool pitched = false; bool inline = false; float hitting = -100;
-				int i3 = 0; 
+				int lastFrameShown = 0; 
 				bool right = PlayerDescriptionManager.Instance.List[Parent.Batsman[facingIdx].Name].BattingHand == PlayerDescription.HandType.Right;
 				//First, place the pitch
 				Parent.IsUDRS = true;								                                                        //We're rendering specially
@@ -602,7 +602,7 @@ namespace Cricket.Main.Auxiliary
 						Game.Sleep(2000, () => {
 							// Stage 2 resumes from the last frame Stage 1 drew, not from the start
 							// of the path.
-							i = i3;																							//Resume from the last frame shown
+							i = lastFrameShown;																							//Resume from the last frame shown
 							//Stage 2: follow the delivery to the pad
 							Action modal2 = null; modal2 = Game.AddModal(() => {
 								if (i >= Ball.Instance(Parent).BowlPath.Count)
@@ -701,8 +701,8 @@ namespace Cricket.Main.Auxiliary
 											for (int j = idx2 + 1; j <  Ball.Instance(Parent).Replay.Count; j ++)                       								//Determine same time
 												if (j < Ball.Instance(Parent).Replay.Count && Ball.Instance(Parent).Replay[j] != null && Ball.Instance(Parent).Replay[j].Position != null)
 												{
-													float f2 = Ball.Instance(Parent).Replay[j].Position.Sub(tmpBall.Position).Length();
-													if (f2 < dist && f2 < 5) { dist = f2; idx2 = j; }
+													float frameGap = Ball.Instance(Parent).Replay[j].Position.Sub(tmpBall.Position).Length();
+													if (frameGap < dist && frameGap < 5) { dist = frameGap; idx2 = j; }
 												}
 											if (idx2 > Parent.Batsman[facingIdx].Replay.Count - 1) 
 												idx2 = Parent.Batsman[facingIdx].Replay.Count - 1;
@@ -765,8 +765,8 @@ namespace Cricket.Main.Auxiliary
 								for (int j = idx2 + 1; j <  Ball.Instance(Parent).Replay.Count; j ++)                       					//Determine same time
 									if (j < Ball.Instance(Parent).Replay.Count && Ball.Instance(Parent).Replay[j] != null && Ball.Instance(Parent).Replay[j].Position != null)
 									{
-										float f2 = Ball.Instance(Parent).Replay[j].Position.Sub(Ball.Instance(Parent).BowlPath[i]).Length();
-										if (f2 < dist && f2 < 5) { dist = f2; idx2 = j; }
+										float frameGap = Ball.Instance(Parent).Replay[j].Position.Sub(Ball.Instance(Parent).BowlPath[i]).Length();
+										if (frameGap < dist && frameGap < 5) { dist = frameGap; idx2 = j; }
 									}
 								if (idx2 > Parent.Batsman[facingIdx].Replay.Count - 1) 
 									idx2 = Parent.Batsman[facingIdx].Replay.Count - 1;
@@ -815,14 +815,14 @@ namespace Cricket.Main.Auxiliary
 						if (right && Ball.Instance(Parent).BouncedAt.X <= Parent.Stumps[0].Position.X + 6 || !right && Ball.Instance(Parent).BouncedAt.X >= Parent.Stumps[0].Position.X)
 							pitched = true;																						//Ball pitched in an allowed area
 					}
-					i3 = i;																										//Remember the last frame shown
+					lastFrameShown = i;																										//Remember the last frame shown
 					Parent.Batsman[facingIdx].SetReplay(idx2);
 					dist = float.MaxValue;
 					for (int j = idx2 + 1; j <  Ball.Instance(Parent).Replay.Count; j ++)                       					//Determine same time
 						if (j < Ball.Instance(Parent).Replay.Count && Ball.Instance(Parent).Replay[j] != null && Ball.Instance(Parent).Replay[j].Position != null)
 						{
-							float f2 = Ball.Instance(Parent).Replay[j].Position.Sub(Ball.Instance(Parent).BowlPath[i]).Length();
-							if (f2 < dist && f2 < 5) { dist = f2; idx2 = j; }
+							float frameGap = Ball.Instance(Parent).Replay[j].Position.Sub(Ball.Instance(Parent).BowlPath[i]).Length();
+							if (frameGap < dist && frameGap < 5) { dist = frameGap; idx2 = j; }
 						}
 					if (idx2 > Parent.Batsman[facingIdx].Replay.Count - 1) 
 						idx2 = Parent.Batsman[facingIdx].Replay.Count - 1;
