@@ -254,12 +254,12 @@ namespace Cricket.Main
                 // displayed roster, so IndexOf finds each of them.
                 if (selected.Count == 2)
                 {
-                    String player1 = selected[0];
-                    String player2 = selected[1];
-                    int index1 = GameObject.TeamManager.Instance.TeamList[team].Players.IndexOf(player1);
-                    int index2 = GameObject.TeamManager.Instance.TeamList[team].Players.IndexOf(player2);
-                    GameObject.TeamManager.Instance.TeamList[team].Players[index1] = player2;
-                    GameObject.TeamManager.Instance.TeamList[team].Players[index2] = player1;
+                    String firstPicked = selected[0];
+                    String secondPicked = selected[1];
+                    int firstIndex = GameObject.TeamManager.Instance.TeamList[team].Players.IndexOf(firstPicked);
+                    int secondIndex = GameObject.TeamManager.Instance.TeamList[team].Players.IndexOf(secondPicked);
+                    GameObject.TeamManager.Instance.TeamList[team].Players[firstIndex] = secondPicked;
+                    GameObject.TeamManager.Instance.TeamList[team].Players[secondIndex] = firstPicked;
                     selected.Clear();
                 }
 
