@@ -417,60 +417,60 @@ namespace Cricket.Main.Auxiliary {
 		/// callers share the same array.
 		/// </summary>
 		public float[] GetToRunDistance(bool fromScratch=false) {
-			float d1 = 0f;
-			float d2 = 0f;
+			float batsman0Distance = 0f;
+			float batsman1Distance = 0f;
 
 			if(fromScratch) {
 				// fromScratch removes another 24 from each distance.
 				float startY = 0 + 24;
 
 				if(this.Parent.Batsman[0].Position.Y > this.Parent.Batsman[1].Position.Y) {
-					d2 = Math.Abs((this.Parent.Batsman[1].Position.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
-					d1 = Math.Abs((this.Parent.Batsman[0].Position.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
+					batsman1Distance = Math.Abs((this.Parent.Batsman[1].Position.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
+					batsman0Distance = Math.Abs((this.Parent.Batsman[0].Position.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
 				} else {
-					d1 = Math.Abs((this.Parent.Batsman[0].Position.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
-					d2 = Math.Abs((this.Parent.Batsman[1].Position.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
+					batsman0Distance = Math.Abs((this.Parent.Batsman[0].Position.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
+					batsman1Distance = Math.Abs((this.Parent.Batsman[1].Position.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
 				}
 				
-				return new float[2] { d1-startY, d2-startY };
+				return new float[2] { batsman0Distance-startY, batsman1Distance-startY };
 			}
 
 			// Velocity along Y decides which end each batsman is heading to; when both stand
 			// still, their relative position decides.
 			if(this.Parent.Batsman[0].Velocity.Y < 0 || this.Parent.Batsman[1].Velocity.Y > 0) {
-				d1 = Math.Abs((this.Parent.Batsman[0].ActualPosition.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
-				d2 = Math.Abs((this.Parent.Batsman[1].ActualPosition.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
+				batsman0Distance = Math.Abs((this.Parent.Batsman[0].ActualPosition.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
+				batsman1Distance = Math.Abs((this.Parent.Batsman[1].ActualPosition.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
 			} else if(this.Parent.Batsman[0].Velocity.Y > 0 || this.Parent.Batsman[1].Velocity.Y < 0) {
-				d1 = Math.Abs((this.Parent.Batsman[0].ActualPosition.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
-				d2 = Math.Abs((this.Parent.Batsman[1].ActualPosition.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
+				batsman0Distance = Math.Abs((this.Parent.Batsman[0].ActualPosition.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
+				batsman1Distance = Math.Abs((this.Parent.Batsman[1].ActualPosition.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
 			} else {
 				if(this.Parent.Batsman[0].Position.Y > this.Parent.Batsman[1].Position.Y) {
-					d2 = Math.Abs((this.Parent.Batsman[1].Position.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
-					d1 = Math.Abs((this.Parent.Batsman[0].Position.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
+					batsman1Distance = Math.Abs((this.Parent.Batsman[1].Position.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
+					batsman0Distance = Math.Abs((this.Parent.Batsman[0].Position.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
 				} else {
-					d1 = Math.Abs((this.Parent.Batsman[0].Position.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
-					d2 = Math.Abs((this.Parent.Batsman[1].Position.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
+					batsman0Distance = Math.Abs((this.Parent.Batsman[0].Position.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
+					batsman1Distance = Math.Abs((this.Parent.Batsman[1].Position.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
 				}
 			}
 
 			if(this.Parent.Batsman[1].Velocity.Y < 0 || this.Parent.Batsman[0].Velocity.Y > 0) {
-				d1 = Math.Abs((this.Parent.Batsman[0].ActualPosition.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
-				d2 = Math.Abs((this.Parent.Batsman[1].ActualPosition.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
+				batsman0Distance = Math.Abs((this.Parent.Batsman[0].ActualPosition.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
+				batsman1Distance = Math.Abs((this.Parent.Batsman[1].ActualPosition.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
 			} else if(this.Parent.Batsman[1].Velocity.Y > 0 || this.Parent.Batsman[0].Velocity.Y < 0) {
-				d1 = Math.Abs((this.Parent.Batsman[0].ActualPosition.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
-				d2 = Math.Abs((this.Parent.Batsman[1].ActualPosition.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
+				batsman0Distance = Math.Abs((this.Parent.Batsman[0].ActualPosition.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
+				batsman1Distance = Math.Abs((this.Parent.Batsman[1].ActualPosition.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
 			} else {
 				if(this.Parent.Batsman[0].Position.Y > this.Parent.Batsman[1].Position.Y) {
-					d2 = Math.Abs((this.Parent.Batsman[1].Position.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
-					d1 = Math.Abs((this.Parent.Batsman[0].Position.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
+					batsman1Distance = Math.Abs((this.Parent.Batsman[1].Position.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
+					batsman0Distance = Math.Abs((this.Parent.Batsman[0].Position.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
 				} else {
-					d1 = Math.Abs((this.Parent.Batsman[0].Position.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
-					d2 = Math.Abs((this.Parent.Batsman[1].Position.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
+					batsman0Distance = Math.Abs((this.Parent.Batsman[0].Position.Y) - (Pitch.Instance(this.Parent).Position.Y + PitchDescription.PITCH_LENGTH) + 24);
+					batsman1Distance = Math.Abs((this.Parent.Batsman[1].Position.Y) - (Pitch.Instance(this.Parent).Position.Y) - 24);
 				}
 			}
 
-			this.runDistance[0] = d1;
-			this.runDistance[1] = d2;
+			this.runDistance[0] = batsman0Distance;
+			this.runDistance[1] = batsman1Distance;
 
 			return runDistance;
 		}
@@ -657,15 +657,15 @@ namespace Cricket.Main.Auxiliary {
 				}
 			}
 
-			float[] dists2 = GetToRunDistance();
+			float[] toRun = GetToRunDistance();
 
 			// A batsman short of halfway keeps going unless the ball is thrown or held; in
 			// non-Test modes aggressiveness raises that limit by up to 0.1.
-			if(Math.Max(dists2[0], dists2[1]) < ((PitchDescription.PITCH_LENGTH - 52) * 0.5f) + (this.Parent.Mode != GameInstance.GameMode.Test ? 0.1f * Math.Min(1f, this.aggressiveness / 300f):0f) && Ball.Instance(this.Parent).State != Ball.BallState.Thrown && Ball.Instance(this.Parent).State != Ball.BallState.Held && !isThrown && !s1d) {
+			if(Math.Max(toRun[0], toRun[1]) < ((PitchDescription.PITCH_LENGTH - 52) * 0.5f) + (this.Parent.Mode != GameInstance.GameMode.Test ? 0.1f * Math.Min(1f, this.aggressiveness / 300f):0f) && Ball.Instance(this.Parent).State != Ball.BallState.Thrown && Ball.Instance(this.Parent).State != Ball.BallState.Held && !isThrown && !s1d) {
 				return false;
 			}
 
-			if(Math.Max(dists2[0], dists2[1]) > ((PitchDescription.PITCH_LENGTH - 52) * 0.5f)) {
+			if(Math.Max(toRun[0], toRun[1]) > ((PitchDescription.PITCH_LENGTH - 52) * 0.5f)) {
 				if(((Ball.Instance(this.Parent).State == Ball.BallState.Thrown | isThrown) && !thrown || Ball.Instance(this.Parent).State == Ball.BallState.Held) || s1p) {
 					if(dist < 0.5f && !s1d)
 						return true;
@@ -679,11 +679,11 @@ namespace Cricket.Main.Auxiliary {
 			float ddx = (Ball.Instance(this.Parent).Position.X - (Pitch.Instance(this.Parent).Position.X + PitchDescription.PITCH_WIDTH / 2)) / Field.Instance(this.Parent).BoundaryRadiusW;
 			float ddy = (Ball.Instance(this.Parent).Position.Y - (Pitch.Instance(this.Parent).Position.Y + ((PitchDescription.PITCH_LENGTH) / 2))) / Field.Instance(this.Parent).BoundaryRadiusH;
 
-			float dist2 = (float)Math.Sqrt((ddx * ddx) + (ddy * ddy));
+			float ballBoundaryRatio = (float)Math.Sqrt((ddx * ddx) + (ddy * ddy));
 
 			float speed = Math.Max(PlayerDescriptionManager.Instance.GetDescription(this.Parent.Batsman[0].Name).AdjustedPitchSpeed * 2 * ((this.Parent.Batsman[0].Stamina/10f) * 0.1f + 0.9f), PlayerDescriptionManager.Instance.GetDescription(this.Parent.Batsman[1].Name).AdjustedPitchSpeed * 2 * ((this.Parent.Batsman[1].Stamina/10f) * 0.1f + 0.9f));
 
-			float distToCover = Math.Min(dists2[0], dists2[1]);
+			float distToCover = Math.Min(toRun[0], toRun[1]);
 
 			float maxDist = speed * ms;
 
@@ -720,10 +720,10 @@ namespace Cricket.Main.Auxiliary {
 						float fDx = (this.Parent.Fielder[i].Position.X - (Pitch.Instance(this.Parent).Position.X + PitchDescription.PITCH_WIDTH / 2)) / Field.Instance(this.Parent).BoundaryRadiusW;
 						float fDy = (this.Parent.Fielder[i].Position.Y - (Pitch.Instance(this.Parent).Position.Y + ((PitchDescription.PITCH_LENGTH) / 2))) / Field.Instance(this.Parent).BoundaryRadiusH;
 
-						float fdist2 = (float)Math.Sqrt((fDx * fDx) + (fDy * fDy));
+						float fielderBoundaryRatio = (float)Math.Sqrt((fDx * fDx) + (fDy * fDy));
 
-						if(fdist2 < minAngDist) {
-							minAngDist = fdist2;
+						if(fielderBoundaryRatio < minAngDist) {
+							minAngDist = fielderBoundaryRatio;
 							closestFielder = i;
 						}
 					}
@@ -748,24 +748,24 @@ namespace Cricket.Main.Auxiliary {
 
 			// When the ball has gone past the nearest fielder on its line, or nobody stands near
 			// the line, the run goes on unless that fielder is diving.
-			if((((dist2) > (minAngDist+0.05f)) && (minAngDist <= 0.7f)) || (ofMinAngDist > (float)(Math.PI / 12))) {
+			if((((ballBoundaryRatio) > (minAngDist+0.05f)) && (minAngDist <= 0.7f)) || (ofMinAngDist > (float)(Math.PI / 12))) {
 				if(closestFielder == -1 || !this.Parent.Fielder[closestFielder].IsDiving())
 					return false;
 			}
 
-			if(Math.Min(dists2[0], dists2[1]) > ((PitchDescription.PITCH_LENGTH - 52) * 0.6f)) {
+			if(Math.Min(toRun[0], toRun[1]) > ((PitchDescription.PITCH_LENGTH - 52) * 0.6f)) {
 				if(Ball.Instance(this.Parent).State == Ball.BallState.Bowled || Ball.Instance(this.Parent).State == Ball.BallState.Hit || Ball.Instance(this.Parent).State == Ball.BallState.AtRest) {
-					float rtime = fieldingAI.FindTime(this.Parent.Bowler.Position, PlayerDescriptionManager.Instance.List[this.Parent.Bowler.Name].AdjustedFieldSpeed * (0f + (1f+fieldingAI.GetAdjustedFielderSpeedForLevel)), (int)safeTime, true);
+					float bowlerTime = fieldingAI.FindTime(this.Parent.Bowler.Position, PlayerDescriptionManager.Instance.List[this.Parent.Bowler.Name].AdjustedFieldSpeed * (0f + (1f+fieldingAI.GetAdjustedFielderSpeedForLevel)), (int)safeTime, true);
 
-					if(rtime < safeTime && !fieldingAI.bowlerAtStumps && !fieldingAI.bowlerToStumps) {
+					if(bowlerTime < safeTime && !fieldingAI.bowlerAtStumps && !fieldingAI.bowlerToStumps) {
 						return true;
 					}
 					
-					float rtimek = fieldingAI.FindTime(this.Parent.WicketKeeper.Position, PlayerDescriptionManager.Instance.List[this.Parent.WicketKeeper.Name].AdjustedFieldSpeed * (0f + (1f+fieldingAI.GetAdjustedFielderSpeedForLevel)), (int)safeTime, true);
+					float keeperTime = fieldingAI.FindTime(this.Parent.WicketKeeper.Position, PlayerDescriptionManager.Instance.List[this.Parent.WicketKeeper.Name].AdjustedFieldSpeed * (0f + (1f+fieldingAI.GetAdjustedFielderSpeedForLevel)), (int)safeTime, true);
 
 					// The keeper and outfielders must beat safeTime by a buffer, 80 outside Test
 					// and 70 in Test, scaled by the faster batsman's speed.
-					if(!fieldingAI.keeperAtStumps && !fieldingAI.keeperToStumps && ((rtimek + (this.Parent.Mode != GameInstance.GameMode.Test ? ODI_BUFFER:TEST_BUFFER)/CalculateSpeedAdjustmentForFastestBatsman()) < safeTime)) {
+					if(!fieldingAI.keeperAtStumps && !fieldingAI.keeperToStumps && ((keeperTime + (this.Parent.Mode != GameInstance.GameMode.Test ? ODI_BUFFER:TEST_BUFFER)/CalculateSpeedAdjustmentForFastestBatsman()) < safeTime)) {
 						return true;
 					}
 
@@ -774,15 +774,15 @@ namespace Cricket.Main.Auxiliary {
 
 						if(!this.Parent.Fielder[i].IsDiving()) {
 							if(crossing) {
-								float rtime2 = fieldingAI.FindRingTime(this.Parent.Fielder[i].Position, PlayerDescriptionManager.Instance.List[this.Parent.Fielder[i].Name].AdjustedFieldSpeed * (0f + (1f+fieldingAI.GetAdjustedFielderSpeedForLevel)), (int)safeTime);
+								float fielderTime = fieldingAI.FindRingTime(this.Parent.Fielder[i].Position, PlayerDescriptionManager.Instance.List[this.Parent.Fielder[i].Name].AdjustedFieldSpeed * (0f + (1f+fieldingAI.GetAdjustedFielderSpeedForLevel)), (int)safeTime);
 
-								if(rtime2 + (this.Parent.Mode != GameInstance.GameMode.Test ? ODI_BUFFER : TEST_BUFFER)/CalculateSpeedAdjustmentForFastestBatsman() < safeTime) {
+								if(fielderTime + (this.Parent.Mode != GameInstance.GameMode.Test ? ODI_BUFFER : TEST_BUFFER)/CalculateSpeedAdjustmentForFastestBatsman() < safeTime) {
 									return true;
 								}
 							} else if(this.Parent.Fielder[i].Moving && this.Parent.Fielder[i].Target != null) {
-								float rtime2 = fieldingAI.FindChaseTime(this.Parent.Fielder[i].Position, this.Parent.Fielder[i].Target, PlayerDescriptionManager.Instance.List[this.Parent.Fielder[i].Name].AdjustedFieldSpeed * (0f + (1f+fieldingAI.GetAdjustedFielderSpeedForLevel)), (int)safeTime);
+								float fielderTime = fieldingAI.FindChaseTime(this.Parent.Fielder[i].Position, this.Parent.Fielder[i].Target, PlayerDescriptionManager.Instance.List[this.Parent.Fielder[i].Name].AdjustedFieldSpeed * (0f + (1f+fieldingAI.GetAdjustedFielderSpeedForLevel)), (int)safeTime);
 
-								if(rtime2 + (this.Parent.Mode != GameInstance.GameMode.Test ? ODI_BUFFER : TEST_BUFFER)/CalculateSpeedAdjustmentForFastestBatsman() < safeTime) {
+								if(fielderTime + (this.Parent.Mode != GameInstance.GameMode.Test ? ODI_BUFFER : TEST_BUFFER)/CalculateSpeedAdjustmentForFastestBatsman() < safeTime) {
 									return true;
 								}
 							}
