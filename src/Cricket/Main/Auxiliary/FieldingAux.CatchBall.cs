@@ -108,12 +108,12 @@ namespace Cricket.Main.Auxiliary
                             if (Cricket.Resources.Maths.Random.Rand.NextDouble() < rr && pr < 0.175f && !Game.alreadyReferred)
                             {
                                 // request a review
-                                GameStateModalDialog dg1 = new GameStateModalDialog("", "The umpire has adjudged " + Parent.Batsman[batsIndex].Name + " to be out caught. " + Parent.BattingTeam + " requests a referral.", false, false);
-                                dg1.Parent = Parent;
+                                GameStateModalDialog dialog = new GameStateModalDialog("", "The umpire has adjudged " + Parent.Batsman[batsIndex].Name + " to be out caught. " + Parent.BattingTeam + " requests a referral.", false, false);
+                                dialog.Parent = Parent;
                                 // Show runs its continuation later. The return after this block
                                 // keeps the fall-through _CheckWicket from running before the
                                 // review result is known.
-                                dg1.Show(false, () =>
+                                dialog.Show(false, () =>
                                 {
                                     // CPU REQUESTED
                                     Game.CheckUDRS_Caught(bowlingAux, battingAux, () =>
@@ -152,12 +152,12 @@ namespace Cricket.Main.Auxiliary
                             if (Parent.InningStatistics[Parent.InningNumber].ReferralsLeft[0] > 0 && !Game.alreadyReferred)
                             {
                                 // request a review
-                                GameStateModalDialog dg1 = new GameStateModalDialog("", "The umpire has adjudged " + Parent.Batsman[batsIndex].Name + " to be out caught. " + Parent.BattingTeam + " has " + Parent.InningStatistics[Parent.InningNumber].ReferralsLeft[0] + " referrals left. Would you like to review it?", true, false);
-                                dg1.Parent = Parent;
-                                dg1.Show(false, () =>
+                                GameStateModalDialog dialog = new GameStateModalDialog("", "The umpire has adjudged " + Parent.Batsman[batsIndex].Name + " to be out caught. " + Parent.BattingTeam + " has " + Parent.InningStatistics[Parent.InningNumber].ReferralsLeft[0] + " referrals left. Would you like to review it?", true, false);
+                                dialog.Parent = Parent;
+                                dialog.Show(false, () =>
                                 {
                                     // PLAYER REQUESTED
-                                    if (dg1.selected)
+                                    if (dialog.selected)
                                     {
                                         Game.CheckUDRS_Caught(bowlingAux, battingAux, () =>
                                         {
@@ -204,9 +204,9 @@ namespace Cricket.Main.Auxiliary
                         if (Cricket.Resources.Maths.Random.Rand.NextDouble() < rr && pr > 0.175f && battingAux.faint && !Game.alreadyReferred)
                         {
                             // request a review
-                            GameStateModalDialog dg1 = new GameStateModalDialog("", "The umpire has adjudged " + Parent.Batsman[batsIndex].Name + " to be not out caught. " + Parent.BowlingTeam + " requests a referral.", false, false);
-                            dg1.Parent = Parent;
-                            dg1.Show(false, () =>
+                            GameStateModalDialog dialog = new GameStateModalDialog("", "The umpire has adjudged " + Parent.Batsman[batsIndex].Name + " to be not out caught. " + Parent.BowlingTeam + " requests a referral.", false, false);
+                            dialog.Parent = Parent;
+                            dialog.Show(false, () =>
                             {
                                 // CPU REQUESTED
                                 Game.CheckUDRS_Caught(bowlingAux, battingAux, () =>
@@ -242,12 +242,12 @@ namespace Cricket.Main.Auxiliary
                         if (Parent.InningStatistics[Parent.InningNumber].ReferralsLeft[1] > 0 && !Game.alreadyReferred)
                         {
                             // request a review
-                            GameStateModalDialog dg1 = new GameStateModalDialog("", "The umpire has adjudged " + Parent.Batsman[batsIndex].Name + " to be not out caught. " + Parent.BowlingTeam + " has " + Parent.InningStatistics[Parent.InningNumber].ReferralsLeft[1] + " referrals left. Would you like to review it?", true, false);
-                            dg1.Parent = Parent;
-                            dg1.Show(false, () =>
+                            GameStateModalDialog dialog = new GameStateModalDialog("", "The umpire has adjudged " + Parent.Batsman[batsIndex].Name + " to be not out caught. " + Parent.BowlingTeam + " has " + Parent.InningStatistics[Parent.InningNumber].ReferralsLeft[1] + " referrals left. Would you like to review it?", true, false);
+                            dialog.Parent = Parent;
+                            dialog.Show(false, () =>
                             {
                                 // PLAYER REQUESTED
-                                if (dg1.selected)
+                                if (dialog.selected)
                                 {
                                     Game.CheckUDRS_Caught(bowlingAux, battingAux, () =>
                                     {

@@ -64,13 +64,13 @@ namespace Cricket.Main.Auxiliary
                                 {
                                     var distPrev = Parent.Fielder[i].PreviousPosition != null ? Parent.Fielder[i].PreviousPosition.Sub(pp).Length() : Parent.Fielder[i].Position.Sub(pp).Length();
                                     var dist = Parent.Fielder[i].Position.Sub(pp).Length();
-                                    var dist1Prev = Cricket.Main.GameObject.Ball.Instance(Parent).PreviousPosition.Sub(pp).Length();
-                                    var dist1 = Cricket.Main.GameObject.Ball.Instance(Parent).Position.Sub(pp).Length();
+                                    var ballDistPrev = Cricket.Main.GameObject.Ball.Instance(Parent).PreviousPosition.Sub(pp).Length();
+                                    var ballDist = Cricket.Main.GameObject.Ball.Instance(Parent).Position.Sub(pp).Length();
                                     // The fielder is closing on the point pp or standing still,
                                     // while the ball moves away from pp and is farther from it
                                     // than the fielder. The ball has gone past, so the chase is
                                     // cancelled and the slot freed for re-nomination.
-                                    if (dist <= distPrev && dist1 > dist1Prev && dist1 > dist)
+                                    if (dist <= distPrev && ballDist > ballDistPrev && ballDist > dist)
                                     {
                                         anyCanReact = true;
                                         Parent.Fielder[i].Stop();
@@ -132,10 +132,8 @@ namespace Cricket.Main.Auxiliary
             // is not.
             if (boundaryNominated == -1)
             {
-                var ms2 = ms;
-
                 var doSearch = ((!sch) && (update && ((DateTime.Now - lastFieldCheckTime2).TotalMilliseconds >= 250 || firstBoundCheck))) && boundaryNominated == -1;
-                var r = MoveBoundaryFielders(ms2, doSearch, battingAux);
+                var r = MoveBoundaryFielders(ms, doSearch, battingAux);
                 firstBoundCheck = false;
                 if (doSearch)
                     lastFieldCheckTime2 = DateTime.Now;
@@ -376,16 +374,16 @@ namespace Cricket.Main.Auxiliary
                         if (!attacked.ContainsKey(Parent.Fielder[i].Name))
                             if (!(Parent.Fielder[i].IsSlip()))
                             {
-                                var yr = ((Parent.Fielder[i].Position.X - (GameObject.Pitch.Instance(Parent).Position.X + GameObject.PitchDescription.PITCH_WIDTH / 2)) / GameObject.Field.Instance(Parent).BoundaryRadiusW);
-                                var yrh = ((Parent.Fielder[i].Position.Y - (GameObject.Pitch.Instance(Parent).Position.Y + GameObject.PitchDescription.PITCH_LENGTH / 2)) / GameObject.Field.Instance(Parent).BoundaryRadiusH);
-                                var yr2 = (float)Math.Sqrt(yr * yr + yrh * yrh);
-                                float dist1 = ((Parent.Fielder[i].Position.X) - (GameObject.Ball.Instance(Parent).Position.X));
-                                float dist2 = ((Parent.Fielder[i].Position.Y) - (GameObject.Ball.Instance(Parent).Position.Y));
-                                var betD = (float)Math.Sqrt(dist1 * dist1 + dist2 * dist2);
-                                if (yr2 > 0.2f)
+                                var ratioX = ((Parent.Fielder[i].Position.X - (GameObject.Pitch.Instance(Parent).Position.X + GameObject.PitchDescription.PITCH_WIDTH / 2)) / GameObject.Field.Instance(Parent).BoundaryRadiusW);
+                                var ratioY = ((Parent.Fielder[i].Position.Y - (GameObject.Pitch.Instance(Parent).Position.Y + GameObject.PitchDescription.PITCH_LENGTH / 2)) / GameObject.Field.Instance(Parent).BoundaryRadiusH);
+                                var boundaryRatio = (float)Math.Sqrt(ratioX * ratioX + ratioY * ratioY);
+                                float offsetX = ((Parent.Fielder[i].Position.X) - (GameObject.Ball.Instance(Parent).Position.X));
+                                float offsetY = ((Parent.Fielder[i].Position.Y) - (GameObject.Ball.Instance(Parent).Position.Y));
+                                var distanceToBall = (float)Math.Sqrt(offsetX * offsetX + offsetY * offsetY);
+                                if (boundaryRatio > 0.2f)
                                 {
-                                    if (!(gameAux.timer > (1 - yr2) * (GameObject.Ball.Instance(Parent).Bounced ? 5 : 30)))
-                                        if (!(betD < ((GameObject.Ball.Instance(Parent).Bounced ? 256 : 128) * (yr2))))
+                                    if (!(gameAux.timer > (1 - boundaryRatio) * (GameObject.Ball.Instance(Parent).Bounced ? 5 : 30)))
+                                        if (!(distanceToBall < ((GameObject.Ball.Instance(Parent).Bounced ? 256 : 128) * (boundaryRatio))))
                                             continue;
                                     if (!(Parent.Fielder[i].Animation.StartsWith("div")))
                                         if (!(Parent.Fielder[i].FieldPosition.ToLower().IndexOf("slip") != -1 && !Cricket.Main.GameObject.Ball.Instance(Parent).Bounced))
