@@ -100,7 +100,7 @@ namespace Cricket.Main
                 GameObject.PlayerDescription pd = GameObject.PlayerDescriptionManager.Instance.List[desc[i]];
                 // The timing is scaled down by 100 to give the BATTING column value.
                 float batting = pd.OriginalTiming / 100f;
-                string chk = (int)pd.BattingHand == 0 ? "Left" : "Right";
+                string hand = (int)pd.BattingHand == 0 ? "Left" : "Right";
 
                 // The strike rate is normalized against a per-format ceiling and capped at 1, e.g.
                 // an ODI strike rate of 82.5 in a one-day mode gives 82.5 / 110 = 0.75.
@@ -112,7 +112,7 @@ namespace Cricket.Main
                 else
                     tempo = Math.Min(1f, GameObject.PlayerDescriptionManager.Instance.GetDescription(i).DefaultStrikeRateT20 / 150f);
 
-                mList = new MenuListValueColumns(60, 90 + y * (UICore.BUTTON_HEIGHT + 5), OpenGL.INNER_WIDTH - 60, 90 + y * (UICore.BUTTON_HEIGHT + 5) + UICore.BUTTON_HEIGHT, desc[i], y, new string[] { "HAND", "BATTING", "TEMPO" }, new object[] { chk, batting, tempo }, new float[] { 100, 100, 100 });
+                mList = new MenuListValueColumns(60, 90 + y * (UICore.BUTTON_HEIGHT + 5), OpenGL.INNER_WIDTH - 60, 90 + y * (UICore.BUTTON_HEIGHT + 5) + UICore.BUTTON_HEIGHT, desc[i], y, new string[] { "HAND", "BATTING", "TEMPO" }, new object[] { hand, batting, tempo }, new float[] { 100, 100, 100 });
                 _option.Add(mList);
 
                 // Rows are rebuilt on every change, so the highlight is restored from the pending
@@ -127,12 +127,12 @@ namespace Cricket.Main
             // their x positions from the first rows' column starts; this needs at least one player
             // in the roster, and it shifts every row by 3.
             int w = 100;
-            int s = (_option[0] as MenuListValueColumns).ColumnStart;
-            _option.Insert(0, new MenuOption(s, 60, s + w, 85, "HAND", -1, true) { overrideColor = Color.DarkSlateGray });
-            s = (_option[1] as MenuListValueColumns).GetColumnStart(1);
-            _option.Insert(1, new MenuOption(s, 60, s + w, 85, "BATTING", -1, true) { overrideColor = Color.DarkSlateGray });
-            s = (_option[2] as MenuListValueColumns).GetColumnStart(2);
-            _option.Insert(2, new MenuOption(s, 60, s + w, 85, "TEMPO", -1, true) { overrideColor = Color.DarkSlateGray });
+            int columnStart = (_option[0] as MenuListValueColumns).ColumnStart;
+            _option.Insert(0, new MenuOption(columnStart, 60, columnStart + w, 85, "HAND", -1, true) { overrideColor = Color.DarkSlateGray });
+            columnStart = (_option[1] as MenuListValueColumns).GetColumnStart(1);
+            _option.Insert(1, new MenuOption(columnStart, 60, columnStart + w, 85, "BATTING", -1, true) { overrideColor = Color.DarkSlateGray });
+            columnStart = (_option[2] as MenuListValueColumns).GetColumnStart(2);
+            _option.Insert(2, new MenuOption(columnStart, 60, columnStart + w, 85, "TEMPO", -1, true) { overrideColor = Color.DarkSlateGray });
 
             // The list scroll position is kept across rebuilds.
             _first = this.start;
@@ -238,16 +238,16 @@ namespace Cricket.Main
                 // The first three options are the HAND, BATTING and TEMPO column headers inserted
                 // by CreateMenu, so a list row index is offset by 3; the trailing asterisk is
                 // stripped so the name matches the roster entries.
-                string t = _option[_index + 3].Text;
-                if (t.EndsWith("*"))
-                    t = t.Substring(0, t.Length - 1);
+                string playerName = _option[_index + 3].Text;
+                if (playerName.EndsWith("*"))
+                    playerName = playerName.Substring(0, playerName.Length - 1);
 
                 MenuListValueColumns mli = (MenuListValueColumns)_option[_index + 3];
                 mli.Selected = !mli.Selected;
                 if (mli.Selected)
-                    selected.Add(t);
-                else if (selected.Contains(t))
-                    selected.Remove(t);
+                    selected.Add(playerName);
+                else if (selected.Contains(playerName))
+                    selected.Remove(playerName);
 
                 // Two selections trigger a swap of their positions in the team's roster, then the
                 // selection resets so the next tap starts a new pair. Both names come from the
@@ -382,27 +382,27 @@ namespace Cricket.Main
                     {
                         case 0:
                             {
-                                string temp = Parent.WonToss;
-                                string temp2 = Parent.BattingTeam;
+                                string tossWinner = Parent.WonToss;
+                                string otherTeam = Parent.BattingTeam;
                                 // The other team is whichever of the current pair is not the toss
                                 // winner; if the winner is already batting, the opponent comes
                                 // from the bowling side.
-                                if (temp2.CompareTo(temp) == 0)
-                                    temp2 = Parent.BowlingTeam;
-                                Parent.BattingTeam = temp;
-                                Parent.BowlingTeam = temp2;
+                                if (otherTeam.CompareTo(tossWinner) == 0)
+                                    otherTeam = Parent.BowlingTeam;
+                                Parent.BattingTeam = tossWinner;
+                                Parent.BowlingTeam = otherTeam;
                                 Parent.Choices = GameObject.TeamManager.Choice.Bat;
                             }
                             break;
                         case 1:
                             {
-                                string temp = Parent.WonToss;
-                                string temp2 = Parent.BattingTeam;
-                                if (temp2.CompareTo(temp) == 0)
-                                    temp2 = Parent.BowlingTeam;
+                                string tossWinner = Parent.WonToss;
+                                string otherTeam = Parent.BattingTeam;
+                                if (otherTeam.CompareTo(tossWinner) == 0)
+                                    otherTeam = Parent.BowlingTeam;
                                 // Choosing to bowl puts the other team in to bat.
-                                Parent.BattingTeam = temp2;
-                                Parent.BowlingTeam = temp;
+                                Parent.BattingTeam = otherTeam;
+                                Parent.BowlingTeam = tossWinner;
                                 Parent.Choices = GameObject.TeamManager.Choice.Bowl;
                             }
                             break;
