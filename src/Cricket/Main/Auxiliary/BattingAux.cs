@@ -153,7 +153,7 @@ namespace Cricket.Main.Auxiliary {
 			aggressiveFactor /= 30;
 
 			float timing = (PlayerDescriptionManager.Instance.List[Parent.Batsman[facing].Name].Timing / 100f);
-			timing = (float)Math.Min(timing, 0.95f);
+			timing = Math.Min(timing, 0.95f);
 
 			float tempTiming = timing;
 
@@ -199,11 +199,11 @@ namespace Cricket.Main.Auxiliary {
 			settled *= 0.8f;
 
 			if(this.Parent.Mode == GameInstance.GameMode.Beach || this.Parent.Mode == GameInstance.GameMode.Slog || this.Parent.Mode == GameInstance.GameMode.HongKongSixes) {
-				settled = (float)Math.Min(1f, settled + (0.1f));
+				settled = Math.Min(1f, settled + (0.1f));
 			} else if(this.Parent.Mode == GameInstance.GameMode.T20) {
-				settled = (float)Math.Min(1f, settled + (0.05f));
+				settled = Math.Min(1f, settled + (0.05f));
 			} else if(this.Parent.Mode == GameInstance.GameMode.OneDay || this.Parent.Mode == GameInstance.GameMode.Pro40 || this.Parent.Mode == GameInstance.GameMode.Pro45) {
-				settled = (float)Math.Min(1f, settled + (0.0125f));
+				settled = Math.Min(1f, settled + (0.0125f));
 			}
 
 			// Damage is scaled by 1000 and truncated to an int before dividing by 100, so
@@ -212,7 +212,7 @@ namespace Cricket.Main.Auxiliary {
 			float damagePerc = damage/100f;
 
 			settled += 0.1f + (0.1f * ((1f-damagePerc) * timing * 0.2f));
-			settled = (float)Math.Min(1f, settled);
+			settled = Math.Min(1f, settled);
 
 			float ttd = settled;
 
@@ -313,7 +313,7 @@ namespace Cricket.Main.Auxiliary {
 			float maxheight = ShotDescriptionManager.Instance.ShotList[Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].Animation].MaxHeight;
 			// The reach width is randomised between half and more than the full shot width, and
 			// slower balls widen it by up to 1.75 times through the speed term.
-			float width = ShotDescriptionManager.Instance.ShotList[Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].Animation].Width * (0.50f + (InningStatistics.Rand * 0.5f) * skillT * (float)Math.Min(1.75f, Math.Max(1f, 2f - Ball.Instance(this.Parent).Velocity.Length())));
+			float width = ShotDescriptionManager.Instance.ShotList[Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].Animation].Width * (0.50f + (InningStatistics.Rand * 0.5f) * skillT * Math.Min(1.75f, Math.Max(1f, 2f - Ball.Instance(this.Parent).Velocity.Length())));
 
 			float minlngx = ShotDescriptionManager.Instance.ShotList[Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].Animation].MinX;
 

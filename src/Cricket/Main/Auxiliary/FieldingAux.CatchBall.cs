@@ -96,7 +96,7 @@ namespace Cricket.Main.Auxiliary
                         if (TeamManager.Instance.IsCPUBatting(Parent) && !TeamManager.Instance.IsManagedBatting(Parent) && Parent.InningStatistics[Parent.InningNumber].ReferralsLeft[0] > 0)
                         {
                             // calculate usage
-                            float cf = ((float)PlayerDescriptionManager.Instance.List[Parent.Batsman[batsIndex].Name].Timing) / 100.0f;
+                            float cf = (PlayerDescriptionManager.Instance.List[Parent.Batsman[batsIndex].Name].Timing) / 100.0f;
                             // The chance of a computer review grows with the batsman's Timing and
                             // with wickets fallen. For example, Timing 80 with 4 wickets gives 0.8
                             // * (0.5 + 0.2) = 0.56. At 10 wickets it reaches the full Timing
@@ -195,7 +195,7 @@ namespace Cricket.Main.Auxiliary
                     if (TeamManager.Instance.IsCPUBowling(Parent) && !TeamManager.Instance.IsManagedBowling(Parent) && Parent.InningStatistics[Parent.InningNumber].ReferralsLeft[1] > 0)
                     {
                         // calculate usage
-                        float cf = ((float)PlayerDescriptionManager.Instance.List[Parent.Batsman[batsIndex].Name].Timing) / 100.0f;
+                        float cf = (PlayerDescriptionManager.Instance.List[Parent.Batsman[batsIndex].Name].Timing) / 100.0f;
                         float rr = cf * (0.5f + ((float)Parent.InningStatistics[Parent.InningNumber].Wickets / 10f) * 0.5f);
 
                         // The bowling computer only reviews a not-out call on a faint edge with pr

@@ -123,7 +123,7 @@ namespace Cricket.Main.Auxiliary
 				// The keeper only reacts when the ball is nearer than 100 minus 25 times
 				// Reflexes/100 units beyond the keeper; at Reflexes 100 that reach is 75 units, at
 				// 0 it is 100.
-				if (!battingAux.edged || !(Ball.Instance(Parent).Position.Y > Parent.WicketKeeper.Position.Y + 100f - 25f * (float)PlayerDescriptionManager.Instance.List[Parent.WicketKeeper.Name].Reflexes / 100f))
+				if (!battingAux.edged || !(Ball.Instance(Parent).Position.Y > Parent.WicketKeeper.Position.Y + 100f - 25f * PlayerDescriptionManager.Instance.List[Parent.WicketKeeper.Name].Reflexes / 100f))
 				{
 					Parent.WicketKeeper.MoveTo(lastDelta, passPosition, PlayerDescriptionManager.Instance.List[Parent.WicketKeeper.Name].AdjustedFieldSpeed * 1f * (1f + GetAdjustedFielderSpeedForLevel), Parent.Mode, Parent);
 				}
@@ -166,7 +166,7 @@ namespace Cricket.Main.Auxiliary
 					destination = target;
 					destination.Z = 0f;
 					Vector3D savedPosition = Parent.WicketKeeper.Position.Copy();
-					if (!battingAux.edged || !(Ball.Instance(Parent).Position.Y > Parent.WicketKeeper.Position.Y + 100f - 25f * (float)PlayerDescriptionManager.Instance.List[Parent.WicketKeeper.Name].Reflexes / 100f))
+					if (!battingAux.edged || !(Ball.Instance(Parent).Position.Y > Parent.WicketKeeper.Position.Y + 100f - 25f * PlayerDescriptionManager.Instance.List[Parent.WicketKeeper.Name].Reflexes / 100f))
 					{
 						// Same trial-step pattern as the bowler, but at half the keeper's adjusted
 						// speed; the saved position is restored afterwards.

@@ -899,7 +899,7 @@ namespace Cricket.Main.Auxiliary
 			// Distance from the stumps on the batsman's leg side is capped at 16 and scaled to
 			// 0..1.
 			float lbwProxim = Math.Min(16, proxim) / 16.0f;                                 							//Proximity scales LBW
-			float wid2 = (float)Math.Min(1, 1 - Math.Abs(width));															//Width of ball added to wicket must equal 2
+			float wid2 = Math.Min(1, 1 - Math.Abs(width));															//Width of ball added to wicket must equal 2
 			// Height factor: a pad hit at Z 0 gives 1, at Z 7 gives 0, and at Z 14 or above gives
 			// -1.
 			float height = Math.Max(-1, Math.Min(1, (7 - battingAI.hitPadAt.Z) / 7.0f));									//Determine factor for LBW based on height
@@ -974,7 +974,7 @@ namespace Cricket.Main.Auxiliary
 				float threshold = 0.5f;                                                                                 //If LBW exceeds 0.5, wicket
 				bool missed = false;
 				// The batsman's timing / 80, capped at 0.95. A timing of 40 gives 0.5.
-				float levelModifier = Math.Min((float)PlayerDescriptionManager.Instance.ActiveBatsmanDescription(Parent).Timing / 80.0f, 0.95f);
+				float levelModifier = Math.Min(PlayerDescriptionManager.Instance.ActiveBatsmanDescription(Parent).Timing / 80.0f, 0.95f);
 				float prev = levelModifier;
 				if (!battingAI.running && !battingAI.runningBack && !TeamManager.Instance.IsCPUBatting(Parent))			//If we're not running, some of the batsman's consideration changes
 				{
