@@ -132,11 +132,11 @@ namespace Cricket.Main.Auxiliary
             // is not.
             if (boundaryNominated == -1)
             {
-                var doSearch = ((!sch) && (update && ((DateTime.Now - lastFieldCheckTime2).TotalMilliseconds >= 250 || firstBoundCheck))) && boundaryNominated == -1;
+                var doSearch = ((!sch) && (update && ((DateTime.Now - lastBoundaryCheckTime).TotalMilliseconds >= 250 || firstBoundCheck))) && boundaryNominated == -1;
                 var r = MoveBoundaryFielders(ms, doSearch, battingAux);
                 firstBoundCheck = false;
                 if (doSearch)
-                    lastFieldCheckTime2 = DateTime.Now;
+                    lastBoundaryCheckTime = DateTime.Now;
 
                 if (r != null)
                 {
@@ -362,12 +362,12 @@ namespace Cricket.Main.Auxiliary
             // For four frames, fielders not yet flagged and not slips are tested for the ball's
             // projected path (velocity*3000) crossing their 16x32 box. Only fielders beyond 0.2 of
             // the normalised boundary radius are tested. A tested fielder is skipped unless the
-            // timer has passed (1 - yr2)*5 for a bounced ball (*30 otherwise) or the ball is
-            // already within 256*yr2 (128*yr2 unbounced). For example, at yr2 = 0.5 on a bounced
+            // timer has passed (1 - boundaryRatio)*5 for a bounced ball (*30 otherwise) or the ball is
+            // already within 256*boundaryRatio (128*boundaryRatio unbounced). For example, at boundaryRatio = 0.5 on a bounced
             // ball, that is a timer above 2.5 or a distance under 128.
             if (nominated != -1 || boundaryNominated != -1)
             {
-                if (AttackCount2 < 4)
+                if (InterceptCheckCount < 4)
                 {
                     for (int i = 0; i < Parent.Fielders; i++)
                     {
@@ -397,7 +397,7 @@ namespace Cricket.Main.Auxiliary
                                 }
                             }
                     }
-                    AttackCount2++;
+                    InterceptCheckCount++;
                 }
             }
 

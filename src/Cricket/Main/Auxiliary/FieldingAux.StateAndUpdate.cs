@@ -44,7 +44,7 @@ namespace Cricket.Main.Auxiliary
 		public int fieldTime = -1;
 		public int lockField = -1;
 		public int AttackCount;
-		public int AttackCount2;
+		public int InterceptCheckCount;
 		public int SprintDown;
 		public int _roIdx = -1;
 		public string _ro;
@@ -65,7 +65,7 @@ namespace Cricket.Main.Auxiliary
 		public DateTime pickedUpAt = DateTime.Now;
 		public DateTime lastCheck = DateTime.Now;
 		public DateTime lastFieldCheckTime = DateTime.MinValue;
-		public DateTime lastFieldCheckTime2 = DateTime.MinValue;
+		public DateTime lastBoundaryCheckTime = DateTime.MinValue;
 		public DateTime lastFielderDiveCheck = DateTime.MinValue;
 		public DateTime firstFieldCheckTime = DateTime.Now;
 		public DateTime LastTriggerCheck = DateTime.MinValue;
