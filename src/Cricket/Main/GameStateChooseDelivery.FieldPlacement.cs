@@ -124,7 +124,7 @@ namespace Cricket.Main {
                 }
             }
 
-            bool bat = PlayerDescriptionManager.Instance.List[Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].Name].BattingHand == PlayerDescription.HandType.Right;
+            bool rightHanded = PlayerDescriptionManager.Instance.List[Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].Name].BattingHand == PlayerDescription.HandType.Right;
 
             int maxSlips;
             PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).Slip = false;
@@ -232,11 +232,11 @@ namespace Cricket.Main {
                 // batsman has been hit on the leg-side bat-pad. "Silly" positions are banned
                 // unless hit off-side. Against spin, or with no batsman name, both stay banned
                 // unless the spin boost below lifts them.
-                int wh = Parent.InningStatistics[Parent.InningNumber].Facing;
-                if (!spin && !string.IsNullOrEmpty(Parent.Batsman[wh].Name) && Parent.InningStatistics[Parent.InningNumber].Batsman.ContainsKey(Parent.Batsman[wh].Name)) {
-                    if (Parent.InningStatistics[Parent.InningNumber].Batsman[Parent.Batsman[wh].Name].LegBatPad == 0)
+                int facing = Parent.InningStatistics[Parent.InningNumber].Facing;
+                if (!spin && !string.IsNullOrEmpty(Parent.Batsman[facing].Name) && Parent.InningStatistics[Parent.InningNumber].Batsman.ContainsKey(Parent.Batsman[facing].Name)) {
+                    if (Parent.InningStatistics[Parent.InningNumber].Batsman[Parent.Batsman[facing].Name].LegBatPad == 0)
                         banned.Add("short");
-                    if (Parent.InningStatistics[Parent.InningNumber].Batsman[Parent.Batsman[wh].Name].OffBatPad == 0)
+                    if (Parent.InningStatistics[Parent.InningNumber].Batsman[Parent.Batsman[facing].Name].OffBatPad == 0)
                         banned.Add("silly");
                 }
                 else {
@@ -247,19 +247,19 @@ namespace Cricket.Main {
                 if (spin) {
                     for (int i = 0; i < runs.Count; i++) {
                         if (keys[order[i]].IndexOf("silly") != -1 || keys[order[i]].IndexOf("short") != -1) {
-                            // sign1 is +1 for a right-arm off-spinner or a left-arm leg-spinner,
-                            // meaning the ball turns the same way for those two. sign2 is +1 for a
+                            // turnSign is +1 for a right-arm off-spinner or a left-arm leg-spinner,
+                            // meaning the ball turns the same way for those two. handSign is +1 for a
                             // right-handed batsman.
-                            float sign1 = (PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).Type == PlayerDescription.BowlerType.OffSpin && PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).BowlingHand == PlayerDescription.HandType.Right) ||
+                            float turnSign = (PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).Type == PlayerDescription.BowlerType.OffSpin && PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).BowlingHand == PlayerDescription.HandType.Right) ||
                                 (PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).Type == PlayerDescription.BowlerType.LegSpin && PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).BowlingHand == PlayerDescription.HandType.Left) ?
                                 1 : -1;
-                            float sign2 = bat ? 1 : -1;
+                            float handSign = rightHanded ? 1 : -1;
 
                             // Close catchers get a large boost when the turn direction matches the
                             // batsman's hand, and a smaller one otherwise. The boost grows with
                             // bowler skill, shrinks with batsman timing (capped at 0.95 of
                             // Timing/80), and is larger the closer the spot is (1 - distance).
-                            if (Math.Sign(sign2) == Math.Sign(sign1))
+                            if (Math.Sign(handSign) == Math.Sign(turnSign))
                                 runs[order[i]] += (maxRun + 10.0f) * (4 - Math.Min((float)PlayerDescriptionManager.Instance.ActiveBatsmanDescription(Parent).Timing / 80.0f, 0.95f)) *
                                     PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).Skill / 100f * (1f - FieldSettingManager.Instance.Position[keys[order[i]]][1]);
                             else
@@ -345,13 +345,13 @@ namespace Cricket.Main {
             // min(2, 1) = 1. Negative results become 0, and more deep fielders means fewer slips
             // (0 to 3).
             if (Parent.Mode == GameInstance.GameMode.Test) {
-                float bowlSpeed = Math.Min(Parent.InningStatistics[Parent.InningNumber].NameWindowRunRate(Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].Name), 
+                float scoringRate = Math.Min(Parent.InningStatistics[Parent.InningNumber].NameWindowRunRate(Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].Name), 
                     Math.Max(Parent.InningStatistics[Parent.InningNumber].RunRate, Parent.InningStatistics[Parent.InningNumber].WindowRunRate));
-                bowlSpeed *= Math.Min(1.0f, Parent.InningStatistics[Parent.InningNumber].Over.Count / 15.0f);
-                if (bowlSpeed >= 4)
-                    maxOutside = Math.Min(5, (int)Math.Round(bowlSpeed) - 2);
+                scoringRate *= Math.Min(1.0f, Parent.InningStatistics[Parent.InningNumber].Over.Count / 15.0f);
+                if (scoringRate >= 4)
+                    maxOutside = Math.Min(5, (int)Math.Round(scoringRate) - 2);
                 else
-                    maxOutside = Math.Min(2, (int)Math.Round(bowlSpeed) - 2);
+                    maxOutside = Math.Min(2, (int)Math.Round(scoringRate) - 2);
 
                 if (maxOutside < 0) maxOutside = 0;
                 if (maxOutside > 3)
@@ -399,18 +399,18 @@ namespace Cricket.Main {
 
             // Deep fielders are limited to deep positions where the batsman has actually scored
             // (score above 1).
-            int nr = 0;
+            int deepScoredCount = 0;
             for (int i = 0; i < runs.Count; i++) {
                 float[] val = FieldSettingManager.Instance.Position[keys[order[i]]];
-                if (val[1] > 0.5f && runs[order[i]] > 1) nr++;
+                if (val[1] > 0.5f && runs[order[i]] > 1) deepScoredCount++;
             }
-            maxOutside = Math.Min(nr, maxOutside);
+            maxOutside = Math.Min(deepScoredCount, maxOutside);
 
             float leftRuns = 0;
             float rightRuns = 0;
             float[] totalRuns = new float[8];
 
-            List<int> lengs = new List<int>();
+            List<int> deepGaps = new List<int>();
             for (int i = 0; i < runs.Count; i++) {
                 float[] val = FieldSettingManager.Instance.Position[keys[order[i]]];
                 // distLeg accumulates inner-ring scores. leftRuns and rightRuns split inner scores
@@ -420,9 +420,9 @@ namespace Cricket.Main {
                     distLeg += runs[order[i]];
 
                 if (val[1] <= 0.5f && runs[order[i]] > 0 && runs[order[i]] < 1000) {
-                    float walign = (float)Math.Cos(((float)val[0] / 360.0f) * Math.PI * 2) * (bat ? 1 : -1);
+                    float walign = (float)Math.Cos((val[0] / 360.0f) * Math.PI * 2) * (rightHanded ? 1 : -1);
                     if (runs[order[i]] >= 2 && runs[order[i]] <= 200) {
-                        if ((walign < 0 && bat) || (walign > 0 && !bat))
+                        if ((walign < 0 && rightHanded) || (walign > 0 && !rightHanded))
                             leftRuns += runs[order[i]];
                         else
                             rightRuns += runs[order[i]];
@@ -438,11 +438,11 @@ namespace Cricket.Main {
                 // number of such distinct gaps.
                 if (val[1] > 0.5f && runs[order[i]] >= 0) {
                     bool covered = false;
-                    for (int j = 0; j < lengs.Count; j++) {
-                        if (i != lengs[j]) {
-                            int idx = lengs[j];
-                            float[] val2 = FieldSettingManager.Instance.Position[keys[order[idx]]];
-                            if (val2[1] > 0.5f && runs[order[idx]] > 1 && Math.Abs(val[0] - val2[0]) < 45) {
+                    for (int j = 0; j < deepGaps.Count; j++) {
+                        if (i != deepGaps[j]) {
+                            int idx = deepGaps[j];
+                            float[] gapPosition = FieldSettingManager.Instance.Position[keys[order[idx]]];
+                            if (gapPosition[1] > 0.5f && runs[order[idx]] > 1 && Math.Abs(val[0] - gapPosition[0]) < 45) {
                                 covered = true;
                                 break;
                             }
@@ -450,11 +450,11 @@ namespace Cricket.Main {
                     }
 
                     if (!covered)
-                        lengs.Add(i);
+                        deepGaps.Add(i);
                 }
             }
 
-            maxOutside = Math.Min(lengs.Count, maxOutside);
+            maxOutside = Math.Min(deepGaps.Count, maxOutside);
 
             int maxInside = 10;
             if (Parent.Mode != GameInstance.GameMode.Test) {
@@ -557,13 +557,13 @@ namespace Cricket.Main {
                 for (int i = 0; i < 8; i++) {
                     float angle = ((float)i / 8.0f) * 360.0f;
                     if (Math.Cos((angle / 180.0f) * Math.PI) >= 0) {
-                        if (bat)
+                        if (rightHanded)
                             right += statistics.Wheel[i];
                         else
                             left += statistics.Wheel[i];
                     }
                     else {
-                        if (bat)
+                        if (rightHanded)
                             left += statistics.Wheel[i];
                         else
                             right += statistics.Wheel[i];
@@ -612,15 +612,15 @@ namespace Cricket.Main {
             List<float> tmpSetAngle = new List<float>();
             int behindSquare = 0;
 
-            Action loader1 = null;
+            Action loader = null;
             // The loader runs once per frame until it removes itself. Each call places at most one
             // fielder (the break after a placement) and advances pass. All locals above are
             // captured and persist between calls, so quotas such as maxInside, maxOutside, maxLeg
             // and co keep the relaxations made on earlier passes. Once fidx reaches
             // Parent.Fielders, the cache, player assignment and callback happen exactly once.
-            loader1 = Game.AddLoader(() => {
+            loader = Game.AddLoader(() => {
                 if (fidx >= Parent.Fielders) {
-                    Game.RemoveLoader(loader1);
+                    Game.RemoveLoader(loader);
                     // The cache is shared across GameInstance objects and is locked while it is
                     // rewritten. It is cleared and refilled so its count always matches
                     // Parent.Fielders from this build. It is saved before FixField, matching the
@@ -641,19 +641,19 @@ namespace Cricket.Main {
                     int pref = -1;
                     string important = "1st slip, 2nd slip, 3rd slip, 4th slip, leg slip, short leg, mid-off, mid-on, cover, mid-wicket, short mid-wicket, short cover, point";
 
-                    List<int> next = new List<int>();
+                    List<int> playerOrder = new List<int>();
                     for (int i = 0; i < TeamManager.Instance.TeamList[Parent.BowlingTeam].Players.Count; i++)
-                        next.Add(i);
+                        playerOrder.Add(i);
 
                     // Orders bowling-side players by Accuracy, highest first.
-                    for (int i = 0; i < next.Count; i++) {
-                        for (int j = i + 1; j < next.Count; j++) {
-                            string name1 = TeamManager.Instance.TeamList[Parent.BowlingTeam].Players[next[i]];
-                            string name2 = TeamManager.Instance.TeamList[Parent.BowlingTeam].Players[next[j]];
+                    for (int i = 0; i < playerOrder.Count; i++) {
+                        for (int j = i + 1; j < playerOrder.Count; j++) {
+                            string name1 = TeamManager.Instance.TeamList[Parent.BowlingTeam].Players[playerOrder[i]];
+                            string name2 = TeamManager.Instance.TeamList[Parent.BowlingTeam].Players[playerOrder[j]];
                             if (PlayerDescriptionManager.Instance.List[name2].Accuracy > PlayerDescriptionManager.Instance.List[name1].Accuracy) {
-                                int temp = next[i];
-                                next[i] = next[j];
-                                next[j] = temp;
+                                int temp = playerOrder[i];
+                                playerOrder[i] = playerOrder[j];
+                                playerOrder[j] = temp;
                             }
                         }
                     }
@@ -686,7 +686,7 @@ namespace Cricket.Main {
                     // unfilled slot gets it. It compares only against adjustFields[_index] as it
                     // advances, not against every slot.
                     for (int i = 0; i < TeamManager.Instance.TeamList[Parent.BowlingTeam].Players.Count; i++) {
-                        string name = TeamManager.Instance.TeamList[Parent.BowlingTeam].Players[next[i]];
+                        string name = TeamManager.Instance.TeamList[Parent.BowlingTeam].Players[playerOrder[i]];
                         string fp = Parent.Fielder[adjustFields[_index]].FieldPosition;
                         if (PlayerDescriptionManager.Instance.List[name].PreferredFieldPosition != null &&
                             PlayerDescriptionManager.Instance.List[name].PreferredFieldPosition == fp) {
@@ -702,7 +702,7 @@ namespace Cricket.Main {
                     // wicketkeeper are left out, and the loop stops once _index passes the last
                     // fielder.
                     for (int i = 0; i < TeamManager.Instance.TeamList[Parent.BowlingTeam].Players.Count; i++) {
-                        string name = TeamManager.Instance.TeamList[Parent.BowlingTeam].Players[next[i]];
+                        string name = TeamManager.Instance.TeamList[Parent.BowlingTeam].Players[playerOrder[i]];
                         bool add = true;
                         if (name.CompareTo(Parent.Bowler.Name) == 0 || name.CompareTo(Parent.Bowler.Name) == 0 || name.CompareTo(Parent.WicketKeeper.Name) == 0)
                             add = false;
@@ -829,18 +829,18 @@ namespace Cricket.Main {
                         if (alter > 1) alter = 1;
                         if (alter < 0.2f) alter = 0.2f;
 
-                        bool leftright = false;
+                        bool legSide = false;
                         // cos > 0 is counted as the leg side. At most two fielders behind square
                         // (sin ≤ 0) are allowed there.
-                        if (Math.Cos(((float)angle)) > 0) {
-                            leftright = true;
-                            if (Math.Sin(((float)angle)) <= 0 && behindSquare + 1 > 2)
+                        if (Math.Cos(angle) > 0) {
+                            legSide = true;
+                            if (Math.Sin(angle) <= 0 && behindSquare + 1 > 2)
                                 continue;
                         }
 
-                        // co is the off-side capacity. It starts at 9 - maxLeg and is rebalanced
+                        // maxOff is the off-side capacity. It starts at 9 - maxLeg and is rebalanced
                         // with maxLeg every 100 passes.
-                        int co = 9 - maxLeg;
+                        int maxOff = 9 - maxLeg;
                         if (alter < 0.5f) alter = 0.5f;
                         if (alter > 1f) alter = 1f;
                         float targetx = (float)(Pitch.Instance(Parent).Position.X + Math.Cos(angle) * (dist * Field.Instance(Parent).BoundaryRadiusW* alter));
@@ -871,42 +871,42 @@ namespace Cricket.Main {
                         if (Parent.Mode == GameInstance.GameMode.Test ||
                             !(outsideRing < maxOutside && val[1] <= 0.5f && pass < 10)) {
                             if (keys[tmpOrder[i]].IndexOf("silly") != -1 || keys[tmpOrder[i]].IndexOf("short") != -1) {
-                                float sign = Math.Sign(targetx - Pitch.Instance(Parent).Position.X);
+                                float spotSide = Math.Sign(targetx - Pitch.Instance(Parent).Position.X);
 
-                                if (PlayerDescriptionManager.Instance.List[Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].Name].BattingHand == PlayerDescription.HandType.Left) sign *= -1;
+                                if (PlayerDescriptionManager.Instance.List[Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].Name].BattingHand == PlayerDescription.HandType.Left) spotSide *= -1;
 
-                                float sign2 = 0;
+                                float moveSign = 0;
                                 if (spin) {
                                     if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).Type == PlayerDescription.BowlerType.OffSpin) {
                                         if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).BowlingHand == PlayerDescription.HandType.Right)
-                                            sign2 = 1;
+                                            moveSign = 1;
                                         else
-                                            sign2 = -1;
+                                            moveSign = -1;
                                     }
                                 }
                                 else {
                                     if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).BowlingHand == PlayerDescription.HandType.Right)
-                                        sign2 = Math.Max(PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSeamLeg, PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSwingLeg);
+                                        moveSign = Math.Max(PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSeamLeg, PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSwingLeg);
                                     else
-                                        sign2 = -Math.Max(PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSeamLeg, PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSwingLeg);
+                                        moveSign = -Math.Max(PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSeamLeg, PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSwingLeg);
 
-                                    float sign3 = 0;
+                                    float offMove = 0;
                                     if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).BowlingHand == PlayerDescription.HandType.Right)
-                                        sign3 = -Math.Max(PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSeamOff, PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSwingOff);
+                                        offMove = -Math.Max(PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSeamOff, PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSwingOff);
                                     else
-                                        sign3 = Math.Max(PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSeamOff, PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSwingOff);
+                                        offMove = Math.Max(PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSeamOff, PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).MaxSwingOff);
 
-                                    if (Math.Abs(sign2) > Math.Abs(sign3))
-                                        sign2 = Math.Sign(sign2);
+                                    if (Math.Abs(moveSign) > Math.Abs(offMove))
+                                        moveSign = Math.Sign(moveSign);
                                     else
-                                        sign2 = Math.Sign(sign3);
+                                        moveSign = Math.Sign(offMove);
                                 }
 
                                 // Outside Test, silly and short positions are always skipped. In
                                 // Test they are skipped when the dominant movement side (spin, or
                                 // the larger of seam/swing to leg or off) disagrees with the side
                                 // the spot is on for this batsman.
-                                if (Parent.Mode != GameInstance.GameMode.Test || (sign2 != 0 && Math.Sign(sign2) != sign)) continue;
+                                if (Parent.Mode != GameInstance.GameMode.Test || (moveSign != 0 && Math.Sign(moveSign) != spotSide)) continue;
                             }
 
                             for (int j = 0; j < setAngle.Count; j++) {
@@ -931,13 +931,13 @@ namespace Cricket.Main {
                                 }
                             }
 
-                            if (leftright && leg > maxLeg - 1 || (leftright && leg > 1 && dist > 0.5f && pass < 1000))
+                            if (legSide && leg > maxLeg - 1 || (legSide && leg > 1 && dist > 0.5f && pass < 1000))
                                 reject = true;
 
-                            if (!leftright && off > co - 1)
+                            if (!legSide && off > maxOff - 1)
                                 reject = true;
 
-                            if (off >= co && leg > 1)
+                            if (off >= maxOff && leg > 1)
                                 maxInside++;
 
                             // After 5 passes the inner cap grows whenever it is full, trading a
@@ -950,12 +950,12 @@ namespace Cricket.Main {
                                 }
 
                                 if (pass % 100 == 0) {
-                                    if (co < maxLeg) {
-                                        co++;
+                                    if (maxOff < maxLeg) {
+                                        maxOff++;
                                         maxLeg--;
                                     }
-                                    else if (maxLeg < co && maxLeg < 4) {
-                                        co--;
+                                    else if (maxLeg < maxOff && maxLeg < 4) {
+                                        maxOff--;
                                         maxLeg++;
                                     }
                                 }
@@ -1003,17 +1003,17 @@ namespace Cricket.Main {
                             }
 
                             if (!reject) {
-                                float test = angle;
+                                float tableAngle = angle;
                                 // Inner-ring spots bend toward recorded scoring shots within 15°
                                 // of them, each weighted by its share of those runs. The bend is
                                 // undone if the new angle falls within 10° of an already-bent
                                 // angle or within 5° of an already-placed table angle. Any
                                 // exception leaves the angle unchanged.
                                 if (dist <= 0.5f) {
-                                    int testidx = Parent.InningStatistics[Parent.InningNumber].Facing;
+                                    int facing = Parent.InningStatistics[Parent.InningNumber].Facing;
                                     try {
-                                        if (Parent.InningStatistics[Parent.InningNumber].Batsman.ContainsKey(Parent.Batsman[testidx].Name)) {
-                                            BatsmanStatistics summary = Parent.InningStatistics[Parent.InningNumber].Batsman[Parent.Batsman[testidx].Name];
+                                        if (Parent.InningStatistics[Parent.InningNumber].Batsman.ContainsKey(Parent.Batsman[facing].Name)) {
+                                            BatsmanStatistics summary = Parent.InningStatistics[Parent.InningNumber].Batsman[Parent.Batsman[facing].Name];
                                             float weight = 1;
                                             List<string> found = new List<string>();
                                             if (summary.ScoringShots != null) {
@@ -1027,8 +1027,8 @@ namespace Cricket.Main {
                                                             float my = (summary.ScoringShots[rval][k][0].Y - summary.ScoringShots[rval][k][summary.ScoringShots[rval][k].Count - 1].Y);
                                                             float mangle = (float)Math.Atan2(my, mx);
 
-                                                            float impactx = (float)Math.Cos(test) * Field.Instance(Parent).BoundaryRadiusW * dist;
-                                                            float impacty = (float)Math.Sin(test) * Field.Instance(Parent).BoundaryRadiusH * dist;
+                                                            float impactx = (float)Math.Cos(tableAngle) * Field.Instance(Parent).BoundaryRadiusW * dist;
+                                                            float impacty = (float)Math.Sin(tableAngle) * Field.Instance(Parent).BoundaryRadiusH * dist;
                                                             float impact = (float)Math.Atan2(impacty, impactx);
 
                                                             if (keys[tmpOrder[i]].IndexOf("slip") == -1 && dist > 0.2f && Diff(mangle, impact) < 15.0f / 360.0f * ((float)Math.PI * 2.0f)) {
@@ -1038,8 +1038,8 @@ namespace Cricket.Main {
                                                     }
 
                                                 }
-                                                float m1 = (float)Math.Cos(test);
-                                                float m2 = (float)Math.Sin(test);
+                                                float sumX = (float)Math.Cos(tableAngle);
+                                                float sumY = (float)Math.Sin(tableAngle);
                                                 foreach (int rval in summary.ScoringShots.Keys) {
                                                     for (int k = 0; k < summary.ScoringShots[rval].Count; k++) {
                                                         if (summary.ScoringShots[rval][k].Count > 1 &&
@@ -1053,8 +1053,8 @@ namespace Cricket.Main {
                                                             }
                                                             float mangle = (float)Math.Atan2(my, mx);
 
-                                                            float impactx = (float)Math.Cos(test);
-                                                            float impacty = (float)Math.Sin(test);
+                                                            float impactx = (float)Math.Cos(tableAngle);
+                                                            float impacty = (float)Math.Sin(tableAngle);
                                                             float impact = (float)Math.Atan2(impacty, impactx);
                                                             string key = rval.ToString() + ":" + k.ToString();
 
@@ -1066,8 +1066,8 @@ namespace Cricket.Main {
                                                                     found.Add(key);
                                                                     if (totalScored > 0) {
                                                                         float regular = ((float)rval) / ((float)totalScored);
-                                                                        m1 += (float)Math.Cos(test) * (1f - regular) + (float)Math.Cos(mangle) * regular;
-                                                                        m2 += (float)Math.Sin(test) * (1f - regular) + (float)Math.Sin(mangle) * regular;
+                                                                        sumX += (float)Math.Cos(tableAngle) * (1f - regular) + (float)Math.Cos(mangle) * regular;
+                                                                        sumY += (float)Math.Sin(tableAngle) * (1f - regular) + (float)Math.Sin(mangle) * regular;
                                                                         weight += regular;
                                                                         
                                                                     }
@@ -1078,12 +1078,12 @@ namespace Cricket.Main {
 
                                                 }
 
-                                                angle = (float)Math.Atan2(m2, m1);
+                                                angle = (float)Math.Atan2(sumY, sumX);
                                             }
                                             for (int j = 0; j < tmpSetAngle.Count; j++) {
                                                 if (Diff(angle, tmpSetAngle[j]) < 10.0f / 360.0f * ((float)Math.PI * 2.0f)) {
                                                     weight = 1;
-                                                    angle = test;
+                                                    angle = tableAngle;
                                                     found.Clear();
                                                     break;
                                                 }
@@ -1092,7 +1092,7 @@ namespace Cricket.Main {
                                                 for (int j = 0; j < setAngle.Count; j++) {
                                                     if (Diff(angle, setAngle[j]) < 5.0f / 360.0f * ((float)Math.PI * 2.0f)) {
                                                         weight = 1;
-                                                        angle = test;
+                                                        angle = tableAngle;
                                                         found.Clear();
                                                         break;
                                                     }
@@ -1120,7 +1120,7 @@ namespace Cricket.Main {
                                 else {
                                     inside++;
                                     if (runs[tmpOrder[i]] < 1000 && runs[tmpOrder[i]] > 0) {
-                                        int index = (int)((test / Math.PI * 180.0) / 45);
+                                        int index = (int)((tableAngle / Math.PI * 180.0) / 45);
                                         // The more of its sector's runs a spot carries, the closer
                                         // it comes in. Test pulls by up to 0.75, others by 0.575.
                                         // In Test, half the sector runs gives 1 - 0.375 = 0.625.
@@ -1134,8 +1134,8 @@ namespace Cricket.Main {
                                         float runRate = Math.Min(Parent.InningStatistics[Parent.InningNumber].NameWindowRunRate(Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].Name),
                                             Math.Max(Parent.InningStatistics[Parent.InningNumber].RunRate, Parent.InningStatistics[Parent.InningNumber].WindowRunRate));
                                         if (Parent.InningStatistics[Parent.InningNumber].Batsman.ContainsKey(Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].Name)) {
-                                            int r4 = 0;
-                                            int r6 = 0;
+                                            int fourCount = 0;
+                                            int otherRuns = 0;
                                             BatsmanStatistics summary = Parent.InningStatistics[Parent.InningNumber].Batsman[Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].Name];
                                             if (summary.ScoringShots != null) {
                                                 for (int rval = 1; rval < 5; rval++) {
@@ -1144,13 +1144,12 @@ namespace Cricket.Main {
                                                             if (summary.ScoringShots[rval][k] != null && summary.ScoringShots[rval][k].Count > 2) {
                                                                 float mx = (summary.ScoringShots[rval][k][summary.ScoringShots[rval][k].Count - 1].X - summary.ScoringShots[rval][k][0].X);
                                                                 float my = (summary.ScoringShots[rval][k][summary.ScoringShots[rval][k].Count - 1].Y - summary.ScoringShots[rval][k][0].Y);
-                                                                float mtest = (float)Math.Atan2(my, mx);
-                                                                float oop = angle;
-                                                                if (Diff(mtest, oop) < Math.PI / 6) {
+                                                                float shotAngle = (float)Math.Atan2(my, mx);
+                                                                if (Diff(shotAngle, angle) < Math.PI / 6) {
                                                                     if (rval == 4)
-                                                                        r4++;
+                                                                        fourCount++;
                                                                     else
-                                                                        r6 += rval;
+                                                                        otherRuns += rval;
                                                                 }
                                                             }
                                                         }
@@ -1158,14 +1157,14 @@ namespace Cricket.Main {
                                                 }
                                             }
 
-                                            int total = r6 + r4 * 4;
+                                            int total = otherRuns + fourCount * 4;
                                             // Fast scoring pushes the spot back out. A run rate of
                                             // 6 with 3 deep fielders moves it 6/11 of the way back
                                             // toward the table distance.
                                             alter += (1 - alter) * runRate / ((5 + maxOutside * 2.0f));
                                             if (alter > 1) alter = 1;
                                             if (total > 0) {
-                                                alter -= ((1 - (float)r4 / total) * 0.125f);
+                                                alter -= ((1 - (float)fourCount / total) * 0.125f);
                                                 if (alter > 1) alter = 1;
                                             }
                                         }
@@ -1211,13 +1210,13 @@ namespace Cricket.Main {
                                 // angle. The spacing checks use setAngle, and the bend rejection
                                 // uses both.
                                 tmpSetAngle.Add(angle);
-                                setAngle.Add(test);
+                                setAngle.Add(tableAngle);
                                 setDist.Add(dist);
                                 fidx++;
-                                if (leftright) {
+                                if (legSide) {
                                     if (dist < 0.5f) maxLegOutside = true;
                                     firstLeg = false;
-                                    if (Math.Sin(((float)angle)) <= 0)
+                                    if (Math.Sin(angle) <= 0)
                                         behindSquare++;
                                     leg++;
                                 }
