@@ -121,45 +121,45 @@ namespace Cricket.Main
 		public void UpdatePositions()
 		{
 			_index = 0;
-			List<Int32> Ord = new List<int> ();
+			List<Int32> playerOrder = new List<int> ();
 			for (int i = 0; i < TeamManager.Instance.TeamList [Parent.BowlingTeam].Players.Count; ++i) {
-				Ord.Add (i);
+				playerOrder.Add (i);
 			}
 			// Selection-style sort of player indices by accuracy, highest first.
-			for (int i = 0; i < Ord.Count; ++i) {
-				for (int j = i + 1; j < Ord.Count; ++j) {
-					string pi = TeamManager.Instance.TeamList [Parent.BowlingTeam].Players [Ord [i]];
-					string pj = TeamManager.Instance.TeamList [Parent.BowlingTeam].Players [Ord [j]];
+			for (int i = 0; i < playerOrder.Count; ++i) {
+				for (int j = i + 1; j < playerOrder.Count; ++j) {
+					string pi = TeamManager.Instance.TeamList [Parent.BowlingTeam].Players [playerOrder [i]];
+					string pj = TeamManager.Instance.TeamList [Parent.BowlingTeam].Players [playerOrder [j]];
 					if (PlayerDescriptionManager.Instance.List [pj].Accuracy > PlayerDescriptionManager.Instance.List [pi].Accuracy) {
-						int tmp = Ord [i];
-						Ord [i] = Ord [j];
-						Ord [j] = tmp;
+						int tmp = playerOrder [i];
+						playerOrder [i] = playerOrder [j];
+						playerOrder [j] = tmp;
 					}
 				}
 			}
-			List<Int32> Ord2 = new List<int> ();
+			List<Int32> fielderOrder = new List<int> ();
 			for (int i = 0; i < Parent.Fielders; ++i) {
-				Ord2.Add (i);
+				fielderOrder.Add (i);
 			}
-			for (int i = 0; i < Ord2.Count; ++i) {
-				for (int j = i + 1; j < Ord2.Count; ++j) {
+			for (int i = 0; i < fielderOrder.Count; ++i) {
+				for (int j = i + 1; j < fielderOrder.Count; ++j) {
 					// Distance is normalised by the elliptical boundary radii, so 1.0 means on the
 					// boundary whatever the field shape; fielders are ordered nearest first.
-					float rad1 = (float)Math.Sqrt (Parent.Fielder [Ord2 [i]].Position.X / Field.Instance (Parent).BoundaryRadiusW * Parent.Fielder [Ord2 [i]].Position.X / Field.Instance (Parent).BoundaryRadiusW +
-						Parent.Fielder [Ord2 [i]].Position.Y / Field.Instance (Parent).BoundaryRadiusH * Parent.Fielder [Ord2 [i]].Position.Y / Field.Instance (Parent).BoundaryRadiusH);
-					float rad2 = (float)Math.Sqrt (Parent.Fielder [Ord2 [j]].Position.X / Field.Instance (Parent).BoundaryRadiusW * Parent.Fielder [Ord2 [j]].Position.X / Field.Instance (Parent).BoundaryRadiusW +
-						Parent.Fielder [Ord2 [j]].Position.Y / Field.Instance (Parent).BoundaryRadiusH * Parent.Fielder [Ord2 [j]].Position.Y / Field.Instance (Parent).BoundaryRadiusH);
+					float rad1 = (float)Math.Sqrt (Parent.Fielder [fielderOrder [i]].Position.X / Field.Instance (Parent).BoundaryRadiusW * Parent.Fielder [fielderOrder [i]].Position.X / Field.Instance (Parent).BoundaryRadiusW +
+						Parent.Fielder [fielderOrder [i]].Position.Y / Field.Instance (Parent).BoundaryRadiusH * Parent.Fielder [fielderOrder [i]].Position.Y / Field.Instance (Parent).BoundaryRadiusH);
+					float rad2 = (float)Math.Sqrt (Parent.Fielder [fielderOrder [j]].Position.X / Field.Instance (Parent).BoundaryRadiusW * Parent.Fielder [fielderOrder [j]].Position.X / Field.Instance (Parent).BoundaryRadiusW +
+						Parent.Fielder [fielderOrder [j]].Position.Y / Field.Instance (Parent).BoundaryRadiusH * Parent.Fielder [fielderOrder [j]].Position.Y / Field.Instance (Parent).BoundaryRadiusH);
 					if (rad2 < rad1) {
-						int tmp = Ord2 [i];
-						Ord2 [i] = Ord2 [j];
-						Ord2 [j] = tmp;
+						int tmp = fielderOrder [i];
+						fielderOrder [i] = fielderOrder [j];
+						fielderOrder [j] = tmp;
 					}
 				}
 			}
 			// The most accurate players get the positions nearest the bat; the bowler and
 			// wicketkeeper are skipped and assignment stops once every fielder slot is filled.
 			for (int i = 0; i < TeamManager.Instance.TeamList [Parent.BowlingTeam].Players.Count; ++i) {
-				string pi = TeamManager.Instance.TeamList [Parent.BowlingTeam].Players [Ord [i]];
+				string pi = TeamManager.Instance.TeamList [Parent.BowlingTeam].Players [playerOrder [i]];
 				bool skip = false;
 				if (pi.CompareTo (Parent.Bowler.Name) == 0 ||
 					pi.CompareTo (Parent.Bowler.Name) == 0 ||
@@ -169,10 +169,10 @@ namespace Cricket.Main
 				if (skip) {
 					continue;
 				}
-				Parent.Fielder [Ord2 [_index]].Name = pi;
+				Parent.Fielder [fielderOrder [_index]].Name = pi;
 				// Stamina recovers a little per assignment, faster when it is already high, and is
 				// capped at 10. At stamina 5 the gain is 0.001 * 0.5 * 0.5 = 0.00025.
-				Parent.Fielder [Ord2 [_index]].Stamina = Math.Min (Parent.Fielder [Ord2 [_index]].Stamina + 0.001f * (Parent.Fielder [Ord2 [_index]].Stamina / 10f) * (Parent.Fielder [Ord2 [_index]].Stamina / 10f), 10.0f);
+				Parent.Fielder [fielderOrder [_index]].Stamina = Math.Min (Parent.Fielder [fielderOrder [_index]].Stamina + 0.001f * (Parent.Fielder [fielderOrder [_index]].Stamina / 10f) * (Parent.Fielder [fielderOrder [_index]].Stamina / 10f), 10.0f);
 				_index++;
 				if (_index > Parent.Fielders - 1) {
 					break;

@@ -88,18 +88,18 @@ namespace Cricket.Main
 									float diff = Object.TimeManager.Instance.Time (Parent);
 									Object.TimeManager.Instance.Time (Parent, Object.TimeManager.Instance.Time (Parent) + GameInstance.TIME_UPDATE * GameInstance.TIME_UPDATE2 * (Parent.TimeDiff / 1000f) / (ms / Parent.ODiff));
 									Parent.InningStatistics [Parent.InningNumber].UpdateTime (GameInstance.TIME_UPDATE * GameInstance.TIME_UPDATE2 * (Parent.TimeDiff / 1000f) / (ms / Parent.ODiff));
-									float diff2 = Object.TimeManager.Instance.Time (Parent);
+									float clockNow = Object.TimeManager.Instance.Time (Parent);
 									// With the 60 × 60 factors these are seconds. The breaks fall
 									// 2 h, 4 h 30 min and 6 h 45 min after the start time, and
 									// InningBreak moves at most one step per ball.
-									int time = (int)Object.TimeManager.Instance.StartingTime ("") + 2 * 60 * 60;
-									int time2 = (int)(time + 30 * 60 + 2 * 60 * 60);
-									int time3 = (int)(time2 + 15 * 60 + 2 * 60 * 60);
-									if (Parent.InningBreak < 1 && diff2 >= time) {
+									int firstBreak = (int)Object.TimeManager.Instance.StartingTime ("") + 2 * 60 * 60;
+									int secondBreak = firstBreak + 30 * 60 + 2 * 60 * 60;
+									int thirdBreak = secondBreak + 15 * 60 + 2 * 60 * 60;
+									if (Parent.InningBreak < 1 && clockNow >= firstBreak) {
 										Parent.InningBreak = 1;
-									} else if (Parent.InningBreak == 1 && diff2 >= time2) {
+									} else if (Parent.InningBreak == 1 && clockNow >= secondBreak) {
 										Parent.InningBreak = 2;
-									} else if (Parent.InningBreak == 2 && diff2 >= time3) {
+									} else if (Parent.InningBreak == 2 && clockNow >= thirdBreak) {
 										Parent.InningBreak = 3;
 									}
 								}
@@ -128,7 +128,7 @@ namespace Cricket.Main
 								int facing = Parent.InningStatistics [Parent.InningNumber].Facing;
 								int notFacing = (facing + 1) % 2;
 								BatsmanStatistics statistics = Parent.InningStatistics [Parent.InningNumber].Batsman [Parent.Batsman [Parent.InningStatistics [Parent.InningNumber].Facing].Name];
-								BowlerStatistics statistics2 = Parent.InningStatistics [Parent.InningNumber].Bowler [Parent.InningStatistics [Parent.InningNumber].Bowler1];
+								BowlerStatistics bowlerStatistics = Parent.InningStatistics [Parent.InningNumber].Bowler [Parent.InningStatistics [Parent.InningNumber].Bowler1];
 								// Example: Timing 80 at stamina 5 gives 0.8 × 0.75 = 0.6.
 								float timing = batterDescription.Timing / 100f * (0.5f + 0.5f * Parent.Batsman [facing].Stamina / 10f);
 								// Example: Skill 70 and timing 0.6 give min(1, 0.7 + 0.16) = 0.86
@@ -182,7 +182,7 @@ namespace Cricket.Main
 									wicketChance /= sum;
 								}
 								float extrasRatio = target ["extras"] / (target ["runs"] + 1f);
-								float extrasRatio2 = Parent.InningStatistics [Parent.InningNumber].Extras / (Parent.InningStatistics [Parent.InningNumber].Runs + 1f);
+								float currentExtrasRatio = Parent.InningStatistics [Parent.InningNumber].Extras / (Parent.InningStatistics [Parent.InningNumber].Runs + 1f);
 								// Every other fielder recovers 2% of their own stamina per ball,
 								// capped at 10. Example: stamina 5 gains 0.01.
 								Parent.Batsman [0].Stamina += 0.0001f;
@@ -234,8 +234,8 @@ namespace Cricket.Main
 									}
 									// Batsman fitness is clamped to 0.1..2 and the cost is capped
 									// at 0.05 before halving.
-									float staminaTaken2 = Math.Min(0.05f, 1.75f * Math.Max(1f, Parent.PitchDescription.Temperature / 20f) / Math.Min(2f, Math.Max(0.1f, Object.PlayerDescriptionManager.Instance.List [Parent.Batsman [Parent.InningStatistics [Parent.InningNumber].Facing].Name].Fitness)));
-									Parent.Batsman [facing].Stamina -= staminaTaken2 * 0.5f;
+									float batsmanStaminaTaken = Math.Min(0.05f, 1.75f * Math.Max(1f, Parent.PitchDescription.Temperature / 20f) / Math.Min(2f, Math.Max(0.1f, Object.PlayerDescriptionManager.Instance.List [Parent.Batsman [Parent.InningStatistics [Parent.InningNumber].Facing].Name].Fitness)));
+									Parent.Batsman [facing].Stamina -= batsmanStaminaTaken * 0.5f;
 									bool wide = false;
 									bool noBall = false;
 									bool legBye = false;
@@ -245,7 +245,7 @@ namespace Cricket.Main
 									// kind still under target wins, in this order: wides,
 									// no-balls, leg-byes. If only byes remain, the ball is just
 									// marked not hit.
-									if (idx == 1 && r.NextDouble() < extrasRatio && extrasRatio2 < extrasRatio) {
+									if (idx == 1 && r.NextDouble() < extrasRatio && currentExtrasRatio < extrasRatio) {
 										hit = false;
 										if (Parent.InningStatistics[Parent.InningNumber].Wides < target["wides"]) {
 											wide = true;
@@ -259,21 +259,21 @@ namespace Cricket.Main
 									string[] onstrikeResult = new string[] { "late_cut", "drive_off", "drive_straight", "pull", "cut" };
 									string[] offstrikeResult = new string[] { "late_cut", "sweep", "drive_off", "drive_straight", "drive_leg", "reverse_sweep" };
 									// runs equals idx, and offBat grows with it: a four gives 4.
-									BattingAux batting2 = new BattingAux (Parent, aux) { playedShot = true, sshot = (description.Type.ToString ().ToLower ().IndexOf ("spin") == -1 ? onstrikeResult [r.Next () % onstrikeResult.Length] : offstrikeResult [r.Next () % offstrikeResult.Length]), backFoot = (description.Type.ToString ().ToLower ().IndexOf ("spin") == -1 ? ((r.NextDouble () < 0.7f) ? 1 : 0) : 0) != 0, offBat = 2f + idx / 2f, didHit = hit, hit = hit, hitPad = legBye, runs = (int)idx };
+									BattingAux runBatting = new BattingAux (Parent, aux) { playedShot = true, sshot = (description.Type.ToString ().ToLower ().IndexOf ("spin") == -1 ? onstrikeResult [r.Next () % onstrikeResult.Length] : offstrikeResult [r.Next () % offstrikeResult.Length]), backFoot = (description.Type.ToString ().ToLower ().IndexOf ("spin") == -1 ? ((r.NextDouble () < 0.7f) ? 1 : 0) : 0) != 0, offBat = 2f + idx / 2f, didHit = hit, hit = hit, hitPad = legBye, runs = (int)idx };
 									// Each run adds 7.5 to both clocks; a four adds 30.
-									Object.TimeManager.Instance.Time (Parent, Object.TimeManager.Instance.Time (Parent) + 30 * batting2.runs / 4f);
-									Parent.InningStatistics [Parent.InningNumber].UpdateTime (30 * batting2.runs / 4f);
-									BowlingAux bowling2 = new BowlingAux (Parent, aux) { bounced = true, spin = !(description.Type.ToString ().ToLower ().IndexOf ("spin") == -1), isWide = wide, isNoBall = noBall };
-									FieldingAux fielding2 = new FieldingAux (Parent, aux) { dived = new List<string> () };
-									aux.NextBall (batting2, bowling2, fielding2, sstate);
+									Object.TimeManager.Instance.Time (Parent, Object.TimeManager.Instance.Time (Parent) + 30 * runBatting.runs / 4f);
+									Parent.InningStatistics [Parent.InningNumber].UpdateTime (30 * runBatting.runs / 4f);
+									BowlingAux runBowling = new BowlingAux (Parent, aux) { bounced = true, spin = !(description.Type.ToString ().ToLower ().IndexOf ("spin") == -1), isWide = wide, isNoBall = noBall };
+									FieldingAux runFielding = new FieldingAux (Parent, aux) { dived = new List<string> () };
+									aux.NextBall (runBatting, runBowling, runFielding, sstate);
 									return;
 								}
 								// Dismissals: 80% caught (90% of those by a random non-bowler, the
 								// rest by the keeper marked "+"), 10% lbw, 10% bowled. A spinner
 								// turns a bowled into a stumping with probability Skill/100 × 0.1.
 								string output = null;
-								float rnd2 = (float)r.NextDouble ();
-								if (rnd2 < 0.8f) {
+								float dismissalRoll = (float)r.NextDouble ();
+								if (dismissalRoll < 0.8f) {
 									if (r.NextDouble () < 0.9f) {
 										string firstFielder = null;
 										// The bowling team must list someone other than Bowler1,
@@ -285,7 +285,7 @@ namespace Cricket.Main
 									} else {
 										output = "c|" + Object.TeamManager.Instance.TeamList [Parent.bowlingTeam].Keeper + "+|b|" + Parent.InningStatistics [Parent.InningNumber].Bowler1;
 									}
-								} else if (rnd2 < 0.9f) {
+								} else if (dismissalRoll < 0.9f) {
 									output = "lbw|" + Parent.InningStatistics [Parent.InningNumber].Bowler1;
 								} else {
 									if (description.Type == PlayerDescription.BowlerType.LegSpin || description.Type == PlayerDescription.BowlerType.OffSpin) {
@@ -523,16 +523,16 @@ namespace Cricket.Main
 				SDL.Clear (false, 300);
 			}
 			if (firstRun3) {
-				bool wait2 = false;
-				// wait2 lets at most one powerplay start per ball. Mandatory powerplays are
+				bool powerplayStarted = false;
+				// powerplayStarted lets at most one powerplay start per ball. Mandatory powerplays are
 				// checked both before and after the CPU's optional ones.
-				if (!wait2 && Parent.CanTakeBattingPowerplay () && Parent.MustTakeBattingPowerplay ()) {
+				if (!powerplayStarted && Parent.CanTakeBattingPowerplay () && Parent.MustTakeBattingPowerplay ()) {
 					Parent.NextBattingPowerplay ();
-					wait2 = true;
+					powerplayStarted = true;
 				}
-				if (!wait2 && Parent.CanTakeBowlingPowerplay () && Parent.MustTakeBowlingPowerplay ()) {
+				if (!powerplayStarted && Parent.CanTakeBowlingPowerplay () && Parent.MustTakeBowlingPowerplay ()) {
 					Parent.NextBowlingPowerplay ();
-					wait2 = true;
+					powerplayStarted = true;
 				}
 				float aggression = 0;
 				int playerIndex = Parent.InningStatistics [Parent.InningNumber].Facing;
@@ -541,7 +541,7 @@ namespace Cricket.Main
 				if (Parent.Mode != GameInstance.GameMode.Test) {
 					if (Parent.InningNumber == 0) {
 						// 1st innings
-						bool found2 = false;
+						bool inSlogOver = false;
 						float slog = -1f;
 						for (int i = 0; i < Parent.SlogOver.Count; i++) {
 							if (Parent.InningStatistics [Parent.InningNumber].Over.Count >= Parent.SlogOver [i] [0] && Parent.InningStatistics [Parent.InningNumber].Over.Count <= Parent.SlogOver [i] [1]) {
@@ -551,11 +551,11 @@ namespace Cricket.Main
 								} else if (i == Parent.SlogOver.Count - 1) {
 									slog *= 2f;
 								}
-								found2 = true;
+								inSlogOver = true;
 								break;
 							}
 						}
-						if (found2) {
+						if (inSlogOver) {
 							aggression += 60 * (1 + slog);
 						} else {
 							aggression += 25;
@@ -584,16 +584,16 @@ namespace Cricket.Main
 						}
 					} else {
 						// 2nd innings
-						bool found2 = false;
+						bool inSlogOver = false;
 						float slog = -1f;
 						for (int i = 0; i < Parent.SlogOver.Count; i++) {
 							if (Parent.InningStatistics [Parent.InningNumber].Over.Count >= Parent.SlogOver [i] [0] && Parent.InningStatistics [Parent.InningNumber].Over.Count <= Parent.SlogOver [i] [1]) {
 								slog = (Parent.InningStatistics [Parent.InningNumber].Over.Count - Parent.SlogOver [i] [0]) / (float) (Parent.SlogOver [i] [1] - Parent.SlogOver [i] [0]);
-								found2 = true;
+								inSlogOver = true;
 								break;
 							}
 						}
-						if (found2) {
+						if (inSlogOver) {
 							aggression += 100 * (1 + slog);
 						} else {
 							aggression += 25;
@@ -639,10 +639,10 @@ namespace Cricket.Main
 					if (aggression < 50) {
 						aggression = 50f;
 					}
-					int dots = (int)Parent.InningStatistics [Parent.InningNumber].Dots;
+					int dots = Parent.InningStatistics [Parent.InningNumber].Dots;
 					aggression += Math.Min (50, Math.Max (0, dots) * 5);
 				} else {
-					int dots = (int)Parent.InningStatistics [Parent.InningNumber].Dots;
+					int dots = Parent.InningStatistics [Parent.InningNumber].Dots;
 					aggression += Math.Min (30, Math.Max (0, dots) * 2);
 				}
 				if (Parent.Mode == GameInstance.GameMode.Slog) {
@@ -663,12 +663,12 @@ namespace Cricket.Main
 							float c_result = (c_percent + c_balls + c_wicket) / 3;
 							if (r.NextDouble () < c_result && c_result >= 0.75f) {
 								Parent.NextBattingPowerplay ();
-								wait2 = true;
+								powerplayStarted = true;
 							}
 						}
 					}
 				}
-				if (Parent.InningStatistics [Parent.InningNumber].CurrentOver.Ball.Count == 0 && !wait2) {
+				if (Parent.InningStatistics [Parent.InningNumber].CurrentOver.Ball.Count == 0 && !powerplayStarted) {
 					if (Object.TeamManager.Instance.IsCPUBowling (Parent) || Parent.QuickSim) {
 						if (!Object.TeamManager.Instance.IsManagedBowling (Parent) && Parent.CanTakeBowlingPowerplay ()) {
 							float c_percent = 1 - percent;
@@ -679,18 +679,18 @@ namespace Cricket.Main
 							float c_result = (c_percent + c_balls + c_wicket) / 3;
 							if (r.NextDouble () < c_result && c_result >= 0.2f) {
 								Parent.NextBowlingPowerplay ();
-								wait2 = true;
+								powerplayStarted = true;
 							}
 						}
 					}
 				}
-				if (!wait2 && Parent.CanTakeBattingPowerplay () && Parent.MustTakeBattingPowerplay ()) {
+				if (!powerplayStarted && Parent.CanTakeBattingPowerplay () && Parent.MustTakeBattingPowerplay ()) {
 					Parent.NextBattingPowerplay ();
-					wait2 = true;
+					powerplayStarted = true;
 				}
-				if (!wait2 && Parent.CanTakeBowlingPowerplay () && Parent.MustTakeBowlingPowerplay ()) {
+				if (!powerplayStarted && Parent.CanTakeBowlingPowerplay () && Parent.MustTakeBowlingPowerplay ()) {
 					Parent.NextBowlingPowerplay ();
-					wait2 = true;
+					powerplayStarted = true;
 				}
 				SDL.DX = 0;
 				SDL.DY = 0;
@@ -769,15 +769,15 @@ namespace Cricket.Main
 							if (GameInstance.VERBOSE) {
 								GameInstance.NOPLn ("REMEMBERED: SIMPLE FIELD");
 							}
-							bool isHitter2 = false;
+							bool isSpinner = false;
 							PlayerDescription.BowlerType type = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Type;
 							switch (type) {
 							case PlayerDescription.BowlerType.OffSpin:
 							case PlayerDescription.BowlerType.LegSpin:
-								isHitter2 = true;
+								isSpinner = true;
 								break;
 							}
-							int round = isHitter2 ? Parent.Fielders : 0;
+							int round = isSpinner ? Parent.Fielders : 0;
 							for (int i = 0; i < Parent.Fielders; i++) {
 								Parent.Fielder [i].Position = Parent.InningStatistics [Parent.InningNumber].SimpleField [round + i].Copy ();
 								Parent.Fielder [i].OriginalPosition = Parent.InningStatistics [Parent.InningNumber].SimpleField [round + i].Copy ();
@@ -969,7 +969,7 @@ namespace Cricket.Main
 						// def.subType keeps the BallDef default.
 						if (Parent.Mode == GameInstance.GameMode.Test) {
 							types.Clear ();
-							if (r.NextDouble () < Math.Pow ((float)(1f - Parent.Bowler.Stamina / 10f), 2f) || r.NextDouble () < 0.1f * (Parent.over / 40f) * (Parent.over / 40f)) {
+							if (r.NextDouble () < Math.Pow (1f - Parent.Bowler.Stamina / 10f, 2f) || r.NextDouble () < 0.1f * (Parent.over / 40f) * (Parent.over / 40f)) {
 								types.Add (PlayerDescription.BallType.Normal);
 							}
 							if (Parent.BallAge < 60 || r.NextDouble () > Parent.BallAge / 180f * (1f - percentAggression / 2f)) {
@@ -1199,21 +1199,21 @@ namespace Cricket.Main
 						landings.Add (Object.Ball.LengthState.Good);
 						break;
 					}
-					bool isSpinner2 = false;
-					PlayerDescription.BowlerType type2 = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Type;
-					switch (type2) {
+					bool isSpinner = false;
+					PlayerDescription.BowlerType activeBowlerType = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Type;
+					switch (activeBowlerType) {
 					case PlayerDescription.BowlerType.OffSpin:
 					case PlayerDescription.BowlerType.LegSpin:
-						isSpinner2 = true;
+						isSpinner = true;
 						break;
 					}
 					bool removeFull = false;
-					if (!isSpinner2) {
+					if (!isSpinner) {
 						// Pace only: full balls are banned for this delivery with probability
 						// FullBalls/3.
-						removeFull = r.NextDouble () < ((float)Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).FullBalls / 3f);
+						removeFull = r.NextDouble () < (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).FullBalls / 3f);
 					}
-					if (!isSpinner2 && landings.Contains (Object.Ball.LengthState.Full) && removeFull) {
+					if (!isSpinner && landings.Contains (Object.Ball.LengthState.Full) && removeFull) {
 						while (landings.Contains (Object.Ball.LengthState.Full)) {
 							landings.Remove (Object.Ball.LengthState.Full);
 						}
@@ -1393,34 +1393,34 @@ namespace Cricket.Main
 					}
 					if (bestBallChoice == worstBallChoice)
 						worstBallChoice = bestBallChoice + 1;
-					// found allows the left side of the stumps and found2 the right. The defaults
+					// allowLeft allows the left side of the stumps and allowRight the right. The defaults
 					// depend on the pairing of bowling hand and batting hand.
-					bool found = false;
-					bool found2 = false;
+					bool allowLeft = false;
+					bool allowRight = false;
 					if (isRightBatsman) {
 						if (description.BowlingHand == PlayerDescription.HandType.Right) {
 							def.approach = (int)(Parent.Stumps [0].Position.X - 19);
-							found = true;
+							allowLeft = true;
 							if (r.NextDouble () > 0.5f) {
-								found2 = true;
+								allowRight = true;
 							}
 						} else {
 							def.approach = (int)(Parent.Stumps [0].Position.X + 13);
 							if (r.NextDouble () > 0.5f) {
-								found = true;
+								allowLeft = true;
 							}
-							found2 = true;
+							allowRight = true;
 						}
 					} else {
 						if (description.BowlingHand == PlayerDescription.HandType.Right) {
 							def.approach = (int)(Parent.Stumps [0].Position.X + 13);
-							found = true;
+							allowLeft = true;
 							if (r.NextDouble () > 0.75f) {
-								found2 = true;
+								allowRight = true;
 							}
 						} else {
 							def.approach = (int)(Parent.Stumps [0].Position.X + 13);
-							found2 = true;
+							allowRight = true;
 						}
 					}
 					if (!Parent.SimulateFromStart && Object.TeamManager.Instance.IsManagedBowling (Parent)) {
@@ -1460,23 +1460,23 @@ namespace Cricket.Main
 						Parent.InningStatistics [Parent.InningNumber].Over.Remove (Parent.InningStatistics [Parent.InningNumber].CurrentOver);
 						if (Parent.InningStatistics [Parent.InningNumber].BowlingCrease == 0) {
 							if (isRightBatsman) {
-								found = true;
-								found2 = false;
+								allowLeft = true;
+								allowRight = false;
 							} else {
-								found = false;
-								found2 = true;
+								allowLeft = false;
+								allowRight = true;
 							}
 						} else if (Parent.InningStatistics [Parent.InningNumber].BowlingCrease == 1) {
 							if (!isRightBatsman) {
-								found = true;
-								found2 = false;
+								allowLeft = true;
+								allowRight = false;
 							} else {
-								found = false;
-								found2 = true;
+								allowLeft = false;
+								allowRight = true;
 							}
 						} else if (Parent.InningStatistics [Parent.InningNumber].BowlingCrease == -1) {
-							found = true;
-							found2 = true;
+							allowLeft = true;
+							allowRight = true;
 						}
 						Parent.InningStatistics [Parent.InningNumber].ManagePlayer = playerName;
 					}
@@ -1505,25 +1505,25 @@ namespace Cricket.Main
 							Parent.InningStatistics [Parent.InningNumber].Bowler [Parent.Bowler.Name].LastLine [Parent.Batsman [Parent.InningStatistics [Parent.InningNumber].Facing].Name] = isLeft;
 						} else if (lastLeft != null) {
 							if ((bool)lastLeft) {
-								found = true;
-								found2 = false;
+								allowLeft = true;
+								allowRight = false;
 							} else {
-								found = false;
-								found2 = true;
+								allowLeft = false;
+								allowRight = true;
 							}
 						}
 
 						// Pace bowlers: same-handed pairs are sent to the left side 75% of the
 						// time, and two left-handers (bowler and batsman) to the right side 75% of
 						// the time. Spinners keep the choice made above.
-						if (!isSpinner2) {
+						if (!isSpinner) {
 							bool isRightArm = description.BowlingHand == PlayerDescription.HandType.Right;
 							if (isRightBatsman && isRightArm && r.NextDouble () < 0.75f) {
-								found2 = false;
-								found = true;
+								allowRight = false;
+								allowLeft = true;
 							} else if (!isRightBatsman && !isRightArm && r.NextDouble () < 0.75f) {
-								found = false;
-								found2 = true;
+								allowLeft = false;
+								allowRight = true;
 							}
 						}
 					}
@@ -1536,7 +1536,7 @@ namespace Cricket.Main
 							// 7 (right side) are scored. Example: with the stumps at X 100, the
 							// left side is column 81 only and the right side is 108–119.
 							// Everything in between is never chosen.
-							if ((i + 16 < Parent.Stumps [0].Position.X - 2f && found) || (i > Parent.Stumps [0].Position.X + 7f && found2)) {
+							if ((i + 16 < Parent.Stumps [0].Position.X - 2f && allowLeft) || (i > Parent.Stumps [0].Position.X + 7f && allowRight)) {
 								float average = float.MaxValue;
 								if (statistics.StatLand.ContainsKey (i)) {
 									average = statistics.StatLand [i];
@@ -1548,8 +1548,7 @@ namespace Cricket.Main
 								} else {
 									average += overs;
 								}
-								float reverse = average;
-								average = reverse + 1;
+								average = average + 1;
 								bool origLeft = false;
 								if (i < Parent.Stumps [0].Position.X - 2) {
 									origLeft = true;
@@ -1579,7 +1578,7 @@ namespace Cricket.Main
 						}
 					} else {
 						for (int i = (int)Parent.Stumps [0].Position.X - 12 - 7; i < (int)Parent.Stumps [0].Position.X + 12 + 7; i++) {
-							if ((i + 16 < Parent.Stumps [0].Position.X - 2f && found) || (i > Parent.Stumps [0].Position.X + 7f && found2)) {
+							if ((i + 16 < Parent.Stumps [0].Position.X - 2f && allowLeft) || (i > Parent.Stumps [0].Position.X + 7f && allowRight)) {
 								float average = float.MaxValue;
 								if (statistics.StatLand.ContainsKey (i)) {
 									average = statistics.StatLand [i];
@@ -1591,8 +1590,7 @@ namespace Cricket.Main
 								} else {
 									average += overs;
 								}
-								float reverse = average;
-								average = reverse + 1;
+								average = average + 1;
 								if (average < bestAverage || (average <= bestAverage && r.NextDouble () > 0.25f)) {
 									if (i < Parent.Stumps [0].Position.X - 2) {
 										isLeft = true;
@@ -1647,14 +1645,14 @@ namespace Cricket.Main
 					def.line = lines [0];
 					if (Object.TeamManager.Instance.IsManagedBowling (Parent) && !Parent.SimulateFromStart || Parent.IsCaptainOf (Parent.BowlingTeam)) {
 						if (Parent.InningStatistics [Parent.InningNumber].BowlingLine != -1) {
-							bool found3 = false;
+							bool lineListed = false;
 							for (int i = 0; i < lines.Count; i++) {
 								if ((int)lines [i] == Parent.InningStatistics [Parent.InningNumber].BowlingLine) {
-									found3 = true;
+									lineListed = true;
 									break;
 								}
 							}
-							if (!found3) {
+							if (!lineListed) {
 								lines.Add ((Object.Ball.LineState)Parent.InningStatistics [Parent.InningNumber].BowlingLine);
 							}
 						}
@@ -1815,8 +1813,8 @@ namespace Cricket.Main
 						// is at least 60 old with ReverseSwing ≥ 50. The shift is 6 × Skill/100 ×
 						// min(0.5, (age - 60)/60)². It peaks from age 90; Skill 80 gives 1.2.
 						if (Parent.Mode == GameInstance.GameMode.Test && Parent.BallAge >= 60) {
-							PlayerDescription.BowlerType type3 = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Type;
-							if (type3.ToString ().ToLower ().IndexOf ("spin") == -1 && def.subType == PlayerDescription.BallType.Normal) {
+							PlayerDescription.BowlerType bowlerType = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Type;
+							if (bowlerType.ToString ().ToLower ().IndexOf ("spin") == -1 && def.subType == PlayerDescription.BallType.Normal) {
 								if (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).ReverseSwing >= 50f) {
 									if (description.BowlingHand == PlayerDescription.HandType.Right) {
 										v.X -= 6 * Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Skill / 100f * (float)Math.Pow (Math.Min (0.5f, (Parent.BallAge - 60) / 60f), 2f);
@@ -1833,8 +1831,8 @@ namespace Cricket.Main
 					case Object.Ball.LineState.Off:
 						v.X = side;
 						if (Parent.Mode == GameInstance.GameMode.Test && Parent.BallAge >= 60) {
-							PlayerDescription.BowlerType type3 = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Type;
-							if (type3.ToString ().ToLower ().IndexOf ("spin") == -1 && def.subType == PlayerDescription.BallType.Normal) {
+							PlayerDescription.BowlerType bowlerType = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Type;
+							if (bowlerType.ToString ().ToLower ().IndexOf ("spin") == -1 && def.subType == PlayerDescription.BallType.Normal) {
 								if (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).ReverseSwing >= 50f) {
 									if (description.BowlingHand == PlayerDescription.HandType.Right) {
 										v.X -= 6 * Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Skill / 100f * (float)Math.Pow (Math.Min (0.5f, (Parent.BallAge - 60) / 60f), 2f);
@@ -1849,21 +1847,21 @@ namespace Cricket.Main
 					if (GameInstance.VERBOSE) {
 						GameInstance.NOPLn ("RATIO: " + temp.ToString ());
 					}
-					// Both isLeft3 and isSpinner3 are true for a right-arm bowler, whatever the
+					// Both rightArmed and rightArmBowler are true for a right-arm bowler, whatever the
 					// bowling type.
-					bool isLeft3 = description.BowlingHand == PlayerDescription.HandType.Right;
+					bool rightArmed = description.BowlingHand == PlayerDescription.HandType.Right;
 					temp = 0;
-					bool isSpinner3 = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).BowlingHand == PlayerDescription.HandType.Right;
-					float diff4 = Math.Abs (Parent.Batsman [Parent.InningStatistics [Parent.InningNumber].Facing].Position.Y - PitchDescription.PITCH_LENGTH / 2);
-					float diff5 = Math.Abs (v.Y - PitchDescription.PITCH_LENGTH / 2);
+					bool rightArmBowler = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).BowlingHand == PlayerDescription.HandType.Right;
+					float batsmanDepth = Math.Abs (Parent.Batsman [Parent.InningStatistics [Parent.InningNumber].Facing].Position.Y - PitchDescription.PITCH_LENGTH / 2);
+					float landingDepth = Math.Abs (v.Y - PitchDescription.PITCH_LENGTH / 2);
 					// The sideways shift grows as the ball gets shorter: 2 for Full, 6 for Good,
 					// 10 otherwise.
 					float adjust = def.length == Object.Ball.LengthState.Full ? 2f : def.length == Object.Ball.LengthState.Good ? 6 : 10;
-					if (isLeft && isRightBatsman && !isSpinner3 || (!isLeft && !isRightBatsman && isSpinner3)) {
+					if (isLeft && isRightBatsman && !rightArmBowler || (!isLeft && !isRightBatsman && rightArmBowler)) {
 						v.X += adjust * (isRightBatsman ? -1 : 1) * 1f;
-					} else if (!isLeft && isRightBatsman && isSpinner3 || ((isLeft && isRightBatsman && !isSpinner3) || (isLeft && !isRightBatsman && isSpinner3))) {
+					} else if (!isLeft && isRightBatsman && rightArmBowler || ((isLeft && isRightBatsman && !rightArmBowler) || (isLeft && !isRightBatsman && rightArmBowler))) {
 						v.X += adjust * (isRightBatsman ? 1 : -1) * 1f;
-					} else if (!isLeft && isRightBatsman && !isSpinner3) {
+					} else if (!isLeft && isRightBatsman && !rightArmBowler) {
 						v.X += adjust * (isRightBatsman ? 1 : -1) * 0.5f;
 					}
 					// pitf is true when the approach side and the batting hand pair as
@@ -1910,38 +1908,38 @@ namespace Cricket.Main
 						// In Test after 50 overs, a pace Normal ball drifts 3 or 6 units, by
 						// bowling arm and approach side.
 						if (Parent.Mode == GameInstance.GameMode.Test && Parent.InningStatistics [Parent.InningNumber].Over.Count > 50) {
-							PlayerDescription.BowlerType type3 = Object.PlayerDescriptionManager.Instance.List [Parent.Bowler.Name].Type;
-							if (type3.ToString ().ToLower ().IndexOf ("spin") == -1) {
-								if (isLeft3 && !isLeft) {
+							PlayerDescription.BowlerType bowlerType = Object.PlayerDescriptionManager.Instance.List [Parent.Bowler.Name].Type;
+							if (bowlerType.ToString ().ToLower ().IndexOf ("spin") == -1) {
+								if (rightArmed && !isLeft) {
 									v.X -= (6f);
-								} else if (isLeft3 && isLeft) {
+								} else if (rightArmed && isLeft) {
 									v.X -= (3f);
-								} else if (!isLeft3 && !isLeft) {
+								} else if (!rightArmed && !isLeft) {
 									v.X += (3f);
-								} else if (!isLeft3 && isLeft) {
+								} else if (!rightArmed && isLeft) {
 									v.X += (6f);
 								}
 							}
 						}
 						break;
 					case PlayerDescription.BallType.SeamOff:
-						float pPrior3 = 1 - Math.Min (0.25f, Math.Min (1, Parent.InningStatistics [Parent.InningNumber].Over.Count / 60f) * 0.1f);
-						pPrior3 *= Object.Pitch.Instance (Parent).Description.Seam;
-						pPrior3 = Math.Min (1f, pPrior3);
+						float seamOffPrior = 1 - Math.Min (0.25f, Math.Min (1, Parent.InningStatistics [Parent.InningNumber].Over.Count / 60f) * 0.1f);
+						seamOffPrior *= Object.Pitch.Instance (Parent).Description.Seam;
+						seamOffPrior = Math.Min (1f, seamOffPrior);
 						break;
 					case PlayerDescription.BallType.SeamLeg:
-						float pPrior4 = 1 - Math.Min (0.25f, Math.Min (1, Parent.InningStatistics [Parent.InningNumber].Over.Count / 60f) * 0.1f);
-						pPrior4 *= Object.Pitch.Instance (Parent).Description.Seam;
-						pPrior4 = Math.Min (1f, pPrior4);
+						float seamLegPrior = 1 - Math.Min (0.25f, Math.Min (1, Parent.InningStatistics [Parent.InningNumber].Over.Count / 60f) * 0.1f);
+						seamLegPrior *= Object.Pitch.Instance (Parent).Description.Seam;
+						seamLegPrior = Math.Min (1f, seamLegPrior);
 						break;
 					case PlayerDescription.BallType.SwingOff:
-						float pPrior = Math.Max (0.25f, (20 - Parent.InningStatistics [Parent.InningNumber].Over.Count) / 20f) / (Object.Pitch.Instance (Parent).Description.Temperature / 25f);
-						pPrior = (float)Math.Pow (pPrior, 1 - (Parent.Cloud != null ? Parent.Cloud.CloudCover : 0));
-						pPrior *= Object.Pitch.Instance (Parent).Description.Swing;
-						if (pPrior > 1)
-							pPrior = 1f;
+						float swingOffPrior = Math.Max (0.25f, (20 - Parent.InningStatistics [Parent.InningNumber].Over.Count) / 20f) / (Object.Pitch.Instance (Parent).Description.Temperature / 25f);
+						swingOffPrior = (float)Math.Pow (swingOffPrior, 1 - (Parent.Cloud != null ? Parent.Cloud.CloudCover : 0));
+						swingOffPrior *= Object.Pitch.Instance (Parent).Description.Swing;
+						if (swingOffPrior > 1)
+							swingOffPrior = 1f;
 						if (GameInstance.VERBOSE) {
-							GameInstance.NOPLn ("MAGNUS: " + pPrior.ToString ());
+							GameInstance.NOPLn ("MAGNUS: " + swingOffPrior.ToString ());
 						}
 						float obm = 1;
 						obm = (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).BowlingHand == PlayerDescription.HandType.Right ? 1 : 1);
@@ -1952,25 +1950,25 @@ namespace Cricket.Main
 						}
 						break;
 					case PlayerDescription.BallType.SwingLeg:
-						float pPrior2 = Math.Max (0.25f, (20 - Parent.InningStatistics [Parent.InningNumber].Over.Count) / 20f) / (Object.Pitch.Instance (Parent).Description.Temperature / 25f);
-						pPrior2 = (float)Math.Pow (pPrior2, 1 - (Parent.Cloud != null ? Parent.Cloud.CloudCover : 0));
-						pPrior2 *= Object.Pitch.Instance (Parent).Description.Swing;
-						if (pPrior2 > 1)
-							pPrior2 = 1f;
+						float swingLegPrior = Math.Max (0.25f, (20 - Parent.InningStatistics [Parent.InningNumber].Over.Count) / 20f) / (Object.Pitch.Instance (Parent).Description.Temperature / 25f);
+						swingLegPrior = (float)Math.Pow (swingLegPrior, 1 - (Parent.Cloud != null ? Parent.Cloud.CloudCover : 0));
+						swingLegPrior *= Object.Pitch.Instance (Parent).Description.Swing;
+						if (swingLegPrior > 1)
+							swingLegPrior = 1f;
 						if (GameInstance.VERBOSE) {
-							GameInstance.NOPLn ("MAGNUS: " + pPrior2.ToString ());
+							GameInstance.NOPLn ("MAGNUS: " + swingLegPrior.ToString ());
 						}
-						float obm2 = 1;
-						obm2 = (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).BowlingHand == PlayerDescription.HandType.Right ? 1 : 1);
+						float obmLeg = 1;
+						obmLeg = (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).BowlingHand == PlayerDescription.HandType.Right ? 1 : 1);
 						if (pitf) {
-							v.X -= (6 + obm2 * ((Object.Pitch.Instance (Parent).Description.Swing - 0.8f) / 0.4f) * 6 * randomBounce);
+							v.X -= (6 + obmLeg * ((Object.Pitch.Instance (Parent).Description.Swing - 0.8f) / 0.4f) * 6 * randomBounce);
 						}
 						break;
 					case PlayerDescription.BallType.OffSpin:
 						float mult = Parent.Mode != GameInstance.GameMode.Test ? 1 : Parent.Day / 2.5f;
 						break;
 					case PlayerDescription.BallType.LegSpin:
-						float mult2 = Parent.Mode != GameInstance.GameMode.Test ? 1 : Parent.Day / 2.5f;
+						float multLeg = Parent.Mode != GameInstance.GameMode.Test ? 1 : Parent.Day / 2.5f;
 						break;
 					}
 					Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).DeliveryType = def.subType;
@@ -1983,13 +1981,13 @@ namespace Cricket.Main
 							float orient = (float)Math.Atan2 (y, x);
 							while (orient < 0)
 								orient += 3.1415926535897931f * 2f;
-							orient = orient / (float)(3.1415926535897931f * 2f) * 360;
+							orient = orient / (3.1415926535897931f * 2f) * 360;
 							float mod = (float)Math.Sqrt (x * x + y * y);
 							float r = mod / Object.Field.Instance (Parent).BoundaryRadius;
 							bool wasSpinner = false;
 							if (Parent.InningStatistics [Parent.InningNumber].prevBowler != null && Object.PlayerDescriptionManager.Instance.List.ContainsKey (Parent.InningStatistics [Parent.InningNumber].prevBowler)) {
-								PlayerDescription.BowlerType type4 = Object.PlayerDescriptionManager.Instance.List [Parent.InningStatistics [Parent.InningNumber].prevBowler].Type;
-								wasSpinner = type4.ToString ().ToLower ().IndexOf ("spin") != -1;
+								PlayerDescription.BowlerType prevBowlerType = Object.PlayerDescriptionManager.Instance.List [Parent.InningStatistics [Parent.InningNumber].prevBowler].Type;
+								wasSpinner = prevBowlerType.ToString ().ToLower ().IndexOf ("spin") != -1;
 							}
 							Parent.Fielder [i].FieldPosition = Parent.InningStatistics [Parent.InningNumber].FindPosition (orient, r, Parent, wasSpinner);
 						}
@@ -2099,7 +2097,7 @@ namespace Cricket.Main
 					}
 					// Converts radians to degrees. With the example above plus a cross seam of
 					// 0.1: 0.305 + π × 0.1 ≈ 0.619 rad ≈ 35.5°.
-					Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).SeamPosition = (float)((double)(Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).SeamPosition / Math.PI / 2.0f) * 360.0f);
+					Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).SeamPosition = (float)((Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).SeamPosition / Math.PI / 2.0f) * 360.0f);
 					if (testD.Type != PlayerDescription.BowlerType.LegSpin && testD.Type != PlayerDescription.BowlerType.OffSpin) {
 						if (def.subType == PlayerDescription.BallType.Normal) {
 							// A Test ball older than 50 bowls a pace Normal with a flat seam with
@@ -2113,11 +2111,11 @@ namespace Cricket.Main
 							}
 						}
 					}
-					if (!isSpinner2 && def.subType == PlayerDescription.BallType.Normal) {
+					if (!isSpinner && def.subType == PlayerDescription.BallType.Normal) {
 						float shineLeft = Object.Ball.Instance (Parent).CalculateShine (-1, Parent.InningStatistics [Parent.InningNumber].Over.Count, Parent.Mode);
 						float shineRight = Object.Ball.Instance (Parent).CalculateShine (1, Parent.InningStatistics [Parent.InningNumber].Over.Count, Parent.Mode);
 						Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).SeamPosition = shineLeft > shineRight ? 270 : 0;
-						if (!isLeft3) {
+						if (!rightArmed) {
 							if (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).SeamPosition > 0) {
 								Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).SeamPosition = 270;
 							} else {
@@ -2125,11 +2123,11 @@ namespace Cricket.Main
 							}
 						}
 					}
-					float skill2 = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Skill / 100.0f;
+					float bowlerSkill = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Skill / 100.0f;
 					// Example: Skill 80, BowlingControl 80, GetControl 5. The base is 0.06 + 0.25
 					// × 28/100 = 0.13. The random terms subtract up to 0.04 and add up to 0.125,
 					// so the result lies in 0.09–0.255, which is then clamped to 0.25.
-					float nerf = 0.06f - skill2 * 0.05f * (float)r.NextDouble () + 0.25f * (100f - Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).BowlingControl * 0.9f) / 100f + 0.25f * Math.Min (1f, Parent.GetControl () / 10f) * (float)r.NextDouble ();
+					float nerf = 0.06f - bowlerSkill * 0.05f * (float)r.NextDouble () + 0.25f * (100f - Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).BowlingControl * 0.9f) / 100f + 0.25f * Math.Min (1f, Parent.GetControl () / 10f) * (float)r.NextDouble ();
 					if (nerf > 0.25f) {
 						nerf = 0.25f;
 					}
@@ -2143,7 +2141,7 @@ namespace Cricket.Main
 					Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam = Math.Min (1f, Math.Max (-1f, Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam * (1 - nerf * 2 + (float)r.NextDouble () * nerf * 2)));
 					Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing = Math.Min (1f, Math.Max (-1f, Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing * (1 - nerf * 2 + (float)r.NextDouble () * nerf * 2)));
 					BowlerStatistics bowlerStatistics = Parent.InningStatistics [Parent.InningNumber].Bowler [Parent.Bowler.Name];
-					if (isSpinner2) {
+					if (isSpinner) {
 						bowlerStatistics.spinOff += Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam > 0f ? Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam : 0f;
 						bowlerStatistics.spinLeg -= (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam < 0f ? Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam : 0f);
 						Object.Ball.Instance (Parent).AngleInc3 -= (bowlerStatistics.spinOff / 10f);
@@ -2241,8 +2239,8 @@ namespace Cricket.Main
 								if (crossSeam > 1f)
 									crossSeam = 1f;
 							}
-							float skill2 = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Skill / 100.0f;
-							float nerf = 0.06f - skill2 * 0.05f * (float)r.NextDouble () + 0.25f * (100f - Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).BowlingControl * 0.90f) / 100f + 0.25f * Math.Min (1f, Parent.GetControl () / 10f) * (float)r.NextDouble ();
+							float bowlerSkill = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Skill / 100.0f;
+							float nerf = 0.06f - bowlerSkill * 0.05f * (float)r.NextDouble () + 0.25f * (100f - Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).BowlingControl * 0.90f) / 100f + 0.25f * Math.Min (1f, Parent.GetControl () / 10f) * (float)r.NextDouble ();
 							if (nerf > 0.25f) {
 								nerf = 0.25f;
 							}
@@ -2254,15 +2252,15 @@ namespace Cricket.Main
 							Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualCrossSeam = crossSeam;
 							Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).ActualSpeed = speed;
 							BowlerStatistics statistics = Parent.InningStatistics [Parent.InningNumber].Bowler [Parent.Bowler.Name];
-							bool isSpinner2 = false;
+							bool isSpinner = false;
 							PlayerDescription.BowlerType type = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Type;
 							switch (type) {
 							case PlayerDescription.BowlerType.OffSpin:
 							case PlayerDescription.BowlerType.LegSpin:
-								isSpinner2 = true;
+								isSpinner = true;
 								break;
 							}
-							if (!isSpinner2) {
+							if (!isSpinner) {
 								statistics.swingOff += Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing > 0f ? Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing : 0f;
 								statistics.swingLeg -= (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing < 0f ? Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing : 0f);
 								statistics.seamOff += (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam > 0f ? Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam : 0f);
@@ -2333,7 +2331,7 @@ namespace Cricket.Main
 					// Example at 16 ms for a human: factor = ceil(4 + 10.67) = 15, so the value
 					// moves 16/15 × 0.75 ≈ 0.8 per frame. CPU or managed bowlers use no +4 and so
 					// move faster.
-					int factor = (int)Math.Ceiling ((isCPUOrMgd ? 0 : 4) + ((float)ms / 1.5f));
+					int factor = (int)Math.Ceiling ((isCPUOrMgd ? 0 : 4) + (ms / 1.5f));
 					if (SDL.Key (OptionsManager.Instance.KeyD) || SDL.Key (OptionsManager.Instance.KeyW)) {
 						special += ms / factor * 0.75f;
 					} else if (SDL.Key (OptionsManager.Instance.KeyA) || SDL.Key (OptionsManager.Instance.KeyX)) {
@@ -2364,12 +2362,12 @@ namespace Cricket.Main
 					wait += ms;
 					float minSpeed = GameStatePlayerRecords.GetMinSpeed (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent), Parent);
 					float maxSpeed = GameStatePlayerRecords.GetMaxSpeed (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent), Parent);
-					bool isCPUOrMgd2 = Object.TeamManager.Instance.IsCPUBowling (Parent) && !Object.TeamManager.Instance.IsManagedBowling (Parent);
-					int factor2 = (int)Math.Ceiling ((isCPUOrMgd2 ? 0 : 4) + ((float)ms / 1.5f));
+					bool isUnmanagedCPU = Object.TeamManager.Instance.IsCPUBowling (Parent) && !Object.TeamManager.Instance.IsManagedBowling (Parent);
+					int speedFactor = (int)Math.Ceiling ((isUnmanagedCPU ? 0 : 4) + (ms / 1.5f));
 					if (SDL.Key (OptionsManager.Instance.KeyD) || SDL.Key (OptionsManager.Instance.KeyW)) {
-						speed += ms / factor2 * 0.75f;
+						speed += ms / speedFactor * 0.75f;
 					} else if (SDL.Key (OptionsManager.Instance.KeyA) || SDL.Key (OptionsManager.Instance.KeyX)) {
-						speed -= ms / factor2 * 0.75f;
+						speed -= ms / speedFactor * 0.75f;
 					}
 					if (speed < minSpeed) {
 						speed = minSpeed;
@@ -2398,20 +2396,20 @@ namespace Cricket.Main
 					// The touch area is a 320 × 560 box centred on the screen. Both the drag start
 					// and the current point must be inside it, otherwise the touch is cleared at
 					// 2152.
-					int width = OpenGL.INNER_WIDTH / 2 - 320 / 2;
-					int width2 = width + 320;
-					int height = OpenGL.INNER_HEIGHT / 2 - 280;
-					int height2 = height + 280 * 2;
+					int boxLeft = OpenGL.INNER_WIDTH / 2 - 320 / 2;
+					int boxRight = boxLeft + 320;
+					int boxTop = OpenGL.INNER_HEIGHT / 2 - 280;
+					int boxBottom = boxTop + 280 * 2;
 					SDL.powerStatus = 5;
-					if (SDL.Delta > 0 && SDL.DragX >= width && SDL.DragY >= height && SDL.DragX <= width2 && SDL.DragY <= height2 && SDL.MouseX >= width && SDL.MouseY >= height && SDL.MouseX <= width2 && SDL.MouseY <= height2) {
+					if (SDL.Delta > 0 && SDL.DragX >= boxLeft && SDL.DragY >= boxTop && SDL.DragX <= boxRight && SDL.DragY <= boxBottom && SDL.MouseX >= boxLeft && SDL.MouseY >= boxTop && SDL.MouseX <= boxRight && SDL.MouseY <= boxBottom) {
 						land = new Vector3D ();
 						// X maps to -0.5..0.5 of PITCH_WIDTH across the box. Y maps to 0..1 of
 						// PITCH_LENGTH from the top of the box.
-						float aggregateLand = (SDL.MouseX - (width + width2) / 2) / (160f * 2f);
+						float aggregateLand = (SDL.MouseX - (boxLeft + boxRight) / 2) / (160f * 2f);
 						aggregateLand *= PitchDescription.PITCH_WIDTH;
-						float ySource = (SDL.MouseY - height) / (280f * 2f);
+						float ySource = (SDL.MouseY - boxTop) / (280f * 2f);
 						ySource *= PitchDescription.PITCH_LENGTH;
-						float bowlingBackVertical = (SDL.DragX - (width + width2) / 2) / (160f * 2f);
+						float bowlingBackVertical = (SDL.DragX - (boxLeft + boxRight) / 2) / (160f * 2f);
 						bowlingBackVertical *= PitchDescription.PITCH_WIDTH;
 						land.X = aggregateLand;
 						land.Y = Object.Pitch.Instance (Parent).Position.Y + ySource;
@@ -2432,7 +2430,7 @@ namespace Cricket.Main
 						v2.X += (ax - bowlingBackVertical);
 						PlayerDescription player = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent);
 						if (player.Type != PlayerDescription.BowlerType.LegSpin && player.Type != PlayerDescription.BowlerType.OffSpin) {
-							v2.Y += ((float)player.Height / 32 * 14);
+							v2.Y += (player.Height / 32 * 14);
 						}
 						Parent.Bowler.LastApproach = ax;
 						Object.Ball.Instance (Parent).Approach = (int)ax;
@@ -2449,15 +2447,15 @@ namespace Cricket.Main
 						float orient = (float)Math.Atan2 (y, x);
 						while (orient < 0)
 							orient += 3.1415926535897931f * 2f;
-						orient = orient / (float)(3.1415926535897931f * 2f) * 360;
+						orient = orient / (3.1415926535897931f * 2f) * 360;
 						float mod = (float)Math.Sqrt (x * x + y * y);
 						float r = mod / Object.Field.Instance (Parent).BoundaryRadius;
-						bool isSpinner3 = false;
+						bool wasSpinner = false;
 						if (Parent.InningStatistics [Parent.InningNumber].prevBowler != null && Object.PlayerDescriptionManager.Instance.List.ContainsKey (Parent.InningStatistics [Parent.InningNumber].prevBowler)) {
-							PlayerDescription.BowlerType type4 = Object.PlayerDescriptionManager.Instance.List [Parent.InningStatistics [Parent.InningNumber].prevBowler].Type;
-							isSpinner3 = type4.ToString ().ToLower ().IndexOf ("spin") != -1;
+							PlayerDescription.BowlerType prevBowlerType = Object.PlayerDescriptionManager.Instance.List [Parent.InningStatistics [Parent.InningNumber].prevBowler].Type;
+							wasSpinner = prevBowlerType.ToString ().ToLower ().IndexOf ("spin") != -1;
 						}
-						Parent.Fielder [i].FieldPosition = Parent.InningStatistics [Parent.InningNumber].FindPosition (orient, r, Parent, isSpinner3);
+						Parent.Fielder [i].FieldPosition = Parent.InningStatistics [Parent.InningNumber].FindPosition (orient, r, Parent, wasSpinner);
 					}
 					Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).ActualSpecial = special;
 					Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).ActualSpeed = speed;

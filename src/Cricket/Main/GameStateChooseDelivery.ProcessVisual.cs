@@ -32,8 +32,7 @@ namespace Cricket.Main
         {
             get
             {
-                string testSetting = "delivery-speed";
-                return SettingsManager.Instance.SettingIs(testSetting, "true");
+                return SettingsManager.Instance.SettingIs("delivery-speed", "true");
             }
         }
 

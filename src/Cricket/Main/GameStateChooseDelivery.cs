@@ -139,9 +139,7 @@ namespace Cricket.Main
                 speed *= 0.975f + (0.025f) * stamina / 10;
             
            // The final floor guarantees minSpeed even after the fade pulls the speed below it.
-           float final = Math.Max(speed, minSpeed);
-            
-            return final;
+           return Math.Max(speed, minSpeed);
         }
 
         float seam = 1;
