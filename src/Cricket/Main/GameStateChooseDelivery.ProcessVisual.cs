@@ -62,7 +62,7 @@ namespace Cricket.Main
                 return;
             }
 
-			Font georgia16 = Theme.DefaultFont;
+			Font font = Theme.DefaultFont;
 
             if (_model == null)
             {
@@ -114,9 +114,9 @@ namespace Cricket.Main
                         break;
                 }
 
-                Font georgia10 = Theme.DefaultFont;
+                Font titleFont = Theme.DefaultFont;
 
-                System.Drawing.Size sz = georgia10.Measure(title);
+                System.Drawing.Size sz = titleFont.Measure(title);
 
                 Colour lightLine = new Colour();
                 lightLine.Red = 0.75f;
@@ -296,9 +296,9 @@ namespace Cricket.Main
                         // and eased by pace. The second is the economy rate above 4 an over,
                         // capped at 4, and only applies outside Test mode. The third is field
                         // water, capped at 1 and weighted by 2.5.
-                        float rash = (float)Math.Min(5, Math.Abs(ideal - Parent.Bowler.Stamina)) * (1.0f - pace * 0.25f)
-                            + (Parent.Mode != GameInstance.GameMode.Test ? (float)Math.Max(0, Math.Min(eco - 4, 4)) : 0) * 1
-                            + (float)(Math.Min(Cricket.Main.GameObject.Field.Instance(Parent).AverageWater, 1)) * 2.5f;
+                        float rash = Math.Min(5, Math.Abs(ideal - Parent.Bowler.Stamina)) * (1.0f - pace * 0.25f)
+                            + (Parent.Mode != GameInstance.GameMode.Test ? Math.Max(0, Math.Min(eco - 4, 4)) : 0) * 1
+                            + Math.Min(Cricket.Main.GameObject.Field.Instance(Parent).AverageWater, 1) * 2.5f;
 
                         // A lower skill fraction widens the spread. Pace 0.6 adds 4.
                         rash += (1 - pace) * 10;
@@ -352,7 +352,7 @@ namespace Cricket.Main
                 {
                     string sMessage = "SPEED";
 
-                    Size s = georgia16.Measure(sMessage);
+                    Size s = font.Measure(sMessage);
 
                     UICore.DrawWindow(OpenGL.INNER_WIDTH / 2 - s.Width / 2 - 10, OpenGL.INNER_HEIGHT / 2 - 33,
                         OpenGL.INNER_WIDTH / 2 + s.Width / 2 + 10, OpenGL.INNER_HEIGHT / 2 - 3, null);
@@ -360,13 +360,13 @@ namespace Cricket.Main
                     // Draws the label four times, offset by one pixel in each direction in black,
                     // to form an outline before the white text goes on top.
                     GL.Color4((byte)0, (byte)0, (byte)0, (byte)255);
-                    georgia16.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2 - 1, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2, sMessage, false);
-                    georgia16.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2 + 1, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2, sMessage, false);
-                    georgia16.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2 - 1, sMessage, false);
-                    georgia16.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2 + 1, sMessage, false);
+                    font.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2 - 1, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2, sMessage, false);
+                    font.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2 + 1, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2, sMessage, false);
+                    font.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2 - 1, sMessage, false);
+                    font.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2 + 1, sMessage, false);
 
                     OpenGL.SetColour(Color.White);
-                    georgia16.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2, sMessage, false);
+                    font.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2, sMessage, false);
 
                     float min = GameStatePlayerRecords.GetMinSpeed(Cricket.Main.GameObject.PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent), Parent);
                     float max = GameStatePlayerRecords.GetMaxSpeed(Cricket.Main.GameObject.PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent), Parent);
@@ -403,19 +403,19 @@ namespace Cricket.Main
                         sMessage = "SPIN";
                     }
 
-                    Size s = georgia16.Measure(sMessage);
+                    Size s = font.Measure(sMessage);
 
                     UICore.DrawWindow(OpenGL.INNER_WIDTH / 2 - s.Width / 2 - 10, OpenGL.INNER_HEIGHT / 2 - 33,
                         OpenGL.INNER_WIDTH / 2 + s.Width / 2 + 10, OpenGL.INNER_HEIGHT / 2 - 3, null);
 
                     GL.Color4((byte)0, (byte)0, (byte)0, (byte)255);
-                    georgia16.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2 - 1, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2, sMessage, false);
-                    georgia16.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2 + 1, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2, sMessage, false);
-                    georgia16.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2 - 1, sMessage, false);
-                    georgia16.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2 + 1, sMessage, false);
+                    font.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2 - 1, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2, sMessage, false);
+                    font.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2 + 1, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2, sMessage, false);
+                    font.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2 - 1, sMessage, false);
+                    font.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2 + 1, sMessage, false);
 
                     OpenGL.SetColour(Color.White);
-                    georgia16.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2, sMessage, false);
+                    font.Render(OpenGL.INNER_WIDTH / 2 - s.Width / 2, OpenGL.INNER_HEIGHT / 2 - 18 + s.Height / 2, sMessage, false);
 
                     float min = 0;
                     float max = 0;
@@ -538,15 +538,13 @@ namespace Cricket.Main
             {
                 if (subState == ChooseDeliveryState.ChooseBall)
                 {
-                    string testSetting = "delivery-speed";
-
-                    if (SettingsManager.Instance.SettingIs(testSetting, "true"))
+                    if (SettingsManager.Instance.SettingIs("delivery-speed", "true"))
                     {
                         OpenGL.Init2D();
 
                         int buttonX = 140;
                         int buttonY = 64;
-                        int x1 = 20;
+                        int buttonLeft = 20;
                         // Stacks the FAST, AVE and SLOW buttons upwards from the bottom edge. They
                         // are shifted down by lengthY as the panel slides.
                         int y = OpenGL.INNER_HEIGHT - buttonY - 20 - buttonY - 10 - buttonY - 10 + (int)lengthY;
@@ -557,7 +555,7 @@ namespace Cricket.Main
 
                         // The button for the current locked value is shown highlighted. Any press
                         // recalculates the speed and advances.
-                        if (UICore.DrawImmediateButton(x1, y, x1 + buttonX - 8, y + buttonY - 8, 0, "FAST", locked == 0, false, true))
+                        if (UICore.DrawImmediateButton(buttonLeft, y, buttonLeft + buttonX - 8, y + buttonY - 8, 0, "FAST", locked == 0, false, true))
                         {
                             locked = 0;
 
@@ -568,7 +566,7 @@ namespace Cricket.Main
 
                         y += buttonY + 10;
 
-                        if (UICore.DrawImmediateButton(x1, y, x1 + buttonX - 8, y + buttonY - 8, 0, "AVE", locked == 1, false, true))
+                        if (UICore.DrawImmediateButton(buttonLeft, y, buttonLeft + buttonX - 8, y + buttonY - 8, 0, "AVE", locked == 1, false, true))
                         {
                             locked = 1;
 
@@ -579,7 +577,7 @@ namespace Cricket.Main
 
                         y += buttonY + 10;
 
-                        if (UICore.DrawImmediateButton(x1, y, x1 + buttonX - 8, y + buttonY - 8, 0, "SLOW", locked == 2, false, true))
+                        if (UICore.DrawImmediateButton(buttonLeft, y, buttonLeft + buttonX - 8, y + buttonY - 8, 0, "SLOW", locked == 2, false, true))
                         {
                             locked = 2;
 
@@ -595,9 +593,7 @@ namespace Cricket.Main
 
             if (Parent.hudY > 47)
             {
-                string testSetting2 = "delivery-speed";
-
-                if (SettingsManager.Instance.SettingIs(testSetting2, "true"))
+                if (SettingsManager.Instance.SettingIs("delivery-speed", "true"))
                 {
                     // The slide speeds up by half each frame. lengthY is clamped to the range 0 to
                     // initY, and hitting either end stops the motion. Since the speed is
