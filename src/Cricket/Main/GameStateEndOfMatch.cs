@@ -84,16 +84,16 @@ namespace Cricket.Main
             return new StreamWriter(stringsSplit[stringsSplit.Length - 1]);
         }
 
-        public string FindPlayer(string shrt)
+        public string FindPlayer(string shortName)
         {
             var playerList = TeamManager.Instance.TeamList[Parent.BattingTeam].Players;
-            foreach (var plyr in playerList)
-                if (Cricket.Resources.Strings.Strings.Strip(plyr) == shrt || plyr == shrt)
-                    return plyr;
+            foreach (var player in playerList)
+                if (Cricket.Resources.Strings.Strings.Strip(player) == shortName || player == shortName)
+                    return player;
             playerList = TeamManager.Instance.TeamList[Parent.BowlingTeam].Players;
-            foreach (var plyr in playerList)
-                if (Cricket.Resources.Strings.Strings.Strip(plyr) == shrt || plyr == shrt)
-                    return plyr;
+            foreach (var player in playerList)
+                if (Cricket.Resources.Strings.Strings.Strip(player) == shortName || player == shortName)
+                    return player;
             return null;
         }
 
@@ -349,13 +349,13 @@ namespace Cricket.Main
         /// Adds domestic-league points for a limited-overs match. The primary points come from the
         /// result text, and the secondary points are given per innings to both teams named in it.
         /// </summary>
-        void UpdateNonTest(string omsg)
+        void UpdateNonTest(string resultText)
         {
             if (Parent.DomesticLeague != null && Parent.DomesticLeague.Length > 0)
             {
                 var domesticObj = DomesticManager.Instance.DomesticList[Parent.DomesticLeague];
-                Parent.TeamList[Parent.CurrentFixture.Pool][Parent.BattingTeam]._Points += domesticObj.CalculatePrimary(Parent.BattingTeam, omsg);
-                Parent.TeamList[Parent.CurrentFixture.Pool][Parent.BowlingTeam]._Points += domesticObj.CalculatePrimary(Parent.BowlingTeam, omsg);
+                Parent.TeamList[Parent.CurrentFixture.Pool][Parent.BattingTeam]._Points += domesticObj.CalculatePrimary(Parent.BattingTeam, resultText);
+                Parent.TeamList[Parent.CurrentFixture.Pool][Parent.BowlingTeam]._Points += domesticObj.CalculatePrimary(Parent.BowlingTeam, resultText);
 
                 // The innings loop is capped by the expected innings count, the array length and
                 // the current innings, so an early finish never reads past the innings actually
@@ -365,10 +365,10 @@ namespace Cricket.Main
                     if (Parent.InningStatistics[i] != null)
                     {
                         Parent.TeamList[Parent.CurrentFixture.Pool][Parent.InningStatistics[i].Team1]._Points +=
-                            domesticObj.CalculateSecondary(Parent.InningStatistics[i].Team1, omsg,
+                            domesticObj.CalculateSecondary(Parent.InningStatistics[i].Team1, resultText,
                                 i, Parent.InningStatistics);
                         Parent.TeamList[Parent.CurrentFixture.Pool][Parent.InningStatistics[i].Team2]._Points +=
-                            domesticObj.CalculateSecondary(Parent.InningStatistics[i].Team2, omsg,
+                            domesticObj.CalculateSecondary(Parent.InningStatistics[i].Team2, resultText,
                                 i, Parent.InningStatistics);
                     }
                 }
@@ -425,14 +425,14 @@ namespace Cricket.Main
                 ++Parent.TeamList[Parent.CurrentFixture.Pool][Parent.BattingTeam].Draws;
             }
 
-            var bt = Cricket.Main.GameObject.TeamManager.Instance.TeamList[Parent.BowlingTeam].Animation.ToUpper();
-            var ba = Cricket.Main.GameObject.TeamManager.Instance.TeamList[Parent.BattingTeam].Animation.ToUpper();
+            var bowlingCode = Cricket.Main.GameObject.TeamManager.Instance.TeamList[Parent.BowlingTeam].Animation.ToUpper();
+            var battingCode = Cricket.Main.GameObject.TeamManager.Instance.TeamList[Parent.BattingTeam].Animation.ToUpper();
 
-            // imsg keeps the plain result text for the league calculators. msg gets the team
+            // plainMsg keeps the plain result text for the league calculators. msg gets the team
             // prefix only for display and storage.
-            var imsg = msg;
+            var plainMsg = msg;
 
-            msg = bt + " vs " + ba + ": " + msg;
+            msg = bowlingCode + " vs " + battingCode + ": " + msg;
 
             Parent.AddResult(Parent.CurrentFixture, tr, null, Parent, msg);
 
@@ -446,35 +446,35 @@ namespace Cricket.Main
             {
                 var domesticObj = DomesticManager.Instance.DomesticList[Parent.DomesticLeague];
                 Parent.TeamList[Parent.CurrentFixture.Pool][Parent.BattingTeam]._Points +=
-                    domesticObj.CalculatePrimary(Parent.BattingTeam, imsg);
+                    domesticObj.CalculatePrimary(Parent.BattingTeam, plainMsg);
                 Parent.TeamList[Parent.CurrentFixture.Pool][Parent.BowlingTeam]._Points +=
-                    domesticObj.CalculatePrimary(Parent.BowlingTeam, imsg);
+                    domesticObj.CalculatePrimary(Parent.BowlingTeam, plainMsg);
 
                 // Here the same primary and secondary amounts are added to both _Points and BP.
                 Parent.TeamList[Parent.CurrentFixture.Pool][Parent.BattingTeam].BP +=
-                    domesticObj.CalculatePrimary(Parent.BattingTeam, imsg);
+                    domesticObj.CalculatePrimary(Parent.BattingTeam, plainMsg);
                 Parent.TeamList[Parent.CurrentFixture.Pool][Parent.BowlingTeam].BP +=
-                    domesticObj.CalculatePrimary(Parent.BowlingTeam, imsg);
+                    domesticObj.CalculatePrimary(Parent.BowlingTeam, plainMsg);
 
                 for (var i = 0; i <= Parent.InningNumber; i++){
                     if (Parent.InningStatistics[i] != null)
                     {
                         Parent.TeamList[Parent.CurrentFixture.Pool][Parent.InningStatistics[i].Team1]
                                 ._Points +=
-                            domesticObj.CalculateSecondary(Parent.InningStatistics[i].Team1, imsg,
+                            domesticObj.CalculateSecondary(Parent.InningStatistics[i].Team1, plainMsg,
                                 i, Parent.InningStatistics);
                         Parent.TeamList[Parent.CurrentFixture.Pool][Parent.InningStatistics[i].Team2]
                                 ._Points +=
-                            domesticObj.CalculateSecondary(Parent.InningStatistics[i].Team2, imsg,
+                            domesticObj.CalculateSecondary(Parent.InningStatistics[i].Team2, plainMsg,
                                 i, Parent.InningStatistics);
                         
                         Parent.TeamList[Parent.CurrentFixture.Pool][Parent.InningStatistics[i].Team1]
                                 .BP +=
-                            domesticObj.CalculateSecondary(Parent.InningStatistics[i].Team1, imsg,
+                            domesticObj.CalculateSecondary(Parent.InningStatistics[i].Team1, plainMsg,
                                 i, Parent.InningStatistics);
                         Parent.TeamList[Parent.CurrentFixture.Pool][Parent.InningStatistics[i].Team2]
                                 .BP +=
-                            domesticObj.CalculateSecondary(Parent.InningStatistics[i].Team2, imsg,
+                            domesticObj.CalculateSecondary(Parent.InningStatistics[i].Team2, plainMsg,
                                 i, Parent.InningStatistics);
                     }
                 }
@@ -490,29 +490,29 @@ namespace Cricket.Main
         /// </summary>
         public void UpgradeFielder(PlayerDescription pd, bool ignore = false)
         {
-            var o_rand = Cricket.Resources.Maths.Random.Rand;
+            var rand = Cricket.Resources.Maths.Random.Rand;
 
             if (pd.Points > 0)
             {
-                bool am = pd.Accuracy < 100f;
-                bool rm = pd.Reflexes < 100f;
+                bool accuracyCanGrow = pd.Accuracy < 100f;
+                bool reflexesCanGrow = pd.Reflexes < 100f;
 
-                if (am && rm)
+                if (accuracyCanGrow && reflexesCanGrow)
                 {
-                    if (pd.Accuracy > pd.Reflexes && o_rand.Next() % 100 < pd.Accuracy)
+                    if (pd.Accuracy > pd.Reflexes && rand.Next() % 100 < pd.Accuracy)
                         ++pd.Reflexes;
-                    else if (pd.Reflexes > pd.Accuracy && o_rand.Next() % 100 < pd.Reflexes)
+                    else if (pd.Reflexes > pd.Accuracy && rand.Next() % 100 < pd.Reflexes)
                         ++pd.Accuracy;
                     else
-                        if (o_rand.NextDouble() < 0.5) ++pd.Reflexes; else ++pd.Accuracy;
+                        if (rand.NextDouble() < 0.5) ++pd.Reflexes; else ++pd.Accuracy;
                     --pd.Points;
                 }
-                else if (am)
+                else if (accuracyCanGrow)
                 {
                     ++pd.Accuracy;
                     --pd.Points;
                 }
-                else if (rm)
+                else if (reflexesCanGrow)
                 {
                     ++pd.Reflexes;
                     --pd.Points;
@@ -527,35 +527,35 @@ namespace Cricket.Main
         /// </summary>
         public void UpgradeBatsman(PlayerDescription pd, bool ignore = false)
         {
-            var o_rand = Cricket.Resources.Maths.Random.Rand;
+            var rand = Cricket.Resources.Maths.Random.Rand;
 
             if (pd.Points >= 5 || ignore)
             {
-                int time_req = 2, place_req = 1, pow_req = o_rand.Next() % 2, sp_req = o_rand.Next() % 2,
-                    boff = 0, bbof = 0, bol = 0, bool_of = 0, bp = 0, bsp = 0;
+                int time_req = 2, place_req = 1, pow_req = rand.Next() % 2, sp_req = rand.Next() % 2,
+                    backfootBias = 0, frontfootBias = 0, offSideBias = 0, legSideBias = 0, paceBias = 0, spinBias = 0;
                 // The base sum is always 3 to 5, so it is below 5 unless both random picks came
                 // out as 1.
                 if ((time_req + place_req + pow_req + sp_req) < 5)
                 {
                     // The chance of strengthening the stronger side is the relative gap. Example:
                     // backfoot 60 and frontfoot 40 give (60-40)/60, about 0.33.
-                    if (pd.OffBackfoot > pd.OffFrontfoot && o_rand.NextDouble() < (pd.OffBackfoot - pd.OffFrontfoot) / pd.OffBackfoot)
-                        boff = 1;
-                    else bbof = 1;
-                    if (pd.OnOff > pd.OnLeg && o_rand.NextDouble() < (pd.OnOff - pd.OnLeg) / pd.OnOff)
-                        bol = 1;
-                    else bool_of = 1;
-                    if (pd.VersusPace > pd.VersusSpin && o_rand.NextDouble() < (pd.VersusPace - pd.VersusSpin) / pd.VersusPace)
-                        bp = 1;
-                    else bsp = 1;
+                    if (pd.OffBackfoot > pd.OffFrontfoot && rand.NextDouble() < (pd.OffBackfoot - pd.OffFrontfoot) / pd.OffBackfoot)
+                        backfootBias = 1;
+                    else frontfootBias = 1;
+                    if (pd.OnOff > pd.OnLeg && rand.NextDouble() < (pd.OnOff - pd.OnLeg) / pd.OnOff)
+                        offSideBias = 1;
+                    else legSideBias = 1;
+                    if (pd.VersusPace > pd.VersusSpin && rand.NextDouble() < (pd.VersusPace - pd.VersusSpin) / pd.VersusPace)
+                        paceBias = 1;
+                    else spinBias = 1;
                 }
 
-                if (pd.Power >= 120 - o_rand.Next() % 20)
+                if (pd.Power >= 120 - rand.Next() % 20)
                 {
                     time_req += pow_req;
                     pow_req = 0;
                 }
-                if (pd.PitchSpeed >= 0.375 - o_rand.NextDouble() * 0.0125f)
+                if (pd.PitchSpeed >= 0.375 - rand.NextDouble() * 0.0125f)
                 {
                     place_req += sp_req;
                     sp_req = 0;
@@ -563,21 +563,21 @@ namespace Cricket.Main
 
                 // Only the foot-side bias costs an extra point. The leg/off and pace/spin biases
                 // are free.
-                pd.Points -= time_req + place_req + pow_req + sp_req + boff + bbof;
+                pd.Points -= time_req + place_req + pow_req + sp_req + backfootBias + frontfootBias;
 
                 pd.Timing += 0.5f * time_req;
                 pd.Placement += 0.25f * place_req;
                 pd.Power += 0.2f * pow_req;
                 pd.ActualSpeed += 0.01f * sp_req;
 
-                pd.OffFrontfoot += bbof * 0.01f;
-                pd.OffBackfoot += boff * 0.01f;
-                pd.OnLeg += bool_of * 0.01f;
-                pd.OnOff += bol * 0.01f;
-                pd.VersusPace += bp * 0.01f;
+                pd.OffFrontfoot += frontfootBias * 0.01f;
+                pd.OffBackfoot += backfootBias * 0.01f;
+                pd.OnLeg += legSideBias * 0.01f;
+                pd.OnOff += offSideBias * 0.01f;
+                pd.VersusPace += paceBias * 0.01f;
                 // Improving against pace also improves against seam and swing by the same amount.
-                pd.VersusSeamAndSwing += bp * 0.01f;
-                pd.VersusSpin += bsp * 0.01f;
+                pd.VersusSeamAndSwing += paceBias * 0.01f;
+                pd.VersusSpin += spinBias * 0.01f;
 
                 // Side preferences are capped at 100, and the versus multipliers at 1.2.
                 if (pd.OffBackfoot > 100f) pd.OffBackfoot = 100f;
@@ -597,38 +597,38 @@ namespace Cricket.Main
         /// </summary>
         public void UpgradeBowler(PlayerDescription pd, bool ignore = false)
         {
-            var o_rand = Cricket.Resources.Maths.Random.Rand;
+            var rand = Cricket.Resources.Maths.Random.Rand;
 
             if (pd.Points > 3 || ignore)
             {
                 // The allocation is worked out before the spin cost is taken, so Points can go
                 // negative. The clamp at the end handles that.
                 int bow_allocate = (int)(pd.Points * 0.6f);
-                var d = 0;
+                var spinPoints = 0;
                 switch (pd.Type)
                 {
                     case PlayerDescription.BowlerType.OffSpin:
 
-                        d = 1;
-                        pd.MaxSpinOff += 0.35f * d;
-                        pd.Points -= d;
+                        spinPoints = 1;
+                        pd.MaxSpinOff += 0.35f * spinPoints;
+                        pd.Points -= spinPoints;
 
                         break;
                     case PlayerDescription.BowlerType.LegSpin:
 
-                        if (o_rand.NextDouble() < 0.75f)
+                        if (rand.NextDouble() < 0.75f)
                         {
-                            d = 1;
-                            pd.MaxSpinLeg += 0.35f * d;
-                            pd.Points -= d;
+                            spinPoints = 1;
+                            pd.MaxSpinLeg += 0.35f * spinPoints;
+                            pd.Points -= spinPoints;
                         }
                         else
                         {
-                            d = 0;
-                            pd.MaxSpinLeg += 0.35f * d;
-                            pd.Points -= d;
-                            pd.MaxSpinOff += 0.35f * d;
-                            pd.Points -= d;
+                            spinPoints = 0;
+                            pd.MaxSpinLeg += 0.35f * spinPoints;
+                            pd.Points -= spinPoints;
+                            pd.MaxSpinOff += 0.35f * spinPoints;
+                            pd.Points -= spinPoints;
                         }
 
                         break;
@@ -656,42 +656,42 @@ namespace Cricket.Main
             return score;
         }
 
-        private float CalculateBowlerScore(string t1, string t2, bool home)
+        private float CalculateBowlerScore(string bowler, string batsman, bool home)
         {
-            float bs1 = GetPlayerScore(t1, 1);
-            float bs2 = GetPlayerScore(t2, 0);
+            float score = GetPlayerScore(bowler, 1);
+            float opponentScore = GetPlayerScore(batsman, 0);
 
             var mod = home ? -4 : 4;
 
             // A home side gains 4 less and an away side 4 more. The gain is never negative, and it
             // grows by 5% of the rating gap.
-            bs1 += 1 * Math.Max(0, 20 + mod + (bs2 - bs1) * .05f);
-            return bs1;
+            score += 1 * Math.Max(0, 20 + mod + (opponentScore - score) * .05f);
+            return score;
         }
 
-        private float CalculateBowlerScore2(string t1, float skill)
+        private float CalculateBowlerScore2(string bowler, float skill)
         {
-            float bs1 = GetPlayerScore(t1, 1);
-            float bs2 = skill * 1000f;
+            float score = GetPlayerScore(bowler, 1);
+            float opponentScore = skill * 1000f;
 
             if(OptionsManager.Instance.OUT_DEBUG && GameInstance.VERBOSE)
-                GameInstance.NOPLn(t1 + " : " + bs1 + " vs " + bs2 + " = " + (bs1 + 1 * Math.Min(0, ((bs2 - bs1) * .05f))));
+                GameInstance.NOPLn(bowler + " : " + score + " vs " + opponentScore + " = " + (score + 1 * Math.Min(0, ((opponentScore - score) * .05f))));
 
             // This can only lower the score, and only when the opponent's skill is below the
             // bowler's.
-            bs1 += 1 * Math.Min(0, ((bs2 - bs1) * .05f));
-            return bs1;
+            score += 1 * Math.Min(0, ((opponentScore - score) * .05f));
+            return score;
         }
 
-        private float CalculateBatsmanScore(string t1, int runs, float skill, bool home)
+        private float CalculateBatsmanScore(string batsman, int runs, float skill, bool home)
         {
-            float bs1 = GetPlayerScore(t1, 0);
-            float bs2 = skill * 1000f;
+            float score = GetPlayerScore(batsman, 0);
+            float opponentScore = skill * 1000f;
 
             var mod = home ? -4 : 4;
 
-            bs1 += 1 * Math.Max(0, runs + mod + (bs2 - bs1) * .05f);
-            return bs1;
+            score += 1 * Math.Max(0, runs + mod + (opponentScore - score) * .05f);
+            return score;
         }
 
         /// <summary>
@@ -743,24 +743,24 @@ namespace Cricket.Main
         }
 
         /// <summary>
-        /// Returns the new ratings for t1 and t2. On a win, t1 is treated as the winner and g as
+        /// Returns the new ratings for t1 and t2. On a win, t1 is treated as the winner and homeTeam as
         /// the home team. The winner gains 20, adjusted by 4 for home or away, plus 5% of the
         /// rating gap.
         /// </summary>
-        private float[] CalculateScores(string t1, string t2, string g, bool win)
+        private float[] CalculateScores(string t1, string t2, string homeTeam, bool win)
         {
             var s1 = GetTeamScore(t1);
             var s2 = GetTeamScore(t2);
 
-            var or1 = s1;
-            var or2 = s2;
+            var oldScore1 = s1;
+            var oldScore2 = s2;
 
             if (win)
             {
                 var a = 0;
-                if (t1.CompareTo(g) == 0)
+                if (t1.CompareTo(homeTeam) == 0)
                     a = -4;
-                else if (t2.CompareTo(g) == 0)
+                else if (t2.CompareTo(homeTeam) == 0)
                     a = 4;
 
                 s1 += 1 * Math.Max(0, (20 + a + ((s2 - s1) * .05f)));
@@ -775,8 +775,8 @@ namespace Cricket.Main
             }
             else
             {
-                var m = Math.Max(s1, s2);
-                var n = Math.Min(s1, s2);
+                var higher = Math.Max(s1, s2);
+                var lower = Math.Min(s1, s2);
                 // On a draw, each side's step is a quarter of 20 plus 5% of the absolute gap. Its
                 // sign is worked out separately for each side, and equal ratings give 0.
                 var d1 = s1 > s2 ? -0.25f : s1 < s2 ? +0.25f : 0f;
@@ -784,8 +784,8 @@ namespace Cricket.Main
 
                 var a = 0;
 
-                s1 += d1 * Math.Max(0, (20 + a + ((m - n) * .05f)));
-                s2 += d2 * Math.Max(0, (20 + a + ((m - n) * .05f)));
+                s1 += d1 * Math.Max(0, (20 + a + ((higher - lower) * .05f)));
+                s2 += d2 * Math.Max(0, (20 + a + ((higher - lower) * .05f)));
 
                 if (s1 < 0)
                     s1 = 0;
@@ -794,7 +794,7 @@ namespace Cricket.Main
             }
 
             // Flags whichever side, batting or bowling, rose in rating, for the end screen.
-            if (s1 > or1)
+            if (s1 > oldScore1)
             {
                 if (t1.CompareTo(Parent.BattingTeam) == 0)
                     batInc = true;
@@ -802,7 +802,7 @@ namespace Cricket.Main
                     bowlInc = true;
             }
 
-            if (s2 > or2)
+            if (s2 > oldScore2)
             {
                 if (t2.CompareTo(Parent.BattingTeam) == 0)
                     batInc = true;
