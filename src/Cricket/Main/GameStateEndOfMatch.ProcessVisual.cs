@@ -145,9 +145,9 @@ namespace Cricket.Main
 						// Each pass handles one innings twice. The first half rates battingTeam's
 						// batters and the innings' bowlers against bowlingTeam. The second half
 						// repeats this with the sides swapped.
-						GameObject.Team homeTeam2 = GameObject.TeamManager.Instance.TeamList[battingTeam];
+						GameObject.Team battingSide = GameObject.TeamManager.Instance.TeamList[battingTeam];
 						float skills = 0;
-						int skills2 = 0;
+						int playerCount = 0;
 						// Averages Skill/100 over the bowling side's players whose Skill is above
 						// 25. If no player qualifies, the float division by zero gives NaN rather
 						// than throwing.
@@ -156,23 +156,23 @@ namespace Cricket.Main
 							if (GameObject.PlayerDescriptionManager.Instance.List[iii].Skill / 100.0f > .25f)
 							{
 								skills += GameObject.PlayerDescriptionManager.Instance.List[iii].Skill / 100.0f;
-								skills2++;
+								playerCount++;
 							}
 						}
-						skills /= skills2;
+						skills /= playerCount;
 						float times = 0;
-						skills2 = 0;
+						playerCount = 0;
 						// Average Timing/100 of the batting side. The no-wicket bowler rating
 						// below uses it.
 						foreach (string iii in GameObject.TeamManager.Instance.TeamList[battingTeam].Players)
 						{
 							times += GameObject.PlayerDescriptionManager.Instance.List[iii].Timing / 100.0f;
-							skills2++;
+							playerCount++;
 						}
-						times /= skills2;
-						for (int ii = 0; ii < homeTeam2.Players.Count; ii++)
+						times /= playerCount;
+						for (int ii = 0; ii < battingSide.Players.Count; ii++)
 						{
-							string player = homeTeam2.Players[ii];
+							string player = battingSide.Players[ii];
 							if (Parent.InningStatistics[jj].Batsman.ContainsKey(player))
 							{
 								// With OnlyPlayer set, a row is written only when Team1 of the
@@ -196,8 +196,8 @@ namespace Cricket.Main
 						for (int ii = 0; ii < Parent.InningStatistics[jj].BowlingOrder.Count; ii++)
 						{
 							string player = Parent.InningStatistics[jj].BowlingOrder[ii];
-							int iii = 0;
-							if (Parent.InningStatistics[jj].Bowler.ContainsKey(player) && homeTeam2.Players.Contains(player))
+							int dismissals = 0;
+							if (Parent.InningStatistics[jj].Bowler.ContainsKey(player) && battingSide.Players.Contains(player))
 							{
 								if (!GameObject.OptionsManager.Instance.OnlyPlayer || GameObject.TeamManager.Instance.Controls[Parent.InningStatistics[jj].Team2] != GameObject.TeamManager.Control.CPU)
 								{
@@ -218,7 +218,7 @@ namespace Cricket.Main
 											// rates the bowler against that batter.
 											if (oppStat.HowOut != null && oppStat.HowOut.Length > 0 && oppStat.HowOut.EndsWith(player))
 											{
-												iii++;
+												dismissals++;
 												float score2 = this.GetPlayerScore(player, 1);
 												score2 = CalculateBowlerScore(player, opponent, venueTeam.CompareTo(battingTeam) == 0);
 											}
@@ -229,36 +229,36 @@ namespace Cricket.Main
 							float score = this.GetPlayerScore(player, 1);
 							// A bowler credited with no dismissal in this innings is rated against
 							// the opposing side's average timing instead.
-							if (iii == 0)
+							if (dismissals == 0)
 							{
 								score = CalculateBowlerScore2(player, times);
 							}
 						}
 						// Second half: the same innings seen from the other side, with skills and
 						// times recomputed with the teams swapped.
-						GameObject.Team awayTeam = GameObject.TeamManager.Instance.TeamList[bowlingTeam];
+						GameObject.Team bowlingSide = GameObject.TeamManager.Instance.TeamList[bowlingTeam];
 						skills = 0;
-						skills2 = 0;
+						playerCount = 0;
 						foreach (string iii in GameObject.TeamManager.Instance.TeamList[battingTeam].Players)
 						{
 							if (GameObject.PlayerDescriptionManager.Instance.List[iii].Skill / 100.0f > .25f)
 							{
 								skills += GameObject.PlayerDescriptionManager.Instance.List[iii].Skill / 100.0f;
-								skills2++;
+								playerCount++;
 							}
 						}
-						skills /= skills2;
+						skills /= playerCount;
 						times = 0;
-						skills2 = 0;
+						playerCount = 0;
 						foreach (string iii in GameObject.TeamManager.Instance.TeamList[bowlingTeam].Players)
 						{
 							times += GameObject.PlayerDescriptionManager.Instance.List[iii].Timing / 100.0f;
-							skills2++;
+							playerCount++;
 						}
-						times /= skills2;
-						for (int ii = 0; ii < awayTeam.Players.Count; ii++)
+						times /= playerCount;
+						for (int ii = 0; ii < bowlingSide.Players.Count; ii++)
 						{
-							string player = awayTeam.Players[ii];
+							string player = bowlingSide.Players[ii];
 							if (Parent.InningStatistics[jj].Batsman.ContainsKey(player))
 							{
 								if (!GameObject.OptionsManager.Instance.OnlyPlayer || GameObject.TeamManager.Instance.Controls[Parent.InningStatistics[jj].Team1] != GameObject.TeamManager.Control.CPU)
@@ -274,8 +274,8 @@ namespace Cricket.Main
 						for (int ii = 0; ii < Parent.InningStatistics[jj].BowlingOrder.Count; ii++)
 						{
 							string player = Parent.InningStatistics[jj].BowlingOrder[ii];
-							int iii = 0;
-							if (Parent.InningStatistics[jj].Bowler.ContainsKey(player) && awayTeam.Players.Contains(player))
+							int dismissals = 0;
+							if (Parent.InningStatistics[jj].Bowler.ContainsKey(player) && bowlingSide.Players.Contains(player))
 							{
 								if (!GameObject.OptionsManager.Instance.OnlyPlayer || GameObject.TeamManager.Instance.Controls[Parent.InningStatistics[jj].Team2] != GameObject.TeamManager.Control.CPU)
 								{
@@ -289,7 +289,7 @@ namespace Cricket.Main
 											BatsmanStatistics oppStat = Parent.InningStatistics[jj].Batsman[opponent];
 											if (oppStat.HowOut != null && oppStat.HowOut.Length > 0 && oppStat.HowOut.EndsWith(player))
 											{
-												iii++;
+												dismissals++;
 												float score2 = this.GetPlayerScore(player, 1);
 												score2 = CalculateBowlerScore(player, opponent, venueTeam.CompareTo(bowlingTeam) == 0);
 											}
@@ -298,7 +298,7 @@ namespace Cricket.Main
 								}
 							}
 							float score = this.GetPlayerScore(player, 1);
-							if (iii == 0)
+							if (dismissals == 0)
 							{
 								score = CalculateBowlerScore2(player, times);
 							}
@@ -324,12 +324,12 @@ namespace Cricket.Main
 							string team2 = "";
 							string score1 = "";
 							string score2 = "";
-							List<string> t1 = new List<string>();
-							List<string> t2 = new List<string>();
-							List<string> t3 = new List<string>();
-							List<string> t4 = new List<string>();
-							int imax = 0;
-							string bomp = "";
+							List<string> topBatters1 = new List<string>();
+							List<string> topBowlers1 = new List<string>();
+							List<string> topBatters2 = new List<string>();
+							List<string> topBowlers2 = new List<string>();
+							int bestPoints = 0;
+							string playerOfMatch = "";
 							int innings = 0;
 							if (Parent.InningStatistics != null)
 							{
@@ -342,7 +342,7 @@ namespace Cricket.Main
 								}
 							}
 							// With fewer than two innings, only the first side's line and its top
-							// batters and bowlers are built. t3 and t4 stay empty.
+							// batters and bowlers are built. topBatters2 and topBowlers2 stay empty.
 							if (innings < 2)
 							{
 								team1 = Parent.BattingTeam;
@@ -367,56 +367,56 @@ namespace Cricket.Main
 									score1 += " (" + Parent.InningStatistics[2].Runs + " / " + Parent.InningStatistics[2].Wickets + ")";
 								}
 								score2 = "";
-								GameObject.Team homeTeam2 = Cricket.Main.GameObject.TeamManager.Instance.TeamList[team1];
-								GameObject.Team awayTeam = Cricket.Main.GameObject.TeamManager.Instance.TeamList[team2];
+								GameObject.Team battingSide = Cricket.Main.GameObject.TeamManager.Instance.TeamList[team1];
+								GameObject.Team bowlingSide = Cricket.Main.GameObject.TeamManager.Instance.TeamList[team2];
 								// Batsman and Bowler are indexed directly for the first Expected
 								// players. A missing entry throws KeyNotFoundException into the
 								// outer catch, and the rows added so far stay in _option.
 								for (int ii = 0; ii < Parent.Expected; ii++)
 								{
-									if (Parent.InningStatistics[0].Batsman[homeTeam2.Players[ii]].Runs > 0)
+									if (Parent.InningStatistics[0].Batsman[battingSide.Players[ii]].Runs > 0)
 									{
-										t1.Add(homeTeam2.Players[ii]);
+										topBatters1.Add(battingSide.Players[ii]);
 									}
 								}
 								// Swap-based sort, highest runs first.
-								for (int ii = 0; ii < t1.Count; ii++)
+								for (int ii = 0; ii < topBatters1.Count; ii++)
 								{
-									for (int jj = ii + 1; jj < t1.Count; jj++)
+									for (int jj = ii + 1; jj < topBatters1.Count; jj++)
 									{
-										if (Parent.InningStatistics[0].Batsman[t1[jj]].Runs > Parent.InningStatistics[0].Batsman[t1[ii]].Runs)
+										if (Parent.InningStatistics[0].Batsman[topBatters1[jj]].Runs > Parent.InningStatistics[0].Batsman[topBatters1[ii]].Runs)
 										{
-											string tempk = t1[jj];
-											t1[jj] = t1[ii];
-											t1[ii] = tempk;
+											string tempk = topBatters1[jj];
+											topBatters1[jj] = topBatters1[ii];
+											topBatters1[ii] = tempk;
 										}
 									}
 								}
 								for (int ii = 0; ii < Parent.Expected; ii++)
 								{
-									if (Parent.InningStatistics[0].Bowler[awayTeam.Players[ii]].Wickets > 0)
+									if (Parent.InningStatistics[0].Bowler[bowlingSide.Players[ii]].Wickets > 0)
 									{
-										t2.Add(awayTeam.Players[ii]);
+										topBowlers1.Add(bowlingSide.Players[ii]);
 									}
 								}
 								// Most wickets first. On equal wickets, fewer runs conceded comes
 								// first. Example: 3/20 sorts before 3/35.
-								for (int ii = 0; ii < t2.Count; ii++)
+								for (int ii = 0; ii < topBowlers1.Count; ii++)
 								{
-									for (int jj = ii + 1; jj < t2.Count; jj++)
+									for (int jj = ii + 1; jj < topBowlers1.Count; jj++)
 									{
-										if (Parent.InningStatistics[0].Bowler[t2[jj]].Wickets > Parent.InningStatistics[0].Bowler[t2[ii]].Wickets)
+										if (Parent.InningStatistics[0].Bowler[topBowlers1[jj]].Wickets > Parent.InningStatistics[0].Bowler[topBowlers1[ii]].Wickets)
 										{
-											string tempk = t2[jj];
-											t2[jj] = t2[ii];
-											t2[ii] = tempk;
+											string tempk = topBowlers1[jj];
+											topBowlers1[jj] = topBowlers1[ii];
+											topBowlers1[ii] = tempk;
 										}
 										else
-											if (Parent.InningStatistics[0].Bowler[t2[jj]].Wickets == Parent.InningStatistics[0].Bowler[t2[ii]].Wickets && Parent.InningStatistics[0].Bowler[t2[jj]].Runs < Parent.InningStatistics[0].Bowler[t2[ii]].Runs)
+											if (Parent.InningStatistics[0].Bowler[topBowlers1[jj]].Wickets == Parent.InningStatistics[0].Bowler[topBowlers1[ii]].Wickets && Parent.InningStatistics[0].Bowler[topBowlers1[jj]].Runs < Parent.InningStatistics[0].Bowler[topBowlers1[ii]].Runs)
 										{
-											string tempk = t2[jj];
-											t2[jj] = t2[ii];
-											t2[ii] = tempk;
+											string tempk = topBowlers1[jj];
+											topBowlers1[jj] = topBowlers1[ii];
+											topBowlers1[ii] = tempk;
 										}
 									}
 								}
@@ -465,190 +465,190 @@ namespace Cricket.Main
 									{
 									}
 								}
-								GameObject.Team homeTeam2 = Cricket.Main.GameObject.TeamManager.Instance.TeamList[team1];
-								GameObject.Team awayTeam = Cricket.Main.GameObject.TeamManager.Instance.TeamList[team2];
+								GameObject.Team battingSide = Cricket.Main.GameObject.TeamManager.Instance.TeamList[team1];
+								GameObject.Team bowlingSide = Cricket.Main.GameObject.TeamManager.Instance.TeamList[team2];
 								// If team1's first player has no entry in innings 0, the guess was
 								// wrong and both sides are swapped.
-								if (!Parent.InningStatistics[0].Batsman.ContainsKey(homeTeam2.Players[0]))
+								if (!Parent.InningStatistics[0].Batsman.ContainsKey(battingSide.Players[0]))
 								{
 									string temp = team1;
 									team1 = team2;
 									team2 = temp;
-									homeTeam2 = Cricket.Main.GameObject.TeamManager.Instance.TeamList[team1];
-									awayTeam = Cricket.Main.GameObject.TeamManager.Instance.TeamList[team2];
+									battingSide = Cricket.Main.GameObject.TeamManager.Instance.TeamList[team1];
+									bowlingSide = Cricket.Main.GameObject.TeamManager.Instance.TeamList[team2];
 								}
-								int batMin = int.MinValue;
-								int batMax = int.MinValue;
+								int mostRuns = int.MinValue;
+								int fewestRuns = int.MinValue;
 								for (int ii = 0; ii < Parent.Expected; ii++)
 								{
-									if (Parent.InningStatistics[0].Batsman[homeTeam2.Players[ii]].Runs < batMax)
+									if (Parent.InningStatistics[0].Batsman[battingSide.Players[ii]].Runs < fewestRuns)
 									{
-										batMax = Parent.InningStatistics[0].Batsman[homeTeam2.Players[ii]].Runs;
+										fewestRuns = Parent.InningStatistics[0].Batsman[battingSide.Players[ii]].Runs;
 									}
-									if (Parent.InningStatistics[0].Batsman[homeTeam2.Players[ii]].Runs > batMin)
+									if (Parent.InningStatistics[0].Batsman[battingSide.Players[ii]].Runs > mostRuns)
 									{
-										batMin = Parent.InningStatistics[0].Batsman[homeTeam2.Players[ii]].Runs;
+										mostRuns = Parent.InningStatistics[0].Batsman[battingSide.Players[ii]].Runs;
 									}
-									batters.Add(homeTeam2.Players[ii], 0);
-									batters[homeTeam2.Players[ii]] += Parent.InningStatistics[0].Batsman[homeTeam2.Players[ii]].Runs * 2;
+									batters.Add(battingSide.Players[ii], 0);
+									batters[battingSide.Players[ii]] += Parent.InningStatistics[0].Batsman[battingSide.Players[ii]].Runs * 2;
 									// For a "c|" dismissal, the fielder is recovered as follows.
 									// Drop the prefix, turn pipes into spaces, keep the text
 									// before " b ", remove every '+', then map the name with
 									// FindPlayer. The fielder gains one point. If " b " is absent,
 									// Substring throws into the outer catch.
-									if (Parent.InningStatistics[0].Batsman[homeTeam2.Players[ii]].HowOut != null && Parent.InningStatistics[0].Batsman[homeTeam2.Players[ii]].HowOut.StartsWith("c|"))
+									if (Parent.InningStatistics[0].Batsman[battingSide.Players[ii]].HowOut != null && Parent.InningStatistics[0].Batsman[battingSide.Players[ii]].HowOut.StartsWith("c|"))
 									{
-										string temph = Parent.InningStatistics[0].Batsman[homeTeam2.Players[ii]].HowOut.Remove(0, 2);
-										temph = temph.Replace('|', ' ');
-										temph = temph.Substring(0, temph.IndexOf(" b "));
-										while (temph.IndexOf("+") != -1)
+										string fielder = Parent.InningStatistics[0].Batsman[battingSide.Players[ii]].HowOut.Remove(0, 2);
+										fielder = fielder.Replace('|', ' ');
+										fielder = fielder.Substring(0, fielder.IndexOf(" b "));
+										while (fielder.IndexOf("+") != -1)
 										{
-											temph = temph.Remove(temph.IndexOf("+"), 1);
+											fielder = fielder.Remove(fielder.IndexOf("+"), 1);
 										}
-										temph = this.FindPlayer(temph);
-										if (temph != null && !bowlers.ContainsKey(temph))
-											bowlers.Add(temph, 0);
-										if (temph != null)
-											bowlers[temph]++;
+										fielder = this.FindPlayer(fielder);
+										if (fielder != null && !bowlers.ContainsKey(fielder))
+											bowlers.Add(fielder, 0);
+										if (fielder != null)
+											bowlers[fielder]++;
 									}
 								}
 								// Only batters scoring above this midpoint plus one are listed.
-								int batting = (int)((batMax + batMin) / 2) + 1;
+								int batting = (fewestRuns + mostRuns) / 2 + 1;
 								for (int ii = 0; ii < Parent.Expected; ii++)
 								{
-									if (Parent.InningStatistics[0].Batsman[homeTeam2.Players[ii]].Runs > batting)
+									if (Parent.InningStatistics[0].Batsman[battingSide.Players[ii]].Runs > batting)
 									{
-										t1.Add(homeTeam2.Players[ii]);
+										topBatters1.Add(battingSide.Players[ii]);
 									}
 								}
-								for (int ii = 0; ii < t1.Count; ii++)
+								for (int ii = 0; ii < topBatters1.Count; ii++)
 								{
-									for (int jj = ii + 1; jj < t1.Count; jj++)
+									for (int jj = ii + 1; jj < topBatters1.Count; jj++)
 									{
-										if (Parent.InningStatistics[0].Batsman[t1[jj]].Runs > Parent.InningStatistics[0].Batsman[t1[ii]].Runs)
+										if (Parent.InningStatistics[0].Batsman[topBatters1[jj]].Runs > Parent.InningStatistics[0].Batsman[topBatters1[ii]].Runs)
 										{
-											string tempk = t1[jj];
-											t1[jj] = t1[ii];
-											t1[ii] = tempk;
+											string tempk = topBatters1[jj];
+											topBatters1[jj] = topBatters1[ii];
+											topBatters1[ii] = tempk;
 										}
 									}
 								}
 								for (int ii = 0; ii < Parent.Expected; ii++)
 								{
-									if (Parent.InningStatistics[0].Bowler[awayTeam.Players[ii]].Wickets > 0)
+									if (Parent.InningStatistics[0].Bowler[bowlingSide.Players[ii]].Wickets > 0)
 									{
-										t2.Add(awayTeam.Players[ii]);
-										if (!bowlers.ContainsKey(awayTeam.Players[ii]))
+										topBowlers1.Add(bowlingSide.Players[ii]);
+										if (!bowlers.ContainsKey(bowlingSide.Players[ii]))
 										{
-											bowlers.Add(awayTeam.Players[ii], 0);
+											bowlers.Add(bowlingSide.Players[ii], 0);
 											// Wicket points (50 each) are added only when the
 											// bowler first enters the table. A bowler already
 											// credited with a catch gets no wicket points.
-											bowlers[awayTeam.Players[ii]] += Parent.InningStatistics[0].Bowler[awayTeam.Players[ii]].Wickets * 50;
+											bowlers[bowlingSide.Players[ii]] += Parent.InningStatistics[0].Bowler[bowlingSide.Players[ii]].Wickets * 50;
 										}
 									}
 								}
-								for (int ii = 0; ii < t2.Count; ii++)
+								for (int ii = 0; ii < topBowlers1.Count; ii++)
 								{
-									for (int jj = ii + 1; jj < t2.Count; jj++)
+									for (int jj = ii + 1; jj < topBowlers1.Count; jj++)
 									{
-										if (Parent.InningStatistics[0].Bowler[t2[jj]].Wickets > Parent.InningStatistics[0].Bowler[t2[ii]].Wickets)
+										if (Parent.InningStatistics[0].Bowler[topBowlers1[jj]].Wickets > Parent.InningStatistics[0].Bowler[topBowlers1[ii]].Wickets)
 										{
-											string tempk = t2[jj];
-											t2[jj] = t2[ii];
-											t2[ii] = tempk;
+											string tempk = topBowlers1[jj];
+											topBowlers1[jj] = topBowlers1[ii];
+											topBowlers1[ii] = tempk;
 										}
 										else
-											if (Parent.InningStatistics[0].Bowler[t2[jj]].Wickets == Parent.InningStatistics[0].Bowler[t2[ii]].Wickets && Parent.InningStatistics[0].Bowler[t2[jj]].Runs < Parent.InningStatistics[0].Bowler[t2[ii]].Runs)
+											if (Parent.InningStatistics[0].Bowler[topBowlers1[jj]].Wickets == Parent.InningStatistics[0].Bowler[topBowlers1[ii]].Wickets && Parent.InningStatistics[0].Bowler[topBowlers1[jj]].Runs < Parent.InningStatistics[0].Bowler[topBowlers1[ii]].Runs)
 										{
-											string tempk = t2[jj];
-											t2[jj] = t2[ii];
-											t2[ii] = tempk;
+											string tempk = topBowlers1[jj];
+											topBowlers1[jj] = topBowlers1[ii];
+											topBowlers1[ii] = tempk;
 										}
 									}
 								}
 								//who was top scorer
-								homeTeam2 = Cricket.Main.GameObject.TeamManager.Instance.TeamList[team2];
+								battingSide = Cricket.Main.GameObject.TeamManager.Instance.TeamList[team2];
 								// The tables swap roles here. Second-innings batters score into
 								// bowlers and their catchers into batters, so each table holds one
 								// side.
-								awayTeam = Cricket.Main.GameObject.TeamManager.Instance.TeamList[team1];
+								bowlingSide = Cricket.Main.GameObject.TeamManager.Instance.TeamList[team1];
 								for (int ii = 0; ii < Parent.Expected; ii++)
 								{
-									if (!bowlers.ContainsKey(homeTeam2.Players[ii]))
+									if (!bowlers.ContainsKey(battingSide.Players[ii]))
 									{
-										bowlers.Add(homeTeam2.Players[ii], 0);
+										bowlers.Add(battingSide.Players[ii], 0);
 									}
-									bowlers[homeTeam2.Players[ii]] += Parent.InningStatistics[1].Batsman[homeTeam2.Players[ii]].Runs * 2;
-									if (Parent.InningStatistics[1].Batsman[homeTeam2.Players[ii]].HowOut != null && Parent.InningStatistics[1].Batsman[homeTeam2.Players[ii]].HowOut.StartsWith("c|"))
+									bowlers[battingSide.Players[ii]] += Parent.InningStatistics[1].Batsman[battingSide.Players[ii]].Runs * 2;
+									if (Parent.InningStatistics[1].Batsman[battingSide.Players[ii]].HowOut != null && Parent.InningStatistics[1].Batsman[battingSide.Players[ii]].HowOut.StartsWith("c|"))
 									{
-										string temph = Parent.InningStatistics[1].Batsman[homeTeam2.Players[ii]].HowOut.Remove(0, 2);
-										temph = temph.Replace('|', ' ');
-										temph = temph.Substring(0, temph.IndexOf(" b "));
-										while (temph.IndexOf("+") != -1)
+										string fielder = Parent.InningStatistics[1].Batsman[battingSide.Players[ii]].HowOut.Remove(0, 2);
+										fielder = fielder.Replace('|', ' ');
+										fielder = fielder.Substring(0, fielder.IndexOf(" b "));
+										while (fielder.IndexOf("+") != -1)
 										{
-											temph = temph.Remove(temph.IndexOf("+"), 1);
+											fielder = fielder.Remove(fielder.IndexOf("+"), 1);
 										}
-										temph = this.FindPlayer(temph);
-										if (temph != null && !batters.ContainsKey(temph))
-											batters.Add(temph, 0);
-										if (temph != null)
-											batters[temph]++;
+										fielder = this.FindPlayer(fielder);
+										if (fielder != null && !batters.ContainsKey(fielder))
+											batters.Add(fielder, 0);
+										if (fielder != null)
+											batters[fielder]++;
 									}
 								}
 								for (int ii = 0; ii < Parent.Expected; ii++)
 								{
-									if (Parent.InningStatistics[1].Batsman[homeTeam2.Players[ii]].Runs > 0)
+									if (Parent.InningStatistics[1].Batsman[battingSide.Players[ii]].Runs > 0)
 									{
-										t3.Add(homeTeam2.Players[ii]);
+										topBatters2.Add(battingSide.Players[ii]);
 									}
 								}
-								for (int ii = 0; ii < t3.Count; ii++)
+								for (int ii = 0; ii < topBatters2.Count; ii++)
 								{
-									for (int jj = ii + 1; jj < t3.Count; jj++)
+									for (int jj = ii + 1; jj < topBatters2.Count; jj++)
 									{
-										if (Parent.InningStatistics[1].Batsman[t3[jj]].Runs > Parent.InningStatistics[1].Batsman[t3[ii]].Runs)
+										if (Parent.InningStatistics[1].Batsman[topBatters2[jj]].Runs > Parent.InningStatistics[1].Batsman[topBatters2[ii]].Runs)
 										{
-											string tempk = t3[jj];
-											t3[jj] = t3[ii];
-											t3[ii] = tempk;
+											string tempk = topBatters2[jj];
+											topBatters2[jj] = topBatters2[ii];
+											topBatters2[ii] = tempk;
 										}
 									}
 								}
 								//who was top wicket taker
 								for (int ii = 0; ii < Parent.Expected; ii++)
 								{
-									if (Parent.InningStatistics[1].Bowler.ContainsKey(awayTeam.Players[ii]))
+									if (Parent.InningStatistics[1].Bowler.ContainsKey(bowlingSide.Players[ii]))
 									{
-										if (Parent.InningStatistics[1].Bowler[awayTeam.Players[ii]].Wickets > 0)
+										if (Parent.InningStatistics[1].Bowler[bowlingSide.Players[ii]].Wickets > 0)
 										{
-											t4.Add(awayTeam.Players[ii]);
+											topBowlers2.Add(bowlingSide.Players[ii]);
 										}
-										if (!batters.ContainsKey(awayTeam.Players[ii]))
+										if (!batters.ContainsKey(bowlingSide.Players[ii]))
 										{
-											batters.Add(awayTeam.Players[ii], 0);
+											batters.Add(bowlingSide.Players[ii], 0);
 											// As above, 20 points per wicket, added only on first
 											// entry.
-											batters[awayTeam.Players[ii]] += Parent.InningStatistics[1].Bowler[awayTeam.Players[ii]].Wickets * 20;
+											batters[bowlingSide.Players[ii]] += Parent.InningStatistics[1].Bowler[bowlingSide.Players[ii]].Wickets * 20;
 										}
 									}
 								}
-								for (int ii = 0; ii < t4.Count; ii++)
+								for (int ii = 0; ii < topBowlers2.Count; ii++)
 								{
-									for (int jj = ii + 1; jj < t4.Count; jj++)
+									for (int jj = ii + 1; jj < topBowlers2.Count; jj++)
 									{
-										if (Parent.InningStatistics[1].Bowler[t4[jj]].Wickets > Parent.InningStatistics[1].Bowler[t4[ii]].Wickets)
+										if (Parent.InningStatistics[1].Bowler[topBowlers2[jj]].Wickets > Parent.InningStatistics[1].Bowler[topBowlers2[ii]].Wickets)
 										{
-											string tempk = t4[jj];
-											t4[jj] = t4[ii];
-											t4[ii] = tempk;
+											string tempk = topBowlers2[jj];
+											topBowlers2[jj] = topBowlers2[ii];
+											topBowlers2[ii] = tempk;
 										}
 										else
-											if (Parent.InningStatistics[1].Bowler[t4[jj]].Wickets == Parent.InningStatistics[1].Bowler[t4[ii]].Wickets && Parent.InningStatistics[1].Bowler[t4[jj]].Runs < Parent.InningStatistics[1].Bowler[t4[ii]].Runs)
+											if (Parent.InningStatistics[1].Bowler[topBowlers2[jj]].Wickets == Parent.InningStatistics[1].Bowler[topBowlers2[ii]].Wickets && Parent.InningStatistics[1].Bowler[topBowlers2[jj]].Runs < Parent.InningStatistics[1].Bowler[topBowlers2[ii]].Runs)
 										{
-											string tempk = t4[jj];
-											t4[jj] = t4[ii];
-											t4[ii] = tempk;
+											string tempk = topBowlers2[jj];
+											topBowlers2[jj] = topBowlers2[ii];
+											topBowlers2[ii] = tempk;
 										}
 									}
 								}
@@ -684,88 +684,88 @@ namespace Cricket.Main
 								// score of 0 never qualifies.
 								foreach (string batter in batters.Keys)
 								{
-									if (batters[batter] > imax)
+									if (batters[batter] > bestPoints)
 									{
-										imax = batters[batter];
-										bomp = batter;
+										bestPoints = batters[batter];
+										playerOfMatch = batter;
 									}
 								}
 								foreach (string bowler in bowlers.Keys)
 								{
-									if (bowlers[bowler] > imax)
+									if (bowlers[bowler] > bestPoints)
 									{
-										imax = bowlers[bowler];
-										bomp = bowler;
+										bestPoints = bowlers[bowler];
+										playerOfMatch = bowler;
 									}
 								}
 							}
 							// The displayed player of the match comes from GetMOM. The points
 							// tables above do not decide it.
-							bomp = this.GetMOM(Parent);
+							playerOfMatch = this.GetMOM(Parent);
 							int top = 60;
-							var currentOption2 = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, team1 + " " + score1);
-							currentOption2.forceNoHighlight = true;
-							currentOption2.overrideBackground = GameObject.TeamManager.Instance.TeamList[team1].C1.ToColor;
-							currentOption2.overrideColor = Color.White;
-							_option.Add(currentOption2);
+							var team1Row = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, team1 + " " + score1);
+							team1Row.forceNoHighlight = true;
+							team1Row.overrideBackground = GameObject.TeamManager.Instance.TeamList[team1].C1.ToColor;
+							team1Row.overrideColor = Color.White;
+							_option.Add(team1Row);
 							top += (UI.UICore.BUTTON_HEIGHT + 5);
 							// Up to three names per list when InningNumber is 0, otherwise two.
-							for (int ii = 0; ii < Math.Min((Parent.InningNumber == 0 ? 3 : 2), t1.Count); ii++)
+							for (int ii = 0; ii < Math.Min((Parent.InningNumber == 0 ? 3 : 2), topBatters1.Count); ii++)
 							{
-								if (Parent.InningStatistics[0].Batsman[t1[ii]].Runs > 0)
+								if (Parent.InningStatistics[0].Batsman[topBatters1[ii]].Runs > 0)
 								{
 									string not = "";
 									// HowOut must be non-null here. Empty means not out and adds a
 									// star.
-									if (Parent.InningStatistics[0].Batsman[t1[ii]].HowOut.Length == 0)
+									if (Parent.InningStatistics[0].Batsman[topBatters1[ii]].HowOut.Length == 0)
 									{
 										not = "*";
 									}
-									var currentOption = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, Strings.Strip(t1[ii]) + "||" + Parent.InningStatistics[0].Batsman[t1[ii]].Runs + " (" + Parent.InningStatistics[0].Batsman[t1[ii]].Balls + ")" + not);
+									var currentOption = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, Strings.Strip(topBatters1[ii]) + "||" + Parent.InningStatistics[0].Batsman[topBatters1[ii]].Runs + " (" + Parent.InningStatistics[0].Batsman[topBatters1[ii]].Balls + ")" + not);
 									currentOption.forceNoHighlight = true;
 									currentOption.overrideColor = Color.White;
 									_option.Add(currentOption);
 									top += (UI.UICore.BUTTON_HEIGHT + 5);
 								}
 							}
-							for (int ii = 0; ii < Math.Min((Parent.InningNumber == 0 ? 3 : 2), t2.Count); ii++)
+							for (int ii = 0; ii < Math.Min((Parent.InningNumber == 0 ? 3 : 2), topBowlers1.Count); ii++)
 							{
-								if (Parent.InningStatistics[0].Bowler[t2[ii]].Wickets > 0)
+								if (Parent.InningStatistics[0].Bowler[topBowlers1[ii]].Wickets > 0)
 								{
-									var currentOption = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, Strings.Strip(t2[ii]) + "||" + (Parent.InningStatistics[0].Bowler[t2[ii]].Wickets + " / " + Parent.InningStatistics[0].Bowler[t2[ii]].Runs));
+									var currentOption = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, Strings.Strip(topBowlers1[ii]) + "||" + (Parent.InningStatistics[0].Bowler[topBowlers1[ii]].Wickets + " / " + Parent.InningStatistics[0].Bowler[topBowlers1[ii]].Runs));
 									currentOption.forceNoHighlight = true;
 									currentOption.overrideColor = Color.White;
 									_option.Add(currentOption);
 									top += (UI.UICore.BUTTON_HEIGHT + 5);
 								}
 							}
-							var currentOption3 = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, team2 + " " + score2);
-							currentOption3.forceNoHighlight = true;
-							currentOption3.overrideBackground = GameObject.TeamManager.Instance.TeamList[team2].C1.ToColor;
-							currentOption3.overrideColor = Color.White;
-							_option.Add(currentOption3);
+							var team2Row = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, team2 + " " + score2);
+							team2Row.forceNoHighlight = true;
+							team2Row.overrideBackground = GameObject.TeamManager.Instance.TeamList[team2].C1.ToColor;
+							team2Row.overrideColor = Color.White;
+							_option.Add(team2Row);
 							top += (UI.UICore.BUTTON_HEIGHT + 5);
 							if (innings > 1)
 							{
-								for (int ii = 0; ii < Math.Min((Parent.InningNumber == 0 ? 3 : 2), t3.Count); ii++)
+								for (int ii = 0; ii < Math.Min((Parent.InningNumber == 0 ? 3 : 2), topBatters2.Count); ii++)
 								{
-									if (Parent.InningStatistics[1].Batsman[t3[ii]].Runs > 0)
+									if (Parent.InningStatistics[1].Batsman[topBatters2[ii]].Runs > 0)
 									{
 										string not = "";
-										if (Parent.InningStatistics[1].Batsman[t3[ii]].HowOut.Length == 0)
+										if (Parent.InningStatistics[1].Batsman[topBatters2[ii]].HowOut.Length == 0)
 										{
 											not = "*";
 										}
-										var currentOption = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, Strings.Strip(t3[ii]) + "||" + Parent.InningStatistics[1].Batsman[t3[ii]].Runs + " (" + Parent.InningStatistics[1].Batsman[t3[ii]].Balls + ")" + not);
+										var currentOption = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, Strings.Strip(topBatters2[ii]) + "||" + Parent.InningStatistics[1].Batsman[topBatters2[ii]].Runs + " (" + Parent.InningStatistics[1].Batsman[topBatters2[ii]].Balls + ")" + not);
 										currentOption.forceNoHighlight = true;
 										currentOption.overrideColor = Color.White;
 										_option.Add(currentOption);
 										top += (UI.UICore.BUTTON_HEIGHT + 5);
 									}
 								}
-								for (int ii = 0; ii < Math.Min((Parent.InningNumber == 0 ? 3 : 2), t4.Count); ii++)
+								for (int ii = 0; ii < Math.Min((Parent.InningNumber == 0 ? 3 : 2), topBowlers2.Count); ii++)
 								{
-									var currentOption = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, Strings.Strip(t4[ii]) + "||" + (Parent.InningStatistics[1].Bowler[t4[ii]].Wickets + " / " + Parent.InningStatistics[1].Bowler[t4[ii]].Runs));
+									var currentOption = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, Strings.Strip(topBowlers2[ii]) + "||" + (Parent.InningStatistics[1].Bowler[topBowlers2[ii]].Wickets + " / " + Parent.InningStatistics[1].Bowler[topBowlers2[ii]].Runs));
 									currentOption.forceNoHighlight = true;
 									currentOption.overrideColor = Color.White;
 									_option.Add(currentOption);
@@ -802,11 +802,11 @@ namespace Cricket.Main
 									{
 										q = winner + " wins by " + (10 - Parent.InningStatistics[0].Wickets) + " wickets (S/O)";
 									}
-									var currentOption2b = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, q);
-									currentOption2b.forceNoHighlight = true;
-									currentOption2b.overrideColor = Color.White;
-									currentOption2b.overrideBackground = Color.Green;
-									_option.Add(currentOption2b);
+									var resultRow = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, q);
+									resultRow.forceNoHighlight = true;
+									resultRow.overrideColor = Color.White;
+									resultRow.overrideBackground = Color.Green;
+									_option.Add(resultRow);
 									top += (UI.UICore.BUTTON_HEIGHT + 5);
 									//how about stats
 									if (write)
@@ -829,11 +829,11 @@ namespace Cricket.Main
 										{
 											check = false;
 										}
-										var currentOption2b = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, Parent.BowlingTeam + " wins by " + ((Parent.DuckworthLewisRuns != -1 ? Parent.DuckworthLewisRuns : Parent.InningStatistics[0].Runs) - Parent.InningStatistics[1].Runs) + " runs" + (Parent.DuckworthLewisRuns != -1 ? " (D/L method)" : ""));
-										currentOption2b.forceNoHighlight = true;
-										currentOption2b.overrideColor = Color.White;
-										currentOption2b.overrideBackground = Color.Green;
-										_option.Add(currentOption2b);
+										var resultRow = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, Parent.BowlingTeam + " wins by " + ((Parent.DuckworthLewisRuns != -1 ? Parent.DuckworthLewisRuns : Parent.InningStatistics[0].Runs) - Parent.InningStatistics[1].Runs) + " runs" + (Parent.DuckworthLewisRuns != -1 ? " (D/L method)" : ""));
+										resultRow.forceNoHighlight = true;
+										resultRow.overrideColor = Color.White;
+										resultRow.overrideBackground = Color.Green;
+										_option.Add(resultRow);
 										top += (UI.UICore.BUTTON_HEIGHT + 5);
 										//how about stats
 										if (write)
@@ -857,11 +857,11 @@ namespace Cricket.Main
 										if (Parent.Mode == GameInstance.GameMode.Beach)
 										{
 											q = Parent.BattingTeam + " wins by " + (Parent.InningStatistics[1].Runs - Parent.InningStatistics[0].Runs) + " runs" + (Parent.DuckworthLewisRuns != -1 ? " (D/L method)" : "");
-											var currentOption2b = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, q);
-											currentOption2b.forceNoHighlight = true;
-											currentOption2b.overrideColor = Color.White;
-											currentOption2b.overrideBackground = Color.Green;
-											_option.Add(currentOption2b);
+											var resultRow = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, q);
+											resultRow.forceNoHighlight = true;
+											resultRow.overrideColor = Color.White;
+											resultRow.overrideBackground = Color.Green;
+											_option.Add(resultRow);
 											top += (UI.UICore.BUTTON_HEIGHT + 5);
 										}
 										else
@@ -869,11 +869,11 @@ namespace Cricket.Main
 											// Wicket margin is Parent.Wickets minus wickets lost.
 											// Beach mode reports a run margin instead.
 											q = Parent.BattingTeam + " wins by " + (Parent.Wickets - Parent.InningStatistics[1].Wickets) + " wickets" + (Parent.DuckworthLewisRuns != -1 ? " (D/L method)" : "");
-											var currentOption2b = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, q);
-											currentOption2b.forceNoHighlight = true;
-											currentOption2b.overrideColor = Color.White;
-											currentOption2b.overrideBackground = Color.Green;
-											_option.Add(currentOption2b);
+											var resultRow = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, q);
+											resultRow.forceNoHighlight = true;
+											resultRow.overrideColor = Color.White;
+											resultRow.overrideBackground = Color.Green;
+											_option.Add(resultRow);
 											top += (UI.UICore.BUTTON_HEIGHT + 5);
 										}
 										//how about stats
@@ -890,11 +890,11 @@ namespace Cricket.Main
 												if (Parent.InningStatistics[0].Runs == Parent.InningStatistics[1].Runs)
 									{
 										//tie
-										var currentOption2b = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, "Match Tied");
-										currentOption2b.forceNoHighlight = true;
-										currentOption2b.overrideColor = Color.White;
-										currentOption2b.overrideBackground = Color.Green;
-										_option.Add(currentOption2b);
+										var resultRow = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, "Match Tied");
+										resultRow.forceNoHighlight = true;
+										resultRow.overrideColor = Color.White;
+										resultRow.overrideBackground = Color.Green;
+										_option.Add(resultRow);
 										top += (UI.UICore.BUTTON_HEIGHT + 5);
 										//how about stats
 										if (write)
@@ -909,25 +909,25 @@ namespace Cricket.Main
 										msg2 = "Match Tied";
 									}
 								}
-								bomp = this.GetMOM(Parent);
+								playerOfMatch = this.GetMOM(Parent);
 								// manOfMatch keeps the name shown, for use outside this method.
-								manOfMatch = bomp;
-								var currentOption4 = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, "Man of the Match: " + Strings.Strip(bomp));
-								currentOption4.forceNoHighlight = true;
-								currentOption4.overrideColor = Color.White;
-								currentOption4.overrideBackground = Color.Green;
-								_option.Add(currentOption4);
+								manOfMatch = playerOfMatch;
+								var manOfMatchRow = new UI.MenuOption(60, top, OpenGL.INNER_WIDTH - 60, top + UI.UICore.BUTTON_HEIGHT, "Man of the Match: " + Strings.Strip(playerOfMatch));
+								manOfMatchRow.forceNoHighlight = true;
+								manOfMatchRow.overrideColor = Color.White;
+								manOfMatchRow.overrideBackground = Color.Green;
+								_option.Add(manOfMatchRow);
 								top += (UI.UICore.BUTTON_HEIGHT + 5);
 							}
 						}
 						else
 						{
 							int i = 60;
-							var currentOption3 = new UI.MenuOption(60, i, OpenGL.INNER_WIDTH - 60, i + UI.UICore.BUTTON_HEIGHT, "Match abandoned");
-							currentOption3.forceNoHighlight = true;
-							currentOption3.overrideColor = Color.White;
-							currentOption3.overrideBackground = Color.Green;
-							_option.Add(currentOption3);
+							var abandonedRow = new UI.MenuOption(60, i, OpenGL.INNER_WIDTH - 60, i + UI.UICore.BUTTON_HEIGHT, "Match abandoned");
+							abandonedRow.forceNoHighlight = true;
+							abandonedRow.overrideColor = Color.White;
+							abandonedRow.overrideBackground = Color.Green;
+							_option.Add(abandonedRow);
 							i += (UI.UICore.BUTTON_HEIGHT + 5);
 						}
 					}
@@ -963,78 +963,78 @@ namespace Cricket.Main
 								bowlers.Add(new List<string>());
 								string btc = Parent.InningStatistics[jj].Team1;
 								string btb = Parent.InningStatistics[jj].Team2;
-								GameObject.Team homeTeam2 = GameObject.TeamManager.Instance.TeamList[btc];
-								GameObject.Team awayTeam2 = GameObject.TeamManager.Instance.TeamList[btb];
-								int batMin = int.MinValue;
-								int batMax = int.MinValue;
+								GameObject.Team battingSide = GameObject.TeamManager.Instance.TeamList[btc];
+								GameObject.Team bowlingSide = GameObject.TeamManager.Instance.TeamList[btb];
+								int mostRuns = int.MinValue;
+								int fewestRuns = int.MinValue;
 								for (int ii = 0; ii < Parent.Expected; ii++)
 								{
-									if (Parent.InningStatistics[jj].Batsman[homeTeam2.Players[ii]].Runs < batMax)
+									if (Parent.InningStatistics[jj].Batsman[battingSide.Players[ii]].Runs < fewestRuns)
 									{
-										batMax = Parent.InningStatistics[jj].Batsman[homeTeam2.Players[ii]].Runs;
+										fewestRuns = Parent.InningStatistics[jj].Batsman[battingSide.Players[ii]].Runs;
 									}
-									if (Parent.InningStatistics[jj].Batsman[homeTeam2.Players[ii]].Runs > batMin)
+									if (Parent.InningStatistics[jj].Batsman[battingSide.Players[ii]].Runs > mostRuns)
 									{
-										batMin = Parent.InningStatistics[jj].Batsman[homeTeam2.Players[ii]].Runs;
+										mostRuns = Parent.InningStatistics[jj].Batsman[battingSide.Players[ii]].Runs;
 									}
 									// supBat gathers points for the side batting first (team1Id)
 									// and its fielders. supBowl gathers points for the other side,
 									// whatever the dictionary names suggest.
 									if (btc.CompareTo(team1Id) == 0)
 									{
-										if (!supBat.ContainsKey(homeTeam2.Players[ii]))
+										if (!supBat.ContainsKey(battingSide.Players[ii]))
 										{
-											supBat.Add(homeTeam2.Players[ii], 0);
+											supBat.Add(battingSide.Players[ii], 0);
 										}
-										supBat[homeTeam2.Players[ii]] += Parent.InningStatistics[jj].Batsman[homeTeam2.Players[ii]].Runs * 2;
-										if (Parent.InningStatistics[jj].Batsman[homeTeam2.Players[ii]].HowOut != null && Parent.InningStatistics[jj].Batsman[homeTeam2.Players[ii]].HowOut.StartsWith("c|"))
+										supBat[battingSide.Players[ii]] += Parent.InningStatistics[jj].Batsman[battingSide.Players[ii]].Runs * 2;
+										if (Parent.InningStatistics[jj].Batsman[battingSide.Players[ii]].HowOut != null && Parent.InningStatistics[jj].Batsman[battingSide.Players[ii]].HowOut.StartsWith("c|"))
 										{
-											string temph = Parent.InningStatistics[jj].Batsman[homeTeam2.Players[ii]].HowOut.Remove(0, 2);
-											temph = temph.Replace('|', ' ');
-											temph = temph.Substring(0, temph.IndexOf(" b "));
-											while (temph.IndexOf("+") != -1)
+											string fielder = Parent.InningStatistics[jj].Batsman[battingSide.Players[ii]].HowOut.Remove(0, 2);
+											fielder = fielder.Replace('|', ' ');
+											fielder = fielder.Substring(0, fielder.IndexOf(" b "));
+											while (fielder.IndexOf("+") != -1)
 											{
-												temph = temph.Remove(temph.IndexOf("+"), 1);
+												fielder = fielder.Remove(fielder.IndexOf("+"), 1);
 											}
-											temph = this.FindPlayer(temph);
-											if (temph != null && !supBowl.ContainsKey(temph))
-												supBowl.Add(temph, 0);
-											if (temph != null)
-												supBowl[temph]++;
+											fielder = this.FindPlayer(fielder);
+											if (fielder != null && !supBowl.ContainsKey(fielder))
+												supBowl.Add(fielder, 0);
+											if (fielder != null)
+												supBowl[fielder]++;
 										}
 									}
 									else
 									{
-										string bats = homeTeam2.Players[ii];
+										string bats = battingSide.Players[ii];
 										if (!supBowl.ContainsKey(bats))
 										{
 											supBowl.Add(bats, 0);
 										}
 										supBowl[bats] += Parent.InningStatistics[jj].Batsman[bats].Runs * 2;
-										if (Parent.InningStatistics[jj].Batsman[homeTeam2.Players[ii]].HowOut != null && Parent.InningStatistics[jj].Batsman[homeTeam2.Players[ii]].HowOut.StartsWith("c|"))
+										if (Parent.InningStatistics[jj].Batsman[battingSide.Players[ii]].HowOut != null && Parent.InningStatistics[jj].Batsman[battingSide.Players[ii]].HowOut.StartsWith("c|"))
 										{
-											string temph = Parent.InningStatistics[jj].Batsman[homeTeam2.Players[ii]].HowOut.Remove(0, 2);
-											temph = temph.Replace('|', ' ');
-											temph = temph.Substring(0, temph.IndexOf(" b "));
-											while (temph.IndexOf("+") != -1)
+											string fielder = Parent.InningStatistics[jj].Batsman[battingSide.Players[ii]].HowOut.Remove(0, 2);
+											fielder = fielder.Replace('|', ' ');
+											fielder = fielder.Substring(0, fielder.IndexOf(" b "));
+											while (fielder.IndexOf("+") != -1)
 											{
-												temph = temph.Remove(temph.IndexOf("+"), 1);
+												fielder = fielder.Remove(fielder.IndexOf("+"), 1);
 											}
-											temph = this.FindPlayer(temph);
-											if (temph != null && !supBat.ContainsKey(temph))
-												supBat.Add(temph, 0);
-											if (temph != null)
-												supBat[temph]++;
+											fielder = this.FindPlayer(fielder);
+											if (fielder != null && !supBat.ContainsKey(fielder))
+												supBat.Add(fielder, 0);
+											if (fielder != null)
+												supBat[fielder]++;
 										}
 									}
 								}
 								// Same midpoint threshold as the limited-overs summary.
-								int batting = (int)((batMax + batMin) / 2) + 1;
+								int batting = (fewestRuns + mostRuns) / 2 + 1;
 								for (int ii = 0; ii < Parent.Expected; ii++)
 								{
-									if (Parent.InningStatistics[jj].Batsman[homeTeam2.Players[ii]].Runs > batting)
+									if (Parent.InningStatistics[jj].Batsman[battingSide.Players[ii]].Runs > batting)
 									{
-										batters[jj].Add(homeTeam2.Players[ii]);
+										batters[jj].Add(battingSide.Players[ii]);
 									}
 								}
 								for (int ii = 0; ii < batters[jj].Count; ii++)
@@ -1051,24 +1051,24 @@ namespace Cricket.Main
 								}
 								for (int ii = 0; ii < Parent.Expected; ii++)
 								{
-									if (Parent.InningStatistics[jj].Bowler.ContainsKey(awayTeam2.Players[ii]) && Parent.InningStatistics[jj].Bowler[awayTeam2.Players[ii]].Wickets > 0)
+									if (Parent.InningStatistics[jj].Bowler.ContainsKey(bowlingSide.Players[ii]) && Parent.InningStatistics[jj].Bowler[bowlingSide.Players[ii]].Wickets > 0)
 									{
-										bowlers[jj].Add(awayTeam2.Players[ii]);
+										bowlers[jj].Add(bowlingSide.Players[ii]);
 										if (btb.CompareTo(team2Id) == 0)
 										{
-											if (!supBowl.ContainsKey(awayTeam2.Players[ii]))
+											if (!supBowl.ContainsKey(bowlingSide.Players[ii]))
 											{
-												supBowl.Add(awayTeam2.Players[ii], 0);
+												supBowl.Add(bowlingSide.Players[ii], 0);
 											}
-											supBowl[awayTeam2.Players[ii]] += Parent.InningStatistics[jj].Bowler[awayTeam2.Players[ii]].Wickets * 20;
+											supBowl[bowlingSide.Players[ii]] += Parent.InningStatistics[jj].Bowler[bowlingSide.Players[ii]].Wickets * 20;
 										}
 										else
 										{
-											if (!supBat.ContainsKey(awayTeam2.Players[ii]))
+											if (!supBat.ContainsKey(bowlingSide.Players[ii]))
 											{
-												supBat.Add(awayTeam2.Players[ii], 0);
+												supBat.Add(bowlingSide.Players[ii], 0);
 											}
-											supBat[awayTeam2.Players[ii]] += Parent.InningStatistics[jj].Bowler[awayTeam2.Players[ii]].Wickets * 20;
+											supBat[bowlingSide.Players[ii]] += Parent.InningStatistics[jj].Bowler[bowlingSide.Players[ii]].Wickets * 20;
 										}
 									}
 								}
@@ -1099,11 +1099,11 @@ namespace Cricket.Main
 							{
 								// "(decl)" is added for an innings finished short of 10 wickets
 								// before the current innings, within the first three.
-								var currentOption2 = new UI.MenuOption(60, t1Score, OpenGL.INNER_WIDTH - 60, t1Score + UI.UICore.BUTTON_HEIGHT, Parent.InningStatistics[jj].Team1 + " " + Parent.InningStatistics[jj].Runs + (Parent.InningStatistics[jj].Wickets >= 10 ? " all out" : (" / " + Parent.InningStatistics[jj].Wickets + (Parent.InningStatistics[jj].Wickets < 10 && jj < Parent.InningNumber && jj < 3 ? " (decl)" : ""))) + " in " + Parent.InningStatistics[jj].Summary(-1) + " overs");
-								currentOption2.forceNoHighlight = true;
-								currentOption2.overrideBackground = GameObject.TeamManager.Instance.TeamList[Parent.InningStatistics[jj].Team1].C1.ToColor;
-								currentOption2.overrideColor = Color.White;
-								_option.Add(currentOption2);
+								var inningsRow = new UI.MenuOption(60, t1Score, OpenGL.INNER_WIDTH - 60, t1Score + UI.UICore.BUTTON_HEIGHT, Parent.InningStatistics[jj].Team1 + " " + Parent.InningStatistics[jj].Runs + (Parent.InningStatistics[jj].Wickets >= 10 ? " all out" : (" / " + Parent.InningStatistics[jj].Wickets + (Parent.InningStatistics[jj].Wickets < 10 && jj < Parent.InningNumber && jj < 3 ? " (decl)" : ""))) + " in " + Parent.InningStatistics[jj].Summary(-1) + " overs");
+								inningsRow.forceNoHighlight = true;
+								inningsRow.overrideBackground = GameObject.TeamManager.Instance.TeamList[Parent.InningStatistics[jj].Team1].C1.ToColor;
+								inningsRow.overrideColor = Color.White;
+								_option.Add(inningsRow);
 								t1Score += (UI.UICore.BUTTON_HEIGHT + 5);
 								// Up to three names per list until InningNumber reaches 3, then
 								// two.
@@ -1141,31 +1141,31 @@ namespace Cricket.Main
 						string awayTeam = Parent.InningStatistics[0].Team2;
 						float t1Runs = 0;
 						float t2Runs = 0;
-						int index2 = 0;
-						int index4 = 0;
+						int t1Innings = 0;
+						int t2Innings = 0;
 						// t1Runs is the aggregate of the side batting first, and t2Runs the other
-						// side's. index2 and index4 count how many innings each side has batted.
+						// side's. t1Innings and t2Innings count how many innings each side has batted.
 						if (index >= 0)
 						{
 							t1Runs += Parent.InningStatistics[0].Runs;
-							index2++;
+							t1Innings++;
 						}
 						if (index >= 1)
 						{
 							t2Runs += Parent.InningStatistics[1].Runs;
-							index4++;
+							t2Innings++;
 						}
 						if (index >= 2)
 						{
 							if (Parent.InningStatistics[2].Team1.CompareTo(homeTeam) == 0)
 							{
 								t1Runs += Parent.InningStatistics[2].Runs;
-								index2++;
+								t1Innings++;
 							}
 							else
 							{
 								t2Runs += Parent.InningStatistics[2].Runs;
-								index4++;
+								t2Innings++;
 							}
 						}
 						if (index >= 3)
@@ -1173,12 +1173,12 @@ namespace Cricket.Main
 							if (Parent.InningStatistics[3].Team1.CompareTo(awayTeam) == 0)
 							{
 								t2Runs += Parent.InningStatistics[3].Runs;
-								index4++;
+								t2Innings++;
 							}
 							else
 							{
 								t1Runs += Parent.InningStatistics[3].Runs;
-								index2++;
+								t1Innings++;
 							}
 						}
 						string result = "";
@@ -1190,7 +1190,7 @@ namespace Cricket.Main
 						{
 							if (Parent.InningStatistics[2].Wickets == Parent.Wickets)
 							{
-								if (index2 == 2 && index4 == 1)
+								if (t1Innings == 2 && t2Innings == 1)
 								{
 									if (t1Runs < t2Runs)
 									{
@@ -1200,8 +1200,8 @@ namespace Cricket.Main
 											updateSeries = false;
 											this.UpdateTest(awayTeam, result);
 										}
-										List<string> t1batters3 = new List<string>();
-										List<string> t2bowlers3 = new List<string>();
+										List<string> supBatKeys = new List<string>();
+										List<string> supBowlKeys = new List<string>();
 										if (write)
 										{
 											float[] score = CalculateScores(awayTeam, homeTeam, venueTeam, true);
@@ -1211,13 +1211,13 @@ namespace Cricket.Main
 										}
 										foreach (string str in supBat.Keys)
 										{
-											t1batters3.Add(str);
+											supBatKeys.Add(str);
 										}
 										foreach (string str in supBowl.Keys)
 										{
-											t2bowlers3.Add(str);
+											supBowlKeys.Add(str);
 										}
-										foreach (string str in t1batters3)
+										foreach (string str in supBatKeys)
 										{
 											if (GameObject.TeamManager.Instance.TeamList[awayTeam].Players.Contains(str))
 											{
@@ -1228,7 +1228,7 @@ namespace Cricket.Main
 												supBat[str] = (int)(supBat[str] * 1.25f);
 											}
 										}
-										foreach (string str in t2bowlers3)
+										foreach (string str in supBowlKeys)
 										{
 											if (GameObject.TeamManager.Instance.TeamList[awayTeam].Players.Contains(str))
 											{
@@ -1238,7 +1238,7 @@ namespace Cricket.Main
 									}
 								}
 								else
-									if (index4 == 2 && index2 == 1)
+									if (t2Innings == 2 && t1Innings == 1)
 								{
 									if (t2Runs < t1Runs)
 									{
@@ -1248,8 +1248,8 @@ namespace Cricket.Main
 											updateSeries = false;
 											this.UpdateTest(homeTeam, result);
 										}
-										List<string> t1batters3 = new List<string>();
-										List<string> t2bowlers3 = new List<string>();
+										List<string> supBatKeys = new List<string>();
+										List<string> supBowlKeys = new List<string>();
 										if (write)
 										{
 											float[] score = CalculateScores(homeTeam, awayTeam, venueTeam, true);
@@ -1259,20 +1259,20 @@ namespace Cricket.Main
 										}
 										foreach (string str in supBat.Keys)
 										{
-											t1batters3.Add(str);
+											supBatKeys.Add(str);
 										}
 										foreach (string str in supBowl.Keys)
 										{
-											t2bowlers3.Add(str);
+											supBowlKeys.Add(str);
 										}
-										foreach (string str in t1batters3)
+										foreach (string str in supBatKeys)
 										{
 											if (GameObject.TeamManager.Instance.TeamList[homeTeam].Players.Contains(str))
 											{
 												supBat[str] = (int)(supBat[str] * 1.25f);
 											}
 										}
-										foreach (string str in t2bowlers3)
+										foreach (string str in supBowlKeys)
 										{
 											if (GameObject.TeamManager.Instance.TeamList[homeTeam].Players.Contains(str))
 											{
@@ -1314,8 +1314,8 @@ namespace Cricket.Main
 										updateSeries = false;
 										this.UpdateTest(awayTeam, result);
 									}
-									List<string> t1batters3 = new List<string>();
-									List<string> t2bowlers3 = new List<string>();
+									List<string> supBatKeys = new List<string>();
+									List<string> supBowlKeys = new List<string>();
 									if (write)
 									{
 										float[] score = CalculateScores(awayTeam, homeTeam, venueTeam, true);
@@ -1325,20 +1325,20 @@ namespace Cricket.Main
 									}
 									foreach (string str in supBat.Keys)
 									{
-										t1batters3.Add(str);
+										supBatKeys.Add(str);
 									}
 									foreach (string str in supBowl.Keys)
 									{
-										t2bowlers3.Add(str);
+										supBowlKeys.Add(str);
 									}
-									foreach (string str in t1batters3)
+									foreach (string str in supBatKeys)
 									{
 										if (GameObject.TeamManager.Instance.TeamList[awayTeam].Players.Contains(str))
 										{
 											supBat[str] = (int)(supBat[str] * 1.25f);
 										}
 									}
-									foreach (string str in t2bowlers3)
+									foreach (string str in supBowlKeys)
 									{
 										if (GameObject.TeamManager.Instance.TeamList[awayTeam].Players.Contains(str))
 										{
@@ -1355,8 +1355,8 @@ namespace Cricket.Main
 										updateSeries = false;
 										this.UpdateTest(homeTeam, result);
 									}
-									List<string> t1batters3 = new List<string>();
-									List<string> t2bowlers3 = new List<string>();
+									List<string> supBatKeys = new List<string>();
+									List<string> supBowlKeys = new List<string>();
 									if (write)
 									{
 										float[] score = CalculateScores(homeTeam, awayTeam, venueTeam, true);
@@ -1366,20 +1366,20 @@ namespace Cricket.Main
 									}
 									foreach (string str in supBat.Keys)
 									{
-										t1batters3.Add(str);
+										supBatKeys.Add(str);
 									}
 									foreach (string str in supBowl.Keys)
 									{
-										t2bowlers3.Add(str);
+										supBowlKeys.Add(str);
 									}
-									foreach (string str in t1batters3)
+									foreach (string str in supBatKeys)
 									{
 										if (GameObject.TeamManager.Instance.TeamList[homeTeam].Players.Contains(str))
 										{
 											supBat[str] = (int)(supBat[str] * 1.25f);
 										}
 									}
-									foreach (string str in t2bowlers3)
+									foreach (string str in supBowlKeys)
 									{
 										if (GameObject.TeamManager.Instance.TeamList[homeTeam].Players.Contains(str))
 										{
@@ -1427,8 +1427,8 @@ namespace Cricket.Main
 											updateSeries = false;
 											this.UpdateTest(homeTeam, result);
 										}
-										List<string> t1batters3 = new List<string>();
-										List<string> t2bowlers3 = new List<string>();
+										List<string> supBatKeys = new List<string>();
+										List<string> supBowlKeys = new List<string>();
 										if (write)
 										{
 											float[] score = CalculateScores(homeTeam, awayTeam, venueTeam, true);
@@ -1438,20 +1438,20 @@ namespace Cricket.Main
 										}
 										foreach (string str in supBat.Keys)
 										{
-											t1batters3.Add(str);
+											supBatKeys.Add(str);
 										}
 										foreach (string str in supBowl.Keys)
 										{
-											t2bowlers3.Add(str);
+											supBowlKeys.Add(str);
 										}
-										foreach (string str in t1batters3)
+										foreach (string str in supBatKeys)
 										{
 											if (GameObject.TeamManager.Instance.TeamList[homeTeam].Players.Contains(str))
 											{
 												supBat[str] = (int)(supBat[str] * 1.25f);
 											}
 										}
-										foreach (string str in t2bowlers3)
+										foreach (string str in supBowlKeys)
 										{
 											if (GameObject.TeamManager.Instance.TeamList[homeTeam].Players.Contains(str))
 											{
@@ -1496,8 +1496,8 @@ namespace Cricket.Main
 												updateSeries = false;
 												this.UpdateTest(awayTeam, result);
 											}
-											List<string> t1batters3 = new List<string>();
-											List<string> t2bowlers3 = new List<string>();
+											List<string> supBatKeys = new List<string>();
+											List<string> supBowlKeys = new List<string>();
 											if (write)
 											{
 												float[] score = CalculateScores(awayTeam, homeTeam, venueTeam, true);
@@ -1507,20 +1507,20 @@ namespace Cricket.Main
 											}
 											foreach (string str in supBat.Keys)
 											{
-												t1batters3.Add(str);
+												supBatKeys.Add(str);
 											}
 											foreach (string str in supBowl.Keys)
 											{
-												t2bowlers3.Add(str);
+												supBowlKeys.Add(str);
 											}
-											foreach (string str in t1batters3)
+											foreach (string str in supBatKeys)
 											{
 												if (GameObject.TeamManager.Instance.TeamList[awayTeam].Players.Contains(str))
 												{
 													supBat[str] = (int)(supBat[str] * 1.25f);
 												}
 											}
-											foreach (string str in t2bowlers3)
+											foreach (string str in supBowlKeys)
 											{
 												if (GameObject.TeamManager.Instance.TeamList[awayTeam].Players.Contains(str))
 												{
@@ -1621,17 +1621,17 @@ namespace Cricket.Main
 						}
 						supPlay = this.GetMOM(Parent);
 						manOfMatch = supPlay;
-						var currentOption4 = new UI.MenuOption(60, t1Score, OpenGL.INNER_WIDTH - 60, t1Score + UI.UICore.BUTTON_HEIGHT, "Man of the Match: " + Strings.Strip(supPlay));
-						currentOption4.forceNoHighlight = true;
-						currentOption4.overrideColor = Color.White;
-						currentOption4.overrideBackground = Color.Green;
-						_option.Add(currentOption4);
+						var manOfMatchRow = new UI.MenuOption(60, t1Score, OpenGL.INNER_WIDTH - 60, t1Score + UI.UICore.BUTTON_HEIGHT, "Man of the Match: " + Strings.Strip(supPlay));
+						manOfMatchRow.forceNoHighlight = true;
+						manOfMatchRow.overrideColor = Color.White;
+						manOfMatchRow.overrideBackground = Color.Green;
+						_option.Add(manOfMatchRow);
 						t1Score += (UI.UICore.BUTTON_HEIGHT + 5);
-						var currentOption3 = new UI.MenuOption(60, t1Score, OpenGL.INNER_WIDTH - 60, t1Score + UI.UICore.BUTTON_HEIGHT, result);
-						currentOption3.forceNoHighlight = true;
-						currentOption3.overrideColor = Color.White;
-						currentOption3.overrideBackground = Color.Green;
-						_option.Add(currentOption3);
+						var resultRow = new UI.MenuOption(60, t1Score, OpenGL.INNER_WIDTH - 60, t1Score + UI.UICore.BUTTON_HEIGHT, result);
+						resultRow.forceNoHighlight = true;
+						resultRow.overrideColor = Color.White;
+						resultRow.overrideBackground = Color.Green;
+						_option.Add(resultRow);
 						t1Score += (UI.UICore.BUTTON_HEIGHT + 5);
 					}
 				}

@@ -22,13 +22,13 @@ namespace Cricket.Main
 
             // These arrays hold positions into Players rather than names, so the roster itself is
             // never reordered.
-            int[] timIndex = new int[TeamManager.Instance.TeamList[team].Players.Count];
+            int[] timingIndex = new int[TeamManager.Instance.TeamList[team].Players.Count];
             int[] skillIndex = new int[TeamManager.Instance.TeamList[team].Players.Count];
 
             //creating index arrays
             for (int i = 0; i < TeamManager.Instance.TeamList[team].Players.Count; i++)
             {
-                timIndex[i] = i;
+                timingIndex[i] = i;
                 skillIndex[i] = i;
             }
 
@@ -36,43 +36,43 @@ namespace Cricket.Main
             // both arrays in descending order.
             for (int i = 0; i < TeamManager.Instance.TeamList[team].Players.Count; i++)
             {
-                string a = TeamManager.Instance.TeamList[team].Players[timIndex[i]];
-                string b = TeamManager.Instance.TeamList[team].Players[skillIndex[i]];
+                string bestTimed = TeamManager.Instance.TeamList[team].Players[timingIndex[i]];
+                string bestSkilled = TeamManager.Instance.TeamList[team].Players[skillIndex[i]];
 
                 for (int j = i + 1; j < TeamManager.Instance.TeamList[team].Players.Count; j++)
                 {
-                    string x = TeamManager.Instance.TeamList[team].Players[timIndex[j]];
-                    string y = TeamManager.Instance.TeamList[team].Players[skillIndex[j]];
+                    string timingCandidate = TeamManager.Instance.TeamList[team].Players[timingIndex[j]];
+                    string skillCandidate = TeamManager.Instance.TeamList[team].Players[skillIndex[j]];
 
-                    if (PlayerDescriptionManager.Instance.List[x].Timing > PlayerDescriptionManager.Instance.List[a].Timing)
+                    if (PlayerDescriptionManager.Instance.List[timingCandidate].Timing > PlayerDescriptionManager.Instance.List[bestTimed].Timing)
                     {
-                        int t = timIndex[i];
-                        timIndex[i] = timIndex[j];
-                        timIndex[j] = t;
+                        int t = timingIndex[i];
+                        timingIndex[i] = timingIndex[j];
+                        timingIndex[j] = t;
                         // The current best is tracked so later candidates are compared against the
                         // new leader, not the original slot i.
-                        a = x;
+                        bestTimed = timingCandidate;
                     }
 
-                    if (PlayerDescriptionManager.Instance.List[y].Skill > PlayerDescriptionManager.Instance.List[b].Skill)
+                    if (PlayerDescriptionManager.Instance.List[skillCandidate].Skill > PlayerDescriptionManager.Instance.List[bestSkilled].Skill)
                     {
                         int r = skillIndex[i];
                         skillIndex[i] = skillIndex[j];
                         skillIndex[j] = r;
-                        b = y;
+                        bestSkilled = skillCandidate;
                     }
                 }
             }
 
             for (int i = 0; i < TeamManager.Instance.TeamList[team].Players.Count; i++)
             {
-                string a = TeamManager.Instance.TeamList[team].Players[skillIndex[i]];
-                string b = TeamManager.Instance.TeamList[team].Players[timIndex[i]];
+                string bySkill = TeamManager.Instance.TeamList[team].Players[skillIndex[i]];
+                string byTiming = TeamManager.Instance.TeamList[team].Players[timingIndex[i]];
 
                 //calculating batting strength
                 if (i < 6)
                 {
-                    battingStrength += ((PlayerDescriptionManager.Instance.List[b].Timing/100f));
+                    battingStrength += ((PlayerDescriptionManager.Instance.List[byTiming].Timing/100f));
                 }
             }
 
@@ -91,40 +91,40 @@ namespace Cricket.Main
             float bowlingStrength = 0;
             int bowlingStrengthCount = 0;
 
-            int[] timIndex = new int[TeamManager.Instance.TeamList[team].Players.Count];
+            int[] timingIndex = new int[TeamManager.Instance.TeamList[team].Players.Count];
             int[] skillIndex = new int[TeamManager.Instance.TeamList[team].Players.Count];
 
             //creating index arrays
             for (int i = 0; i < TeamManager.Instance.TeamList[team].Players.Count; i++)
             {
-                timIndex[i] = i;
+                timingIndex[i] = i;
                 skillIndex[i] = i;
             }
 
             for (int i = 0; i < TeamManager.Instance.TeamList[team].Players.Count; i++)
             {
-                string a = TeamManager.Instance.TeamList[team].Players[timIndex[i]];
-                string b = TeamManager.Instance.TeamList[team].Players[skillIndex[i]];
+                string bestTimed = TeamManager.Instance.TeamList[team].Players[timingIndex[i]];
+                string bestSkilled = TeamManager.Instance.TeamList[team].Players[skillIndex[i]];
 
                 for (int j = i + 1; j < TeamManager.Instance.TeamList[team].Players.Count; j++)
                 {
-                    string x = TeamManager.Instance.TeamList[team].Players[timIndex[j]];
-                    string y = TeamManager.Instance.TeamList[team].Players[skillIndex[j]];
+                    string timingCandidate = TeamManager.Instance.TeamList[team].Players[timingIndex[j]];
+                    string skillCandidate = TeamManager.Instance.TeamList[team].Players[skillIndex[j]];
 
-                    if (PlayerDescriptionManager.Instance.List[x].Timing > PlayerDescriptionManager.Instance.List[a].Timing)
+                    if (PlayerDescriptionManager.Instance.List[timingCandidate].Timing > PlayerDescriptionManager.Instance.List[bestTimed].Timing)
                     {
-                        int t = timIndex[i];
-                        timIndex[i] = timIndex[j];
-                        timIndex[j] = t;
-                        a = x;
+                        int t = timingIndex[i];
+                        timingIndex[i] = timingIndex[j];
+                        timingIndex[j] = t;
+                        bestTimed = timingCandidate;
                     }
 
-                    if (PlayerDescriptionManager.Instance.List[y].Skill > PlayerDescriptionManager.Instance.List[b].Skill)
+                    if (PlayerDescriptionManager.Instance.List[skillCandidate].Skill > PlayerDescriptionManager.Instance.List[bestSkilled].Skill)
                     {
                         int r = skillIndex[i];
                         skillIndex[i] = skillIndex[j];
                         skillIndex[j] = r;
-                        b = y;
+                        bestSkilled = skillCandidate;
                     }
                 }
             }
@@ -133,13 +133,13 @@ namespace Cricket.Main
             // player qualifies.
             for (int i = 0; i < TeamManager.Instance.TeamList[team].Players.Count; i++)
             {
-                string a = TeamManager.Instance.TeamList[team].Players[skillIndex[i]];
-                string b = TeamManager.Instance.TeamList[team].Players[timIndex[i]];
+                string bySkill = TeamManager.Instance.TeamList[team].Players[skillIndex[i]];
+                string byTiming = TeamManager.Instance.TeamList[team].Players[timingIndex[i]];
 
                 //calculating bowling strength
-                if (bowlingStrengthCount < 6 && ((PlayerDescriptionManager.Instance.List[a].Skill/ 100f) >= 0.5f))
+                if (bowlingStrengthCount < 6 && ((PlayerDescriptionManager.Instance.List[bySkill].Skill/ 100f) >= 0.5f))
                 {
-                    bowlingStrength += ((PlayerDescriptionManager.Instance.List[a].Skill/100f)); 
+                    bowlingStrength += ((PlayerDescriptionManager.Instance.List[bySkill].Skill/100f)); 
                     bowlingStrengthCount++;
                 }
             }
