@@ -67,19 +67,19 @@ namespace Cricket
                 }
                 if (firstRun)
                 {
-                    string result2 = "";
+                    string inningsSummary = "";
                     // Builds a summary such as "A:250/7|B:251/4", one "team:runs/wickets" entry
                     // per played innings, joined by '|' with no trailing separator.
                     for (int t = 0; t < Parent.InningNumber; ++t)
                     {
-                        result2 += Parent.InningStatistics[t].Team1 + ":" + Parent.InningStatistics[t].Runs.ToString() + "/" + Parent.InningStatistics[t].Wickets.ToString() + (t < Parent.InningNumber - 1 ? "|" : "");
+                        inningsSummary += Parent.InningStatistics[t].Team1 + ":" + Parent.InningStatistics[t].Runs.ToString() + "/" + Parent.InningStatistics[t].Wickets.ToString() + (t < Parent.InningNumber - 1 ? "|" : "");
                     }
                     // The summary goes to the outer instance when there is one, so nested games
                     // report to the top-level owner.
                     if (Parent.Parent != null)
-                        Parent.Parent.ChildResult.Add(result2);
+                        Parent.Parent.ChildResult.Add(inningsSummary);
                     else
-                        Parent.ChildResult.Add(result2);
+                        Parent.ChildResult.Add(inningsSummary);
 
                     // Leaves exactly one state under this screen on the stack: the one
                     // PeekIntoState returns. Every other state is dropped.
@@ -171,21 +171,21 @@ namespace Cricket
                                         // "A vs B".
                                         for (int t = 1; t < 2 + 1; ++t)
                                         {
-                                            var res = Parent.TournamentResult[lastResult - t];
-                                            if (res.IndexOf("@") != -1)
-                                                res = res.Split('@')[1];
-                                            res = res.Split(':')[0];
-                                            var res2 = Parent.TournamentResult[lastResult];
-                                            if (res2.IndexOf("@") != -1)
-                                                res2 = res2.Split('@')[1];
-                                            res2 = res2.Split(':')[0];
+                                            var fixtureTeams = Parent.TournamentResult[lastResult - t];
+                                            if (fixtureTeams.IndexOf("@") != -1)
+                                                fixtureTeams = fixtureTeams.Split('@')[1];
+                                            fixtureTeams = fixtureTeams.Split(':')[0];
+                                            var lastFixtureTeams = Parent.TournamentResult[lastResult];
+                                            if (lastFixtureTeams.IndexOf("@") != -1)
+                                                lastFixtureTeams = lastFixtureTeams.Split('@')[1];
+                                            lastFixtureTeams = lastFixtureTeams.Split(':')[0];
                                             // Each Substring expects " vs " in the text. A result
                                             // without it makes IndexOf return -1 and would throw
                                             // here.
-                                            string currteam1 = res.Substring(0, res.IndexOf(" vs"));
-                                            string currteam2 = res.Substring(res.IndexOf(" vs ") + 4);
-                                            string lastteam1 = res2.Substring(0, res2.IndexOf(" vs"));
-                                            string lastteam2 = res2.Substring(res2.IndexOf(" vs ") + 4);
+                                            string currteam1 = fixtureTeams.Substring(0, fixtureTeams.IndexOf(" vs"));
+                                            string currteam2 = fixtureTeams.Substring(fixtureTeams.IndexOf(" vs ") + 4);
+                                            string lastteam1 = lastFixtureTeams.Substring(0, lastFixtureTeams.IndexOf(" vs"));
+                                            string lastteam2 = lastFixtureTeams.Substring(lastFixtureTeams.IndexOf(" vs ") + 4);
                                             if (currteam1 == lastteam1 || currteam1 == lastteam2 || currteam2 == lastteam1 || currteam2 == lastteam2)
                                             {
                                                 same = true;
@@ -276,9 +276,9 @@ namespace Cricket
                                                 float add = 1f - (p.Height / 40f);
                                                 if (r.NextDouble() < add)
                                                 {
-                                                    float add2 = (1f / 1024f);
+                                                    float weightGainRatio = (1f / 1024f);
                                                     p.Height += 1f / 32f;
-                                                    p.Weight += add2 * p.Weight;
+                                                    p.Weight += weightGainRatio * p.Weight;
                                                 }
                                             }
                                             // dot mixes cardio training against quality of life. A
@@ -388,17 +388,16 @@ namespace Cricket
                                                 // QualityOfLife is the plain average of inverted
                                                 // form, weighted equipment durability and inverted
                                                 // popularity.
-                                                var total2 = (form + yields + (1f-p.Popularity)) / 3f;
-                                                p.QualityOfLife = total2;
+                                                p.QualityOfLife = (form + yields + (1f-p.Popularity)) / 3f;
                                             }
                                         }
                                     }
                                 }
                                 // Equipment restocking runs for every AI player after each career
                                 // fixture, whether or not the calendar moved.
-                                var ids2 = new string[PlayerDescriptionManager.Instance.List.Keys.Count];
-                                PlayerDescriptionManager.Instance.List.Keys.CopyTo(ids2, 0);
-                                foreach (string id in ids2)
+                                var playerIds = new string[PlayerDescriptionManager.Instance.List.Keys.Count];
+                                PlayerDescriptionManager.Instance.List.Keys.CopyTo(playerIds, 0);
+                                foreach (string id in playerIds)
                                 {
                                     PlayerDescription p = PlayerDescriptionManager.Instance.List[id];
                                     if (!p.IsPlayer)
@@ -429,22 +428,22 @@ namespace Cricket
                                                 // Players in debt never buy.
                                                 if (r.NextDouble() < 1f - durs[q] && p.Money >= 0)
                                                 {
-                                                    int mPrice2 = 0;
+                                                    int bestPrice = 0;
                                                     string selection = "";
                                                     // Picks the most expensive item the player can
                                                     // afford in that category.
                                                     foreach (var spid in EquipmentDescriptionManager.Instance.List[enums[q]].Keys)
                                                     {
-                                                        if (EquipmentDescriptionManager.Instance.List[enums[q]][spid].Cost > mPrice2 && p.Money >= EquipmentDescriptionManager.Instance.List[enums[q]][spid].Cost)
+                                                        if (EquipmentDescriptionManager.Instance.List[enums[q]][spid].Cost > bestPrice && p.Money >= EquipmentDescriptionManager.Instance.List[enums[q]][spid].Cost)
                                                         {
-                                                            mPrice2 = EquipmentDescriptionManager.Instance.List[enums[q]][spid].Cost;
+                                                            bestPrice = EquipmentDescriptionManager.Instance.List[enums[q]][spid].Cost;
                                                             selection = spid;
                                                         }
                                                     }
-                                                    if (mPrice2 > 0)
+                                                    if (bestPrice > 0)
                                                     {
                                                         p.AddEquipment(selection, enums[q]);
-                                                        p.Money -= mPrice2;
+                                                        p.Money -= bestPrice;
                                                         // After a purchase, q = -1 restarts the scan from
                                                         // the bat, using the durabilities computed before
                                                         // the purchase. Spending stops once no affordable
@@ -566,10 +565,10 @@ namespace Cricket
                                             // Each run above or below expectation shifts form by
                                             // 0.01. For example, 70 runs against an expected 40
                                             // gives +0.3, which is capped to 0.1.
-                                            scoreTends = Math.Min(0.1f, Math.Max(0f, ((float)Parent.InningStatistics[n].Batsman[id].Runs - (float)percentile) / 10f));
+                                            scoreTends = Math.Min(0.1f, Math.Max(0f, ((float)Parent.InningStatistics[n].Batsman[id].Runs - percentile) / 10f));
                                         }
                                         else {
-                                            scoreTends = Math.Min(0.1f, Math.Max(-0.1f, ((float)Parent.InningStatistics[n].Batsman[id].Runs - (float)percentile) / 10f));
+                                            scoreTends = Math.Min(0.1f, Math.Max(-0.1f, ((float)Parent.InningStatistics[n].Batsman[id].Runs - percentile) / 10f));
                                         }
                                         // The batting rating changes by the form trend times the
                                         // opposing bowling strength times the runs, and never
@@ -664,9 +663,9 @@ namespace Cricket
                                         if (Parent.IsCareer || Parent.isManager) {
                                             // Lower quality of life makes popularity swing harder.
                                             // At QualityOfLife 0.25 the step grows by 9.4%.
-                                            float total2 = 0.75f - (PlayerDescriptionManager.Instance.List[id].QualityOfLife - 0.25f);
+                                            float qualityOfLifeGap = 0.75f - (PlayerDescriptionManager.Instance.List[id].QualityOfLife - 0.25f);
 
-                                            scoreTends *= 1f + (total2 * 0.125f);
+                                            scoreTends *= 1f + (qualityOfLifeGap * 0.125f);
 
                                             PlayerDescriptionManager.Instance.List[id].Popularity += scoreTends;
                                             if (PlayerDescriptionManager.Instance.List[id].Popularity < 0f)
@@ -740,9 +739,9 @@ namespace Cricket
                                                 // An average below the skill-based expectation of 28
                                                 // to 38 runs per wicket lifts form. Each run better
                                                 // adds 0.01, capped at ±0.1.
-                                                float percentile2 = (float)Parent.InningStatistics[n].Bowler[key].Runs / (float)Parent.InningStatistics[n].Bowler[key].Wickets;
+                                                float bowlingAverage = (float)Parent.InningStatistics[n].Bowler[key].Runs / (float)Parent.InningStatistics[n].Bowler[key].Wickets;
                                                 float percentile = 28f + (1f - (PlayerDescriptionManager.Instance.List[key].OriginalSkill * PlayerDescriptionManager.Instance.List[key].BowlingForm / 100f)) * 10;
-                                                scoreTends = Math.Min(0.1f, Math.Max(-0.1f, (percentile - percentile2) / 10f));
+                                                scoreTends = Math.Min(0.1f, Math.Max(-0.1f, (percentile - bowlingAverage) / 10f));
                                             }
                                             else {
                                                 // A bowler with no wickets loses up to 0.1, less the
@@ -757,29 +756,29 @@ namespace Cricket
                                             if (PlayerDescriptionManager.Instance.List[key].scoreBowling < 500f)
                                                 PlayerDescriptionManager.Instance.List[key].scoreBowling = 500f;
 
-                                            // percentile3 is the economy expected for the skill.
+                                            // expectedEconomy is the economy expected for the skill.
                                             // For example, in a T20 at skill 80 it is 8.5 - 2.0 =
                                             // 6.5.
-                                            var percentile3 = 1f;
+                                            var expectedEconomy = 1f;
                                             if (Parent.Mode == GameInstance.GameMode.Test)
                                             {
-                                                percentile3 = 3.50f - (1f * (PlayerDescriptionManager.Instance.List[key].OriginalSkill / 100f));
+                                                expectedEconomy = 3.50f - (1f * (PlayerDescriptionManager.Instance.List[key].OriginalSkill / 100f));
                                             }
                                             else if (Parent.Mode == GameInstance.GameMode.OneDay || Parent.Mode == GameInstance.GameMode.Split || Parent.Mode == GameInstance.GameMode.Pro40 || Parent.Mode == GameInstance.GameMode.Pro45)
                                             {
-                                                percentile3 = 6f - (2f * (PlayerDescriptionManager.Instance.List[key].OriginalSkill / 100f));
+                                                expectedEconomy = 6f - (2f * (PlayerDescriptionManager.Instance.List[key].OriginalSkill / 100f));
                                             }
                                             else if (Parent.Mode == GameInstance.GameMode.T20)
                                             {
-                                                percentile3 = 8.5f - (2.5f * (PlayerDescriptionManager.Instance.List[key].OriginalSkill / 100f));
+                                                expectedEconomy = 8.5f - (2.5f * (PlayerDescriptionManager.Instance.List[key].OriginalSkill / 100f));
                                             }
                                             else {
-                                                percentile3 = 12.5f - (2.5f * (PlayerDescriptionManager.Instance.List[key].OriginalSkill / 100f));
+                                                expectedEconomy = 12.5f - (2.5f * (PlayerDescriptionManager.Instance.List[key].OriginalSkill / 100f));
                                             }
 
                                             // Economy above the expected value adds to scoreTends,
                                             // at half weight and capped at ±0.05.
-                                            scoreTends += Math.Min(0.1f, Math.Max(-0.1f, (Parent.InningStatistics[n].Bowler[key].Economy - percentile3) / 2.5f)) * 0.5f;
+                                            scoreTends += Math.Min(0.1f, Math.Max(-0.1f, (Parent.InningStatistics[n].Bowler[key].Economy - expectedEconomy) / 2.5f)) * 0.5f;
 
                                             if (Parent.IsCareer || Parent.isManager) {
                                                 var injury = PlayerDescriptionManager.Instance.List[key].Injury;
@@ -854,9 +853,9 @@ namespace Cricket
                                             // Bowling popularity changes only in a career game,
                                             // unlike batting, which also changes in manager mode.
                                             if (Parent.IsCareer) {
-                                                float total2 = 0.75f - (PlayerDescriptionManager.Instance.List[key].QualityOfLife - 0.25f);
+                                                float qualityOfLifeGap = 0.75f - (PlayerDescriptionManager.Instance.List[key].QualityOfLife - 0.25f);
 
-                                                scoreTends *= 1f + (total2 * 0.125f);
+                                                scoreTends *= 1f + (qualityOfLifeGap * 0.125f);
                                                 
                                                 PlayerDescriptionManager.Instance.List[key].Popularity += scoreTends;
                                                 if (PlayerDescriptionManager.Instance.List[key].Popularity < 0f)
@@ -1055,10 +1054,10 @@ namespace Cricket
                                         }
                                         if (Parent.InningStatistics[n].Batsman[key].HowOut.Length == 0)
                                         {
-                                            scoreTends = Math.Min(0.1f, Math.Max(0f, ((float)Parent.InningStatistics[n].Batsman[key].Runs - (float)percentile) / 10f));
+                                            scoreTends = Math.Min(0.1f, Math.Max(0f, ((float)Parent.InningStatistics[n].Batsman[key].Runs - percentile) / 10f));
                                         }
                                         else {
-                                            scoreTends = Math.Min(0.1f, Math.Max(-0.1f, ((float)Parent.InningStatistics[n].Batsman[key].Runs - (float)percentile) / 10f));
+                                            scoreTends = Math.Min(0.1f, Math.Max(-0.1f, ((float)Parent.InningStatistics[n].Batsman[key].Runs - percentile) / 10f));
                                         }
                                         PlayerDescriptionManager.Instance.List[key].scoreBatting += (int)(scoreTends * (TeamManager.Instance.GetBowlingTeamStrength(Parent.InningStatistics[n].Team2) * 10f) * Parent.InningStatistics[n].Batsman[key].Runs);
                                         if (PlayerDescriptionManager.Instance.List[key].scoreBatting < 500f)
@@ -1145,9 +1144,9 @@ namespace Cricket
                                             }
                                             if (Parent.InningStatistics[n].Bowler[key].Wickets > 0)
                                             {
-                                                float percentile2 = (float)Parent.InningStatistics[n].Bowler[key].Runs / (float)Parent.InningStatistics[n].Bowler[key].Wickets;
+                                                float bowlingAverage = (float)Parent.InningStatistics[n].Bowler[key].Runs / (float)Parent.InningStatistics[n].Bowler[key].Wickets;
                                                 float percentile = 28f + (1f - (PlayerDescriptionManager.Instance.List[key].OriginalSkill * PlayerDescriptionManager.Instance.List[key].BowlingForm / 100f)) * 10;
-                                                scoreTends = Math.Min(0.1f, Math.Max(-0.1f, (percentile - percentile2) / 10f));
+                                                scoreTends = Math.Min(0.1f, Math.Max(-0.1f, (percentile - bowlingAverage) / 10f));
                                             }
                                             else {
                                                 // The friendly path multiplies by BowlingForm here,
@@ -1159,24 +1158,24 @@ namespace Cricket
                                             if (PlayerDescriptionManager.Instance.List[key].scoreBowling < 500f)
                                                 PlayerDescriptionManager.Instance.List[key].scoreBowling = 500f;
 
-                                            var percentile3 = 1f;
+                                            var expectedEconomy = 1f;
                                             if (Parent.Mode == GameInstance.GameMode.Test)
                                             {
-                                                percentile3 = 3.50f - (1f * (PlayerDescriptionManager.Instance.List[key].OriginalSkill / 100f));
+                                                expectedEconomy = 3.50f - (1f * (PlayerDescriptionManager.Instance.List[key].OriginalSkill / 100f));
                                             }
                                             else if (Parent.Mode == GameInstance.GameMode.OneDay || Parent.Mode == GameInstance.GameMode.Split || Parent.Mode == GameInstance.GameMode.Pro40 || Parent.Mode == GameInstance.GameMode.Pro45)
                                             {
-                                                percentile3 = 6f - (2f * (PlayerDescriptionManager.Instance.List[key].OriginalSkill / 100f));
+                                                expectedEconomy = 6f - (2f * (PlayerDescriptionManager.Instance.List[key].OriginalSkill / 100f));
                                             }
                                             else if (Parent.Mode == GameInstance.GameMode.T20)
                                             {
-                                                percentile3 = 8.5f - (2.5f * (PlayerDescriptionManager.Instance.List[key].OriginalSkill / 100f));
+                                                expectedEconomy = 8.5f - (2.5f * (PlayerDescriptionManager.Instance.List[key].OriginalSkill / 100f));
                                             }
                                             else {
-                                                percentile3 = 12.50f - (2.5f * (PlayerDescriptionManager.Instance.List[key].OriginalSkill / 100f));
+                                                expectedEconomy = 12.50f - (2.5f * (PlayerDescriptionManager.Instance.List[key].OriginalSkill / 100f));
                                             }
 
-                                            scoreTends += Math.Min(0.1f, Math.Max(-0.1f, (Parent.InningStatistics[n].Bowler[key].Economy - percentile3) / 2.5f)) * 0.5f;
+                                            scoreTends += Math.Min(0.1f, Math.Max(-0.1f, (Parent.InningStatistics[n].Bowler[key].Economy - expectedEconomy) / 2.5f)) * 0.5f;
 
                                             switch (Parent.Mode)
                                             {
@@ -1254,7 +1253,7 @@ namespace Cricket
                             {
                                 string careerPlayer = Parent.isManager ? null : Parent.FindCareerPlayer();
                                 handledStats = true;
-                                Dictionary<string, int[]> c4ws = new Dictionary<string, int[]>();
+                                Dictionary<string, int[]> matchFigures = new Dictionary<string, int[]>();
                                 for (int b = 0; b < TeamManager.Instance.TeamList[Parent.BattingTeam].Players.Count; ++b)
                                 {
                                     var id = TeamManager.Instance.TeamList[Parent.BattingTeam].Players[b];
@@ -1406,8 +1405,8 @@ namespace Cricket
                                                 // The ODI strike rate moves toward this innings by
                                                 // the relative gap, scaled between 0.75 and 1.0 by
                                                 // timing, and stays within 50 to 150.
-                                                float srs2 = ((srs - PlayerDescriptionManager.Instance.List[key].DefaultStrikeRateODI) / PlayerDescriptionManager.Instance.List[key].DefaultStrikeRateODI) * (0.75f + 0.25f * (PlayerDescriptionManager.Instance.List[key].Timing / 100f));
-                                                PlayerDescriptionManager.Instance.List[key].DefaultStrikeRateODI += srs2;
+                                                float strikeRateShift = ((srs - PlayerDescriptionManager.Instance.List[key].DefaultStrikeRateODI) / PlayerDescriptionManager.Instance.List[key].DefaultStrikeRateODI) * (0.75f + 0.25f * (PlayerDescriptionManager.Instance.List[key].Timing / 100f));
+                                                PlayerDescriptionManager.Instance.List[key].DefaultStrikeRateODI += strikeRateShift;
                                                 if (PlayerDescriptionManager.Instance.List[key].DefaultStrikeRateODI > 150)
                                                     PlayerDescriptionManager.Instance.List[key].DefaultStrikeRateODI = 150f;
                                                 if (PlayerDescriptionManager.Instance.List[key].DefaultStrikeRateODI < 50)
@@ -1530,13 +1529,13 @@ namespace Cricket
                                                     PlayerDescriptionManager.Instance.List[key].career[Parent.Mode].fwHauls2++;
                                                     PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode][PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode].Count - 1].fwHauls2++;
                                                 }
-                                                // c4ws adds up each bowler's wickets and runs over
+                                                // matchFigures adds up each bowler's wickets and runs over
                                                 // the match for the best-match-figures record.
-                                                if (!c4ws.ContainsKey(key)) c4ws.Add(key, new int[] { Parent.InningStatistics[n].Bowler[key].Wickets, Parent.InningStatistics[n].Bowler[key].Runs });
+                                                if (!matchFigures.ContainsKey(key)) matchFigures.Add(key, new int[] { Parent.InningStatistics[n].Bowler[key].Wickets, Parent.InningStatistics[n].Bowler[key].Runs });
                                                 else
                                                 {
-                                                    c4ws[key][0] += Parent.InningStatistics[n].Bowler[key].Wickets;
-                                                    c4ws[key][1] += Parent.InningStatistics[n].Bowler[key].Runs;
+                                                    matchFigures[key][0] += Parent.InningStatistics[n].Bowler[key].Wickets;
+                                                    matchFigures[key][1] += Parent.InningStatistics[n].Bowler[key].Runs;
                                                 }
                                                 if (Parent.InningStatistics[n].Bowler[key].Wickets > PlayerDescriptionManager.Instance.List[key].career[Parent.Mode].bWickets || 
                                                     (Parent.InningStatistics[n].Bowler[key].Wickets == PlayerDescriptionManager.Instance.List[key].career[Parent.Mode].bWickets && Parent.InningStatistics[n].Bowler[key].Runs < PlayerDescriptionManager.Instance.List[key].career[Parent.Mode].bRuns))
@@ -1555,20 +1554,20 @@ namespace Cricket
                                         }
                                     }
                                 }
-                                foreach (string key in c4ws.Keys)
+                                foreach (string key in matchFigures.Keys)
                                 {
-                                    if (c4ws[key][0] > PlayerDescriptionManager.Instance.List[key].career[Parent.Mode].bWickets2 ||
-                                                    (c4ws[key][0] == PlayerDescriptionManager.Instance.List[key].career[Parent.Mode].bWickets2 && c4ws[key][1] < PlayerDescriptionManager.Instance.List[key].career[Parent.Mode].bRuns2))
+                                    if (matchFigures[key][0] > PlayerDescriptionManager.Instance.List[key].career[Parent.Mode].bWickets2 ||
+                                                    (matchFigures[key][0] == PlayerDescriptionManager.Instance.List[key].career[Parent.Mode].bWickets2 && matchFigures[key][1] < PlayerDescriptionManager.Instance.List[key].career[Parent.Mode].bRuns2))
                                     {
-                                        PlayerDescriptionManager.Instance.List[key].career[Parent.Mode].bWickets2 = c4ws[key][0];
-                                        PlayerDescriptionManager.Instance.List[key].career[Parent.Mode].bRuns2 = c4ws[key][1];
+                                        PlayerDescriptionManager.Instance.List[key].career[Parent.Mode].bWickets2 = matchFigures[key][0];
+                                        PlayerDescriptionManager.Instance.List[key].career[Parent.Mode].bRuns2 = matchFigures[key][1];
                                     }
-                                    if (c4ws[key][0] > PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode][PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode].Count - 1].bWickets2 ||
-                                    (c4ws[key][0] == PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode][PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode].Count - 1].bWickets2 && 
-                                    c4ws[key][1] < PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode][PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode].Count - 1].bRuns2))
+                                    if (matchFigures[key][0] > PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode][PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode].Count - 1].bWickets2 ||
+                                    (matchFigures[key][0] == PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode][PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode].Count - 1].bWickets2 && 
+                                    matchFigures[key][1] < PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode][PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode].Count - 1].bRuns2))
                                     {
-                                        PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode][PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode].Count - 1].bWickets2 = c4ws[key][0];
-                                        PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode][PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode].Count - 1].bRuns2 = c4ws[key][1];
+                                        PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode][PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode].Count - 1].bWickets2 = matchFigures[key][0];
+                                        PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode][PlayerDescriptionManager.Instance.List[key].careerHistory[Parent.Mode].Count - 1].bRuns2 = matchFigures[key][1];
                                     }
                                 }
                                 // The leaderboard is updated only for a career player who actually
