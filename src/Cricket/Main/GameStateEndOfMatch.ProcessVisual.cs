@@ -231,7 +231,7 @@ namespace Cricket.Main
 							// the opposing side's average timing instead.
 							if (dismissals == 0)
 							{
-								score = CalculateBowlerScore2(player, times);
+								score = CalculateWicketlessBowlerScore(player, times);
 							}
 						}
 						// Second half: the same innings seen from the other side, with skills and
@@ -300,7 +300,7 @@ namespace Cricket.Main
 							float score = this.GetPlayerScore(player, 1);
 							if (dismissals == 0)
 							{
-								score = CalculateBowlerScore2(player, times);
+								score = CalculateWicketlessBowlerScore(player, times);
 							}
 						}
 						// Swaps the roles for the next innings, matching the alternation assumed

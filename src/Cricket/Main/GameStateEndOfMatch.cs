@@ -669,10 +669,10 @@ namespace Cricket.Main
             return score;
         }
 
-        private float CalculateBowlerScore2(string bowler, float skill)
+        private float CalculateWicketlessBowlerScore(string bowler, float opponentTiming)
         {
             float score = GetPlayerScore(bowler, 1);
-            float opponentScore = skill * 1000f;
+            float opponentScore = opponentTiming * 1000f;
 
             if(OptionsManager.Instance.OUT_DEBUG && GameInstance.VERBOSE)
                 GameInstance.NOPLn(bowler + " : " + score + " vs " + opponentScore + " = " + (score + 1 * Math.Min(0, ((opponentScore - score) * .05f))));
