@@ -124,13 +124,13 @@ namespace Cricket.Main.GameObject
 			rep.Write(frame);
 			// Animation is space-padded to 64 characters because Read always consumes exactly 64
 			// chars.
-			String str = animation;
-			while (str.Length < 64)
+			String padded = animation;
+			while (padded.Length < 64)
 			{
-				str = str + " ";
+				padded = padded + " ";
 			}
 
-			rep.Write(str.ToCharArray());
+			rep.Write(padded.ToCharArray());
 		}
 
 		/// <summary>
@@ -177,12 +177,12 @@ namespace Cricket.Main.GameObject
 			replay.previousPosition.Y = rep.ReadSingle();
 			replay.previousPosition.Z = rep.ReadSingle();
 			replay.frame = rep.ReadInt32();
-			var charset = new char[64];
-			charset = rep.ReadChars(64);
+			var animationChars = new char[64];
+			animationChars = rep.ReadChars(64);
 			replay.animation = "";
 			for (int i = 0; i < 64; i++)
 			{
-				replay.animation = replay.animation + charset[i].ToString();
+				replay.animation = replay.animation + animationChars[i].ToString();
 			}
 
 			// Trim removes the padding, and also any leading or trailing spaces that were part of

@@ -120,12 +120,11 @@ namespace Cricket.Main.GameObject
 		/// </summary>
 		public virtual void Deserialize(StringReader dat)
 		{
-			string l = dat.ReadLine();
-			string[] p = l.Split(',');
+			string[] coords = dat.ReadLine().Split(',');
 
-			position.X = float.Parse(p[0], CultureInfo.InvariantCulture);
-			position.Y = float.Parse(p[1], CultureInfo.InvariantCulture);
-			position.Z = float.Parse(p[2], CultureInfo.InvariantCulture);
+			position.X = float.Parse(coords[0], CultureInfo.InvariantCulture);
+			position.Y = float.Parse(coords[1], CultureInfo.InvariantCulture);
+			position.Z = float.Parse(coords[2], CultureInfo.InvariantCulture);
 
 			animation = dat.ReadLine();
 			frame = int.Parse(dat.ReadLine());

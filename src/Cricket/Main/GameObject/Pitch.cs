@@ -100,10 +100,10 @@ namespace Cricket.Main.GameObject
 			{
                 float x = Position.X;
                 float y = Position.Y;
-                // width and height hold far-edge coordinates, not sizes. With X = -40 and
-                // PITCH_WIDTH 80, width is 40.
-                float width = x + PitchDescription.PITCH_WIDTH;
-                float height = y + PitchDescription.PITCH_LENGTH;
+                // farX and farY hold far-edge coordinates, not sizes. With X = -40 and
+                // PITCH_WIDTH 80, farX is 40.
+                float farX = x + PitchDescription.PITCH_WIDTH;
+                float farY = y + PitchDescription.PITCH_LENGTH;
 
                 float x1 = 0;
                 float x2 = x1 + 0.29296875f;
@@ -113,15 +113,15 @@ namespace Cricket.Main.GameObject
 
                 IsoModel iso = new IsoModel();
                 iso.Texture = global::Resources.Textures.TextureManager.Instance.GetTexture(global::Resources.Sprites.SpritesheetManager.Instance.GetSpriteSheet(sheet).Texture,true);
-                iso.AddQuad(0.000001f, new Vector3D(x, y, 0.1f), new Vector3D(width, y, 0.1f), new Vector3D(width, height, 0.1f), new Vector3D(x, height, 0.1f), new Vector2D(x1, y1), new Vector2D(x2, y1), new Vector2D(x2, y2), new Vector2D(x1, y2), 1);
+                iso.AddQuad(0.000001f, new Vector3D(x, y, 0.1f), new Vector3D(farX, y, 0.1f), new Vector3D(farX, farY, 0.1f), new Vector3D(x, farY, 0.1f), new Vector2D(x1, y1), new Vector2D(x2, y1), new Vector2D(x2, y2), new Vector2D(x1, y2), 1);
                 iso = iso.Triangulate(0.00001f);
 
-                AnimatedModel model2 = new AnimatedModel(iso, false);
-                model2.Texture = iso.Texture;
-                model2.Prepare(true, false, false);
-                model2.AlphaTest = false;
+                AnimatedModel builtModel = new AnimatedModel(iso, false);
+                builtModel.Texture = iso.Texture;
+                builtModel.Prepare(true, false, false);
+                builtModel.AlphaTest = false;
 
-                ModelCache.AddModel("pitch", model2);
+                ModelCache.AddModel("pitch", builtModel);
 			}
 
 			// With ignore set, the call only makes sure the cached model exists and draws nothing.
@@ -159,8 +159,8 @@ namespace Cricket.Main.GameObject
 			// Both settings and the translation are restored afterwards.
 			if (Parent.mode == GameInstance.GameMode.Test && Parent.pitchId != null && Parent.pitchId.Length > 0)
 			{
-				float a = 0.1f;
-				GL.Translate(0, 0, a);
+				float overlayLift = 0.1f;
+				GL.Translate(0, 0, overlayLift);
 
 				GL.Disable(All.DepthTest);
 				GL.DepthMask(false);
@@ -200,7 +200,7 @@ namespace Cricket.Main.GameObject
 				GL.Enable(All.DepthTest);
 				GL.DepthMask(true);
 
-				GL.Translate(0, 0, -a);
+				GL.Translate(0, 0, -overlayLift);
 
 				// The delivery puff is drawn only when the top state's exact type is
 				// GameStateDeliver; GetType does not match subclasses. The Count check keeps

@@ -158,9 +158,8 @@ namespace Cricket.Main.GameObject
 
     public void Render()
     {
-      var n = length;
-      var n1 = this.velocity.Normalize().Multiply(n);
-      var p = this.position.Add(n1);
+      var tail = this.velocity.Normalize().Multiply(length);
+      var end = this.position.Add(tail);
     }
 
     /// <summary>

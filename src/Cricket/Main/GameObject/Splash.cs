@@ -54,12 +54,12 @@ namespace Cricket.Main.GameObject
         this.position[i].Z = 0;
         this.prevPosition.Add(this.position[i].Copy());
         this.rand.Add(0.75f + (float)r.NextDouble() * 0.25f);
-        var rPI2_0 = (float)(r.NextDouble() * System.Math.PI * 2.0);
-        var rPI2_1 = (float)(r.NextDouble() * System.Math.PI * 2.0);
+        var angleX = (float)(r.NextDouble() * System.Math.PI * 2.0);
+        var angleY = (float)(r.NextDouble() * System.Math.PI * 2.0);
 
         // The two angles are drawn separately, so the direction is not a point on a circle.
         // Normalize spreads it to length speed.
-        var v = new Vector3D((float)System.Math.Cos(rPI2_0), (float)System.Math.Sin(rPI2_1), 0.0f).Normalize().Multiply(speed);
+        var v = new Vector3D((float)System.Math.Cos(angleX), (float)System.Math.Sin(angleY), 0.0f).Normalize().Multiply(speed);
         // The upward speed is 0.5 to 1.5 times speed, so droplets start rising and do not count as
         // landed right away.
         v.Z = (0.5f + (float)r.NextDouble() * 1.0f) * speed;

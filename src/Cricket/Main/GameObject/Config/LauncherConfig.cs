@@ -13,13 +13,13 @@ namespace Cricket.Main.GameObject.Config
         // Any read or parse failure, including a missing file or a short file, goes to the catch
         // block and sets every option to its default.
         FastFileReader r = new FastFileReader(Game.Asset("launcher.cfg"));
-        bool a;
+        bool skippedFlag;
         // The five flag lines are read only to move past them; their values are never used.
-        a = r.ReadLine().CompareTo("1") == 0;
-        a = r.ReadLine().CompareTo("1") == 0;
-        a = r.ReadLine().CompareTo("1") == 0;
-        a = r.ReadLine().CompareTo("1") == 0;
-        a = r.ReadLine().CompareTo("1") == 0;
+        skippedFlag = r.ReadLine().CompareTo("1") == 0;
+        skippedFlag = r.ReadLine().CompareTo("1") == 0;
+        skippedFlag = r.ReadLine().CompareTo("1") == 0;
+        skippedFlag = r.ReadLine().CompareTo("1") == 0;
+        skippedFlag = r.ReadLine().CompareTo("1") == 0;
         // This line is skipped without being read into any setting.
         r.ReadLine();
         OptionsManager.Instance.InternalWidth = int.Parse(r.ReadLine());
@@ -59,7 +59,7 @@ namespace Cricket.Main.GameObject.Config
       // Runs after the overrides, so the renderer always gets 960 by 540 with a pixel ratio of 1.
       OpenGL.INNER_WIDTH = OptionsManager.Instance.InternalWidth;
       OpenGL.INNER_HEIGHT = OptionsManager.Instance.InternalHeight;
-      OpenGL.PIXEL_RATIO = OptionsManager.Instance.PixelWidth / (float)OptionsManager.Instance.PixelHeight;
+      OpenGL.PIXEL_RATIO = OptionsManager.Instance.PixelWidth / OptionsManager.Instance.PixelHeight;
     }
   }
 }
