@@ -94,12 +94,12 @@ namespace Cricket.Main.GameObject
         public override string ToString()
         {
             Type type = this.GetType();
-            System.Reflection.PropertyInfo[] p = type.GetProperties();
+            System.Reflection.PropertyInfo[] properties = type.GetProperties();
             string s = "";
 
-            for (int a = 0; a < p.Length; a++)
+            for (int a = 0; a < properties.Length; a++)
             {
-                s = s + "Name: " + p[a].Name + " Value: " + p[a].GetValue(this, null) + "\r\n";
+                s = s + "Name: " + properties[a].Name + " Value: " + properties[a].GetValue(this, null) + "\r\n";
             }
 
             return s;
@@ -215,10 +215,10 @@ namespace Cricket.Main.GameObject
             {
                 // Dismissals are innings minus not-outs. For example, 400 runs in 10 innings with
                 // 2 not-outs gives 400/8 = 50. With no dismissals the average is -1.
-                int o = innings - notOuts;
-                if (o <= 0)
+                int dismissals = innings - notOuts;
+                if (dismissals <= 0)
                     return -1;
-                return (float)runs / (float)o;
+                return (float)runs / (float)dismissals;
             }
         }
         public float BowlingAve
@@ -372,22 +372,22 @@ namespace Cricket.Main.GameObject
                 year = int.Parse(dat.ReadLine());
                 // The count line must match the number of entries that follow, since each entry is
                 // read line by line without a marker.
-                int cnt = int.Parse(dat.ReadLine());
+                int count = int.Parse(dat.ReadLine());
                 _runs = new List<int>();
                 _balls = new List<int>();
                 _vs = new List<string>();
-                for (int a = 0; a < cnt; a++)
+                for (int a = 0; a < count; a++)
                 {
                     _runs.Add(int.Parse(dat.ReadLine()));
                     _balls.Add(int.Parse(dat.ReadLine()));
                     _vs.Add(dat.ReadLine());
                 }
-                cnt = int.Parse(dat.ReadLine());
+                count = int.Parse(dat.ReadLine());
                 _runs2 = new List<int>();
                 _balls2 = new List<int>();
                 _vs2 = new List<string>();
                 _wkts = new List<int>();
-                for (int a = 0; a < cnt; a++)
+                for (int a = 0; a < count; a++)
                 {
                     _runs2.Add(int.Parse(dat.ReadLine()));
                     _balls2.Add(int.Parse(dat.ReadLine()));

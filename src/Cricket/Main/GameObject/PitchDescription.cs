@@ -237,11 +237,11 @@ namespace Cricket.Main.GameObject
                             }
                         }
 
-                        float DRAW_BONUS = OptionsManager.Instance.ExpectedFCDraws + ((float)r.NextDouble() * 0.17f) - (float)drawCount / total;
-                        float DRAW_MULTI = (DRAW_BONUS > 0 ? 0.25f : 0.00f);
-                        spin -= spin * DRAW_MULTI;
-                        seam -= seam * DRAW_MULTI;
-                        swing -= swing * DRAW_MULTI;
+                        float drawBonus = OptionsManager.Instance.ExpectedFCDraws + ((float)r.NextDouble() * 0.17f) - (float)drawCount / total;
+                        float drawReduction = (drawBonus > 0 ? 0.25f : 0.00f);
+                        spin -= spin * drawReduction;
+                        seam -= seam * drawReduction;
+                        swing -= swing * drawReduction;
                     }
                 }
             }

@@ -187,38 +187,38 @@ namespace Cricket.Main.GameObject
 
             if (Dive != null)
             {
-                rep.Write((int)1);
+                rep.Write(1);
                 rep.Write(Dive.X);
                 rep.Write(Dive.Y);
                 rep.Write(Dive.Z);
             }
             else
             {
-                rep.Write((int)0);
+                rep.Write(0);
             }
 
             if (AtDefense != null)
             {
-                rep.Write((int)1);
+                rep.Write(1);
                 rep.Write(AtDefense.X);
                 rep.Write(AtDefense.Y);
                 rep.Write(AtDefense.Z);
             }
             else
             {
-                rep.Write((int)0);
+                rep.Write(0);
             }
 
             if (Direction != null)
             {
-                rep.Write((int)1);
+                rep.Write(1);
                 rep.Write(Direction.X);
                 rep.Write(Direction.Y);
                 rep.Write(Direction.Z);
             }
             else
             {
-                rep.Write((int)0);
+                rep.Write(0);
             }
 
             rep.Write(frame);
@@ -244,7 +244,7 @@ namespace Cricket.Main.GameObject
             }
             rep.Write(replayAnimation.ToCharArray());
 
-            rep.Write((float)TweenTime);
+            rep.Write(TweenTime);
         }
 
         public static PlayerReplay Read(BinaryReader rep)
@@ -261,24 +261,24 @@ namespace Cricket.Main.GameObject
             ret.previousPosition.Z = rep.ReadSingle();
 
             // Any flag value other than 1 means the vector is absent.
-            int check = rep.ReadInt32();
-            if (check == 1)
+            int presentFlag = rep.ReadInt32();
+            if (presentFlag == 1)
             {
                 ret.Dive = new Vector3D();
                 ret.Dive.X = rep.ReadSingle();
                 ret.Dive.Y = rep.ReadSingle();
                 ret.Dive.Z = rep.ReadSingle();
             }
-            check = rep.ReadInt32();
-            if (check == 1)
+            presentFlag = rep.ReadInt32();
+            if (presentFlag == 1)
             {
                 ret.AtDefense = new Vector3D();
                 ret.AtDefense.X = rep.ReadSingle();
                 ret.AtDefense.Y = rep.ReadSingle();
                 ret.AtDefense.Z = rep.ReadSingle();
             }
-            check = rep.ReadInt32();
-            if (check == 1)
+            presentFlag = rep.ReadInt32();
+            if (presentFlag == 1)
             {
                 ret.Direction = new Vector3D();
                 ret.Direction.X = rep.ReadSingle();
@@ -290,23 +290,23 @@ namespace Cricket.Main.GameObject
             ret.DY = rep.ReadSingle();
             ret.DZ = rep.ReadSingle();
 
-            char[] temp = new char[64];
-            temp = rep.ReadChars(64);
+            char[] nameChars = new char[64];
+            nameChars = rep.ReadChars(64);
             ret.animation = "";
             for (int a = 0; a < 64; a++)
             {
-                ret.animation += temp[a].ToString();
+                ret.animation += nameChars[a].ToString();
             }
             // Trim strips the padding, along with any leading or trailing spaces in the name
             // itself.
             ret.animation = ret.animation.Trim();
 
-            temp = new char[64];
-            temp = rep.ReadChars(64);
+            nameChars = new char[64];
+            nameChars = rep.ReadChars(64);
             ret.PrevAnimation = "";
             for (int a = 0; a < 64; a++)
             {
-                ret.PrevAnimation += temp[a].ToString();
+                ret.PrevAnimation += nameChars[a].ToString();
             }
             ret.PrevAnimation = ret.PrevAnimation.Trim();
 

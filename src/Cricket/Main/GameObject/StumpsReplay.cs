@@ -212,111 +212,111 @@ namespace Cricket.Main.GameObject
 			// Trim removes the padding spaces added by Write, along with any spaces at the ends of
 			// the original name.
 			ret.animation = ret.animation.Trim ();
-			int n = rep.ReadInt32();
+			int count = rep.ReadInt32();
 			// The list is created only for a positive count, so a list that was null or empty when
 			// written is null after reading. With a count of 3, nine floats follow.
-			if (n > 0)
+			if (count > 0)
 			{
 				ret.offset = new List<Vector3D> ();
 			}
-			for (int i = 0; i < n; i++) 
+			for (int i = 0; i < count; i++) 
 			{
-				Vector3D o = new Vector3D ();
-				o.X = rep.ReadSingle ();
-				o.Y = rep.ReadSingle ();
-				o.Z = rep.ReadSingle ();
-				ret.offset.Add (o);
+				Vector3D vector = new Vector3D ();
+				vector.X = rep.ReadSingle ();
+				vector.Y = rep.ReadSingle ();
+				vector.Z = rep.ReadSingle ();
+				ret.offset.Add (vector);
 			}
-			n = rep.ReadInt32 ();
-			if (n > 0)
+			count = rep.ReadInt32 ();
+			if (count > 0)
 			{
 				ret.rotation = new List<Vector3D> ();
 			}
-			for(int i=0;i<n;i++)
+			for(int i=0;i<count;i++)
 			{
-				Vector3D o = new Vector3D ();
-				o.X = rep.ReadSingle ();
-				o.Y = rep.ReadSingle ();
-				o.Z = rep.ReadSingle ();
-				ret.rotation.Add (o);
+				Vector3D vector = new Vector3D ();
+				vector.X = rep.ReadSingle ();
+				vector.Y = rep.ReadSingle ();
+				vector.Z = rep.ReadSingle ();
+				ret.rotation.Add (vector);
 			}
-			n = rep.ReadInt32 ();
-			if (n > 0)
+			count = rep.ReadInt32 ();
+			if (count > 0)
 			{
 				ret.rvelocity = new List<Vector3D> ();
 			}
-			for(int i=0;i<n;i++)
+			for(int i=0;i<count;i++)
 			{
-				Vector3D o = new Vector3D ();
-				o.X = rep.ReadSingle ();
-				o.Y = rep.ReadSingle ();
-				o.Z = rep.ReadSingle ();
-				ret.rvelocity.Add (o);
+				Vector3D vector = new Vector3D ();
+				vector.X = rep.ReadSingle ();
+				vector.Y = rep.ReadSingle ();
+				vector.Z = rep.ReadSingle ();
+				ret.rvelocity.Add (vector);
 			}
-			n = rep.ReadInt32();
-			if (n > 0)
+			count = rep.ReadInt32();
+			if (count > 0)
 			{
 				ret.velocity = new List<Vector3D> ();
 			}
-			for(int i=0;i<n;i++)
+			for(int i=0;i<count;i++)
 			{
-				Vector3D o = new Vector3D ();
-				o.X = rep.ReadSingle ();
-				o.Y = rep.ReadSingle ();
-				o.Z = rep.ReadSingle ();
-				ret.velocity.Add (o);
+				Vector3D vector = new Vector3D ();
+				vector.X = rep.ReadSingle ();
+				vector.Y = rep.ReadSingle ();
+				vector.Z = rep.ReadSingle ();
+				ret.velocity.Add (vector);
 			}
-			n = rep.ReadInt32 ();
-			if (n > 0)
+			count = rep.ReadInt32 ();
+			if (count > 0)
 			{
 				ret.brotation = new List<Vector3D> ();
 			}
-			for(int i=0;i<n;i++)
+			for(int i=0;i<count;i++)
 			{
-				Vector3D o = new Vector3D ();
-				o.X = rep.ReadSingle ();
-				o.Y = rep.ReadSingle ();
-				o.Z = rep.ReadSingle ();
-				ret.brotation.Add (o);
+				Vector3D vector = new Vector3D ();
+				vector.X = rep.ReadSingle ();
+				vector.Y = rep.ReadSingle ();
+				vector.Z = rep.ReadSingle ();
+				ret.brotation.Add (vector);
 			}
-			n = rep.ReadInt32 ();
-			if (n > 0)
+			count = rep.ReadInt32 ();
+			if (count > 0)
 			{
 				ret.boffset = new List<Vector3D> ();
 			}
-			for(int i=0;i<n;i++)
+			for(int i=0;i<count;i++)
 			{
-				Vector3D o = new Vector3D ();
-				o.X = rep.ReadSingle ();
-				o.Y = rep.ReadSingle ();
-				o.Z = rep.ReadSingle ();
-				ret.boffset.Add (o);
+				Vector3D vector = new Vector3D ();
+				vector.X = rep.ReadSingle ();
+				vector.Y = rep.ReadSingle ();
+				vector.Z = rep.ReadSingle ();
+				ret.boffset.Add (vector);
 			}
-			n = rep.ReadInt32 ();
-			if (n > 0)
+			count = rep.ReadInt32 ();
+			if (count > 0)
 			{
 				ret.bvelocity = new List<Vector3D> ();
 			}
-			for(int i=0;i<n;i++)
+			for(int i=0;i<count;i++)
 			{
-				Vector3D o = new Vector3D ();
-				o.X = rep.ReadSingle ();
-				o.Y = rep.ReadSingle ();
-				o.Z = rep.ReadSingle ();
-				ret.bvelocity.Add (o);
+				Vector3D vector = new Vector3D ();
+				vector.X = rep.ReadSingle ();
+				vector.Y = rep.ReadSingle ();
+				vector.Z = rep.ReadSingle ();
+				ret.bvelocity.Add (vector);
 			}
-			n = rep.ReadInt32 ();
-			if (n > 0)
+			count = rep.ReadInt32 ();
+			if (count > 0)
 			{
 				ret.brvelocity = new List<Vector3D> ();
 			}
-			for(int i=0;i<n;i++)
+			for(int i=0;i<count;i++)
 			{
-				Vector3D o = new Vector3D ();
-				o.X = rep.ReadSingle ();
-				o.Y = rep.ReadSingle ();
-				o.Z = rep.ReadSingle ();
-				ret.brvelocity.Add (o);
+				Vector3D vector = new Vector3D ();
+				vector.X = rep.ReadSingle ();
+				vector.Y = rep.ReadSingle ();
+				vector.Z = rep.ReadSingle ();
+				ret.brvelocity.Add (vector);
 			}
 			return ret;
 		}
@@ -343,12 +343,12 @@ namespace Cricket.Main.GameObject
 				rep.Write (position.Z);
 			}
 			rep.Write (frame);
-			string a = this.animation;
+			string padded = this.animation;
 			// Pads the name to 64 characters to match the fixed-width field that Read expects.
-			while (a.Length < 64) {
-				a = a + " ";
+			while (padded.Length < 64) {
+				padded = padded + " ";
 			}
-			rep.Write (a.ToCharArray ());
+			rep.Write (padded.ToCharArray ());
 			if (offset != null) {
 				rep.Write (offset.Count);
 				for (int i = 0; i < offset.Count; i++) {
