@@ -174,15 +174,15 @@ namespace Cricket.Main.GameObject
 			foreach (Team t in TeamManager.Instance.TeamList.Values)
 			{
 				List<string> order = new List<string>();
-				foreach (string n in t.Players)
-					if (List.ContainsKey(n) && !order.Contains(n))
-						order.Add(n);
+				foreach (string player in t.Players)
+					if (List.ContainsKey(player) && !order.Contains(player))
+						order.Add(player);
 				List<string> sorted = new List<string>(order);
 				sorted.Sort((a, b) =>
 				{
-					int pa = List[a].PreferredBattingPosition < 0 ? int.MaxValue : List[a].PreferredBattingPosition;
-					int pb = List[b].PreferredBattingPosition < 0 ? int.MaxValue : List[b].PreferredBattingPosition;
-					return pa != pb ? pa.CompareTo(pb) : order.IndexOf(a).CompareTo(order.IndexOf(b));
+					int positionA = List[a].PreferredBattingPosition < 0 ? int.MaxValue : List[a].PreferredBattingPosition;
+					int positionB = List[b].PreferredBattingPosition < 0 ? int.MaxValue : List[b].PreferredBattingPosition;
+					return positionA != positionB ? positionA.CompareTo(positionB) : order.IndexOf(a).CompareTo(order.IndexOf(b));
 				});
 				for (int i = 0; i < sorted.Count; i++)
 					List[sorted[i]].PreferredBattingPosition = i;
@@ -217,13 +217,13 @@ namespace Cricket.Main.GameObject
 			{
 				if (team == null || !TeamManager.Instance.TeamList.ContainsKey(team))
 					continue;
-				foreach (string n in TeamManager.Instance.TeamList[team].Players)
-					if (List.ContainsKey(n))
-						List[n].Train();
+				foreach (string player in TeamManager.Instance.TeamList[team].Players)
+					if (List.ContainsKey(player))
+						List[player].Train();
 			}
 		}
 
-		private static bool B(string s)
+		private static bool ParseFlag(string s)
 		{
 			return s == "1";
 		}
@@ -261,7 +261,7 @@ namespace Cricket.Main.GameObject
 				return null;
 
 			PlayerDescription p = new PlayerDescription();
-			bool ignore = PlayerDescription.Ignore;
+			bool savedIgnore = PlayerDescription.Ignore;
 			PlayerDescription.Ignore = true;
 			p.Name = name;
 			p.Nationality = f.ReadLine();
@@ -277,15 +277,15 @@ namespace Cricket.Main.GameObject
 			p.Mouth = int.Parse(f.ReadLine());
 			p.FacialHair = int.Parse(f.ReadLine());
 			p.Bat = int.Parse(f.ReadLine());
-			p.IsIndian = B(f.ReadLine());
+			p.IsIndian = ParseFlag(f.ReadLine());
 			p.BattingHand = (PlayerDescription.HandType)int.Parse(f.ReadLine());
 			p.BowlingHand = (PlayerDescription.HandType)int.Parse(f.ReadLine());
 			p.Type = (PlayerDescription.BowlerType)int.Parse(f.ReadLine());
 			p.Role = (PlayerDescription.PlayerRole)int.Parse(f.ReadLine());
-			p.Keeper = B(f.ReadLine());
-			p.Slip = B(f.ReadLine());
-			p.DeathBowler = B(f.ReadLine());
-			p.Lockable = B(f.ReadLine());
+			p.Keeper = ParseFlag(f.ReadLine());
+			p.Slip = ParseFlag(f.ReadLine());
+			p.DeathBowler = ParseFlag(f.ReadLine());
+			p.Lockable = ParseFlag(f.ReadLine());
 			p._Timing = float.Parse(f.ReadLine());
 			p._Skill = float.Parse(f.ReadLine());
 			p.BatShortMod = int.Parse(f.ReadLine());
@@ -329,18 +329,18 @@ namespace Cricket.Main.GameObject
 			p.Popularity = float.Parse(f.ReadLine());
 			p.Money = int.Parse(f.ReadLine());
 			p.Attributes = ReadList(f);
-			PlayerDescription.Ignore = ignore;
+			PlayerDescription.Ignore = savedIgnore;
 
 			p.BattingForm = 1;
 			p.BowlingForm = 1;
 			p.Level = 1;
-			if (!B(f.ReadLine()))
+			if (!ParseFlag(f.ReadLine()))
 				return p;
 
-			p.IsPlayer = B(f.ReadLine());
-			p.CanDelete = B(f.ReadLine());
-			p.IsCareerPlayer = B(f.ReadLine());
-			p.Reclassified = B(f.ReadLine());
+			p.IsPlayer = ParseFlag(f.ReadLine());
+			p.CanDelete = ParseFlag(f.ReadLine());
+			p.IsCareerPlayer = ParseFlag(f.ReadLine());
+			p.Reclassified = ParseFlag(f.ReadLine());
 			p.Level = int.Parse(f.ReadLine());
 			p.Experience = float.Parse(f.ReadLine());
 			p.NextExperience = float.Parse(f.ReadLine());
@@ -382,7 +382,7 @@ namespace Cricket.Main.GameObject
 			p.Fifties = int.Parse(f.ReadLine());
 			p.Hundreds = int.Parse(f.ReadLine());
 			p.HighestScore = int.Parse(f.ReadLine());
-			p.HighestNotOut = B(f.ReadLine());
+			p.HighestNotOut = ParseFlag(f.ReadLine());
 			p.MostRuns = int.Parse(f.ReadLine());
 			p.Wickets = int.Parse(f.ReadLine());
 			p.Balls = int.Parse(f.ReadLine());
@@ -455,14 +455,14 @@ namespace Cricket.Main.GameObject
 			{
 				GameInstance.GameMode mode = (GameInstance.GameMode)int.Parse(f.ReadLine());
 				int seasons = int.Parse(f.ReadLine());
-				List<CareerDescription> l = new List<CareerDescription>();
+				List<CareerDescription> seasonCareers = new List<CareerDescription>();
 				for (int j = 0; j < seasons; j++)
 				{
 					CareerDescription c = new CareerDescription();
 					c.Load(f);
-					l.Add(c);
+					seasonCareers.Add(c);
 				}
-				p.careerHistory[mode] = l;
+				p.careerHistory[mode] = seasonCareers;
 			}
 
 			count = int.Parse(f.ReadLine());
@@ -486,7 +486,7 @@ namespace Cricket.Main.GameObject
 		private static void Write(TextWriter w, PlayerDescription p)
 		{
 			// Raw values are written: traits act only when a value is used in play.
-			bool traits = PlayerDescription.AllowTraits;
+			bool savedAllowTraits = PlayerDescription.AllowTraits;
 			PlayerDescription.AllowTraits = false;
 			w.WriteLine(p.Name);
 			w.WriteLine(p.Nationality);
@@ -554,7 +554,7 @@ namespace Cricket.Main.GameObject
 			w.WriteLine(p.Popularity);
 			w.WriteLine(p.Money);
 			WriteList(w, p.Attributes);
-			PlayerDescription.AllowTraits = traits;
+			PlayerDescription.AllowTraits = savedAllowTraits;
 
 			w.WriteLine(1);
 			w.WriteLine(p.IsPlayer ? 1 : 0);

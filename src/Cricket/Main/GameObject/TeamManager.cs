@@ -682,7 +682,7 @@ namespace Cricket.Main.GameObject
 
 			string country = FindCareerCountry(location);
 			MersenneTwister r = Cricket.Resources.Maths.Random.Rand;
-			Dictionary<string, string> league = RegionalDescriptionManager.Instance.GenerateTeamNames(country, stage + 1, (int)r.Next());
+			Dictionary<string, string> league = RegionalDescriptionManager.Instance.GenerateTeamNames(country, stage + 1, r.Next());
 			foreach (string k in new List<string>(TeamList.Keys))
 				if (TeamList[k].Type == Team.TeamType.Domestic && !league.ContainsValue(k))
 					TeamList.Remove(k);
