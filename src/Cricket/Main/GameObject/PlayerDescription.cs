@@ -245,7 +245,7 @@ namespace Cricket.Main.GameObject
 		{
 			get
 			{
-				float tmp = placement;
+				float adjusted = placement;
 				PrepareScript();
 				if (Instance != null && Instance.IsInningValid(Instance.InningNumber) && Instance.InningStatistics[Instance.InningNumber].Batter1 != Name)
 					PrepareOthers(new string[] { Instance.InningStatistics[Instance.InningNumber].Batter1 });
@@ -253,8 +253,8 @@ namespace Cricket.Main.GameObject
 					if (Instance != null && Instance.IsInningValid(Instance.InningNumber) && Instance.InningStatistics[Instance.InningNumber].Batter2 != Name)
 						PrepareOthers(new string[] { Instance.InningStatistics[Instance.InningNumber].Batter2 });
 
-				tmp = ApplyTrait(tmp, "calc_placement");
-				return tmp;
+				adjusted = ApplyTrait(adjusted, "calc_placement");
+				return adjusted;
 			}
 			set
 			{
@@ -375,7 +375,7 @@ namespace Cricket.Main.GameObject
 		/// Records a delta only when the new value is positive and moved by at least 0.001. Adding
 		/// a key already present throws.
 		/// </summary>
-		private void Update(Dictionary<string, float> changes, string key, float before, float after)
+		private void RecordChange(Dictionary<string, float> changes, string key, float before, float after)
 		{
 			if (after > 0 && Math.Abs(before - after) >= 0.001f)
 				changes.Add(key, after - before);
@@ -476,8 +476,8 @@ namespace Cricket.Main.GameObject
 			// Update is given the same expressions as the change applied below but with
 			// TrainFactor outside the bracket, so the reported delta can differ from the actual
 			// one.
-			Update(changes, "PITCH SPEED", pitchSpeed, pitchSpeed * (1 + 0.002f * cardio / (1 + pitchSpeed / 0.395f)) * TrainFactor);
-			Update(changes, "FIELD SPEED", fieldSpeed / 0.4f, fieldSpeed / 0.4f * (1 + 0.0002f * cardio / (1 + fieldSpeed / 0.98f)) * TrainFactor);
+			RecordChange(changes, "PITCH SPEED", pitchSpeed, pitchSpeed * (1 + 0.002f * cardio / (1 + pitchSpeed / 0.395f)) * TrainFactor);
+			RecordChange(changes, "FIELD SPEED", fieldSpeed / 0.4f, fieldSpeed / 0.4f * (1 + 0.0002f * cardio / (1 + fieldSpeed / 0.98f)) * TrainFactor);
 			pitchSpeed *= 1 + 0.002f * cardio / (1 + pitchSpeed / 0.395f) * TrainFactor;
 			fieldSpeed *= 1 + 0.0002f * cardio / (1 + fieldSpeed / 0.98f) * TrainFactor;
 			if (pitchSpeed > 0.395f)
@@ -489,8 +489,8 @@ namespace Cricket.Main.GameObject
 
 			// weights
 			float weights = (float)Math.Min(TrainWeights - 1, 12) / TrainTime;
-			Update(changes, "THROWING", throwStrength / 3.5f, throwStrength / 3.5f * (1 + 0.002f * weights / (1 + throwStrength / 3.5f)) * TrainFactor);
-			Update(changes, "STRENGTH", strength / 1.2f, strength / 1.2f + weights / (1 + strength / 120) * 3 * TrainFactor);
+			RecordChange(changes, "THROWING", throwStrength / 3.5f, throwStrength / 3.5f * (1 + 0.002f * weights / (1 + throwStrength / 3.5f)) * TrainFactor);
+			RecordChange(changes, "STRENGTH", strength / 1.2f, strength / 1.2f + weights / (1 + strength / 120) * 3 * TrainFactor);
 			throwStrength *= 1 + 0.002f * weights / (1 + throwStrength / 3.5f) * TrainFactor;
 			strength += weights / (1 + strength / 120) * 3 * TrainFactor;
 			strength = Math.Min(strength, 120);
@@ -499,21 +499,21 @@ namespace Cricket.Main.GameObject
 
 			// batting
 			float batting = (float)Math.Min(TrainBatting - 1, 12) / TrainTime;
-			Update(changes, "BATTING", timing * 2, timing * 2 * (1 + 0.01f * batting / (1 + timing / 100)) * TrainFactor);
+			RecordChange(changes, "BATTING", timing * 2, timing * 2 * (1 + 0.01f * batting / (1 + timing / 100)) * TrainFactor);
 			// Gains taper as the stat nears its cap. For example, placement 20 gets
 			// batting/3/1.5*0.75*TrainFactor.
-			Update(changes, "PLACEMENT", placement * 4, placement * 4 + batting / 3 / (1 + placement / 40) * 0.75f * TrainFactor);
-			Update(changes, "BATTING FORM", battingForm, battingForm * (1 + 0.02f * batting) * 0.75f);
+			RecordChange(changes, "PLACEMENT", placement * 4, placement * 4 + batting / 3 / (1 + placement / 40) * 0.75f * TrainFactor);
+			RecordChange(changes, "BATTING FORM", battingForm, battingForm * (1 + 0.02f * batting) * 0.75f);
 			// Uses the property, which returns max(50, timing) until a strike rate is stored; the
 			// assignment below then stores one.
-			Update(changes, "HAND/EYE", DefaultStrikeRateODI, DefaultStrikeRateODI + batting / (1 + DefaultStrikeRateODI / 150) * 3 * 0.75f * TrainFactor);
-			Update(changes, "SPIN", versusSpin, versusSpin + batting / (1 + versusSpin / 1.1f) * 0.1f * 0.75f * TrainFactor);
-			Update(changes, "PACE", versusPace, versusPace + batting / (1 + versusPace / 1.1f) * 0.1f * 0.75f * TrainFactor);
-			Update(changes, "MOVEMENT", VersusSeamAndSwing, VersusSeamAndSwing + batting / (1 + VersusSeamAndSwing / 1.1f) * 0.1f * 0.75f * TrainFactor);
-			Update(changes, "OFF", OnOff, OnOff + batting / (1 + OnOff / 100) * 3 * 0.75f * TrainFactor);
-			Update(changes, "LEG", OnLeg, OnLeg + batting / (1 + OnLeg / 100) * 3 * 0.75f * TrainFactor);
-			Update(changes, "BACK", OffBackfoot, OffBackfoot + batting / (1 + OffBackfoot / 100) * 3 * 0.75f * TrainFactor);
-			Update(changes, "FRONT", OffFrontfoot, OffFrontfoot + batting / (1 + OffFrontfoot / 100) * 3 * 0.75f * TrainFactor);
+			RecordChange(changes, "HAND/EYE", DefaultStrikeRateODI, DefaultStrikeRateODI + batting / (1 + DefaultStrikeRateODI / 150) * 3 * 0.75f * TrainFactor);
+			RecordChange(changes, "SPIN", versusSpin, versusSpin + batting / (1 + versusSpin / 1.1f) * 0.1f * 0.75f * TrainFactor);
+			RecordChange(changes, "PACE", versusPace, versusPace + batting / (1 + versusPace / 1.1f) * 0.1f * 0.75f * TrainFactor);
+			RecordChange(changes, "MOVEMENT", VersusSeamAndSwing, VersusSeamAndSwing + batting / (1 + VersusSeamAndSwing / 1.1f) * 0.1f * 0.75f * TrainFactor);
+			RecordChange(changes, "OFF", OnOff, OnOff + batting / (1 + OnOff / 100) * 3 * 0.75f * TrainFactor);
+			RecordChange(changes, "LEG", OnLeg, OnLeg + batting / (1 + OnLeg / 100) * 3 * 0.75f * TrainFactor);
+			RecordChange(changes, "BACK", OffBackfoot, OffBackfoot + batting / (1 + OffBackfoot / 100) * 3 * 0.75f * TrainFactor);
+			RecordChange(changes, "FRONT", OffFrontfoot, OffFrontfoot + batting / (1 + OffFrontfoot / 100) * 3 * 0.75f * TrainFactor);
 			timing *= 1 + 0.01f * batting / (1 + timing / 100) * 0.75f * TrainFactor;
 			placement += batting / 3 / (1 + placement / 40) * 0.75f * TrainFactor;
 			battingForm *= 1 + 0.02f * batting * 0.75f;
@@ -559,26 +559,26 @@ namespace Cricket.Main.GameObject
 
 			// bowling
 			float bowling = (float)Math.Min(TrainBowling - 1, 12) / TrainTime;
-			Update(changes, "BOWLING", skill * 2, skill * 2 * (1 + 0.02f * bowling / (1 + skill / 100)) * TrainFactor);
+			RecordChange(changes, "BOWLING", skill * 2, skill * 2 * (1 + 0.02f * bowling / (1 + skill / 100)) * TrainFactor);
 			// Reports a form change but the line below applies a different formula, scaled by
 			// skill.
-			Update(changes, "BOWLING FORM", bowlingForm, bowlingForm + bowlingForm * 0.01f * bowling * 0.75f);
-			Update(changes, "CONTROL", BowlingControl, BowlingControl + bowling / (1 + BowlingControl / 100) * 3 * 0.75f * TrainFactor);
+			RecordChange(changes, "BOWLING FORM", bowlingForm, bowlingForm + bowlingForm * 0.01f * bowling * 0.75f);
+			RecordChange(changes, "CONTROL", BowlingControl, BowlingControl + bowling / (1 + BowlingControl / 100) * 3 * 0.75f * TrainFactor);
 			if (type == BowlerType.OffSpin)
 			{
 				// Reports five times the share while the update below adds twice it; the same gap
 				// applies to GOOGLY.
-				Update(changes, "OFFIE", maxSpinOff, maxSpinOff + bowling / 3 / (1 + maxSpinOff / 40) * 5 * 0.75f * TrainFactor);
+				RecordChange(changes, "OFFIE", maxSpinOff, maxSpinOff + bowling / 3 / (1 + maxSpinOff / 40) * 5 * 0.75f * TrainFactor);
 				maxSpinOff += bowling / 3 / (1 + maxSpinOff / 40) * 2 * 0.75f * TrainFactor;
 				Clamp(ref maxSpinOff, 0, 40);
 			}
 			else if (type == BowlerType.LegSpin)
 			{
-				Update(changes, "LEGGIE", maxSpinLeg, maxSpinLeg + bowling / 3 / (1 + maxSpinLeg / 40) * 5 * 0.75f * TrainFactor);
+				RecordChange(changes, "LEGGIE", maxSpinLeg, maxSpinLeg + bowling / 3 / (1 + maxSpinLeg / 40) * 5 * 0.75f * TrainFactor);
 				maxSpinLeg += bowling / 3 / (1 + maxSpinLeg / 40) * 2 * 0.75f * TrainFactor;
 				Clamp(ref maxSpinLeg, 0, 40);
 
-				Update(changes, "GOOGLY", maxSpinOff, maxSpinOff + bowling / 3 / (1 + maxSpinOff / 40) * 2.5f * 0.75f * TrainFactor);
+				RecordChange(changes, "GOOGLY", maxSpinOff, maxSpinOff + bowling / 3 / (1 + maxSpinOff / 40) * 2.5f * 0.75f * TrainFactor);
 				maxSpinOff += bowling / 3 / (1 + maxSpinOff / 40) * 0.75f * TrainFactor;
 				Clamp(ref maxSpinOff, 0, 40);
 			}
@@ -588,31 +588,31 @@ namespace Cricket.Main.GameObject
 				// trained.
 				if (ReverseSwing > 0)
 				{
-					Update(changes, "REVERSE", ReverseSwing, ReverseSwing + bowling / 3 / (1 + ReverseSwing / 100) * 0.75f * TrainFactor);
+					RecordChange(changes, "REVERSE", ReverseSwing, ReverseSwing + bowling / 3 / (1 + ReverseSwing / 100) * 0.75f * TrainFactor);
 					ReverseSwing += bowling / 3 / (1 + ReverseSwing / 100) * 0.75f * TrainFactor;
 					Clamp(ref ReverseSwing, 0, 100);
 				}
 				if (maxSwingOff > 0)
 				{
-					Update(changes, "SWING OFF", maxSwingOff, maxSwingOff + bowling / 3 / (1 + maxSwingOff / 20) * 0.75f * TrainFactor);
+					RecordChange(changes, "SWING OFF", maxSwingOff, maxSwingOff + bowling / 3 / (1 + maxSwingOff / 20) * 0.75f * TrainFactor);
 					maxSwingOff += bowling / 3 / (1 + maxSwingOff / 20) * 0.75f * TrainFactor;
 					Clamp(ref maxSwingOff, 0, 20);
 				}
 				if (maxSwingLeg > 0)
 				{
-					Update(changes, "SWING LEG", maxSwingLeg, maxSwingLeg + bowling / 3 / (1 + maxSwingLeg / 20) * 0.75f * TrainFactor);
+					RecordChange(changes, "SWING LEG", maxSwingLeg, maxSwingLeg + bowling / 3 / (1 + maxSwingLeg / 20) * 0.75f * TrainFactor);
 					maxSwingLeg += bowling / 3 / (1 + maxSwingLeg / 20) * 0.75f * TrainFactor;
 					Clamp(ref maxSwingLeg, 0, 20);
 				}
 				if (maxSeamOff > 0)
 				{
-					Update(changes, "SEAM OFF", maxSeamOff, maxSeamOff + bowling / 3 / (1 + maxSeamOff / 20) * 0.75f * TrainFactor);
+					RecordChange(changes, "SEAM OFF", maxSeamOff, maxSeamOff + bowling / 3 / (1 + maxSeamOff / 20) * 0.75f * TrainFactor);
 					maxSeamOff += bowling / 3 / (1 + maxSeamOff / 20) * 0.75f * TrainFactor;
 					Clamp(ref maxSeamOff, 0, 20);
 				}
 				if (maxSeamLeg > 0)
 				{
-					Update(changes, "SEAM LEG", maxSeamLeg, maxSeamLeg + bowling / 3 / (1 + maxSeamLeg / 20) * 0.75f * TrainFactor);
+					RecordChange(changes, "SEAM LEG", maxSeamLeg, maxSeamLeg + bowling / 3 / (1 + maxSeamLeg / 20) * 0.75f * TrainFactor);
 					maxSeamLeg += bowling / 3 / (1 + maxSeamLeg / 20) * 0.75f * TrainFactor;
 					Clamp(ref maxSeamLeg, 0, 20);
 				}
@@ -627,8 +627,8 @@ namespace Cricket.Main.GameObject
 
 			// fielding
 			float fielding = (float)Math.Min(TrainFielding - 1, 12) / TrainTime;
-			Update(changes, "FIELDING", accuracy, accuracy + fielding / (1 + accuracy / 100) * 3 * 0.75f * TrainFactor);
-			Update(changes, "REFLEXES", reflexes, reflexes + fielding / (1 + reflexes / 100) * 3 * 0.75f * TrainFactor);
+			RecordChange(changes, "FIELDING", accuracy, accuracy + fielding / (1 + accuracy / 100) * 3 * 0.75f * TrainFactor);
+			RecordChange(changes, "REFLEXES", reflexes, reflexes + fielding / (1 + reflexes / 100) * 3 * 0.75f * TrainFactor);
 			accuracy += fielding / (1 + accuracy / 100) * 3 * 0.75f * TrainFactor;
 			reflexes += fielding / (1 + reflexes / 100) * 3 * 0.75f * TrainFactor;
 			Clamp(ref accuracy, 30, 100);
@@ -691,11 +691,11 @@ namespace Cricket.Main.GameObject
 
 		public float Strength { get
 			{
-				float tmp = strength;
+				float adjusted = strength;
 				PrepareScript();
 				DoneOther();
-				tmp = ApplyTrait(tmp, "calc_strength");
-				return tmp;
+				adjusted = ApplyTrait(adjusted, "calc_strength");
+				return adjusted;
 			} set { strength = value; } }
 
 
@@ -717,7 +717,7 @@ namespace Cricket.Main.GameObject
 		/// </summary>
 		public int Salary(string home)
 		{
-			float maxTiming = 0, maxSkill = 0;
+			float homeTiming = 0, homeSkill = 0;
 			float minTiming = float.MaxValue, minSkill = float.MaxValue;
 			float maxTeamTiming = 0, maxTeamSkill = 0;
 			float sumTiming = 0, sumSkill = 0;
@@ -725,8 +725,8 @@ namespace Cricket.Main.GameObject
 			foreach (string k in TeamManager.Instance.TeamList.Keys)
 				if (TeamManager.Instance.TeamList[k].Type == Team.TeamType.Domestic && k.IndexOf("net_") == -1)
 				{
-					float aT = 0, aS = 0;
-					int cT = 0, cS = 0;
+					float teamTiming = 0, teamSkill = 0;
+					int teamTimingCount = 0, teamSkillCount = 0;
 					for (int j = 0; j < TeamManager.Instance.TeamList[k].Players.Count; j++)
 					{
 						PlayerDescription pd = PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[k].Players[j]];
@@ -734,51 +734,51 @@ namespace Cricket.Main.GameObject
 						{
 							sumTiming += pd.Timing;
 							countTiming++;
-							aT += pd.Timing;
-							cT++;
+							teamTiming += pd.Timing;
+							teamTimingCount++;
 						}
 						if (pd.Skill > 49)
 						{
 							sumSkill += pd.Skill;
 							countSkill++;
-							aS += pd.Skill;
-							cS++;
+							teamSkill += pd.Skill;
+							teamSkillCount++;
 						}
 					}
-					aT /= cT;
-					aS /= cS;
+					teamTiming /= teamTimingCount;
+					teamSkill /= teamSkillCount;
 
-					if (aT < minTiming)
-						minTiming = aT;
-					if (aS < minSkill)
-						minSkill = aS;
+					if (teamTiming < minTiming)
+						minTiming = teamTiming;
+					if (teamSkill < minSkill)
+						minSkill = teamSkill;
 
-					if (aT > maxTeamTiming)
-						maxTeamTiming = aT;
-					if (aS > maxTeamSkill)
-						maxTeamSkill = aS;
+					if (teamTiming > maxTeamTiming)
+						maxTeamTiming = teamTiming;
+					if (teamSkill > maxTeamSkill)
+						maxTeamSkill = teamSkill;
 
 					if (k == home)
 					{
-						maxTiming = aT;
-						maxSkill = aS;
+						homeTiming = teamTiming;
+						homeSkill = teamSkill;
 					}
 				}
 
 			sumTiming /= countTiming;
 			sumSkill /= countSkill;
 
-			int place1 = (int)((maxTiming - minTiming) / (maxTeamTiming - minTiming) * TeamManager.Instance.TeamList.Keys.Count);
-			int place2 = (int)((maxSkill - minSkill) / (maxTeamSkill - minSkill) * TeamManager.Instance.TeamList.Keys.Count);
+			int timingPlace = (int)((homeTiming - minTiming) / (maxTeamTiming - minTiming) * TeamManager.Instance.TeamList.Keys.Count);
+			int skillPlace = (int)((homeSkill - minSkill) / (maxTeamSkill - minSkill) * TeamManager.Instance.TeamList.Keys.Count);
 
 			// Computed but never used in the returned salary.
-			int res = (int)(Math.Max(Timing - 50, 0) / 50.0f * place1 + Math.Max(Skill - 50, 0) / 50.0f * place2);
-			int salary1 = 1500 + (int)(Math.Max(sumTiming, 0) / 400.0f * (int)(6416 * ((maxTiming - minTiming) / (maxTeamTiming - minTiming))));
-			int salary2 = 1500 + (int)(Math.Max(sumSkill, 0) / 400.0f * (int)(6416 * ((maxSkill - minSkill) / (maxTeamSkill - minSkill))));
+			int res = (int)(Math.Max(Timing - 50, 0) / 50.0f * timingPlace + Math.Max(Skill - 50, 0) / 50.0f * skillPlace);
+			int battingSalary = 1500 + (int)(Math.Max(sumTiming, 0) / 400.0f * (int)(6416 * ((homeTiming - minTiming) / (maxTeamTiming - minTiming))));
+			int bowlingSalary = 1500 + (int)(Math.Max(sumSkill, 0) / 400.0f * (int)(6416 * ((homeSkill - minSkill) / (maxTeamSkill - minSkill))));
 			// Pays by the stronger discipline; ties go to bowling.
 			if (Timing > Skill)
-				return salary1;
-			return salary2;
+				return battingSalary;
+			return bowlingSalary;
 		}
 
 
@@ -848,7 +848,7 @@ namespace Cricket.Main.GameObject
 		/// </summary>
 		public float BowlingAverageWithRunsAndWickets(int _runs, int _wickets, GameInstance instance)
 		{
-			int iW = wickets, iRC = runsConceded;
+			int savedWickets = wickets, savedRunsConceded = runsConceded;
 			for (int l = 0; l < instance.InningStatistics.Length; l++)
 				if (instance.InningStatistics[l] != null && instance.InningStatistics[l].Bowler != null)
 					foreach (string k in instance.InningStatistics[l].Bowler.Keys)
@@ -865,8 +865,8 @@ namespace Cricket.Main.GameObject
 			else
 				ret = _runs + runsConceded;
 
-			wickets = iW;
-			runsConceded = iRC;
+			wickets = savedWickets;
+			runsConceded = savedRunsConceded;
 
 			return ret;
 		}
@@ -932,11 +932,11 @@ namespace Cricket.Main.GameObject
 		{
 			get
 			{
-				float ave1 = BattingAverage;
-				float ave2 = BowlingAverage;
+				float battingAve = BattingAverage;
+				float bowlingAve = BowlingAverage;
 
-				if (ave1 >= 0 && ave2 >= 0)
-					return ave1 - ave2;
+				if (battingAve >= 0 && bowlingAve >= 0)
+					return battingAve - bowlingAve;
 				return -9999;
 			}
 		}
@@ -964,7 +964,7 @@ namespace Cricket.Main.GameObject
 		/// </summary>
 		public float BattingAverageWithRuns(int _runs, GameInstance instance)
 		{
-			int iI = innings, iO = notOuts, iR = runs;
+			int savedInnings = innings, savedNotOuts = notOuts, savedRuns = runs;
 			for (int l = 0; l < instance.InningStatistics.Length; l++)
 				if (instance.InningStatistics[l] != null && instance.InningStatistics[l].Batsman != null)
 					foreach (string k in instance.InningStatistics[l].Batsman.Keys)
@@ -987,9 +987,9 @@ namespace Cricket.Main.GameObject
 			else
 				ret = _runs;
 
-			innings = iI;
-			notOuts = iO;
-			runs = iR;
+			innings = savedInnings;
+			notOuts = savedNotOuts;
+			runs = savedRuns;
 
 			return ret;
 		}
@@ -1048,55 +1048,51 @@ namespace Cricket.Main.GameObject
 		/// </summary>
 		public float DurabilityBat()
 		{
-			float f = (((float)Durability[0]) - ((float)MaxDurability[0]) * 0.25f) / ((float)MaxDurability[0]);
-			return f;
+			return (((float)Durability[0]) - ((float)MaxDurability[0]) * 0.25f) / ((float)MaxDurability[0]);
 		}
 
 		public float DurabilityHelmet()
 		{
-			float f = (((float)Durability[3]) - ((float)MaxDurability[3]) * 0.25f) / ((float)MaxDurability[3]);
-			return f;
+			return (((float)Durability[3]) - ((float)MaxDurability[3]) * 0.25f) / ((float)MaxDurability[3]);
 		}
 
 		public float DurabilityPads()
 		{
-			float f = (((float)Durability[1]) - ((float)MaxDurability[1]) * 0.25f) / ((float)MaxDurability[1]);
-			return f;
+			return (((float)Durability[1]) - ((float)MaxDurability[1]) * 0.25f) / ((float)MaxDurability[1]);
 		}
 
 		public float DurabilityGloves()
 		{
-			float f = (((float)Durability[2]) - ((float)MaxDurability[2]) * 0.25f) / ((float)MaxDurability[2]);
-			return f;
+			return (((float)Durability[2]) - ((float)MaxDurability[2]) * 0.25f) / ((float)MaxDurability[2]);
 		}
 
 		public float EffectBat()
 		{
-			float a = 1.0f + ((float)(EquipmentDescriptionManager.Instance.List[EquipmentDescription.EQUIPMENT_TYPE.bat][Equipment[0]].Modifier)) * 0.25f;
+			float effect = 1.0f + EquipmentDescriptionManager.Instance.List[EquipmentDescription.EQUIPMENT_TYPE.bat][Equipment[0]].Modifier * 0.25f;
 
 			// Only worn equipment (below a quarter durability) reduces the effect. For example,
 			// durability 10 of 100 gives -0.15.
-			float d = Math.Min(DurabilityBat(), 0.0f);
+			float wear = Math.Min(DurabilityBat(), 0.0f);
 
-			return a + d;
+			return effect + wear;
 		}
 
 		public float EffectHelmet()
 		{
-			float a = 1.0f + ((float)(EquipmentDescriptionManager.Instance.List[EquipmentDescription.EQUIPMENT_TYPE.helmet][Equipment[3]].Modifier)) * 0.25f;
+			float effect = 1.0f + EquipmentDescriptionManager.Instance.List[EquipmentDescription.EQUIPMENT_TYPE.helmet][Equipment[3]].Modifier * 0.25f;
 
-			float d = Math.Min(DurabilityHelmet(), 0.0f);
+			float wear = Math.Min(DurabilityHelmet(), 0.0f);
 
-			return a + d;
+			return effect + wear;
 		}
 
 		public float EffectPads()
 		{
-			float a = 1.0f + ((float)(EquipmentDescriptionManager.Instance.List[EquipmentDescription.EQUIPMENT_TYPE.pad][Equipment[1]].Modifier)) * 0.25f;
+			float effect = 1.0f + EquipmentDescriptionManager.Instance.List[EquipmentDescription.EQUIPMENT_TYPE.pad][Equipment[1]].Modifier * 0.25f;
 
-			float d = Math.Min(DurabilityPads(), 0.0f);
+			float wear = Math.Min(DurabilityPads(), 0.0f);
 
-			return a + d;
+			return effect + wear;
 		}
 
 		[NonSerialized]
@@ -1118,26 +1114,26 @@ namespace Cricket.Main.GameObject
 
 			int index = -1;
 
-			float div = 1.0f;
+			float durabilityFactor = 1.0f;
 
 			switch (type)
 			{
 				case EquipmentDescription.EQUIPMENT_TYPE.bat:
 					index = 0;
-					div = 1.0f - ((float)(EquipmentDescriptionManager.Instance.List[EquipmentDescription.EQUIPMENT_TYPE.bat][name].Modifier)) * 0.10f;
+					durabilityFactor = 1.0f - EquipmentDescriptionManager.Instance.List[EquipmentDescription.EQUIPMENT_TYPE.bat][name].Modifier * 0.10f;
 					Bat = EquipmentDescriptionManager.Instance.List[EquipmentDescription.EQUIPMENT_TYPE.bat][name].texture;
 					break;
 				case EquipmentDescription.EQUIPMENT_TYPE.pad:
 					index = 1;
-					div = 1.0f + ((float)(EquipmentDescriptionManager.Instance.List[EquipmentDescription.EQUIPMENT_TYPE.pad][name].Modifier)) * 0.10f;
+					durabilityFactor = 1.0f + EquipmentDescriptionManager.Instance.List[EquipmentDescription.EQUIPMENT_TYPE.pad][name].Modifier * 0.10f;
 					break;
 				case EquipmentDescription.EQUIPMENT_TYPE.gloves:
 					index = 2;
-					div = 1.0f + ((float)(EquipmentDescriptionManager.Instance.List[EquipmentDescription.EQUIPMENT_TYPE.gloves][name].Modifier)) * 0.10f;
+					durabilityFactor = 1.0f + EquipmentDescriptionManager.Instance.List[EquipmentDescription.EQUIPMENT_TYPE.gloves][name].Modifier * 0.10f;
 					break;
 				case EquipmentDescription.EQUIPMENT_TYPE.helmet:
 					index = 3;
-					div = 1.0f + ((float)(EquipmentDescriptionManager.Instance.List[EquipmentDescription.EQUIPMENT_TYPE.helmet][name].Modifier)) * 0.10f;
+					durabilityFactor = 1.0f + EquipmentDescriptionManager.Instance.List[EquipmentDescription.EQUIPMENT_TYPE.helmet][name].Modifier * 0.10f;
 					break;
 			}
 
@@ -1149,7 +1145,7 @@ namespace Cricket.Main.GameObject
 			}
 
 			Equipment[index] = name;
-			Durability[index] = (int)(((float)(EquipmentDescription.BASE_DURABILITY[index])) * div);
+			Durability[index] = (int)(((float)(EquipmentDescription.BASE_DURABILITY[index])) * durabilityFactor);
 			MaxDurability[index] = Durability[index];
 		}
 
@@ -1209,26 +1205,26 @@ namespace Cricket.Main.GameObject
 		{
 			string bestCountry = "";
 			int bestCount = 0;
-			Dictionary<string, int> cnt = new Dictionary<string, int>();
+			Dictionary<string, int> teamsByCountry = new Dictionary<string, int>();
 			foreach (var key in TeamManager.Instance.TeamList.Keys)
 				if (TeamManager.Instance.TeamList[key].Type == Team.TeamType.Domestic)
 				{
-					string C = TeamManager.Instance.FindCareerCountry(key);
-					if (!cnt.ContainsKey(C))
-						cnt.Add(C, 0);
-					cnt[C]++;
-					if (cnt[C] > bestCount)
+					string country = TeamManager.Instance.FindCareerCountry(key);
+					if (!teamsByCountry.ContainsKey(country))
+						teamsByCountry.Add(country, 0);
+					teamsByCountry[country]++;
+					if (teamsByCountry[country] > bestCount)
 					{
-						bestCount = cnt[C];
-						bestCountry = C;
+						bestCount = teamsByCountry[country];
+						bestCountry = country;
 					}
 				}
-			string s;
+			string surname;
 			string name;
 			do
 			{
-				s = SurnameManager.Instance.GetName(bestCountry);
-				name = NameManager.Instance.GenerateName(bestCountry) + " " + s;
+				surname = SurnameManager.Instance.GetName(bestCountry);
+				name = NameManager.Instance.GenerateName(bestCountry) + " " + surname;
 			} while (PlayerDescriptionManager.Instance.List.ContainsKey(name));
 			Name = name;
 			var mt = Cricket.Resources.Maths.Random.Rand;
@@ -1405,11 +1401,11 @@ namespace Cricket.Main.GameObject
 		{
 			get
 			{
-				float tmp = power;
+				float adjusted = power;
 				PrepareScript();
 				DoneOther();
-				tmp = ApplyTrait(tmp, "calc_power");
-				return tmp;
+				adjusted = ApplyTrait(adjusted, "calc_power");
+				return adjusted;
 			}
 			set
 			{
@@ -1436,12 +1432,12 @@ namespace Cricket.Main.GameObject
 		{
 			get
 			{
-				float tmp = stamina;
+				float adjusted = stamina;
 				PrepareScript();
 
 				DoneOther();
-				tmp = ApplyTrait(tmp, "calc_stamina");
-				return tmp;
+				adjusted = ApplyTrait(adjusted, "calc_stamina");
+				return adjusted;
 			}
 			set
 			{
@@ -1516,11 +1512,11 @@ namespace Cricket.Main.GameObject
 
 		public float ActualSpeed { get
 			{
-				float tmp = actualSpeed;
+				float adjusted = actualSpeed;
 				PrepareScript();
 				DoneOther();
-				tmp = ApplyTrait(tmp, "calc_speed");
-				return tmp;
+				adjusted = ApplyTrait(adjusted, "calc_speed");
+				return adjusted;
 			}
 			set
 			{
@@ -1556,12 +1552,12 @@ namespace Cricket.Main.GameObject
 		/// and player name until ClearTraitCache, so later calls return the cached number even if
 		/// the raw field has changed since.
 		/// </summary>
-		public float ApplyTrait(float tmp, string trait)
+		public float ApplyTrait(float value, string trait)
 		{
-			if (!AllowTraits) return tmp;
+			if (!AllowTraits) return value;
 
 			if (Name == null || trait == null || Attributes.Count == 0)
-				return tmp;
+				return value;
 
 			// A cache hit returns before DoneOther runs, so any PrepareOthers state set by the
 			// caller stays set for the next trait call.
@@ -1590,11 +1586,11 @@ namespace Cricket.Main.GameObject
 				{
 					try
 					{
-						Object res = mi.Invoke(obj, new Object[] { tmp });
+						Object result = mi.Invoke(obj, new Object[] { value });
 						// A script may return any type; the result goes through its string form
 						// and is parsed back to a float. A failure in the call or the parse leaves
-						// tmp as it was.
-						tmp = float.Parse(res.ToString());
+						// value as it was.
+						value = float.Parse(result.ToString());
 					}
 					catch (Exception e)
 					{
@@ -1606,7 +1602,7 @@ namespace Cricket.Main.GameObject
 			// Recorded before ApplyOtherTrait, then cleared again by DoneOther straight after, so
 			// it only holds during the other-player pass.
 			LastTrait = trait;
-			tmp = ApplyOtherTrait(tmp, trait);
+			value = ApplyOtherTrait(value, trait);
 			// Resets the other-player state so a PrepareOthers call affects exactly one trait
 			// evaluation.
 			DoneOther();
@@ -1614,10 +1610,10 @@ namespace Cricket.Main.GameObject
 			if (!traitCache.ContainsKey(trait))
 				traitCache.Add(trait, new Dictionary<string, float>());
 			if (!traitCache[trait].ContainsKey(Name))
-				traitCache[trait].Add(Name, tmp);
+				traitCache[trait].Add(Name, value);
 			else
-				traitCache[trait][Name]=tmp;
-			return tmp;
+				traitCache[trait][Name]=value;
+			return value;
 		}
 
 		/// <summary>
@@ -1625,21 +1621,21 @@ namespace Cricket.Main.GameObject
 		/// </summary>
 		public static Dictionary<string, Object> Scripts = new Dictionary<string, Object>();
 
-		public float ApplyOtherTrait(float tmp, string trait)
+		public float ApplyOtherTrait(float value, string trait)
 		{
 			if (affectOther)
 			{
 				if (otherPlayer != null)
 				{
-					foreach (string pl in otherPlayer)
+					foreach (string player in otherPlayer)
 					{
-						if (pl == null || pl.Length == 0)
+						if (player == null || player.Length == 0)
 							continue;
 
-						if (!PlayerDescriptionManager.Instance.List.ContainsKey(pl))
+						if (!PlayerDescriptionManager.Instance.List.ContainsKey(player))
 							continue;
 
-						foreach (string attr in PlayerDescriptionManager.Instance.List[pl].Attributes)
+						foreach (string attr in PlayerDescriptionManager.Instance.List[player].Attributes)
 						{
 							string key = attr + "_attr";
 							Object obj = null;
@@ -1662,8 +1658,8 @@ namespace Cricket.Main.GameObject
 									{
 										try
 										{						
-											Object res = mi.Invoke(obj, new Object[] { tmp });
-											tmp = float.Parse(res.ToString());
+											Object result = mi.Invoke(obj, new Object[] { value });
+											value = float.Parse(result.ToString());
 										}
 										catch (Exception e)
 										{
@@ -1676,7 +1672,7 @@ namespace Cricket.Main.GameObject
 					}
 				}
 			}
-			return tmp;
+			return value;
 		}
 
 		public static void DoneOther()
@@ -1768,11 +1764,11 @@ namespace Cricket.Main.GameObject
 		{
 			get {
 				
-				float tmp = (skill + (Mode == GameInstance.GameMode.Test ? BowlLongMod : BowlShortMod)) * (bowlingForm);
+				float adjusted = (skill + (Mode == GameInstance.GameMode.Test ? BowlLongMod : BowlShortMod)) * (bowlingForm);
                 // For example, InjuryTime 3 gives 1/(1+3), a quarter of the skill. Below 1 there
                 // is no penalty.
                 if (IsPlayer && InjuryTime >= 1)
-                    tmp *= 1.0f/(1+InjuryTime);
+                    adjusted *= 1.0f/(1+InjuryTime);
 				// Checks the instance field but reads through Instance; both refer to the same
 				// field.
 				if (instance != null && IsCareerPlayer && Instance.IsInningValid(Instance.InningNumber))
@@ -1781,17 +1777,17 @@ namespace Cricket.Main.GameObject
 					if (!String.IsNullOrEmpty(prevBowler))
 						if (PlayerDescriptionManager.Instance.List.ContainsKey(prevBowler))
 							if (Relationship.ContainsKey(prevBowler))
-								tmp *= (1.0f + Relationship[prevBowler] / 25.0f);
+								adjusted *= (1.0f + Relationship[prevBowler] / 25.0f);
 				}
-				tmp *= OptionsManager.Instance.GetSpecial("SKILL_BOWLING");
+				adjusted *= OptionsManager.Instance.GetSpecial("SKILL_BOWLING");
 				PrepareScript();
 
 				if (Instance != null && Instance.IsInningValid(Instance.InningNumber))
 					if (Instance.InningStatistics[Instance.InningNumber].prevBowler != null)
 						PrepareOthers(new string[] { Instance.InningStatistics[Instance.InningNumber].prevBowler });
 
-				tmp = ApplyTrait(tmp, "calc_bowling_skill");
-				return tmp;
+				adjusted = ApplyTrait(adjusted, "calc_bowling_skill");
+				return adjusted;
 			}
 			set { skill = value; } }
 
@@ -1815,9 +1811,9 @@ namespace Cricket.Main.GameObject
         {
             get{
                
-                float tmp = (timing + (Mode == GameInstance.GameMode.Test ? BatLongMod : BatShortMod)) * (battingForm );
+                float adjusted = (timing + (Mode == GameInstance.GameMode.Test ? BatLongMod : BatShortMod)) * (battingForm );
                 if (IsPlayer && InjuryTime >= 1)
-                    tmp *= 1.0f / (1 + InjuryTime);
+                    adjusted *= 1.0f / (1 + InjuryTime);
                 // Expects exactly two current batsmen; the partner is whichever entry is not this
                 // player by name.
                 if (instance != null && IsCareerPlayer && Instance.Batsman != null && Instance.Batsman.Length == 2)
@@ -1826,9 +1822,9 @@ namespace Cricket.Main.GameObject
 					if (!String.IsNullOrEmpty(nextBatsman))
 						if (PlayerDescriptionManager.Instance.List.ContainsKey(nextBatsman))
 							if (Relationship.ContainsKey(nextBatsman))
-								tmp *= (1.0f + Relationship[nextBatsman] / 25.0f);
+								adjusted *= (1.0f + Relationship[nextBatsman] / 25.0f);
 				}
-				tmp *= OptionsManager.Instance.GetSpecial("SKILL_BATTING");
+				adjusted *= OptionsManager.Instance.GetSpecial("SKILL_BATTING");
 				
 				PrepareScript();
 				if (Instance != null && Instance.IsInningValid(Instance.InningNumber) && Instance.InningStatistics[Instance.InningNumber].Batter1 != Name)
@@ -1837,8 +1833,8 @@ namespace Cricket.Main.GameObject
 					if (Instance != null && Instance.IsInningValid(Instance.InningNumber) && Instance.InningStatistics[Instance.InningNumber].Batter2 != Name)
 						PrepareOthers(new string[] { Instance.InningStatistics[Instance.InningNumber].Batter2 });
 
-				tmp = ApplyTrait(tmp, "calc_batting_skill");
-				return tmp;
+				adjusted = ApplyTrait(adjusted, "calc_batting_skill");
+				return adjusted;
 			}
 			set { timing = value; }
 		}
