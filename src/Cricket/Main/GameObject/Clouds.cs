@@ -384,14 +384,14 @@ namespace Cricket.Main.GameObject
 			if (tmpBuffer == null)
 				tmpBuffer = new byte[img.Length];
 
-			int o = 0;
+			int outIndex = 0;
 			for (int y = 0; y < height; y++)
 			{
 				for (int x = 0; x < width; x++)
 				{
 					int count = 0;
 
-					int tr = 0, tg = 0, tb = 0, ta = 0;
+					int sumRed = 0, sumGreen = 0, sumBlue = 0, sumAlpha = 0;
 
 					for (int _y = -1; _y <= 1; _y++)
 						if (y + _y >= 0 && y + _y < height)
@@ -401,16 +401,16 @@ namespace Cricket.Main.GameObject
 									int i = (x + _x)*4 + (y + _y) * width*4;
 									count++;
 
-									tr += img[i];
-									tg += img[i + 1];
-									tb += img[i + 2];
-									ta += img[i + 3];
+									sumRed += img[i];
+									sumGreen += img[i + 1];
+									sumBlue += img[i + 2];
+									sumAlpha += img[i + 3];
 								}
 
-					tmpBuffer[o++] = (byte)(tr / (float)count);
-					tmpBuffer[o++] = (byte)(tg / (float)count);
-					tmpBuffer[o++] = (byte)(tb / (float)count);
-					tmpBuffer[o++] = (byte)(ta / (float)count);
+					tmpBuffer[outIndex++] = (byte)(sumRed / (float)count);
+					tmpBuffer[outIndex++] = (byte)(sumGreen / (float)count);
+					tmpBuffer[outIndex++] = (byte)(sumBlue / (float)count);
+					tmpBuffer[outIndex++] = (byte)(sumAlpha / (float)count);
 				}
 			}
 
@@ -418,7 +418,7 @@ namespace Cricket.Main.GameObject
 		}
 
 		/// <summary>
-		/// Rebuilds textureData from map1 alone (cl 1, gr 0) and blurs it twice. When gen is set,
+		/// Rebuilds textureData from map1 alone (map1Weight 1, map2Weight 0) and blurs it twice. When gen is set,
 		/// it queues the GL upload and recomputes cover and rain probability. Clean() runs first,
 		/// so any old GL texture is freed before imapID is replaced.
 		/// </summary>
@@ -432,14 +432,14 @@ namespace Cricket.Main.GameObject
 
 				int i = 0;
 
-				float cl = 1.0f;
-				float gr = 0.0f;
+				float map1Weight = 1.0f;
+				float map2Weight = 0.0f;
 
 				for (int y = 0; y < height; y++)
 				{
 					for (int x = 0; x < width; x++)
 					{
-						byte v = (byte)(map1[i / 4] * cl + map2[i / 4] * gr);
+						byte v = (byte)(map1[i / 4] * map1Weight + map2[i / 4] * map2Weight);
 
 						// Colour stays between 200 and 255, so thicker cloud is brighter. For
 						// example, with v = 128 the value is 200 + 0.5*55, which is 227.
@@ -936,21 +936,21 @@ namespace Cricket.Main.GameObject
                                     // lerp texture
                                     int i = 0;
 
-                                    // cl falls linearly from 1 to 0 across the transition. For
+                                    // map1Weight falls linearly from 1 to 0 across the transition. For
                                     // example, at time 500 it is 0.75, which is 75% map1 and 25%
                                     // map2.
-                                    float cl = (TRANSITION - time) / TRANSITION;
+                                    float map1Weight = (TRANSITION - time) / TRANSITION;
 
-                                    if (cl < 0)
-                                        cl = 0;
+                                    if (map1Weight < 0)
+                                        map1Weight = 0;
 
-                                    float gr = 1.0f - cl;
+                                    float map2Weight = 1.0f - map1Weight;
 
                                     for (int y = 0; y < height; y++)
                                     {
                                         for (int x = 0; x < width; x++)
                                         {
-                                            byte v = (byte)(map1[i / 4] * cl + map2[i / 4] * gr);
+                                            byte v = (byte)(map1[i / 4] * map1Weight + map2[i / 4] * map2Weight);
 
                                             textureData[i] = textureData[i + 1] = textureData[i + 2] = (byte)Math.Min(255, 200 + ((float)v / 256.0f) * 55);
                                             textureData[i + 3] = v;
@@ -1135,13 +1135,13 @@ namespace Cricket.Main.GameObject
 
                     if (!raining)
                     {
-                        float test = (float)Cricket.Resources.Maths.Random.Rand.NextDouble();
+                        float rainRoll = (float)Cricket.Resources.Maths.Random.Rand.NextDouble();
                         float rand2 = (float)Cricket.Resources.Maths.Random.Rand.NextDouble();
 
                         // Rain needs rainProb*32768 above 1096, that is rainProb above about
                         // 0.033. It starts with a density of rainProb*32768, capped at 32768, and
                         // half that many drops.
-                        if (test < rainProb && rainProb * 1024 * 32 > 1096 && OptionsManager.Instance.AllowRain)
+                        if (rainRoll < rainProb && rainProb * 1024 * 32 > 1096 && OptionsManager.Instance.AllowRain)
                         {
                             first = true;
                             lastProb = rainProb;
@@ -1242,9 +1242,7 @@ namespace Cricket.Main.GameObject
                         // accumulated unit in UpdateTexture. For example, a wind length of 2 gives
                         // _ws 25. At a length of 4.5 or more, _ws drops below 0.1 and the blend
                         // stops advancing.
-                        int v = 45 - (int)(Pitch.Instance(instance).Description.Wind.Length() * 10);
-
-                        _ws = v;
+                        _ws = 45 - (int)(Pitch.Instance(instance).Description.Wind.Length() * 10);
                     }
 
                     time2 += ms;
@@ -1288,9 +1286,7 @@ namespace Cricket.Main.GameObject
 
 				for (int i = rain.Count - 1; i >= 0; i--)
 				{
-					float len = rain[i].Length;
-
-					Vector3D diff = rain[i].Velocity.Normalize().Multiply(len);
+					Vector3D diff = rain[i].Velocity.Normalize().Multiply(rain[i].Length);
 
 					Vector3D start = rain[i].Position.Add(diff);
 					Vector3D end = rain[i].Position;
@@ -1329,23 +1325,23 @@ namespace Cricket.Main.GameObject
                 for (int x = 0; x < width; x++)
                 {
                     // clip
-                    int count = (int)(255.0f * noise.GetNoise((float)x, (float)y));
+                    int noiseValue = (int)(255.0f * noise.GetNoise((float)x, (float)y));
 
-                    if (count < 0) count = 0;
-                    if (count > 255)
-                        count = 255;
+                    if (noiseValue < 0) noiseValue = 0;
+                    if (noiseValue > 255)
+                        noiseValue = 255;
 
-                    float d = (float)(count - coverage * 255f);
+                    float d = noiseValue - coverage * 255f;
 
                     if (d < 0)
                         d = 0;
 
-                    float a = 255.0f - (float)(Math.Pow(density, d) * 255f);
+                    float alpha = 255.0f - (float)(Math.Pow(density, d) * 255f);
 
-                    if (a < 0)
-                        a = 0;
+                    if (alpha < 0)
+                        alpha = 0;
 
-                    map[i++] = (byte)(a);
+                    map[i++] = (byte)(alpha);
                 }
             }
 
@@ -1365,23 +1361,23 @@ namespace Cricket.Main.GameObject
                 for (int x = 0; x < width; x++)
                 {
                     // clip
-                    int count = (int)(255.0f * noise.GetNoise((float)x, (float)sy));
+                    int noiseValue = (int)(255.0f * noise.GetNoise((float)x, (float)sy));
 
-                    if (count < 0) count = 0;
-                    if (count > 255)
-                        count = 255;
+                    if (noiseValue < 0) noiseValue = 0;
+                    if (noiseValue > 255)
+                        noiseValue = 255;
 
-                    float d = (float)(count - coverage * 255f);
+                    float d = noiseValue - coverage * 255f;
 
                     if (d < 0)
                         d = 0;
 
-                    float a = 255.0f - (float)(Math.Pow(density, d) * 255f);
+                    float alpha = 255.0f - (float)(Math.Pow(density, d) * 255f);
 
-                    if (a < 0)
-                        a = 0;
+                    if (alpha < 0)
+                        alpha = 0;
 
-                    map[i++] = (byte)(a);
+                    map[i++] = (byte)(alpha);
                 }
             }
         }
