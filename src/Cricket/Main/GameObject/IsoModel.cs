@@ -457,9 +457,9 @@ public class IsoModel
 
 		// The vertex buffer is sized at four slots per band and sector. For example, fTheta 10 and
 		// fPhi 10 give 36 * 9 * 4 = 1296 vertices.
-		int _TheirArrayMax = (int)((360 / fTheta) * (90f / fPhi) * 4);
+		int maxVertices = (int)((360 / fTheta) * (90f / fPhi) * 4);
 
-		float[] pDomeVertices = new float[_TheirArrayMax * 3];
+		float[] pDomeVertices = new float[maxVertices * 3];
 
 		// The loop steps by (int) of each angle, so a fractional angle is truncated and an angle
 		// under 1 never advances the loop. Each band from the pole down to the equator adds two
@@ -564,13 +564,13 @@ public class IsoModel
 		{
 			FastFileReader f1 = new FastFileReader(Game.Asset(filename));
 
-			List<float[]> lst = new List<float[]>();
+			List<float[]> positions = new List<float[]>();
 			List<float[]> uv = new List<float[]>();
 			// This local tris hides the field of the same name until the copy loop at the end of
 			// the method.
 			List<int[]> tris = new List<int[]>();
 			List<int[]> texCoords = new List<int[]>();
-			int _a = 0;
+			int uvIndex = 0;
 
 			while (!f1.EndOfStream)
 			{
@@ -582,14 +582,14 @@ public class IsoModel
 				if (line == null)
 					break;
 
-				int c = lst.Count;
+				int c = positions.Count;
 
 				while (!line.StartsWith("#") && line.StartsWith("v "))
 				{
 					line = line.Substring(2);
 					string[] parse = line.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
 
-					lst.Add(new float[] { float.Parse(parse[0]), float.Parse(parse[1]), float.Parse(parse[2]) });
+					positions.Add(new float[] { float.Parse(parse[0]), float.Parse(parse[1]), float.Parse(parse[2]) });
 					line = f1.ReadLine();
 				}
 
@@ -616,8 +616,8 @@ public class IsoModel
 
 						uv.Add(p);
 
-						map.Add(_a, uv.Count - 1);
-						_a++;
+						map.Add(uvIndex, uv.Count - 1);
+						uvIndex++;
 
 						uref.Add(false);
 						line = f1.ReadLine();
@@ -639,8 +639,8 @@ public class IsoModel
 						line = line.Substring(2);
 						string[] parse = line.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
 						int[] tri = new int[parse.Length];
-						int[] tr2 = new int[parse.Length];
-						bool hexe = false;
+						int[] texIndices = new int[parse.Length];
+						bool hasTexture = false;
 
 						for (int i = 0; i < parse.Length; i++)
 						{
@@ -656,37 +656,37 @@ public class IsoModel
 							}
 							else
 							{
-								tri[i] = lst.Count + v;
+								tri[i] = positions.Count + v;
 							}
 
 							if (t != int.MaxValue)
 							{
-								hexe = true;
+								hasTexture = true;
 
 								if (t > 0)
 								{
-									tr2[i] = t - 1;
+									texIndices[i] = t - 1;
 								}
 								else
 								{
-									tr2[i] = uv.Count + t;
+									texIndices[i] = uv.Count + t;
 								}
 
 								// map translates a raw UV position into the uv list. It is built
 								// in the same order as uv, so in practice it maps each index to
 								// itself.
-								if (map.ContainsKey(tr2[i]))
+								if (map.ContainsKey(texIndices[i]))
 								{
-									tr2[i] = map[tr2[i]];
+									texIndices[i] = map[texIndices[i]];
 								}
 							}
 						}
 
 						tris.Add(tri);
 
-						if (hexe)
+						if (hasTexture)
 						{
-							texCoords.Add(tr2);
+							texCoords.Add(texIndices);
 						}
 					}
 
@@ -696,9 +696,9 @@ public class IsoModel
 
 			f1.Close();
 
-			for (int i = 0; i < lst.Count; i++)
+			for (int i = 0; i < positions.Count; i++)
 			{
-				vertex.Add(new Vector3D(lst[i][0], lst[i][1], lst[i][2]));
+				vertex.Add(new Vector3D(positions[i][0], positions[i][1], positions[i][2]));
 			}
 			
 			// Only faces that carry texture indices add texCoord entries, so a file that mixes
@@ -725,7 +725,7 @@ public class IsoModel
 
 			colour = new List<Colour>();
 
-			for (int i = 0; i < lst.Count; i++) // Everything starts white.
+			for (int i = 0; i < positions.Count; i++) // Everything starts white.
 			{
 				colour.Add(Colour.White);
 			}
