@@ -47,146 +47,146 @@ namespace Cricket.Main.GameObject
 		/// </summary>
 		public void Deserialize(string data)
 		{
-			string[] d = data.Split(',');
-			int count = 0;
-			h = int.Parse(d[count++]);
-			border = float.Parse(d[count++], CultureInfo.InvariantCulture);
-			state = (StumpState)int.Parse(d[count++]);
+			string[] tokens = data.Split(',');
+			int next = 0;
+			h = int.Parse(tokens[next++]);
+			border = float.Parse(tokens[next++], CultureInfo.InvariantCulture);
+			state = (StumpState)int.Parse(tokens[next++]);
 			// Reset() clears every list first, so a count of zero leaves it null; only a positive
 			// count creates it.
 			Reset();
-			int c = int.Parse(d[count++]);
-			if (c > 0)
+			int listCount = int.Parse(tokens[next++]);
+			if (listCount > 0)
 			{
 				offset = new List<Vector3D>();
 			}
-			for (int i = 0; i < c; i++)
+			for (int i = 0; i < listCount; i++)
 			{
 				// "A" takes one token and adds nothing, so a list saved with null entries comes
 				// back shorter and later indices shift down.
-				if (d[count] == "A")
+				if (tokens[next] == "A")
 				{
-					count++;
+					next++;
 				}
 				else
 				{
-					offset.Add(new Vector3D(float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)));
+					offset.Add(new Vector3D(float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture)));
 				}
 			}
-			c = int.Parse(d[count++]);
-			if (c > 0)
+			listCount = int.Parse(tokens[next++]);
+			if (listCount > 0)
 			{
 				rotation =  new List<Vector3D>();
 			}
-			for (int i = 0; i < c; i++)
+			for (int i = 0; i < listCount; i++)
 			{
-				if (d[count] == "A")
+				if (tokens[next] == "A")
 				{
-					count++;
+					next++;
 				}
 				else
 				{
-					rotation.Add(new Vector3D(float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)));
+					rotation.Add(new Vector3D(float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture)));
 				}
 			}
-			c = int.Parse(d[count++]);
-			if (c > 0)
+			listCount = int.Parse(tokens[next++]);
+			if (listCount > 0)
 			{
 				rvelocity =  new List<Vector3D>();
 			}
-			for (int i = 0; i < c; i++)
+			for (int i = 0; i < listCount; i++)
 			{
-				if (d[count] == "A")
+				if (tokens[next] == "A")
 				{
-					count++;
+					next++;
 				}
 				else
 				{
-					rvelocity.Add(new Vector3D(float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)));
+					rvelocity.Add(new Vector3D(float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture)));
 				}
 			}
-			c = int.Parse(d[count++]);
-			if (c > 0)
+			listCount = int.Parse(tokens[next++]);
+			if (listCount > 0)
 			{
 				velocity =  new List<Vector3D>();
 			}
-			for (int i = 0; i < c; i++)
+			for (int i = 0; i < listCount; i++)
 			{
-				if (d[count] == "A")
+				if (tokens[next] == "A")
 				{
-					count++;
+					next++;
 				}
 				else
 				{
-					velocity.Add(new Vector3D(float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)));
+					velocity.Add(new Vector3D(float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture)));
 				}
 			}
-			c = int.Parse(d[count++]);
-			if (c > 0)
+			listCount = int.Parse(tokens[next++]);
+			if (listCount > 0)
 			{
 				brotation =  new List<Vector3D>();
 			}
-			for (int i = 0; i < c; i++)
+			for (int i = 0; i < listCount; i++)
 			{
-				if (d[count] == "A")
+				if (tokens[next] == "A")
 				{
-					count++;
+					next++;
 				}
 				else
 				{
-					brotation.Add(new Vector3D(float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)));
+					brotation.Add(new Vector3D(float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture)));
 				}
 			}
-			c = int.Parse(d[count++]);
-			if (c > 0)
+			listCount = int.Parse(tokens[next++]);
+			if (listCount > 0)
 			{
 				boffset =  new List<Vector3D>();
 			}
-			for (int i = 0; i < c; i++)
+			for (int i = 0; i < listCount; i++)
 			{
-				if (d[count] == "A")
+				if (tokens[next] == "A")
 				{
-					count++;
+					next++;
 				}
 				else
 				{
-					boffset.Add(new Vector3D(float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)));
+					boffset.Add(new Vector3D(float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture)));
 				}
 			}
-			c = int.Parse(d[count++]);
-			if (c > 0)
+			listCount = int.Parse(tokens[next++]);
+			if (listCount > 0)
 			{
 				bvelocity =  new List<Vector3D>();
 			}
-			for (int i = 0; i < c; i++)
+			for (int i = 0; i < listCount; i++)
 			{
-				if (d[count] == "A")
+				if (tokens[next] == "A")
 				{
-					count++;
+					next++;
 				}
 				else
 				{
-					bvelocity.Add(new Vector3D(float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)));
+					bvelocity.Add(new Vector3D(float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture)));
 				}
 			}
-			c = int.Parse(d[count++]);
-			if (c > 0)
+			listCount = int.Parse(tokens[next++]);
+			if (listCount > 0)
 			{
 				brvelocity =  new List<Vector3D>();
 			}
-			for (int i = 0; i < c; i++)
+			for (int i = 0; i < listCount; i++)
 			{
-				if (d[count] == "A")
+				if (tokens[next] == "A")
 				{
-					count++;
+					next++;
 				}
 				else
 				{
-					brvelocity.Add(new Vector3D(float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)));
+					brvelocity.Add(new Vector3D(float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture)));
 				}
 			}
 			// dir must be the last three tokens, matching the tail written by Serialize().
-			dir = new float[] {float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture), float.Parse(d[count++], CultureInfo.InvariantCulture)};
+			dir = new float[] {float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture), float.Parse(tokens[next++], CultureInfo.InvariantCulture)};
 		}
 
 		/// <summary>
@@ -647,11 +647,10 @@ namespace Cricket.Main.GameObject
 		/// </summary>
 		public void Deserialize(StringReader dat)
 		{
-			string s = dat.ReadLine();
-			string[] d = s.Split(',');
-			abt.X = float.Parse(d[0], CultureInfo.InvariantCulture);
-			abt.Y = float.Parse(d[1], CultureInfo.InvariantCulture);
-			abt.Z = float.Parse(d[2], CultureInfo.InvariantCulture);
+			string[] coords = dat.ReadLine().Split(',');
+			abt.X = float.Parse(coords[0], CultureInfo.InvariantCulture);
+			abt.Y = float.Parse(coords[1], CultureInfo.InvariantCulture);
+			abt.Z = float.Parse(coords[2], CultureInfo.InvariantCulture);
 			animation = dat.ReadLine();
 			frame = int.Parse(dat.ReadLine());
 		}
@@ -677,95 +676,95 @@ namespace Cricket.Main.GameObject
 			animation = "base";
 			frame = 0;
 			replay = new List<GameObjectReplay>();
-			List<IsoModel> mList = new List<IsoModel>();
+			List<IsoModel> meshes = new List<IsoModel>();
 			AddTextures();
 			for (int i = 0; i < 2; i++)
 			{
-				IsoModel si = new IsoModel();
+				IsoModel mesh = new IsoModel();
 				if (i == 0)
 				{
-					si.Texture = global::Resources.Textures.TextureManager.Instance.GetTexture("textures\\stump_texture.bmp", true, 1f);
+					mesh.Texture = global::Resources.Textures.TextureManager.Instance.GetTexture("textures\\stump_texture.bmp", true, 1f);
 				}
 				else
 				{
-					si.Texture = global::Resources.Textures.TextureManager.Instance.GetTexture("textures\\bail_texture.png", true, 1f);
+					mesh.Texture = global::Resources.Textures.TextureManager.Instance.GetTexture("textures\\bail_texture.png", true, 1f);
 				}
 				if (i == 0)
 				{
 					// The top and bottom faces get zero texture coordinates. The side faces map
 					// pixel strips of the stump texture.
-					si.AddQuad(0.000001f, new Vector3D(-1, -1, 1), new Vector3D(1, -1, 1), new Vector3D(1, 1, 1), new Vector3D(-1, 1, 1),
+					mesh.AddQuad(0.000001f, new Vector3D(-1, -1, 1), new Vector3D(1, -1, 1), new Vector3D(1, 1, 1), new Vector3D(-1, 1, 1),
 						new Vector2D(0, 0), new Vector2D(0, 0), new Vector2D(0, 0), new Vector2D(0, 0), 4);
-					si.AddQuad(0.000001f, new Vector3D(-1, -1, 0), new Vector3D(1, -1, 0), new Vector3D(1, 1, 0), new Vector3D(-1, 1, 0),
+					mesh.AddQuad(0.000001f, new Vector3D(-1, -1, 0), new Vector3D(1, -1, 0), new Vector3D(1, 1, 0), new Vector3D(-1, 1, 0),
 						new Vector2D(0, 0), new Vector2D(0, 0), new Vector2D(0, 0), new Vector2D(0, 0), 4);
-					si.AddQuad(0.000001f, new Vector3D(-1, 1, 0), new Vector3D(1, 1, 0), new Vector3D(1, 1, 1), new Vector3D(-1, 1, 1),
+					mesh.AddQuad(0.000001f, new Vector3D(-1, 1, 0), new Vector3D(1, 1, 0), new Vector3D(1, 1, 1), new Vector3D(-1, 1, 1),
 						new Vector2D(0, 0), new Vector2D(44, 0), new Vector2D(44, 256), new Vector2D(0, 256), 4);
-					si.AddQuad(0.000001f, new Vector3D(-1, -1, 0), new Vector3D(1, -1, 0), new Vector3D(1, -1, 1), new Vector3D(-1, -1, 1),
+					mesh.AddQuad(0.000001f, new Vector3D(-1, -1, 0), new Vector3D(1, -1, 0), new Vector3D(1, -1, 1), new Vector3D(-1, -1, 1),
 						new Vector2D(44, 0), new Vector2D(88, 0), new Vector2D(88, 256), new Vector2D(44, 256), 4);
-					si.AddQuad(0.000001f, new Vector3D(-1, -1, 0), new Vector3D(-1, 1, 0), new Vector3D(-1, 1, 1), new Vector3D(-1, -1, 1),
+					mesh.AddQuad(0.000001f, new Vector3D(-1, -1, 0), new Vector3D(-1, 1, 0), new Vector3D(-1, 1, 1), new Vector3D(-1, -1, 1),
 						new Vector2D(88, 0), new Vector2D(132, 0), new Vector2D(132, 256), new Vector2D(88, 256), 4);
-					si.AddQuad(0.000001f, new Vector3D(1, -1, 0), new Vector3D(1, 1, 0), new Vector3D(1, 1, 1), new Vector3D(1, -1, 1),
+					mesh.AddQuad(0.000001f, new Vector3D(1, -1, 0), new Vector3D(1, 1, 0), new Vector3D(1, 1, 1), new Vector3D(1, -1, 1),
 						new Vector2D(132, 0), new Vector2D(164, 0), new Vector2D(164, 256), new Vector2D(132, 256), 4);
 					// Stump texture coordinates were given in pixels and are divided by 256 to get
 					// 0..1. For example, 132 becomes 0.515625.
-					for (int j = 0; j < si.TexCoord.Count; j++)
+					for (int j = 0; j < mesh.TexCoord.Count; j++)
 					{
-						for (int k = 0; k < si.TexCoord[j].Length; k++)
+						for (int k = 0; k < mesh.TexCoord[j].Length; k++)
 						{
-							si.TexCoord[j][k].X = si.TexCoord[j][k].X / 256f;
-							si.TexCoord[j][k].Y = si.TexCoord[j][k].Y / 256f;
+							mesh.TexCoord[j][k].X = mesh.TexCoord[j][k].X / 256f;
+							mesh.TexCoord[j][k].Y = mesh.TexCoord[j][k].Y / 256f;
 						}
 					}
 				}
 				else
 				{
 					// Bail texture coordinates are already in 0..1, so they need no scaling.
-					si.AddQuad(0.000001f, new Vector3D(-1, -1, 1), new Vector3D(1, -1, 1), new Vector3D(1, 1, 1), new Vector3D(-1, 1, 1),
+					mesh.AddQuad(0.000001f, new Vector3D(-1, -1, 1), new Vector3D(1, -1, 1), new Vector3D(1, 1, 1), new Vector3D(-1, 1, 1),
 						new Vector2D(0, 0), new Vector2D(0, 1), new Vector2D(1, 1), new Vector2D(1, 0), 4);
-					si.AddQuad(0.000001f, new Vector3D(-1, -1, 0), new Vector3D(1, -1, 0), new Vector3D(1, 1, 0), new Vector3D(-1, 1, 0),
+					mesh.AddQuad(0.000001f, new Vector3D(-1, -1, 0), new Vector3D(1, -1, 0), new Vector3D(1, 1, 0), new Vector3D(-1, 1, 0),
 						new Vector2D(0, 0), new Vector2D(0, 1), new Vector2D(1, 1), new Vector2D(1, 0), 4);
-					si.AddQuad(0.000001f, new Vector3D(-1, 1, 0), new Vector3D(1, 1, 0), new Vector3D(1, 1, 1), new Vector3D(-1, 1, 1),
+					mesh.AddQuad(0.000001f, new Vector3D(-1, 1, 0), new Vector3D(1, 1, 0), new Vector3D(1, 1, 1), new Vector3D(-1, 1, 1),
 						new Vector2D(0, 0), new Vector2D(0, 1), new Vector2D(1, 1), new Vector2D(1, 0), 4);
-					si.AddQuad(0.000001f, new Vector3D(-1, -1, 0), new Vector3D(1, -1, 0), new Vector3D(1, -1, 1), new Vector3D(-1, -1, 1),
+					mesh.AddQuad(0.000001f, new Vector3D(-1, -1, 0), new Vector3D(1, -1, 0), new Vector3D(1, -1, 1), new Vector3D(-1, -1, 1),
 						new Vector2D(0, 0), new Vector2D(0, 1), new Vector2D(1, 1), new Vector2D(1, 0), 4);
-					si.AddQuad(0.000001f, new Vector3D(-1, -1, 0), new Vector3D(-1, 1, 0), new Vector3D(-1, 1, 1), new Vector3D(-1, -1, 1),
+					mesh.AddQuad(0.000001f, new Vector3D(-1, -1, 0), new Vector3D(-1, 1, 0), new Vector3D(-1, 1, 1), new Vector3D(-1, -1, 1),
 						new Vector2D(0, 0), new Vector2D(0, 1), new Vector2D(1, 1), new Vector2D(1, 0), 4);
-					si.AddQuad(0.000001f, new Vector3D(1, -1, 0), new Vector3D(1, 1, 0), new Vector3D(1, 1, 1), new Vector3D(1, -1, 1),
+					mesh.AddQuad(0.000001f, new Vector3D(1, -1, 0), new Vector3D(1, 1, 0), new Vector3D(1, 1, 1), new Vector3D(1, -1, 1),
 						new Vector2D(0, 0), new Vector2D(0, 1), new Vector2D(1, 1), new Vector2D(1, 0), 4);
 				}
 				// Cylinderize runs after triangulation and only on the stump, giving a round stump
 				// and a box-shaped bail.
-				si = si.Triangulate(0.000001f);
+				mesh = mesh.Triangulate(0.000001f);
 				if (i == 0)
 				{
-					si.Cylinderize(0.0001f, 2, 1.0f);
+					mesh.Cylinderize(0.0001f, 2, 1.0f);
 				}
-				si.Normalize(false);
-				si.Center(null);
-				si.Ground(null);
-				for (int j = 0; j < si.Vertex.Count; j++)
+				mesh.Normalize(false);
+				mesh.Center(null);
+				mesh.Ground(null);
+				for (int j = 0; j < mesh.Vertex.Count; j++)
 				{
 					if (i == 0)
 					{
 						// Stretches the unit stump to 1.5 x 1.5 x h (height 10 by default). The
 						// re-ground keeps its base at Z = 0.
-						si.Vertex[j] = si.Vertex[j].Multiply(new Vector3D(1.5f, 1.5f, h));
-						si.Ground(null);
+						mesh.Vertex[j] = mesh.Vertex[j].Multiply(new Vector3D(1.5f, 1.5f, h));
+						mesh.Ground(null);
 					}
 					else
 					{
 						// Bail size is 3.5 x 1 x 0.5, turned by pi about Y.
-						si.Vertex[j] = si.Vertex[j].Multiply(new Vector3D(3.5f, 1, 0.5f));
-						si.Rotation = new Vector3D(0, (float)Math.PI, 0);
-						si.Ground(null);
+						mesh.Vertex[j] = mesh.Vertex[j].Multiply(new Vector3D(3.5f, 1, 0.5f));
+						mesh.Rotation = new Vector3D(0, (float)Math.PI, 0);
+						mesh.Ground(null);
 					}
 				}
-				mList.Add(si);
+				meshes.Add(mesh);
 			}
 			OptionsManager.Instance.Use3D = true;
 			if (global::Resources.Models.ModelCache.FetchModel("stump") == null)
 			{				
-				global::Resources.Models.AnimatedModel am = new global::Resources.Models.AnimatedModel(mList[0], true);
+				global::Resources.Models.AnimatedModel am = new global::Resources.Models.AnimatedModel(meshes[0], true);
 				am.cullFaces = false;
 				am.scaleZ = 1;
 				am.Prepare(true, false, false);
@@ -773,7 +772,7 @@ namespace Cricket.Main.GameObject
 			}
 			if (global::Resources.Models.ModelCache.FetchModel("bail") == null)
 			{				
-				global::Resources.Models.AnimatedModel am = new global::Resources.Models.AnimatedModel(mList[1], true);
+				global::Resources.Models.AnimatedModel am = new global::Resources.Models.AnimatedModel(meshes[1], true);
 				am.cullFaces = false;
 				// The bail model uses scaleZ 0.125 against 1 for the stump.
 				am.scaleZ = 0.125f;
@@ -987,24 +986,24 @@ namespace Cricket.Main.GameObject
 									}
 									// Stump 0 knocks bail 0, stump 2 knocks bail 1, and the middle
 									// stump knocks both.
-									List<int> bi = new List<int>();
+									List<int> bailIndices = new List<int>();
 									if (i == 0 || i == 1)
 									{
-										bi.Add(0);
+										bailIndices.Add(0);
 									}
 									if (i == 1 || i == 2)
 									{
-										bi.Add(1);
+										bailIndices.Add(1);
 									}
-									for (int j = 0; j < bi.Count; j++)
+									for (int j = 0; j < bailIndices.Count; j++)
 									{
-										bvelocity[bi[j]].X = vx * 0.33f * Ball.Instance(GameInstance.ActiveInstance).Velocity.Length() / 16f;
-										bvelocity[bi[j]].Y = vy * 0.33f * Ball.Instance(GameInstance.ActiveInstance).Velocity.Length() / 16f;
+										bvelocity[bailIndices[j]].X = vx * 0.33f * Ball.Instance(GameInstance.ActiveInstance).Velocity.Length() / 16f;
+										bvelocity[bailIndices[j]].Y = vy * 0.33f * Ball.Instance(GameInstance.ActiveInstance).Velocity.Length() / 16f;
 										// Bails get a fixed upward kick of 0.1 and then fall under
 										// gravity in Render.
-										bvelocity[bi[j]].Z = 0.1f;
-										brvelocity[bi[j]].X = vx * 0.025f * Ball.Instance(GameInstance.ActiveInstance).Velocity.Length() / 4f;
-										brvelocity[bi[j]].Y = vy * 0.025f * Ball.Instance(GameInstance.ActiveInstance).Velocity.Length() / 4f;
+										bvelocity[bailIndices[j]].Z = 0.1f;
+										brvelocity[bailIndices[j]].X = vx * 0.025f * Ball.Instance(GameInstance.ActiveInstance).Velocity.Length() / 4f;
+										brvelocity[bailIndices[j]].Y = vy * 0.025f * Ball.Instance(GameInstance.ActiveInstance).Velocity.Length() / 4f;
 									}
 								}
 							}
