@@ -704,14 +704,14 @@ namespace Cricket.Main.GameObject
 		/// </summary>
 		Colour Brighten(Colour c, float b) {
 			// brightness
-			var inv_sqrt_3 = 0.299f;
-			var inv_sqrt_3_2 = 0.587f;
-			var inv_sqrt_3_3 = 0.114f;
+			var redWeight = 0.299f;
+			var greenWeight = 0.587f;
+			var blueWeight = 0.114f;
 
-			var B = (float)Math.Sqrt(c.Red * c.Red * inv_sqrt_3 + c.Green * c.Green * inv_sqrt_3_2 + c.Blue * c.Blue * inv_sqrt_3_3);
+			var brightness = (float)Math.Sqrt(c.Red * c.Red * redWeight + c.Green * c.Green * greenWeight + c.Blue * c.Blue * blueWeight);
 
-			if (B > 0) {
-				var mult = b / B;
+			if (brightness > 0) {
+				var mult = b / brightness;
 
 				return new Colour(c.Red * mult, c.Green * mult, c.Blue * mult);
 			}
@@ -725,12 +725,12 @@ namespace Cricket.Main.GameObject
 		/// </summary>
 		Colour Saturate(Colour c, float s) {
 			//saturation
-			var inv_sqrt_3 = 0.299f;
-			var inv_sqrt_3_2 = 0.587f;
-			var inv_sqrt_3_3 = 0.114f;
+			var redWeight = 0.299f;
+			var greenWeight = 0.587f;
+			var blueWeight = 0.114f;
 
-			var B = (float)Math.Sqrt(c.Red * c.Red * inv_sqrt_3 + c.Green * c.Green * inv_sqrt_3_2 + c.Blue * c.Blue * inv_sqrt_3_3);
-			return new Colour(B + (c.Red - B) * s, B + (c.Green - B) * s, B + (c.Blue - B) * s);
+			var grey = (float)Math.Sqrt(c.Red * c.Red * redWeight + c.Green * c.Green * greenWeight + c.Blue * c.Blue * blueWeight);
+			return new Colour(grey + (c.Red - grey) * s, grey + (c.Green - grey) * s, grey + (c.Blue - grey) * s);
 		}
 
 		/// <summary>
@@ -780,31 +780,31 @@ namespace Cricket.Main.GameObject
 			System.Random rnd = new System.Random((int)DateTime.Now.Ticks);
             lock (check) {
 				// The skin value is a 0..100 percentage mapped onto the baseSkin gradient.
-				float skC = role == PlayerRole.Umpire ? (UmpireManager.Instance.UmpireList[Name].skin / 100f) : (PlayerDescriptionManager.Instance.List[Name].SkinColour / 100f);
+				float skinShade = role == PlayerRole.Umpire ? (UmpireManager.Instance.UmpireList[Name].skin / 100f) : (PlayerDescriptionManager.Instance.List[Name].SkinColour / 100f);
 
 				// Linear interpolation between neighbouring skin tones. For a skin value of 50,
-				// skC is 0.5, its place on the table is 8.5, so p is 8, q is 9 and t is 0.5.
-				int p = (int)Math.Min(skC * (baseSkin.Length - 1), baseSkin.Length - 1);
+				// skinShade is 0.5, its place on the table is 8.5, so p is 8, q is 9 and t is 0.5.
+				int p = (int)Math.Min(skinShade * (baseSkin.Length - 1), baseSkin.Length - 1);
 				int q = Math.Min(p + 1, baseSkin.Length - 1);
-				float t = skC * (baseSkin.Length - 1) - p;
+				float t = skinShade * (baseSkin.Length - 1) - p;
 				int skR = (int)(baseSkin[p].R * (1 - t) + baseSkin[q].R * t);
 				int skG = (int)(baseSkin[p].G * (1 - t) + baseSkin[q].G * t);
 				int skB = (int)(baseSkin[p].B * (1 - t) + baseSkin[q].B * t);
 
 				Color skin = Color.FromArgb(skR, skG, skB);
 
-				int hiC = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].hair : PlayerDescriptionManager.Instance.List[Name].Hair;
+				int hairIndex = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].hair : PlayerDescriptionManager.Instance.List[Name].Hair;
                 // Hair indexes beyond the table fall back to the skin colour, which makes bald
                 // players possible.
-                Color hair = hiC < baseHair.Length ? baseHair[hiC] : skin;
+                Color hair = hairIndex < baseHair.Length ? baseHair[hairIndex] : skin;
 
-                int eC = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].eyeColour : PlayerDescriptionManager.Instance.List[Name].EyeColour;
-                Color eye = baseEye[eC];
+                int eyeColourIndex = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].eyeColour : PlayerDescriptionManager.Instance.List[Name].EyeColour;
+                Color eye = baseEye[eyeColourIndex];
 
 				// Batsmen wear the batting team's kit and everyone else wears the bowling team's
 				// kit. The umpire also reads a team here, though in white kit only the collar and
 				// helmet use it.
-				Team t1 = TeamManager.Instance.TeamList[role == PlayerRole.Batsman ? Instance.BattingTeam : Instance.BowlingTeam];
+				Team team = TeamManager.Instance.TeamList[role == PlayerRole.Batsman ? Instance.BattingTeam : Instance.BowlingTeam];
 
 				SkiaSharp.SKBitmap bmp = null;
 				try {
@@ -812,11 +812,11 @@ namespace Cricket.Main.GameObject
 					int h = 1024;
 
 					// kit0 is the batting kit and kit1 is for all other roles.
-					int bo = role == PlayerRole.Batsman ? 0 : 1;
+					int kitIndex = role == PlayerRole.Batsman ? 0 : 1;
 
 					bmp = new SkiaSharp.SKBitmap((int)(w * scale), (int)(h * scale), SkiaSharp.SKColorType.Rgba8888, SkiaSharp.SKAlphaType.Opaque);
 					SkiaSharp.SKBitmap face = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "face0.png");
-					SkiaSharp.SKBitmap kit = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "kit" + bo + ".png");
+					SkiaSharp.SKBitmap kit = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "kit" + kitIndex + ".png");
 
 					SkiaSharp.SKBitmap bat = null;
 					if (role != PlayerRole.Umpire) {
@@ -861,8 +861,8 @@ namespace Cricket.Main.GameObject
 					}
 
 					bmp.Erase(skin.ToSK());
-					var cnv = new SkiaSharp.SKCanvas(bmp);
-					cnv.SetMatrix(SkiaSharp.SKMatrix.MakeScale(scale, scale));
+					var canvas = new SkiaSharp.SKCanvas(bmp);
+					canvas.SetMatrix(SkiaSharp.SKMatrix.MakeScale(scale, scale));
 
 					int x2 = 0;
 					int y2 = 0;
@@ -873,64 +873,64 @@ namespace Cricket.Main.GameObject
 					// y2) and face region (x1, y1) record which half is which, in scaled pixels,
 					// for the recolour pass.
 					if (role == PlayerRole.Batsman || role == PlayerRole.Bowler || role == PlayerRole.Umpire) {
-						cnv.DrawBitmap(face, 0, 0);
-						cnv.DrawBitmap(kit, 0, 512);
+						canvas.DrawBitmap(face, 0, 0);
+						canvas.DrawBitmap(kit, 0, 512);
 						if (bat != null)
-							cnv.DrawBitmap(bat, 36, 0);
+							canvas.DrawBitmap(bat, 36, 0);
 						x2 = 0;
 						y2 = (int)(512 * scale);
 						x1 = 0;
 						y1 = 0;
 					} else {
-						cnv.DrawBitmap(face, 0, 512);
-						cnv.DrawBitmap(kit, 0, 0);
+						canvas.DrawBitmap(face, 0, 512);
+						canvas.DrawBitmap(kit, 0, 0);
 						if (bat != null)
-							cnv.DrawBitmap(bat, 36, 512);
+							canvas.DrawBitmap(bat, 36, 512);
 						x2 = 0;
 						y2 = 0;
 						x1 = 0;
 						y1 = (int)(512 * scale);
 					}
 
-					int fC = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].face : PlayerDescriptionManager.Instance.List[Name].Face;
+					int faceIndex = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].face : PlayerDescriptionManager.Instance.List[Name].Face;
 					// Features 1 and 2 are drawn before the eyes, so the eyes cover them. Features
 					// from 3 up are drawn last, on top of everything.
-					if (fC > 0 && fC < 3) {
-						SkiaSharp.SKBitmap feat = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "feature" + fC + ".png");
+					if (faceIndex > 0 && faceIndex < 3) {
+						SkiaSharp.SKBitmap feature = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "feature" + faceIndex + ".png");
 						// Every facial part is centred on a fixed anchor in the 512 by 512 face
 						// area. Dividing x1 and y1 by scale turns them back into unscaled canvas
 						// units, because the canvas matrix scales again.
-						cnv.DrawBitmap(feat, x1 / scale + 186 + 158 - feat.Width / 2, y1 / scale + 226 + 99 - feat.Height / 2);
-						feat.Dispose();
+						canvas.DrawBitmap(feature, x1 / scale + 186 + 158 - feature.Width / 2, y1 / scale + 226 + 99 - feature.Height / 2);
+						feature.Dispose();
 					}
 
-					int eyC = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].eyes : PlayerDescriptionManager.Instance.List[Name].Eye;
-					SkiaSharp.SKBitmap eyes = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "eyes" + eyC + ".png");
-					cnv.DrawBitmap(eyes, x1 / scale + 271 + 72 - eyes.Width / 2, y1 / scale + 295 + 21 - eyes.Height / 2);
+					int eyesIndex = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].eyes : PlayerDescriptionManager.Instance.List[Name].Eye;
+					SkiaSharp.SKBitmap eyes = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "eyes" + eyesIndex + ".png");
+					canvas.DrawBitmap(eyes, x1 / scale + 271 + 72 - eyes.Width / 2, y1 / scale + 295 + 21 - eyes.Height / 2);
 					eyes.Dispose();
-					int broC = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].brows : PlayerDescriptionManager.Instance.List[Name].Brows;
-					SkiaSharp.SKBitmap brow = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "brows" + broC + ".png");
-					cnv.DrawBitmap(brow, x1 / scale + 256 + 77 - brow.Width / 2, y1 / scale + 272 + 15 - brow.Height / 2);
+					int browsIndex = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].brows : PlayerDescriptionManager.Instance.List[Name].Brows;
+					SkiaSharp.SKBitmap brow = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "brows" + browsIndex + ".png");
+					canvas.DrawBitmap(brow, x1 / scale + 256 + 77 - brow.Width / 2, y1 / scale + 272 + 15 - brow.Height / 2);
 					brow.Dispose();
-					int mouC = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].mouth : PlayerDescriptionManager.Instance.List[Name].Mouth;
-					SkiaSharp.SKBitmap mouth = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "mouth" + mouC + ".png");
-					cnv.DrawBitmap(mouth, x1 / scale + 297 + 43 - mouth.Width / 2, y1 / scale + 370 + 14 - mouth.Height / 2);
+					int mouthIndex = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].mouth : PlayerDescriptionManager.Instance.List[Name].Mouth;
+					SkiaSharp.SKBitmap mouth = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "mouth" + mouthIndex + ".png");
+					canvas.DrawBitmap(mouth, x1 / scale + 297 + 43 - mouth.Width / 2, y1 / scale + 370 + 14 - mouth.Height / 2);
 					mouth.Dispose();
-					int faC = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].facialHair : PlayerDescriptionManager.Instance.List[Name].FacialHair;
+					int facialHairIndex = role == PlayerRole.Umpire ? UmpireManager.Instance.UmpireList[Name].facialHair : PlayerDescriptionManager.Instance.List[Name].FacialHair;
 					// A facial hair value of 7 or above means none.
-					if (faC < 7) {
-						SkiaSharp.SKBitmap faH = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "beard" + faC + ".png");
-						cnv.DrawBitmap(faH, x1 / scale + 290 + 50 - faH.Width / 2, y1 / scale + 360 + 29 - faH.Height / 2);
-						faH.Dispose();
+					if (facialHairIndex < 7) {
+						SkiaSharp.SKBitmap beard = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "beard" + facialHairIndex + ".png");
+						canvas.DrawBitmap(beard, x1 / scale + 290 + 50 - beard.Width / 2, y1 / scale + 360 + 29 - beard.Height / 2);
+						beard.Dispose();
 					}
 
-					if (fC > 2) {
-						SkiaSharp.SKBitmap feat = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "feature" + fC + ".png");
-						cnv.DrawBitmap(feat, x1 / scale + 186 + 158 - feat.Width / 2, y1 / scale + 226 + 99 - feat.Height / 2);
-						feat.Dispose();
+					if (faceIndex > 2) {
+						SkiaSharp.SKBitmap feature = Bitmap.Load(Game.APPFOLDER + "models" + Game.PATH_SEPARATOR + "feature" + faceIndex + ".png");
+						canvas.DrawBitmap(feature, x1 / scale + 186 + 158 - feature.Width / 2, y1 / scale + 226 + 99 - feature.Height / 2);
+						feature.Dispose();
 					}
 
-					cnv.ResetMatrix();
+					canvas.ResetMatrix();
 
 					// The source bitmaps are disposed once drawn. The bat is kept because a
 					// batsman's bat is drawn again after recolouring.
@@ -943,17 +943,17 @@ namespace Cricket.Main.GameObject
 					// Umpires and Test mode wear plain off-white. The collar and helmet still take
 					// team colours.
 					bool sports = role == PlayerRole.Umpire || Instance.Mode == GameInstance.GameMode.Test;
-					Colour cl1 = sports ? Colour.SoftWhite : Colour.Tweak(t1.C1, 0.3f, 0.25f, 0);
-					Colour c2 = sports ? Colour.SoftWhite : Colour.Tweak(t1.C2, 0.3f, 0.25f, 0);
-					Colour cShirt = sports ? Colour.SoftWhite : Colour.Tweak(t1.Shirt, 0.3f, 0.25f, 0);
-					Colour cCollar = Colour.Tweak(t1.Collar, 0.3f, 0.25f, 0);
-					Colour cShoulderPatch = sports ? Colour.SoftWhite : Colour.Tweak(t1.ShoulderPatch, 0.3f, 0.25f, 0);
-					Colour cShirtSleeve = sports ? Colour.SoftWhite : Colour.Tweak(t1.ShirtSleeve, 0.3f, 0.25f, 0);
-					Colour cShirtStripe = sports ? Colour.SoftWhite : Colour.Tweak(t1.ShirtStripe, 0.3f, 0.25f, 0);
-					Colour cShirtSide = sports ? Colour.SoftWhite : Colour.Tweak(t1.ShirtSide, 0.3f, 0.25f, 0);
-					Colour cPants = sports ? Colour.SoftWhite : Colour.Tweak(t1.Pants, 0.3f, 0.25f, 0);
-					Colour cPantStripe = sports ? Colour.SoftWhite : Colour.Tweak(t1.PantsStripe, 0.3f, 0.25f, 0);
-					Colour cHel = Colour.Tweak(t1.Helmet, 0.3f, 0.25f, 0);
+					Colour cl1 = sports ? Colour.SoftWhite : Colour.Tweak(team.C1, 0.3f, 0.25f, 0);
+					Colour c2 = sports ? Colour.SoftWhite : Colour.Tweak(team.C2, 0.3f, 0.25f, 0);
+					Colour cShirt = sports ? Colour.SoftWhite : Colour.Tweak(team.Shirt, 0.3f, 0.25f, 0);
+					Colour cCollar = Colour.Tweak(team.Collar, 0.3f, 0.25f, 0);
+					Colour cShoulderPatch = sports ? Colour.SoftWhite : Colour.Tweak(team.ShoulderPatch, 0.3f, 0.25f, 0);
+					Colour cShirtSleeve = sports ? Colour.SoftWhite : Colour.Tweak(team.ShirtSleeve, 0.3f, 0.25f, 0);
+					Colour cShirtStripe = sports ? Colour.SoftWhite : Colour.Tweak(team.ShirtStripe, 0.3f, 0.25f, 0);
+					Colour cShirtSide = sports ? Colour.SoftWhite : Colour.Tweak(team.ShirtSide, 0.3f, 0.25f, 0);
+					Colour cPants = sports ? Colour.SoftWhite : Colour.Tweak(team.Pants, 0.3f, 0.25f, 0);
+					Colour cPantStripe = sports ? Colour.SoftWhite : Colour.Tweak(team.PantsStripe, 0.3f, 0.25f, 0);
+					Colour cHel = Colour.Tweak(team.Helmet, 0.3f, 0.25f, 0);
 
 
 					// A bowler's helmet key is recoloured to hair colour.
@@ -962,11 +962,11 @@ namespace Cricket.Main.GameObject
 					}
 
 					// Match tolerances for the key colours. Skin matches loosely, at 90, because
-					// its key is pure red with soft edges. The eye shade uses the tight hair
+					// its key is pure red with soft edges. The eye shade uses the tight shade
 					// tolerance, 10, and the kit keys use 48.
-					int eyeTol = 48;
+					int keyTol = 48;
 					int skinTol = 90;
-					int hairTol = 10;
+					int shadeTol = 10;
 
 					Colour c = new Colour();
 
@@ -986,45 +986,45 @@ namespace Cricket.Main.GameObject
 
 							//Shirt
 							if (x >= x2 && x <= x2 + 512 * scale && y >= y2 && y <= y2 + 512 * scale) {
-								if (c.IsSimilar(KEY_SHIRT, eyeTol)) {
+								if (c.IsSimilar(KEY_SHIRT, keyTol)) {
 									b = (byte)(cShirt.Blue * m);
 									g = (byte)(cShirt.Green * m);
 									r = (byte)(cShirt.Red * m);
-								} else if (c.IsSimilar(KEY_COLLAR, eyeTol)) {
+								} else if (c.IsSimilar(KEY_COLLAR, keyTol)) {
 									b = (byte)(cCollar.Blue * m);
 									g = (byte)(cCollar.Green * m);
 									r = (byte)(cCollar.Red * m);
-								} else if (c.IsSimilar(KEY_SHOULDER_PATCH, eyeTol)) {
+								} else if (c.IsSimilar(KEY_SHOULDER_PATCH, keyTol)) {
 									b = (byte)(cShoulderPatch.Blue * m);
 									g = (byte)(cShoulderPatch.Green * m);
 									r = (byte)(cShoulderPatch.Red * m);
-								} else if (c.IsSimilar(KEY_SHIRT_SLEEVE, eyeTol)) {
+								} else if (c.IsSimilar(KEY_SHIRT_SLEEVE, keyTol)) {
 									b = (byte)(cShirtSleeve.Blue * m);
 									g = (byte)(cShirtSleeve.Green * m);
 									r = (byte)(cShirtSleeve.Red * m);
-								} else if (c.IsSimilar(KEY_SHIRT_STRIPE, eyeTol)) {
+								} else if (c.IsSimilar(KEY_SHIRT_STRIPE, keyTol)) {
 									b = (byte)(cShirtStripe.Blue * m);
 									g = (byte)(cShirtStripe.Green * m);
 									r = (byte)(cShirtStripe.Red * m);
-								} else if (c.IsSimilar(KEY_SHIRT_SIDE, eyeTol)) {
+								} else if (c.IsSimilar(KEY_SHIRT_SIDE, keyTol)) {
 									b = (byte)(cShirtSide.Blue * m);
 									g = (byte)(cShirtSide.Green * m);
 									r = (byte)(cShirtSide.Red * m);
-								} else if (c.IsSimilar(KEY_PANTS, eyeTol)) {
+								} else if (c.IsSimilar(KEY_PANTS, keyTol)) {
 									b = (byte)(cPants.Blue * m);
 									g = (byte)(cPants.Green * m);
 									r = (byte)(cPants.Red * m);
-								} else if (c.IsSimilar(KEY_PANTS_STRIPE, eyeTol)) {
+								} else if (c.IsSimilar(KEY_PANTS_STRIPE, keyTol)) {
 									b = (byte)(cPantStripe.Blue * m);
 									g = (byte)(cPantStripe.Green * m);
 									r = (byte)(cPantStripe.Red * m);
-								} else if (c.IsSimilar(KEY_HELMET, eyeTol)) {
+								} else if (c.IsSimilar(KEY_HELMET, keyTol)) {
 									b = (byte)(cHel.Blue * m);
 									g = (byte)(cHel.Green * m);
 									r = (byte)(cHel.Red * m);
 								}
 							} else if (x >= x1 && x <= x1 + 512 * scale && y >= y1 && y <= y1 + 512 * scale) {
-								if (c.IsSimilar(KEY_HAIR, eyeTol)) {
+								if (c.IsSimilar(KEY_HAIR, keyTol)) {
 									b = hair.B;
 									g = hair.G;
 									r = hair.R;
@@ -1032,16 +1032,16 @@ namespace Cricket.Main.GameObject
 									b = skin.B;
 									g = skin.G;
 									r = skin.R;
-								} else if (c.IsSimilarShade(KEY_EYE, hairTol)) {
+								} else if (c.IsSimilarShade(KEY_EYE, shadeTol)) {
 									b = eye.B;
 									g = eye.G;
 									r = eye.R;
 								}
 							}
-							float rn = 0.05f;
+							float grain = 0.05f;
 							// Multiplies each pixel by a random factor in [0.95, 1] to add a
 							// slight fabric grain. This runs on every pixel, recoloured or not.
-							m = 1f - rn + (float)rnd.NextDouble() * rn;
+							m = 1f - grain + (float)rnd.NextDouble() * grain;
 							bool r1 = r != 0 && r*m <= 0f;
 							bool g1 = g != 0 && g*m <= 0f;
 							bool b1 = b != 0 && b*m <= 0f;
@@ -1063,13 +1063,13 @@ namespace Cricket.Main.GameObject
 					// The bat is redrawn over the recoloured result so its colours are never
 					// mistaken for key colours.
 					if (role == PlayerRole.Batsman) {
-						cnv.SetMatrix(SkiaSharp.SKMatrix.MakeScale(scale, scale));
-						cnv.DrawBitmap(bat, 36, 0);
-						cnv.ResetMatrix();
+						canvas.SetMatrix(SkiaSharp.SKMatrix.MakeScale(scale, scale));
+						canvas.DrawBitmap(bat, 36, 0);
+						canvas.ResetMatrix();
 					}
 
 					bat?.Dispose();
-					cnv.Dispose();
+					canvas.Dispose();
 
 					// Marks the texture as built. check[dst1] must be set before the lock is
 					// released, or UpdateSheets would queue a second build.
@@ -1177,18 +1177,18 @@ namespace Cricket.Main.GameObject
 			if (fileCache.Contains(dst1))
 				return true;
 			
-			string a = "";
+			string sheetPrefix = "";
 			if (role == PlayerRole.Batsman) {
-				a = "batsman_";
+				sheetPrefix = "batsman_";
 				sprite = "batsman";
 			} else if (role == PlayerRole.Bowler) {
-				a = "bowler_";
+				sheetPrefix = "bowler_";
 				sprite = "bowler";
 			} else if (role == PlayerRole.Fielder) {
-				 a = "fielder_";
+				 sheetPrefix = "fielder_";
 				sprite = "fielder";
 			} else {
-				a = "keeper_";
+				sheetPrefix = "keeper_";
 				sprite = "keeper";
 			}
 
@@ -1196,13 +1196,13 @@ namespace Cricket.Main.GameObject
 				return false;
 			}
 
-			var b = TeamManager.Instance.FindTeam(Name, Instance.BattingTeam, Instance.BowlingTeam);
+			var team = TeamManager.Instance.FindTeam(Name, Instance.BattingTeam, Instance.BowlingTeam);
 			tn = TeamManager.Instance.FindTeamName(Name, Instance.BattingTeam, Instance.BowlingTeam);
-			if (b == null) return false;
+			if (team == null) return false;
 
-			var c = TeamManager.Instance.TeamList[b].Abbrev;
+			var abbrev = TeamManager.Instance.TeamList[team].Abbrev;
 
-			sheet = a + c;
+			sheet = sheetPrefix + abbrev;
 
 			if (!OptionsManager.Instance.Use3D)
 			{
