@@ -2378,21 +2378,21 @@ namespace Cricket.Main.GameObject
 				// speed is raised to the fielding speed unless constrain is set. Bowlers, keepers
 				// and batsmen are excluded, so the batsman branch here never runs.
 				if (moving && targetPosition != null && !animation.StartsWith("div") && (role != PlayerRole.Bowler && role != PlayerRole.Keeper && role != PlayerRole.Batsman)) {
-					float v_ = velocity.Length();
-					if (role == PlayerRole.Batsman && v_ < 0.01f && state == PlayerState.Running) {
-						var y = PlayerDescriptionManager.Instance.List[Name].PitchSpeed;
-						if (v_ < y) {
-							v_ = y;
+					float speed = velocity.Length();
+					if (role == PlayerRole.Batsman && speed < 0.01f && state == PlayerState.Running) {
+						var runSpeed = PlayerDescriptionManager.Instance.List[Name].PitchSpeed;
+						if (speed < runSpeed) {
+							speed = runSpeed;
 						}
 					} else if (role == PlayerRole.Fielder && !constrain) {
-						var y = PlayerDescriptionManager.Instance.List[Name].FieldSpeed;
-						if (v_ < y) {
-							v_ = y;
+						var runSpeed = PlayerDescriptionManager.Instance.List[Name].FieldSpeed;
+						if (speed < runSpeed) {
+							speed = runSpeed;
 						}
 					}
 					velocity = targetPosition.Sub(abt);
 					velocity = velocity.Normalize();
-					velocity = velocity.Multiply(v_);
+					velocity = velocity.Multiply(speed);
 				}
 
 				if (role == PlayerRole.Batsman && !moving) {
@@ -2402,23 +2402,23 @@ namespace Cricket.Main.GameObject
 
 				timer += ratio * Math.Max(1, SpeedUp);
 				if (animation.StartsWith("dive")) {
-					float m = 1;
+					float slideFactor = 1;
 					// A dive slides with 2.5% friction per tick on the ground. A keeper in the air
 					// keeps 99% of its speed.
 					if (abt.Z <= 0 && velocity.Z <= 0) {
 						if (role == PlayerRole.Keeper) {
-							m = 0.975f;
+							slideFactor = 0.975f;
 						} else {
-							m = 0.975f;
+							slideFactor = 0.975f;
 						}
 					} else if (abt.Z > 0 && role == PlayerRole.Keeper) {
-						m = 0.99f;
+						slideFactor = 0.99f;
 					}
 
 					if (animation.CompareTo("dive_left") == 0 || animation.CompareTo("dive_right") == 0) {
-						Velocity = velocity.Multiply(m);
+						Velocity = velocity.Multiply(slideFactor);
 					} else {
-						Velocity = velocity.Multiply(m);
+						Velocity = velocity.Multiply(slideFactor);
 					}
 				}
 
@@ -2434,21 +2434,21 @@ namespace Cricket.Main.GameObject
 					velocity.Z = 0;
 				}
 
-				var ow = abt.Copy();
-				var w = Position.Copy();
+				var stepStart = abt.Copy();
+				var positionBefore = Position.Copy();
 
 				Position = Position.Add(velocity.Multiply(ratio));
 				// Small steps do not update PreviousPosition, so it keeps the last position at
 				// least one unit away and gives a stable facing direction.
-				if (Position.Sub(w).Length() > 1) {
-					PreviousPosition = w;
+				if (Position.Sub(positionBefore).Length() > 1) {
+					PreviousPosition = positionBefore;
 				}
 
 				bool between = false;
 				if (targetPosition != null && role != PlayerRole.Batsman)
 				{
 					// vector from sourcepos -> target pos
-					var p1 = ow.Copy();
+					var p1 = stepStart.Copy();
 					p1.Z = 0;
 					var p3 = abt.Copy();
 					p3.Z = 0;
@@ -2517,7 +2517,7 @@ namespace Cricket.Main.GameObject
 				}
 				// Frame duration, in timer units, for each role and animation. Larger means slower
 				// playback.
-				var mt = maxTimer;
+				var frameTime = maxTimer;
 				if (role == PlayerRole.Batsman) {
 					if (model != null && model.Animations.ContainsKey(animation)) {
 						var mid = model.Animations[animation].Frames.Count / 2;
@@ -2538,9 +2538,9 @@ namespace Cricket.Main.GameObject
 
 						if (animation.IndexOf("hit") != -1) {
 							if (frame < mid) {
-								mt = 4;
+								frameTime = 4;
 							} else {
-								mt = 15;
+								frameTime = 15;
 							}
 						} else if (SubState.ToString().ToLower().IndexOf("shot") != -1) {
 							float sp = 0;
@@ -2558,9 +2558,9 @@ namespace Cricket.Main.GameObject
 								sp = 1f - sp * 0.5f;
 							}
 
-							mt = 3 + 1 * sp;
+							frameTime = 3 + 1 * sp;
 						} else {
-							mt = 4;
+							frameTime = 4;
 						}
 					} else {
 						var mid = Frames / 2;
@@ -2587,7 +2587,7 @@ namespace Cricket.Main.GameObject
 						}
 
 						if (Frames != -1 && SubState.ToString().ToLower().IndexOf("shot") != -1) {
-							mt = ((float)shotOffset + offset);
+							frameTime = ((float)shotOffset + offset);
 							float sp = 0;
 							if (Frame < Frames / 3) {
 								sp = Frame / (Frames / 3);
@@ -2600,78 +2600,78 @@ namespace Cricket.Main.GameObject
 								sp = 1f - sp * 0.5f;
 							}
 
-							mt = orig * sp;
+							frameTime = orig * sp;
 						} else {
-							mt = orig;
+							frameTime = orig;
 						}
 
 						if (SubState.ToString().ToLower().IndexOf("shot") != -1) {
 							float fa = 0.75f;
-							mt *= fa;
+							frameTime *= fa;
 						}
 					}
 
 					if (animation.IndexOf("walk_left") != -1) {
-						mt = 1.5f;
+						frameTime = 1.5f;
 					}
 				} else if (role == PlayerRole.Fielder || role == PlayerRole.Keeper || role == PlayerRole.Bowler) {
 					if (animation.IndexOf("idle_stump") != -1) {
-						mt = 6;
+						frameTime = 6;
 					} else if (animation.IndexOf("fumble") != -1) {
-						mt = 2.5f;
+						frameTime = 2.5f;
 					} else if (animation.IndexOf("stump") != -1) {
-						mt = 2f;
+						frameTime = 2f;
 					} else if (animation.IndexOf("celebrate") != -1) {
-						mt = 2;
+						frameTime = 2;
 					} else if (animation.IndexOf("pick") != -1) {
-						mt = 1.75f;
+						frameTime = 1.75f;
 					} else if (animation.IndexOf("catch_reverse") != -1) {
-						mt = 2.5f;
+						frameTime = 2.5f;
 					} else if (animation.IndexOf("catch") != -1) {
-						mt = 1;
+						frameTime = 1;
 					} else if (animation.IndexOf("throw") == -1 && animation.IndexOf("dive") == -1) {
-						mt = 3;
+						frameTime = 3;
 					} else if (animation.IndexOf("dive_stand") != -1) {
 						// A slower stand-up for less accurate fielders. Accuracy 100 gives 6 - 1.5
 						// = 4.5, accuracy 0 gives 6.
-						mt = 6 - 1.5f * (Name != null && PlayerDescriptionManager.Instance.List.ContainsKey(Name) ? (PlayerDescriptionManager.Instance.List[Name].Accuracy / 100f) : 0);
+						frameTime = 6 - 1.5f * (Name != null && PlayerDescriptionManager.Instance.List.ContainsKey(Name) ? (PlayerDescriptionManager.Instance.List[Name].Accuracy / 100f) : 0);
 					} else if (animation.IndexOf("dive") != -1) {
-						mt = 2.5f * (1 + (float)frame / Frames);
+						frameTime = 2.5f * (1 + (float)frame / Frames);
 					} else if (animation.IndexOf("throw") != -1) {
-						mt = 1.75f - 0.55f * (Name != null && PlayerDescriptionManager.Instance.List.ContainsKey(Name) ? (PlayerDescriptionManager.Instance.List[Name].Accuracy / 100f) : 0);
+						frameTime = 1.75f - 0.55f * (Name != null && PlayerDescriptionManager.Instance.List.ContainsKey(Name) ? (PlayerDescriptionManager.Instance.List[Name].Accuracy / 100f) : 0);
 					} else if (Velocity != null && Velocity.Length() > 0) {
 						// The faster the run, the quicker the frames. At speed 2 the duration is
 						// 10, and from speed 2.9 it settles at the floor of 1.
-						mt = Math.Max(1, (3f - Velocity.Length()) * 10);
+						frameTime = Math.Max(1, (3f - Velocity.Length()) * 10);
 					} else {
-						mt = 1;
+						frameTime = 1;
 					}
 
 					float ws = 0.75f;
-					mt *= ws;
+					frameTime *= ws;
 				}
 
 				if (role == PlayerRole.Bowler) {
 					if (animation.IndexOf("pick") != -1) {
-						mt = 2.5f;
+						frameTime = 2.5f;
 					} else if (animation.IndexOf("catch_reverse") != -1) {
-						mt = 2.5f;
+						frameTime = 2.5f;
 					} else if (animation.IndexOf("catch") != -1) {
-						mt = 1;
+						frameTime = 1;
 					} else if (animation.IndexOf("bowl_fast") != -1) {
 						// Faster bowlers animate quicker. At 150, the fast bowl gives 2.75 - 0.25
 						// = 2.5.
-						mt = 2.75f - 0.25f * PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualSpeed / 150;
+						frameTime = 2.75f - 0.25f * PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualSpeed / 150;
 					} else if (animation.IndexOf("bowl") != -1) {
-						mt = 5f - 0.25f * PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualSpeed / 100;
+						frameTime = 5f - 0.25f * PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualSpeed / 100;
 					} else if (animation.IndexOf("runup_fast") != -1) {
-						mt = 2.75f;
+						frameTime = 2.75f;
 					} else if (animation.IndexOf("throw") == -1 && animation.IndexOf("dive") == -1) {
-						mt = 4f;
+						frameTime = 4f;
 					} else if (animation.IndexOf("dive") != -1) {
-						mt = 5f;
+						frameTime = 5f;
 					} else {
-						mt = 1f;
+						frameTime = 1f;
 					}
 				}
 
@@ -2688,32 +2688,32 @@ namespace Cricket.Main.GameObject
 						sp = 1f - sp * 0.5f;
 					}
 
-					mt = (mt - 1) + 1 * sp;
+					frameTime = (frameTime - 1) + 1 * sp;
 				}
 
 				if (animation == "run") {
-	            	mt = 2.5f;
+	            	frameTime = 2.5f;
 	        	}
 
 				if (animation.IndexOf("high5") != -1) {
-					mt = 3f;
+					frameTime = 3f;
 				}
 
 				if (animation.IndexOf("celebrate") != -1) {
 					// Frames 14 and 15 of a celebration hold for a long pause.
 					if (frame >= 14 && frame <= 15) {
-						mt = 100;
+						frameTime = 100;
 					} else { 
-						mt = 5;
+						frameTime = 5;
 					}
 				}
 
 				if (role == PlayerRole.Umpire) {
-					mt = 2.5f;
+					frameTime = 2.5f;
 				}
 
-				maxTimer = mt;
-				var pm = frame;
+				maxTimer = frameTime;
+				var previousFrame = frame;
 
 				if (model != null && model.Animations.ContainsKey(animation)) {
 					frame = frame % model.Animations[animation].Frames.Count;
@@ -2746,7 +2746,7 @@ namespace Cricket.Main.GameObject
 
 				// When a batsman's frame wraps back to 0, a shot, duck or leave is over and the
 				// batsman returns to waiting.
-				if (role == PlayerRole.Batsman && frame == 0 && pm != 0) {
+				if (role == PlayerRole.Batsman && frame == 0 && previousFrame != 0) {
 					if (animation.IndexOf("shot") != -1 || animation.IndexOf("duck") != -1 || animation.IndexOf("leave") != -1) {
 						AnimationDone = true;
 						subState = PlayerSubState.DirectionSouth;
@@ -2756,10 +2756,10 @@ namespace Cricket.Main.GameObject
 
                 // "pose" holds its first frame almost indefinitely.
                 if (animation == "pose") {
-                    mt = 100000f;
+                    frameTime = 100000f;
                 }
 				
-            if (!animationDone && timer >= mt)
+            if (!animationDone && timer >= frameTime)
             {
                 timer = 0;
 
@@ -3017,8 +3017,8 @@ namespace Cricket.Main.GameObject
 
 				abt.X += 8;
 				abt.Y += 20;
-				var lf = PlayerDescriptionManager.Instance.List.ContainsKey(Name) ? (PlayerDescriptionManager.Instance.List[Name].BattingHand == PlayerDescription.HandType.Left) : false;
-				float[] m = model.UpdateBoundingBox(default_rotation, abt, null, animation, frame + timer/(float)maxTimer, lf, prevAnimation, prevFrame, 0);
+				var leftHanded = PlayerDescriptionManager.Instance.List.ContainsKey(Name) ? (PlayerDescriptionManager.Instance.List[Name].BattingHand == PlayerDescription.HandType.Left) : false;
+				float[] m = model.UpdateBoundingBox(default_rotation, abt, null, animation, frame + timer/maxTimer, leftHanded, prevAnimation, prevFrame, 0);
 				for (int i = 0; i < 16; i++)
 					modelview[i] = m[i];
 				CopyBounds(bounds, model.GetBoundingBox(animation, frame, modelview));
@@ -3095,11 +3095,11 @@ namespace Cricket.Main.GameObject
 
 						// The X rotation is flipped by pi to match the model's axes, and restored
 						// after drawing.
-						var oz = tmpRotation.X;
+						var savedRotationX = tmpRotation.X;
 						tmpRotation.X += MathHelper.Pi;
 
-						var oldz = tmpRotation.Y;
-						var orz = tmpRotation.Z;
+						var savedRotationY = tmpRotation.Y;
+						var savedRotationZ = tmpRotation.Z;
 						bool flip = false;
 
 						if (animation.IndexOf("pick") == -1 && animation.IndexOf("catch") == -1 && animation.IndexOf("fumble") == -1) {
@@ -3352,7 +3352,7 @@ namespace Cricket.Main.GameObject
 						}
 
 						if (wasVis) {
-							var tx_ = model.Texture;
+							var savedTexture = model.Texture;
 							// Rendering waits until the texture is loaded. The early return
 							// restores the offset but leaves tmpRotation changed, which is reset
 							// at the start of the next render.
@@ -3365,27 +3365,27 @@ namespace Cricket.Main.GameObject
 
 							// Adding timer/maxTimer to the frame number gives a fractional frame
 							// for blending between keyframes.
-							var m_ = model.Render3D(instance, tmpRotation, abt, animation, frame + timer / (float)maxTimer, flip2, Player.startCache, Player.cache, stopCache, false);
+							var modelMatrix = model.Render3D(instance, tmpRotation, abt, animation, frame + timer / maxTimer, flip2, Player.startCache, Player.cache, stopCache, false);
 							for (int i = 0; i < 16; i++)
-								modelview[i] = m_[i];
+								modelview[i] = modelMatrix[i];
 							CopyBounds(bounds, model.GetBoundingBox(animation, frame, modelview));
 							if (role == PlayerRole.Batsman) {
 								CopyBounds(rbounds, model.GetRegionsBoundingBox(animation, frame, modelview));
 							}
-							model.Texture = tx_;
+							model.Texture = savedTexture;
 						} else {
-							var m_ = model.GetMatrix(instance, tmpRotation, abt, animation, frame + timer / (float)maxTimer, flip2, Player.startCache, Player.cache, stopCache, false);
+							var modelMatrix = model.GetMatrix(instance, tmpRotation, abt, animation, frame + timer / maxTimer, flip2, Player.startCache, Player.cache, stopCache, false);
 							for (int i = 0; i < 16; i++)
-								modelview[i] = m_[i];
+								modelview[i] = modelMatrix[i];
 							CopyBounds(bounds, model.GetBoundingBox(animation, frame, modelview));
 							if (role == PlayerRole.Batsman) {
 								CopyBounds(rbounds, model.GetRegionsBoundingBox(animation, frame, modelview));
 							}
 						}
 
-						tmpRotation.Y = oldz;
-						tmpRotation.Z = orz;
-						tmpRotation.X = oz;
+						tmpRotation.Y = savedRotationY;
+						tmpRotation.Z = savedRotationZ;
+						tmpRotation.X = savedRotationX;
 
 						abt.X -= 8;
 						abt.Y -= 20;
@@ -3414,10 +3414,10 @@ namespace Cricket.Main.GameObject
 								ended = true;
 							}
 
-							var tx_ = model.Texture;
+							var savedTexture = model.Texture;
 							model.Texture = TextureManager.Instance.GetTexture(TextureName(instance.Mode == GameInstance.GameMode.Test), true);
 
-							var oz = tmpRotation.Z;
+							var savedRotationZ = tmpRotation.Z;
 							if (state == PlayerState.Hitting && HitDir != null && atDefense != null) {
 								// rf is true when the hit goes to the batsman's natural side. It
 								// moves the pivot by 8 units. dy is capped at -8 or less so the
@@ -3449,31 +3449,31 @@ namespace Cricket.Main.GameObject
 							}
 
 							if (wasVis) {
-								var m_ = model.Render3D(instance, tmpRotation, abt, animation, frame + timer / (float)maxTimer, PlayerDescriptionManager.Instance.GetDescription(Name).BattingHand != PlayerDescription.HandType.Left, Player.startCache, Player.cache, stopCache, false);
+								var modelMatrix = model.Render3D(instance, tmpRotation, abt, animation, frame + timer / maxTimer, PlayerDescriptionManager.Instance.GetDescription(Name).BattingHand != PlayerDescription.HandType.Left, Player.startCache, Player.cache, stopCache, false);
 
-								if (m_ != null) {
+								if (modelMatrix != null) {
 									for (int i = 0; i < 16; i++)
-										modelview[i] = m_[i];
+										modelview[i] = modelMatrix[i];
 									CopyBounds(bounds, model.GetBoundingBox(animation, frame, modelview));
 									if (role == PlayerRole.Batsman) {
 										CopyBounds(rbounds, model.GetRegionsBoundingBox(animation, frame, modelview));
 									}
 								}
-								tmpRotation.Z = oz;
-								model.texture = tx_;
+								tmpRotation.Z = savedRotationZ;
+								model.texture = savedTexture;
 							} else {
-								var m_ = model.GetMatrix(instance, tmpRotation, abt, animation, frame + timer / (float)maxTimer, PlayerDescriptionManager.Instance.GetDescription(Name).BattingHand != PlayerDescription.HandType.Left, Player.startCache, Player.cache, stopCache, false);
+								var modelMatrix = model.GetMatrix(instance, tmpRotation, abt, animation, frame + timer / maxTimer, PlayerDescriptionManager.Instance.GetDescription(Name).BattingHand != PlayerDescription.HandType.Left, Player.startCache, Player.cache, stopCache, false);
 
-								if (m_ != null) {
+								if (modelMatrix != null) {
 									for (int i = 0; i < 16; i++)
-										modelview[i] = m_[i];
+										modelview[i] = modelMatrix[i];
 									CopyBounds(bounds, model.GetBoundingBox(animation, frame, modelview));
 									if (role == PlayerRole.Batsman) {
 										CopyBounds(rbounds, model.GetRegionsBoundingBox(animation, frame, modelview));
 									}
 								}
-								tmpRotation.Z = oz;
-								model.texture = tx_;
+								tmpRotation.Z = savedRotationZ;
+								model.texture = savedTexture;
 							}
 
 							abt.X -= 8;
@@ -3520,12 +3520,12 @@ namespace Cricket.Main.GameObject
 									return;
 								}
 
-								var m_ = model.Render3D(instance, tmpRotation, abt, animation, frame + timer / (float)maxTimer, false, Player.startCache, Player.cache, stopCache, false);
+								var modelMatrix = model.Render3D(instance, tmpRotation, abt, animation, frame + timer / maxTimer, false, Player.startCache, Player.cache, stopCache, false);
 
-								if (m_ != null)
+								if (modelMatrix != null)
 								{
 									for (int i = 0; i < 16; i++)
-										modelview[i] = m_[i];
+										modelview[i] = modelMatrix[i];
 									CopyBounds(bounds, model.GetBoundingBox(animation, frame, modelview));
 									if (role == PlayerRole.Batsman) {
 										CopyBounds(rbounds, model.GetRegionsBoundingBox(animation, frame, modelview));
@@ -3533,12 +3533,12 @@ namespace Cricket.Main.GameObject
 								}
 								tmpRotation.X -= MathHelper.Pi;
 							} else {
-								var m_ = model.GetMatrix(instance, tmpRotation, abt, animation, frame + timer / (float)maxTimer, false, Player.startCache, Player.cache, stopCache, false);
+								var modelMatrix = model.GetMatrix(instance, tmpRotation, abt, animation, frame + timer / maxTimer, false, Player.startCache, Player.cache, stopCache, false);
 
-								if (m_ != null)
+								if (modelMatrix != null)
 								{
 									for (int i = 0; i < 16; i++)
-										modelview[i] = m_[i];
+										modelview[i] = modelMatrix[i];
 									CopyBounds(bounds, model.GetBoundingBox(animation, frame, modelview));
 									if (role == PlayerRole.Batsman) {
 										CopyBounds(rbounds, model.GetRegionsBoundingBox(animation, frame, modelview));
