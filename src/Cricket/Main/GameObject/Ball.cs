@@ -870,8 +870,8 @@ namespace Cricket.Main.GameObject
                     }
                     while (outsideList.Count > 0)
                     {
-                        int rI = r.Next() % (outsideList.Count);
-                        int i = outsideList[rI];
+                        int randomPick = r.Next() % (outsideList.Count);
+                        int i = outsideList[randomPick];
                         tmp.X = cModel.Base.First.vertexList[i, 0];
                         tmp.Y = cModel.Base.First.vertexList[i, 1];
                         tmp.Z = cModel.Base.First.vertexList[i, 2];
@@ -889,7 +889,7 @@ namespace Cricket.Main.GameObject
                             cModel.Base.First.colourList[i, 1] = 0.25f + 0.75f * cModel.Base.First.colourList[i, 1];
                             cModel.Base.First.colourList[i, 2] = 0.25f + 0.75f * cModel.Base.First.colourList[i, 2];
                             outside++;
-                            outsideList.RemoveAt(rI);
+                            outsideList.RemoveAt(randomPick);
                         }
                     }
                 }
@@ -966,7 +966,7 @@ namespace Cricket.Main.GameObject
             }
             Stack<int[]> toCheck = new Stack<int[]>();
             toCheck.Push(new int[] { index, 0 });
-            List<int> Done = new List<int>();
+            List<int> done = new List<int>();
             Vector3D s = Vector3D.Zero;
 
             // A new ball gives 100 / 40 / 100 = 0.025. At damage 0.1 or more it is 0 or less and
@@ -1043,7 +1043,7 @@ namespace Cricket.Main.GameObject
             }
             Stack<int[]> toCheck = new Stack<int[]>();
             toCheck.Push(new int[] { index, 0 });
-            List<int> Done = new List<int>();
+            List<int> done = new List<int>();
             Vector3D s = Vector3D.Zero;
             while (toCheck.Count > 0)
             {
@@ -1052,23 +1052,23 @@ namespace Cricket.Main.GameObject
                 int h = g + 1;
                 // Leaving at maxLevel stops the whole walk, not just that branch.
                 if (g >= maxLevel) break;
-                Done.Add(pV[0]);
+                done.Add(pV[0]);
                 for (int i2 = 0; i2 < cModel.FaceCount; i2++)
                 {
                     if (cModel.triangleList[i2, 0] == pV[0])
                     {
-                        if (!Done.Contains((int)cModel.triangleList[i2, 1])) toCheck.Push(new int[] { (int)cModel.triangleList[i2, 1], pV[1] + 1 });
-                        if (!Done.Contains((int)cModel.triangleList[i2, 2])) toCheck.Push(new int[] { (int)cModel.triangleList[i2, 2], pV[1] + 1 });
+                        if (!done.Contains((int)cModel.triangleList[i2, 1])) toCheck.Push(new int[] { (int)cModel.triangleList[i2, 1], pV[1] + 1 });
+                        if (!done.Contains((int)cModel.triangleList[i2, 2])) toCheck.Push(new int[] { (int)cModel.triangleList[i2, 2], pV[1] + 1 });
                     }
                     else if (cModel.triangleList[i2, 1] == pV[0])
                     {
-                        if (!Done.Contains((int)cModel.triangleList[i2, 0])) toCheck.Push(new int[] { (int)cModel.triangleList[i2, 0], pV[1] + 1 });
-                        if (!Done.Contains((int)cModel.triangleList[i2, 2])) toCheck.Push(new int[] { (int)cModel.triangleList[i2, 2], pV[1] + 1 });
+                        if (!done.Contains((int)cModel.triangleList[i2, 0])) toCheck.Push(new int[] { (int)cModel.triangleList[i2, 0], pV[1] + 1 });
+                        if (!done.Contains((int)cModel.triangleList[i2, 2])) toCheck.Push(new int[] { (int)cModel.triangleList[i2, 2], pV[1] + 1 });
                     }
                     else if (cModel.triangleList[i2, 2] == pV[0])
                     {
-                        if (!Done.Contains((int)cModel.triangleList[i2, 0])) toCheck.Push(new int[] { (int)cModel.triangleList[i2, 0], pV[1] + 1 });
-                        if (!Done.Contains((int)cModel.triangleList[i2, 1])) toCheck.Push(new int[] { (int)cModel.triangleList[i2, 1], pV[1] + 1 });
+                        if (!done.Contains((int)cModel.triangleList[i2, 0])) toCheck.Push(new int[] { (int)cModel.triangleList[i2, 0], pV[1] + 1 });
+                        if (!done.Contains((int)cModel.triangleList[i2, 1])) toCheck.Push(new int[] { (int)cModel.triangleList[i2, 1], pV[1] + 1 });
                     }
                 }
                 float ratio = 1 - ((float)pV[1] / (float)depth);
@@ -1120,7 +1120,7 @@ namespace Cricket.Main.GameObject
             }
             Stack<int[]> toCheck = new Stack<int[]>();
             toCheck.Push(new int[] { index, 0 });
-            List<int> Done = new List<int>();
+            List<int> done = new List<int>();
             Vector3D s = Vector3D.Zero;
 
             var tv = cModel.Base.First.GetTransformedVertices();
@@ -1543,7 +1543,7 @@ namespace Cricket.Main.GameObject
         /// </summary>
         public Vector3D FindBoundaryPosition(float ratio, GameInstance instance)
         {
-            int rI = 0;
+            int steps = 0;
             Vector3D pPos = Pitch.Instance(instance).Position.Copy();
             // The pitch centre is the centre of the boundary ellipse in every search below.
             pPos.X += PitchDescription.PITCH_WIDTH / 2;
@@ -1551,11 +1551,11 @@ namespace Cricket.Main.GameObject
             Ball tBall = Instance(instance).Copy();
             while (IsPointInsideEllipse(tBall.Position.X, tBall.Position.Y, Field.Instance(instance).BoundaryRadiusW - 32f, Field.Instance(instance).BoundaryRadiusH - 32f, pPos.X, pPos.Y) && tBall.Velocity.Length() > 0.01f)
             {
-                rI++;
+                steps++;
                 tBall.Update(false, ratio, 1, PlayerDescription.HandType.Right, Vector3D.Zero, false, false, 0, GameInstance.GameMode.None, instance);
             }
             float d = tBall.Velocity.Length();
-            tBall.Position.Z = rI;
+            tBall.Position.Z = steps;
             return tBall.Position;
         }
 
@@ -1565,7 +1565,7 @@ namespace Cricket.Main.GameObject
         /// </summary>
         public Vector3D FindStopPosition(float ratio, GameInstance instance)
         {
-            int rI = 0;
+            int steps = 0;
             Vector3D pPos = Pitch.Instance(instance).Position.Copy();
             pPos.X += PitchDescription.PITCH_WIDTH / 2;
             pPos.Y += PitchDescription.PITCH_LENGTH / 2;
@@ -1573,7 +1573,7 @@ namespace Cricket.Main.GameObject
             while (IsPointInsideEllipse(tBall.Position.X, tBall.Position.Y, Field.Instance(instance).BoundaryRadiusW * 0.995f, Field.Instance(instance).BoundaryRadiusH * 0.995f, pPos.X, pPos.Y)
                     && tBall.Velocity.Length() > 1f)
             {
-                rI++;
+                steps++;
                 tBall.Update(false, ratio, 1, PlayerDescription.HandType.Right, Vector3D.Zero, false, false, 0, GameInstance.GameMode.None, instance);
             }
             return tBall.Position;
@@ -1640,7 +1640,7 @@ namespace Cricket.Main.GameObject
         /// </summary>
         public Vector3D FindPassLinePosition2(float ratio, Vector3D p, Vector3D pp, float dx, float dy, float d, GameInstance Parent)
         {
-            int rI = 0;
+            int steps = 0;
             Ball tBall3 = Instance(Parent).Copy();
             // Ends when the ball is as far from pp as p or slows below 0.1.
             while ((tBall3.Position.Sub(pp).Length() < p.Sub(pp).Length())
@@ -1664,7 +1664,7 @@ namespace Cricket.Main.GameObject
             while (IsPointInsideEllipse(tBall.Position.X, tBall.Position.Y, Field.Instance(Parent).BoundaryRadiusW * 0.985f, Field.Instance(Parent).BoundaryRadiusH * 0.985f, pp.X, pp.Y)
                     && tBall.Velocity.Length() > 0.01f)
             {
-                rI++;
+                steps++;
                 lastValidPosition = tBall.Position.Copy();
                 tBall.Update(false, ratio, 1, PlayerDescription.HandType.Right, Vector3D.Zero, false, false, 0, GameInstance.GameMode.None, Parent);
                 var nPos = tBall.Position.Copy();
@@ -1682,7 +1682,7 @@ namespace Cricket.Main.GameObject
                     break;
                 }
             }
-            if (valPos != null) valPos.W = rI;
+            if (valPos != null) valPos.W = steps;
             return valPos;
         }
         /// <summary>
@@ -1691,7 +1691,7 @@ namespace Cricket.Main.GameObject
         /// </summary>
         public Vector3D FindPassPosition(float ratio, Vector3D p, GameInstance Parent)
         {
-            int rI = 0;
+            int steps = 0;
             Vector3D pPos = Pitch.Instance(Parent).Position.Copy();
             pPos.X += PitchDescription.PITCH_WIDTH / 2;
             pPos.Y += PitchDescription.PITCH_LENGTH / 2;
@@ -1702,7 +1702,7 @@ namespace Cricket.Main.GameObject
             while (IsPointInsideEllipse(tBall.Position.X, tBall.Position.Y, Field.Instance(Parent).BoundaryRadiusW * 0.995f, Field.Instance(Parent).BoundaryRadiusH * 0.995f, pPos.X, pPos.Y)
                     && tBall.Velocity.Length() > 0.01f)
             {
-                rI++;
+                steps++;
                 tBall.Update(false, ratio, 1, PlayerDescription.HandType.Right, Vector3D.Zero, false, false, 0, GameInstance.GameMode.None, Parent);
                 float d = p.Sub(tBall.Position).Length();
                 if (d > dist)
@@ -1711,7 +1711,7 @@ namespace Cricket.Main.GameObject
                     break;
                 }
             }
-            if (valPos != null) valPos.Z = rI;
+            if (valPos != null) valPos.Z = steps;
             return valPos;
         }
         /// <summary>
@@ -1720,7 +1720,7 @@ namespace Cricket.Main.GameObject
         /// </summary>
         public Vector3D FindPassPositionY(float ratio, Vector3D p, GameInstance Parent)
         {
-            int rI = 0;
+            int steps = 0;
             Vector3D pPos = Pitch.Instance(Parent).Position.Copy();
             pPos.X += PitchDescription.PITCH_WIDTH / 2;
             pPos.Y += PitchDescription.PITCH_LENGTH / 2;
@@ -1731,7 +1731,7 @@ namespace Cricket.Main.GameObject
             while (IsPointInsideEllipse(tBall.Position.X, tBall.Position.Y, Field.Instance(Parent).BoundaryRadiusW * 0.995f, Field.Instance(Parent).BoundaryRadiusH * 0.995f, pPos.X, pPos.Y)
                     && tBall.Velocity.Length() > 0.1f)
             {
-                rI++;
+                steps++;
                 tBall.Update(false, ratio, 1, PlayerDescription.HandType.Right, Vector3D.Zero, false, false, 0, GameInstance.GameMode.None, Parent);
                 float d = tBall.Position.Y - p.Y;
                 if (d <= 0)
@@ -1740,7 +1740,7 @@ namespace Cricket.Main.GameObject
                     break;
                 }
             }
-            if (valPos != null) valPos.W = rI;
+            if (valPos != null) valPos.W = steps;
             return valPos;
         }
         /// <summary>
@@ -1749,7 +1749,7 @@ namespace Cricket.Main.GameObject
         /// </summary>
         public Vector3D FindBouncePosition(float ratio, int over, GameInstance Parent)
         {
-            int rI = 0;
+            int steps = 0;
             Vector3D pPos = Pitch.Instance(Parent).Position.Copy();
             pPos.X += PitchDescription.PITCH_WIDTH / 2;
             pPos.Y += PitchDescription.PITCH_LENGTH / 2;
@@ -1759,14 +1759,14 @@ namespace Cricket.Main.GameObject
                     && Math.Abs(tBall.Position.Y - pPos.Y) < Field.Instance(Parent).BoundaryRadiusH * 0.95f
                     && tBall.Velocity.Length() > 1f))
             {
-                rI++;
+                steps++;
                 tBall.Update(false, ratio, over, PlayerDescription.HandType.Right, Vector3D.Zero, false, false, 0, GameInstance.GameMode.None, Parent);
                 if (tBall.Position.Z <= 0.1f)
                 {
                     break;
                 }
             }
-            tBall.Position.Z = rI;
+            tBall.Position.Z = steps;
             return tBall.Position;
         }
         /// <summary>
@@ -1775,7 +1775,7 @@ namespace Cricket.Main.GameObject
         /// </summary>
         public Vector3D FindCatchPosition(float ratio, int over, GameInstance Parent)
         {
-            int rI = 0;
+            int steps = 0;
             Vector3D pPos = Pitch.Instance(Parent).Position.Copy();
             pPos.X += PitchDescription.PITCH_WIDTH / 2;
             pPos.Y += PitchDescription.PITCH_LENGTH / 2;
@@ -1783,14 +1783,14 @@ namespace Cricket.Main.GameObject
             while (IsPointInsideEllipse(tBall.Position.X, tBall.Position.Y, Field.Instance(Parent).BoundaryRadiusW * 0.9875f, Field.Instance(Parent).BoundaryRadiusH * 0.9875f, pPos.X, pPos.Y)
                     && tBall.Velocity.Length() > 1f)
             {
-                rI++;
+                steps++;
                 tBall.Update(false, ratio, over, PlayerDescription.HandType.Right, Vector3D.Zero, false, false, 0, GameInstance.GameMode.None, Parent);
                 if (tBall.Position.Z < 15)
                 {
                     break;
                 }
             }
-            tBall.Position.W = rI;
+            tBall.Position.W = steps;
             return tBall.Position;
         }
         /// <summary>
@@ -1799,7 +1799,7 @@ namespace Cricket.Main.GameObject
         /// </summary>
         public Vector3D FindSlipCatchPosition(float y, float ratio, int over, GameInstance Parent)
         {
-            int rI = 0;
+            int steps = 0;
             Vector3D pPos = Pitch.Instance(Parent).Position.Copy();
             pPos.X += PitchDescription.PITCH_WIDTH / 2;
             pPos.Y += PitchDescription.PITCH_LENGTH / 2;
@@ -1809,14 +1809,14 @@ namespace Cricket.Main.GameObject
                     && Math.Abs(tBall.Position.Y - pPos.Y) < Field.Instance(Parent).BoundaryRadiusH * 0.95f
                     && tBall.Velocity.Length() > 1f))
             {
-                rI++;
+                steps++;
                 tBall.Update(false, ratio, over, PlayerDescription.HandType.Right, Vector3D.Zero, false, false, 0, GameInstance.GameMode.None, Parent);
                 if (tBall.Position.Z < 15 && tBall.Position.Y <= y + 8)
                 {
                     break;
                 }
             }
-            tBall.Position.W = rI;
+            tBall.Position.W = steps;
             return tBall.Position;
         }
         /// <summary>
@@ -1826,7 +1826,7 @@ namespace Cricket.Main.GameObject
         public int CatchTime(Vector3D[] box, float ratio, int over, GameInstance Parent)
         {
             if (box == null || box[0] == null || box[1] == null) return -1;
-            int rI = 0;
+            int steps = 0;
             Vector3D pPos = Pitch.Instance(Parent).Position.Copy();
             pPos.X += PitchDescription.PITCH_WIDTH / 2;
             pPos.Y += PitchDescription.PITCH_LENGTH / 2;
@@ -1837,7 +1837,7 @@ namespace Cricket.Main.GameObject
                     && Math.Abs(tBall.Position.Y - pPos.Y) < Field.Instance(Parent).BoundaryRadiusH * 0.95f
                     && tBall.Velocity.Length() > 1f))
             {
-                rI++;
+                steps++;
                 tBall.Update(false, ratio, over, PlayerDescription.HandType.Right, Vector3D.Zero, false, false, 0, GameInstance.GameMode.None, Parent);
                 if ((tBall.Position.X >= box[0].X - 8 && tBall.Position.X <= box[1].X + 8 &&
                     tBall.Position.Y >= box[0].Y - 8 && tBall.Position.Y <= box[1].Y + 8))
@@ -1846,7 +1846,7 @@ namespace Cricket.Main.GameObject
                     break;
                 }
             }
-            if (found) return rI;
+            if (found) return steps;
             return -1;
         }
         /// <summary>
@@ -2035,7 +2035,7 @@ namespace Cricket.Main.GameObject
         /// </summary>
         public Vector3D FindBestPosition(float ratio, int over, Vector3D bp, List<Vector3D> fp, List<float> spd, List<float> height, List<int> index, bool fallback, List<string> fn, GameInstance Parent)
         {
-            int rI = 0;
+            int steps = 0;
             float mDist = float.MaxValue;
             Vector3D mVal = null;
             Vector3D pPos = Pitch.Instance(Parent).Position.Copy();
@@ -2051,8 +2051,7 @@ namespace Cricket.Main.GameObject
                 for (int i = 0; i < fp.Count; i++)
                 {
                     float d = tBall.Position.Sub(fp[i]).Length();
-                    float dd = d;
-                    float t = dd / (spd[i] * ratio);
+                    float t = d / (spd[i] * ratio);
                     if (t <= mDist || mVal == null)
                     {
                         Vector3D vv = tBall.Position.Copy();
@@ -2108,7 +2107,7 @@ namespace Cricket.Main.GameObject
                         // Each fielder runs toward the point for as many steps as the ball has
                         // taken. The fielder reaches it when the side of the line changes, the
                         // direction signs flip, or the ball falls in the 20 by 36 box.
-                        for (int j = 0; j <= rI; j++)
+                        for (int j = 0; j <= steps; j++)
                         {
                             tfp.X = a;
                             tfp.Y = b;
@@ -2168,7 +2167,7 @@ namespace Cricket.Main.GameObject
                         break;
                     }
                 }
-                rI++;
+                steps++;
             }
             // If no fielder meets the ball in time, the closest fielder to the final position is
             // used with a 20% time penalty.
@@ -2182,8 +2181,7 @@ namespace Cricket.Main.GameObject
                     if (d < mD)
                     {
                         mD = d;
-                        float dd = d;
-                        float t = dd / (spd[i] * ratio) * 1.2f;
+                        float t = d / (spd[i] * ratio) * 1.2f;
                         if (mVal == null || t < mDist)
                         {
                             if (tBall.Position.Z < 15)
@@ -2205,7 +2203,7 @@ namespace Cricket.Main.GameObject
             }
             if (mVal != null)
             {
-                mVal.W = rI;
+                mVal.W = steps;
             }
             return mVal;
         }
@@ -2225,14 +2223,14 @@ namespace Cricket.Main.GameObject
             float cBS = this.BackSpin;
             float cSS = this.SideSpin;
             Ball tBall = this.Copy();
-            int rI = 0;
+            int steps = 0;
             Vector3D result = new Vector3D();
             while (tBall.Position.Y > y && tBall.Velocity.Length() > 0.1f && tBall.Velocity.Y < 0)
             {
                 tBall.Update(false, ratio, over, hand, result, false, false, 0, GameInstance.GameMode.None, Parent);
-                rI++;
+                steps++;
             }
-            tBall.Position.W = rI;
+            tBall.Position.W = steps;
             return tBall.Position;
         }
         /// <summary>
@@ -2415,10 +2413,10 @@ namespace Cricket.Main.GameObject
                                         int t = (int)Position.Y;
                                         // Swing halves at a full pitch length from "a", and
                                         // squaring takes it to 0.25.
-                                        float rever = 1f - (Math.Min(1, (float)Math.Abs(a - t) / PitchDescription.PITCH_LENGTH) * 0.5f);
-                                        rever *= (rever);
+                                        float swingFactor = 1f - (Math.Min(1, (float)Math.Abs(a - t) / PitchDescription.PITCH_LENGTH) * 0.5f);
+                                        swingFactor *= (swingFactor);
                                         float mod = OptionsManager.Instance.GetSpecial("SWING_AMOUNT_" + instance.Mode.ToString());
-                                        rever *= mod;
+                                        swingFactor *= mod;
                                         // In a quick simulation the step ratio is halved for the
                                         // rest of this update. The movement below therefore also
                                         // covers half the distance.
@@ -2426,7 +2424,7 @@ namespace Cricket.Main.GameObject
                                         {
                                             ratio *= 0.5f;
                                         }
-                                        velocity = velocity.Add(Physics.Physics.ApplyMagnus(Velocity, backSpinVector, 0.0023f, description.Radius, backSpin * rever, 0.15f).Multiply(ratio * newRatio * (0.8f)));
+                                        velocity = velocity.Add(Physics.Physics.ApplyMagnus(Velocity, backSpinVector, 0.0023f, description.Radius, backSpin * swingFactor, 0.15f).Multiply(ratio * newRatio * (0.8f)));
                                         // Reverse swing applies only to pace bowlers with no
                                         // special delivery.
                                         if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).Type.ToString().IndexOf("spin") == -1 &&
@@ -2513,7 +2511,7 @@ namespace Cricket.Main.GameObject
                             // The speed bonus is 1 at 85 and 0 at 105, negative above 105, and
                             // above 1 below 85.
                             float skillBonus = 1f - (Math.Min(1f, (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualSpeed - 85) / 20f));
-                            float skillBonus2 = (float)PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).Skill / 100f * 0.3f;
+                            float skillBonus2 = PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).Skill / 100f * 0.3f;
                             velocity = velocity.Add(new Vector3D(offSpin * offSpin * newZ * 0.1f * ratio * skillBonus * skillBonus2, 0, 0));
                         }
                     }
@@ -2676,8 +2674,8 @@ namespace Cricket.Main.GameObject
                                     // brightness lowers cAcc. A vertex at the texture centre gives
                                     // full 1 before the skill blend.
                                     float cAcc = 1f - Math.Min(1, Math.Abs(tex.X - 0.5f)) * cS;
-                                    float sac = PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).Skill / 100f;
-                                    cAcc = 0.5f * cAcc + 0.5f * sac;
+                                    float bowlerSkill = PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).Skill / 100f;
+                                    cAcc = 0.5f * cAcc + 0.5f * bowlerSkill;
                                     accuracy = Math.Max(accuracy, cAcc);
                                 }
                             }
@@ -3096,11 +3094,11 @@ namespace Cricket.Main.GameObject
                                         int t = (int)Position.Y;
                                         // In Test play, swing near the peak is scaled to 0.65,
                                         // then squared to about 0.42.
-                                        float rever = (1f - (Math.Min(1, (float)Math.Abs(a - t) / PitchDescription.PITCH_LENGTH) * 0.5f)) * 0.65f;
-                                        rever *= (rever);
+                                        float swingFactor = (1f - (Math.Min(1, (float)Math.Abs(a - t) / PitchDescription.PITCH_LENGTH) * 0.5f)) * 0.65f;
+                                        swingFactor *= (swingFactor);
                                         float mod = OptionsManager.Instance.GetSpecial("SWING_AMOUNT_" + instance.Mode.ToString());
-                                        rever *= mod;
-                                        velocity = velocity.Add(Physics.Physics.ApplyMagnus(Velocity, backSpinVector, 0.0023f, description.Radius, backSpin * rever, 0.15f).Multiply(ratio * newRatio * (0.8f)));
+                                        swingFactor *= mod;
+                                        velocity = velocity.Add(Physics.Physics.ApplyMagnus(Velocity, backSpinVector, 0.0023f, description.Radius, backSpin * swingFactor, 0.15f).Multiply(ratio * newRatio * (0.8f)));
                                         if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).Type.ToString().IndexOf("spin") == -1 &&
                                                 PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualSpecial == 0 &&
                                                 PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).Type != PlayerDescription.BowlerType.OffSpin &&
@@ -3164,7 +3162,7 @@ namespace Cricket.Main.GameObject
                             float newZ = -Math.Sign(sideSpinVector.X);
                             float offSpin = Math.Min(1f, Math.Abs(sideSpin) / 8) * 0.15f;
                             float skillBonus = 1f - (Math.Min(1f, (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualSpeed - 85) / 20f));
-                            float skillBonus2 = (float)PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).Skill / 100f * 0.3f;
+                            float skillBonus2 = PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).Skill / 100f * 0.3f;
                             velocity = velocity.Add(new Vector3D(offSpin * offSpin * newZ * 0.1f * ratio * skillBonus * skillBonus2, 0, 0));
                         }
                     }
@@ -3281,8 +3279,8 @@ namespace Cricket.Main.GameObject
                                     tex.X /= fs.Count;
                                     tex.Y /= fs.Count;
                                     float cAcc = 1f - Math.Min(1, Math.Abs(tex.X - 0.5f)) * cS;
-                                    float sac = PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).Skill / 100f;
-                                    cAcc = 0.5f * cAcc + 0.5f * sac;
+                                    float bowlerSkill = PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).Skill / 100f;
+                                    cAcc = 0.5f * cAcc + 0.5f * bowlerSkill;
                                     accuracy = Math.Max(accuracy, cAcc);
                                 }
                             }
@@ -3540,42 +3538,42 @@ namespace Cricket.Main.GameObject
             if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).Type == PlayerDescription.BowlerType.OffSpin ||
                                         PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).Type == PlayerDescription.BowlerType.LegSpin)
             {
-                float fL = (0.26f * PitchDescription.PITCH_LENGTH) - (float)r.NextDouble() * (0.1f * PitchDescription.PITCH_LENGTH);
-                fL += instance.Stumps[0].Position.Y + 24;
-                float gL = ((0.27f * PitchDescription.PITCH_LENGTH) - (float)r.NextDouble() * (0.15f * PitchDescription.PITCH_LENGTH));
-                gL += instance.Stumps[0].Position.Y + 24;
-                float sL = ((0.27f * PitchDescription.PITCH_LENGTH) - (float)r.NextDouble() * (0.15f * PitchDescription.PITCH_LENGTH));
-                sL += instance.Stumps[0].Position.Y + 24;
-                if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualPosition.Y <= fL)
+                float fullLimit = (0.26f * PitchDescription.PITCH_LENGTH) - (float)r.NextDouble() * (0.1f * PitchDescription.PITCH_LENGTH);
+                fullLimit += instance.Stumps[0].Position.Y + 24;
+                float goodLimit = ((0.27f * PitchDescription.PITCH_LENGTH) - (float)r.NextDouble() * (0.15f * PitchDescription.PITCH_LENGTH));
+                goodLimit += instance.Stumps[0].Position.Y + 24;
+                float shortLimit = ((0.27f * PitchDescription.PITCH_LENGTH) - (float)r.NextDouble() * (0.15f * PitchDescription.PITCH_LENGTH));
+                shortLimit += instance.Stumps[0].Position.Y + 24;
+                if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualPosition.Y <= fullLimit)
                 {
                     return LengthState.Full;
                 }
-                else if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualPosition.Y <= gL)
+                else if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualPosition.Y <= goodLimit)
                 {
                     return LengthState.Good;
                 }
-                else if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualPosition.Y <= sL)
+                else if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualPosition.Y <= shortLimit)
                 {
                     return LengthState.Short;
                 }
             }
             else
             {
-                float fL = (0.125f * PitchDescription.PITCH_LENGTH) + (float)r.NextDouble() * (0.25f * PitchDescription.PITCH_LENGTH);
-                fL += instance.Stumps[0].Position.Y + 24;
-                float gL = ((0.2f * PitchDescription.PITCH_LENGTH) + (float)r.NextDouble() * (0.2f * PitchDescription.PITCH_LENGTH));
-                gL += instance.Stumps[0].Position.Y + 24;
-                float sL = ((0.3f * PitchDescription.PITCH_LENGTH) + (float)r.NextDouble() * (0.2f * PitchDescription.PITCH_LENGTH));
-                sL += instance.Stumps[0].Position.Y + 24;
-                if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualPosition.Y <= fL)
+                float fullLimit = (0.125f * PitchDescription.PITCH_LENGTH) + (float)r.NextDouble() * (0.25f * PitchDescription.PITCH_LENGTH);
+                fullLimit += instance.Stumps[0].Position.Y + 24;
+                float goodLimit = ((0.2f * PitchDescription.PITCH_LENGTH) + (float)r.NextDouble() * (0.2f * PitchDescription.PITCH_LENGTH));
+                goodLimit += instance.Stumps[0].Position.Y + 24;
+                float shortLimit = ((0.3f * PitchDescription.PITCH_LENGTH) + (float)r.NextDouble() * (0.2f * PitchDescription.PITCH_LENGTH));
+                shortLimit += instance.Stumps[0].Position.Y + 24;
+                if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualPosition.Y <= fullLimit)
                 {
                     return LengthState.Full;
                 }
-                else if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualPosition.Y <= gL)
+                else if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualPosition.Y <= goodLimit)
                 {
                     return LengthState.Good;
                 }
-                else if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualPosition.Y <= sL)
+                else if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualPosition.Y <= shortLimit)
                 {
                     return LengthState.Short;
                 }
@@ -3686,13 +3684,13 @@ namespace Cricket.Main.GameObject
                             if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualPosition != null)
                             {
                                 Vector3D pos = PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualPosition.Copy();
-                                int cSzas = (8+ (int)OptionsManager.Instance.Level );
+                                int levelSpread = (8+ (int)OptionsManager.Instance.Level );
                                 // The target only shows to a human batter with no dialog open,
                                 // before the ball is hit or thrown.
                                 if (Game.Modal.Count == 0 && pos != null && !TeamManager.Instance.IsCPUBatting(instance) && !TeamManager.Instance.IsManagedBatting(instance) &&
                                     State != BallState.Hit && State != BallState.Thrown)
                                 {
-                                    Main.UI.UICore.DrawTarget(pos.X, pos.Y, 6f + cSzas * (Math.Max(0.25f, (1f - PlayerDescriptionManager.Instance.ActiveBatsmanDescription(instance).Timing / 100))), 16, 1, Colour.White, Colour.DarkRed, cSize);
+                                    Main.UI.UICore.DrawTarget(pos.X, pos.Y, 6f + levelSpread * (Math.Max(0.25f, (1f - PlayerDescriptionManager.Instance.ActiveBatsmanDescription(instance).Timing / 100))), 16, 1, Colour.White, Colour.DarkRed, cSize);
                                 }
                             }
                         }
@@ -3791,11 +3789,11 @@ namespace Cricket.Main.GameObject
                         if (PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualPosition != null)
                         {
                             Vector3D pos = PlayerDescriptionManager.Instance.ActiveBowlerDescription(instance).ActualPosition.Copy();
-                            int cSzas = (8+ (int)OptionsManager.Instance.Level );
+                            int levelSpread = (8+ (int)OptionsManager.Instance.Level );
                             if (Game.Modal.Count == 0 && pos != null && !TeamManager.Instance.IsCPUBatting(instance) && !TeamManager.Instance.IsManagedBatting(instance) &&
                                 State != BallState.Hit && State != BallState.Thrown)
                             {
-                                Main.UI.UICore.DrawTarget(pos.X, pos.Y, 6f + cSzas * (Math.Max(0.25f, (1f - PlayerDescriptionManager.Instance.ActiveBatsmanDescription(instance).Timing / 100))), 16, 1, Colour.White, Colour.DarkRed, cSize);
+                                Main.UI.UICore.DrawTarget(pos.X, pos.Y, 6f + levelSpread * (Math.Max(0.25f, (1f - PlayerDescriptionManager.Instance.ActiveBatsmanDescription(instance).Timing / 100))), 16, 1, Colour.White, Colour.DarkRed, cSize);
                             }
                         }
                     }
