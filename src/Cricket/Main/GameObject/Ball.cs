@@ -276,30 +276,30 @@ namespace Cricket.Main.GameObject
 
         public Vector3D Pred { get { return pred; } set { this.pred = value; } }
         /// <summary>
-        /// Interpolates between recorded frames. For example, index 4.25 uses frames 4 and 5 with f
+        /// Interpolates between recorded frames. For example, index 4.25 uses frames 4 and 5 with weight
         /// 0.75. Null frames mean no change, so both ends step back to the last real frame.
         /// </summary>
         public void SetReplay(float index)
         {
-            int a = (int)index;
-            while (a > 0 && a > replay.Count - 1) a--;
-            float f = 1.0f - (index - a);
-            int b = (a < replay.Count - 1 ? a + 1 : a);
-            while (a > 0 && replay[a] == null) a--;
-            while (b > a && replay[b] == null) b--;
+            int from = (int)index;
+            while (from > 0 && from > replay.Count - 1) from--;
+            float weight = 1.0f - (index - from);
+            int to = (from < replay.Count - 1 ? from + 1 : from);
+            while (from > 0 && replay[from] == null) from--;
+            while (to > from && replay[to] == null) to--;
             // Out-of-range indices leave the ball unchanged.
-            if (a < 0 || b < 0 || a > replay.Count - 1 || b > replay.Count - 1) return;
-            this.previousPosition = replay[a].PreviousPosition != null ? GameObjectReplay.Tween(replay[a].PreviousPosition, replay[b].PreviousPosition, f) : null;
-            this.abt = GameObjectReplay.Tween(replay[a].Position, replay[b].Position, f);
-            this.animation = replay[a].Animation;
-            this.frame = replay[a].Frame;
-            this.state = (replay[a] as BallReplay).state;
-            AngleInc = GameObjectReplay.Tween((replay[a] as BallReplay).angleInc, (replay[b] as BallReplay).angleInc, f);
-            AngleInc2 = GameObjectReplay.Tween((replay[a] as BallReplay).angleInc2, (replay[b] as BallReplay).angleInc2, f);
-            AngleInc3 = GameObjectReplay.Tween((replay[a] as BallReplay).angleInc3, (replay[b] as BallReplay).angleInc3, f);
-            angle = GameObjectReplay.Tween((replay[a] as BallReplay).angle, (replay[b] as BallReplay).angle, f);
-            angle2 = GameObjectReplay.Tween((replay[a] as BallReplay).angle2, (replay[b] as BallReplay).angle2, f);
-            angle3 = GameObjectReplay.Tween((replay[a] as BallReplay).angle3, (replay[b] as BallReplay).angle3, f);
+            if (from < 0 || to < 0 || from > replay.Count - 1 || to > replay.Count - 1) return;
+            this.previousPosition = replay[from].PreviousPosition != null ? GameObjectReplay.Tween(replay[from].PreviousPosition, replay[to].PreviousPosition, weight) : null;
+            this.abt = GameObjectReplay.Tween(replay[from].Position, replay[to].Position, weight);
+            this.animation = replay[from].Animation;
+            this.frame = replay[from].Frame;
+            this.state = (replay[from] as BallReplay).state;
+            AngleInc = GameObjectReplay.Tween((replay[from] as BallReplay).angleInc, (replay[to] as BallReplay).angleInc, weight);
+            AngleInc2 = GameObjectReplay.Tween((replay[from] as BallReplay).angleInc2, (replay[to] as BallReplay).angleInc2, weight);
+            AngleInc3 = GameObjectReplay.Tween((replay[from] as BallReplay).angleInc3, (replay[to] as BallReplay).angleInc3, weight);
+            angle = GameObjectReplay.Tween((replay[from] as BallReplay).angle, (replay[to] as BallReplay).angle, weight);
+            angle2 = GameObjectReplay.Tween((replay[from] as BallReplay).angle2, (replay[to] as BallReplay).angle2, weight);
+            angle3 = GameObjectReplay.Tween((replay[from] as BallReplay).angle3, (replay[to] as BallReplay).angle3, weight);
         }
         public override void SetReplay(int index)
         {
@@ -383,16 +383,15 @@ namespace Cricket.Main.GameObject
         /// </summary>
         public void Deserialize(StringReader dat)
         {
-            string str = dat.ReadLine();
-            string[] ss = str.Split(',');
-            angle = float.Parse(ss[0], CultureInfo.InvariantCulture);
-            angle2 = float.Parse(ss[1], CultureInfo.InvariantCulture);
-            angle3 = float.Parse(ss[2], CultureInfo.InvariantCulture);
-            ss = dat.ReadLine().Split(',');
+            string[] parts = dat.ReadLine().Split(',');
+            angle = float.Parse(parts[0], CultureInfo.InvariantCulture);
+            angle2 = float.Parse(parts[1], CultureInfo.InvariantCulture);
+            angle3 = float.Parse(parts[2], CultureInfo.InvariantCulture);
+            parts = dat.ReadLine().Split(',');
 
-            AngleInc = float.Parse(ss[0], CultureInfo.InvariantCulture);
-            AngleInc2 = float.Parse(ss[1], CultureInfo.InvariantCulture);
-            AngleInc3 = float.Parse(ss[2], CultureInfo.InvariantCulture);
+            AngleInc = float.Parse(parts[0], CultureInfo.InvariantCulture);
+            AngleInc2 = float.Parse(parts[1], CultureInfo.InvariantCulture);
+            AngleInc3 = float.Parse(parts[2], CultureInfo.InvariantCulture);
             this.bounced = dat.ReadLine().CompareTo("1") == 0;
             this.thrown = dat.ReadLine().CompareTo("1") == 0;
             this.direction = float.Parse(dat.ReadLine());
