@@ -38,8 +38,8 @@ namespace Cricket.Main.UI {
 			OpenGL.SetColour(Color.White);
 			if (this.Disabled) {
 				string button = "disabled";
-				float f1 = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topright"].Frames[0].Width;
-				float f2 = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topleft"].Frames[0].Width;
+				float topRightWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topright"].Frames[0].Width;
+				float topLeftWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topleft"].Frames[0].Width;
 				// The highlight is drawn 5 px further left and 2 px shorter at top and bottom; the
 				// bounds are restored right after so the row keeps its layout rectangle.
 				X1 -= 5; Y1 += 2; Y2 -= 2;
@@ -49,8 +49,8 @@ namespace Cricket.Main.UI {
 				X1 += 5;
 			} else if (!this.Selected && this.MouseOver(SDL.MouseX, SDL.MouseY)) {
 				string button = "button";
-				float f1 = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topright"].Frames[0].Width;
-				float f2 = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topleft"].Frames[0].Width;
+				float topRightWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topright"].Frames[0].Width;
+				float topLeftWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topleft"].Frames[0].Width;
 				Y1 += 2; Y2 -= 2;
 				X1 -= 5;
 				OpenGL.Color3(Theme.Highlight.Red, Theme.Highlight.Green, Theme.Highlight.Blue);
@@ -65,15 +65,15 @@ namespace Cricket.Main.UI {
 			// Text must contain a colon: the part before it is the label, the part after it the
 			// value, and with no colon split[1] throws.
 			string[] split = this.Text.Split(':');
-			string t1 = split[0].Trim();
-			string t2 = split[1].Trim();
+			string label = split[0].Trim();
+			string value = split[1].Trim();
 			// The full-size font is used only for rows at least BUTTON_HEIGHT tall on non-tablet
 			// devices; anything else gets the 75% font.
 			Font main = (Y2 - Y1 + 1 >= UICore.BUTTON_HEIGHT && !UICore.IsTabletDevice) ? Theme.DefaultFont : Theme.DefaultFont75;
-			Size sizeText = main.Measure(t2);
-			Size sizeT1 = main.Measure(t1);
+			Size sizeText = main.Measure(value);
+			Size sizeLabel = main.Measure(label);
 			OpenGL.SetColour(Color.White);
-			main.Render(X1 + 3 , (Y1 + Y2) / 2 + sizeT1.Height / 2, t1, false);
+			main.Render(X1 + 3 , (Y1 + Y2) / 2 + sizeLabel.Height / 2, label, false);
 
 			// The value box is right-aligned: its width is the value text plus 15 px padding,
 			// ending 3 px inside X2. For X2=300 and a 40 px value it spans 242..297.
@@ -93,7 +93,7 @@ namespace Cricket.Main.UI {
 			}
 
 			// Centres the value inside the value box both horizontally and vertically.
-			main.Render((column1 + column2) / 2 - sizeText.Width / 2, (Y1 + Y2) / 2 + sizeText.Height / 2, t2, false);
+			main.Render((column1 + column2) / 2 - sizeText.Width / 2, (Y1 + Y2) / 2 + sizeText.Height / 2, value, false);
 		}
 	}
 }

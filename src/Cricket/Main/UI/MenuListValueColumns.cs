@@ -132,8 +132,8 @@ namespace Cricket.Main.UI {
 			OpenGL.SetColour(Color.White);
 			if (this.Disabled) {
 				string button = "disabled";
-				float f1 = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topright"].Frames[0].Width;
-				float f2 = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topleft"].Frames[0].Width;
+				float topRightWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topright"].Frames[0].Width;
+				float topLeftWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topleft"].Frames[0].Width;
 				X1 -= 5; Y1 += 2; Y2 -= 2;
 				OpenGL.Color3(Theme.Highlight.Red, Theme.Highlight.Green, Theme.Highlight.Blue);
 				UICore.DrawUIComponent(X1, Y1, X2, Y2, button, true, true, false);
@@ -144,8 +144,8 @@ namespace Cricket.Main.UI {
 				// then falls through to the plain white button.
 				if (!this.Selected && (this.MouseOver(SDL.MouseX, SDL.MouseY) || Highlighted) && Feed) {
 				string button = "button";
-				float f1 = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topright"].Frames[0].Width;
-				float f2 = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topleft"].Frames[0].Width;
+				float topRightWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topright"].Frames[0].Width;
+				float topLeftWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topleft"].Frames[0].Width;
 				X1 -= 5;
 				Y1 += 2; Y2 -= 2;
 				OpenGL.Color3(Theme.Highlight.Red, Theme.Highlight.Green, Theme.Highlight.Blue);
@@ -158,8 +158,8 @@ namespace Cricket.Main.UI {
 				
 			} else {
 					string button = "button";
-					float f1 = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topright"].Frames[0].Width;
-					float f2 = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topleft"].Frames[0].Width;
+					float topRightWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topright"].Frames[0].Width;
+					float topLeftWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[button + "_topleft"].Frames[0].Width;
 					Y1 += 2; Y2 -= 2;
 					X1 -= 5;
 					OpenGL.SetColour(Color.White);

@@ -44,8 +44,8 @@ namespace Cricket.Main.UI {
 			if (Disabled) {
 				texture = "disabled";
 			}
-			float f1 = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[texture + "_topright"].Frames[0].Width;
-			float f2 = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[texture + "_topleft"].Frames[0].Width;
+			float topRightWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[texture + "_topright"].Frames[0].Width;
+			float topLeftWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[texture + "_topleft"].Frames[0].Width;
 			// The highlight frame is drawn 5 px outside the tile, under the tile body.
 			if (!forceNoHighlight && Fade > 0f) {
 				if (square)
