@@ -123,12 +123,12 @@ namespace Resources.Models
                 textureCoordinateList[i, 1] = floatTextures[i, 1];
             }
 
-            int cc = br.ReadInt32();
-            triangleList = new ushort[cc, 3];
-            arrayData = br.ReadBytes(cc * 3 * sizeof(ushort));
-            ushort[,] triangles = new ushort[cc, 3];
+            int triangleCount = br.ReadInt32();
+            triangleList = new ushort[triangleCount, 3];
+            arrayData = br.ReadBytes(triangleCount * 3 * sizeof(ushort));
+            ushort[,] triangles = new ushort[triangleCount, 3];
             Buffer.BlockCopy(arrayData, 0, triangles, 0, arrayData.Length);
-            for (int i = 0; i < cc; i++)
+            for (int i = 0; i < triangleCount; i++)
             {
                 triangleList[i, 0] = triangles[i, 0];
                 triangleList[i, 1] = triangles[i, 1];
@@ -1254,14 +1254,14 @@ namespace Resources.Models
 			if (Animations[animation].Frames.Count == 0)
 				return null;
 			// The fractional frame is truncated. Tweening between frames is not applied here.
-			int f = (int)frame;
-			if (f > Animations[animation].Frames.Count - 1)
-				f = Animations[animation].Frames.Count - 1;
+			int frameIndex = (int)frame;
+			if (frameIndex > Animations[animation].Frames.Count - 1)
+				frameIndex = Animations[animation].Frames.Count - 1;
 			else
-			if (f < 0)
-				f = 0;
-			Animations[animation].Frames[f].PrepareMatrices(rotate,translate,flipX);
-			float[] matrix = Animations[animation].Frames[f].matrix;
+			if (frameIndex < 0)
+				frameIndex = 0;
+			Animations[animation].Frames[frameIndex].PrepareMatrices(rotate,translate,flipX);
+			float[] matrix = Animations[animation].Frames[frameIndex].matrix;
 			return matrix;
 		}
 
@@ -1275,12 +1275,12 @@ namespace Resources.Models
 				frame = Animations[animation].Frames.Count - 1;
 			if (Animations[animation].Frames.Count == 0)
 				return null;
-			int f = (int)frame;
-			if (f > Animations[animation].Frames.Count - 1)
-				f = Animations[animation].Frames.Count - 1;
+			int frameIndex = (int)frame;
+			if (frameIndex > Animations[animation].Frames.Count - 1)
+				frameIndex = Animations[animation].Frames.Count - 1;
 			else
-			if (f < 0)
-				f = 0;
+			if (frameIndex < 0)
+				frameIndex = 0;
 
             GL.DepthFunc(All.Lequal);
 
@@ -1294,10 +1294,10 @@ namespace Resources.Models
 
 			float originalYaw = rotate.Y;
 			CurrAnimation = animation;
-			CurrFrame = f;
+			CurrFrame = frameIndex;
 			CurrModel = filename;
 			// scaleZ is forced to 1 on every draw.
-			Animations[animation].Frames[f].scaleZ = 1;
+			Animations[animation].Frames[frameIndex].scaleZ = 1;
 			if (Texture == null || TextureCoordinateCount == 0)
 			{
 				TurnOffTexture();
@@ -1311,7 +1311,7 @@ namespace Resources.Models
 			{
 				SwitchTexture();
 			}
-			float[] matrix = Animations[animation].Frames[f].BeginRender3D(instance, Animations[animation].Frames[f].vertexList, rotate, translate, flipX, startCache, cache, allowNull);
+			float[] matrix = Animations[animation].Frames[frameIndex].BeginRender3D(instance, Animations[animation].Frames[frameIndex].vertexList, rotate, translate, flipX, startCache, cache, allowNull);
             GL.Scale(_scale.X,_scale.Y,_scale.Z);
             GL.DrawElements<ushort>(All.Triangles, FaceCount * 3, All.UnsignedShort, triangleList);
 			// This undoes the scale applied before DrawElements, so the modelview matrix is left
@@ -1320,9 +1320,9 @@ namespace Resources.Models
 			GL.Scale(1.0f/_scale.X,1.0f/_scale.Y,1.0f/_scale.Z);
             ResetScale();
 			LastAnimation = animation;
-			LastFrame = f;
+			LastFrame = frameIndex;
 			LastModel = filename;
-			Animations[animation].Frames[f].EndRender3D(startCache, cache, stopCache);
+			Animations[animation].Frames[frameIndex].EndRender3D(startCache, cache, stopCache);
 			if (stopCache)
 			{
 				EndRender();
