@@ -517,10 +517,10 @@ namespace Utility.Graphics
 			// Check if all points are outside
 			for (int pl = 0; pl < 6; ++pl)
 			{
-				int o = 0;
+				int pointsOutside = 0;
 				for (int q = 0; q < 8; ++q)
-					o += (Vector3D.Dot(plane[pl], points[q], true) < 0) ? 1 : 0;
-				if (o == 8)
+					pointsOutside += (Vector3D.Dot(plane[pl], points[q], true) < 0) ? 1 : 0;
+				if (pointsOutside == 8)
 					return false;
 			}
 			return true;
@@ -615,8 +615,8 @@ namespace Utility.Graphics
 				}
 				else
 				{
-					int st = InStatus.Count == 0 ? 2 : InStatus.Peek();
-					if (st == 3)
+					int topStatus = InStatus.Count == 0 ? 2 : InStatus.Peek();
+					if (topStatus == 3)
 						InStatus.Pop();
 				}
 			}
@@ -638,8 +638,8 @@ namespace Utility.Graphics
 				}
 				else
 				{
-					int st = InStatus.Count == 0 ? 2 : InStatus.Peek();
-					if (st == 2)
+					int topStatus = InStatus.Count == 0 ? 2 : InStatus.Peek();
+					if (topStatus == 2)
 							if (InStatus.Count>0)
 							InStatus.Pop();
 				}
@@ -983,10 +983,10 @@ namespace Utility.Graphics
 
 		public static void DrawCircle(float x1, float y1, float r, Colour c1, int detail)
 		{
-			float th = (float) 0;
+			float th = 0;
 			// Each segment runs from th-di to th, so the first one spans -di..0 and the ring
 			// closes. The int casts snap points to whole pixels.
-			float di = (float) ((float) (2 * System.Math.PI) / detail);
+			float di = (float) (2 * System.Math.PI) / detail;
 			GL.Color4(c1.Red, c1.Green, c1.Blue, c1.Alpha);
 			float[,] a = new float[detail*2, 2];
 			for (int i = 0; i < detail; i++)
@@ -1003,10 +1003,10 @@ namespace Utility.Graphics
 
 		public static void DrawSlice(float x1, float y1, float r, float a1, float a2, Colour c1, int detail)
 		{
-			float th = (float) a1;
+			float th = a1;
 			// The arc from a1 to a2 is drawn as detail separate triangles, each with one corner at
 			// the centre.
-			float di = (float) ((a2 - a1) / detail);
+			float di = (a2 - a1) / detail;
 			GL.Color4(c1.Red, c1.Green, c1.Blue, c1.Alpha);
 			for (int i = 0; i < detail; i++)
 			{
@@ -1025,8 +1025,8 @@ namespace Utility.Graphics
 
 		public static float[,] DrawEllipse(float x1, float y1, float w, float h, Colour c1, int detail, float[,] cached = null)
 		{
-			float th = (float) 0;
-			float di = (float) ((float) (2 * Math.PI) / (float) detail);
+			float th = 0;
+			float di = (float) (2 * Math.PI) / (float) detail;
 			GL.Color4(c1.Red, c1.Green, c1.Blue, c1.Alpha);
 			// When a cached array is passed in, it is drawn as it is, and x1, y1, w and h are
 			// ignored. Return the array so the caller can reuse it on later calls.
@@ -1049,10 +1049,10 @@ namespace Utility.Graphics
 
 		public static void DrawFilledCircle(float x1, float y1, float r, Colour c1, int detail)
 		{
-			float th = (float) 0;
+			float th = 0;
 			// Dividing by detail-1 puts the last rim vertex at 2π, closing the fan. With detail 5
 			// the step is π/2. detail must be at least 2 to avoid a zero divisor.
-			float di = (float) ((float) (2 * Math.PI) / (float) (detail-1));
+			float di = (float) (2 * Math.PI) / (float) (detail-1);
 			if (c1 != null)
 				GL.Color4(c1.Red, c1.Green, c1.Blue, c1.Alpha);
 			float[,] a = new float[detail+1, 2];
@@ -1071,8 +1071,8 @@ namespace Utility.Graphics
 
 		public static void DrawFilledEllipse(float x1, float y1, float rw, float rh, Colour c1, int detail)
 		{
-			float th = (float) 0;
-			float di = (float) ((float) (2 * Math.PI) / (float) (detail-1));
+			float th = 0;
+			float di = (float) (2 * Math.PI) / (float) (detail-1);
 			GL.Color4(c1.Red, c1.Green, c1.Blue, c1.Alpha);
 			float[,] a = new float[detail+1, 2];
 			a[0, 0] = x1;
