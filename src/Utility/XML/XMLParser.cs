@@ -192,14 +192,14 @@ namespace Utility.XML {
 			// on spaces, so a quoted value that contains a space is broken apart.
 			FastFileReader reader = new FastFileReader(Game.Asset(filename));
 			try {
-			ArrayList tags2 = new ArrayList();
+			ArrayList openTags = new ArrayList();
 			
 			// Holds the previous character but is never read.
-			char c = '\0';
+			char previous = '\0';
 
-			char r;
-			string t = "";
-			string v = "";
+			char current;
+			string tag = "";
+			string text = "";
 			string attr = "";
 			ArrayList attributes = new ArrayList();
 			bool isOpenTag = false;
@@ -210,48 +210,48 @@ namespace Utility.XML {
 			int line = 0;
 
 			while(reader.Peek() != -1) {
-				r = (char)reader.Read();
+				current = (char)reader.Read();
 
-				if(r == '\n')
+				if(current == '\n')
 					line++;
 
-				if(r == '<') {
+				if(current == '<') {
 					isOpenTag = true;
 					isCloseTag = false;
 					isValue = false;
 					isAttribute = false;
 					attributes = new ArrayList();
-					t = "";
+					tag = "";
 					attr = "";
 				}
-				else if (r == '>') {
+				else if (current == '>') {
 					if(attr.Length > 0)
 						attributes.Add(attr);
-					ArrayList atts = new ArrayList();
+					ArrayList nodeAttributes = new ArrayList();
 					if(attributes.Count > 0) {
 						for(int i = 0; i < attributes.Count; i++) {
 							string attrs = (string)attributes[i];
-							XMLAttribute something = null;
+							XMLAttribute attribute = null;
 							try {
 								// Text before the first '=' is the name and everything after it is
 								// the value. An attribute without '=' is logged and dropped.
-								something = new XMLAttribute(attrs.Substring(0, attrs.IndexOf('=')), attrs.Substring(attrs.IndexOf("=") + 1));
+								attribute = new XMLAttribute(attrs.Substring(0, attrs.IndexOf('=')), attrs.Substring(attrs.IndexOf("=") + 1));
 							} catch(Exception e) {
-								string str = "Error loading [" + filename + "]: " + e.Message + ": " + attrs;
+								string message = "Error loading [" + filename + "]: " + e.Message + ": " + attrs;
 
-								LogManager.Instance.AddMessage(2, str);
+								LogManager.Instance.AddMessage(2, message);
 							}
-							if(something == null)
+							if(attribute == null)
 								continue;
 							// Strips every double quote from the value, including any inside it,
 							// walking backwards so removals do not shift characters not yet
 							// visited.
-							for(int j = something.Value.Length - 1; j >= 0; j--) {
-								if(something.Value[j] == '"') {
-									something.Value = something.Value.Remove(j, 1);
+							for(int j = attribute.Value.Length - 1; j >= 0; j--) {
+								if(attribute.Value[j] == '"') {
+									attribute.Value = attribute.Value.Remove(j, 1);
 								}
 							}
-							atts.Add(something);
+							nodeAttributes.Add(attribute);
 						}
 					}
 					// Opening tag: nodes open until a '/' follows '<'. A self-closing tag like
@@ -259,15 +259,15 @@ namespace Utility.XML {
 					// <a b="c"/>, it stays open and the '/' is kept in its last attribute.
 					if(isOpenTag) {
 						isValue = true;
-						tags2.Add(t);
+						openTags.Add(tag);
 						if(root != null) {
 							int index = currentNode.Child.Count;
 							XMLNode newnode = new XMLNode();
 							newnode.Index = index;
 							newnode.Child = new ArrayList();
-							newnode.Attribute = atts;
+							newnode.Attribute = nodeAttributes;
 							newnode.Parent = currentNode;
-							newnode.Tag = t;
+							newnode.Tag = tag;
 							newnode.Value = "";
 							newnode.Type = XML_NODE_ELEMENT;
 							newnode.Line = line;
@@ -277,29 +277,29 @@ namespace Utility.XML {
 						else {
 							root = new XMLNode();
 							root.Index = 0;
-							root.Attribute = atts;
+							root.Attribute = nodeAttributes;
 							root.Child = new ArrayList();
 							root.Parent = null;
-							root.Tag = t;
+							root.Tag = tag;
 							root.Value = "";
 							root.Type = XML_NODE_ELEMENT;
 							root.Line = line;
 							currentNode = root;
 						}
-						v = "";
+						text = "";
 					}
 					else if(isCloseTag) {
-						if(v.Length > 0) {
-							currentNode.Value = v;
+						if(text.Length > 0) {
+							currentNode.Value = text;
 							currentNode.Type = XML_NODE_VALUE;
 						}
 						if(currentNode.Parent != null) {
 							XMLNode newnode = new XMLNode();
 							newnode.Child = new ArrayList();
-							newnode.Attribute = atts;
+							newnode.Attribute = nodeAttributes;
 							newnode.Index = currentNode.Parent.Child.Count;
 							newnode.Parent = currentNode.Parent;
-							newnode.Tag = t;
+							newnode.Tag = tag;
 							newnode.Value = "";
 							newnode.Line = line;
 							newnode.Type = XML_NODE_TERMINATE;
@@ -307,18 +307,18 @@ namespace Utility.XML {
 						}
 						// Tags are matched by name on a stack. On a mismatch the method returns at
 						// once, leaving a partial tree in Root.
-						if(tags2.Count < 1) {
+						if(openTags.Count < 1) {
 							return XML_ERROR_MISMATCHED_TAG;
 						}
 						else {
-							string parentTag = (string)tags2[tags2.Count - 1];
-							tags2.RemoveAt(tags2.Count - 1);
-							if(parentTag.CompareTo(t) != 0) {
+							string parentTag = (string)openTags[openTags.Count - 1];
+							openTags.RemoveAt(openTags.Count - 1);
+							if(parentTag.CompareTo(tag) != 0) {
 								return XML_ERROR_MISMATCHED_TAG;
 							}
 						}
-						if(tags2.Count > 0) {
-							t = (string)tags2[tags2.Count - 1];
+						if(openTags.Count > 0) {
+							tag = (string)openTags[openTags.Count - 1];
 							if(currentNode != null) {
 								currentNode = currentNode.Parent;
 							}
@@ -327,9 +327,9 @@ namespace Utility.XML {
 							}
 						}
 						else {
-							t = "";
+							tag = "";
 						}
-						v = "";
+						text = "";
 					}
 					else {
 						// A '>' that is not inside any tag.
@@ -338,37 +338,37 @@ namespace Utility.XML {
 
 					isCloseTag = isOpenTag = isAttribute = false;
 				}
-				else if(r == '/' && isOpenTag && !isAttribute) {
+				else if(current == '/' && isOpenTag && !isAttribute) {
 					isOpenTag = false;
 					isCloseTag = true;
 					isValue = false;
 					isAttribute = false;
 				}
 				else if(!isAttribute && (isOpenTag || isCloseTag)) {
-					if(r == ' ' && t.Length > 0) {
+					if(current == ' ' && tag.Length > 0) {
 						isAttribute = true;
 					}
 					else {
-						t += r;
+						tag += current;
 					}
 				}
 				else if(isAttribute) {
-					if(r == ' ') {
+					if(current == ' ') {
 						if(attr.Length > 0)
 							attributes.Add(attr);
 						attr = "";
 					}
 					else {
-						attr += r;
+						attr += current;
 					}
 
 				}
 				else if(isValue) {
-					v += r;
+					text += current;
 				}
-				c = r;
+				previous = current;
 			}
-			if (tags2.Count > 0)
+			if (openTags.Count > 0)
 				return XML_ERROR_NONTERMINATED_TAG;
 			currentNode = null;
 			return XML_OK;
@@ -384,13 +384,13 @@ namespace Utility.XML {
 		/// ignores the root's attributes, and lets a malformed attribute throw.
 		/// </summary>
 		public int Parse(byte[] stream) {
-			ArrayList tags2 = new ArrayList();
+			ArrayList openTags = new ArrayList();
 			
-			char c = '\0';
+			char previous = '\0';
 
-			char r;
-			string t = "";
-			string v = "";
+			char current;
+			string tag = "";
+			string text = "";
 			string attr = "";
 			ArrayList attributes = new ArrayList();
 			bool isOpenTag = false;
@@ -399,46 +399,46 @@ namespace Utility.XML {
 			bool isAttribute = false;
 
 			for (int pos = 0; pos < stream.Length; pos++) {
-				r = (char)stream[pos];
-				if (r == '<') {
+				current = (char)stream[pos];
+				if (current == '<') {
 					isOpenTag = true;
 					isCloseTag = false;
 					isValue = false;
 					isAttribute = false;
 					attributes = new ArrayList();
-					t = "";
+					tag = "";
 					attr = "";
-				} else if (r == '>') {
+				} else if (current == '>') {
 					if (attr.Length > 0)
 						attributes.Add(attr);
-					ArrayList atts = new ArrayList();
+					ArrayList nodeAttributes = new ArrayList();
 					if (attributes.Count > 0) {
 						for (int i = 0; i < attributes.Count; i++) {
 							string attrs = (string)attributes[i];
-							XMLAttribute something = new XMLAttribute(attrs.Substring(0, attrs.IndexOf('=')),
+							XMLAttribute attribute = new XMLAttribute(attrs.Substring(0, attrs.IndexOf('=')),
 								attrs.Substring(attrs.IndexOf('=') + 1));
 							// Steps back after a removal so the character that moves into position
 							// j is checked too.
-							for (int j = 0; j < something.Value.Length; j++) {
-								if (something.Value[j] == '"') {
-									something.Value = something.Value.Remove(j, 1);
+							for (int j = 0; j < attribute.Value.Length; j++) {
+								if (attribute.Value[j] == '"') {
+									attribute.Value = attribute.Value.Remove(j, 1);
 									j--;
 								}
 							}
-							atts.Add(something);
+							nodeAttributes.Add(attribute);
 						}
 					}
 					if (isOpenTag) {
 						isValue = true;
-						tags2.Add(t);
+						openTags.Add(tag);
 						if (root != null) {
 							int index = currentNode.Child.Count;
 							XMLNode newnode = new XMLNode();
 							newnode.Index = index;
 							newnode.Child = new ArrayList();
-							newnode.Attribute = atts;
+							newnode.Attribute = nodeAttributes;
 							newnode.Parent = currentNode;
-							newnode.Tag = t;
+							newnode.Tag = tag;
 							newnode.Value = "";
 							newnode.Type = XML_NODE_ELEMENT;
 							currentNode.Child.Add(newnode);
@@ -450,41 +450,41 @@ namespace Utility.XML {
 							root.Attribute = new ArrayList();
 							root.Child = new ArrayList();
 							root.Parent = null;
-							root.Tag = t;
+							root.Tag = tag;
 							root.Value = "";
 							root.Type = XML_NODE_ELEMENT;
 							currentNode = root;
 						}
-						v = "";
+						text = "";
 					}
 					else if (isCloseTag) {
-						if (v.Length > 0) {
-							currentNode.Value = v;
+						if (text.Length > 0) {
+							currentNode.Value = text;
 							currentNode.Type = XML_NODE_VALUE;
 						}
 						if (currentNode.Parent != null) {
 							XMLNode newnode = new XMLNode();
 							newnode.Child = new ArrayList();
-							newnode.Attribute = atts;
+							newnode.Attribute = nodeAttributes;
 							newnode.Index = currentNode.Parent.Child.Count;
 							newnode.Parent = currentNode.Parent;
-							newnode.Tag = t;
+							newnode.Tag = tag;
 							newnode.Value = "";
 							newnode.Type = XML_NODE_TERMINATE;
 							currentNode.Parent.Child.Add(newnode);
 						}
-						if (tags2.Count < 1) {
+						if (openTags.Count < 1) {
 							return XML_ERROR_MISMATCHED_TAG;
 						}
 						else {
-							string parentTag = (string)tags2[tags2.Count - 1];
-							tags2.RemoveAt(tags2.Count - 1);
-							if (parentTag.CompareTo(t) != 0) {
+							string parentTag = (string)openTags[openTags.Count - 1];
+							openTags.RemoveAt(openTags.Count - 1);
+							if (parentTag.CompareTo(tag) != 0) {
 								return XML_ERROR_MISMATCHED_TAG;
 							}
 						}
-						if (tags2.Count > 0) {
-							t = (string)tags2[tags2.Count - 1];
+						if (openTags.Count > 0) {
+							tag = (string)openTags[openTags.Count - 1];
 							if (currentNode != null) {
 								currentNode = currentNode.Parent;
 							}
@@ -493,9 +493,9 @@ namespace Utility.XML {
 							}
 						}
 						else {
-							t = "";
+							tag = "";
 						}
-						v = "";
+						text = "";
 					}
 					else {
 						return XML_ERROR_NONTERMINATED_TAG;
@@ -503,37 +503,37 @@ namespace Utility.XML {
 
 					isCloseTag = isOpenTag = isAttribute = false;
 				}
-				else if (r == '/' && isOpenTag && !isAttribute) {
+				else if (current == '/' && isOpenTag && !isAttribute) {
 					isOpenTag = false;
 					isCloseTag = true;
 					isValue = false;
 					isAttribute = false;
 				}
 				else if (!isAttribute && (isOpenTag || isCloseTag)) {
-					if (r == ' ' && t.Length > 0) {
+					if (current == ' ' && tag.Length > 0) {
 						isAttribute = true;
 					}
 					else {
-						t += r;
+						tag += current;
 					}
 				}
 				else if (isAttribute) {
-					if (r == ' ') {
+					if (current == ' ') {
 						if (attr.Length > 0)
 							attributes.Add(attr);
 						attr = "";
 					}
 					else {
-						attr += r;
+						attr += current;
 					}
 
 				}
 				else if (isValue) {
-					v += r;
+					text += current;
 				}
-				c = r;
+				previous = current;
 			}
-			if (tags2.Count > 0)
+			if (openTags.Count > 0)
 				return XML_ERROR_NONTERMINATED_TAG;
 			currentNode = null;
 			return XML_OK;
