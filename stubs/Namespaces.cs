@@ -18,4 +18,3 @@ namespace Xamarin.Social { static class Empty { } }
 namespace Mono.Data.Sqlite { static class Empty { } }
 namespace SkiaSharp.Views.Android { static class Empty { } }
 namespace TouchTracking { static class Empty { } }
-namespace TouchControl { static class Empty { } }
