@@ -15,58 +15,48 @@ namespace CricketHeroesAndroid.Main.GameObject.Career.Traits {
 		public bool canAffectOthers(int type) {
 			return false;
 		}
-		public float calc_aggression(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_aggression(object value) {
+			return (float)value;
 		}
-		public float calc_settled(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_settled(object value) {
+			return (float)value;
 		}
-		public float calc_placement(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_placement(object value) {
+			return (float)value;
 		}
-		public float calc_accuracy(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_accuracy(object value) {
+			return (float)value;
 		}
-		public float calc_speed(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_speed(object value) {
+			return (float)value;
 		}
-		public float calc_strength(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_strength(object value) {
+			return (float)value;
 		}
-		public float calc_power(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_power(object value) {
+			return (float)value;
 		}
-		public float calc_stamina(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_stamina(object value) {
+			return (float)value;
 		}
-		public float calc_timing(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_timing(object value) {
+			return (float)value;
 		}
-		public float calc_bowling_skill(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_bowling_skill(object value) {
+			return (float)value;
 		}
-		public float calc_batting_skill(object tmp) {
-			float ret = (float)tmp;
+		public float calc_batting_skill(object value) {
+			float ret = (float)value;
 
 			if (PlayerDescription.globalInstance.Mode != GameInstance.GameMode.Test) {
 				var inning = PlayerDescription.globalInstance.InningNumber;
 				if (PlayerDescription.globalInstance.IsInningValid(inning)) {
 					var overs = PlayerDescription.globalInstance.InningStatistics[inning].Over.Count;
-					var maxoversinning = PlayerDescription.globalInstance.MaximumOvers;
+					var maxOvers = PlayerDescription.globalInstance.MaximumOvers;
 
 					// Goes from 1.0x at the start to 1.1x at the final over. For example, with 20
 					// max overs, at over 10 the factor is 1.05.
-					ret = ret * (1 + (0.1f * overs / maxoversinning));
+					ret = ret * (1 + (0.1f * overs / maxOvers));
 				}
 			}
 
@@ -74,9 +64,8 @@ namespace CricketHeroesAndroid.Main.GameObject.Career.Traits {
 			return ret;
 		}
 
-		public float calc_loft(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_loft(object value) {
+			return (float)value;
 		}
 	}
 }

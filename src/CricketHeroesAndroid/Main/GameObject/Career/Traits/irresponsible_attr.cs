@@ -12,51 +12,41 @@ namespace CricketHeroesAndroid.Main.GameObject.Career.Traits {
 		public bool canAffectOthers(int type) {
 			return false;
 		}
-		public float calc_aggression(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_aggression(object value) {
+			return (float)value;
 		}
-		public float calc_settled(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_settled(object value) {
+			return (float)value;
 		}
-		public float calc_placement(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_placement(object value) {
+			return (float)value;
 		}
-		public float calc_accuracy(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_accuracy(object value) {
+			return (float)value;
 		}
-		public float calc_speed(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_speed(object value) {
+			return (float)value;
 		}
-		public float calc_strength(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_strength(object value) {
+			return (float)value;
 		}
-		public float calc_power(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_power(object value) {
+			return (float)value;
 		}
-		public float calc_stamina(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_stamina(object value) {
+			return (float)value;
 		}
-		public float calc_timing(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_timing(object value) {
+			return (float)value;
 		}
-		public float calc_bowling_skill(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_bowling_skill(object value) {
+			return (float)value;
 		}
 
-		public float calc_batting_skill(object tmp) {
+		public float calc_batting_skill(object value) {
 			// Seeded by the player's id, so the draw is the same on every call for that player.
 			var rnd = new Random((int)PlayerDescription.globalInstance.UniqueID);
-			float ret = (float)tmp;
+			float ret = (float)value;
 
 			// The reduction is settled*0.25-0.125 times a value in [0,1). Assuming settled is in
 			// 0..1, this ranges from a bonus of up to 12.5% when unsettled to a loss of up to
@@ -66,9 +56,8 @@ namespace CricketHeroesAndroid.Main.GameObject.Career.Traits {
 			return ret;
 		}
 
-		public float calc_loft(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_loft(object value) {
+			return (float)value;
 		}
 	}
 }

@@ -15,51 +15,41 @@ namespace CricketHeroesAndroid.Main.GameObject.Career.Traits {
 		public bool canAffectOthers(int type) {
 			return false;
 		}
-		public float calc_aggression(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_aggression(object value) {
+			return (float)value;
 		}
-		public float calc_settled(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_settled(object value) {
+			return (float)value;
 		}
-		public float calc_placement(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_placement(object value) {
+			return (float)value;
 		}
-		public float calc_accuracy(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_accuracy(object value) {
+			return (float)value;
 		}
-		public float calc_speed(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_speed(object value) {
+			return (float)value;
 		}
-		public float calc_strength(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_strength(object value) {
+			return (float)value;
 		}
-		public float calc_power(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_power(object value) {
+			return (float)value;
 		}
-		public float calc_stamina(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_stamina(object value) {
+			return (float)value;
 		}
-		public float calc_timing(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_timing(object value) {
+			return (float)value;
 		}
-		public float calc_bowling_skill(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_bowling_skill(object value) {
+			return (float)value;
 		}
 
-		public float calc_batting_skill(object tmp) {
+		public float calc_batting_skill(object value) {
 			var rnd = new Random((int)PlayerDescription.globalInstance.UniqueID);
 			int factor = 0;
-			float ret = (float)tmp;
+			float ret = (float)value;
 
 			// Only the last draw is kept; looping skill-many times makes the offset depend on both
 			// the id and the integer skill. The offset lies between -59 and +19, because
@@ -82,9 +72,8 @@ namespace CricketHeroesAndroid.Main.GameObject.Career.Traits {
 			return ret;
 		}
 
-		public float calc_loft(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_loft(object value) {
+			return (float)value;
 		}
 	}
 }

@@ -15,44 +15,35 @@ namespace CricketHeroesAndroid.Main.GameObject.Career.Traits {
 		public bool canAffectOthers(int type) {
 			return false;
 		}
-		public float calc_aggression(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_aggression(object value) {
+			return (float)value;
 		}
-		public float calc_settled(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_settled(object value) {
+			return (float)value;
 		}
-		public float calc_placement(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_placement(object value) {
+			return (float)value;
 		}
-		public float calc_accuracy(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_accuracy(object value) {
+			return (float)value;
 		}
-		public float calc_speed(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_speed(object value) {
+			return (float)value;
 		}
-		public float calc_strength(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_strength(object value) {
+			return (float)value;
 		}
-		public float calc_power(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_power(object value) {
+			return (float)value;
 		}
-		public float calc_stamina(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_stamina(object value) {
+			return (float)value;
 		}
-		public float calc_timing(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_timing(object value) {
+			return (float)value;
 		}
-		public float calc_bowling_skill(object tmp) {
-			float ret = (float)tmp;
+		public float calc_bowling_skill(object value) {
+			float ret = (float)value;
 
 			var inning = PlayerDescription.globalInstance.InningNumber;
 			var name = PlayerDescription.globalDescription.Name;
@@ -64,13 +55,11 @@ namespace CricketHeroesAndroid.Main.GameObject.Career.Traits {
 
 			return ret;
 		}
-		public float calc_batting_skill(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_batting_skill(object value) {
+			return (float)value;
 		}
-		public float calc_loft(object tmp) {
-			float ret = (float)tmp;
-			return ret;
+		public float calc_loft(object value) {
+			return (float)value;
 		}
 	}
 }

@@ -7,17 +7,17 @@ namespace CricketHeroesAndroid.Main.GameObject.Career.Traits {
 		string getTitle();
 		string getDescr();
 		bool canAffectOthers(int type);
-		float calc_aggression(object tmp);
-		float calc_settled(object tmp);
-		float calc_placement(object tmp);
-		float calc_accuracy(object tmp);
-		float calc_speed(object tmp);
-		float calc_strength(object tmp);
-		float calc_power(object tmp);
-		float calc_stamina(object tmp);
-		float calc_timing(object tmp);
-		float calc_bowling_skill(object tmp);
-		float calc_batting_skill(object tmp);
-		float calc_loft(object tmp);
+		float calc_aggression(object value);
+		float calc_settled(object value);
+		float calc_placement(object value);
+		float calc_accuracy(object value);
+		float calc_speed(object value);
+		float calc_strength(object value);
+		float calc_power(object value);
+		float calc_stamina(object value);
+		float calc_timing(object value);
+		float calc_bowling_skill(object value);
+		float calc_batting_skill(object value);
+		float calc_loft(object value);
 	}
 }
