@@ -291,39 +291,39 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
 							
 							// Each bool picks contrast or base colour for one trim part. With .49
 							// as the threshold, each trim part is roughly a coin flip.
-							bool c1 = random.NextDouble() > .49f;
-							bool c2 = random.NextDouble() > .6f;
-							bool ss = random.NextDouble() > .49f;
-							bool ts = random.NextDouble() > .49f;
+							bool contrastCollar = random.NextDouble() > .49f;
+							bool contrastShoulderPatch = random.NextDouble() > .6f;
+							bool contrastSleeve = random.NextDouble() > .49f;
+							bool contrastStripe = random.NextDouble() > .49f;
                             // Contrast sides happen in about 25% of rolls. When they do, sleeves
                             // are forced to the base colour, so sides and sleeves never both use
                             // the contrast colour.
-                            bool s = random.NextDouble() > .75f;
-							if(s)
-								ss = false;
+                            bool contrastSide = random.NextDouble() > .75f;
+							if(contrastSide)
+								contrastSleeve = false;
 							
 							// A contrast shoulder patch always comes with a contrast collar.
-							if(c2)
-								c1 = true;
+							if(contrastShoulderPatch)
+								contrastCollar = true;
 							
 
-							bool c3 = random.NextDouble() > .49f;
+							bool unusedRoll = random.NextDouble() > .49f;
 							
 							teamInstance.C1 = TeamManager.PALETTE[random.Next() % TeamManager.PALETTE.Length];
 
 							// Shirt, pants and helmet always take C1, so the contrast colour only
 							// ever appears on trim.
-							Colour ant = Colour.GetContrast(teamInstance.C1, false);
-							teamInstance.Collar = c1 ? ant : teamInstance.C1;
-							teamInstance.ShoulderPatch = c2 ? ant : teamInstance.C1;
-							teamInstance.ShirtSleeve = ss ? ant : teamInstance.C1;
-							teamInstance.ShirtStripe = ts ? ant : teamInstance.C1;
-							teamInstance.ShirtSide = s ? ant : teamInstance.C1;
+							Colour contrast = Colour.GetContrast(teamInstance.C1, false);
+							teamInstance.Collar = contrastCollar ? contrast : teamInstance.C1;
+							teamInstance.ShoulderPatch = contrastShoulderPatch ? contrast : teamInstance.C1;
+							teamInstance.ShirtSleeve = contrastSleeve ? contrast : teamInstance.C1;
+							teamInstance.ShirtStripe = contrastStripe ? contrast : teamInstance.C1;
+							teamInstance.ShirtSide = contrastSide ? contrast : teamInstance.C1;
 							teamInstance.Pants = teamInstance.C1;
 							teamInstance.Shirt = teamInstance.C1;
 							// The pants stripe reuses the top-stripe roll, so the two stripes
 							// always match.
-							teamInstance.PantsStripe = ts ? ant : teamInstance.C1;
+							teamInstance.PantsStripe = contrastStripe ? contrast : teamInstance.C1;
 							teamInstance.Helmet = teamInstance.C1;
 						} break;
                 }
