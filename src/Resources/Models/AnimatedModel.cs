@@ -680,11 +680,11 @@ namespace Resources.Models
 					// The read length comes from the frame's ColourCount, not from the colourCount
 					// just read from the file. The two must match, or the stream falls out of
 					// step. The animation name must also already exist in Animations.
-					byte[] tmpChars = br.ReadBytes(Animations[name].Frames[i].ColourCount * sizeof(float));
+					byte[] rawData = br.ReadBytes(Animations[name].Frames[i].ColourCount * sizeof(float));
 					// There is one float per vertex, held as a [n,1] array so that BlockCopy can
 					// fill it directly.
 					float[,] floatData = new float[Animations[name].Frames[i].ColourCount, 1];
-					Buffer.BlockCopy(tmpChars, 0, floatData, 0, tmpChars.Length);
+					Buffer.BlockCopy(rawData, 0, floatData, 0, rawData.Length);
 					for (int fd = 0; fd < Animations[name].Frames[i].ColourCount; fd++)
 					{
 						// Each stored float is treated as an occlusion factor. An ambient weight
@@ -827,9 +827,9 @@ namespace Resources.Models
 				int triangleCount = reader.ReadInt32();
 				triangleList = new ushort[triangleCount, 3];
 
-				byte[] tmpChars = reader.ReadBytes((int)(triangleCount * 3 * sizeof(uint)));
+				byte[] rawData = reader.ReadBytes(triangleCount * 3 * sizeof(uint));
 				uint[,] uintData = new uint[triangleCount, 3];
-				Buffer.BlockCopy(tmpChars, 0, uintData, 0, tmpChars.Length);
+				Buffer.BlockCopy(rawData, 0, uintData, 0, rawData.Length);
 				for (int i = 0; i < triangleCount; i++)
 				{
 					// Indices are stored as 32-bit values but narrowed to ushort, because drawing
@@ -868,9 +868,9 @@ namespace Resources.Models
 				{
 					textureCoordinateList = new float[texCount, 2];
 
-					tmpChars = reader.ReadBytes((int)(texCount * 2 * sizeof(float)));
+					rawData = reader.ReadBytes(texCount * 2 * sizeof(float));
 					float[,] floatData = new float[texCount, 2];
-					Buffer.BlockCopy(tmpChars, 0, floatData, 0, tmpChars.Length);
+					Buffer.BlockCopy(rawData, 0, floatData, 0, rawData.Length);
 					for (int i = 0; i < texCount; i++)
 					{
 						textureCoordinateList[i, 0] = floatData[i, 0];
@@ -903,9 +903,9 @@ namespace Resources.Models
 						float[] min = new float[] { reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle() };
 						float[] max = new float[] { reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle() };
 
-						tmpChars = reader.ReadBytes((int)(vertexCount * 3 * sizeof(ushort)));
+						rawData = reader.ReadBytes(vertexCount * 3 * sizeof(ushort));
 						ushort[,] ushortData = new ushort[vertexCount, 3];
-						Buffer.BlockCopy(tmpChars, 0, ushortData, 0, tmpChars.Length);
+						Buffer.BlockCopy(rawData, 0, ushortData, 0, rawData.Length);
 						for (int k = 0; k < vertexCount; k++)
 						{
 							// The same dequantization as the text format is used: (q / 65535) *
