@@ -91,7 +91,7 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
 
         public void RevertTexture()
         {
-            string f = playerInstance.TextureName(false);
+            string textureName = playerInstance.TextureName(false);
             if (model.Texture != null)
             {
 					
@@ -139,13 +139,13 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
 
         public void RefreshTexture()
         {
-            string f = playerInstance.TextureName(false);
+            string textureName = playerInstance.TextureName(false);
 			playerInstance.SetTextureName(false);
 			playerInstance.CreateTexture (0.5f, false, true);
             
-            model.Texture = TextureManager.Instance.GetTexture(f, true);
+            model.Texture = TextureManager.Instance.GetTexture(textureName, true);
 
-            model.Texture.Filename = f;
+            model.Texture.Filename = textureName;
         }
 
         public override void ProcessInput(float ms)

@@ -274,35 +274,35 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus {
 						// kit.
 						var rnd = new Random((int)DateTime.Now.Ticks);
 
-						var defaultwhite = rnd.NextDouble() > 0.49f;
-						var defaultshoulder = rnd.NextDouble() > 0.6f;
-						var defaultsleeve = rnd.NextDouble() > 0.49f;
-						var defaultstripe = rnd.NextDouble() > 0.49f;
-						var defaultside = rnd.NextDouble() > 0.75f;
+						var contrastCollar = rnd.NextDouble() > 0.49f;
+						var contrastShoulderPatch = rnd.NextDouble() > 0.6f;
+						var contrastSleeve = rnd.NextDouble() > 0.49f;
+						var contrastStripe = rnd.NextDouble() > 0.49f;
+						var contrastSide = rnd.NextDouble() > 0.75f;
 						// Contrast sides force plain sleeves, and a contrast shoulder forces a
 						// contrast collar, so these overrides must come after the rolls.
-						if (defaultside) {
-							defaultsleeve = false;
+						if (contrastSide) {
+							contrastSleeve = false;
 						}
-						if (defaultshoulder) {
-							defaultwhite = true;
+						if (contrastShoulderPatch) {
+							contrastCollar = true;
 						}
-						var defaultpw = rnd.NextDouble() > 0.49f;
+						var unusedRoll = rnd.NextDouble() > 0.49f;
 
 						// Shirt, pants and helmet always take the base colour C1; the other parts
 						// choose between C1 and its contrast. Pants stripes follow the shirt
 						// stripe roll.
 						teamInstance.C1 = TeamManager.PALETTE[rnd.Next() % TeamManager.PALETTE.Length];
 
-						var constrast = Colour.GetContrast(teamInstance.C1, false);
-						teamInstance.Collar = defaultwhite ? constrast : teamInstance.C1;
-						teamInstance.ShoulderPatch = defaultshoulder ? constrast : teamInstance.C1;
-						teamInstance.ShirtSleeve = defaultsleeve ? constrast : teamInstance.C1;
-						teamInstance.ShirtStripe = defaultstripe ? constrast : teamInstance.C1;
-						teamInstance.ShirtSide = defaultside ? constrast : teamInstance.C1;
+						var contrast = Colour.GetContrast(teamInstance.C1, false);
+						teamInstance.Collar = contrastCollar ? contrast : teamInstance.C1;
+						teamInstance.ShoulderPatch = contrastShoulderPatch ? contrast : teamInstance.C1;
+						teamInstance.ShirtSleeve = contrastSleeve ? contrast : teamInstance.C1;
+						teamInstance.ShirtStripe = contrastStripe ? contrast : teamInstance.C1;
+						teamInstance.ShirtSide = contrastSide ? contrast : teamInstance.C1;
 						teamInstance.Pants = teamInstance.C1;
 						teamInstance.Shirt = teamInstance.C1;
-						teamInstance.PantsStripe = defaultstripe ? constrast : teamInstance.C1;
+						teamInstance.PantsStripe = contrastStripe ? contrast : teamInstance.C1;
 						teamInstance.Helmet = teamInstance.C1;
 						break;
 				}

@@ -54,42 +54,42 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
             // Arrows are enabled only while the palette index has room to move. At index 0 the
             // left arrow is off; at PALETTE.Length - 1 the right arrow is off. The switch relies
             // on this and does no bounds check of its own.
-            int n = TeamManager.GetColourIndex(teamInstance.Shirt);
+            int colourIndex = TeamManager.GetColourIndex(teamInstance.Shirt);
 			// The left arrow sends id 1 and the right arrow sends id 2. The label shows the raw
 			// colour value rather than a name.
-			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 1, n > 0, 2, n < TeamManager.PALETTE.Length - 1, "SHIRT", "RGB(" + teamInstance.Shirt.ToString () + ")");
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 1, colourIndex > 0, 2, colourIndex < TeamManager.PALETTE.Length - 1, "SHIRT", "RGB(" + teamInstance.Shirt.ToString () + ")");
             yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
             
-            n = TeamManager.GetColourIndex(teamInstance.Collar);
-			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 3, n > 0, 4, n < TeamManager.PALETTE.Length-1, "COLLAR", "RGB(" + teamInstance.Collar.ToString () + ")");
+            colourIndex = TeamManager.GetColourIndex(teamInstance.Collar);
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 3, colourIndex > 0, 4, colourIndex < TeamManager.PALETTE.Length-1, "COLLAR", "RGB(" + teamInstance.Collar.ToString () + ")");
             yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
 			
-            n = TeamManager.GetColourIndex(teamInstance.ShoulderPatch);
-			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 5, n > 0, 6, n < TeamManager.PALETTE.Length-1, "SHOULDER", "RGB(" + teamInstance.ShoulderPatch.ToString () + ")");
+            colourIndex = TeamManager.GetColourIndex(teamInstance.ShoulderPatch);
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 5, colourIndex > 0, 6, colourIndex < TeamManager.PALETTE.Length-1, "SHOULDER", "RGB(" + teamInstance.ShoulderPatch.ToString () + ")");
             yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
             
-            n = (int)TeamManager.GetColourIndex(teamInstance.ShirtSleeve);
-			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 7, n > 0, 8, n < TeamManager.PALETTE.Length-1, "SLEEVE", "RGB(" + teamInstance.ShirtSleeve.ToString () + ")");
+            colourIndex = TeamManager.GetColourIndex(teamInstance.ShirtSleeve);
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 7, colourIndex > 0, 8, colourIndex < TeamManager.PALETTE.Length-1, "SLEEVE", "RGB(" + teamInstance.ShirtSleeve.ToString () + ")");
             yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
             
-            n = (int)TeamManager.GetColourIndex(teamInstance.ShirtStripe);
-			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 9, n > 0, 10, n < TeamManager.PALETTE.Length-1, "TOP STRIPES", "RGB(" + teamInstance.ShirtStripe.ToString () + ")");
+            colourIndex = TeamManager.GetColourIndex(teamInstance.ShirtStripe);
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 9, colourIndex > 0, 10, colourIndex < TeamManager.PALETTE.Length-1, "TOP STRIPES", "RGB(" + teamInstance.ShirtStripe.ToString () + ")");
             yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
 			
-            n = (int)TeamManager.GetColourIndex(teamInstance.ShirtSide);
-			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 11, n > 0, 12, n < TeamManager.PALETTE.Length-1, "SIDES", "RGB(" + teamInstance.ShirtSide.ToString () + ")");
+            colourIndex = TeamManager.GetColourIndex(teamInstance.ShirtSide);
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 11, colourIndex > 0, 12, colourIndex < TeamManager.PALETTE.Length-1, "SIDES", "RGB(" + teamInstance.ShirtSide.ToString () + ")");
             yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
             
-            n = (int)TeamManager.GetColourIndex(teamInstance.Pants);
-			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 13, n > 0, 14, n < TeamManager.PALETTE.Length-1, "PANTS", "RGB(" + teamInstance.Pants.ToString () + ")");
+            colourIndex = TeamManager.GetColourIndex(teamInstance.Pants);
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 13, colourIndex > 0, 14, colourIndex < TeamManager.PALETTE.Length-1, "PANTS", "RGB(" + teamInstance.Pants.ToString () + ")");
             yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
             
-            n = (int)TeamManager.GetColourIndex(teamInstance.PantsStripe);
-			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 15, n > 0, 16, n < TeamManager.PALETTE.Length-1, "PANTS STRIPES", "RGB(" + teamInstance.PantsStripe.ToString () + ")");
+            colourIndex = TeamManager.GetColourIndex(teamInstance.PantsStripe);
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 15, colourIndex > 0, 16, colourIndex < TeamManager.PALETTE.Length-1, "PANTS STRIPES", "RGB(" + teamInstance.PantsStripe.ToString () + ")");
             yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
             
-            n = (int)TeamManager.GetColourIndex(teamInstance.Helmet);
-			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 17, n > 0, 18, n < TeamManager.PALETTE.Length-1, "HELMET", "RGB(" + teamInstance.Helmet.ToString () + ")");
+            colourIndex = TeamManager.GetColourIndex(teamInstance.Helmet);
+			AddMultioptionButton (40, yposition, OpenGL.INNER_WIDTH / 2 + 80, yposition + UICore.BUTTON_HEIGHT, 17, colourIndex > 0, 18, colourIndex < TeamManager.PALETTE.Length-1, "HELMET", "RGB(" + teamInstance.Helmet.ToString () + ")");
             yposition += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
 
 
@@ -103,7 +103,7 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
         /// </summary>
         public void RevertTexture()
         {
-            string f = playerInstance.TextureName(false);
+            string textureName = playerInstance.TextureName(false);
             if (model.Texture != null)
             {
 					
@@ -130,15 +130,15 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
         {
             // The name is read before SetTextureName, so the texture loaded below is the one under
             // this earlier name.
-            string f = playerInstance.TextureName(false);
+            string textureName = playerInstance.TextureName(false);
 			playerInstance.SetTextureName(false);
 			playerInstance.CreateTexture (0.5f, false, true);
             
             // The second argument is passed as true, which presumably bypasses a cached copy of
             // the same file.
-            model.Texture = TextureManager.Instance.GetTexture(f, true);
+            model.Texture = TextureManager.Instance.GetTexture(textureName, true);
 
-            model.Texture.Filename = f;
+            model.Texture.Filename = textureName;
         }
 
         public override void ProcessInput(float ms)
@@ -176,111 +176,111 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
                         {
                             // Stepping down from index 0 would give PALETTE[-1]. This is only safe
                             // because CreateMenu disables the left arrow at index 0.
-                            int n = TeamManager.GetColourIndex(teamInstance.Shirt);
-                            n--;
-                            teamInstance.Shirt = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.Shirt);
+                            colourIndex--;
+                            teamInstance.Shirt = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 2:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.Shirt);
-                            n++;
-                            teamInstance.Shirt = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.Shirt);
+                            colourIndex++;
+                            teamInstance.Shirt = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 3:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.Collar);
-                            n--;
-                            teamInstance.Collar = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.Collar);
+                            colourIndex--;
+                            teamInstance.Collar = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 4:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.Collar);
-                            n++;
-                            teamInstance.Collar = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.Collar);
+                            colourIndex++;
+                            teamInstance.Collar = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 5:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.ShoulderPatch);
-                            n--;
-                            teamInstance.ShoulderPatch = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.ShoulderPatch);
+                            colourIndex--;
+                            teamInstance.ShoulderPatch = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 6:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.ShoulderPatch);
-                            n++;
-                            teamInstance.ShoulderPatch = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.ShoulderPatch);
+                            colourIndex++;
+                            teamInstance.ShoulderPatch = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 7:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.ShirtSleeve);
-                            n--;
-                            teamInstance.ShirtSleeve = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.ShirtSleeve);
+                            colourIndex--;
+                            teamInstance.ShirtSleeve = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 8:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.ShirtSleeve);
-                            n++;
-                            teamInstance.ShirtSleeve = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.ShirtSleeve);
+                            colourIndex++;
+                            teamInstance.ShirtSleeve = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 9:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.ShirtStripe);
-                            n--;
-                            teamInstance.ShirtStripe = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.ShirtStripe);
+                            colourIndex--;
+                            teamInstance.ShirtStripe = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 10:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.ShirtStripe);
-                            n++;
-                            teamInstance.ShirtStripe = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.ShirtStripe);
+                            colourIndex++;
+                            teamInstance.ShirtStripe = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 11:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.ShirtSide);
-                            n--;
-                            teamInstance.ShirtSide = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.ShirtSide);
+                            colourIndex--;
+                            teamInstance.ShirtSide = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 12:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.ShirtSide);
-                            n++;
-                            teamInstance.ShirtSide = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.ShirtSide);
+                            colourIndex++;
+                            teamInstance.ShirtSide = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 13:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.Pants);
-                            n--;
-                            teamInstance.Pants = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.Pants);
+                            colourIndex--;
+                            teamInstance.Pants = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 14:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.Pants);
-                            n++;
-                            teamInstance.Pants = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.Pants);
+                            colourIndex++;
+                            teamInstance.Pants = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 15:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.PantsStripe);
-                            n--;
-                            teamInstance.PantsStripe = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.PantsStripe);
+                            colourIndex--;
+                            teamInstance.PantsStripe = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 16:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.PantsStripe);
-                            n++;
-                            teamInstance.PantsStripe = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.PantsStripe);
+                            colourIndex++;
+                            teamInstance.PantsStripe = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 17:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.Helmet);
-                            n--;
-                            teamInstance.Helmet = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.Helmet);
+                            colourIndex--;
+                            teamInstance.Helmet = TeamManager.PALETTE[colourIndex];
                         } break;
                     case 18:
                         {
-                            int n = TeamManager.GetColourIndex(teamInstance.Helmet);
-                            n++;
-                            teamInstance.Helmet = TeamManager.PALETTE[n];
+                            int colourIndex = TeamManager.GetColourIndex(teamInstance.Helmet);
+                            colourIndex++;
+                            teamInstance.Helmet = TeamManager.PALETTE[colourIndex];
                         } break;
 					// Random kit: one base colour C1 plus its contrast colour for the trim.
 					case 100:
