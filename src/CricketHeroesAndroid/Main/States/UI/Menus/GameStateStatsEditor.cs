@@ -21,11 +21,11 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
 		/// Compares against every player in the manager, not just this team, and ignores case.
 		/// "bob" therefore clashes with "Bob" on any team.
 		/// </summary>
-		public bool NameExists(string n)
+		public bool NameExists(string name)
 		{
 			foreach (string p in GameObject.PlayerDescriptionManager.Instance.List.Keys)
 			{
-				if (p.ToLower().CompareTo(n.ToLower()) == 0)
+				if (p.ToLower().CompareTo(name.ToLower()) == 0)
 				{
 					return true;
 				}
