@@ -231,7 +231,7 @@ namespace Cricket.Main.UI
 			{
 				over = "disabled";
 			}
-			float top = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[ over + "_topright"].Frames[0].Width;
+			float topRightWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[ over + "_topright"].Frames[0].Width;
 			float bottomleft = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[over + "_topleft"].Frames[0].Width;
 
 			// The shadow is the same frame drawn 3 px down and right, before the face, so the face
@@ -535,7 +535,7 @@ namespace Cricket.Main.UI
 
 			UpdateFade(index);
 
-			float top = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[over + "_topright"].Frames[0].Width;
+			float topRightWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[over + "_topright"].Frames[0].Width;
 			float bottomleft = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[over + "_topleft"].Frames[0].Width;
 
 			OpenGL.SetColour(Theme.Shadow);
@@ -618,7 +618,7 @@ namespace Cricket.Main.UI
 
 			string over = (Disabled ? "disabled" : Index == index ? "select" : "button");
 
-			float top = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[over + "_topright"].Frames[0].Width;
+			float topRightWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[over + "_topright"].Frames[0].Width;
 			float bottomleft = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[over + "_topleft"].Frames[0].Width;
 
 			OpenGL.SetColour(Theme.Shadow);
@@ -696,7 +696,7 @@ namespace Cricket.Main.UI
 
 			UpdateFade(index);
 
-			float top = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[over + "_topright"].Frames[0].Width;
+			float topRightWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[over + "_topright"].Frames[0].Width;
 			float bottomleft = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[over + "_topleft"].Frames[0].Width;
 
 			string simg = Fade >= 1 ? img : "select";

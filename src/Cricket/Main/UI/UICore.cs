@@ -228,28 +228,28 @@ namespace Cricket.Main.UI
         {
             // Every edge and middle piece takes its size from the _topright frame, so all corner
             // sprites of a prefix are expected to share that size.
-            float rig = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Width;
-            float lef = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topleft"].Frames[0].Width;
+            float rightWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Width;
+            float leftWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topleft"].Frames[0].Width;
 
             // With neither side flagged, the corner widths are moved outside the rectangle and
             // then zeroed. The edges and middle then cover the widened span with no corner
             // sprites.
             if (!left && !right)
             {
-                x1 -= lef;
-                x2 += rig;
-                rig = 0;
-                lef = 0;
+                x1 -= leftWidth;
+                x2 += rightWidth;
+                rightWidth = 0;
+                leftWidth = 0;
             }
 
             // When the span is narrower than the two corners it is widened by the shortfall. The
             // shortfall is split evenly when both sides have corners, and otherwise goes to the
             // one flagged side.
-            if (x2 - x1 < rig + lef)
+            if (x2 - x1 < rightWidth + leftWidth)
             {
                 float d = (x2 - x1);
 
-                d = (rig + lef) - d;
+                d = (rightWidth + leftWidth) - d;
 
                 if (left && right)
                 {
@@ -273,7 +273,7 @@ namespace Cricket.Main.UI
 
             if (right)
             {
-                SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2D("gui", prefix + "_topright", 0, x2 - rig, y1, false, false);
+                SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2D("gui", prefix + "_topright", 0, x2 - rightWidth, y1, false, false);
             }
 
             if (left)
@@ -283,14 +283,14 @@ namespace Cricket.Main.UI
 
             if (right)
             {
-                SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2D("gui", prefix + "_bottomright", 0, x2 - rig, y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height, false, false);
+                SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2D("gui", prefix + "_bottomright", 0, x2 - rightWidth, y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height, false, false);
             }
 
-            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSpriteScale2D("gui", prefix + "_top", 0, x1 + (left ? lef : 0), y1, x2 - x1 - (left ? lef : 0) - (right ? rig : 0), SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_top"]
+            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSpriteScale2D("gui", prefix + "_top", 0, x1 + (left ? leftWidth : 0), y1, x2 - x1 - (left ? leftWidth : 0) - (right ? rightWidth : 0), SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_top"]
                 .Frames[0].Height, false, false);
 
-            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSpriteScale2D("gui", prefix + "_bottom", 0, x1 + (left ? rig : 0), y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"]
-                .Frames[0].Height, x2 - x1 - (left ? lef : 0) - (right ? rig : 0), SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_bottom"].Frames[0].Height, false, false);
+            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSpriteScale2D("gui", prefix + "_bottom", 0, x1 + (left ? rightWidth : 0), y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"]
+                .Frames[0].Height, x2 - x1 - (left ? leftWidth : 0) - (right ? rightWidth : 0), SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_bottom"].Frames[0].Height, false, false);
 
             if (!left && !right)
             {
@@ -322,35 +322,35 @@ namespace Cricket.Main.UI
         //Same thing as previous, without left and right
         public static void DrawUIComponent(float x1, float y1, float x2, float y2, string prefix, bool isFirst = true, bool isLast = true, bool alwaysRender = false)
         {
-            float rig = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Width;
-            float lef = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topleft"].Frames[0].Width;
+            float rightWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Width;
+            float leftWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topleft"].Frames[0].Width;
 
             // Spans narrower than both corners are skipped unless alwaysRender is set. In that
             // case the span is widened by one corner width on each side so the corners do not
             // overlap.
-            if (x2 - x1 < rig + lef)
+            if (x2 - x1 < rightWidth + leftWidth)
             {
                 if (!alwaysRender)
                 {
                     return;
                 }
-                x1 -= lef;
-                x2 += rig;
+                x1 -= leftWidth;
+                x2 += rightWidth;
             }
 
             SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2D("gui", prefix + "_topleft", 0, x1, y1, isFirst, false);
 
-            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2D("gui", prefix + "_topright", 0, x2 - rig, y1, false, false);
+            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2D("gui", prefix + "_topright", 0, x2 - rightWidth, y1, false, false);
 
             SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2D("gui", prefix + "_bottomleft", 0, x1, y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height, false, false);
 
-            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2D("gui", prefix + "_bottomright", 0, x2 - rig, y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height, false, false);
+            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2D("gui", prefix + "_bottomright", 0, x2 - rightWidth, y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height, false, false);
 
-            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSpriteScale2D("gui", prefix + "_top", 0, x1 + lef, y1, x2 - x1 - lef - rig, SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_top"]
+            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSpriteScale2D("gui", prefix + "_top", 0, x1 + leftWidth, y1, x2 - x1 - leftWidth - rightWidth, SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_top"]
                 .Frames[0].Height, false, false);
 
-            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSpriteScale2D("gui", prefix + "_bottom", 0, x1 + rig, y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"]
-                .Frames[0].Height, x2 - x1 - lef - rig, SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_bottom"].Frames[0].Height, false, false);
+            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSpriteScale2D("gui", prefix + "_bottom", 0, x1 + rightWidth, y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"]
+                .Frames[0].Height, x2 - x1 - leftWidth - rightWidth, SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_bottom"].Frames[0].Height, false, false);
 
             SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSpriteScale2D("gui", prefix + "_middle", 0, x1 + SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"]
                 .Frames[0].Width, y1 + SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height, x2 - x1 - 2 * SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Width,
@@ -369,10 +369,10 @@ namespace Cricket.Main.UI
         //Same thing as previous, with fade added on
         public static void DrawUIComponent(float x1, float y1, float x2, float y2, string prefix, float Fade, bool isFirst = true, bool isLast = true)
         {
-            float rig = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Width;
-            float lef = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topleft"].Frames[0].Width;
+            float rightWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Width;
+            float leftWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topleft"].Frames[0].Width;
             // Unlike the non-fading overload, a span that is too narrow is always skipped here.
-            if (x2 - x1 < rig + lef)
+            if (x2 - x1 < rightWidth + leftWidth)
             {
 
                 return;
@@ -380,17 +380,17 @@ namespace Cricket.Main.UI
 
             SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlpha2("gui", prefix + "_topleft", 0, x1, y1, Fade, isFirst, false);
 
-            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlpha2("gui", prefix + "_topright", 0, x2 - rig, y1, Fade, false, false);
+            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlpha2("gui", prefix + "_topright", 0, x2 - rightWidth, y1, Fade, false, false);
 
             SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlpha2("gui", prefix + "_bottomleft", 0, x1, y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height, Fade, false, false);
 
-            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlpha2("gui", prefix + "_bottomright", 0, x2 - rig, y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height, Fade, false, false);
+            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlpha2("gui", prefix + "_bottomright", 0, x2 - rightWidth, y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height, Fade, false, false);
 
-            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlphaScale2("gui", prefix + "_top", 0, x1 + lef, y1, Fade, x2 - x1 - lef - rig, SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_top"]
+            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlphaScale2("gui", prefix + "_top", 0, x1 + leftWidth, y1, Fade, x2 - x1 - leftWidth - rightWidth, SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_top"]
                 .Frames[0].Height, false, false);
 
-            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlphaScale2("gui", prefix + "_bottom", 0, x1 + rig, y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"]
-                .Frames[0].Height, Fade, x2 - x1 - lef - rig, SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_bottom"].Frames[0].Height, false, false);
+            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlphaScale2("gui", prefix + "_bottom", 0, x1 + rightWidth, y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"]
+                .Frames[0].Height, Fade, x2 - x1 - leftWidth - rightWidth, SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_bottom"].Frames[0].Height, false, false);
 
             SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlphaScale2("gui", prefix + "_middle", 0, x1 + SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"]
                 .Frames[0].Width, y1 + SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height, Fade, x2 - x1 - 2 * SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Width,
@@ -409,20 +409,20 @@ namespace Cricket.Main.UI
         //Same as previous, with fade added in
         public static void DrawUIComponentSquare(float x1, float y1, float x2, float y2, string prefix, float Fade, bool isFirst = true, bool isLast = true, bool left = false, bool right = false)
         {
-            float rig = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Width;
-            float lef = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topleft"].Frames[0].Width;
+            float rightWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Width;
+            float leftWidth = SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topleft"].Frames[0].Width;
 
             if (!left && !right)
             {
-                x1 -= lef;
-                x2 += rig;
-                rig = 0;
-                lef = 0;
+                x1 -= leftWidth;
+                x2 += rightWidth;
+                rightWidth = 0;
+                leftWidth = 0;
             }
 
             // This only triggers when a side is flagged, because with neither side flagged both
             // widths have just been zeroed.
-            if (x2 - x1 < rig + lef)
+            if (x2 - x1 < rightWidth + leftWidth)
             {
                 return;
             }
@@ -434,7 +434,7 @@ namespace Cricket.Main.UI
 
             if (right)
             {
-                SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlpha2("gui", prefix + "_topright", 0, x2 - rig, y1, Fade, false, false);
+                SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlpha2("gui", prefix + "_topright", 0, x2 - rightWidth, y1, Fade, false, false);
             }
 
             if (left)
@@ -444,14 +444,14 @@ namespace Cricket.Main.UI
 
             if (right)
             {
-                SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlpha2("gui", prefix + "_bottomright", 0, x2 - rig, y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height, Fade, false, false);
+                SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlpha2("gui", prefix + "_bottomright", 0, x2 - rightWidth, y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height, Fade, false, false);
             }
 
-            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlphaScale2("gui", prefix + "_top", 0, x1 + lef, y1, Fade, x2 - x1 - lef - rig, SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_top"]
+            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlphaScale2("gui", prefix + "_top", 0, x1 + leftWidth, y1, Fade, x2 - x1 - leftWidth - rightWidth, SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_top"]
                 .Frames[0].Height, false, false);
 
-            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlphaScale2("gui", prefix + "_bottom", 0, x1 + rig, y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"]
-                .Frames[0].Height, Fade, x2 - x1 - lef - rig, SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_bottom"].Frames[0].Height, false, false);
+            SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlphaScale2("gui", prefix + "_bottom", 0, x1 + rightWidth, y2 - SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"]
+                .Frames[0].Height, Fade, x2 - x1 - leftWidth - rightWidth, SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_bottom"].Frames[0].Height, false, false);
 
             SpritesheetManager.Instance.GetSpriteSheet("gui").BlitSprite2DAlphaScale2("gui", prefix + "_middle", 0, x1 + SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"]
                 .Frames[0].Width, y1 + SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Height, Fade, x2 - x1 - 2 * SpritesheetManager.Instance.GetSpriteSheet("gui").Sprites["gui"].Animations[prefix + "_topright"].Frames[0].Width,
