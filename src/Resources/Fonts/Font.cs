@@ -122,14 +122,14 @@ namespace Resources.Fonts {
         }
 
         /// <summary>
-        /// filename is the font bitmap and filename2 is the metrics file. Load errors are logged,
+        /// filename is the font bitmap and metricsFilename is the metrics file. Load errors are logged,
         /// not thrown, and leave the font with empty metrics.
         /// </summary>
-        public Font(string filename, string filename2, int reduceBorders = 0, bool forceCaps = false, float resize = 1) {
+        public Font(string filename, string metricsFilename, int reduceBorders = 0, bool forceCaps = false, float resize = 1) {
             this.forceCaps = forceCaps;
             this.ReduceBorders = reduceBorders;
             this.resize = resize;
-            LoadFont(filename, filename2);
+            LoadFont(filename, metricsFilename);
         }
 
         public int[] IDPtr {
@@ -219,27 +219,27 @@ namespace Resources.Fonts {
         /// The resize parameter here is not used; the instance field set by the constructor is what
         /// scales drawing.
         /// </summary>
-        private void LoadFont(string filename, string filename2, float resize = 1 /*--adjust scale */) {
-            FastFileReader ffr = null;
+        private void LoadFont(string filename, string metricsFilename, float resize = 1 /*--adjust scale */) {
+            FastFileReader reader = null;
             try {
                 dim = new Dictionary<int, int[]>();
                 loc = new Dictionary<int, int[]>();
 
-                ffr = new FastFileReader(Game.Asset(filename2));
-                string line = ffr.ReadLine();
-                int pts = 10;
+                reader = new FastFileReader(Game.Asset(metricsFilename));
+                string line = reader.ReadLine();
+                int pointSize = 10;
                 // The first line may carry a PTS= entry. The value read is not used, and the
                 // second line is skipped in either case.
                 if (line.StartsWith("PTS=")) {
-                    pts = Int32.Parse(line.Split('=')[1]);
+                    pointSize = Int32.Parse(line.Split('=')[1]);
                 }
-                ffr.ReadLine();
+                reader.ReadLine();
 
                 // Expects exactly 256 lines of the form index=x;y;start;end. A missing line or a
                 // duplicate index throws and ends loading.
                 for (int i = 0; i < 256; i++) {
-                    string sline = ffr.ReadLine();
-                    string[] values = sline.Split('=');
+                    string glyphLine = reader.ReadLine();
+                    string[] values = glyphLine.Split('=');
                     int index = Int32.Parse(values[0]);
                     values = values[1].Split(';');
                     int x = Int32.Parse(values[0]);
@@ -256,14 +256,14 @@ namespace Resources.Fonts {
                     // with ReduceBorders=0 give a 8x18 glyph.
                     dim.Add(index, new int[] { Math.Max(4, startSpacing - 4) - ReduceBorders/2, endSpacing - spacingOffset * 2 });
                 }
-                ffr.Close();
-                ffr = null;
+                reader.Close();
+                reader = null;
 
                 this.filename = filename;
                 Texture tex = Bitmap.ToTexture(filename, 1);
                 textureID = tex.IDPtr;
-                textureWidth = (int)tex.Width;
-                textureHeight = (int)tex.Height;
+                textureWidth = tex.Width;
+                textureHeight = tex.Height;
                 // The texture dimensions must be set before any render, because the texture
                 // coordinates divide by them. A failed load leaves them at 0.
                 fontWidth = textureWidth / 16;
@@ -271,8 +271,8 @@ namespace Resources.Fonts {
                 if (GameInstance.VERBOSE) GameInstance.NOPLn(ex.Message);
                 if (GameInstance.VERBOSE) GameInstance.NOPLn(ex.StackTrace);
                 LogManager.Instance.AddMessage(2, "CREATE FONT -> " + ex.Message);
-                if (null != ffr)
-                    ffr.Close();
+                if (null != reader)
+                    reader.Close();
             }
         }
 
