@@ -66,16 +66,16 @@ namespace Cricket.Main.UI {
 				this.Over = true;
 			}
 
-			bool mosover = !this.Disabled
+			bool mouseOver = !this.Disabled
 				  && (mx >= this.X1)
 				  && (my >= this.Y1)
 				  && (mx < this.X2)
 				  && (my < this.Y2);
 
-			if (mosover) {
+			if (mouseOver) {
 				SDL.cursor = "action";
 			}
-			return mosover;
+			return mouseOver;
 		}
 
 		public override void Draw(int index, float ms, bool forceInside = false) {
@@ -110,16 +110,16 @@ namespace Cricket.Main.UI {
 				// Every line is assumed to have the height of the first, each one 5 pixels apart,
 				// plus 10 pixels of padding.
 				Size s = f.Measure(lines[0]);
-				int bklY = y + 10 + ((s.Height + 5) * (lines.Count - 1)) + s.Height;
-				int bklX = x + w + 10;
+				int boxBottom = y + 10 + ((s.Height + 5) * (lines.Count - 1)) + s.Height;
+				int boxRight = x + w + 10;
 
 				// Moves the whole box up until its bottom is on screen, keeping its height.
-				while (bklY >  OpenGL.INNER_HEIGHT-1){
+				while (boxBottom >  OpenGL.INNER_HEIGHT-1){
 					y--; //hacky code to force it onto the screen
-					bklY--;
+					boxBottom--;
 				}
 
-				UICore.DrawWindow(x, y, bklX, bklY, null);
+				UICore.DrawWindow(x, y, boxRight, boxBottom, null);
 
 				y = y + s.Height;
 
