@@ -660,15 +660,15 @@ namespace Cricket.Main {
                                         if (TeamManager.Instance.IsCPUBowling (this)) {
                                             int fast = 0, spin = 0;
 
-                                            foreach (String s in inningStatistics[inningNumber].Bowler.Keys) {
-                                                if (PlayerDescriptionManager.Instance.List[s]
+                                            foreach (String bowlerName in inningStatistics[inningNumber].Bowler.Keys) {
+                                                if (PlayerDescriptionManager.Instance.List[bowlerName]
                                                     .Type == PlayerDescription.BowlerType.LegSpin
-                                                    || PlayerDescriptionManager.Instance.List[s]
+                                                    || PlayerDescriptionManager.Instance.List[bowlerName]
                                                     .Type == PlayerDescription.BowlerType.OffSpin) {
-                                                    spin += inningStatistics[inningNumber].Bowler[s].Wickets;
+                                                    spin += inningStatistics[inningNumber].Bowler[bowlerName].Wickets;
                                                 }
                                                 else {
-                                                    fast += inningStatistics[inningNumber].Bowler[s].Wickets;
+                                                    fast += inningStatistics[inningNumber].Bowler[bowlerName].Wickets;
                                                 }
                                             }
 
@@ -709,16 +709,16 @@ namespace Cricket.Main {
                                     else {
                                         switch (inningBreak) {
                                         case 1: //lunch
-                                            GameState newState2 = new GameStateInningBreak ("LUNCH BREAK", 40);
+                                            GameState lunchBreak = new GameStateInningBreak ("LUNCH BREAK", 40);
 
-                                            newState2.Parent = this;
+                                            lunchBreak.Parent = this;
 
                                             if (!QuickSim) {
-                                                Action modal1 = null;
+                                                Action modal = null;
 
-                                                modal1 = Game.AddModal (() => {
-                                                state.Push (newState2);
-                                                Game.RemoveModal (modal1);
+                                                modal = Game.AddModal (() => {
+                                                state.Push (lunchBreak);
+                                                Game.RemoveModal (modal);
                                             });
                                             }
 
@@ -726,16 +726,16 @@ namespace Cricket.Main {
 
                                             break;
                                         case 2: //tea
-                                            GameState newState3 = new GameStateInningBreak ("TEA BREAK", 20);
+                                            GameState teaBreak = new GameStateInningBreak ("TEA BREAK", 20);
 
-                                            newState3.Parent = this;
+                                            teaBreak.Parent = this;
 
                                             if (!QuickSim) {
-                                                Action modal1 = null;
+                                                Action modal = null;
 
-                                                modal1 = Game.AddModal (() => {
-                                                state.Push (newState3);
-                                                Game.RemoveModal (modal1);
+                                                modal = Game.AddModal (() => {
+                                                state.Push (teaBreak);
+                                                Game.RemoveModal (modal);
                                             });
                                             }
                                             else {
@@ -764,15 +764,15 @@ namespace Cricket.Main {
                                         if (TeamManager.Instance.IsCPUBowling (this)) {
                                             int fast = 0, spin = 0;
 
-                                            foreach (String s in inningStatistics[inningNumber].Bowler.Keys) {
-                                                if (PlayerDescriptionManager.Instance.List[s]
+                                            foreach (String bowlerName in inningStatistics[inningNumber].Bowler.Keys) {
+                                                if (PlayerDescriptionManager.Instance.List[bowlerName]
                                                     .Type == PlayerDescription.BowlerType.LegSpin
-                                                    || PlayerDescriptionManager.Instance.List[s]
+                                                    || PlayerDescriptionManager.Instance.List[bowlerName]
                                                     .Type == PlayerDescription.BowlerType.OffSpin) {
-                                                    spin += inningStatistics[inningNumber].Bowler[s].Wickets;
+                                                    spin += inningStatistics[inningNumber].Bowler[bowlerName].Wickets;
                                                 }
                                                 else {
-                                                    fast += inningStatistics[inningNumber].Bowler[s].Wickets;
+                                                    fast += inningStatistics[inningNumber].Bowler[bowlerName].Wickets;
                                                 }
                                             }
 
@@ -831,16 +831,16 @@ namespace Cricket.Main {
                                     else {
                                         switch (inningBreak) {
                                         case 1: //lunch
-                                            GameState newState2 = new GameStateInningBreak ("LUNCH BREAK", 40);
+                                            GameState lunchBreak = new GameStateInningBreak ("LUNCH BREAK", 40);
 
-                                            newState2.Parent = this;
+                                            lunchBreak.Parent = this;
 
                                             if (!QuickSim) {
-                                                Action modal1 = null;
+                                                Action modal = null;
 
-                                                modal1 = Game.AddModal (() => {
-                                                state.Push (newState2);
-                                                Game.RemoveModal (modal1);
+                                                modal = Game.AddModal (() => {
+                                                state.Push (lunchBreak);
+                                                Game.RemoveModal (modal);
                                             });
                                             }
                                             else {
@@ -854,16 +854,16 @@ namespace Cricket.Main {
 
                                             break;
                                         case 2: //tea
-                                            GameState newState3 = new GameStateInningBreak ("TEA BREAK", 20);
+                                            GameState teaBreak = new GameStateInningBreak ("TEA BREAK", 20);
 
-                                            newState3.Parent = this;
+                                            teaBreak.Parent = this;
 
                                             if (!QuickSim) {
-                                                Action modal1 = null;
+                                                Action modal = null;
 
-                                                modal1 = Game.AddModal (() => {
-                                                state.Push (newState3);
-                                                Game.RemoveModal (modal1);
+                                                modal = Game.AddModal (() => {
+                                                state.Push (teaBreak);
+                                                Game.RemoveModal (modal);
                                             });
                                             }
                                             else {

@@ -358,12 +358,12 @@ namespace Cricket.Main
                     {
                         if (Fielder[i].FieldPosition != null && Fielder[i].FieldPosition.ToLower().IndexOf("slip") != -1)
                         {
-                            float i2 = j;
+                            float slipNumber = j;
                             // With c slips, slip j stands at keeper Y - 20c + 10j. For example, 3
                             // slips sit 60, 50 and 40 units from the keeper, in fielder order.
                             // Only Y changes, so their X stays where it was.
-                            Fielder[i].Position.Y = this.wicketKeeper.Position.Y - (c * 20) + (i2 * 10);
-                            Fielder[i].OriginalPosition.Y = this.wicketKeeper.Position.Y - (c * 20) + (i2 * 10);
+                            Fielder[i].Position.Y = this.wicketKeeper.Position.Y - (c * 20) + (slipNumber * 10);
+                            Fielder[i].OriginalPosition.Y = this.wicketKeeper.Position.Y - (c * 20) + (slipNumber * 10);
                             j++;
                         }
                     }
@@ -1009,29 +1009,29 @@ namespace Cricket.Main
                 return false;
             }
 
-            int m = 0;
-            int n = 0;
-            String tmp1 = this.InningStatistics[0].Team1;
-            String tmp2 = this.InningStatistics[0].Team2;
+            int firstTeamInnings = 0;
+            int secondTeamInnings = 0;
+            String firstBattingTeam = this.InningStatistics[0].Team1;
+            String secondBattingTeam = this.InningStatistics[0].Team2;
 
-            // m counts innings batted by the team that batted first, including the current one,
-            // and n counts the other team's innings.
+            // firstTeamInnings counts innings batted by the team that batted first, including the current one,
+            // and secondTeamInnings counts the other team's innings.
             for (int i = 0; i <= inningNumber; i++)
             {
-                if (this.InningStatistics[i].Team1.CompareTo(tmp1) == 0)
+                if (this.InningStatistics[i].Team1.CompareTo(firstBattingTeam) == 0)
                 {
-                    ++m;
+                    ++firstTeamInnings;
                 }
                 else
                 {
-                    ++n;
+                    ++secondTeamInnings;
                 }
             }
 
             // Only in Test mode, and only while the batting team is in its first innings. For
             // example, the side batting second can declare in innings 1, but not when it follows
             // on in innings 2.
-            return mode == GameMode.Test && ((this.InningStatistics[this.InningNumber].Team1.CompareTo(tmp1) == 0 && m < 2) || (this.InningStatistics[this.InningNumber].Team1.CompareTo(tmp2) == 0 && n < 2));
+            return mode == GameMode.Test && ((this.InningStatistics[this.InningNumber].Team1.CompareTo(firstBattingTeam) == 0 && firstTeamInnings < 2) || (this.InningStatistics[this.InningNumber].Team1.CompareTo(secondBattingTeam) == 0 && secondTeamInnings < 2));
         }
         #endregion
     }

@@ -40,36 +40,36 @@ namespace Cricket.Main
                 adjust /= 3.0f;
             }
             var bat = InningStatistics[InningNumber].Batsman[Batsman[index].Name];
-            var temp = 0.0f;
-            var index2 = 0.0f;
-            // temp becomes the mean over bowlers of each bowler's mean shot probability; negative
+            var meanShotChance = 0.0f;
+            var bowlerCount = 0.0f;
+            // meanShotChance becomes the mean over bowlers of each bowler's mean shot probability; negative
             // probabilities are skipped, and a bowler with no usable shots does not count towards
             // the outer mean.
             foreach (var o in InningStatistics[InningNumber].BowlingOrder)
             {
-                float tempA = 0.0f;
-                float index1 = 0.0f;
+                float bowlerShotChance = 0.0f;
+                float shotCount = 0.0f;
                 foreach (var s in ShotDescriptionManager.Instance.ShotList.Keys)
                 {
                     float chance = bat.GetShotProbability(o, s);
                     if(chance >= 0.0f)
                     {
-                        tempA += chance;
-                        index1 += 1.0f;
+                        bowlerShotChance += chance;
+                        shotCount += 1.0f;
                     }
                 }
-                if (index1 > 0.0f)
+                if (shotCount > 0.0f)
                 {
-                    tempA /= index1;
-                    temp += tempA;
-                    index2 += 1.0f;
+                    bowlerShotChance /= shotCount;
+                    meanShotChance += bowlerShotChance;
+                    bowlerCount += 1.0f;
                 }
             }
-            // With no bowlers or no usable shots temp stays 0, so the batsman reads as unsettled
+            // With no bowlers or no usable shots meanShotChance stays 0, so the batsman reads as unsettled
             // apart from the mode bonus below.
-            if (index2 > 0.0f)
+            if (bowlerCount > 0.0f)
             {
-                temp /= index2;
+                meanShotChance /= bowlerCount;
             }
             // Strike rate is centred on 100 and clamped to -30..30, then scaled to -1..1; a
             // default of 115 gives 0.5.
@@ -77,7 +77,7 @@ namespace Cricket.Main
             if (sr < -30.0f) sr = -30.0f;
             if (sr > 30.0f) sr = 30.0f;
             sr /= 30.0f;
-            float tim = Math.Min(PlayerDescriptionManager.Instance.ActiveBatsmanDescription(this).timing / 100.0f, 0.95f);
+            float timing = Math.Min(PlayerDescriptionManager.Instance.ActiveBatsmanDescription(this).timing / 100.0f, 0.95f);
             float mod = 3.0f;
             // CPU batting uses mod 3; a human batsman's mod is 4 minus the difficulty level, so
             // the level changes how many balls it takes to settle.
@@ -87,26 +87,26 @@ namespace Cricket.Main
             }
             // The cast to int truncates |(2 - level) / 2| to 0 or 1, so timing is either kept or
             // dropped to 0. Level 1 gives 0.5, which becomes 0; levels 0 and 4 give 1.
-            tim *= (int)Math.Abs((2 - (int)OptionsManager.Instance.Level) / 2.0f);
-            // mom is the number of balls faced needed to be fully settled. With mod 3, tim 0.9 and
+            timing *= (int)Math.Abs((2 - (int)OptionsManager.Instance.Level) / 2.0f);
+            // ballsToSettle is the number of balls faced needed to be fully settled. With mod 3, timing 0.9 and
             // sr 0.5 it is 2 + 12 * 1.1 - 1.5 = 13.7 balls.
-            float mom = (4.0f - mod) * 2.0f + 12.0f * (2.0f - tim) - (sr * mod);
+            float ballsToSettle = (4.0f - mod) * 2.0f + 12.0f * (2.0f - timing) - (sr * mod);
             // Test and OneDay replace the base formula with larger weights, so settling takes
             // longer there.
             if (Mode == GameMode.Test)
             {
-                mom = (4.0f - mod) * 8.0f + 28.0f * (2.0f - tim - (sr * 0.5f));
+                ballsToSettle = (4.0f - mod) * 8.0f + 28.0f * (2.0f - timing - (sr * 0.5f));
             }
             else if (Mode == GameMode.OneDay)
             {
-                mom = (4.0f - mod) * 4.0f + 20.0f * (2.0f - tim) - (sr * mod);
+                ballsToSettle = (4.0f - mod) * 4.0f + 20.0f * (2.0f - timing) - (sr * mod);
             }
-            // When adjust is 0 (a pitch with no spin, seam or swing), mom is 0 and the settle
+            // When adjust is 0 (a pitch with no spin, seam or swing), ballsToSettle is 0 and the settle
             // fraction is taken as 1, the same value Min gives for Balls / 0 when Balls is above 0.
-            mom *= adjust;
-            // The settle fraction Balls / mom is capped at 1 and then scaled by temp. Truncating
+            ballsToSettle *= adjust;
+            // The settle fraction Balls / ballsToSettle is capped at 1 and then scaled by meanShotChance. Truncating
             // to an int percentage rounds down to 0.01 steps.
-            int val = (int)(temp * Math.Max(0.0f, Math.Min(1.0f, mom != 0.0f ? bat.Balls / mom : 1.0f) * 100.0f));
+            int val = (int)(meanShotChance * Math.Max(0.0f, Math.Min(1.0f, ballsToSettle != 0.0f ? bat.Balls / ballsToSettle : 1.0f) * 100.0f));
             var ret = val / 100.0f;
             // Shorter formats get a flat bonus capped at 1.0; Beach, Slog and HongKongSixes
             // already returned early, so that branch is not reached here.
@@ -472,17 +472,17 @@ namespace Cricket.Main
                             if (IsTournament)
                             {
                                 RemoveAllStates();
-                                GameState state1 = new GameStateTournamentView();
-                                state1.Parent = this;
+                                GameState nextState = new GameStateTournamentView();
+                                nextState.Parent = this;
                               
-                                state.Push(state1);
+                                state.Push(nextState);
                             } 
                             else
                             {
                                 RemoveAllStates();
-                                GameState state1 = new GameStateMainMenu(); 
-                                state1.Parent = this;
-                                state.Push(state1);
+                                GameState nextState = new GameStateMainMenu(); 
+                                nextState.Parent = this;
+                                state.Push(nextState);
                             }
                         }
                         else
