@@ -31,12 +31,12 @@ namespace Cricket.Main {
 	
 					// Each side gains 0.2 per unit of its pace edge over the other, capped at
 					// +0.2. A deficit lowers the strength with no floor.
-					btStr += 0.2f * ((float) Math.Min (1, battingPace - pace));
-					blStr += 0.2f * ((float) Math.Min (1, pace - battingPace));
+					btStr += 0.2f * Math.Min (1, battingPace - pace);
+					blStr += 0.2f * Math.Min (1, pace - battingPace);
 					
 					// strengthRatio is the batting to bowling ratio that scales the final run total. diff
 					// sets the width of every random band below.
-					float strengthRatio = btStr / (float) blStr;
+					float strengthRatio = btStr / blStr;
 					float diff = btStr - blStr;
 					// origDiff keeps the pre-pitch difference for the wicket formulas. diff is not
 					// changed later, but this separates the two uses.
@@ -51,14 +51,14 @@ namespace Cricket.Main {
 					
 					// Maps a pitch factor of 0.8..1.2 onto 0..1. For example, seam plus swing
 					// averaging 1.0 gives seamPitch = 0.5.
-					float seamPitch = (float) (((Main.GameObject.Pitch.Instance (this).Description.Seam + Main.GameObject.Pitch.Instance (this).Description.Swing) / 2.0f - 0.8f) / 0.4f);
-					float spinPitch = (float) (((Main.GameObject.Pitch.Instance (this).Description.Spin) - 0.8f) / 0.4f);
+					float seamPitch = (((Main.GameObject.Pitch.Instance (this).Description.Seam + Main.GameObject.Pitch.Instance (this).Description.Swing) / 2.0f - 0.8f) / 0.4f);
+					float spinPitch = (((Main.GameObject.Pitch.Instance (this).Description.Spin) - 0.8f) / 0.4f);
 					
-					float pitchIndex = (float) (((Main.GameObject.Pitch.Instance (this).Description.Bounce) - 0.8f) / 0.4f);
+					float pitchIndex = (((Main.GameObject.Pitch.Instance (this).Description.Bounce) - 0.8f) / 0.4f);
 					// The seam and spin terms are weighted by 0.5 plus the bowlers' edge, so a
 					// stronger attack makes the pitch count for more.
-					pitchIndex += (float) (((Main.GameObject.Pitch.Instance (this).Description.Seam + Main.GameObject.Pitch.Instance (this).Description.Swing) / 2.0f - 0.8f) / 0.4f * ((float) ((0.5f) + Math.Max (0, pace - battingPace))));
-					pitchIndex += (float) (((Main.GameObject.Pitch.Instance (this).Description.Spin) - 0.8f) / 0.4f * ((float) ((0.5f) + Math.Max (0, spin - battingSpin))));
+					pitchIndex += (((Main.GameObject.Pitch.Instance (this).Description.Seam + Main.GameObject.Pitch.Instance (this).Description.Swing) / 2.0f - 0.8f) / 0.4f * ((0.5f) + Math.Max (0, pace - battingPace)));
+					pitchIndex += (((Main.GameObject.Pitch.Instance (this).Description.Spin) - 0.8f) / 0.4f * ((0.5f) + Math.Max (0, spin - battingSpin)));
 					pitchIndex /= 3.0f;
 					
 					// Shorter formats subtract more, making the pitch index friendlier to batting.
@@ -74,7 +74,7 @@ namespace Cricket.Main {
 					
 					// Weighted boundary size, 60% width and 40% height, offset by 59 and scaled by
 					// 27. A larger ground gives a larger boundarySize and fewer runs (see the runs line).
-					float boundarySize = (float) (((radiusW - 59) * widthWeight / 27.0f + (radiusH - 59) * heightWeight / 27.0f) / 2.0f);
+					float boundarySize = (((radiusW - 59) * widthWeight / 27.0f + (radiusH - 59) * heightWeight / 27.0f) / 2.0f);
 					boundarySize *= 1 - diff + (float) mt.NextDouble () * diff * 2;
 					
 					int expectedRuns = -1, expectedWickets = -1;
@@ -94,7 +94,7 @@ namespace Cricket.Main {
 	
 					// Stronger batting raises expectedRuns through the power term, and a stronger attack
 					// lowers it through (2 - blStr).
-					expectedRuns = (int) (expectedRuns * Math.Pow (((float) (btStr)), ((float) (blStr))) * (2 - (float) blStr));
+					expectedRuns = (int) (expectedRuns * Math.Pow (btStr, blStr) * (2 - blStr));
 					// Wickets mix the base value with a batting-weakness term and a
 					// bowling-strength term, each floored at -1, and are capped at 10.
 					expectedWickets = (int) Math.Min (10, expectedWickets + (Math.Max (-1, 10 - btStr * (1 - pitchIndex) * 10 * (1 - origDiff + (float) mt.NextDouble () * origDiff * 2)) + Math.Max (-1, blStr * (1 + pitchIndex) * 10 * (1 - origDiff + (float) mt.NextDouble () * origDiff * 2))) / 2.0f * ((1 + pitchIndex)));
@@ -115,7 +115,7 @@ namespace Cricket.Main {
 						// Runs per wicket are kept so the wicket count scales down with the capped
 						// total. For example, 300/6 = 50, so a target of 251 gives 6 wickets.
 						float runsPerWicket = ((float) runs) / ((float) wickets);
-						int cappedWickets = (int) Math.Ceiling ((float) (cappedRuns / runsPerWicket));
+						int cappedWickets = (int) Math.Ceiling (cappedRuns / runsPerWicket);
 						
 						runs = cappedRuns;
 						wickets = cappedWickets;
@@ -142,7 +142,7 @@ namespace Cricket.Main {
 							// An all-out innings uses a share of the overs in proportion to runs
 							// over expectedRuns, never more than the full allocation.
 							oversUsed = Math.Min (1, ((float) runs) / ((float) expectedRuns)) * this.MaximumOvers;
-							runRate = (float) runs / (float) oversUsed;
+							runRate = (float) runs / oversUsed;
 						}
 					} else {
 						// 2nd Inning, guess the score to tune the result
@@ -158,7 +158,7 @@ namespace Cricket.Main {
 							// A winning chase lasts only as long as reaching the target would
 							// take, scaled by the target rather than the final total.
 							oversUsed = Math.Min (1, ((float) Math.Min (inningStatistics[0].Runs, runs)) / ((float) expectedRuns)) * MaximumOvers;
-							runRate = (float) runs / (float) oversUsed;
+							runRate = (float) runs / oversUsed;
 							
 							if (wickets == 10) {
 								wickets -= 1 + (int) (mt.Next () % (3 * (1 - pitchIndex)));
@@ -230,7 +230,7 @@ namespace Cricket.Main {
 						howOut[j] = "";
 						string batterName = Main.GameObject.TeamManager.Instance.TeamList[battingTeam].Players[j];
 						PlayerDescription batter = Main.GameObject.PlayerDescriptionManager.Instance.List[batterName];
-						timings[j] = ((float) batter.Timing) / 100.0f;
+						timings[j] = batter.Timing / 100.0f;
 						
 						normFactor[j] = 0.75f + (float) mt.NextDouble () * 0.25f;
 
@@ -245,7 +245,7 @@ namespace Cricket.Main {
 					int inningsBalls;
 					
 					int[] order = new int[11];
-					NOPLn ("TARGET: " + ((int) runs).ToString ());
+					NOPLn ("TARGET: " + runs.ToString ());
 
 					// Hands out one run per pass to one of the first wickets+2 batters. The loop
 					// only ends when some batter passes the random draw, so it can run many
@@ -289,8 +289,8 @@ namespace Cricket.Main {
 							// Scoring falls by up to half as a batter's runs approach slowdownRuns, a
 							// per-mode value that is never below 10.
 							scoringFactor[n] *= (1 - 0.5f * ((float) Math.Min (1, ((float) batterFigures[n, 0]) / ((float) slowdownRuns))));
-							scoringFactor[n] *= (1 + 0.2f * ((float) Math.Min (1, (battingPace - pace))) * (float) (seamPitch));
-							scoringFactor[n] *= (1 + 0.2f * ((float) Math.Min (1, (battingSpin - spin))) * (float) (spinPitch));
+							scoringFactor[n] *= (1 + 0.2f * Math.Min (1, (battingPace - pace)) * seamPitch);
+							scoringFactor[n] *= (1 + 0.2f * Math.Min (1, (battingSpin - spin)) * spinPitch);
 							
 							// Each weight is clamped to 0.01..0.3 before normalising, so no batter
 							// dominates.
@@ -355,8 +355,8 @@ namespace Cricket.Main {
 								scoringFactor[k] = Main.GameObject.PlayerDescriptionManager.Instance.List[currName].DefaultStrikeRateODI / 100.0f;
 							}
 							
-							scoringFactor[k] *= (1 - 0.1f * ((float) Math.Min (1, (battingPace - pace))) * (float) (seamPitch));
-							scoringFactor[k] *= (1 - 0.1f * ((float) Math.Min (1, (battingSpin - spin))) * (float) (spinPitch));
+							scoringFactor[k] *= (1 - 0.1f * Math.Min (1, (battingPace - pace)) * seamPitch);
+							scoringFactor[k] *= (1 - 0.1f * Math.Min (1, (battingSpin - spin)) * spinPitch);
 							// Balls are weighted by share of runs and by balls already faced.
 							// copyRuns and inningsBalls must be non-zero or these divisions fail.
 							scoringFactor[k] *= (0.25f + 0.75f * batterFigures[k, 0] / copyRuns);
@@ -578,12 +578,12 @@ namespace Cricket.Main {
 						}
 					}
 
-					NOPLn (battingTeam + " " + ((int) copyRuns).ToString () + " / " + (wickets).ToString () + " in " + oversUsed.ToString () + " overs " + "(" + ((int) inningsBalls).ToString() + " balls)");
-					NOPLn (((int) wd).ToString () + "wd, " + ((int) nb).ToString () + "nb, " + ((int) lb).ToString () + "lb, " + ((int) sh).ToString () + "b");
+					NOPLn (battingTeam + " " + copyRuns.ToString () + " / " + (wickets).ToString () + " in " + oversUsed.ToString () + " overs " + "(" + inningsBalls.ToString() + " balls)");
+					NOPLn (wd.ToString () + "wd, " + nb.ToString () + "nb, " + lb.ToString () + "lb, " + sh.ToString () + "b");
 					
 					for (int k = 0; k < Math.Min (this.Expected, wickets + 2); k++) {
 						string currName = Main.GameObject.TeamManager.Instance.TeamList[battingTeam].Players[k];
-						NOPLn (currName + " : " + ((int) batterFigures[k, 0]).ToString () + (batterFigures[k, 4] == 1 ? "*" : "") + " (" + ((int) batterFigures[k, 1]).ToString () + ") " + ((int) batterFigures[k, 2]).ToString () + "x4, " + ((int) batterFigures[k, 3]).ToString () + "x6");
+						NOPLn (currName + " : " + batterFigures[k, 0].ToString () + (batterFigures[k, 4] == 1 ? "*" : "") + " (" + batterFigures[k, 1].ToString () + ") " + batterFigures[k, 2].ToString () + "x4, " + batterFigures[k, 3].ToString () + "x6");
 					}
 					
 					// bowlerFigures columns per bowler are 0 balls, 1 runs, 2 wickets, 3 wides, 4 no-balls,
@@ -675,7 +675,7 @@ namespace Cricket.Main {
 						string name = Main.GameObject.TeamManager.Instance.TeamList[bowlingTeam].Players[k];
 						PlayerDescription pd = Main.GameObject.PlayerDescriptionManager.Instance.List[name];
 						order[k] = k;
-						bowlWeight[k] = (float) bowlerSkill[k];
+						bowlWeight[k] = bowlerSkill[k];
 						
 						// Pace is favoured 1.2 to 0.8 over spin when choosing the order of the
 						// attack.
@@ -733,11 +733,11 @@ namespace Cricket.Main {
 								// down by its economy relative to best, minus 99% of that gap.
 								if (best > 0 && bowlerFigures[k,0] > 0) {
 									float economy = ((float) bowlerFigures[k,1] / (float) bowlerFigures[k,0]) * 6.0f;
-									bowlWeight[k] *= (1 + (((float) economy) - ((float) best)) / ((float) best) * 0.99f);
+									bowlWeight[k] *= (1 + (economy - best) / best * 0.99f);
 								}
 								
 								float average = (float) bowlerFigures[k,1] / (float) Math.Max (1, bowlerFigures[k,2]);
-								bowlWeight[k] *= (1 + Math.Max (-0.25f, Math.Min (0.25f, (float) (average - (float) pd.Skill / 100.0f * 27.0f)) / 13.0f));
+								bowlWeight[k] *= (1 + Math.Max (-0.25f, Math.Min (0.25f, (average - pd.Skill / 100.0f * 27.0f)) / 13.0f));
 							}
 							
 							// A bowler at the mode's ball cap gets zero weight.
@@ -782,7 +782,7 @@ namespace Cricket.Main {
 									pitchHelp /= (1 + bowlerFigures[order[k],1] / (copyRuns - runs));
 								}
 								
-								int overRuns = (int) Math.Min ((float) runs, Math.Ceiling ((float) (overBalls / 6.0f * normFactor[order[k]] * price * (1.25f - pitchHelp * 1.24f))));
+								int overRuns = (int) Math.Min ((float) runs, Math.Ceiling ((overBalls / 6.0f * normFactor[order[k]] * price * (1.25f - pitchHelp * 1.24f))));
 
 								// The wicket chance is the bowler's share less 1% per wicket
 								// already taken, never below 0.0001.
@@ -1037,7 +1037,7 @@ namespace Cricket.Main {
 							float oversBowled = ((float) bowlerFigures[k,0] / 6.0f);
 							// Maidens are a per-mode fraction of overs scaled by skill. One-over
 							// modes always get 0.
-							int maidens = (int) ((0.5f + 0.5f * (((float) mt.NextDouble ()))) * maidenRate * oversBowled * ((float) pd.Skill / 100.0f));
+							int maidens = (int) ((0.5f + 0.5f * (((float) mt.NextDouble ()))) * maidenRate * oversBowled * (pd.Skill / 100.0f));
 							bowlerFigures[k,5] = maidens;
 							
 							List<OverStatistics> lists = new List<OverStatistics> ();
@@ -1171,7 +1171,7 @@ namespace Cricket.Main {
 						if (bowlerFigures[k, 0] > 0) {
 							string name = Main.GameObject.TeamManager.Instance.TeamList[bowlingTeam].Players[k];
 							
-							NOPLn (name + " " + ((int) bowlerFigures[k, 1]).ToString () + " runs, " + ((int) bowlerFigures[k, 0]).ToString () + " balls, " + ((int) bowlerFigures[k, 2]).ToString () + " wickets, " + ((int) bowlerFigures[k,5]).ToString () + " maidens, " + ((int) bowlerFigures[k, 3]).ToString () + " wides, " + ((int) bowlerFigures[k, 4]).ToString () + " noballs");
+							NOPLn (name + " " + bowlerFigures[k, 1].ToString () + " runs, " + bowlerFigures[k, 0].ToString () + " balls, " + bowlerFigures[k, 2].ToString () + " wickets, " + bowlerFigures[k,5].ToString () + " maidens, " + bowlerFigures[k, 3].ToString () + " wides, " + bowlerFigures[k, 4].ToString () + " noballs");
 						}
 					}
 					
