@@ -413,19 +413,19 @@ namespace Cricket.Main
                             // is used instead, with a 20 unit offset.
                             if (!found)
                             {
-                                Vector3D lormevex = WicketKeeper.Position.Add(WicketKeeper.GetCenter());
-                                Vector3D lormevexLook = Follow().Sub(lormevex).Normalize().Multiply(20);
+                                Vector3D keeperHead = WicketKeeper.Position.Add(WicketKeeper.GetCenter());
+                                Vector3D keeperLookOffset = Follow().Sub(keeperHead).Normalize().Multiply(20);
 
                                 if (Ball.Instance(this).State == Ball.BallState.Held) // Straight to crease
                                 {
-                                    LookAt(-lormevex.X - lormevexLook.X, lormevex.Y + lormevexLook.Y, 32,
+                                    LookAt(-keeperHead.X - keeperLookOffset.X, keeperHead.Y + keeperLookOffset.Y, 32,
                                         -Stumps[1].Position.X, Stumps[1].Position.Y,
                                         chooseBowlerMode ? 32 : 16,
                                         0, 0, 1);
                                 }
                                 else
                                 {
-                                    LookAt(-lormevex.X - lormevexLook.X, lormevex.Y + lormevexLook.Y, 32,
+                                    LookAt(-keeperHead.X - keeperLookOffset.X, keeperHead.Y + keeperLookOffset.Y, 32,
                                         -Follow().X, Follow().Y, chooseBowlerMode ? 32 : 16,
                                         0, 0, 1);
                                 }
@@ -668,27 +668,27 @@ namespace Cricket.Main
                         {
                             #region Top Camera (Behind keeper)
 
-                            Vector3D lormevex = WicketKeeper.Position.Add(WicketKeeper.GetCenter());
+                            Vector3D keeperHead = WicketKeeper.Position.Add(WicketKeeper.GetCenter());
                             // The keeper's eye is offset 10 units toward the ball.
-                            Vector3D lormevexLook = Follow().Sub(lormevex).Normalize().Multiply(10);
+                            Vector3D keeperLookOffset = Follow().Sub(keeperHead).Normalize().Multiply(10);
 
                             // When the ball is directly above or at the keeper's centre, the XY
                             // offset is zero. A fixed 1,1 offset keeps the eye and the target
                             // apart.
-                            if (lormevexLook.X == 0 && lormevexLook.Y == 0)
+                            if (keeperLookOffset.X == 0 && keeperLookOffset.Y == 0)
                             {
-                                lormevexLook.X = 1;
-                                lormevexLook.Y = 1;
+                                keeperLookOffset.X = 1;
+                                keeperLookOffset.Y = 1;
                             }
 
                             if (Ball.Instance(this).State == Ball.BallState.Held) // Straight to crease
                             {
-                                LookAt(-lormevex.X - lormevexLook.X, lormevex.Y + lormevexLook.Y, 32,
+                                LookAt(-keeperHead.X - keeperLookOffset.X, keeperHead.Y + keeperLookOffset.Y, 32,
                                     -Stumps[1].Position.X, Stumps[1].Position.Y, 12, 0, 0, 1);
                             }
                             else
                             {
-                                LookAt(-lormevex.X - lormevexLook.X, lormevex.Y + lormevexLook.Y, 32, -Follow().X,
+                                LookAt(-keeperHead.X - keeperLookOffset.X, keeperHead.Y + keeperLookOffset.Y, 32, -Follow().X,
                                     Follow().Y, hasBattingCardView ? 32 : Follow().Z,
                                     0, 0, 1);
                             }
