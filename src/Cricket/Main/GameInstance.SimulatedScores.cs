@@ -109,63 +109,63 @@ namespace Cricket.Main {
 
 			// Aggregates each side's runs across completed innings. Team1 of an innings identifies
 			// who batted in it.
-			string A1 = inningStatistics[0].Team1;
-			string A2 = inningStatistics[0].Team2;
-			float A1s = 0;
-			float A2s = 0;
-			int A1c = 0;
-			int A2c = 0;
+			string firstTeam = inningStatistics[0].Team1;
+			string secondTeam = inningStatistics[0].Team2;
+			float firstTeamRuns = 0;
+			float secondTeamRuns = 0;
+			int firstTeamInnings = 0;
+			int secondTeamInnings = 0;
 
 			if (i >= 0) {
-				A1s += inningStatistics[0].Runs;
-				if (i > 0) { A1c++; }
+				firstTeamRuns += inningStatistics[0].Runs;
+				if (i > 0) { firstTeamInnings++; }
 			}
 
 			if (i >= 1) {
-				A2s += inningStatistics[1].Runs;
-				if (i > 1) { A2c++; } 
+				secondTeamRuns += inningStatistics[1].Runs;
+				if (i > 1) { secondTeamInnings++; } 
 			}
 
 			if (i >= 2) {
-				if (inningStatistics[2].Team1.CompareTo(A1) == 0) {
-					A1s += inningStatistics[2].Runs;
-					if (i > 2) { A1c++; }
+				if (inningStatistics[2].Team1.CompareTo(firstTeam) == 0) {
+					firstTeamRuns += inningStatistics[2].Runs;
+					if (i > 2) { firstTeamInnings++; }
 				} else {
-					A2s += inningStatistics[2].Runs;
-					if (i > 2) { A2c++; }
+					secondTeamRuns += inningStatistics[2].Runs;
+					if (i > 2) { secondTeamInnings++; }
 				}
 			}
 
 			if (i >= 3) {
-				if (inningStatistics[3].Team1.CompareTo(A1) == 0) {
-					A1s += inningStatistics[3].Runs;
-					if (i > 3) { A1c++; }
+				if (inningStatistics[3].Team1.CompareTo(firstTeam) == 0) {
+					firstTeamRuns += inningStatistics[3].Runs;
+					if (i > 3) { firstTeamInnings++; }
 				} else {
-					A2s += inningStatistics[3].Runs;
-					if (i > 3) { A2c++; }
+					secondTeamRuns += inningStatistics[3].Runs;
+					if (i > 3) { secondTeamInnings++; }
 				}
 			}
 
-			if (A1s > 0 && A2s > 0) {
-				if (A1s > A2s) {
+			if (firstTeamRuns > 0 && secondTeamRuns > 0) {
+				if (firstTeamRuns > secondTeamRuns) {
 					// Lead is taken as a fraction of the trailing total, capped at 1 and scaled to
 					// at most 0.1. With 300 against 200 that gives min(1, 0.5) * 0.1 = 0.05. It is
 					// negated when t1 is not the leading side.
-					advantage = Math.Min(1, (A1s - A2s) / (float)A2s) * 0.1f;
-					if (t1 != A1) { advantage *= -1; }
+					advantage = Math.Min(1, (firstTeamRuns - secondTeamRuns) / secondTeamRuns) * 0.1f;
+					if (t1 != firstTeam) { advantage *= -1; }
 				} else {
-					advantage = Math.Min(1, (A2s - A1s) / (float)A1s) * 0.1f;
-					if (t1 != A2) { advantage *= -1; }
+					advantage = Math.Min(1, (secondTeamRuns - firstTeamRuns) / firstTeamRuns) * 0.1f;
+					if (t1 != secondTeam) { advantage *= -1; }
 				}
 			}
 
 			// In the fourth innings, the side batting second overall either already leads or is
 			// set the target of the deficit plus one.
 			if (i >= 3) {
-				if (t1 != A1 && A2s > A1s) {
+				if (t1 != firstTeam && secondTeamRuns > firstTeamRuns) {
 					winningTeam = t1;
-				} else if (t1 != A1) {
-					required = (A1s - A2s) + 1;
+				} else if (t1 != firstTeam) {
+					required = (firstTeamRuns - secondTeamRuns) + 1;
 				}
 			}
 
@@ -276,18 +276,18 @@ namespace Cricket.Main {
 			float spinAdv = -1;
 			float paceAdv = -1;
 
-			float bwd = battingStrength - bowlingStrength;
+			float strengthEdge = battingStrength - bowlingStrength;
 
 			// spinAdv acts as the scoring rate. totalRuns / spinAdv gives overs batted, despite
 			// the names wicketsPerOver and oversToDecl.
-			spinAdv = 2f + (advantage > 0 ? advantage * 10 : (advantage < 0 ? (advantage * 5) + ((float)r.NextDouble() * battingStrength) : 0.5f)) + (bwd * (bwd < 0 ? 3 : 6)) * (1f - randomLimit + ((float)r.NextDouble() * randomLimit * 2));
+			spinAdv = 2f + (advantage > 0 ? advantage * 10 : (advantage < 0 ? (advantage * 5) + ((float)r.NextDouble() * battingStrength) : 0.5f)) + (strengthEdge * (strengthEdge < 0 ? 3 : 6)) * (1f - randomLimit + ((float)r.NextDouble() * randomLimit * 2));
 			spinAdv /= oversConversion;
 
-			float dec = -1;
+			float declareRate = -1;
 
 			float wicketsPerOver = totalRuns / spinAdv;
 			float oversToDecl = wicketsPerOver;
-			dec = totalRuns / (float)oversToDecl;
+			declareRate = totalRuns / oversToDecl;
 
 			int x = totalRuns;
 			float y = maxBallsPossible;
@@ -295,25 +295,25 @@ namespace Cricket.Main {
 			// An innings longer than the overs left is cut back, with runs and wickets shrunk by
 			// the same ratio.
 			if (oversToDecl > maxBallsPossible) {
-				float multi = (1f - (oversToDecl - maxBallsPossible) / (float)oversToDecl);
-				totalRuns = (int)((float)totalRuns * multi);
-				totalWickets = (int)((float)totalWickets * multi);
+				float cutRatio = (1f - (oversToDecl - maxBallsPossible) / oversToDecl);
+				totalRuns = (int)((float)totalRuns * cutRatio);
+				totalWickets = (int)((float)totalWickets * cutRatio);
 				oversToDecl = maxBallsPossible;
 			}
 
-			dec = totalRuns / oversToDecl;
+			declareRate = totalRuns / oversToDecl;
 
 			// The run rate is kept between 2 and 4 per over, each shifted by the strength
 			// difference.
-			if (dec > (4 + battingStrength - bowlingStrength)) {
-				dec = (4 + battingStrength - bowlingStrength) * (1f - randomLimit + (float)r.NextDouble() * randomLimit * 2 + (float)r.NextDouble() * bounceyness);
+			if (declareRate > (4 + battingStrength - bowlingStrength)) {
+				declareRate = (4 + battingStrength - bowlingStrength) * (1f - randomLimit + (float)r.NextDouble() * randomLimit * 2 + (float)r.NextDouble() * bounceyness);
 			}
-			if (dec < (2 + battingStrength - bowlingStrength)) {
-				dec = (2 + battingStrength - bowlingStrength) * (1f - randomLimit + (float)r.NextDouble() * randomLimit * 2 + (float)r.NextDouble() * Math.Max(0, bounceyness));
+			if (declareRate < (2 + battingStrength - bowlingStrength)) {
+				declareRate = (2 + battingStrength - bowlingStrength) * (1f - randomLimit + (float)r.NextDouble() * randomLimit * 2 + (float)r.NextDouble() * Math.Max(0, bounceyness));
 			}
 
 			if (!chased) {
-				totalRuns = (int)((float)dec * (float)oversToDecl);
+				totalRuns = (int)(declareRate * oversToDecl);
 			}
 
 			if (required > -1 && totalRuns == required && totalWickets < 10) {
@@ -329,62 +329,62 @@ namespace Cricket.Main {
 			// and its rate beats theirs.
 			if (i > 1 && totalWickets == 10) {
 				float battingTeamBy = -1;
-				string B1 = inningStatistics[0].Team1;
-				string B2 = inningStatistics[0].Team2;
-				float B1s = 0;
-				float B2s = 0;
-				float B1o = 0;
-				float B2o = 0;
-				int B1c = 0;
-				int B2c = 0;
+				string team1 = inningStatistics[0].Team1;
+				string team2 = inningStatistics[0].Team2;
+				float team1Runs = 0;
+				float team2Runs = 0;
+				float team1Overs = 0;
+				float team2Overs = 0;
+				int team1Innings = 0;
+				int team2Innings = 0;
 
 				if (i >= 0) {
-					B1o += inningStatistics[0].Over.Count;
-					B1s += inningStatistics[0].Runs;
-					if (i > 0) { B1c++; }
+					team1Overs += inningStatistics[0].Over.Count;
+					team1Runs += inningStatistics[0].Runs;
+					if (i > 0) { team1Innings++; }
 				}
 				if (i >= 1) {
-					B2o += inningStatistics[1].Over.Count;
-					B2s += inningStatistics[1].Runs;
-					if (i > 1) { B2c++; }
+					team2Overs += inningStatistics[1].Over.Count;
+					team2Runs += inningStatistics[1].Runs;
+					if (i > 1) { team2Innings++; }
 				} 
 				if (i >= 2) {
-					if (inningStatistics[2].Team1.CompareTo(B1) == 0) {
-						B1o += inningStatistics[2].Over.Count;
-						B1s += inningStatistics[2].Runs;
-						if (i > 2) { B1c++; }
+					if (inningStatistics[2].Team1.CompareTo(team1) == 0) {
+						team1Overs += inningStatistics[2].Over.Count;
+						team1Runs += inningStatistics[2].Runs;
+						if (i > 2) { team1Innings++; }
 					} else {
-						B2o += inningStatistics[2].Over.Count;
-						B2s += inningStatistics[2].Runs;
-						if (i > 2) { B2c++; }
+						team2Overs += inningStatistics[2].Over.Count;
+						team2Runs += inningStatistics[2].Runs;
+						if (i > 2) { team2Innings++; }
 					}
 				}
 				if (i >= 3) {
-					if (inningStatistics[3].Team1.CompareTo(B1) == 0) {
-						B1o += inningStatistics[3].Over.Count;
-						B1s += inningStatistics[3].Runs;
-						if (i > 3) { B1c++; }
+					if (inningStatistics[3].Team1.CompareTo(team1) == 0) {
+						team1Overs += inningStatistics[3].Over.Count;
+						team1Runs += inningStatistics[3].Runs;
+						if (i > 3) { team1Innings++; }
 					} else {
-						B2o += inningStatistics[3].Over.Count;
-						B2s += inningStatistics[3].Runs;
-						if (i > 3) { B2c++; }
+						team2Overs += inningStatistics[3].Over.Count;
+						team2Runs += inningStatistics[3].Runs;
+						if (i > 3) { team2Innings++; }
 					}
 				}
 
 				float battingMaxBallsPossible = -1;
 				float battingOvers = -1;
 				if (i == 1) {
-					B2s += totalRuns;
+					team2Runs += totalRuns;
 				}
 
-				if (t1 == B1 && B1s > B2s) {
-					battingTeamBy = B1s - B2s;
-					battingMaxBallsPossible = B2s;
-					battingOvers = B2o;
-				} else if (t1 == B2 && B2s > B1s) {
-					battingTeamBy = B2s - B1s;
-					battingMaxBallsPossible = B1s;
-					battingOvers = B1o;
+				if (t1 == team1 && team1Runs > team2Runs) {
+					battingTeamBy = team1Runs - team2Runs;
+					battingMaxBallsPossible = team2Runs;
+					battingOvers = team2Overs;
+				} else if (t1 == team2 && team2Runs > team1Runs) {
+					battingTeamBy = team2Runs - team1Runs;
+					battingMaxBallsPossible = team1Runs;
+					battingOvers = team1Overs;
 				}
 
 				float battingDecl = battingMaxBallsPossible * (0.85f + (float)r.NextDouble() * 0.3f);
@@ -395,7 +395,7 @@ namespace Cricket.Main {
 
 				if (enforcedDeclaration) {
 					float reduceBy = battingTeamBy - totalRuns;
-					float perOverR = 1f - reduceBy / (float)battingTeamBy;
+					float perOverR = 1f - reduceBy / battingTeamBy;
 					totalRuns = (int)reduceBy;
 					oversToDecl *= perOverR;
 				}
@@ -446,17 +446,17 @@ namespace Cricket.Main {
 			// figure. For example, 15 extras become 7 + 1 + 3 + 2 = 13.
 			totalExtras = totalWides + totalNoballs + totalLegbyes + totalByes;
 
-			var rdata = new Dictionary<string, int>();
-			rdata.Add("runs", totalRuns);
-			rdata.Add("wickets", totalWickets);
-			rdata.Add("balls", (int)Math.Round(oversToDecl * 6));
-			rdata.Add("extras", totalExtras);
-			rdata.Add("wides", totalWides);
-			rdata.Add("legbyes", totalLegbyes);
-			rdata.Add("byes", totalByes);
-			rdata.Add("noballs", totalNoballs);
+			var scores = new Dictionary<string, int>();
+			scores.Add("runs", totalRuns);
+			scores.Add("wickets", totalWickets);
+			scores.Add("balls", (int)Math.Round(oversToDecl * 6));
+			scores.Add("extras", totalExtras);
+			scores.Add("wides", totalWides);
+			scores.Add("legbyes", totalLegbyes);
+			scores.Add("byes", totalByes);
+			scores.Add("noballs", totalNoballs);
 
-			return rdata;
+			return scores;
 		}
 
 		/// <summary>
@@ -529,8 +529,8 @@ namespace Cricket.Main {
 			if (i > 0 && totalRuns > inningStatistics[0].Runs + 3) {
 				int chaseRuns = inningStatistics[0].Runs + 1 + (r.Next() % 3);
 				var diff = chaseRuns - totalRuns;
-				float tperw = totalRuns / (float)totalWickets;
-				int wickets = (int)Math.Ceiling((double)(chaseRuns / tperw));
+				float runsPerWicket = totalRuns / (float)totalWickets;
+				int wickets = (int)Math.Ceiling((double)(chaseRuns / runsPerWicket));
 				totalRuns = chaseRuns;
 				totalWickets = wickets;
 			}
@@ -595,17 +595,17 @@ namespace Cricket.Main {
 
 			totalExtras = totalWides + totalNoballs + totalLegbyes + totalByes;
 
-			var rdata = new Dictionary<string, int>();
-			rdata.Add("runs", totalRuns);
-			rdata.Add("wickets", totalWickets);
-			rdata.Add("balls", (int)Math.Round(maxOvers * 6));
-			rdata.Add("extras", totalExtras);
-			rdata.Add("wides", totalWides);
-			rdata.Add("legbyes", totalLegbyes);
-			rdata.Add("byes", totalByes);
-			rdata.Add("noballs", totalNoballs);
+			var scores = new Dictionary<string, int>();
+			scores.Add("runs", totalRuns);
+			scores.Add("wickets", totalWickets);
+			scores.Add("balls", (int)Math.Round(maxOvers * 6));
+			scores.Add("extras", totalExtras);
+			scores.Add("wides", totalWides);
+			scores.Add("legbyes", totalLegbyes);
+			scores.Add("byes", totalByes);
+			scores.Add("noballs", totalNoballs);
 
-			return rdata;
+			return scores;
 		}
 	}
 }
