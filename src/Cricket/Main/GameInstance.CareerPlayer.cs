@@ -499,18 +499,18 @@ namespace Cricket.Main
 				// is 0.99; with Skill 0 it is 0.59, so weaker bowlers forget their pattern faster.
 				stat.StatLine[l]*=0.99f-0.4f*(1-qual);
 			}
-			List<GameObject.Ball.LengthState> tkeys = new List<GameObject.Ball.LengthState>();
+			List<GameObject.Ball.LengthState> lengthKeys = new List<GameObject.Ball.LengthState>();
 			foreach (GameObject.Ball.LengthState l in stat.StatLength.Keys){
-				tkeys.Add (l);
+				lengthKeys.Add (l);
 			}
-			foreach (GameObject.Ball.LengthState l in tkeys){
+			foreach (GameObject.Ball.LengthState l in lengthKeys){
 				stat.StatLength[l]*=0.99f-0.4f*(1-qual);
 			}
-			List<GameObject.PlayerDescription.BallType> BTypekeys = new List<GameObject.PlayerDescription.BallType>();
+			List<GameObject.PlayerDescription.BallType> typeKeys = new List<GameObject.PlayerDescription.BallType>();
 			foreach (GameObject.PlayerDescription.BallType l in stat.StatType.Keys){
-				BTypekeys.Add (l);
+				typeKeys.Add (l);
 			}
-			foreach (GameObject.PlayerDescription.BallType l in BTypekeys){
+			foreach (GameObject.PlayerDescription.BallType l in typeKeys){
 				stat.StatType[l]*=0.99f-0.4f*(1-qual);
 			}
 			List<int> ikeys = new List<int>();
@@ -520,11 +520,11 @@ namespace Cricket.Main
 			foreach (int l in ikeys){
 				stat.StatLand[l]*=0.99f-0.4f*(1-qual);
 			}
-			BTypekeys = new List<GameObject.PlayerDescription.BallType>();
+			typeKeys = new List<GameObject.PlayerDescription.BallType>();
 			foreach (GameObject.PlayerDescription.BallType l in stat.StatSpecial.Keys){
-				BTypekeys.Add (l);
+				typeKeys.Add (l);
 			}
-			foreach (GameObject.PlayerDescription.BallType l in BTypekeys){
+			foreach (GameObject.PlayerDescription.BallType l in typeKeys){
 				ikeys = new List<int>();
 				foreach (int k in stat.StatSpecial[l].Keys){
 					ikeys.Add (k);
@@ -554,9 +554,9 @@ namespace Cricket.Main
 			}
 			// Example: 8 runs in the last over plus 4 from 3 valid balls gives 12/9, which is
 			// about 1.33 runs a ball, or 8 runs an over after the multiply by 6.
-			float prundown = MadeBalls > 0 ? previousOverRuns/ MadeBalls : 0;
+			float previousRunRate = MadeBalls > 0 ? previousOverRuns/ MadeBalls : 0;
 			//now back to over percentage
-			prundown*=6;
+			previousRunRate*=6;
 			float stamina =  Bowler.Stamina/10;
 			int variance =  fast ? 9 : 8;
 			// typeMatch is the runs-per-over threshold before the concession term starts to add.
@@ -571,7 +571,7 @@ namespace Cricket.Main
 			// The stamina gap is capped at 5 and eased by up to 25% for skill. Field water is
 			// capped at 1, worth up to 2.5. Example: qual 0.8, stamina 3, fast bowler, T20 at 12
 			// runs an over, water 0. That gives 5*0.8 + 2 = 6, and 6 + (1-0.8)*20 = 10.
-			float overBased = (Math.Min(5,Math.Abs(variance-Bowler.Stamina))*(1-qual*0.25f)) + ((Mode!=GameMode.Test)?Math.Max(0,Math.Min(prundown-typeMatch,4)):0)*1 + Math.Min(Field.Instance(this).AverageWater,1)*2.5f;
+			float overBased = (Math.Min(5,Math.Abs(variance-Bowler.Stamina))*(1-qual*0.25f)) + ((Mode!=GameMode.Test)?Math.Max(0,Math.Min(previousRunRate-typeMatch,4)):0)*1 + Math.Min(Field.Instance(this).AverageWater,1)*2.5f;
 			overBased+=(1-qual)*20;
 			// Both branches apply the same growth: up to about 10% by the end of the over,
 			// slightly less for skilled bowlers.

@@ -150,12 +150,12 @@ namespace Cricket.Main
                         float scoreDifference = (inningStatistics[inningNumber].Team1 == team1 ? inning1Runs - inning2Runs : inning2Runs - inning1Runs);
 
                         // Chasing - get current score in chase
-                        bool towin = false;
-                        string col1 = "";
+                        bool toWin = false;
+                        string scoreLine = "";
                         // Equal score, display scores level
                         if (inning2Runs == inning1Runs)
                         {
-                            col1 = "SCORES LEVEL";
+                            scoreLine = "SCORES LEVEL";
                         }
                         else
                         {
@@ -165,27 +165,27 @@ namespace Cricket.Main
                                 // In the fourth innings, unless the scores are level, the line
                                 // always reads as the runs still needed to win, whatever the sign
                                 // of the difference.
-                                col1 = "TO WIN";
-                                towin = true;
+                                scoreLine = "TO WIN";
+                                toWin = true;
                             }
                             // Display lead or deficit of current inning score
                             else
                             {
-                                col1 = (scoreDifference < 0 ? "TRAIL BY" : "LEAD BY");
+                                scoreLine = (scoreDifference < 0 ? "TRAIL BY" : "LEAD BY");
                             }
                         }
 
                         // If not scores level or innings score all have a difference display it or target
-                        if (inning2Runs != inning1Runs || towin)
+                        if (inning2Runs != inning1Runs || toWin)
                         {
                             // Level scores only reach here in the fourth innings, where the
                             // chasing side still needs one more run. With the chaser on 199
                             // against 250 it shows "TO WIN 52", and level on 250 it shows "TO WIN
                             // 1". The float total is cut to int, not rounded.
-                            col1 = col1 + " " + (int)(Math.Abs(inning2Runs - inning1Runs) + (towin == true ? 1 : 0));
+                            scoreLine = scoreLine + " " + (int)(Math.Abs(inning2Runs - inning1Runs) + (toWin == true ? 1 : 0));
                         }
 
-                        return col1;
+                        return scoreLine;
                     }
 
                     return null;

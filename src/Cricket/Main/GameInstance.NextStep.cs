@@ -126,8 +126,8 @@ namespace Cricket.Main
                         // rendering, and the controls are put back at the end of the method when
                         // ShouldPlay is set.
                         bool oldQuickSim = quickSim;
-                        TeamManager.Control BCT = (BattingTeam != null && TeamManager.Instance.Controls.ContainsKey(BattingTeam)) ? TeamManager.Instance.Controls[BattingTeam] : TeamManager.Control.CPU;
-                        TeamManager.Control BWT = (BowlingTeam != null && TeamManager.Instance.Controls.ContainsKey(BowlingTeam)) ? TeamManager.Instance.Controls[BowlingTeam] : TeamManager.Control.CPU;
+                        TeamManager.Control battingControl = (BattingTeam != null && TeamManager.Instance.Controls.ContainsKey(BattingTeam)) ? TeamManager.Instance.Controls[BattingTeam] : TeamManager.Control.CPU;
+                        TeamManager.Control bowlingControl = (BowlingTeam != null && TeamManager.Instance.Controls.ContainsKey(BowlingTeam)) ? TeamManager.Instance.Controls[BowlingTeam] : TeamManager.Control.CPU;
                         // Any exception in this block is swallowed, and Auto and quickSim keep
                         // whatever values they had when it was thrown. For example, an unknown
                         // BattingTeam key only makes the frame run with partly updated settings.
@@ -181,13 +181,13 @@ namespace Cricket.Main
                                             // A captain picks a batsman only when their team is
                                             // batting, and picks a bowler only when their team is
                                             // bowling. Any other selection screen is simulated.
-                                            string cp = isCareer ? FindCareerPlayer() : null;
-                                            string pt = FindPlayerTeam(cp);
-                                            if(pt == BattingTeam && state.Count > 0 && state.Peek().GetType() == typeof(GameStateChooseBatsman))
+                                            string careerPlayer = isCareer ? FindCareerPlayer() : null;
+                                            string playerTeam = FindPlayerTeam(careerPlayer);
+                                            if(playerTeam == BattingTeam && state.Count > 0 && state.Peek().GetType() == typeof(GameStateChooseBatsman))
                                             {
                                                 TeamManager.Instance.Controls[BattingTeam] = TeamManager.Control.HumanKeyboard;
                                             }
-                                            else if(pt == BowlingTeam && state.Count > 0 && state.Peek().GetType() == typeof(GameStateChooseBowler))
+                                            else if(playerTeam == BowlingTeam && state.Count > 0 && state.Peek().GetType() == typeof(GameStateChooseBowler))
                                             {
                                                 TeamManager.Instance.Controls[BowlingTeam] = TeamManager.Control.HumanKeyboard;
                                             }
@@ -478,19 +478,19 @@ namespace Cricket.Main
                     // simulation with an end set is running.
                     if((Child == null || Child.Count <= 0 || (State.Count <= 0 || State.Peek().GetType() != typeof(GameStateTournamentView))) && (!ManagementSim || (quickSim && quickSimEnd != -1f)))
                     {
-                        GameState sc = state.Peek();
-                        sc.Parent = this;
+                        GameState topState = state.Peek();
+                        topState.Parent = this;
                         curTime = DateTime.Now;
                         #region Stuff
 // A state that has no version is given StateVersion. A state whose version differs breaks into an
 // attached debugger, and the call is a no-op when no debugger is attached.
-if(sc.Version == -1)
-	sc.Version = StateVersion;
-if (sc.Version != StateVersion)
+if(topState.Version == -1)
+	topState.Version = StateVersion;
+if (topState.Version != StateVersion)
 	Debugger.Break();
                         #endregion
 
-                        sc.ProcessInput(targetFPS * delta);             
+                        topState.ProcessInput(targetFPS * delta);             
 
                         curTime = DateTime.Now;
                     }
@@ -514,8 +514,8 @@ if (sc.Version != StateVersion)
                                 if(Auto)
                                     BackgroundManager.Instance._Draw("Loading", true);
 
-                                GameState sc = state.Peek();
-                                sc.Parent = this;
+                                GameState topState = state.Peek();
+                                topState.Parent = this;
 
                                 // The simulation view is drawn at most once per frame, and never
                                 // under a menu state or on a frame that was not going to be drawn.
@@ -536,20 +536,20 @@ if (sc.Version != StateVersion)
                                 {
                                     curTime = DateTime.Now;
                                     #region Stuff
-if(sc.Version == -1)
-	sc.Version = StateVersion;
-if (sc.Version != StateVersion)
+if(topState.Version == -1)
+	topState.Version = StateVersion;
+if (topState.Version != StateVersion)
 	Debugger.Break();
                                     #endregion
 
-                                    sc.ProcessInput(targetFPS * delta);
+                                    topState.ProcessInput(targetFPS * delta);
 
                                     curTime = DateTime.Now;
                                     curTime = DateTime.Now;
                             
                                     OpenGL.Init2D(true, -1, -1);
 
-                                                sc.ProcessVisual(targetFPS * delta, ratio);
+                                                topState.ProcessVisual(targetFPS * delta, ratio);
                             
                                     OpenGL.Stop2D();
                                             curTime = DateTime.Now;
@@ -557,13 +557,13 @@ if (sc.Version != StateVersion)
                                 else
                                 {
                                     #region Stuff
-if(sc.Version == -1)
-	sc.Version = StateVersion;
-if (sc.Version != StateVersion)
+if(topState.Version == -1)
+	topState.Version = StateVersion;
+if (topState.Version != StateVersion)
 	Debugger.Break();
                                     #endregion
 
-                                    sc.ProcessInput(targetFPS * delta);
+                                    topState.ProcessInput(targetFPS * delta);
                                 }
                                 OpenGL.Update();
 
@@ -572,120 +572,120 @@ if (sc.Version != StateVersion)
 
                             if(state.Count > 0 && ((state.Peek().GetType()).ToString().ToLower().IndexOf("menu") != -1 || (state.Count > 0 && (state.Peek().GetType()).ToString().ToLower().IndexOf("choose") != -1 || state.Count > 0 && (state.Peek().GetType()).ToString().ToLower().IndexOf("match") != -1)))
                             {
-                                GameState sc = state.Peek();
-                                sc.Parent = this;
+                                GameState topState = state.Peek();
+                                topState.Parent = this;
                                 if(render)
                                 {
                                     #region Stuff
-if(sc.Version == -1)
-	sc.Version = StateVersion;
-if (sc.Version != StateVersion)
+if(topState.Version == -1)
+	topState.Version = StateVersion;
+if (topState.Version != StateVersion)
 	Debugger.Break();
                                     #endregion
 
-                                    sc.ProcessInput(targetFPS * delta);
+                                    topState.ProcessInput(targetFPS * delta);
 
                                     OpenGL.Init2D(true, -1, -1);
-                                    sc.ProcessVisual(targetFPS * delta, ratio);
+                                    topState.ProcessVisual(targetFPS * delta, ratio);
                                     OpenGL.Stop2D();
                                 }
                                 else
                                 {
                                     #region Stuff
 
-if(sc.Version == -1)
-	sc.Version = StateVersion;
-if (sc.Version != StateVersion)
+if(topState.Version == -1)
+	topState.Version = StateVersion;
+if (topState.Version != StateVersion)
 	Debugger.Break();
 
                                     #endregion
 
-                                    sc.ProcessInput(targetFPS * delta);
+                                    topState.ProcessInput(targetFPS * delta);
                                 }
                             }
                         }
                         else if(Auto)
                         {
-                            GameState sc = state.Peek();
-                            sc.Parent = this;
+                            GameState topState = state.Peek();
+                            topState.Parent = this;
                             if(dontCare)
                                 OptionsManager.Instance.Play = true;
                                     // An automatic frame runs only the selection, menu, replay,
                                     // match-state, message and end-of-match states. Any other
                                     // state is left unprocessed this frame.
-                                    if(sc.GetType() == typeof(GameStateChooseDelivery) || sc.GetType() == typeof(GameStateChooseBatsman) ||
-                                       sc.GetType() == typeof(GameStateChooseBowler) || sc.GetType().IsSubclassOf(typeof(GameStateMenu)) ||
-                                       sc.GetType() == typeof(GameStateReplay) || sc.GetType() == typeof(GameStateMatchState) || sc.GetType() == typeof(GameStateMessage) ||
-                                       sc.GetType() == typeof(GameStateEndOfMatch))
+                                    if(topState.GetType() == typeof(GameStateChooseDelivery) || topState.GetType() == typeof(GameStateChooseBatsman) ||
+                                       topState.GetType() == typeof(GameStateChooseBowler) || topState.GetType().IsSubclassOf(typeof(GameStateMenu)) ||
+                                       topState.GetType() == typeof(GameStateReplay) || topState.GetType() == typeof(GameStateMatchState) || topState.GetType() == typeof(GameStateMessage) ||
+                                       topState.GetType() == typeof(GameStateEndOfMatch))
                                     {
                                         if(render)
                                         {
                                             #region Stuff
-if(sc.Version == -1)
-	sc.Version = StateVersion;
-if (sc.Version != StateVersion)
+if(topState.Version == -1)
+	topState.Version = StateVersion;
+if (topState.Version != StateVersion)
 	Debugger.Break();
 
                                             #endregion
 
-                                            sc.ProcessInput(targetFPS * delta);
+                                            topState.ProcessInput(targetFPS * delta);
 
                                             OpenGL.Init2D(true, -1, -1);
-                                            sc.ProcessVisual(targetFPS * delta, ratio);
+                                            topState.ProcessVisual(targetFPS * delta, ratio);
                                             OpenGL.Stop2D();
                                         }
                                         else
                                         {
                                             #region Stuff
-if(sc.Version == -1)
-	sc.Version = StateVersion;
-if (sc.Version != StateVersion)
+if(topState.Version == -1)
+	topState.Version = StateVersion;
+if (topState.Version != StateVersion)
 	Debugger.Break();
 
                                             #endregion
 
-                                            sc.ProcessInput(targetFPS * delta);
+                                            topState.ProcessInput(targetFPS * delta);
                                         }
                                     }
                         }
                         else
                         {
-                            GameState sc = state.Peek();
-                            sc.Parent = this;
+                            GameState topState = state.Peek();
+                            topState.Parent = this;
                                     if(render)
                                     {
                                         #region Stuff
-if(sc.Version == -1)
-	sc.Version = StateVersion;
-if (sc.Version != StateVersion)
+if(topState.Version == -1)
+	topState.Version = StateVersion;
+if (topState.Version != StateVersion)
 	Debugger.Break();
 
                                         #endregion
 
-                                        sc.ProcessInput(targetFPS * delta);
+                                        topState.ProcessInput(targetFPS * delta);
 
                                         if(!Ignore)
                                         {
                                             // OpenGL.state is set before drawing only in this
                                             // path. Drawing is skipped entirely when Ignore is
                                             // set.
-                                            OpenGL.state = sc;
+                                            OpenGL.state = topState;
                                             OpenGL.Init2D(true, -1, -1);
-                                            sc.ProcessVisual(targetFPS * delta, ratio);
+                                            topState.ProcessVisual(targetFPS * delta, ratio);
                                             OpenGL.Stop2D();
                                         }
                                     }
                                     else
                                     {
                                         #region Stuff
-if(sc.Version == -1)
-	sc.Version = StateVersion;
-if (sc.Version != StateVersion)
+if(topState.Version == -1)
+	topState.Version = StateVersion;
+if (topState.Version != StateVersion)
 	Debugger.Break();
 
                                         #endregion
 
-                                        sc.ProcessInput(targetFPS * delta);
+                                        topState.ProcessInput(targetFPS * delta);
                                     }
                         }
                     }
@@ -832,9 +832,9 @@ if(Child.Count > 0)
             if(ShouldPlay)
             {
                 if(TeamManager.Instance.Controls.ContainsKey(BattingTeam))
-                    TeamManager.Instance.Controls[BattingTeam] = BCT;
+                    TeamManager.Instance.Controls[BattingTeam] = battingControl;
                 if(TeamManager.Instance.Controls.ContainsKey(BowlingTeam))
-                    TeamManager.Instance.Controls[BowlingTeam] = BWT;
+                    TeamManager.Instance.Controls[BowlingTeam] = bowlingControl;
             }
 
             if(OptionsManager.Instance.MusicVolume > 0.01 || OptionsManager.Instance.SoundVolume > 0.01 || OptionsManager.Instance.CommentaryVolume > 0.01 || OptionsManager.Instance.AmbientVolume > 0.01)
