@@ -237,9 +237,9 @@ namespace Cricket.Main
 
 								if(TeamManager.Instance.IsCPUBowling(this) && !TeamManager.Instance.IsManagedBowling(this))
 								{
-									GameStateModalDialog dlg1 = new GameStateModalDialog("INFO", "The umpires have decided that the light is too poor to continue playing.", false, true);
-									dlg1.Parent = this;
-									dlg1.Show(false, null);
+									GameStateModalDialog dialog = new GameStateModalDialog("INFO", "The umpires have decided that the light is too poor to continue playing.", false, true);
+									dialog.Parent = this;
+									dialog.Show(false, null);
 								}
 							}
 						}
@@ -261,9 +261,9 @@ namespace Cricket.Main
 						{
 							if (TeamManager.Instance.IsCPUBowling(this) && !TeamManager.Instance.IsManagedBowling(this))
 							{
-								GameStateModalDialog dlg1 = new GameStateModalDialog("INFO", "The umpires have decided that the light has improved sufficiently to start playing again.", false, true);
-								dlg1.Parent = this;
-								dlg1.Show(false, null);
+								GameStateModalDialog dialog = new GameStateModalDialog("INFO", "The umpires have decided that the light has improved sufficiently to start playing again.", false, true);
+								dialog.Parent = this;
+								dialog.Show(false, null);
 							}
 
 							string time = Strings.Pad(TimeManager.Instance.Hour(this), 2, '0') + ":" + Strings.Pad(TimeManager.Instance.Minute(this), 2, '0') + ":" +
