@@ -147,15 +147,15 @@ namespace Cricket.Main
 		/// </summary>
 		public int GetShotBalls(string bowler)
 		{
-			int num = 0;
+			int total = 0;
 			if (shotBalls.ContainsKey(bowler))
 			{
-				foreach (string item in shotBalls[bowler].Keys)
+				foreach (string shot in shotBalls[bowler].Keys)
 				{
-					num += shotBalls[bowler][item];
+					total += shotBalls[bowler][shot];
 				}
 			}
-			return num;
+			return total;
 		}
 
 		public Dictionary<string, List<float>> Height
@@ -279,12 +279,12 @@ namespace Cricket.Main
 			{
 				return 0f;
 			}
-			float num = 0f;
+			float sum = 0f;
 			for (int i = 0; i < predict[name].Count; i++)
 			{
-				num += predict[name][i];
+				sum += predict[name][i];
 			}
-			return num / ((float)predict[name].Count + 0f);
+			return sum / ((float)predict[name].Count + 0f);
 		}
 
 		/// <summary>
@@ -370,16 +370,16 @@ namespace Cricket.Main
 			{
 				return -1f;
 			}
-			float num = 0f;
-			int num2 = 0;
-			int num3 = 0;
-			for (int num4 = lateness[bowler].Count - 1; num4 >= Math.Max(0, lateness[bowler].Count - 7); num4--)
+			float weightedSum = 0f;
+			int weightTotal = 0;
+			int age = 0;
+			for (int index = lateness[bowler].Count - 1; index >= Math.Max(0, lateness[bowler].Count - 7); index--)
 			{
-				num += lateness[bowler][num4] * (6 - num3);
-				num2 += 6 - num3;
-				num3++;
+				weightedSum += lateness[bowler][index] * (6 - age);
+				weightTotal += 6 - age;
+				age++;
 			}
-			return num / ((float)num2 + 0f);
+			return weightedSum / ((float)weightTotal + 0f);
 		}
 
 		/// <summary>
@@ -392,18 +392,18 @@ namespace Cricket.Main
 			{
 				return 0f;
 			}
-			float num = 0f;
-			int num2 = 0;
-			for (int num3 = movement[Ball.Instance(Parent).LastLine][Ball.Instance(Parent).LastLength][bowler].Count - 1; num3 >= Math.Max(0, movement[Ball.Instance(Parent).LastLine][Ball.Instance(Parent).LastLength][bowler].Count - 7); num3--)
+			float sum = 0f;
+			int count = 0;
+			for (int index = movement[Ball.Instance(Parent).LastLine][Ball.Instance(Parent).LastLength][bowler].Count - 1; index >= Math.Max(0, movement[Ball.Instance(Parent).LastLine][Ball.Instance(Parent).LastLength][bowler].Count - 7); index--)
 			{
-				num += movement[Ball.Instance(Parent).LastLine][Ball.Instance(Parent).LastLength][bowler][num3];
-				num2++;
+				sum += movement[Ball.Instance(Parent).LastLine][Ball.Instance(Parent).LastLength][bowler][index];
+				count++;
 			}
-			if (num2 == 0)
+			if (count == 0)
 			{
 				return 0f;
 			}
-			return num / (float)num2;
+			return sum / (float)count;
 		}
 
 		/// <summary>
@@ -446,53 +446,53 @@ namespace Cricket.Main
 			}
 			if (movement.ContainsKey(lineState) && movement[lineState].ContainsKey(lengthState) && movement[lineState][lengthState].ContainsKey(bowler))
 			{
-				float num = 0f;
-				int num2 = 0;
-				float num3 = 0f;
-				int num4 = 0;
-				float num5 = 0f;
-				int num6 = 0;
+				float negativeSum = 0f;
+				int negativeCount = 0;
+				float positiveSum = 0f;
+				int positiveCount = 0;
+				float zeroSum = 0f;
+				int zeroCount = 0;
 				// The newest seven entries are split by sign, and the mean of the largest group is
 				// returned. Ties fall through to the zero group, whose mean is always 0.
-				for (int num7 = movement[lineState][lengthState][bowler].Count - 1; num7 >= Math.Max(0, movement[lineState][lengthState][bowler].Count - 1 - 6); num7--)
+				for (int index = movement[lineState][lengthState][bowler].Count - 1; index >= Math.Max(0, movement[lineState][lengthState][bowler].Count - 1 - 6); index--)
 				{
-					if (movement[lineState][lengthState][bowler][num7] < 0f)
+					if (movement[lineState][lengthState][bowler][index] < 0f)
 					{
-						num += movement[lineState][lengthState][bowler][num7];
-						num2++;
+						negativeSum += movement[lineState][lengthState][bowler][index];
+						negativeCount++;
 					}
-					else if (movement[lineState][lengthState][bowler][num7] > 0f)
+					else if (movement[lineState][lengthState][bowler][index] > 0f)
 					{
-						num3 += movement[lineState][lengthState][bowler][num7];
-						num4++;
+						positiveSum += movement[lineState][lengthState][bowler][index];
+						positiveCount++;
 					}
 					else
 					{
-						num5 += movement[lineState][lengthState][bowler][num7];
-						num6++;
+						zeroSum += movement[lineState][lengthState][bowler][index];
+						zeroCount++;
 					}
 				}
-				if (num2 > 0)
+				if (negativeCount > 0)
 				{
-					num /= (float)num2;
+					negativeSum /= (float)negativeCount;
 				}
-				if (num4 > 0)
+				if (positiveCount > 0)
 				{
-					num3 /= (float)num4;
+					positiveSum /= (float)positiveCount;
 				}
-				if (num6 > 0)
+				if (zeroCount > 0)
 				{
-					num5 /= (float)num6;
+					zeroSum /= (float)zeroCount;
 				}
-				if (num2 > num4 && num2 > num6)
+				if (negativeCount > positiveCount && negativeCount > zeroCount)
 				{
-					return num;
+					return negativeSum;
 				}
-				if (num4 > num2 && num4 > num6)
+				if (positiveCount > negativeCount && positiveCount > zeroCount)
 				{
-					return num3;
+					return positiveSum;
 				}
-				return num5;
+				return zeroSum;
 			}
 			// -100 means there is no record for this line, length and bowler.
 			return -100f;
@@ -527,24 +527,24 @@ namespace Cricket.Main
 		/// </summary>
 		public void ModShotInfo(float mod)
 		{
-			List<string> list = new List<string>();
-			foreach (string key in shotRuns.Keys)
+			List<string> bowlers = new List<string>();
+			foreach (string bowler in shotRuns.Keys)
 			{
-				list.Add(key);
+				bowlers.Add(bowler);
 			}
-			foreach (string key in list)
+			foreach (string bowler in bowlers)
 			{
-				List<string> list2 = new List<string>();
-				foreach (string key2 in shotRuns[key].Keys)
+				List<string> shots = new List<string>();
+				foreach (string shot in shotRuns[bowler].Keys)
 				{
-					list2.Add(key2);
+					shots.Add(shot);
 				}
-				foreach (string key2 in list2)
+				foreach (string shot in shots)
 				{
 					// For mod = 0.5, runs are halved and balls grow by 1.5×. Both changes lower
 					// the runs / balls² weight.
-					shotRuns[key][key2] *= mod;
-					shotBalls[key][key2] = (int)((float)shotBalls[key][key2] * (1f + mod));
+					shotRuns[bowler][shot] *= mod;
+					shotBalls[bowler][shot] = (int)((float)shotBalls[bowler][shot] * (1f + mod));
 				}
 			}
 		}
@@ -607,9 +607,7 @@ namespace Cricket.Main
 			}
 			else
 			{
-				Dictionary<string, int> dictionary;
-				string key;
-				(dictionary = shotHits[bowler])[key = shot] = dictionary[key] + (int)(Ball.Instance(Parent).Timing * (float)((Ball.Instance(Parent).Timing > 0f) ? 200 : 50));
+				shotHits[bowler][shot] += (int)(Ball.Instance(Parent).Timing * (float)((Ball.Instance(Parent).Timing > 0f) ? 200 : 50));
 			}
 		}
 
@@ -619,26 +617,26 @@ namespace Cricket.Main
 		/// </summary>
 		public void ReduceSettledness(float ratio)
 		{
-			foreach (string key in shotBalls.Keys)
+			foreach (string bowler in shotBalls.Keys)
 			{
-				foreach (string key2 in shotBalls[key].Keys)
+				foreach (string shot in shotBalls[bowler].Keys)
 				{
-					shotHits[key][key2] = (int)((float)shotHits[key][key2] * ratio);
+					shotHits[bowler][shot] = (int)((float)shotHits[bowler][shot] * ratio);
 				}
 			}
-			foreach (string key in shotHits.Keys)
+			foreach (string bowler in shotHits.Keys)
 			{
-				foreach (string key3 in shotHits[key].Keys)
+				foreach (string shot in shotHits[bowler].Keys)
 				{
-					if (shotRuns.ContainsKey(key) && shotRuns[key].ContainsKey(key3))
+					if (shotRuns.ContainsKey(bowler) && shotRuns[bowler].ContainsKey(shot))
 					{
 						// The scaled value is truncated to a whole number even though runs are
 						// stored as floats.
-						shotRuns[key][key3] = (int)(shotRuns[key][key3] * ratio);
+						shotRuns[bowler][shot] = (int)(shotRuns[bowler][shot] * ratio);
 					}
-					if (shotBalls.ContainsKey(key) && shotBalls[key].ContainsKey(key3))
+					if (shotBalls.ContainsKey(bowler) && shotBalls[bowler].ContainsKey(shot))
 					{
-						shotBalls[key][key3] += (int)(18f * (1f - ratio));
+						shotBalls[bowler][shot] += (int)(18f * (1f - ratio));
 					}
 				}
 			}
@@ -650,20 +648,20 @@ namespace Cricket.Main
 		/// </summary>
 		public void ResetShotProbability()
 		{
-			foreach (string key in shotBalls.Keys)
+			foreach (string bowler in shotBalls.Keys)
 			{
-				foreach (string key2 in shotBalls[key].Keys)
+				foreach (string shot in shotBalls[bowler].Keys)
 				{
-					shotHits[key][key2] = 0;
+					shotHits[bowler][shot] = 0;
 				}
 			}
-			foreach (string key in shotHits.Keys)
+			foreach (string bowler in shotHits.Keys)
 			{
-				foreach (string key4 in shotHits[key].Keys)
+				foreach (string shot in shotHits[bowler].Keys)
 				{
-					if (shotRuns.ContainsKey(key) && shotRuns[key].ContainsKey(key4))
+					if (shotRuns.ContainsKey(bowler) && shotRuns[bowler].ContainsKey(shot))
 					{
-						shotRuns[key][key4] = 0f;
+						shotRuns[bowler][shot] = 0f;
 					}
 				}
 			}
@@ -677,22 +675,22 @@ namespace Cricket.Main
 		{
 			if (shotRuns.ContainsKey(bowler) && shotHits.ContainsKey(bowler) && shotBalls.ContainsKey(bowler) && shotHits[bowler].ContainsKey(k) && shotBalls[bowler].ContainsKey(k))
 			{
-				int num = shotHits[bowler][k];
-				float num2 = shotRuns[bowler][k];
-				int num3 = shotBalls[bowler][k];
-				if (num3 < 1)
+				int hitCount = shotHits[bowler][k];
+				float runTotal = shotRuns[bowler][k];
+				int ballCount = shotBalls[bowler][k];
+				if (ballCount < 1)
 				{
-					num3 = 1;
+					ballCount = 1;
 				}
-				if (num < 0)
+				if (hitCount < 0)
 				{
-					num = 0;
+					hitCount = 0;
 				}
-				if (num2 < 0f)
+				if (runTotal < 0f)
 				{
-					num2 = 0f;
+					runTotal = 0f;
 				}
-				return Math.Min(1f, num2 * (float)num / (float)num3);
+				return Math.Min(1f, runTotal * (float)hitCount / (float)ballCount);
 			}
 			return 1f;
 		}
@@ -713,65 +711,63 @@ namespace Cricket.Main
 		/// </summary>
 		public string GetShotInfo(string bowler, List<string> shotList, bool right, float tdx, float aggro)
 		{
-			List<float> list = new List<float>();
-			List<int> list2 = new List<int>();
-			List<string> list3 = new List<string>();
-			float num = float.MaxValue;
-			float num2 = float.MinValue;
+			List<float> weights = new List<float>();
+			List<int> unusedCounts = new List<int>();
+			List<string> shotNames = new List<string>();
+			float minWeight = float.MaxValue;
+			float maxWeight = float.MinValue;
 			foreach (string shot in shotList)
 			{
-				list3.Add(shot);
+				shotNames.Add(shot);
 				if (shotRuns.ContainsKey(bowler) && shotRuns[bowler].ContainsKey(shot))
 				{
 					// The shot's balls count is squared, so repeated use pulls the weight down
 					// fast. For example, 6 runs over 3 balls gives 6/9 ≈ 0.67.
-					float num3 = shotRuns[bowler][shot] / (float)Math.Pow(shotBalls[bowler][shot], 2.0);
-					if (num3 < num)
+					float weight = shotRuns[bowler][shot] / (float)Math.Pow(shotBalls[bowler][shot], 2.0);
+					if (weight < minWeight)
 					{
-						num = num3;
+						minWeight = weight;
 					}
-					if (num3 > num2)
+					if (weight > maxWeight)
 					{
-						num2 = num3;
+						maxWeight = weight;
 					}
 				}
 			}
-			if (num == float.MaxValue)
+			if (minWeight == float.MaxValue)
 			{
-				num = 0f;
+				minWeight = 0f;
 			}
-			if (num2 == float.MinValue)
+			if (maxWeight == float.MinValue)
 			{
-				num2 = 1f;
+				maxWeight = 1f;
 			}
-			if (num == num2)
+			if (minWeight == maxWeight)
 			{
-				num2 += 0.1f;
+				maxWeight += 0.1f;
 			}
-			float num4 = 0f;
+			float totalWeight = 0f;
 			foreach (string shot in shotList)
 			{
 				if (shotRuns.ContainsKey(bowler) && shotRuns[bowler].ContainsKey(shot))
 				{
-					float num3 = shotRuns[bowler][shot] / (float)Math.Pow(shotBalls[bowler][shot], 2.0);
-					list.Add(0.1f + num3);
-					num4 += list[list.Count - 1];
+					float weight = shotRuns[bowler][shot] / (float)Math.Pow(shotBalls[bowler][shot], 2.0);
+					weights.Add(0.1f + weight);
+					totalWeight += weights[weights.Count - 1];
 					continue;
 				}
 				// A shot with no record gets a random weight inside the observed range, stretched
 				// by 1.125 so untried shots can outscore tried ones.
-				list.Add(0.1f + (float)r.NextDouble() * 1.125f * (num2 - num));
-				num4 += list[list.Count - 1];
+				weights.Add(0.1f + (float)r.NextDouble() * 1.125f * (maxWeight - minWeight));
+				totalWeight += weights[weights.Count - 1];
 			}
 			// The weights are normalised to sum to 1. If the total is tiny, every weight is
 			// replaced by pure randomness instead.
-			if (num4 > 0.1f)
+			if (totalWeight > 0.1f)
 			{
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < weights.Count; i++)
 				{
-					List<float> list4;
-					int index;
-					(list4 = list)[index = i] = list4[index] / num4;
+					weights[i] /= totalWeight;
 				}
 			}
 			else
@@ -780,121 +776,115 @@ namespace Cricket.Main
 				{
 					GameInstance.NOPLn(new object[] { "NONE" });
 				}
-				for (int j = 0; j < list.Count; j++)
+				for (int j = 0; j < weights.Count; j++)
 				{
-					list[j] = (float)r.NextDouble();
+					weights[j] = (float)r.NextDouble();
 				}
 			}
-			for (int k = 0; k < list.Count; k++)
+			for (int k = 0; k < weights.Count; k++)
 			{
 				if (shotHits.ContainsKey(bowler) && shotHits[bowler].ContainsKey(shotList[k]) && shotBalls.ContainsKey(bowler) && shotBalls[bowler].ContainsKey(shotList[k]))
 				{
 					// The weight is multiplied by the hit rate, which is floored at 0.01 so a
 					// poorly hit shot keeps a small chance.
-					float num5 = (float)shotHits[bowler][shotList[k]] / (float)shotBalls[bowler][shotList[k]];
-					if (num5 < 0.01f)
+					float hitRate = (float)shotHits[bowler][shotList[k]] / (float)shotBalls[bowler][shotList[k]];
+					if (hitRate < 0.01f)
 					{
-						num5 = 0.01f;
+						hitRate = 0.01f;
 					}
-					List<float> list4;
-					int index;
-					(list4 = list)[index = k] = list4[index] * num5;
+					weights[k] *= hitRate;
 				}
 			}
 			if (right)
 			{
-				for (int l = 0; l < list3.Count; l++)
+				for (int l = 0; l < shotNames.Count; l++)
 				{
 					// A shot with positive X direction is penalised by (1 + tdx)³ when tdx points
 					// the other way, with a floor of 0.1³. For example, tdx = -0.5 gives 0.125.
-					if (ShotDescriptionManager.Instance.ShotList[list3[l]].Direction.X > 0f && tdx < 0f)
+					if (ShotDescriptionManager.Instance.ShotList[shotNames[l]].Direction.X > 0f && tdx < 0f)
 					{
-						List<float> list4;
-						int index;
-						(list4 = list)[index = l] = list4[index] * (float)Math.Pow(Math.Max(0.1f, 1f + tdx), 3.0);
+						weights[l] *= (float)Math.Pow(Math.Max(0.1f, 1f + tdx), 3.0);
 					}
 				}
 			}
 			else
 			{
-				for (int m = 0; m < list3.Count; m++)
+				for (int m = 0; m < shotNames.Count; m++)
 				{
-					if (ShotDescriptionManager.Instance.ShotList[list3[m]].Direction.X > 0f && tdx > 0f)
+					if (ShotDescriptionManager.Instance.ShotList[shotNames[m]].Direction.X > 0f && tdx > 0f)
 					{
-						List<float> list4;
-						int index;
-						(list4 = list)[index = m] = list4[index] * (float)Math.Pow(Math.Max(0.1f, 1f - tdx), 3.0);
+						weights[m] *= (float)Math.Pow(Math.Max(0.1f, 1f - tdx), 3.0);
 					}
 				}
 			}
 			// This sorts shots by weight, highest first, and swaps the names alongside so the two
 			// lists stay aligned.
-			for (int n = 0; n < list.Count; n++)
+			for (int n = 0; n < weights.Count; n++)
 			{
-				for (int num6 = n + 1; num6 < list.Count; num6++)
+				for (int later = n + 1; later < weights.Count; later++)
 				{
-					if (list[num6] > list[n])
+					if (weights[later] > weights[n])
 					{
-						string value = list3[num6];
-						list3[num6] = list3[n];
-						list3[n] = value;
-						float num7 = list[num6];
-						list[num6] = list[n];
-						list[n] = num7;
+						string swapName = shotNames[later];
+						shotNames[later] = shotNames[n];
+						shotNames[n] = swapName;
+						float swapWeight = weights[later];
+						weights[later] = weights[n];
+						weights[n] = swapWeight;
 					}
 				}
 			}
-			int num8 = 0;
-			for (int num9 = 0; num9 < list.Count; num9++)
+			int defenceCount = 0;
+			for (int index = 0; index < weights.Count; index++)
 			{
 				if (GameInstance.VERBOSE)
 				{
-					GameInstance.NOPLn(new object[] { list3[num9] + " : " + list[num9] });
+					GameInstance.NOPLn(new object[] { shotNames[index] + " : " + weights[index] });
 				}
-				if (list3[num9].ToLower().StartsWith("defense"))
+				if (shotNames[index].ToLower().StartsWith("defense"))
 				{
-					num8++;
+					defenceCount++;
 				}
 			}
 			// Weights are not cumulative, so each draw returns the first non-defence shot whose
 			// weight beats it. The loop repeats until one does, which needs at least one
 			// non-defence shot with a positive weight.
-			if (list.Count > 1 && num8 != list.Count)
+			if (weights.Count > 1 && defenceCount != weights.Count)
 			{
 				while (true)
 				{
-					float num10 = (float)r.NextDouble();
-					for (int num11 = 0; num11 < list.Count; num11++)
+					float draw = (float)r.NextDouble();
+					for (int index = 0; index < weights.Count; index++)
 					{
-						if (!list3[num11].StartsWith("defense") && num10 < list[num11])
+						if (!shotNames[index].StartsWith("defense") && draw < weights[index])
 						{
 							if (GameInstance.VERBOSE)
 							{
-								GameInstance.NOPLn(new object[] { "\t" + num10 + " < P(" + list3[num11] + ")\n" });
+								GameInstance.NOPLn(new object[] { "\t" + draw + " < P(" + shotNames[index] + ")\n" });
 							}
-							return list3[num11];
+							return shotNames[index];
 						}
 					}
 				}
 			}
 			if (GameInstance.VERBOSE)
 			{
-				GameInstance.NOPLn(new object[] { "SHOTS: " + list.Count + " / " + shotList.Count + " DEF: " + num8 });
+				GameInstance.NOPLn(new object[] { "SHOTS: " + weights.Count + " / " + shotList.Count + " DEF: " + defenceCount });
 			}
 			// With a single shot or only defence shots, this returns the first non-defence entry
 			// in sorted order, or else the top entry.
-			for (int num12 = 0; num12 < list.Count; num12++)
+			for (int index = 0; index < weights.Count; index++)
 			{
-				if (!list3[num12].StartsWith("defense"))
+				if (!shotNames[index].StartsWith("defense"))
 				{
 					if (GameInstance.VERBOSE)
 					{
-						GameInstance.NOPLn(new object[] { "DEFAULT: " + list3[num12] });
+						GameInstance.NOPLn(new object[] { "DEFAULT: " + shotNames[index] });
 					}
-					return list3[num12];
+					return shotNames[index];
 				}
 			}
-			return list3[0];
+			return shotNames[0];
 		}
 
 		/// <summary>
@@ -903,61 +893,59 @@ namespace Cricket.Main
 		/// </summary>
 		public string GetShotInfo(string bowler, List<string> shotList, Dictionary<string, float> gaps, bool right, float tdx, float aggro)
 		{
-			List<float> list = new List<float>();
-			List<int> list2 = new List<int>();
-			List<string> list3 = new List<string>();
-			float num = float.MaxValue;
-			float num2 = float.MinValue;
+			List<float> weights = new List<float>();
+			List<int> unusedCounts = new List<int>();
+			List<string> shotNames = new List<string>();
+			float minWeight = float.MaxValue;
+			float maxWeight = float.MinValue;
 			foreach (string shot in shotList)
 			{
-				list3.Add(shot);
+				shotNames.Add(shot);
 				if (shotRuns.ContainsKey(bowler) && shotRuns[bowler].ContainsKey(shot) && shotBalls[bowler][shot] > 0)
 				{
-					float num3 = 0.1f + shotRuns[bowler][shot] / (float)Math.Pow(shotBalls[bowler][shot], 2.0);
-					if (num3 < num)
+					float weight = 0.1f + shotRuns[bowler][shot] / (float)Math.Pow(shotBalls[bowler][shot], 2.0);
+					if (weight < minWeight)
 					{
-						num = num3;
+						minWeight = weight;
 					}
-					if (num3 > num2)
+					if (weight > maxWeight)
 					{
-						num2 = num3;
+						maxWeight = weight;
 					}
 				}
 			}
-			if (num == float.MaxValue)
+			if (minWeight == float.MaxValue)
 			{
-				num = 0f;
+				minWeight = 0f;
 			}
-			if (num2 == float.MinValue)
+			if (maxWeight == float.MinValue)
 			{
-				num2 = 1f;
+				maxWeight = 1f;
 			}
-			if (num == num2)
+			if (minWeight == maxWeight)
 			{
-				num2 += 0.1f;
+				maxWeight += 0.1f;
 			}
-			float num4 = 0f;
+			float totalWeight = 0f;
 			foreach (string shot in shotList)
 			{
 				if (shotRuns.ContainsKey(bowler) && shotRuns[bowler].ContainsKey(shot) && shotBalls[bowler][shot] > 0)
 				{
-					float num3 = shotRuns[bowler][shot] / (float)Math.Pow(shotBalls[bowler][shot], 2.0);
-					list.Add(0.1f + num3);
-					num4 += list[list.Count - 1];
+					float weight = shotRuns[bowler][shot] / (float)Math.Pow(shotBalls[bowler][shot], 2.0);
+					weights.Add(0.1f + weight);
+					totalWeight += weights[weights.Count - 1];
 					continue;
 				}
 				// Unlike the other overload, the random weight for an untried shot spans exactly
 				// the observed range, with no 1.125 stretch.
-				list.Add(0.1f + (float)r.NextDouble() * (num2 - num));
-				num4 += list[list.Count - 1];
+				weights.Add(0.1f + (float)r.NextDouble() * (maxWeight - minWeight));
+				totalWeight += weights[weights.Count - 1];
 			}
-			if (num4 > 0.1f)
+			if (totalWeight > 0.1f)
 			{
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < weights.Count; i++)
 				{
-					List<float> list4;
-					int index;
-					(list4 = list)[index = i] = list4[index] / num4;
+					weights[i] /= totalWeight;
 				}
 			}
 			else
@@ -966,48 +954,44 @@ namespace Cricket.Main
 				{
 					GameInstance.NOPLn(new object[] { "NONE" });
 				}
-				for (int j = 0; j < list.Count; j++)
+				for (int j = 0; j < weights.Count; j++)
 				{
-					list[j] = (float)r.NextDouble();
+					weights[j] = (float)r.NextDouble();
 				}
 			}
-			for (int k = 0; k < list.Count; k++)
+			for (int k = 0; k < weights.Count; k++)
 			{
 				if (shotHits.ContainsKey(bowler) && shotHits[bowler].ContainsKey(shotList[k]) && shotBalls.ContainsKey(bowler) && shotBalls[bowler].ContainsKey(shotList[k]) && shotBalls[bowler][shotList[k]] > 0)
 				{
-					float num5 = (float)shotHits[bowler][shotList[k]] / (float)shotBalls[bowler][shotList[k]];
-					if (num5 < 0.01f)
+					float hitRate = (float)shotHits[bowler][shotList[k]] / (float)shotBalls[bowler][shotList[k]];
+					if (hitRate < 0.01f)
 					{
-						num5 = 0.01f;
+						hitRate = 0.01f;
 					}
-					List<float> list4;
-					int index;
-					(list4 = list)[index = k] = list4[index] * num5;
+					weights[k] *= hitRate;
 				}
 			}
-			num4 = 0f;
+			totalWeight = 0f;
 			if (gaps != null)
 			{
 				for (int l = 0; l < shotList.Count; l++)
 				{
 					if (gaps.ContainsKey(shotList[l]))
 					{
-						num4 += gaps[shotList[l]];
+						totalWeight += gaps[shotList[l]];
 					}
 				}
 			}
 			// The gaps entries are divided by their total in place, so the caller's dictionary
 			// comes back normalised. With no gap weight at all, every weight becomes random.
-			if (num4 > 0f)
+			if (totalWeight > 0f)
 			{
 				for (int m = 0; m < shotList.Count; m++)
 				{
 					if (gaps.ContainsKey(shotList[m]))
 					{
-						gaps[shotList[m]] /= num4;
-						List<float> list4;
-						int index;
-						(list4 = list)[index = m] = list4[index] * gaps[shotList[m]];
+						gaps[shotList[m]] /= totalWeight;
+						weights[m] *= gaps[shotList[m]];
 					}
 				}
 			}
@@ -1015,101 +999,97 @@ namespace Cricket.Main
 			{
 				for (int j = 0; j < shotList.Count; j++)
 				{
-					list[j] = (float)r.NextDouble();
+					weights[j] = (float)r.NextDouble();
 				}
 			}
 			if (right)
 			{
-				for (int n = 0; n < list3.Count; n++)
+				for (int n = 0; n < shotNames.Count; n++)
 				{
-					if (ShotDescriptionManager.Instance.ShotList[list3[n]].Direction.X > 0f && tdx < 0f)
+					if (ShotDescriptionManager.Instance.ShotList[shotNames[n]].Direction.X > 0f && tdx < 0f)
 					{
-						List<float> list4;
-						int index;
-						(list4 = list)[index = n] = list4[index] * (float)Math.Pow(Math.Max(0.1f, 1f + tdx), 3.0);
+						weights[n] *= (float)Math.Pow(Math.Max(0.1f, 1f + tdx), 3.0);
 					}
 				}
 			}
 			else
 			{
-				for (int num6 = 0; num6 < list3.Count; num6++)
+				for (int shotIndex = 0; shotIndex < shotNames.Count; shotIndex++)
 				{
-					if (ShotDescriptionManager.Instance.ShotList[list3[num6]].Direction.X > 0f && tdx > 0f)
+					if (ShotDescriptionManager.Instance.ShotList[shotNames[shotIndex]].Direction.X > 0f && tdx > 0f)
 					{
-						List<float> list4;
-						int index;
-						(list4 = list)[index = num6] = list4[index] * (float)Math.Pow(Math.Max(0.1f, 1f - tdx), 3.0);
+						weights[shotIndex] *= (float)Math.Pow(Math.Max(0.1f, 1f - tdx), 3.0);
 					}
 				}
 			}
-			for (int num7 = 0; num7 < list.Count; num7++)
+			for (int slot = 0; slot < weights.Count; slot++)
 			{
-				for (int num8 = num7 + 1; num8 < list.Count; num8++)
+				for (int later = slot + 1; later < weights.Count; later++)
 				{
-					if (list[num8] > list[num7])
+					if (weights[later] > weights[slot])
 					{
-						string value = list3[num8];
-						list3[num8] = list3[num7];
-						list3[num7] = value;
-						float num9 = list[num8];
-						list[num8] = list[num7];
-						list[num7] = num9;
+						string swapName = shotNames[later];
+						shotNames[later] = shotNames[slot];
+						shotNames[slot] = swapName;
+						float swapWeight = weights[later];
+						weights[later] = weights[slot];
+						weights[slot] = swapWeight;
 					}
 				}
 			}
-			int num10 = 0;
-			for (int num11 = 0; num11 < list.Count; num11++)
+			int defenceCount = 0;
+			for (int index = 0; index < weights.Count; index++)
 			{
 				if (GameInstance.VERBOSE)
 				{
-					GameInstance.NOPLn(new object[] { list3[num11] + " : " + list[num11] });
+					GameInstance.NOPLn(new object[] { shotNames[index] + " : " + weights[index] });
 				}
-				if (list3[num11].ToLower().StartsWith("defense"))
+				if (shotNames[index].ToLower().StartsWith("defense"))
 				{
-					num10++;
+					defenceCount++;
 				}
 			}
-			if (list.Count > 1 && num10 != list.Count)
+			if (weights.Count > 1 && defenceCount != weights.Count)
 			{
 				while (true)
 				{
-					float num12 = (float)r.NextDouble();
-					for (int num13 = 0; num13 < list.Count; num13++)
+					float draw = (float)r.NextDouble();
+					for (int index = 0; index < weights.Count; index++)
 					{
 						// The 0.01 added to each weight makes small weights a little easier to
 						// pick.
-						if (!list3[num13].StartsWith("defense") && num12 < list[num13] + 0.01f)
+						if (!shotNames[index].StartsWith("defense") && draw < weights[index] + 0.01f)
 						{
 							if (GameInstance.VERBOSE)
 							{
-								GameInstance.NOPLn(new object[] { "\t" + num12 + " < P(" + list3[num13] + ")\n" });
+								GameInstance.NOPLn(new object[] { "\t" + draw + " < P(" + shotNames[index] + ")\n" });
 							}
-							return list3[num13];
+							return shotNames[index];
 						}
 					}
 				}
 			}
 			if (GameInstance.VERBOSE)
 			{
-				GameInstance.NOPLn(new object[] { "SHOTS: " + list.Count + " / " + shotList.Count + " DEF: " + num10 });
+				GameInstance.NOPLn(new object[] { "SHOTS: " + weights.Count + " / " + shotList.Count + " DEF: " + defenceCount });
 			}
-			for (int num14 = 0; num14 < list.Count; num14++)
+			for (int index = 0; index < weights.Count; index++)
 			{
-				if (!list3[num14].StartsWith("defense"))
+				if (!shotNames[index].StartsWith("defense"))
 				{
 					if (GameInstance.VERBOSE)
 					{
-						GameInstance.NOPLn(new object[] { "DEFAULT: " + list3[num14] });
+						GameInstance.NOPLn(new object[] { "DEFAULT: " + shotNames[index] });
 					}
-					return list3[num14];
+					return shotNames[index];
 				}
 			}
 			// An empty shot list falls back to "defense_front".
-			if (list3.Count == 0)
+			if (shotNames.Count == 0)
 			{
 				return "defense_front";
 			}
-			return list3[0];
+			return shotNames[0];
 		}
 
 		public Dictionary<string, Dictionary<string, int>> ShotBalls
@@ -1165,26 +1145,26 @@ namespace Cricket.Main
 		/// </summary>
 		public float GetConfidence(string bowler, Vector3D position)
 		{
-			float num = 6f;
-			float num2 = 16f;
-			float num3 = 3f;
-			float num4 = 0f;
-			float num5 = 0f;
+			float fullCount = 6f;
+			float landRadius = 16f;
+			float heightRadius = 3f;
+			float closeness = 0f;
+			float weightCount = 0f;
 			if (land.ContainsKey(bowler) && land[bowler].Count > 0)
 			{
 				for (int i = 0; i < land[bowler].Count; i++)
 				{
-					float num6 = position.X - land[bowler][i].X;
-					float num7 = position.Y - land[bowler][i].Y;
-					float num8 = position.Z - land[bowler][i].Z;
-					float num9 = (float)Math.Sqrt(num6 * num6 + num7 * num7 + num8 * num8);
-					if (num9 < num2)
+					float dx = position.X - land[bowler][i].X;
+					float dy = position.Y - land[bowler][i].Y;
+					float dz = position.Z - land[bowler][i].Z;
+					float distance = (float)Math.Sqrt(dx * dx + dy * dy + dz * dz);
+					if (distance < landRadius)
 					{
 						// Each landing within 16 units adds (16 − d) / 16 with a count of 1. Each
 						// height within 3 units adds a quarter of its closeness with a count of
 						// 0.5.
-						num4 += (num2 - num9) / num2;
-						num5++;
+						closeness += (landRadius - distance) / landRadius;
+						weightCount++;
 					}
 				}
 			}
@@ -1192,23 +1172,23 @@ namespace Cricket.Main
 			{
 				for (int j = 0; j < height[bowler].Count; j++)
 				{
-					float num10 = Math.Abs(height[bowler][j] - position.Z);
-					if (num10 < num3)
+					float heightGap = Math.Abs(height[bowler][j] - position.Z);
+					if (heightGap < heightRadius)
 					{
-						num4 += (num3 - num10) / num3 * 0.25f;
-						num5 += 0.5f;
+						closeness += (heightRadius - heightGap) / heightRadius * 0.25f;
+						weightCount += 0.5f;
 					}
 				}
 			}
-			if (num5 > 0f)
+			if (weightCount > 0f)
 			{
 				// Below 6 counts, the mean is damped by (1 − 0.5 × count / 6). For example, one
 				// landing at distance 4 gives 0.75 × 11/12 ≈ 0.69.
-				if (num5 < num)
+				if (weightCount < fullCount)
 				{
-					return num4 / num5 * (1f - 0.5f * num5 / num);
+					return closeness / weightCount * (1f - 0.5f * weightCount / fullCount);
 				}
-				return num4 / num5;
+				return closeness / weightCount;
 			}
 			return 0f;
 		}
@@ -1228,49 +1208,49 @@ namespace Cricket.Main
 			dat.WriteLine(balls);
 			dat.WriteLine(timeIn);
 			dat.WriteLine(runCount.Keys.Count);
-			foreach (int key in runCount.Keys)
+			foreach (int runKey in runCount.Keys)
 			{
-				dat.WriteLine(key);
-				dat.WriteLine(runCount[key]);
+				dat.WriteLine(runKey);
+				dat.WriteLine(runCount[runKey]);
 			}
 			dat.WriteLine(howOut);
 			dat.WriteLine(runsScored.Keys.Count);
-			foreach (string key2 in runsScored.Keys)
+			foreach (string scoreKey in runsScored.Keys)
 			{
-				dat.WriteLine(key2);
-				dat.WriteLine(runsScored[key2]);
+				dat.WriteLine(scoreKey);
+				dat.WriteLine(runsScored[scoreKey]);
 			}
 			dat.WriteLine(shotBalls.Keys.Count);
-			foreach (string key3 in shotBalls.Keys)
+			foreach (string bowler in shotBalls.Keys)
 			{
-				dat.WriteLine(key3);
-				dat.WriteLine(shotBalls[key3].Keys.Count);
-				foreach (string key4 in shotBalls[key3].Keys)
+				dat.WriteLine(bowler);
+				dat.WriteLine(shotBalls[bowler].Keys.Count);
+				foreach (string shot in shotBalls[bowler].Keys)
 				{
-					dat.WriteLine(key4);
-					dat.WriteLine(shotBalls[key3][key4]);
+					dat.WriteLine(shot);
+					dat.WriteLine(shotBalls[bowler][shot]);
 				}
 			}
 			dat.WriteLine(shotRuns.Keys.Count);
-			foreach (string key5 in shotRuns.Keys)
+			foreach (string bowler in shotRuns.Keys)
 			{
-				dat.WriteLine(key5);
-				dat.WriteLine(shotRuns[key5].Keys.Count);
-				foreach (string key6 in shotRuns[key5].Keys)
+				dat.WriteLine(bowler);
+				dat.WriteLine(shotRuns[bowler].Keys.Count);
+				foreach (string shot in shotRuns[bowler].Keys)
 				{
-					dat.WriteLine(key6);
-					dat.WriteLine(shotRuns[key5][key6]);
+					dat.WriteLine(shot);
+					dat.WriteLine(shotRuns[bowler][shot]);
 				}
 			}
 			dat.WriteLine(shotHits.Keys.Count);
-			foreach (string key7 in shotHits.Keys)
+			foreach (string bowler in shotHits.Keys)
 			{
-				dat.WriteLine(key7);
-				dat.WriteLine(shotHits[key7].Keys.Count);
-				foreach (string key8 in shotHits[key7].Keys)
+				dat.WriteLine(bowler);
+				dat.WriteLine(shotHits[bowler].Keys.Count);
+				foreach (string shot in shotHits[bowler].Keys)
 				{
-					dat.WriteLine(key8);
-					dat.WriteLine(shotHits[key7][key8]);
+					dat.WriteLine(shot);
+					dat.WriteLine(shotHits[bowler][shot]);
 				}
 			}
 			dat.WriteLine(wheel.Length);
@@ -1279,66 +1259,66 @@ namespace Cricket.Main
 				dat.WriteLine(wheel[i]);
 			}
 			dat.WriteLine(runBreakdown.Keys.Count);
-			foreach (int key9 in runBreakdown.Keys)
+			foreach (int breakdownKey in runBreakdown.Keys)
 			{
-				dat.WriteLine(key9);
-				dat.WriteLine(runBreakdown[key9]);
+				dat.WriteLine(breakdownKey);
+				dat.WriteLine(runBreakdown[breakdownKey]);
 			}
 			dat.WriteLine(predict.Keys.Count);
-			foreach (string key10 in predict.Keys)
+			foreach (string predictName in predict.Keys)
 			{
-				dat.WriteLine(key10);
-				dat.WriteLine(predict[key10].Count);
-				for (int j = 0; j < predict[key10].Count; j++)
+				dat.WriteLine(predictName);
+				dat.WriteLine(predict[predictName].Count);
+				for (int j = 0; j < predict[predictName].Count; j++)
 				{
-					dat.WriteLine(predict[key10][j]);
+					dat.WriteLine(predict[predictName][j]);
 				}
 			}
 			dat.WriteLine(lateness.Keys.Count);
-			foreach (string key11 in lateness.Keys)
+			foreach (string bowler in lateness.Keys)
 			{
-				dat.WriteLine(key11);
-				dat.WriteLine(lateness[key11].Count);
-				for (int k = 0; k < lateness[key11].Count; k++)
+				dat.WriteLine(bowler);
+				dat.WriteLine(lateness[bowler].Count);
+				for (int k = 0; k < lateness[bowler].Count; k++)
 				{
-					dat.WriteLine(lateness[key11][k]);
+					dat.WriteLine(lateness[bowler][k]);
 				}
 			}
 			dat.WriteLine(movement.Keys.Count);
-			foreach (Ball.LineState key12 in movement.Keys)
+			foreach (Ball.LineState line in movement.Keys)
 			{
-				dat.WriteLine((int)key12);
-				dat.WriteLine(movement[key12].Keys.Count);
-				foreach (Ball.LengthState key13 in movement[key12].Keys)
+				dat.WriteLine((int)line);
+				dat.WriteLine(movement[line].Keys.Count);
+				foreach (Ball.LengthState length in movement[line].Keys)
 				{
-					dat.WriteLine((int)key13);
-					dat.WriteLine(movement[key12][key13].Keys.Count);
-					foreach (string key14 in movement[key12][key13].Keys)
+					dat.WriteLine((int)length);
+					dat.WriteLine(movement[line][length].Keys.Count);
+					foreach (string bowler in movement[line][length].Keys)
 					{
-						dat.WriteLine(key14);
-						dat.WriteLine(movement[key12][key13][key14].Count);
-						for (int i2 = 0; i2 < movement[key12][key13][key14].Count; i2++)
+						dat.WriteLine(bowler);
+						dat.WriteLine(movement[line][length][bowler].Count);
+						for (int index = 0; index < movement[line][length][bowler].Count; index++)
 						{
-							dat.WriteLine(movement[key12][key13][key14][i2]);
+							dat.WriteLine(movement[line][length][bowler][index]);
 						}
 					}
 				}
 			}
 			dat.WriteLine(scoringShots.Keys.Count);
-			foreach (int key15 in scoringShots.Keys)
+			foreach (int scoringKey in scoringShots.Keys)
 			{
-				dat.WriteLine(key15);
-				dat.WriteLine(scoringShots[key15].Count);
-				for (int k = 0; k < scoringShots[key15].Count; k++)
+				dat.WriteLine(scoringKey);
+				dat.WriteLine(scoringShots[scoringKey].Count);
+				for (int k = 0; k < scoringShots[scoringKey].Count; k++)
 				{
-					if (scoringShots[key15] != null && scoringShots[key15][k] != null)
+					if (scoringShots[scoringKey] != null && scoringShots[scoringKey][k] != null)
 					{
-						dat.WriteLine(scoringShots[key15][k].Count);
-						for (int l = 0; l < scoringShots[key15][k].Count; l++)
+						dat.WriteLine(scoringShots[scoringKey][k].Count);
+						for (int l = 0; l < scoringShots[scoringKey][k].Count; l++)
 						{
 							// Points are stored as "X;Y;Z" on one line, and Read splits on ';' to
 							// rebuild them.
-							dat.WriteLine(scoringShots[key15][k][l].X + ";" + scoringShots[key15][k][l].Y + ";" + scoringShots[key15][k][l].Z);
+							dat.WriteLine(scoringShots[scoringKey][k][l].X + ";" + scoringShots[scoringKey][k][l].Y + ";" + scoringShots[scoringKey][k][l].Z);
 						}
 					}
 					else
@@ -1350,34 +1330,34 @@ namespace Cricket.Main
 				}
 			}
 			dat.WriteLine(land.Keys.Count);
-			foreach (string key16 in land.Keys)
+			foreach (string bowler in land.Keys)
 			{
-				dat.WriteLine(key16);
-				dat.WriteLine(land[key16].Count);
-				for (int l = 0; l < land[key16].Count; l++)
+				dat.WriteLine(bowler);
+				dat.WriteLine(land[bowler].Count);
+				for (int l = 0; l < land[bowler].Count; l++)
 				{
-					dat.WriteLine(land[key16][l].X + ";" + land[key16][l].Y + ";" + land[key16][l].Z);
+					dat.WriteLine(land[bowler][l].X + ";" + land[bowler][l].Y + ";" + land[bowler][l].Z);
 				}
 			}
 			dat.WriteLine(height.Keys.Count);
-			foreach (string key17 in height.Keys)
+			foreach (string bowler in height.Keys)
 			{
-				dat.WriteLine(key17);
-				dat.WriteLine(height[key17].Count);
-				for (int l = 0; l < height[key17].Count; l++)
+				dat.WriteLine(bowler);
+				dat.WriteLine(height[bowler].Count);
+				for (int l = 0; l < height[bowler].Count; l++)
 				{
-					dat.WriteLine(height[key17][l]);
+					dat.WriteLine(height[bowler][l]);
 				}
 			}
 			dat.WriteLine(predict2.Keys.Count);
-			foreach (string key18 in predict2.Keys)
+			foreach (string predictKey in predict2.Keys)
 			{
-				dat.WriteLine(key18);
-				dat.WriteLine(predict2[key18].Keys.Count);
-				foreach (string key19 in predict2[key18].Keys)
+				dat.WriteLine(predictKey);
+				dat.WriteLine(predict2[predictKey].Keys.Count);
+				foreach (string innerKey in predict2[predictKey].Keys)
 				{
-					dat.WriteLine(key19);
-					dat.WriteLine(predict2[key18][key19]);
+					dat.WriteLine(innerKey);
+					dat.WriteLine(predict2[predictKey][innerKey]);
 				}
 			}
 			dat.WriteLine(OffBack);
@@ -1400,37 +1380,37 @@ namespace Cricket.Main
 			dat.AppendLine(string.Concat(runs));
 			dat.AppendLine(string.Concat(balls));
 			dat.AppendLine(string.Concat(runCount.Keys.Count));
-			foreach (int key in runCount.Keys)
+			foreach (int runKey in runCount.Keys)
 			{
-				dat.AppendLine(string.Concat(key));
-				dat.AppendLine(string.Concat(runCount[key]));
+				dat.AppendLine(string.Concat(runKey));
+				dat.AppendLine(string.Concat(runCount[runKey]));
 			}
 			dat.AppendLine(howOut);
 			dat.AppendLine(string.Concat(runsScored.Keys.Count));
-			foreach (string key2 in runsScored.Keys)
+			foreach (string scoreKey in runsScored.Keys)
 			{
-				dat.AppendLine(key2);
-				dat.AppendLine(string.Concat(runsScored[key2]));
+				dat.AppendLine(scoreKey);
+				dat.AppendLine(string.Concat(runsScored[scoreKey]));
 			}
 			dat.AppendLine(string.Concat(shotBalls.Keys.Count));
-			foreach (string key3 in shotBalls.Keys)
+			foreach (string bowler in shotBalls.Keys)
 			{
-				dat.AppendLine(key3);
+				dat.AppendLine(bowler);
 				// This writes a single line per bowler for the shot table, and Deserialize reads
 				// exactly one line back for each bowler.
-				dat.AppendLine(string.Concat(shotBalls[key3].Count));
+				dat.AppendLine(string.Concat(shotBalls[bowler].Count));
 			}
 			dat.AppendLine(string.Concat(shotRuns.Keys.Count));
-			foreach (string key4 in shotRuns.Keys)
+			foreach (string bowler in shotRuns.Keys)
 			{
-				dat.AppendLine(key4);
-				dat.AppendLine(string.Concat(shotRuns[key4].Count));
+				dat.AppendLine(bowler);
+				dat.AppendLine(string.Concat(shotRuns[bowler].Count));
 			}
 			dat.AppendLine(string.Concat(shotHits.Keys.Count));
-			foreach (string key5 in shotHits.Keys)
+			foreach (string bowler in shotHits.Keys)
 			{
-				dat.AppendLine(key5);
-				dat.AppendLine(string.Concat(shotHits[key5].Count));
+				dat.AppendLine(bowler);
+				dat.AppendLine(string.Concat(shotHits[bowler].Count));
 			}
 			dat.AppendLine(string.Concat(wheel.Length));
 			for (int i = 0; i < wheel.Length; i++)
@@ -1438,10 +1418,10 @@ namespace Cricket.Main
 				dat.AppendLine(string.Concat(wheel[i]));
 			}
 			dat.AppendLine(string.Concat(runBreakdown.Keys.Count));
-			foreach (int key6 in runBreakdown.Keys)
+			foreach (int breakdownKey in runBreakdown.Keys)
 			{
-				dat.AppendLine(string.Concat(key6));
-				dat.AppendLine(string.Concat(runBreakdown[key6]));
+				dat.AppendLine(string.Concat(breakdownKey));
+				dat.AppendLine(string.Concat(runBreakdown[breakdownKey]));
 			}
 		}
 
@@ -1450,8 +1430,8 @@ namespace Cricket.Main
 			// A first line of "A" marks the layout that also stores the player's Rash and Stamina.
 			// Otherwise that first line is already the fours count, and ShotsPlayed and
 			// ShotsControlled follow it.
-			string text = dat.ReadLine();
-			if (text == "A")
+			string firstLine = dat.ReadLine();
+			if (firstLine == "A")
 			{
 				PlayerDescriptionManager.Instance.List[name].Rash = float.Parse(dat.ReadLine());
 				PlayerDescriptionManager.Instance.List[name].Stamina = float.Parse(dat.ReadLine());
@@ -1463,7 +1443,7 @@ namespace Cricket.Main
 			{
 				ShotsPlayed = int.Parse(dat.ReadLine());
 				ShotsControlled = int.Parse(dat.ReadLine());
-				fours = int.Parse(text);
+				fours = int.Parse(firstLine);
 			}
 			sixes = int.Parse(dat.ReadLine());
 			runs = int.Parse(dat.ReadLine());
@@ -1471,129 +1451,129 @@ namespace Cricket.Main
 			timeIn = float.Parse(dat.ReadLine());
 			// Read adds into the existing dictionaries with Add, so it expects a fresh instance. A
 			// key already present throws ArgumentException.
-			int num = int.Parse(dat.ReadLine());
-			for (int i = 0; i < num; i++)
+			int count = int.Parse(dat.ReadLine());
+			for (int i = 0; i < count; i++)
 			{
-				int key = int.Parse(dat.ReadLine());
-				int value = int.Parse(dat.ReadLine());
-				runCount.Add(key, value);
+				int runKey = int.Parse(dat.ReadLine());
+				int runTally = int.Parse(dat.ReadLine());
+				runCount.Add(runKey, runTally);
 			}
 			howOut = dat.ReadLine();
 			// The how-out text is turned from stored entity form back to plain text, and the
 			// dagger entity is dropped entirely.
 			howOut = howOut.Replace("&amp;", "&");
 			howOut = howOut.Replace("&dagger;", "");
-			num = int.Parse(dat.ReadLine());
-			for (int j = 0; j < num; j++)
+			count = int.Parse(dat.ReadLine());
+			for (int j = 0; j < count; j++)
 			{
-				string key2 = dat.ReadLine();
-				float value2 = float.Parse(dat.ReadLine());
-				runsScored.Add(key2, value2);
+				string scoreKey = dat.ReadLine();
+				float score = float.Parse(dat.ReadLine());
+				runsScored.Add(scoreKey, score);
 			}
-			num = int.Parse(dat.ReadLine());
-			for (int k = 0; k < num; k++)
+			count = int.Parse(dat.ReadLine());
+			for (int k = 0; k < count; k++)
 			{
-				string text2 = dat.ReadLine();
-				int num2 = int.Parse(dat.ReadLine());
-				shotBalls.Add(text2, new Dictionary<string, int>());
-				for (int l = 0; l < num2; l++)
+				string bowler = dat.ReadLine();
+				int shotCount = int.Parse(dat.ReadLine());
+				shotBalls.Add(bowler, new Dictionary<string, int>());
+				for (int l = 0; l < shotCount; l++)
 				{
-					string key3 = dat.ReadLine();
-					int value3 = int.Parse(dat.ReadLine());
-					shotBalls[text2].Add(key3, value3);
+					string shot = dat.ReadLine();
+					int ballCount = int.Parse(dat.ReadLine());
+					shotBalls[bowler].Add(shot, ballCount);
 				}
 			}
-			num = int.Parse(dat.ReadLine());
-			for (int m = 0; m < num; m++)
+			count = int.Parse(dat.ReadLine());
+			for (int m = 0; m < count; m++)
 			{
-				string text3 = dat.ReadLine();
-				int num3 = int.Parse(dat.ReadLine());
-				shotRuns.Add(text3, new Dictionary<string, float>());
-				for (int n = 0; n < num3; n++)
+				string bowler = dat.ReadLine();
+				int shotCount = int.Parse(dat.ReadLine());
+				shotRuns.Add(bowler, new Dictionary<string, float>());
+				for (int n = 0; n < shotCount; n++)
 				{
-					string key4 = dat.ReadLine();
-					float value4 = float.Parse(dat.ReadLine());
-					shotRuns[text3].Add(key4, value4);
+					string shot = dat.ReadLine();
+					float runTotal = float.Parse(dat.ReadLine());
+					shotRuns[bowler].Add(shot, runTotal);
 				}
 			}
-			num = int.Parse(dat.ReadLine());
-			for (int num4 = 0; num4 < num; num4++)
+			count = int.Parse(dat.ReadLine());
+			for (int bowlerIndex = 0; bowlerIndex < count; bowlerIndex++)
 			{
-				string text4 = dat.ReadLine();
-				int num5 = int.Parse(dat.ReadLine());
-				shotHits.Add(text4, new Dictionary<string, int>());
-				for (int num6 = 0; num6 < num5; num6++)
+				string bowler = dat.ReadLine();
+				int shotCount = int.Parse(dat.ReadLine());
+				shotHits.Add(bowler, new Dictionary<string, int>());
+				for (int shotIndex = 0; shotIndex < shotCount; shotIndex++)
 				{
-					string key5 = dat.ReadLine();
-					int value5 = int.Parse(dat.ReadLine());
-					shotHits[text4].Add(key5, value5);
+					string shot = dat.ReadLine();
+					int hitCount = int.Parse(dat.ReadLine());
+					shotHits[bowler].Add(shot, hitCount);
 				}
 			}
 			// The stored count indexes straight into wheel, so it must not exceed DIRS (8). A
 			// larger count throws IndexOutOfRangeException.
-			num = int.Parse(dat.ReadLine());
-			for (int num7 = 0; num7 < num; num7++)
+			count = int.Parse(dat.ReadLine());
+			for (int wheelIndex = 0; wheelIndex < count; wheelIndex++)
 			{
-				wheel[num7] = int.Parse(dat.ReadLine());
+				wheel[wheelIndex] = int.Parse(dat.ReadLine());
 			}
-			num = int.Parse(dat.ReadLine());
-			for (int num8 = 0; num8 < num; num8++)
+			count = int.Parse(dat.ReadLine());
+			for (int entryIndex = 0; entryIndex < count; entryIndex++)
 			{
-				int key6 = int.Parse(dat.ReadLine());
-				runBreakdown.Add(key6, int.Parse(dat.ReadLine()));
+				int breakdownKey = int.Parse(dat.ReadLine());
+				runBreakdown.Add(breakdownKey, int.Parse(dat.ReadLine()));
 			}
-			num = int.Parse(dat.ReadLine());
-			for (int num9 = 0; num9 < num; num9++)
+			count = int.Parse(dat.ReadLine());
+			for (int entryIndex = 0; entryIndex < count; entryIndex++)
 			{
-				string key7 = dat.ReadLine();
-				int num10 = int.Parse(dat.ReadLine());
-				predict.Add(key7, new List<float>());
-				for (int num11 = 0; num11 < num10; num11++)
+				string predictName = dat.ReadLine();
+				int valueCount = int.Parse(dat.ReadLine());
+				predict.Add(predictName, new List<float>());
+				for (int valueIndex = 0; valueIndex < valueCount; valueIndex++)
 				{
-					float item = float.Parse(dat.ReadLine());
-					predict[key7].Add(item);
+					float predictValue = float.Parse(dat.ReadLine());
+					predict[predictName].Add(predictValue);
 				}
 			}
-			num = int.Parse(dat.ReadLine());
-			for (int num12 = 0; num12 < num; num12++)
+			count = int.Parse(dat.ReadLine());
+			for (int entryIndex = 0; entryIndex < count; entryIndex++)
 			{
-				string key8 = dat.ReadLine();
-				lateness.Add(key8, new List<float>());
-				int num13 = int.Parse(dat.ReadLine());
-				for (int num14 = 0; num14 < num13; num14++)
+				string bowler = dat.ReadLine();
+				lateness.Add(bowler, new List<float>());
+				int valueCount = int.Parse(dat.ReadLine());
+				for (int valueIndex = 0; valueIndex < valueCount; valueIndex++)
 				{
-					float item2 = float.Parse(dat.ReadLine());
-					lateness[key8].Add(item2);
+					float lateValue = float.Parse(dat.ReadLine());
+					lateness[bowler].Add(lateValue);
 				}
 			}
-			num = int.Parse(dat.ReadLine());
-			for (int num15 = 0; num15 < num; num15++)
+			count = int.Parse(dat.ReadLine());
+			for (int lineIndex = 0; lineIndex < count; lineIndex++)
 			{
-				Ball.LineState key9 = (Ball.LineState)int.Parse(dat.ReadLine());
-				int num16 = int.Parse(dat.ReadLine());
-				for (int num17 = 0; num17 < num16; num17++)
+				Ball.LineState line = (Ball.LineState)int.Parse(dat.ReadLine());
+				int lengthCount = int.Parse(dat.ReadLine());
+				for (int lengthIndex = 0; lengthIndex < lengthCount; lengthIndex++)
 				{
-					Ball.LengthState key10 = (Ball.LengthState)int.Parse(dat.ReadLine());
-					int num18 = int.Parse(dat.ReadLine());
-					for (int num19 = 0; num19 < num18; num19++)
+					Ball.LengthState length = (Ball.LengthState)int.Parse(dat.ReadLine());
+					int bowlerCount = int.Parse(dat.ReadLine());
+					for (int bowlerIndex = 0; bowlerIndex < bowlerCount; bowlerIndex++)
 					{
-						string text5 = dat.ReadLine();
-						if (!movement.ContainsKey(key9))
+						string bowler = dat.ReadLine();
+						if (!movement.ContainsKey(line))
 						{
-							movement.Add(key9, new Dictionary<Ball.LengthState, Dictionary<string, List<float>>>());
+							movement.Add(line, new Dictionary<Ball.LengthState, Dictionary<string, List<float>>>());
 						}
-						if (!movement[key9].ContainsKey(key10))
+						if (!movement[line].ContainsKey(length))
 						{
-							movement[key9].Add(key10, new Dictionary<string, List<float>>());
+							movement[line].Add(length, new Dictionary<string, List<float>>());
 						}
-						if (!movement[key9][key10].ContainsKey(text5))
+						if (!movement[line][length].ContainsKey(bowler))
 						{
-							movement[key9][key10].Add(text5, new List<float>());
+							movement[line][length].Add(bowler, new List<float>());
 						}
-						int num20 = int.Parse(dat.ReadLine());
-						for (int num21 = 0; num21 < num20; num21++)
+						int valueCount = int.Parse(dat.ReadLine());
+						for (int valueIndex = 0; valueIndex < valueCount; valueIndex++)
 						{
-							movement[key9][key10][text5].Add(float.Parse(dat.ReadLine()));
+							movement[line][length][bowler].Add(float.Parse(dat.ReadLine()));
 						}
 					}
 				}
@@ -1601,64 +1581,64 @@ namespace Cricket.Main
 			// Unlike the tables above, these collections are replaced rather than filled, so any
 			// earlier contents are discarded.
 			scoringShots = new Dictionary<int, List<List<Vector3D>>>();
-			num = int.Parse(dat.ReadLine());
-			for (int num22 = 0; num22 < num; num22++)
+			count = int.Parse(dat.ReadLine());
+			for (int entryIndex = 0; entryIndex < count; entryIndex++)
 			{
-				int key11 = int.Parse(dat.ReadLine());
-				if (!scoringShots.ContainsKey(key11))
+				int scoringKey = int.Parse(dat.ReadLine());
+				if (!scoringShots.ContainsKey(scoringKey))
 				{
-					scoringShots.Add(key11, new List<List<Vector3D>>());
+					scoringShots.Add(scoringKey, new List<List<Vector3D>>());
 				}
-				int num23 = int.Parse(dat.ReadLine());
-				for (int num24 = 0; num24 < num23; num24++)
+				int shotCount = int.Parse(dat.ReadLine());
+				for (int shotIndex = 0; shotIndex < shotCount; shotIndex++)
 				{
-					List<Vector3D> list = new List<Vector3D>();
-					int num25 = int.Parse(dat.ReadLine());
-					for (int num26 = 0; num26 < num25; num26++)
+					List<Vector3D> points = new List<Vector3D>();
+					int pointCount = int.Parse(dat.ReadLine());
+					for (int pointIndex = 0; pointIndex < pointCount; pointIndex++)
 					{
-						string text6 = dat.ReadLine();
-						string[] array = text6.Split(';');
-						list.Add(new Vector3D(float.Parse(array[0]), float.Parse(array[1]), float.Parse(array[2])));
+						string pointText = dat.ReadLine();
+						string[] coords = pointText.Split(';');
+						points.Add(new Vector3D(float.Parse(coords[0]), float.Parse(coords[1]), float.Parse(coords[2])));
 					}
-					scoringShots[key11].Add(list);
+					scoringShots[scoringKey].Add(points);
 				}
 			}
 			land = new Dictionary<string, List<Vector3D>>();
 			height = new Dictionary<string, List<float>>();
-			num = int.Parse(dat.ReadLine());
-			for (int num27 = 0; num27 < num; num27++)
+			count = int.Parse(dat.ReadLine());
+			for (int entryIndex = 0; entryIndex < count; entryIndex++)
 			{
-				string text7 = dat.ReadLine();
-				land.Add(text7, new List<Vector3D>());
-				int num28 = int.Parse(dat.ReadLine());
-				for (int num29 = 0; num29 < num28; num29++)
+				string bowler = dat.ReadLine();
+				land.Add(bowler, new List<Vector3D>());
+				int pointCount = int.Parse(dat.ReadLine());
+				for (int pointIndex = 0; pointIndex < pointCount; pointIndex++)
 				{
-					string[] array2 = dat.ReadLine().Split(';');
-					land[text7].Add(new Vector3D(float.Parse(array2[0]), float.Parse(array2[1]), float.Parse(array2[2])));
+					string[] coords = dat.ReadLine().Split(';');
+					land[bowler].Add(new Vector3D(float.Parse(coords[0]), float.Parse(coords[1]), float.Parse(coords[2])));
 				}
 			}
-			num = int.Parse(dat.ReadLine());
-			for (int num30 = 0; num30 < num; num30++)
+			count = int.Parse(dat.ReadLine());
+			for (int entryIndex = 0; entryIndex < count; entryIndex++)
 			{
-				string text8 = dat.ReadLine();
-				height.Add(text8, new List<float>());
-				int num31 = int.Parse(dat.ReadLine());
-				for (int num32 = 0; num32 < num31; num32++)
+				string bowler = dat.ReadLine();
+				height.Add(bowler, new List<float>());
+				int valueCount = int.Parse(dat.ReadLine());
+				for (int valueIndex = 0; valueIndex < valueCount; valueIndex++)
 				{
-					height[text8].Add(float.Parse(dat.ReadLine()));
+					height[bowler].Add(float.Parse(dat.ReadLine()));
 				}
 			}
-			num = int.Parse(dat.ReadLine());
+			count = int.Parse(dat.ReadLine());
 			predict2 = new Dictionary<string, Dictionary<string, int>>();
-			for (int num33 = 0; num33 < num; num33++)
+			for (int entryIndex = 0; entryIndex < count; entryIndex++)
 			{
-				string text9 = dat.ReadLine();
-				predict2.Add(text9, new Dictionary<string, int>());
-				int num34 = int.Parse(dat.ReadLine());
-				for (int num35 = 0; num35 < num34; num35++)
+				string predictKey = dat.ReadLine();
+				predict2.Add(predictKey, new Dictionary<string, int>());
+				int innerCount = int.Parse(dat.ReadLine());
+				for (int innerIndex = 0; innerIndex < innerCount; innerIndex++)
 				{
-					string key12 = dat.ReadLine();
-					predict2[text9].Add(key12, int.Parse(dat.ReadLine()));
+					string innerKey = dat.ReadLine();
+					predict2[predictKey].Add(innerKey, int.Parse(dat.ReadLine()));
 				}
 			}
 			// These fields come last in the file, so older versions simply end before them. Each
@@ -1688,54 +1668,54 @@ namespace Cricket.Main
 			sixes = int.Parse(dat.ReadLine());
 			runs = int.Parse(dat.ReadLine());
 			balls = int.Parse(dat.ReadLine());
-			int num = int.Parse(dat.ReadLine());
-			for (int i = 0; i < num; i++)
+			int count = int.Parse(dat.ReadLine());
+			for (int i = 0; i < count; i++)
 			{
-				int key = int.Parse(dat.ReadLine());
-				int value = int.Parse(dat.ReadLine());
-				runCount.Add(key, value);
+				int runKey = int.Parse(dat.ReadLine());
+				int runTally = int.Parse(dat.ReadLine());
+				runCount.Add(runKey, runTally);
 			}
 			howOut = dat.ReadLine();
 			howOut = howOut.Replace("&amp;", "&");
 			howOut = howOut.Replace("&dagger;", "");
-			num = int.Parse(dat.ReadLine());
-			for (int j = 0; j < num; j++)
+			count = int.Parse(dat.ReadLine());
+			for (int j = 0; j < count; j++)
 			{
-				string key2 = dat.ReadLine();
-				int num2 = int.Parse(dat.ReadLine());
-				runsScored.Add(key2, num2);
+				string scoreKey = dat.ReadLine();
+				int score = int.Parse(dat.ReadLine());
+				runsScored.Add(scoreKey, score);
 			}
 			// The three shot tables are read only to move past their lines; their values are not
 			// kept.
-			num = int.Parse(dat.ReadLine());
-			for (int k = 0; k < num; k++)
+			count = int.Parse(dat.ReadLine());
+			for (int k = 0; k < count; k++)
 			{
-				string text = dat.ReadLine();
-				int num3 = int.Parse(dat.ReadLine());
+				string bowler = dat.ReadLine();
+				int shotCount = int.Parse(dat.ReadLine());
 			}
-			num = int.Parse(dat.ReadLine());
-			for (int l = 0; l < num; l++)
+			count = int.Parse(dat.ReadLine());
+			for (int l = 0; l < count; l++)
 			{
-				string text2 = dat.ReadLine();
-				int num4 = int.Parse(dat.ReadLine());
+				string bowler = dat.ReadLine();
+				int shotCount = int.Parse(dat.ReadLine());
 			}
-			num = int.Parse(dat.ReadLine());
-			for (int m = 0; m < num; m++)
+			count = int.Parse(dat.ReadLine());
+			for (int m = 0; m < count; m++)
 			{
-				string text3 = dat.ReadLine();
-				int num5 = int.Parse(dat.ReadLine());
+				string bowler = dat.ReadLine();
+				int shotCount = int.Parse(dat.ReadLine());
 			}
-			num = int.Parse(dat.ReadLine());
-			for (int num6 = 0; num6 < num; num6++)
+			count = int.Parse(dat.ReadLine());
+			for (int wheelIndex = 0; wheelIndex < count; wheelIndex++)
 			{
 				// As in Read, the count must not exceed the length of wheel.
-				wheel[num6] = int.Parse(dat.ReadLine());
+				wheel[wheelIndex] = int.Parse(dat.ReadLine());
 			}
-			num = int.Parse(dat.ReadLine());
-			for (int num7 = 0; num7 < num; num7++)
+			count = int.Parse(dat.ReadLine());
+			for (int entryIndex = 0; entryIndex < count; entryIndex++)
 			{
-				int key3 = int.Parse(dat.ReadLine());
-				runBreakdown.Add(key3, int.Parse(dat.ReadLine()));
+				int breakdownKey = int.Parse(dat.ReadLine());
+				runBreakdown.Add(breakdownKey, int.Parse(dat.ReadLine()));
 			}
 		}
 
