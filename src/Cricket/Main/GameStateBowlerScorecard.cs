@@ -129,56 +129,56 @@ namespace Cricket.Main
 
 		public override void CreateMenu(bool onlyList = false)
 		{
-			int num = Parent.InningNumber;
+			int lastInning = Parent.InningNumber;
 			// This clamps InningNumber to the last innings that has statistics. The same clamp
 			// appears in CreateMenu, ProcessInput and ProcessVisual, so all three must change
 			// together.
-			while (num >= Parent.InningStatistics.Length)
+			while (lastInning >= Parent.InningStatistics.Length)
 			{
-				num--;
+				lastInning--;
 			}
-			while (num > 0 && Parent.InningStatistics[num] == null)
+			while (lastInning > 0 && Parent.InningStatistics[lastInning] == null)
 			{
-				num--;
+				lastInning--;
 			}
 			if (Parent.IsSplit && Parent.SplitCount > 0)
 			{
-				num = 1;
+				lastInning = 1;
 			}
-			string text = ((this.iIdx != -1) ? Parent.InningStatistics[iIdx].Team2 : null);
+			string team2Name = ((this.iIdx != -1) ? Parent.InningStatistics[iIdx].Team2 : null);
 
 			this._option = new List<MenuOption>();
-			if (num > 0 && this.ingame)
+			if (lastInning > 0 && this.ingame)
 			{
 				// These are the page buttons. Previous is enabled when iIdx > 0, and next is
 				// enabled while iIdx is below the clamped last innings. They only appear in game
 				// and once there is more than one innings.
-				base.AddMultioptionButton(155, 8, OpenGL.INNER_WIDTH - 190 + 35, UIHeader.HEADER_HEIGHT - 8, 0, this.iIdx > 0, 1, this.iIdx < num, null, null, null, 9999, null);
+				base.AddMultioptionButton(155, 8, OpenGL.INNER_WIDTH - 190 + 35, UIHeader.HEADER_HEIGHT - 8, 0, this.iIdx > 0, 1, this.iIdx < lastInning, null, null, null, 9999, null);
 			}
 		}
 
 		public override void ProcessInput(float ms)
 		{
-			int num = Parent.InningNumber;
-			while (num >= Parent.InningStatistics.Length)
+			int lastInning = Parent.InningNumber;
+			while (lastInning >= Parent.InningStatistics.Length)
 			{
-				num--;
+				lastInning--;
 			}
-			while (num > 0 && Parent.InningStatistics[num] == null)
+			while (lastInning > 0 && Parent.InningStatistics[lastInning] == null)
 			{
-				num--;
+				lastInning--;
 			}
-			int num2 = num;
+			int latestInning = lastInning;
 			if (Parent.IsSplit && Parent.SplitCount > 0)
 			{
-				num = 1;
+				lastInning = 1;
 			}
 			if (firstRun)
 			{
 				// The starting page uses the clamp taken before the split override. In split mode
 				// the paging limit is forced to 1, but the first page shown is still the latest
 				// real innings.
-				this.iIdx = num2;				
+				this.iIdx = latestInning;				
 				// The first bowler is seeded so an innings that has not bowled a ball still lists
 				// the current bowler.
 				if (Parent.InningStatistics[this.iIdx].BowlingOrder.Count == 0)
@@ -193,18 +193,18 @@ namespace Cricket.Main
 
 			this.ProcessESC(true, null, delegate
 			{
-				GameState[] array = Parent.State.ToArray();
-				bool flag = false;
-				for (int i = 0; i < array.Length; i++)
+				GameState[] states = Parent.State.ToArray();
+				bool matchScreenOpen = false;
+				for (int i = 0; i < states.Length; i++)
 				{
-					if (array[i].GetType() == typeof(GameStateEndOfMatch) || array[i].GetType() == typeof(GameStateMatchState))
+					if (states[i].GetType() == typeof(GameStateEndOfMatch) || states[i].GetType() == typeof(GameStateMatchState))
 					{
-						flag = true;
+						matchScreenOpen = true;
 					}
 				}
 				// When this screen was opened to pick a bowler, it pops itself, shows the ad, and
 				// only then pushes the choose-bowler screen.
-				if (this.choose && !flag)
+				if (this.choose && !matchScreenOpen)
 				{
 					Parent.RemoveState();
 					MainActivity.Instance.ShowAds(() =>
@@ -220,17 +220,17 @@ namespace Cricket.Main
 				{
 					if (Parent.State.Count > 0)
 					{
-						bool flag2 = false;
-						for (int i = 0; i < array.Length; i++)
+						bool menuOpen = false;
+						for (int i = 0; i < states.Length; i++)
 						{
-							if (array[i].GetType().IsSubclassOf(typeof(GameStateMenu)))
+							if (states[i].GetType().IsSubclassOf(typeof(GameStateMenu)))
 							{
-								flag2 = true;
+								menuOpen = true;
 							}
 						}
 						// Deeper menu stacks just pop. Otherwise the state is swapped for
 						// choose-bowler once the ad has finished.
-						if ((array.Length > 2 && flag2) || flag)
+						if ((states.Length > 2 && menuOpen) || matchScreenOpen)
 						{
 							Parent.RemoveState();
 							return;
@@ -263,7 +263,7 @@ namespace Cricket.Main
 						}
 						break;
 					case 1:
-						if (this.iIdx < num)
+						if (this.iIdx < lastInning)
 						{
 							this.iIdx++;
 							this.CreateMenu(false);
@@ -330,253 +330,253 @@ namespace Cricket.Main
 					{
 						this.ForceESC(null);
 					}, null, false, null, GameState.AnimatingOut);
-					int num = 0;
-					int num2 = 0;
-					int num3 = 0;
-					int num4 = 0;
-					int num5 = 0;
-					int num6 = 0;
-					int num7 = 0;
+					int oversWidth = 0;
+					int maidensWidth = 0;
+					int runsWidth = 0;
+					int wicketsWidth = 0;
+					int economyWidth = 0;
+					int widesWidth = 0;
+					int noBallsWidth = 0;
 					// The first pass measures the widest value in each column across all bowlers,
 					// so every row shares the same column x positions.
 					for (int i = 0; i < this.Parent.InningStatistics[this.iIdx].BowlingOrder.Count; i++)
 					{
-						string text = this.Parent.InningStatistics[this.iIdx].BowlingOrder[i];
-						if (this.Parent.InningStatistics[this.iIdx].Bowler.ContainsKey(text))
+						string bowlerName = this.Parent.InningStatistics[this.iIdx].BowlingOrder[i];
+						if (this.Parent.InningStatistics[this.iIdx].Bowler.ContainsKey(bowlerName))
 						{
-							Size size = defaultFont.Measure(this.Parent.InningStatistics[this.iIdx].Bowler[text].Over.Count.ToString() ?? "");
-							if (size.Width > num)
+							Size size = defaultFont.Measure(this.Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Over.Count.ToString() ?? "");
+							if (size.Width > oversWidth)
 							{
-								num = size.Width;
+								oversWidth = size.Width;
 							}
-							size = defaultFont.Measure(this.Parent.InningStatistics[this.iIdx].Bowler[text].Maidens.ToString() ?? "");
-							if (size.Width > num2)
+							size = defaultFont.Measure(this.Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Maidens.ToString() ?? "");
+							if (size.Width > maidensWidth)
 							{
-								num2 = size.Width;
+								maidensWidth = size.Width;
 							}
-							size = defaultFont.Measure(this.Parent.InningStatistics[this.iIdx].Bowler[text].Runs.ToString() ?? "");
-							if (size.Width > num3)
+							size = defaultFont.Measure(this.Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Runs.ToString() ?? "");
+							if (size.Width > runsWidth)
 							{
-								num3 = size.Width;
+								runsWidth = size.Width;
 							}
-							size = defaultFont.Measure(this.Parent.InningStatistics[this.iIdx].Bowler[text].Wickets.ToString() ?? "");
-							if (size.Width > num4)
+							size = defaultFont.Measure(this.Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Wickets.ToString() ?? "");
+							if (size.Width > wicketsWidth)
 							{
-								num4 = size.Width;
+								wicketsWidth = size.Width;
 							}
-							size = defaultFont.Measure(this.Parent.InningStatistics[this.iIdx].Bowler[text].Economy.ToString("f2"));
-							if (size.Width > num5)
+							size = defaultFont.Measure(this.Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Economy.ToString("f2"));
+							if (size.Width > economyWidth)
 							{
-								num5 = size.Width;
+								economyWidth = size.Width;
 							}
-							size = defaultFont.Measure(this.Parent.InningStatistics[this.iIdx].Bowler[text].Wides.ToString() ?? "");
-							if (size.Width > num6)
+							size = defaultFont.Measure(this.Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Wides.ToString() ?? "");
+							if (size.Width > widesWidth)
 							{
-								num6 = size.Width;
+								widesWidth = size.Width;
 							}
-							size = defaultFont.Measure(this.Parent.InningStatistics[this.iIdx].Bowler[text].NoBalls.ToString() ?? "");
-							if (size.Width > num7)
+							size = defaultFont.Measure(this.Parent.InningStatistics[this.iIdx].Bowler[bowlerName].NoBalls.ToString() ?? "");
+							if (size.Width > noBallsWidth)
 							{
-								num7 = size.Width;
+								noBallsWidth = size.Width;
 							}
 						}
 					}
 					// Each column is at least as wide as a fixed number of zeros: 6 for the first,
 					// 4 for the rest. This keeps the headers from crowding when values are short.
-					num = Math.Max(num, 6 * defaultFont.Measure("0").Width);
-					num2 = Math.Max(num2, 4 * defaultFont.Measure("0").Width);
-					num3 = Math.Max(num3, 4 * defaultFont.Measure("0").Width);
-					num4 = Math.Max(num4, 4 * defaultFont.Measure("0").Width);
-					num5 = Math.Max(num5, 4 * defaultFont.Measure("0").Width);
-					num6 = Math.Max(num6, 4 * defaultFont.Measure("0").Width);
-					num7 = Math.Max(num7, 4 * defaultFont.Measure("0").Width);
+					oversWidth = Math.Max(oversWidth, 6 * defaultFont.Measure("0").Width);
+					maidensWidth = Math.Max(maidensWidth, 4 * defaultFont.Measure("0").Width);
+					runsWidth = Math.Max(runsWidth, 4 * defaultFont.Measure("0").Width);
+					wicketsWidth = Math.Max(wicketsWidth, 4 * defaultFont.Measure("0").Width);
+					economyWidth = Math.Max(economyWidth, 4 * defaultFont.Measure("0").Width);
+					widesWidth = Math.Max(widesWidth, 4 * defaultFont.Measure("0").Width);
+					noBallsWidth = Math.Max(noBallsWidth, 4 * defaultFont.Measure("0").Width);
 					// The vertical translates are +5 here, -5 after the rows, -5 before the totals
 					// and +5 at the end. They net to zero and must stay balanced.
 					GL.Translate(0f, 5f, 0f);
-					Size size2 = defaultFont.Measure("B");
-					int num8 = 20;
-					int num9 = 50;
-					int num10 = 60;
-					int num11 = (OpenGL.INNER_WIDTH - num9 * 2 - 150) / 6;
+					Size textSize = defaultFont.Measure("B");
+					int columnGap = 20;
+					int margin = 50;
+					int tableTop = 60;
+					int columnStep = (OpenGL.INNER_WIDTH - margin * 2 - 150) / 6;
 					OpenGL.Color3(1f, 1f, 0f);
 					OpenGL.SetColour(Color.Yellow, false);
 					// Columns are right-aligned from INNER_WIDTH - 27. Each column further left
 					// subtracts the earlier widths plus a 20-pixel gap. Headers and cells use the
 					// same subtraction order, so change both together or they drift apart.
-					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - defaultFont.Measure("ECO").Width), (float)(num10 + 3), "ECO", false);
-					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - num - num8 - defaultFont.Measure("NB").Width), (float)(num10 + 3), "NB", false);
-					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - num - num8 - num2 - num8 - defaultFont.Measure("WD").Width), (float)(num10 + 3), "WD", false);
-					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - num - num8 - num2 - num8 - num3 - num8 - defaultFont.Measure("W").Width), (float)(num10 + 3), "W", false);
-					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - num - num8 - num2 - num8 - num3 - num8 - num4 - num8 - defaultFont.Measure("R").Width), (float)(num10 + 3), "R", false);
-					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - num - num8 - num2 - num8 - num3 - num8 - num4 - num8 - num5 - num8 - defaultFont.Measure("M").Width), (float)(num10 + 3), "M", false);
-					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - num - num8 - num2 - num8 - num3 - num8 - num4 - num8 - num5 - num8 - num6 - num8 - defaultFont.Measure("O").Width), (float)(num10 + 3), "O", false);
+					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - defaultFont.Measure("ECO").Width), (float)(tableTop + 3), "ECO", false);
+					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - oversWidth - columnGap - defaultFont.Measure("NB").Width), (float)(tableTop + 3), "NB", false);
+					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - oversWidth - columnGap - maidensWidth - columnGap - defaultFont.Measure("WD").Width), (float)(tableTop + 3), "WD", false);
+					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - oversWidth - columnGap - maidensWidth - columnGap - runsWidth - columnGap - defaultFont.Measure("W").Width), (float)(tableTop + 3), "W", false);
+					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - oversWidth - columnGap - maidensWidth - columnGap - runsWidth - columnGap - wicketsWidth - columnGap - defaultFont.Measure("R").Width), (float)(tableTop + 3), "R", false);
+					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - oversWidth - columnGap - maidensWidth - columnGap - runsWidth - columnGap - wicketsWidth - columnGap - economyWidth - columnGap - defaultFont.Measure("M").Width), (float)(tableTop + 3), "M", false);
+					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - oversWidth - columnGap - maidensWidth - columnGap - runsWidth - columnGap - wicketsWidth - columnGap - economyWidth - columnGap - widesWidth - columnGap - defaultFont.Measure("O").Width), (float)(tableTop + 3), "O", false);
 					OpenGL.SetColour(Color.White, false);
 					// The row height is the font height plus 20, capped so 11 rows fit in the
 					// space left. For example, with INNER_HEIGHT 480 the cap is (480 - 105) / 11 =
 					// 34.
-					int num12 = Math.Min(size2.Height + 20, (OpenGL.INNER_HEIGHT - 40 - 65) / 11);
-					int num13 = 0;
-					int num14 = Parent.InningNumber;
-					while (num14 >= Parent.InningStatistics.Length)
+					int rowHeight = Math.Min(textSize.Height + 20, (OpenGL.INNER_HEIGHT - 40 - 65) / 11);
+					int row = 0;
+					int lastInning = Parent.InningNumber;
+					while (lastInning >= Parent.InningStatistics.Length)
 					{
-						num14--;
+						lastInning--;
 					}
-					while (num14 > 0 && Parent.InningStatistics[num14] == null)
+					while (lastInning > 0 && Parent.InningStatistics[lastInning] == null)
 					{
-						num14--;
+						lastInning--;
 					}
 					if (Parent.IsSplit && Parent.SplitCount > 0)
 					{
-						num14 = 1;
+						lastInning = 1;
 					}
 					for (int j = 0; j < Parent.InningStatistics[iIdx].BowlingOrder.Count; j++)
 					{
-						string text2 = Parent.InningStatistics[this.iIdx].BowlingOrder[j];
-						if (Parent.InningStatistics[this.iIdx].Bowler.ContainsKey(text2))
+						string shownName = Parent.InningStatistics[this.iIdx].BowlingOrder[j];
+						if (Parent.InningStatistics[this.iIdx].Bowler.ContainsKey(shownName))
 						{
-							string text3 = text2;
+							string bowlerName = shownName;
 							// Multi-word names keep only the first initial, so "Alpha Beta Gamma"
 							// is drawn as "A Beta Gamma". Lookups still use the full name in
 							// text3.
-							string[] array = text2.Split(new char[] { ' ' });
-							if (array.Length > 1)
+							string[] nameParts = shownName.Split(new char[] { ' ' });
+							if (nameParts.Length > 1)
 							{
-								text2 = array[0][0].ToString() ?? "";
-								for (int k = 1; k < array.Length; k++)
+								shownName = nameParts[0][0].ToString() ?? "";
+								for (int k = 1; k < nameParts.Length; k++)
 								{
-									text2 = text2 + " " + array[k];
+									shownName = shownName + " " + nameParts[k];
 								}
 							}
 							// Only bowlers with a positive skill are listed, and only if they have
 							// bowled an over or an over is in progress.
-							if (PlayerDescriptionManager.Instance.GetDescription(text3).Skill > 0f && (Parent.InningStatistics[this.iIdx].Bowler[text3].Over.Count > 0 || Parent.InningStatistics[num14].CurrentOver != null))
+							if (PlayerDescriptionManager.Instance.GetDescription(bowlerName).Skill > 0f && (Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Over.Count > 0 || Parent.InningStatistics[lastInning].CurrentOver != null))
 							{
 								// Row backgrounds alternate by visible row count, not by position
 								// in the bowling order, because skipped bowlers do not advance
 								// num13.
-								if (num13 % 2 == 0)
+								if (row % 2 == 0)
 								{
-									UICore.DrawRowAlternate(20, num10 + 2 + num12 + (num13 - 1) * num12, OpenGL.INNER_WIDTH - 20, num10 + num12 + num13 * num12);
+									UICore.DrawRowAlternate(20, tableTop + 2 + rowHeight + (row - 1) * rowHeight, OpenGL.INNER_WIDTH - 20, tableTop + rowHeight + row * rowHeight);
 								}
 								else
 								{
-									UICore.DrawRowPrimary(20, num10 + 2 + num12 + (num13 - 1) * num12, OpenGL.INNER_WIDTH - 20, num10 + num12 + num13 * num12);
+									UICore.DrawRowPrimary(20, tableTop + 2 + rowHeight + (row - 1) * rowHeight, OpenGL.INNER_WIDTH - 20, tableTop + rowHeight + row * rowHeight);
 								}
 								GL.Translate(15f, 0f, 0f);
 								OpenGL.SetColour(Color.White, false);
 								// The text baseline is lifted 5 pixels for this row and restored
 								// after it.
-								num10 -= 5;
-								if (text3.CompareTo(Parent.Bowler.Name) == 0)
+								tableTop -= 5;
+								if (bowlerName.CompareTo(Parent.Bowler.Name) == 0)
 								{
 									OpenGL.SetColour(Color.Yellow, false);
-									Theme.DefaultFont.Render(15f, (float)(num10 + num12 + num13 * num12 - 2), text2, false);
+									Theme.DefaultFont.Render(15f, (float)(tableTop + rowHeight + row * rowHeight - 2), shownName, false);
 									// The current over is added to the current bowler's list only
 									// for this row, so OverSummary counts the partial over. It is
 									// removed again after the summary is drawn below.
-									if (this.iIdx == num14 && Parent.InningStatistics[this.iIdx].CurrentOver != null)
+									if (this.iIdx == lastInning && Parent.InningStatistics[this.iIdx].CurrentOver != null)
 									{
-										Parent.InningStatistics[this.iIdx].Bowler[text3].Over.Add(Parent.InningStatistics[this.iIdx].CurrentOver);
+										Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Over.Add(Parent.InningStatistics[this.iIdx].CurrentOver);
 									}
 								}
 								else
 								{
-									Theme.DefaultFont.Render(15f, (float)(num10 + num12 + num13 * num12 - 2), text2, false);
+									Theme.DefaultFont.Render(15f, (float)(tableTop + rowHeight + row * rowHeight - 2), shownName, false);
 								}
 								GL.Translate(-15f, 0f, 0f);
 								// Recalculate runs before Economy is read, so the figure reflects
 								// the over that was added temporarily. A simulated innings keeps the
 								// figures the simulation gave its bowlers (the fast one's overs are
 								// blank balls), but for an over in progress, bowled ball by ball.
-								if (this.calc && (!Parent.InningStatistics[this.iIdx].Simulated || text3.CompareTo(Parent.Bowler.Name) == 0 && Parent.InningStatistics[num14].CurrentOver != null && Parent.InningStatistics[num14].CurrentOver.Ball.Count > 0))
+								if (this.calc && (!Parent.InningStatistics[this.iIdx].Simulated || bowlerName.CompareTo(Parent.Bowler.Name) == 0 && Parent.InningStatistics[lastInning].CurrentOver != null && Parent.InningStatistics[lastInning].CurrentOver.Ball.Count > 0))
 								{
-									Parent.InningStatistics[this.iIdx].Bowler[text3].Recalculate();
+									Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Recalculate();
 								}
-								size2 = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[text3].Economy.ToString("f2") ?? "");
-								Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - size2.Width), (float)(num10 + num12 + num13 * num12 - 2), Parent.InningStatistics[this.iIdx].Bowler[text3].Economy.ToString("f2") ?? "", false);
-								size2 = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[text3].NoBalls.ToString() ?? "");
-								Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - size2.Width - num8 - num), (float)(num10 + num12 + num13 * num12 - 2), Parent.InningStatistics[this.iIdx].Bowler[text3].NoBalls.ToString() ?? "", false);
-								size2 = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[text3].Wides.ToString() ?? "");
-								Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - size2.Width - num8 - num - num8 - num2), (float)(num10 + num12 + num13 * num12 - 2), Parent.InningStatistics[this.iIdx].Bowler[text3].Wides.ToString() ?? "", false);
-								size2 = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[text3].Wickets.ToString() ?? "");
-								Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - size2.Width - num8 - num - num8 - num2 - num8 - num3), (float)(num10 + num12 + num13 * num12 - 2), Parent.InningStatistics[this.iIdx].Bowler[text3].Wickets.ToString() ?? "", false);
-								size2 = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[text3].Runs.ToString() ?? "");
-								Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - size2.Width - num8 - num - num8 - num2 - num8 - num3 - num8 - num4), (float)(num10 + num12 + num13 * num12 - 2), Parent.InningStatistics[this.iIdx].Bowler[text3].Runs.ToString() ?? "", false);
-								size2 = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[text3].Maidens.ToString() ?? "");
-								Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - size2.Width - num8 - num - num8 - num2 - num8 - num3 - num8 - num4 - num8 - num5), (float)(num10 + num12 + num13 * num12 - 2), Parent.InningStatistics[this.iIdx].Bowler[text3].Maidens.ToString() ?? "", false);
-								if (text3.CompareTo(Parent.Bowler.Name) == 0)
+								textSize = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Economy.ToString("f2") ?? "");
+								Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - textSize.Width), (float)(tableTop + rowHeight + row * rowHeight - 2), Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Economy.ToString("f2") ?? "", false);
+								textSize = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[bowlerName].NoBalls.ToString() ?? "");
+								Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - textSize.Width - columnGap - oversWidth), (float)(tableTop + rowHeight + row * rowHeight - 2), Parent.InningStatistics[this.iIdx].Bowler[bowlerName].NoBalls.ToString() ?? "", false);
+								textSize = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Wides.ToString() ?? "");
+								Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - textSize.Width - columnGap - oversWidth - columnGap - maidensWidth), (float)(tableTop + rowHeight + row * rowHeight - 2), Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Wides.ToString() ?? "", false);
+								textSize = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Wickets.ToString() ?? "");
+								Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - textSize.Width - columnGap - oversWidth - columnGap - maidensWidth - columnGap - runsWidth), (float)(tableTop + rowHeight + row * rowHeight - 2), Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Wickets.ToString() ?? "", false);
+								textSize = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Runs.ToString() ?? "");
+								Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - textSize.Width - columnGap - oversWidth - columnGap - maidensWidth - columnGap - runsWidth - columnGap - wicketsWidth), (float)(tableTop + rowHeight + row * rowHeight - 2), Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Runs.ToString() ?? "", false);
+								textSize = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Maidens.ToString() ?? "");
+								Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - textSize.Width - columnGap - oversWidth - columnGap - maidensWidth - columnGap - runsWidth - columnGap - wicketsWidth - columnGap - economyWidth), (float)(tableTop + rowHeight + row * rowHeight - 2), Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Maidens.ToString() ?? "", false);
+								if (bowlerName.CompareTo(Parent.Bowler.Name) == 0)
 								{
-									size2 = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[text3].OverSummary);
-									Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - size2.Width - num8 - num - num8 - num2 - num8 - num3 - num8 - num4 - num8 - num5 - num8 - num6), (float)(num10 + num12 + num13 * num12 - 2), Parent.InningStatistics[this.iIdx].Bowler[text3].OverSummary, false);
+									textSize = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[bowlerName].OverSummary);
+									Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - textSize.Width - columnGap - oversWidth - columnGap - maidensWidth - columnGap - runsWidth - columnGap - wicketsWidth - columnGap - economyWidth - columnGap - widesWidth), (float)(tableTop + rowHeight + row * rowHeight - 2), Parent.InningStatistics[this.iIdx].Bowler[bowlerName].OverSummary, false);
 									// This undoes the Add above. Any early return between the two
 									// would leave the over in the bowler's list for good.
-									if (this.iIdx == num14 && Parent.InningStatistics[this.iIdx].CurrentOver != null)
+									if (this.iIdx == lastInning && Parent.InningStatistics[this.iIdx].CurrentOver != null)
 									{
-										Parent.InningStatistics[this.iIdx].Bowler[text3].Over.Remove(Parent.InningStatistics[this.iIdx].CurrentOver);
+										Parent.InningStatistics[this.iIdx].Bowler[bowlerName].Over.Remove(Parent.InningStatistics[this.iIdx].CurrentOver);
 									}
 								}
 								else
 								{
-									size2 = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[text3].OverSummary);
-									Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - size2.Width - num8 - num - num8 - num2 - num8 - num3 - num8 - num4 - num8 - num5 - num8 - num6), (float)(num10 + num12 + num13 * num12 - 2), Parent.InningStatistics[this.iIdx].Bowler[text3].OverSummary, false);
+									textSize = defaultFont.Measure(Parent.InningStatistics[this.iIdx].Bowler[bowlerName].OverSummary);
+									Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 5 - 22 - textSize.Width - columnGap - oversWidth - columnGap - maidensWidth - columnGap - runsWidth - columnGap - wicketsWidth - columnGap - economyWidth - columnGap - widesWidth), (float)(tableTop + rowHeight + row * rowHeight - 2), Parent.InningStatistics[this.iIdx].Bowler[bowlerName].OverSummary, false);
 								}
-								num10 += 5;
-								num13++;
+								tableTop += 5;
+								row++;
 							}
 						}
 					}
 					GL.Translate(0f, -5f, 0f);
-					int num15 = 15;
-					int num16 = num10 + num12 + num13 * num12 - 2 + num12;
+					int fowX = 15;
+					int fowY = tableTop + rowHeight + row * rowHeight - 2 + rowHeight;
 					// This overwrites the value above. The fall-of-wickets block is pinned above
 					// the bottom totals bar, whatever the number of bowlers.
-					num16 = OpenGL.INNER_HEIGHT - 10 - size2.Height - 10 - num12;
-					UICore.DrawRowAlternate(20, num16 + 2 - num12 - 5, OpenGL.INNER_WIDTH - 20, num16 - 5);
-					num16 -= 5;
+					fowY = OpenGL.INNER_HEIGHT - 10 - textSize.Height - 10 - rowHeight;
+					UICore.DrawRowAlternate(20, fowY + 2 - rowHeight - 5, OpenGL.INNER_WIDTH - 20, fowY - 5);
+					fowY -= 5;
 					OpenGL.SetColour(Color.Yellow, false);
-					Theme.DefaultFont.Render(30f, (float)(num16 - 2 - 5), "FoW", false);
-					UICore.DrawRowAlternate(20, num16 + 2, OpenGL.INNER_WIDTH - 20, num16 + num12);
-					num16 -= 5;
+					Theme.DefaultFont.Render(30f, (float)(fowY - 2 - 5), "FoW", false);
+					UICore.DrawRowAlternate(20, fowY + 2, OpenGL.INNER_WIDTH - 20, fowY + rowHeight);
+					fowY -= 5;
 					OpenGL.SetColour(Color.Yellow, false);
-					Theme.DefaultFont.Render(30f, (float)(num16 + num12 - 2), "SCORE", false);
-					num16 += 5;
+					Theme.DefaultFont.Render(30f, (float)(fowY + rowHeight - 2), "SCORE", false);
+					fowY += 5;
 					OpenGL.SetColour(Color.White, false);
-					num15 = 100;
+					fowX = 100;
 					// The fall-of-wickets column step is the smaller of the space split nine ways
 					// or seven zeros. For example, with width 800 it is min(650 / 9 = 72, 7 × zero
 					// width).
-					num11 = Math.Min((OpenGL.INNER_WIDTH - 25 - 25 - 100) / 9, defaultFont.Measure("0").Width * 7);
+					columnStep = Math.Min((OpenGL.INNER_WIDTH - 25 - 25 - 100) / 9, defaultFont.Measure("0").Width * 7);
 					// There are always ten wicket slots. Slots past FallOfWicket.Count show their
 					// number with no score.
 					for (int l = 0; l < 10; l++)
 					{
-						string text4 = (l + 1).ToString() ?? "";
-						Theme.DefaultFont.Render((float)num15, (float)(num16 - 2 - 5), text4, false);
+						string wicketNumber = (l + 1).ToString() ?? "";
+						Theme.DefaultFont.Render((float)fowX, (float)(fowY - 2 - 5), wicketNumber, false);
 						if (l < this.Parent.InningStatistics[this.iIdx].FallOfWicket.Count)
 						{
-							num16 -= 5;
-							string text5 = this.Parent.InningStatistics[this.iIdx].FallOfWicket[l].ToString() ?? "";
-							Theme.DefaultFont.Render((float)num15, (float)(num16 + num12 - 2), text5, false);
-							num16 += 5;
+							fowY -= 5;
+							string fowScore = this.Parent.InningStatistics[this.iIdx].FallOfWicket[l].ToString() ?? "";
+							Theme.DefaultFont.Render((float)fowX, (float)(fowY + rowHeight - 2), fowScore, false);
+							fowY += 5;
 						}
-						num15 += num11;
+						fowX += columnStep;
 					}
-					num16 += 5;
+					fowY += 5;
 					GL.Disable(All.Blend);
 					OpenGL.Color3(1f, 1f, 0f);
 					GL.Translate(0f, -5f, 0f);
 					GL.Disable(All.Blend);
 					OpenGL.SetColour(Color.White, false);
-					string text6 = "OVERS " + this.Parent.InningStatistics[this.iIdx].Summary(-1);
-					UICore.DrawWindow(20f, (float)(OpenGL.INNER_HEIGHT - 15 - size2.Height), (float)(30 + defaultFont.Measure(text6).Width), (float)(OpenGL.INNER_HEIGHT - 10), null);
+					string caption = "OVERS " + this.Parent.InningStatistics[this.iIdx].Summary(-1);
+					UICore.DrawWindow(20f, (float)(OpenGL.INNER_HEIGHT - 15 - textSize.Height), (float)(30 + defaultFont.Measure(caption).Width), (float)(OpenGL.INNER_HEIGHT - 10), null);
 					OpenGL.SetColour(Color.Yellow, false);
-					Theme.DefaultFont.Render(25f, (float)(OpenGL.INNER_HEIGHT - 14), text6, false);
+					Theme.DefaultFont.Render(25f, (float)(OpenGL.INNER_HEIGHT - 14), caption, false);
 					// This is shown as runs/wickets, for example 142/6.
-					text6 = "SCORE " + this.Parent.InningStatistics[this.iIdx].Runs.ToString() + "/" + this.Parent.InningStatistics[this.iIdx].Wickets.ToString();
-					UICore.DrawWindow((float)(OpenGL.INNER_WIDTH - 20 - defaultFont.Measure(text6).Width) - 10f, (float)(OpenGL.INNER_HEIGHT - 15 - size2.Height), (float)(OpenGL.INNER_WIDTH - 20), (float)(OpenGL.INNER_HEIGHT - 10), null);
+					caption = "SCORE " + this.Parent.InningStatistics[this.iIdx].Runs.ToString() + "/" + this.Parent.InningStatistics[this.iIdx].Wickets.ToString();
+					UICore.DrawWindow((float)(OpenGL.INNER_WIDTH - 20 - defaultFont.Measure(caption).Width) - 10f, (float)(OpenGL.INNER_HEIGHT - 15 - textSize.Height), (float)(OpenGL.INNER_WIDTH - 20), (float)(OpenGL.INNER_HEIGHT - 10), null);
 					OpenGL.SetColour(Color.Yellow, false);
-					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 20 - defaultFont.Measure(text6).Width - 5), (float)(OpenGL.INNER_HEIGHT - 14), text6, false);
-					text6 = string.Concat(new string[]
+					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH - 20 - defaultFont.Measure(caption).Width - 5), (float)(OpenGL.INNER_HEIGHT - 14), caption, false);
+					caption = string.Concat(new string[]
 					{
 						"EXTRAS ",
 						this.Parent.InningStatistics[this.iIdx].Extras.ToString(),
@@ -590,9 +590,9 @@ namespace Cricket.Main
 						this.Parent.InningStatistics[this.iIdx].LegByes.ToString(),
 						")"
 					});
-					UICore.DrawWindow((float)(OpenGL.INNER_WIDTH / 2 - defaultFont.Measure(text6).Width / 2 - 5), (float)(OpenGL.INNER_HEIGHT - 15 - size2.Height), (float)(OpenGL.INNER_WIDTH / 2 + defaultFont.Measure(text6).Width / 2 + 5), (float)(OpenGL.INNER_HEIGHT - 10), null);
+					UICore.DrawWindow((float)(OpenGL.INNER_WIDTH / 2 - defaultFont.Measure(caption).Width / 2 - 5), (float)(OpenGL.INNER_HEIGHT - 15 - textSize.Height), (float)(OpenGL.INNER_WIDTH / 2 + defaultFont.Measure(caption).Width / 2 + 5), (float)(OpenGL.INNER_HEIGHT - 10), null);
 					OpenGL.SetColour(Color.Yellow, false);
-					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH / 2 - defaultFont.Measure(text6).Width / 2), (float)(OpenGL.INNER_HEIGHT - 14), text6, false);
+					Theme.DefaultFont.Render((float)(OpenGL.INNER_WIDTH / 2 - defaultFont.Measure(caption).Width / 2), (float)(OpenGL.INNER_HEIGHT - 14), caption, false);
 					GL.Translate(0f, 5f, 0f);
 					if (this.Parent.InningStatistics[this.iIdx].CurrentOver != null)
 					{
