@@ -437,7 +437,7 @@ namespace Cricket.Main
 							string bowlerName = shownName;
 							// Multi-word names keep only the first initial, so "Alpha Beta Gamma"
 							// is drawn as "A Beta Gamma". Lookups still use the full name in
-							// text3.
+							// bowlerName.
 							string[] nameParts = shownName.Split(new char[] { ' ' });
 							if (nameParts.Length > 1)
 							{
@@ -453,7 +453,7 @@ namespace Cricket.Main
 							{
 								// Row backgrounds alternate by visible row count, not by position
 								// in the bowling order, because skipped bowlers do not advance
-								// num13.
+								// row.
 								if (row % 2 == 0)
 								{
 									UICore.DrawRowAlternate(20, tableTop + 2 + rowHeight + (row - 1) * rowHeight, OpenGL.INNER_WIDTH - 20, tableTop + rowHeight + row * rowHeight);
