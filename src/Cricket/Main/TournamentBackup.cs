@@ -78,28 +78,28 @@ namespace Cricket.Main
         /// </summary>
         public void Load(FastFileReader dat,int ver)
         {
-            int i1, j1;
-            string num3;
-            string key1;
+            int count, innerCount;
+            string fixturePool;
+            string entryKey;
             career = new Dictionary<string, Dictionary<GameInstance.GameMode, CareerDescription>>();
             {
                 // Every collection is stored as its count followed by its entries. A count of zero
                 // leaves the dictionary empty and moves straight to the next section.
-                i1 = int.Parse(dat.ReadLine());
-                for (int i = 0; i < i1; i++)
+                count = int.Parse(dat.ReadLine());
+                for (int i = 0; i < count; i++)
                 {
-                    key1 = dat.ReadLine();
+                    entryKey = dat.ReadLine();
                     // Dictionary.Add throws on a repeated key, so a stream that lists the same
                     // player twice fails the whole load.
-                    career.Add(key1, new Dictionary<GameInstance.GameMode, CareerDescription>());
-                    j1 = int.Parse(dat.ReadLine());
-                    for (int j = 0; j < j1; j++)
+                    career.Add(entryKey, new Dictionary<GameInstance.GameMode, CareerDescription>());
+                    innerCount = int.Parse(dat.ReadLine());
+                    for (int j = 0; j < innerCount; j++)
                     {
                         // Game modes are stored as their integer enum values, so renumbering
                         // GameMode would remap saved careers to the wrong modes.
-                        GameInstance.GameMode key2 = (GameInstance.GameMode)int.Parse(dat.ReadLine());
-                        career[key1].Add(key2, new CareerDescription());
-                        career[key1][key2].Load(dat);
+                        GameInstance.GameMode gameMode = (GameInstance.GameMode)int.Parse(dat.ReadLine());
+                        career[entryKey].Add(gameMode, new CareerDescription());
+                        career[entryKey][gameMode].Load(dat);
                     }
                 }
             }
@@ -116,28 +116,28 @@ namespace Cricket.Main
 
             prevTeams = new SortedDictionary<string, SortedDictionary<string, SortedDictionary<string, TournamentTeam>>>();
             {
-                i1 = int.Parse(dat.ReadLine());
-                for (int i = 0; i < i1; i++)
+                count = int.Parse(dat.ReadLine());
+                for (int i = 0; i < count; i++)
                 {
-                    key1 = dat.ReadLine();
-                    int j2 = int.Parse(dat.ReadLine());
-                    prevTeams.Add(key1, new SortedDictionary<string, SortedDictionary<string, TournamentTeam>>());
-                    for (int j = 0; j < j2; j++)
+                    entryKey = dat.ReadLine();
+                    int poolCount = int.Parse(dat.ReadLine());
+                    prevTeams.Add(entryKey, new SortedDictionary<string, SortedDictionary<string, TournamentTeam>>());
+                    for (int j = 0; j < poolCount; j++)
                     {
-                        string key2 = dat.ReadLine();
-                        int j3 = int.Parse(dat.ReadLine());
-                        prevTeams[key1].Add(key2, new SortedDictionary<string, TournamentTeam>());
-                        for (int k = 0; k < j3; k++)
+                        string pool = dat.ReadLine();
+                        int teamCount = int.Parse(dat.ReadLine());
+                        prevTeams[entryKey].Add(pool, new SortedDictionary<string, TournamentTeam>());
+                        for (int k = 0; k < teamCount; k++)
                         {
-                            string key0 = dat.ReadLine();
-                            TournamentTeam item = new TournamentTeam(key0, (TeamManager.Control)int.Parse(dat.ReadLine()));
-                            item._Points = float.Parse(dat.ReadLine());
-                            item.BP = float.Parse(dat.ReadLine());
-                            item.Wins = int.Parse(dat.ReadLine());
-                            item.Losses = int.Parse(dat.ReadLine());
-                            item.Draws = int.Parse(dat.ReadLine());
-                            int j0 = int.Parse(dat.ReadLine());
-                            for (int i0 = 0; i0 < j0; i0++)
+                            string teamName = dat.ReadLine();
+                            TournamentTeam team = new TournamentTeam(teamName, (TeamManager.Control)int.Parse(dat.ReadLine()));
+                            team._Points = float.Parse(dat.ReadLine());
+                            team.BP = float.Parse(dat.ReadLine());
+                            team.Wins = int.Parse(dat.ReadLine());
+                            team.Losses = int.Parse(dat.ReadLine());
+                            team.Draws = int.Parse(dat.ReadLine());
+                            int resultCount = int.Parse(dat.ReadLine());
+                            for (int resultIndex = 0; resultIndex < resultCount; resultIndex++)
                             {
                                 // Save writes the number of sides here, but this loop discards
                                 // that line and always reads exactly two sides. Each result in
@@ -145,18 +145,18 @@ namespace Cricket.Main
                                 // lines to line up.
                                 dat.ReadLine();
                                 TournamentResult tr = new TournamentResult();
-                                string key3 = dat.ReadLine();
+                                string side1 = dat.ReadLine();
                                 // Runs, wickets and overs share one key per side, so one side
                                 // appears once in all three dictionaries. A result that names the
                                 // same side twice throws on Add.
-                                tr.Runs.Add(key3, int.Parse(dat.ReadLine()));
-                                tr.Wickets.Add(key3, int.Parse(dat.ReadLine()));
-                                tr.Overs.Add(key3, float.Parse(dat.ReadLine()));
-                                string key4 = dat.ReadLine();
-                                tr.Runs.Add(key4, int.Parse(dat.ReadLine()));
-                                tr.Wickets.Add(key4, int.Parse(dat.ReadLine()));
-                                tr.Overs.Add(key4, float.Parse(dat.ReadLine()));
-                                item.Result.Add(tr);
+                                tr.Runs.Add(side1, int.Parse(dat.ReadLine()));
+                                tr.Wickets.Add(side1, int.Parse(dat.ReadLine()));
+                                tr.Overs.Add(side1, float.Parse(dat.ReadLine()));
+                                string side2 = dat.ReadLine();
+                                tr.Runs.Add(side2, int.Parse(dat.ReadLine()));
+                                tr.Wickets.Add(side2, int.Parse(dat.ReadLine()));
+                                tr.Overs.Add(side2, float.Parse(dat.ReadLine()));
+                                team.Result.Add(tr);
                                 // Saves from version 2860 and earlier have no extra per-result
                                 // block, so reading it from them would consume the next record's
                                 // lines.
@@ -165,64 +165,64 @@ namespace Cricket.Main
                                     tr.Read(dat);
                                 }
                             }
-                            prevTeams[key1][key2].Add(key0, item);
+                            prevTeams[entryKey][pool].Add(teamName, team);
                         }
                     }
                 }
             }
             teams = new SortedDictionary<string, SortedDictionary<string, TournamentTeam>>();
             {
-                i1 = int.Parse(dat.ReadLine());
-                for (int i = 0; i < i1; i++)
+                count = int.Parse(dat.ReadLine());
+                for (int i = 0; i < count; i++)
                 {
-                    key1 = dat.ReadLine();
-                    j1 = int.Parse(dat.ReadLine());
-                    teams.Add(key1, new SortedDictionary<string, TournamentTeam>());
-                    for (int j = 0; j < j1; j++)
+                    entryKey = dat.ReadLine();
+                    innerCount = int.Parse(dat.ReadLine());
+                    teams.Add(entryKey, new SortedDictionary<string, TournamentTeam>());
+                    for (int j = 0; j < innerCount; j++)
                     {
-                        string key2 = dat.ReadLine();
+                        string teamName = dat.ReadLine();
                         // The squad is written before the team's control value, because Save puts
                         // squad names first in each team record.
                         List<string> squad = new List<string>();
-                        int j2 = int.Parse(dat.ReadLine());
-                        int i0;
-                        for (int i2 = 0; i2 < j2; i2++)
+                        int listCount = int.Parse(dat.ReadLine());
+                        int resultCount;
+                        for (int index = 0; index < listCount; index++)
                         {
                             squad.Add(dat.ReadLine());
                         }
-                        TournamentTeam item = new TournamentTeam(key2, (TeamManager.Control)int.Parse(dat.ReadLine()));
+                        TournamentTeam team = new TournamentTeam(teamName, (TeamManager.Control)int.Parse(dat.ReadLine()));
                         // The loaded squad goes straight onto the shared team list entry and not
                         // onto the tournament team. The team key must already exist in
                         // TeamManager's list, or the indexer throws.
-                        TeamManager.Instance.TeamList[key2].Squad = squad;
-                        item._Points = float.Parse(dat.ReadLine());
-                        item.BP = float.Parse(dat.ReadLine());
-                        item.Wins = int.Parse(dat.ReadLine());
-                        item.Losses = int.Parse(dat.ReadLine());
-                        item.Draws = int.Parse(dat.ReadLine());
+                        TeamManager.Instance.TeamList[teamName].Squad = squad;
+                        team._Points = float.Parse(dat.ReadLine());
+                        team.BP = float.Parse(dat.ReadLine());
+                        team.Wins = int.Parse(dat.ReadLine());
+                        team.Losses = int.Parse(dat.ReadLine());
+                        team.Draws = int.Parse(dat.ReadLine());
                         {
-                            i0 = int.Parse(dat.ReadLine());
-                            for (int i2 = 0; i2 < i0; i2++)
+                            resultCount = int.Parse(dat.ReadLine());
+                            for (int index = 0; index < resultCount; index++)
                             {
                                 // Here the side count is read and used, unlike in the
                                 // previous-teams section.
-                                j2 = int.Parse(dat.ReadLine());
+                                listCount = int.Parse(dat.ReadLine());
                                 TournamentResult tr = new TournamentResult();
-                                for (int res0 = 0; res0 < j2; res0++)
+                                for (int pass = 0; pass < listCount; pass++)
                                 {
                                     // Each pass adds two sides. With the usual count of 2, the
                                     // first pass brings the key count to 2 and this check ends the
                                     // loop. An odd count such as 3 would run a second pass and
                                     // read four sides.
-                                    if (tr.Runs.Keys.Count == j2) break;
-                                    string key3 = dat.ReadLine();
-                                    tr.Runs.Add(key3, int.Parse(dat.ReadLine()));
-                                    tr.Wickets.Add(key3, int.Parse(dat.ReadLine()));
-                                    tr.Overs.Add(key3, float.Parse(dat.ReadLine()));
-                                    string key4 = dat.ReadLine();
-                                    tr.Runs.Add(key4, int.Parse(dat.ReadLine()));
-                                    tr.Wickets.Add(key4, int.Parse(dat.ReadLine()));
-                                    tr.Overs.Add(key4, float.Parse(dat.ReadLine()));
+                                    if (tr.Runs.Keys.Count == listCount) break;
+                                    string side1 = dat.ReadLine();
+                                    tr.Runs.Add(side1, int.Parse(dat.ReadLine()));
+                                    tr.Wickets.Add(side1, int.Parse(dat.ReadLine()));
+                                    tr.Overs.Add(side1, float.Parse(dat.ReadLine()));
+                                    string side2 = dat.ReadLine();
+                                    tr.Runs.Add(side2, int.Parse(dat.ReadLine()));
+                                    tr.Wickets.Add(side2, int.Parse(dat.ReadLine()));
+                                    tr.Overs.Add(side2, float.Parse(dat.ReadLine()));
                                 }
                                 // The extra block follows the sides here too, matching Save, which
                                 // writes sides and then calls Save on the result.
@@ -230,55 +230,55 @@ namespace Cricket.Main
                                 {
                                     tr.Read(dat);
                                 }
-                                item.Result.Add(tr);
+                                team.Result.Add(tr);
                             }
                         }
-                        teams[key1].Add(key2, item);
+                        teams[entryKey].Add(teamName, team);
                     }
                 }
             }
             fixture = new Dictionary<string, List<TournamentFixture>>();
             {
-                i1 = int.Parse(dat.ReadLine());
-                for (int i = 0; i < i1; i++)
+                count = int.Parse(dat.ReadLine());
+                for (int i = 0; i < count; i++)
                 {
-                    string key1_1 = dat.ReadLine();
-                    int j0 = int.Parse(dat.ReadLine());
-                    fixture.Add(key1_1, new List<TournamentFixture>());
-                    for (int i0 = 0; i0 < j0; i0++)
+                    string pool = dat.ReadLine();
+                    int fixtureCount = int.Parse(dat.ReadLine());
+                    fixture.Add(pool, new List<TournamentFixture>());
+                    for (int fixtureIndex = 0; fixtureIndex < fixtureCount; fixtureIndex++)
                     {
-                        string str1_1 = dat.ReadLine();
-                        string str2_1 = dat.ReadLine();
-                        int num1_1 = int.Parse(dat.ReadLine());
-                        string str3_1 = dat.ReadLine();
+                        string team1 = dat.ReadLine();
+                        string team2 = dat.ReadLine();
+                        int time = int.Parse(dat.ReadLine());
+                        string venue = dat.ReadLine();
                         // These stay null for saves from version 3009 and earlier, which stored no
                         // result or winner per fixture.
-                        string str4_1 = null;
-                        string str5 = null;
+                        string result = null;
+                        string winner = null;
                         if (ver > 3009)
                         {
-                            str4_1 = dat.ReadLine();
-                            str5 = dat.ReadLine();
+                            result = dat.ReadLine();
+                            winner = dat.ReadLine();
                         }
 
                         // The pool key is passed in because the fixture line itself does not
                         // repeat it. Each entry is stored under its pool in the dictionary.
-                        TournamentFixture tournamentFixture = new TournamentFixture(key1_1, str1_1, str2_1);
-                        tournamentFixture.Time = num1_1;
-                        tournamentFixture.Venue = str3_1;
-                        tournamentFixture.result = str4_1;
-                        tournamentFixture.Winner = str5;
-                        this.fixture[key1_1].Add(tournamentFixture);
+                        TournamentFixture tournamentFixture = new TournamentFixture(pool, team1, team2);
+                        tournamentFixture.Time = time;
+                        tournamentFixture.Venue = venue;
+                        tournamentFixture.result = result;
+                        tournamentFixture.Winner = winner;
+                        this.fixture[pool].Add(tournamentFixture);
                     }
                 }
             }
             gameNumber = new Dictionary<string, int>();
             {
-                i1 = int.Parse(dat.ReadLine());
-                for (int i = 0; i < i1; i++)
+                count = int.Parse(dat.ReadLine());
+                for (int i = 0; i < count; i++)
                 {
-                    string key0 = dat.ReadLine();
-                    gameNumber.Add(key0, int.Parse(dat.ReadLine()));                    
+                    string gameKey = dat.ReadLine();
+                    gameNumber.Add(gameKey, int.Parse(dat.ReadLine()));                    
                 }
             }
             TournamentKnockout = int.Parse(dat.ReadLine()) == 1;
@@ -287,10 +287,10 @@ namespace Cricket.Main
             TournamentTop = int.Parse(dat.ReadLine());
             // An empty line means there was no current fixture. Otherwise this line is the pool,
             // followed by team 1, team 2, time and venue.
-            num3 = dat.ReadLine();
-            if (num3.Length > 0)
+            fixturePool = dat.ReadLine();
+            if (fixturePool.Length > 0)
             {
-                currentFixture = new TournamentFixture(num3, dat.ReadLine(), dat.ReadLine());
+                currentFixture = new TournamentFixture(fixturePool, dat.ReadLine(), dat.ReadLine());
                 currentFixture.Time = int.Parse(dat.ReadLine());
                 currentFixture.Venue = dat.ReadLine();
                 // Save writes no winner line for the current fixture, so only the result is read
@@ -307,48 +307,48 @@ namespace Cricket.Main
             domesticPool = int.Parse(dat.ReadLine());
             tournamentStage = (GameInstance.TournamentStages)int.Parse(dat.ReadLine());
             {
-                i1 = int.Parse(dat.ReadLine());
+                count = int.Parse(dat.ReadLine());
                 tournamentResult = new List<string>();
-                for (int i = 0; i < i1; i++)
+                for (int i = 0; i < count; i++)
                 {
                     tournamentResult.Add(dat.ReadLine());
                 }
             }
             {
-                i1 = int.Parse(dat.ReadLine());
-                for (int i = 0; i < i1; i++)
+                count = int.Parse(dat.ReadLine());
+                for (int i = 0; i < count; i++)
                 {
-                    key1 = dat.ReadLine();
+                    entryKey = dat.ReadLine();
                     // Players not present in the live list still take up their record in the
                     // stream, so their lines are skipped and not parsed.
-                    if (PlayerDescriptionManager.Instance.List.ContainsKey(key1))
+                    if (PlayerDescriptionManager.Instance.List.ContainsKey(entryKey))
                     {
                         // These values are written straight into the shared player descriptions,
                         // not into this snapshot, so Load changes live player statistics as a side
                         // effect.
-                        PlayerDescriptionManager.Instance.List[key1].Runs = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].BallsFaced = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].Fours = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].Sixes = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].Hundreds = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].Fifties = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].NotOuts = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].HighestScore = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].HighestNotOut = dat.ReadLine().CompareTo("1") == 0;
-                        PlayerDescriptionManager.Instance.List[key1].Innings = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].RunsConceded = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].Wickets = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].Balls = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].MostWickets = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].MostRuns = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].FourWicketHauls = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].FiveWicketHauls = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].TenWicketHauls = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].Catches = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].Runouts = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].Stumpings = int.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].BattingForm=float.Parse(dat.ReadLine());
-                        PlayerDescriptionManager.Instance.List[key1].BowlingForm=float.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].Runs = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].BallsFaced = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].Fours = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].Sixes = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].Hundreds = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].Fifties = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].NotOuts = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].HighestScore = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].HighestNotOut = dat.ReadLine().CompareTo("1") == 0;
+                        PlayerDescriptionManager.Instance.List[entryKey].Innings = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].RunsConceded = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].Wickets = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].Balls = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].MostWickets = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].MostRuns = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].FourWicketHauls = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].FiveWicketHauls = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].TenWicketHauls = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].Catches = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].Runouts = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].Stumpings = int.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].BattingForm=float.Parse(dat.ReadLine());
+                        PlayerDescriptionManager.Instance.List[entryKey].BowlingForm=float.Parse(dat.ReadLine());
                     }
                     else
                     {
@@ -363,35 +363,35 @@ namespace Cricket.Main
                 }
             }
             {
-                i1 = int.Parse(dat.ReadLine());
+                count = int.Parse(dat.ReadLine());
                 // Unlike the previous section, these statistics are kept in the snapshot and only
                 // reach the players when Restore runs.
                 stats = new Dictionary<string, TournamentStats>();
-                for (int i = 0; i < i1; i++)
+                for (int i = 0; i < count; i++)
                 {
-                    key1 = dat.ReadLine();
-                    stats.Add(key1, new TournamentStats());
-                    stats[key1].balls = int.Parse(dat.ReadLine());
-                    stats[key1].ballsFaced = int.Parse(dat.ReadLine());
-                    stats[key1].catches = int.Parse(dat.ReadLine());
-                    stats[key1].fifties = int.Parse(dat.ReadLine());
-                    stats[key1].fiveWickets = int.Parse(dat.ReadLine());
-                    stats[key1].fours = int.Parse(dat.ReadLine());
-                    stats[key1].fourWickets = int.Parse(dat.ReadLine());
-                    stats[key1].highestNotOut = dat.ReadLine().CompareTo("1") == 0;
-                    stats[key1].highestScore = int.Parse(dat.ReadLine());
-                    stats[key1].hundreds = int.Parse(dat.ReadLine());
-                    stats[key1].innings = int.Parse(dat.ReadLine());
-                    stats[key1].mostRuns = int.Parse(dat.ReadLine());
-                    stats[key1].mostWickets = int.Parse(dat.ReadLine());
-                    stats[key1].notOuts = int.Parse(dat.ReadLine());
-                    stats[key1].runouts = int.Parse(dat.ReadLine());
-                    stats[key1].runs = int.Parse(dat.ReadLine());
-                    stats[key1].runsConceded = int.Parse(dat.ReadLine());
-                    stats[key1].sixes = int.Parse(dat.ReadLine());
-                    stats[key1].stumpings = int.Parse(dat.ReadLine());
-                    stats[key1].tenWickets = int.Parse(dat.ReadLine());
-                    stats[key1].wickets = int.Parse(dat.ReadLine());
+                    entryKey = dat.ReadLine();
+                    stats.Add(entryKey, new TournamentStats());
+                    stats[entryKey].balls = int.Parse(dat.ReadLine());
+                    stats[entryKey].ballsFaced = int.Parse(dat.ReadLine());
+                    stats[entryKey].catches = int.Parse(dat.ReadLine());
+                    stats[entryKey].fifties = int.Parse(dat.ReadLine());
+                    stats[entryKey].fiveWickets = int.Parse(dat.ReadLine());
+                    stats[entryKey].fours = int.Parse(dat.ReadLine());
+                    stats[entryKey].fourWickets = int.Parse(dat.ReadLine());
+                    stats[entryKey].highestNotOut = dat.ReadLine().CompareTo("1") == 0;
+                    stats[entryKey].highestScore = int.Parse(dat.ReadLine());
+                    stats[entryKey].hundreds = int.Parse(dat.ReadLine());
+                    stats[entryKey].innings = int.Parse(dat.ReadLine());
+                    stats[entryKey].mostRuns = int.Parse(dat.ReadLine());
+                    stats[entryKey].mostWickets = int.Parse(dat.ReadLine());
+                    stats[entryKey].notOuts = int.Parse(dat.ReadLine());
+                    stats[entryKey].runouts = int.Parse(dat.ReadLine());
+                    stats[entryKey].runs = int.Parse(dat.ReadLine());
+                    stats[entryKey].runsConceded = int.Parse(dat.ReadLine());
+                    stats[entryKey].sixes = int.Parse(dat.ReadLine());
+                    stats[entryKey].stumpings = int.Parse(dat.ReadLine());
+                    stats[entryKey].tenWickets = int.Parse(dat.ReadLine());
+                    stats[entryKey].wickets = int.Parse(dat.ReadLine());
                 }
             }
         }
@@ -404,15 +404,15 @@ namespace Cricket.Main
         {
             //career
             dat.WriteLine(career.Keys.Count);
-            foreach (string key0 in career.Keys)
+            foreach (string player in career.Keys)
             {
-                dat.WriteLine(key0);
-                dat.WriteLine(career[key0].Keys.Count);
-                foreach (GameInstance.GameMode key1 in career[key0].Keys)
+                dat.WriteLine(player);
+                dat.WriteLine(career[player].Keys.Count);
+                foreach (GameInstance.GameMode gameMode in career[player].Keys)
                 {
                     // The mode is cast to int so that Load can parse it back with int.Parse.
-                    dat.WriteLine((int)key1);
-                    career[key0][key1].Save(dat);
+                    dat.WriteLine((int)gameMode);
+                    career[player][gameMode].Save(dat);
                 }
             }
             //calendar
@@ -432,60 +432,60 @@ namespace Cricket.Main
                         
             //prevTeams
             dat.WriteLine(prevTeams.Keys.Count);
-            foreach (string key0 in prevTeams.Keys)
+            foreach (string round in prevTeams.Keys)
             {
-                dat.WriteLine(key0);
-                dat.WriteLine(prevTeams[key0].Keys.Count);
-                foreach (string key1 in prevTeams[key0].Keys)
+                dat.WriteLine(round);
+                dat.WriteLine(prevTeams[round].Keys.Count);
+                foreach (string pool in prevTeams[round].Keys)
                 {
-                    dat.WriteLine(key1);
-                    dat.WriteLine(prevTeams[key0][key1].Keys.Count);
-                    foreach (string key2 in prevTeams[key0][key1].Keys)
+                    dat.WriteLine(pool);
+                    dat.WriteLine(prevTeams[round][pool].Keys.Count);
+                    foreach (string teamName in prevTeams[round][pool].Keys)
                     {
-                        dat.WriteLine(key2);
-                        dat.WriteLine((int)prevTeams[key0][key1][key2].Control);
-                        dat.WriteLine(prevTeams[key0][key1][key2]._Points);
-                        dat.WriteLine(prevTeams[key0][key1][key2].BP);
-                        dat.WriteLine(prevTeams[key0][key1][key2].Wins);
-                        dat.WriteLine(prevTeams[key0][key1][key2].Losses);
-                        dat.WriteLine(prevTeams[key0][key1][key2].Draws);
-                        dat.WriteLine(prevTeams[key0][key1][key2].Result.Count);
-                        for (int i = 0; i < prevTeams[key0][key1][key2].Result.Count; i++)
+                        dat.WriteLine(teamName);
+                        dat.WriteLine((int)prevTeams[round][pool][teamName].Control);
+                        dat.WriteLine(prevTeams[round][pool][teamName]._Points);
+                        dat.WriteLine(prevTeams[round][pool][teamName].BP);
+                        dat.WriteLine(prevTeams[round][pool][teamName].Wins);
+                        dat.WriteLine(prevTeams[round][pool][teamName].Losses);
+                        dat.WriteLine(prevTeams[round][pool][teamName].Draws);
+                        dat.WriteLine(prevTeams[round][pool][teamName].Result.Count);
+                        for (int i = 0; i < prevTeams[round][pool][teamName].Result.Count; i++)
                         {
                             // The side count is written even though the previous-teams reader
                             // skips it, so the line has to stay for the record to line up.
-                            dat.WriteLine(prevTeams[key0][key1][key2].Result[i].Overs.Keys.Count);
+                            dat.WriteLine(prevTeams[round][pool][teamName].Result[i].Overs.Keys.Count);
                             // Sides are enumerated from Overs, so Runs and Wickets must hold the
                             // same keys, or the indexers throw.
-                            foreach (string key3 in prevTeams[key0][key1][key2].Result[i].Overs.Keys)
+                            foreach (string side in prevTeams[round][pool][teamName].Result[i].Overs.Keys)
                             {
-                                dat.WriteLine(key3);
-                                dat.WriteLine(prevTeams[key0][key1][key2].Result[i].Runs[key3]);
-                                dat.WriteLine(prevTeams[key0][key1][key2].Result[i].Wickets[key3]);
-                                dat.WriteLine(prevTeams[key0][key1][key2].Result[i].Overs[key3]);
+                                dat.WriteLine(side);
+                                dat.WriteLine(prevTeams[round][pool][teamName].Result[i].Runs[side]);
+                                dat.WriteLine(prevTeams[round][pool][teamName].Result[i].Wickets[side]);
+                                dat.WriteLine(prevTeams[round][pool][teamName].Result[i].Overs[side]);
                             }
-                            prevTeams[key0][key1][key2].Result[i].Save(dat);
+                            prevTeams[round][pool][teamName].Result[i].Save(dat);
                         }
                     }
                 }
             }
             //teams
             dat.WriteLine(teams.Keys.Count);
-            foreach (string key0 in teams.Keys)
+            foreach (string pool in teams.Keys)
             {
-                dat.WriteLine(key0);
-                dat.WriteLine(teams[key0].Keys.Count);
-                foreach (string key1 in teams[key0].Keys)
+                dat.WriteLine(pool);
+                dat.WriteLine(teams[pool].Keys.Count);
+                foreach (string teamName in teams[pool].Keys)
                 {
-                    dat.WriteLine(key1);
+                    dat.WriteLine(teamName);
                     // A team with no squad is written as a count of 0, and Load then gives it an
                     // empty squad list.
-                    if (TeamManager.Instance.TeamList[key1].Squad != null)
+                    if (TeamManager.Instance.TeamList[teamName].Squad != null)
                     {
-                        dat.WriteLine(TeamManager.Instance.TeamList[key1].Squad.Count);
-                        for (int i = 0; i < TeamManager.Instance.TeamList[key1].Squad.Count; i++)
+                        dat.WriteLine(TeamManager.Instance.TeamList[teamName].Squad.Count);
+                        for (int i = 0; i < TeamManager.Instance.TeamList[teamName].Squad.Count; i++)
                         {
-                            dat.WriteLine(TeamManager.Instance.TeamList[key1].Squad[i]);
+                            dat.WriteLine(TeamManager.Instance.TeamList[teamName].Squad[i]);
                         }
                     }
                     else
@@ -494,51 +494,51 @@ namespace Cricket.Main
                     }
                     // Control is written after the squad because Load builds the tournament team
                     // only after reading the squad names.
-                    dat.WriteLine((int)teams[key0][key1].Control);
-                    dat.WriteLine(teams[key0][key1]._Points);
-                    dat.WriteLine(teams[key0][key1].BP);
-                    dat.WriteLine(teams[key0][key1].Wins);
-                    dat.WriteLine(teams[key0][key1].Losses);
-                    dat.WriteLine(teams[key0][key1].Draws);
-                    dat.WriteLine(teams[key0][key1].Result.Count);
-                    for (int i = 0; i < teams[key0][key1].Result.Count; i++)
+                    dat.WriteLine((int)teams[pool][teamName].Control);
+                    dat.WriteLine(teams[pool][teamName]._Points);
+                    dat.WriteLine(teams[pool][teamName].BP);
+                    dat.WriteLine(teams[pool][teamName].Wins);
+                    dat.WriteLine(teams[pool][teamName].Losses);
+                    dat.WriteLine(teams[pool][teamName].Draws);
+                    dat.WriteLine(teams[pool][teamName].Result.Count);
+                    for (int i = 0; i < teams[pool][teamName].Result.Count; i++)
                     {
-                        dat.WriteLine(teams[key0][key1].Result[i].Overs.Keys.Count);
-                        foreach (string key3 in teams[key0][key1].Result[i].Overs.Keys)
+                        dat.WriteLine(teams[pool][teamName].Result[i].Overs.Keys.Count);
+                        foreach (string side in teams[pool][teamName].Result[i].Overs.Keys)
                         {
-                            dat.WriteLine(key3);
-                            dat.WriteLine(teams[key0][key1].Result[i].Runs[key3]);
-                            dat.WriteLine(teams[key0][key1].Result[i].Wickets[key3]);
-                            dat.WriteLine(teams[key0][key1].Result[i].Overs[key3]);
+                            dat.WriteLine(side);
+                            dat.WriteLine(teams[pool][teamName].Result[i].Runs[side]);
+                            dat.WriteLine(teams[pool][teamName].Result[i].Wickets[side]);
+                            dat.WriteLine(teams[pool][teamName].Result[i].Overs[side]);
                         }
-                        teams[key0][key1].Result[i].Save(dat);
+                        teams[pool][teamName].Result[i].Save(dat);
                     }
                 }
             }
             //fixture
             dat.WriteLine(fixture.Keys.Count);
-            foreach (string key0 in fixture.Keys)
+            foreach (string pool in fixture.Keys)
             {
-                dat.WriteLine(key0);
-                dat.WriteLine(fixture[key0].Count);
-                for (int i = 0; i < fixture[key0].Count; i++)
+                dat.WriteLine(pool);
+                dat.WriteLine(fixture[pool].Count);
+                for (int i = 0; i < fixture[pool].Count; i++)
                 {
-                    dat.WriteLine(fixture[key0][i].Team1);
-                    dat.WriteLine(fixture[key0][i].Team2);
-                    dat.WriteLine(fixture[key0][i].Time);
-                    dat.WriteLine(fixture[key0][i].Venue);
+                    dat.WriteLine(fixture[pool][i].Team1);
+                    dat.WriteLine(fixture[pool][i].Team2);
+                    dat.WriteLine(fixture[pool][i].Time);
+                    dat.WriteLine(fixture[pool][i].Venue);
                     // Result and winner are always written here. Load reads them back only for
                     // versions above 3009.
-                    dat.WriteLine(fixture[key0][i].result);                    
-                    dat.WriteLine(fixture[key0][i].Winner);
+                    dat.WriteLine(fixture[pool][i].result);                    
+                    dat.WriteLine(fixture[pool][i].Winner);
                 }
             }
             //gameNumber
             dat.WriteLine(gameNumber.Keys.Count);
-            foreach (string key0 in gameNumber.Keys)
+            foreach (string gameKey in gameNumber.Keys)
             {
-                dat.WriteLine(key0);
-                dat.WriteLine(gameNumber[key0]);
+                dat.WriteLine(gameKey);
+                dat.WriteLine(gameNumber[gameKey]);
             }
             //tournamentKnockout
             dat.WriteLine(TournamentKnockout ? 1 : 0);
@@ -585,60 +585,60 @@ namespace Cricket.Main
 
             //stats
             dat.WriteLine(PlayerDescriptionManager.Instance.List.Keys.Count);
-            foreach (string key0 in PlayerDescriptionManager.Instance.List.Keys)
+            foreach (string player in PlayerDescriptionManager.Instance.List.Keys)
             {
-                dat.WriteLine(key0);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].Runs);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].BallsFaced);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].Fours);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].Sixes);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].Hundreds);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].Fifties);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].NotOuts);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].HighestScore);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].HighestNotOut ? 1 : 0);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].Innings);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].RunsConceded);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].Wickets);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].Balls);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].MostWickets);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].MostRuns);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].FourWicketHauls);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].FiveWicketHauls);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].TenWicketHauls);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].Catches);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].Runouts);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].Stumpings);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].BattingForm);
-                dat.WriteLine(PlayerDescriptionManager.Instance.List[key0].BowlingForm);
+                dat.WriteLine(player);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].Runs);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].BallsFaced);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].Fours);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].Sixes);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].Hundreds);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].Fifties);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].NotOuts);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].HighestScore);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].HighestNotOut ? 1 : 0);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].Innings);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].RunsConceded);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].Wickets);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].Balls);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].MostWickets);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].MostRuns);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].FourWicketHauls);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].FiveWicketHauls);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].TenWicketHauls);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].Catches);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].Runouts);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].Stumpings);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].BattingForm);
+                dat.WriteLine(PlayerDescriptionManager.Instance.List[player].BowlingForm);
             }
             // The snapshot's own statistics follow the live ones. Load keeps them in the stats
             // field for Restore.
             dat.WriteLine(stats.Keys.Count);
-            foreach (string key0 in stats.Keys)
+            foreach (string player in stats.Keys)
             {
-                dat.WriteLine(key0);
-                dat.WriteLine(stats[key0].balls);
-                dat.WriteLine(stats[key0].ballsFaced);
-                dat.WriteLine(stats[key0].catches);
-                dat.WriteLine(stats[key0].fifties);
-                dat.WriteLine(stats[key0].fiveWickets);
-                dat.WriteLine(stats[key0].fours);
-                dat.WriteLine(stats[key0].fourWickets);
-                dat.WriteLine(stats[key0].highestNotOut ? 1 : 0);
-                dat.WriteLine(stats[key0].highestScore);
-                dat.WriteLine(stats[key0].hundreds);
-                dat.WriteLine(stats[key0].innings);
-                dat.WriteLine(stats[key0].mostRuns);
-                dat.WriteLine(stats[key0].mostWickets);
-                dat.WriteLine(stats[key0].notOuts);
-                dat.WriteLine(stats[key0].runouts);
-                dat.WriteLine(stats[key0].runs);
-                dat.WriteLine(stats[key0].runsConceded);
-                dat.WriteLine(stats[key0].sixes);
-                dat.WriteLine(stats[key0].stumpings);
-                dat.WriteLine(stats[key0].tenWickets);
-                dat.WriteLine(stats[key0].wickets);
+                dat.WriteLine(player);
+                dat.WriteLine(stats[player].balls);
+                dat.WriteLine(stats[player].ballsFaced);
+                dat.WriteLine(stats[player].catches);
+                dat.WriteLine(stats[player].fifties);
+                dat.WriteLine(stats[player].fiveWickets);
+                dat.WriteLine(stats[player].fours);
+                dat.WriteLine(stats[player].fourWickets);
+                dat.WriteLine(stats[player].highestNotOut ? 1 : 0);
+                dat.WriteLine(stats[player].highestScore);
+                dat.WriteLine(stats[player].hundreds);
+                dat.WriteLine(stats[player].innings);
+                dat.WriteLine(stats[player].mostRuns);
+                dat.WriteLine(stats[player].mostWickets);
+                dat.WriteLine(stats[player].notOuts);
+                dat.WriteLine(stats[player].runouts);
+                dat.WriteLine(stats[player].runs);
+                dat.WriteLine(stats[player].runsConceded);
+                dat.WriteLine(stats[player].sixes);
+                dat.WriteLine(stats[player].stumpings);
+                dat.WriteLine(stats[player].tenWickets);
+                dat.WriteLine(stats[player].wickets);
             }
         }
 
@@ -657,17 +657,17 @@ namespace Cricket.Main
 
             if (career != null)
             {
-                foreach (string key in career.Keys)
+                foreach (string player in career.Keys)
                 {
                     // Players in the snapshot who are no longer in the list are skipped.
-                    if (PlayerDescriptionManager.Instance.List.ContainsKey(key))
+                    if (PlayerDescriptionManager.Instance.List.ContainsKey(player))
                     {
                         // Each restored player's career is replaced outright, so modes that are
                         // not in the snapshot are dropped from that player.
-                        PlayerDescriptionManager.Instance.List[key].career = new Dictionary<GameInstance.GameMode, CareerDescription>();
-                        foreach (GameInstance.GameMode key1 in career[key].Keys)
+                        PlayerDescriptionManager.Instance.List[player].career = new Dictionary<GameInstance.GameMode, CareerDescription>();
+                        foreach (GameInstance.GameMode gameMode in career[player].Keys)
                         {
-                            PlayerDescriptionManager.Instance.List[key].career.Add(key1, career[key][key1].Copy());
+                            PlayerDescriptionManager.Instance.List[player].career.Add(gameMode, career[player][gameMode].Copy());
                         }
                     }
                 }
@@ -687,15 +687,15 @@ namespace Cricket.Main
             p.prevTeams = new SortedDictionary<string, SortedDictionary<string, SortedDictionary<string, TournamentTeam>>>();
             if (prevTeams != null)
             {
-                foreach (string key in prevTeams.Keys)
+                foreach (string round in prevTeams.Keys)
                 {
-                    p.prevTeams.Add(key, new SortedDictionary<string, SortedDictionary<string, TournamentTeam>>());
-                    foreach (string key1 in prevTeams[key].Keys)
+                    p.prevTeams.Add(round, new SortedDictionary<string, SortedDictionary<string, TournamentTeam>>());
+                    foreach (string pool in prevTeams[round].Keys)
                     {
-                        p.prevTeams[key].Add(key1, new SortedDictionary<string, TournamentTeam>());
-                        foreach (string key2 in prevTeams[key][key1].Keys)
+                        p.prevTeams[round].Add(pool, new SortedDictionary<string, TournamentTeam>());
+                        foreach (string teamName in prevTeams[round][pool].Keys)
                         {
-                            p.prevTeams[key][key1].Add(key2, prevTeams[key][key1][key2].Copy());
+                            p.prevTeams[round][pool].Add(teamName, prevTeams[round][pool][teamName].Copy());
                         }
                     }
                 }
@@ -703,33 +703,33 @@ namespace Cricket.Main
             p.teams = new SortedDictionary<string, SortedDictionary<string, TournamentTeam>>();
             if (teams != null)
             {
-                foreach (string key in teams.Keys)
+                foreach (string pool in teams.Keys)
                 {
-                    p.teams.Add(key, new SortedDictionary<string, TournamentTeam>());
-                    foreach (string key1 in teams[key].Keys)
+                    p.teams.Add(pool, new SortedDictionary<string, TournamentTeam>());
+                    foreach (string teamName in teams[pool].Keys)
                     {
-                        p.teams[key].Add(key1, teams[key][key1].Copy());
+                        p.teams[pool].Add(teamName, teams[pool][teamName].Copy());
                     }
                 }
             }
             p.fixture = new Dictionary<string, List<TournamentFixture>>();
             if (fixture != null)
             {
-                foreach (string key in fixture.Keys)
+                foreach (string pool in fixture.Keys)
                 {
-                    p.fixture.Add(key, new List<TournamentFixture>());
-                    for (int i = 0; i < fixture[key].Count; i++)
+                    p.fixture.Add(pool, new List<TournamentFixture>());
+                    for (int i = 0; i < fixture[pool].Count; i++)
                     {
-                        p.fixture[key].Add(fixture[key][i].Copy());
+                        p.fixture[pool].Add(fixture[pool][i].Copy());
                     }
                 }
             }
             p.gameNumber = new Dictionary<string, int>();
             if (gameNumber != null)
             {
-                foreach (string key in gameNumber.Keys)
+                foreach (string gameKey in gameNumber.Keys)
                 {
-                    p.gameNumber.Add(key, gameNumber[key]);
+                    p.gameNumber.Add(gameKey, gameNumber[gameKey]);
                 }
             }
             p.TournamentKnockout = TournamentKnockout;
@@ -758,30 +758,30 @@ namespace Cricket.Main
             }
             if (stats != null)
             {
-                foreach (string key in stats.Keys)
+                foreach (string player in stats.Keys)
                 {
                     // Every key in stats must exist in the player list, or the indexer throws.
-                    PlayerDescriptionManager.Instance.List[key].Wickets = stats[key].wickets;
-                    PlayerDescriptionManager.Instance.List[key].TenWicketHauls = stats[key].tenWickets;
-                    PlayerDescriptionManager.Instance.List[key].Stumpings = stats[key].stumpings;
-                    PlayerDescriptionManager.Instance.List[key].Sixes = stats[key].sixes;
-                    PlayerDescriptionManager.Instance.List[key].RunsConceded = stats[key].runsConceded;
-                    PlayerDescriptionManager.Instance.List[key].Runs = stats[key].runs;
-                    PlayerDescriptionManager.Instance.List[key].Runouts = stats[key].runouts;
-                    PlayerDescriptionManager.Instance.List[key].NotOuts = stats[key].notOuts;
-                    PlayerDescriptionManager.Instance.List[key].MostWickets = stats[key].mostWickets;
-                    PlayerDescriptionManager.Instance.List[key].MostRuns = stats[key].mostRuns;
-                    PlayerDescriptionManager.Instance.List[key].Innings = stats[key].innings;
-                    PlayerDescriptionManager.Instance.List[key].Hundreds = stats[key].hundreds;
-                    PlayerDescriptionManager.Instance.List[key].HighestScore = stats[key].highestScore;
-                    PlayerDescriptionManager.Instance.List[key].HighestNotOut = stats[key].highestNotOut;
-                    PlayerDescriptionManager.Instance.List[key].FourWicketHauls = stats[key].fourWickets;
-                    PlayerDescriptionManager.Instance.List[key].Fours = stats[key].fours;
-                    PlayerDescriptionManager.Instance.List[key].FiveWicketHauls = stats[key].fiveWickets;
-                    PlayerDescriptionManager.Instance.List[key].Fifties = stats[key].fifties;
-                    PlayerDescriptionManager.Instance.List[key].Catches = stats[key].catches;
-                    PlayerDescriptionManager.Instance.List[key].BallsFaced = stats[key].ballsFaced;
-                    PlayerDescriptionManager.Instance.List[key].Balls = stats[key].balls;
+                    PlayerDescriptionManager.Instance.List[player].Wickets = stats[player].wickets;
+                    PlayerDescriptionManager.Instance.List[player].TenWicketHauls = stats[player].tenWickets;
+                    PlayerDescriptionManager.Instance.List[player].Stumpings = stats[player].stumpings;
+                    PlayerDescriptionManager.Instance.List[player].Sixes = stats[player].sixes;
+                    PlayerDescriptionManager.Instance.List[player].RunsConceded = stats[player].runsConceded;
+                    PlayerDescriptionManager.Instance.List[player].Runs = stats[player].runs;
+                    PlayerDescriptionManager.Instance.List[player].Runouts = stats[player].runouts;
+                    PlayerDescriptionManager.Instance.List[player].NotOuts = stats[player].notOuts;
+                    PlayerDescriptionManager.Instance.List[player].MostWickets = stats[player].mostWickets;
+                    PlayerDescriptionManager.Instance.List[player].MostRuns = stats[player].mostRuns;
+                    PlayerDescriptionManager.Instance.List[player].Innings = stats[player].innings;
+                    PlayerDescriptionManager.Instance.List[player].Hundreds = stats[player].hundreds;
+                    PlayerDescriptionManager.Instance.List[player].HighestScore = stats[player].highestScore;
+                    PlayerDescriptionManager.Instance.List[player].HighestNotOut = stats[player].highestNotOut;
+                    PlayerDescriptionManager.Instance.List[player].FourWicketHauls = stats[player].fourWickets;
+                    PlayerDescriptionManager.Instance.List[player].Fours = stats[player].fours;
+                    PlayerDescriptionManager.Instance.List[player].FiveWicketHauls = stats[player].fiveWickets;
+                    PlayerDescriptionManager.Instance.List[player].Fifties = stats[player].fifties;
+                    PlayerDescriptionManager.Instance.List[player].Catches = stats[player].catches;
+                    PlayerDescriptionManager.Instance.List[player].BallsFaced = stats[player].ballsFaced;
+                    PlayerDescriptionManager.Instance.List[player].Balls = stats[player].balls;
                 }
             }
         }
@@ -793,16 +793,16 @@ namespace Cricket.Main
         public void Copy(GameInstance p)
         {
             career = new Dictionary<string, Dictionary<GameInstance.GameMode, CareerDescription>>();
-            foreach (string key in PlayerDescriptionManager.Instance.List.Keys)
+            foreach (string player in PlayerDescriptionManager.Instance.List.Keys)
             {
-                if (!career.ContainsKey(key))
+                if (!career.ContainsKey(player))
                 {
-                    career.Add(key, new Dictionary<GameInstance.GameMode, CareerDescription>());
+                    career.Add(player, new Dictionary<GameInstance.GameMode, CareerDescription>());
                     // Each player's career dictionary must be non-null, or enumerating its keys
                     // throws.
-                    foreach (GameInstance.GameMode key1 in PlayerDescriptionManager.Instance.List[key].career.Keys)
+                    foreach (GameInstance.GameMode gameMode in PlayerDescriptionManager.Instance.List[player].career.Keys)
                     {
-                        career[key].Add(key1, PlayerDescriptionManager.Instance.List[key].career[key1].Copy());
+                        career[player].Add(gameMode, PlayerDescriptionManager.Instance.List[player].career[gameMode].Copy());
                     }
                 }
             }
@@ -817,40 +817,40 @@ namespace Cricket.Main
             bestOf = p.BestOf;
             SquadSize = p.SquadSize;
             prevTeams = new SortedDictionary<string, SortedDictionary<string, SortedDictionary<string, TournamentTeam>>>();
-            foreach (string key in p.PrevTeams.Keys)
+            foreach (string round in p.PrevTeams.Keys)
             {
-                prevTeams.Add(key, new SortedDictionary<string, SortedDictionary<string, TournamentTeam>>());
-                foreach (string key1 in p.PrevTeams[key].Keys)
+                prevTeams.Add(round, new SortedDictionary<string, SortedDictionary<string, TournamentTeam>>());
+                foreach (string pool in p.PrevTeams[round].Keys)
                 {
-                    prevTeams[key].Add(key1, new SortedDictionary<string, TournamentTeam>());
-                    foreach (string key2 in p.PrevTeams[key][key1].Keys)
+                    prevTeams[round].Add(pool, new SortedDictionary<string, TournamentTeam>());
+                    foreach (string teamName in p.PrevTeams[round][pool].Keys)
                     {
-                        prevTeams[key][key1].Add(key2, p.PrevTeams[key][key1][key2].Copy());
+                        prevTeams[round][pool].Add(teamName, p.PrevTeams[round][pool][teamName].Copy());
                     }
                 }
             }
             teams = new SortedDictionary<string, SortedDictionary<string, TournamentTeam>>();
-            foreach (string key in p.teams.Keys)
+            foreach (string pool in p.teams.Keys)
             {
-                teams.Add(key, new SortedDictionary<string, TournamentTeam>());
-                foreach (string key1 in p.teams[key].Keys)
+                teams.Add(pool, new SortedDictionary<string, TournamentTeam>());
+                foreach (string teamName in p.teams[pool].Keys)
                 {
-                    teams[key].Add(key1, p.teams[key][key1].Copy());
+                    teams[pool].Add(teamName, p.teams[pool][teamName].Copy());
                 }
             }
             fixture = new Dictionary<string, List<TournamentFixture>>();
-            foreach (string key in p.fixture.Keys)
+            foreach (string pool in p.fixture.Keys)
             {
-                fixture.Add(key, new List<TournamentFixture>());
-                for (int i = 0; i < p.fixture[key].Count; i++)
+                fixture.Add(pool, new List<TournamentFixture>());
+                for (int i = 0; i < p.fixture[pool].Count; i++)
                 {
-                    fixture[key].Add(p.fixture[key][i].Copy());
+                    fixture[pool].Add(p.fixture[pool][i].Copy());
                 }
             }
             gameNumber = new Dictionary<string, int>();
-            foreach (string key in p.TournamentGameNumber.Keys)
+            foreach (string gameKey in p.TournamentGameNumber.Keys)
             {
-                gameNumber.Add(key, p.TournamentGameNumber[key]);
+                gameNumber.Add(gameKey, p.TournamentGameNumber[gameKey]);
             }
             TournamentKnockout = p.TournamentKnockout;
             tournamentTeams = p.tournamentTeams;
@@ -872,30 +872,30 @@ namespace Cricket.Main
             stats = new Dictionary<string, TournamentStats>();
             // One entry is taken per player currently in the list, so Restore applies them back to
             // the same keys.
-            foreach (string key in PlayerDescriptionManager.Instance.List.Keys)
+            foreach (string player in PlayerDescriptionManager.Instance.List.Keys)
             {
-                stats.Add(key, new TournamentStats());
-                stats[key].wickets = PlayerDescriptionManager.Instance.List[key].Wickets;
-                stats[key].tenWickets = PlayerDescriptionManager.Instance.List[key].TenWicketHauls;
-                stats[key].stumpings = PlayerDescriptionManager.Instance.List[key].Stumpings;
-                stats[key].sixes = PlayerDescriptionManager.Instance.List[key].Sixes;
-                stats[key].runsConceded = PlayerDescriptionManager.Instance.List[key].RunsConceded;
-                stats[key].runs = PlayerDescriptionManager.Instance.List[key].Runs;
-                stats[key].runouts = PlayerDescriptionManager.Instance.List[key].Runouts;
-                stats[key].notOuts = PlayerDescriptionManager.Instance.List[key].NotOuts;
-                stats[key].mostWickets = PlayerDescriptionManager.Instance.List[key].MostWickets;
-                stats[key].mostRuns = PlayerDescriptionManager.Instance.List[key].MostRuns;
-                stats[key].innings = PlayerDescriptionManager.Instance.List[key].Innings;
-                stats[key].hundreds = PlayerDescriptionManager.Instance.List[key].Hundreds;
-                stats[key].highestScore = PlayerDescriptionManager.Instance.List[key].HighestScore;
-                stats[key].highestNotOut = PlayerDescriptionManager.Instance.List[key].HighestNotOut;
-                stats[key].fourWickets = PlayerDescriptionManager.Instance.List[key].FourWicketHauls;
-                stats[key].fours = PlayerDescriptionManager.Instance.List[key].Fours;
-                stats[key].fiveWickets = PlayerDescriptionManager.Instance.List[key].FiveWicketHauls;
-                stats[key].fifties = PlayerDescriptionManager.Instance.List[key].Fifties;
-                stats[key].catches = PlayerDescriptionManager.Instance.List[key].Catches;
-                stats[key].ballsFaced = PlayerDescriptionManager.Instance.List[key].BallsFaced;
-                stats[key].balls = PlayerDescriptionManager.Instance.List[key].Balls;
+                stats.Add(player, new TournamentStats());
+                stats[player].wickets = PlayerDescriptionManager.Instance.List[player].Wickets;
+                stats[player].tenWickets = PlayerDescriptionManager.Instance.List[player].TenWicketHauls;
+                stats[player].stumpings = PlayerDescriptionManager.Instance.List[player].Stumpings;
+                stats[player].sixes = PlayerDescriptionManager.Instance.List[player].Sixes;
+                stats[player].runsConceded = PlayerDescriptionManager.Instance.List[player].RunsConceded;
+                stats[player].runs = PlayerDescriptionManager.Instance.List[player].Runs;
+                stats[player].runouts = PlayerDescriptionManager.Instance.List[player].Runouts;
+                stats[player].notOuts = PlayerDescriptionManager.Instance.List[player].NotOuts;
+                stats[player].mostWickets = PlayerDescriptionManager.Instance.List[player].MostWickets;
+                stats[player].mostRuns = PlayerDescriptionManager.Instance.List[player].MostRuns;
+                stats[player].innings = PlayerDescriptionManager.Instance.List[player].Innings;
+                stats[player].hundreds = PlayerDescriptionManager.Instance.List[player].Hundreds;
+                stats[player].highestScore = PlayerDescriptionManager.Instance.List[player].HighestScore;
+                stats[player].highestNotOut = PlayerDescriptionManager.Instance.List[player].HighestNotOut;
+                stats[player].fourWickets = PlayerDescriptionManager.Instance.List[player].FourWicketHauls;
+                stats[player].fours = PlayerDescriptionManager.Instance.List[player].Fours;
+                stats[player].fiveWickets = PlayerDescriptionManager.Instance.List[player].FiveWicketHauls;
+                stats[player].fifties = PlayerDescriptionManager.Instance.List[player].Fifties;
+                stats[player].catches = PlayerDescriptionManager.Instance.List[player].Catches;
+                stats[player].ballsFaced = PlayerDescriptionManager.Instance.List[player].BallsFaced;
+                stats[player].balls = PlayerDescriptionManager.Instance.List[player].Balls;
             }            
         }
     }
