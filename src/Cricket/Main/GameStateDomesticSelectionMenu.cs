@@ -39,39 +39,39 @@ namespace Cricket.Main
         {
           if (DomesticManager.Instance.DomesticList[list[index2]].Location.CompareTo(DomesticManager.Instance.DomesticList[list[index1]].Location) > 0)
           {
-            string str = list[index2];
+            string swap = list[index2];
             list[index2] = list[index1];
-            list[index1] = str;
+            list[index1] = swap;
           }
         }
       }
-      int num2 = 0;
-      int num3 = 0;
+      int position = 0;
+      int row = 0;
       global::Resources.Fonts.Font defaultFont = Theme.DefaultFont;
-      int num4 = 10;
+      int visibleRows = 10;
       // Runs over the dictionary count, which equals the key list length, so list[index] stays in
       // range.
       for (int index = 0; index < DomesticManager.Instance.DomesticList.Count; ++index)
       {
-        // Only ten rows, starting at start, get an option; num3 counts the rows shown so each one
+        // Only ten rows, starting at start, get an option; row counts the rows shown so each one
         // stacks a button height plus 5 below the last.
-        if (num2 >= this.start && num2 < this.start + num4)
+        if (position >= this.start && position < this.start + visibleRows)
         {
-          string text = list[index];
-          Size size = defaultFont.Measure(text);
+          string leagueName = list[index];
+          Size size = defaultFont.Measure(leagueName);
           // The option id is 10 plus the position in the sorted list, so ids 0 to 9 stay free for
           // the scroll, play and back buttons handled in ProcessInput.
-          MenuOption menuOption = new MenuOption(60, 60 + num3 * (UICore.BUTTON_HEIGHT + 5), OpenGL.INNER_WIDTH - 60, 60 + num3 * (UICore.BUTTON_HEIGHT + 5) + UICore.BUTTON_HEIGHT, text, 10 + num2, false)
+          MenuOption menuOption = new MenuOption(60, 60 + row * (UICore.BUTTON_HEIGHT + 5), OpenGL.INNER_WIDTH - 60, 60 + row * (UICore.BUTTON_HEIGHT + 5) + UICore.BUTTON_HEIGHT, leagueName, 10 + position, false)
           {
             Center = false,
             iconSprite = "flags",
             iconSheet = "flags",
-            iconAnimation = DomesticManager.Instance.DomesticList[text].Location.ToUpper()
+            iconAnimation = DomesticManager.Instance.DomesticList[leagueName].Location.ToUpper()
           };
           this._option.Add(menuOption);
-          ++num3;
+          ++row;
         }
-        ++num2;
+        ++position;
       }
     }
 
@@ -112,10 +112,10 @@ namespace Cricket.Main
       if (global::Utility.Input.SDL.LeftButton && this._listIndex != -1 && this.error == 0)
       {
         global::Utility.Input.SDL.Clear(false, 300);
-        string str = this._list[this._listIndex - this.start].Text;
+        string rowText = this._list[this._listIndex - this.start].Text;
         this._list[this._listIndex - this.start].Selected = !this._list[this._listIndex - this.start].Selected;
         if (this._list[this._listIndex - this.start].Selected)
-          this.selected = str;
+          this.selected = rowText;
         else
           this.selected = "-1";
         this.CreateMenu(false);
@@ -133,9 +133,9 @@ namespace Cricket.Main
             this.CreateMenu(false);
             break;
           case 1:
-            int num = 10;
+            int visibleRows = 10;
             // Scrolling down stops once the ten visible rows reach the end of the list.
-            if (this.start + num >= DomesticManager.Instance.DomesticList.Count)
+            if (this.start + visibleRows >= DomesticManager.Instance.DomesticList.Count)
               break;
             ++this.start;
             this.bar.SetValue(this.start);
@@ -162,10 +162,10 @@ namespace Cricket.Main
       // already selected starts play.
       if (this._index <= 9)
         return;
-      string str1 = (this._index - 10).ToString();
-      if (str1 == this.selected)
+      string optionId = (this._index - 10).ToString();
+      if (optionId == this.selected)
         this.Play();
-      this.selected = str1;
+      this.selected = optionId;
       this.CreateMenu(false);
     }
 
