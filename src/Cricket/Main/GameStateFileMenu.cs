@@ -112,11 +112,11 @@ namespace Cricket.Main
               string prevBowler = "";
               if (this.Parent.InningStatistics[this.Parent.InningNumber].Over.Count > 0)
               {
-                int index1 = this.Parent.InningStatistics[this.Parent.InningNumber].Over.Count - 1;
-                if (index1 > -1 && index1 < this.Parent.InningStatistics[this.Parent.InningNumber].Over.Count && this.Parent.InningStatistics[this.Parent.InningNumber].Over[index1] != null)
+                int lastOver = this.Parent.InningStatistics[this.Parent.InningNumber].Over.Count - 1;
+                if (lastOver > -1 && lastOver < this.Parent.InningStatistics[this.Parent.InningNumber].Over.Count && this.Parent.InningStatistics[this.Parent.InningNumber].Over[lastOver] != null)
                 {
-                  if (this.Parent.InningStatistics[this.Parent.InningNumber].Over[index1].Ball != null && this.Parent.InningStatistics[this.Parent.InningNumber].Over[index1].Ball.Count > 0 && this.Parent.InningStatistics[this.Parent.InningNumber].Over[index1].Ball[0].Intro != null && this.Parent.InningStatistics[this.Parent.InningNumber].Over[index1].Ball[0].Intro.Length > 0)
-                    prevBowler = this.Parent.InningStatistics[this.Parent.InningNumber].Over[index1].Ball[0].Intro.Remove(this.Parent.InningStatistics[this.Parent.InningNumber].Over[index1].Ball[0].Intro.IndexOf(" to "));
+                  if (this.Parent.InningStatistics[this.Parent.InningNumber].Over[lastOver].Ball != null && this.Parent.InningStatistics[this.Parent.InningNumber].Over[lastOver].Ball.Count > 0 && this.Parent.InningStatistics[this.Parent.InningNumber].Over[lastOver].Ball[0].Intro != null && this.Parent.InningStatistics[this.Parent.InningNumber].Over[lastOver].Ball[0].Intro.Length > 0)
+                    prevBowler = this.Parent.InningStatistics[this.Parent.InningNumber].Over[lastOver].Ball[0].Intro.Remove(this.Parent.InningStatistics[this.Parent.InningNumber].Over[lastOver].Ball[0].Intro.IndexOf(" to "));
                   this.Parent.InningStatistics[this.Parent.InningNumber].prevBowler = prevBowler;
                 }
               }
@@ -280,14 +280,14 @@ namespace Cricket.Main
               float verF;
               if (!float.TryParse(getLine.Substring(3), out verF))
                 continue;
-              int num = (int) (verF * 1000f);
+              int version = (int) (verF * 1000f);
               getLine = streamReader.ReadLine();
               getLine = streamReader.ReadLine();
               getLine = streamReader.ReadLine();
               getLine = streamReader.ReadLine();
               getLine = streamReader.ReadLine();
               getLine = streamReader.ReadLine();
-              if (num > 2727)
+              if (version > 2727)
                 getLine = streamReader.ReadLine();
             }
             else if (getLine != null && getLine.IndexOf("EMPTY") == -1)
@@ -305,26 +305,26 @@ namespace Cricket.Main
         }
       }
       this._list = new List<MenuList>();
-      int num7 = 0;
-      int num8 = 0;
+      int slot = 0;
+      int row = 0;
       if (!this.isSave && File.Exists(Game.WriteFolder + Game.APPFOLDER + "auto.sv"))
       {
         // AUTO takes id 10; slots start at 11, so in load mode slot n has id 11+n.
-        this._option.Add(new MenuOption(60, 60 + num8 * (UICore.BUTTON_HEIGHT + 5), OpenGL.INNER_WIDTH - 60, 60 + num8 * (UICore.BUTTON_HEIGHT + 5) + UICore.BUTTON_HEIGHT, "AUTO", 10, false)
+        this._option.Add(new MenuOption(60, 60 + row * (UICore.BUTTON_HEIGHT + 5), OpenGL.INNER_WIDTH - 60, 60 + row * (UICore.BUTTON_HEIGHT + 5) + UICore.BUTTON_HEIGHT, "AUTO", 10, false)
         {
           forceFont = Theme.DefaultFont
         });
-        ++num8;
+        ++row;
       }
-      foreach (string index in this.files.Keys)
+      foreach (string fileKey in this.files.Keys)
       {
         // Empty slots are disabled when loading but can still be chosen when saving.
-        this._option.Add(new MenuOption(60, 60 + num8 * (UICore.BUTTON_HEIGHT + 5), OpenGL.INNER_WIDTH - 60, 60 + num8 * (UICore.BUTTON_HEIGHT + 5) + UICore.BUTTON_HEIGHT, this.files[index], 11 + num7, this.files[index] == "EMPTY" && !this.isSave)
+        this._option.Add(new MenuOption(60, 60 + row * (UICore.BUTTON_HEIGHT + 5), OpenGL.INNER_WIDTH - 60, 60 + row * (UICore.BUTTON_HEIGHT + 5) + UICore.BUTTON_HEIGHT, this.files[fileKey], 11 + slot, this.files[fileKey] == "EMPTY" && !this.isSave)
         {
           forceFont = Theme.DefaultFont
         });
-        ++num8;
-        ++num7;
+        ++row;
+        ++slot;
       }
       this._first = this.start;
     }
@@ -351,7 +351,7 @@ namespace Cricket.Main
       if (global::Utility.Input.SDL.LeftButton && this._listIndex != -1 && this.error == 0)
       {
         global::Utility.Input.SDL.Clear(false, 300);
-        string str = this._list[this._listIndex - this.start].Text;
+        string rowText = this._list[this._listIndex - this.start].Text;
         this._list[this._listIndex - this.start].Selected = !this._list[this._listIndex - this.start].Selected;
         if (this._list[this._listIndex - this.start].Selected)
           this.selected = this._listIndex.ToString();
@@ -372,9 +372,9 @@ namespace Cricket.Main
             this.CreateMenu(false);
             break;
           case 1:
-            int num = 10;
+            int visibleRows = 10;
             // Scrolling down stops once the ten visible rows reach the end of the list.
-            if (this.start + num >= this.files.Count)
+            if (this.start + visibleRows >= this.files.Count)
               break;
             ++this.start;
             this.bar.SetValue(this.start);
@@ -408,10 +408,10 @@ namespace Cricket.Main
           return;
         // The offset turns the option id back into a slot number. Saving subtracts 11; loading
         // subtracts 10, so the AUTO row is 0 and slot n is n+1.
-        string str1 = (this._index - (this.isSave ? 11 : 10)).ToString();
-        if (str1 == this.selected)
+        string optionId = (this._index - (this.isSave ? 11 : 10)).ToString();
+        if (optionId == this.selected)
           this.DoAction();
-        this.selected = str1;
+        this.selected = optionId;
         this.CreateMenu(false);
       }
       else if (global::Utility.Input.SDL.LeftButton && this.error != 0)
