@@ -92,22 +92,22 @@ namespace Cricket.Main
         this._index = 101;
       this.ProcessESC(true, (Action) null, (Action) (() =>
       {
-        GameState[] array = this.Parent.State.ToArray();
+        GameState[] states = this.Parent.State.ToArray();
         bool hasMatchState = false;
-        for (int index = 0; index < array.Length; ++index)
+        for (int index = 0; index < states.Length; ++index)
         {
-          if (array[index].GetType() == typeof (GameStateEndOfMatch) || array[index].GetType() == typeof (GameStateMatchState))
+          if (states[index].GetType() == typeof (GameStateEndOfMatch) || states[index].GetType() == typeof (GameStateMatchState))
             hasMatchState = true;
         }
         bool hasMenu = false;
-        for (int index = 0; index < array.Length; ++index)
+        for (int index = 0; index < states.Length; ++index)
         {
-          if (array[index].GetType().IsSubclassOf(typeof (GameStateMenu)))
+          if (states[index].GetType().IsSubclassOf(typeof (GameStateMenu)))
             hasMenu = true;
         }
         // Leaves by popping back when a menu lies underneath in a deeper stack, or when a match or
         // end-of-match state is present; otherwise it goes on to choose the bowler.
-        if (array.Length > 2 & hasMenu || hasMatchState)
+        if (states.Length > 2 & hasMenu || hasMatchState)
           this.Parent.RemoveState();
         else
           this.SwitchState(true, (GameState) new GameStateChooseBowler());
@@ -191,39 +191,39 @@ namespace Cricket.Main
           this.Parent.InningStatistics[this.iIdx].Over.Add(this.Parent.InningStatistics[this.iIdx].CurrentOver);
         if (this.Parent.InningStatistics[this.iIdx].Over.Count > 0)
         {
-          Size size1 = defaultFont.Measure("P");
-          int top = 60 + size1.Height;
+          Size letterSize = defaultFont.Measure("P");
+          int top = 60 + letterSize.Height;
           int overWidth = 0;
           int bowlerWidth = 0;
-          for (int index1 = 0; index1 < this.max; ++index1)
+          for (int row = 0; row < this.max; ++row)
           {
-            if (this.start + index1 < this.Parent.InningStatistics[this.iIdx].Over.Count)
+            if (this.start + row < this.Parent.InningStatistics[this.iIdx].Over.Count)
             {
-              for (int index2 = 0; index2 < this.Parent.InningStatistics[this.iIdx].Over[this.start + index1].Ball.Count; ++index2)
+              for (int ballIndex = 0; ballIndex < this.Parent.InningStatistics[this.iIdx].Over[this.start + row].Ball.Count; ++ballIndex)
               {
-                Size size2 = defaultFont.Measure((this.start + index1 + 1).ToString() ?? "");
-                if (size2.Width > overWidth)
-                  overWidth = size2.Width;
+                Size overNumberSize = defaultFont.Measure((this.start + row + 1).ToString() ?? "");
+                if (overNumberSize.Width > overWidth)
+                  overWidth = overNumberSize.Width;
                 // The bowler name is the text in the first ball's Intro before " to "; an Intro
                 // without " to " makes Remove throw.
-                Size size3 = defaultFont.Measure(Resources.Strings.Strings.Strip(this.Parent.InningStatistics[this.iIdx].Over[this.start + index1].Ball[0].Intro.Remove(this.Parent.InningStatistics[this.iIdx].Over[this.start + index1].Ball[0].Intro.IndexOf(" to "))));
-                if (size3.Width > bowlerWidth)
-                  bowlerWidth = size3.Width;
+                Size bowlerNameSize = defaultFont.Measure(Resources.Strings.Strings.Strip(this.Parent.InningStatistics[this.iIdx].Over[this.start + row].Ball[0].Intro.Remove(this.Parent.InningStatistics[this.iIdx].Over[this.start + row].Ball[0].Intro.IndexOf(" to "))));
+                if (bowlerNameSize.Width > bowlerWidth)
+                  bowlerWidth = bowlerNameSize.Width;
               }
             }
           }
           // Column widths are taken per ball position across every over, not just the visible
           // page, so columns stay aligned while paging. Extra deliveries add more columns.
           List<int> columnWidths = new List<int>();
-          for (int index1 = 0; index1 < this.Parent.InningStatistics[this.iIdx].Over.Count; ++index1)
+          for (int overIndex = 0; overIndex < this.Parent.InningStatistics[this.iIdx].Over.Count; ++overIndex)
           {
-            for (int index2 = 0; index2 < this.Parent.InningStatistics[this.iIdx].Over[index1].Ball.Count; ++index2)
+            for (int ballIndex = 0; ballIndex < this.Parent.InningStatistics[this.iIdx].Over[overIndex].Ball.Count; ++ballIndex)
             {
-              if (index2 >= columnWidths.Count)
+              if (ballIndex >= columnWidths.Count)
                 columnWidths.Add(0);
-              int width = defaultFont.Measure(this.Parent.InningStatistics[this.iIdx].Over[index1].Ball[index2].ToString()).Width + 5;
-              if (width > columnWidths[index2])
-                columnWidths[index2] = width;
+              int width = defaultFont.Measure(this.Parent.InningStatistics[this.iIdx].Over[overIndex].Ball[ballIndex].ToString()).Width + 5;
+              if (width > columnWidths[ballIndex])
+                columnWidths[ballIndex] = width;
             }
           }
           int ballsWidth = 0;
@@ -249,38 +249,38 @@ namespace Cricket.Main
           Theme.DefaultFont.Render((float) (x + overWidth + 50), (float) headerY, "BOWLER", false);
           Theme.DefaultFont.Render((float) (x + overWidth + 50 + bowlerWidth + 50), (float) headerY, "OVER", false);
           Theme.DefaultFont.Render((float) (x + overWidth + 50 + bowlerWidth + 50 + ballsWidth + 50), (float) headerY, "SCORE", false);
-          int rowTop = headerY + 3 + (size1.Height + 5);
+          int rowTop = headerY + 3 + (letterSize.Height + 5);
           float rowY = (float) rowTop + 10f;
           // Available height shared among max rows, minus the 20px row gap added on each step.
-          float rowHeight = (float) (OpenGL.INNER_HEIGHT - (60 + size1.Height) - 15) / (float) this.max - 20f;
-          for (int index1 = 0; index1 < this.max; ++index1)
+          float rowHeight = (float) (OpenGL.INNER_HEIGHT - (60 + letterSize.Height) - 15) / (float) this.max - 20f;
+          for (int row = 0; row < this.max; ++row)
           {
-            if (this.start + index1 < this.Parent.InningStatistics[this.iIdx].Over.Count)
+            if (this.start + row < this.Parent.InningStatistics[this.iIdx].Over.Count)
             {
-              if (index1 % 2 == 0)
+              if (row % 2 == 0)
                 UICore.DrawRowAlternate(x - 10, (int) ((double) rowY - 2.0 - (double) rowHeight), OpenGL.INNER_WIDTH - x + 10, (int) rowY + 12);
               else
                 UICore.DrawRowPrimary(x - 10, (int) ((double) rowY - 2.0 - (double) rowHeight), OpenGL.INNER_WIDTH - x + 10, (int) rowY + 12);
               float textY = rowY + 5f;
-              string text1 = (this.start + index1 + 1).ToString() ?? "";
-              string text2 = Resources.Strings.Strings.Strip(this.Parent.InningStatistics[this.iIdx].Over[this.start + index1].Ball[0].Intro.Remove(this.Parent.InningStatistics[this.iIdx].Over[this.start + index1].Ball[0].Intro.IndexOf(" to ")));
-              string text3 = this.Parent.InningStatistics[this.iIdx].CountRuns(this.start + index1 + 1).ToString() + " / " + (object) this.Parent.InningStatistics[this.iIdx].CountWickets(this.start + index1 + 1);
+              string overNumber = (this.start + row + 1).ToString() ?? "";
+              string bowlerName = Resources.Strings.Strings.Strip(this.Parent.InningStatistics[this.iIdx].Over[this.start + row].Ball[0].Intro.Remove(this.Parent.InningStatistics[this.iIdx].Over[this.start + row].Ball[0].Intro.IndexOf(" to ")));
+              string overScore = this.Parent.InningStatistics[this.iIdx].CountRuns(this.start + row + 1).ToString() + " / " + (object) this.Parent.InningStatistics[this.iIdx].CountWickets(this.start + row + 1);
               int columnX = OpenGL.INNER_WIDTH / 2 - totalWidth / 2;
               OpenGL.SetColour(Color.White, false);
-              Theme.DefaultFont.Render((float) columnX, (float) (int) textY, text1, false);
+              Theme.DefaultFont.Render((float) columnX, (float) (int) textY, overNumber, false);
               int bowlerX = columnX + (overWidth + 50);
-              Theme.DefaultFont.Render((float) bowlerX, (float) (int) textY, text2, false);
+              Theme.DefaultFont.Render((float) bowlerX, (float) (int) textY, bowlerName, false);
               int ballX = bowlerX + (bowlerWidth + 50);
               int ballsDrawn = 0;
-              for (int index2 = 0; index2 < this.Parent.InningStatistics[this.iIdx].Over[this.start + index1].Ball.Count; ++index2)
+              for (int ballIndex = 0; ballIndex < this.Parent.InningStatistics[this.iIdx].Over[this.start + row].Ball.Count; ++ballIndex)
               {
-                string ball = this.Parent.InningStatistics[this.iIdx].Over[this.start + index1].Ball[index2].ToString();
-                Size size2 = defaultFont.Measure(ball);
-                if (index1 % 2 == 0)
-                  UICore.DrawRowPrimary(ballX, (int) textY - size2.Height - 5 + 2, ballX + columnWidths[index2], (int) textY + 5 - 2);
+                string ball = this.Parent.InningStatistics[this.iIdx].Over[this.start + row].Ball[ballIndex].ToString();
+                Size ballSize = defaultFont.Measure(ball);
+                if (row % 2 == 0)
+                  UICore.DrawRowPrimary(ballX, (int) textY - ballSize.Height - 5 + 2, ballX + columnWidths[ballIndex], (int) textY + 5 - 2);
                 else
-                  UICore.DrawRowAlternate(ballX, (int) textY - size2.Height - 5 + 2, ballX + columnWidths[index2], (int) textY + 5 - 2);
-                int textX = ballX + columnWidths[index2] / 2 - size2.Width / 2;
+                  UICore.DrawRowAlternate(ballX, (int) textY - ballSize.Height - 5 + 2, ballX + columnWidths[ballIndex], (int) textY + 5 - 2);
+                int textX = ballX + columnWidths[ballIndex] / 2 - ballSize.Width / 2;
                 // Boundaries appear in red, extras in green, and wickets or "-5" in yellow; a W
                 // inside NB or WD is caught earlier by the extras check.
                 if (ball[0] == '4')
@@ -308,14 +308,14 @@ namespace Cricket.Main
                   OpenGL.SetColour(Color.White, false);
                   Theme.DefaultFont.Render((float) textX, (float) (int) textY, ball, false);
                 }
-                ballX += columnWidths[index2] + 5;
-                ballsDrawn += columnWidths[index2] + 5;
+                ballX += columnWidths[ballIndex] + 5;
+                ballsDrawn += columnWidths[ballIndex] + 5;
               }
               // Short overs are padded out to the full balls width so every score lines up in one
               // column.
               int scoreX = ballX + (ballsWidth - ballsDrawn) + 50;
               OpenGL.SetColour(Color.White, false);
-              Theme.DefaultFont.Render((float) scoreX, (float) (int) textY, text3, false);
+              Theme.DefaultFont.Render((float) scoreX, (float) (int) textY, overScore, false);
               rowY = rowY + rowHeight + 20f;
             }
           }
