@@ -128,8 +128,8 @@ namespace Cricket.Main.GameObject
 
         private static bool IsFloat(string value)
         {
-            float num = 0.0f;
-            if (float.TryParse(value, out num))
+            float parsed = 0.0f;
+            if (float.TryParse(value, out parsed))
                 return true;
 
             return false;
@@ -137,8 +137,8 @@ namespace Cricket.Main.GameObject
 
         private static bool IsInteger(string value)
         {
-            int num = 0;
-            if (int.TryParse(value, out num))
+            int parsed = 0;
+            if (int.TryParse(value, out parsed))
                 return true;
 
             return false;
@@ -379,25 +379,25 @@ namespace Cricket.Main.GameObject
                         // runs:runs
                         else if (IsInteger(andors[1]) && IsInteger(andors[2]))
                         {
-                            int index1 = int.Parse(andors[1]);
-                            if (index1 == -1)
+                            int firstInnings = int.Parse(andors[1]);
+                            if (firstInnings == -1)
                             {
-                                index1 = index;
+                                firstInnings = index;
                             }
 
-                            int index2 = int.Parse(andors[2]);
-                            if (index2 == -1)
+                            int secondInnings = int.Parse(andors[2]);
+                            if (secondInnings == -1)
                             {
-                                index2 = index;
+                                secondInnings = index;
                             }
 
-                            shouldApply = stats[index1].Runs > stats[index2].Runs;
-                            // The second check requires index2's Team1 to be a different side
+                            shouldApply = stats[firstInnings].Runs > stats[secondInnings].Runs;
+                            // The second check requires secondInnings's Team1 to be a different side
                             // from team.
-                            shouldApply = shouldApply && stats[index1].Team1.CompareTo(team) == 0 && stats[index2].Team1.CompareTo(team) != 0;
-                            // Awarded only while scoring innings index1, so the bonus is not
+                            shouldApply = shouldApply && stats[firstInnings].Team1.CompareTo(team) == 0 && stats[secondInnings].Team1.CompareTo(team) != 0;
+                            // Awarded only while scoring innings firstInnings, so the bonus is not
                             // counted once per innings.
-                            shouldApply = shouldApply && index == index1;
+                            shouldApply = shouldApply && index == firstInnings;
                         }
                     }
                     else if (andors[0][0] == '<')
@@ -436,21 +436,21 @@ namespace Cricket.Main.GameObject
                         // runs:runs
                         else if (IsInteger(andors[1]) && IsInteger(andors[2]))
                         {
-                            int index1 = int.Parse(andors[1]);
-                            if (index1 == -1)
+                            int firstInnings = int.Parse(andors[1]);
+                            if (firstInnings == -1)
                             {
-                                index1 = index;
+                                firstInnings = index;
                             }
 
-                            int index2 = int.Parse(andors[2]);
-                            if (index2 == -1)
+                            int secondInnings = int.Parse(andors[2]);
+                            if (secondInnings == -1)
                             {
-                                index2 = index;
+                                secondInnings = index;
                             }
 
-                            shouldApply = stats[index1].Runs < stats[index2].Runs;
-                            shouldApply = shouldApply && stats[index1].Team1.CompareTo(team) == 0 && !(stats[index2].Team1.CompareTo(team) == -1);
-                            shouldApply = shouldApply && index == index1;
+                            shouldApply = stats[firstInnings].Runs < stats[secondInnings].Runs;
+                            shouldApply = shouldApply && stats[firstInnings].Team1.CompareTo(team) == 0 && !(stats[secondInnings].Team1.CompareTo(team) == -1);
+                            shouldApply = shouldApply && index == firstInnings;
                         }
                     }
                     else if (andors[0][0] == '=')
@@ -527,7 +527,7 @@ namespace Cricket.Main.GameObject
                     else
                     {
                         // Tokens are pushed in order and popped from the end, so evaluation runs
-                        // right to left. num1/num2 hold the first and second operand; -10000 marks
+                        // right to left. leftOperand/rightOperand hold the first and second operand; -10000 marks
                         // an empty slot, so real operand values at or below -1000 are taken for
                         // empty. A third operand before an operator is dropped.
                         Stack<string> stack = new Stack<string>();
@@ -538,8 +538,8 @@ namespace Cricket.Main.GameObject
                         }
 
                         float total = 0.0f;
-                        float num1 = -10000;
-                        float num2 = -10000;
+                        float leftOperand = -10000;
+                        float rightOperand = -10000;
 
                         while (stack.Count > 0)
                         {
@@ -558,75 +558,75 @@ namespace Cricket.Main.GameObject
                                     GameInstance.NOPLn("HERE");
                                 }
 
-                                if (num1 < -1000)
+                                if (leftOperand < -1000)
                                 {
-                                    num1 = float.Parse(item);
+                                    leftOperand = float.Parse(item);
 
                                     if (GameInstance.VERBOSE)
                                     {
-                                        GameInstance.NOPLn("LEFT: " + num1);
+                                        GameInstance.NOPLn("LEFT: " + leftOperand);
                                     }
                                 }
-                                else if (num2 < -1000)
+                                else if (rightOperand < -1000)
                                 {
-                                    num2 = float.Parse(item);
+                                    rightOperand = float.Parse(item);
 
                                     if (GameInstance.VERBOSE)
                                     {
-                                        GameInstance.NOPLn("RIGHT: " + num2);
+                                        GameInstance.NOPLn("RIGHT: " + rightOperand);
                                     }
                                 }
                             }
                             // *
                             else if (item[0] == '*')
                             {
-                                // The result goes back on the stack and is popped next as num1.
-                                // Example: "2,R-1,*" with 150 runs gives R→num1 150, 2→num2 2,
+                                // The result goes back on the stack and is popped next as leftOperand.
+                                // Example: "2,R-1,*" with 150 runs gives R→leftOperand 150, 2→rightOperand 2,
                                 // then 300 is pushed and added.
-                                stack.Push((num1 * num2).ToString("f6"));
+                                stack.Push((leftOperand * rightOperand).ToString("f6"));
 
                                 if (GameInstance.VERBOSE)
                                 {
                                     GameInstance.NOPLn("PUSH: " + stack.Peek());
                                 }
 
-                                num1 = -10000;
-                                num2 = -10000;
+                                leftOperand = -10000;
+                                rightOperand = -10000;
                             }
                             // +
                             else if (item[0] == '+')
                             {
-                                stack.Push((num1 + num2).ToString("f6"));
+                                stack.Push((leftOperand + rightOperand).ToString("f6"));
 
                                 if (GameInstance.VERBOSE)
                                 {
                                     GameInstance.NOPLn("PUSH: " + stack.Peek());
                                 }
 
-                                num1 = -10000;
-                                num2 = -10000;
+                                leftOperand = -10000;
+                                rightOperand = -10000;
                             }
                             // -
                             else if (item[0] == '-')
                             {
-                                // Operand order is reversed: the value popped second (num2) minus
-                                // the value popped first (num1). "10,R0,-" with 120 runs gives 10
+                                // Operand order is reversed: the value popped second (rightOperand) minus
+                                // the value popped first (leftOperand). "10,R0,-" with 120 runs gives 10
                                 // - 120 = -110.
-                                stack.Push((num2 - num1).ToString("f6"));
+                                stack.Push((rightOperand - leftOperand).ToString("f6"));
 
                                 if (GameInstance.VERBOSE)
                                 {
                                     GameInstance.NOPLn("PUSH: " + stack.Peek());
                                 }
 
-                                num1 = -10000;
-                                num2 = -10000;
+                                leftOperand = -10000;
+                                rightOperand = -10000;
                             }
                             // Runs
                             else if (item[0] == 'R')
                             {
                                 // left
-                                if (num1 < -1000)
+                                if (leftOperand < -1000)
                                 {
                                     int ind = int.Parse(item.Substring(1));
                                     if (ind == -1)
@@ -634,14 +634,14 @@ namespace Cricket.Main.GameObject
                                         ind = index;
                                     }
 
-                                    num1 = stats[ind].Runs;
+                                    leftOperand = stats[ind].Runs;
 
                                     if (GameInstance.VERBOSE)
                                     {
-                                        GameInstance.NOPLn("*LEFT: " + num1);
+                                        GameInstance.NOPLn("*LEFT: " + leftOperand);
                                     }
                                 }
-                                else if (num2 < -1000)
+                                else if (rightOperand < -1000)
                                 {
                                     int ind = int.Parse(item.Substring(1));
                                     if (ind == -1)
@@ -649,11 +649,11 @@ namespace Cricket.Main.GameObject
                                         ind = index;
                                     }
 
-                                    num2 = stats[ind].Runs;
+                                    rightOperand = stats[ind].Runs;
 
                                     if (GameInstance.VERBOSE)
                                     {
-                                        GameInstance.NOPLn("*RIGHT: " + num2);
+                                        GameInstance.NOPLn("*RIGHT: " + rightOperand);
                                     }
                                 }
                             }
@@ -661,7 +661,7 @@ namespace Cricket.Main.GameObject
                             else if (item[0] == 'W')
                             {
                                 // left
-                                if (num1 < -1000)
+                                if (leftOperand < -1000)
                                 {
                                     int ind = int.Parse(item.Substring(1));
                                     if (ind == -1)
@@ -669,14 +669,14 @@ namespace Cricket.Main.GameObject
                                         ind = index;
                                     }
 
-                                    num1 = stats[ind].Wickets;
+                                    leftOperand = stats[ind].Wickets;
 
                                     if (GameInstance.VERBOSE)
                                     {
-                                        GameInstance.NOPLn("*LEFT: " + num1);
+                                        GameInstance.NOPLn("*LEFT: " + leftOperand);
                                     }
                                 }
-                                else if (num2 < -1000)
+                                else if (rightOperand < -1000)
                                 {
                                     int ind = int.Parse(item.Substring(1));
                                     if (ind == -1)
@@ -684,23 +684,23 @@ namespace Cricket.Main.GameObject
                                         ind = index;
                                     }
 
-                                    num2 = stats[ind].Wickets;
+                                    rightOperand = stats[ind].Wickets;
 
                                     if (GameInstance.VERBOSE)
                                     {
-                                        GameInstance.NOPLn("*RIGHT: " + num2);
+                                        GameInstance.NOPLn("*RIGHT: " + rightOperand);
                                     }
                                 }
                             }
                         }
 
-                        // Adds num1, falling back to num2, or 0 if both are empty; an unapplied
+                        // Adds leftOperand, falling back to rightOperand, or 0 if both are empty; an unapplied
                         // trailing operand is lost.
-                        score += num1 > -1000 ? num1 : (num2 > -1000 ? num2 : 0);
+                        score += leftOperand > -1000 ? leftOperand : (rightOperand > -1000 ? rightOperand : 0);
 
                         if (GameInstance.VERBOSE)
                         {
-                            GameInstance.NOPLn("TOTAL: " + score + " LEFT: " + num1 + " RIGHT: " + num2 + "\n");
+                            GameInstance.NOPLn("TOTAL: " + score + " LEFT: " + leftOperand + " RIGHT: " + rightOperand + "\n");
                         }
                     }
                 }
