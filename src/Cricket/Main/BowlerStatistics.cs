@@ -231,11 +231,11 @@ namespace Cricket.Main {
 			count = int.Parse(dat.ReadLine());
 			for (int i = 0; i < count; i++) {
 				PlayerDescription.BallType type = (PlayerDescription.BallType)int.Parse(dat.ReadLine());
-				int sCount = int.Parse(dat.ReadLine());
+				int specialCount = int.Parse(dat.ReadLine());
 				if (!statSpecial.ContainsKey(type)) {
 					statSpecial.Add(type, new System.Collections.Generic.Dictionary<int, float>());
 				}
-				for (int j = 0; j < sCount; j++) {
+				for (int j = 0; j < specialCount; j++) {
 					int state = int.Parse(dat.ReadLine());
 					float value = float.Parse(dat.ReadLine());
 					if (!statSpecial[type].ContainsKey(state)) {
@@ -249,16 +249,16 @@ namespace Cricket.Main {
 			field = new Dictionary<string, List<Vector3D>>();
 			count = int.Parse(dat.ReadLine());
 			for(int i = 0;i < count;i++){
-				string k = dat.ReadLine();
-				field.Add(k,new List<Vector3D>());
-				int dCount = int.Parse(dat.ReadLine());
-				for(int j = 0;j < dCount;j++){
-					string dVal = dat.ReadLine();
-					string[] pts = dVal.Split (';');
+				string fieldKey = dat.ReadLine();
+				field.Add(fieldKey,new List<Vector3D>());
+				int pointCount = int.Parse(dat.ReadLine());
+				for(int j = 0;j < pointCount;j++){
+					string pointText = dat.ReadLine();
+					string[] coords = pointText.Split (';');
 					// Each point is "X;Y;Z" and is parsed with the current culture, the same as it
 					// was written, so a save and load under different number formats may not
 					// round-trip.
-					field[k].Add(new Vector3D(float.Parse(pts[0]),float.Parse(pts[1]),float.Parse(pts[2])));
+					field[fieldKey].Add(new Vector3D(float.Parse(coords[0]),float.Parse(coords[1]),float.Parse(coords[2])));
 				}
 			}
 		}
@@ -513,19 +513,19 @@ namespace Cricket.Main {
 		/// gives "0.4 over".
 		/// </summary>
 		public string Summary() {
-			string s = "";
+			string summary = "";
 			int balls = 0;
 			for (int i = 0; i < over.Count; i++) {
 				balls += over[i].ValidBalls;
 			}
-			int o = balls / 6;
+			int overs = balls / 6;
 			balls %= 6;
-			s = o + "";
+			summary = overs + "";
 			if (balls > 0) {
-				s += "." + balls;
+				summary += "." + balls;
 			}
-			s += o > 1 ? " overs" : " over";
-			return s;
+			summary += overs > 1 ? " overs" : " over";
+			return summary;
 		}
 
 		/// <summary>
@@ -565,16 +565,16 @@ namespace Cricket.Main {
 		/// </summary>
 		public bool BallSequenceMatches(string expected) {
 			if (Over.Count > 0) {
-				string[] ex = expected.Split(',');
-				int l = ex.Length;
-				OverStatistics os = Over[Over.Count - 1];
-				if (os.ValidBalls >= l) {
-					int k = 0;
-					for (int j = os.Ball.Count-1; j >= os.Ball.Count - l; j--) {
-						if (ex[k] != os.Ball[j].ToString()) {
+				string[] expectedBalls = expected.Split(',');
+				int expectedCount = expectedBalls.Length;
+				OverStatistics lastOver = Over[Over.Count - 1];
+				if (lastOver.ValidBalls >= expectedCount) {
+					int expectedIndex = 0;
+					for (int j = lastOver.Ball.Count-1; j >= lastOver.Ball.Count - expectedCount; j--) {
+						if (expectedBalls[expectedIndex] != lastOver.Ball[j].ToString()) {
 							return false;
 						}
-						k++;
+						expectedIndex++;
 					}
 					return true;
 				}
