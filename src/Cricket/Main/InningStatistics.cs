@@ -2923,11 +2923,11 @@ namespace Cricket.Main
                             batsman[batsman1].BallsFor100 = batsman[batsman1].Balls + 1;
                         }
 
-                        int fifty_num = (batsman[batsman1].Runs / 50 + 1) * 50;
+                        int nextFifty = (batsman[batsman1].Runs / 50 + 1) * 50;
 
-                        if (batsman[batsman1].Runs < fifty_num && batsman[batsman1].Runs + ball.Runs >= fifty_num && !instance.QuickSim)
+                        if (batsman[batsman1].Runs < nextFifty && batsman[batsman1].Runs + ball.Runs >= nextFifty && !instance.QuickSim)
                         {
-                            var state = new GameStateCelebrate(facing1, fifty_num + " RUNS");
+                            var state = new GameStateCelebrate(facing1, nextFifty + " RUNS");
                             state.Parent = instance;
                             state.Show();
                         }
@@ -2963,11 +2963,11 @@ namespace Cricket.Main
                             batsman[batsman2].BallsFor100 = batsman[batsman2].Balls + 1;
                         }
 
-                        int fifty_num = (batsman[batsman2].Runs / 50 + 1) * 50;
+                        int nextFifty = (batsman[batsman2].Runs / 50 + 1) * 50;
 
-                        if (batsman[batsman2].Runs < fifty_num && batsman[batsman2].Runs + ball.Runs >= fifty_num && !instance.QuickSim)
+                        if (batsman[batsman2].Runs < nextFifty && batsman[batsman2].Runs + ball.Runs >= nextFifty && !instance.QuickSim)
                         {
-                            var state = new GameStateCelebrate(facing1, fifty_num + " RUNS");
+                            var state = new GameStateCelebrate(facing1, nextFifty + " RUNS");
                             state.Parent = instance;
                             state.Show();
                         }
@@ -3112,11 +3112,11 @@ namespace Cricket.Main
                             batsman[batsman1].BallsFor100 = batsman[batsman1].Balls + 1;
                         }
 
-                        int fifty_num = (batsman[batsman1].Runs / 50 + 1) * 50;
+                        int nextFifty = (batsman[batsman1].Runs / 50 + 1) * 50;
 
-                        if (batsman[batsman1].Runs < fifty_num && batsman[batsman1].Runs + ball.Runs >= fifty_num && !instance.QuickSim)
+                        if (batsman[batsman1].Runs < nextFifty && batsman[batsman1].Runs + ball.Runs >= nextFifty && !instance.QuickSim)
                         {
-                            var state = new GameStateCelebrate(facing1, fifty_num + " RUNS");
+                            var state = new GameStateCelebrate(facing1, nextFifty + " RUNS");
                             state.Parent = instance;
                             state.Show();
                         }
@@ -3152,11 +3152,11 @@ namespace Cricket.Main
                             batsman[batsman2].BallsFor100 = batsman[batsman2].Balls + 1;
                         }
 
-                        int fifty_num = (batsman[batsman2].Runs / 50 + 1) * 50;
+                        int nextFifty = (batsman[batsman2].Runs / 50 + 1) * 50;
 
-                        if (batsman[batsman2].Runs < fifty_num && batsman[batsman2].Runs + ball.Runs >= fifty_num && !instance.QuickSim)
+                        if (batsman[batsman2].Runs < nextFifty && batsman[batsman2].Runs + ball.Runs >= nextFifty && !instance.QuickSim)
                         {
-                            var state = new GameStateCelebrate(facing1, fifty_num + " RUNS");
+                            var state = new GameStateCelebrate(facing1, nextFifty + " RUNS");
                             state.Parent = instance;
                             state.Show();
                         }
@@ -3451,17 +3451,17 @@ namespace Cricket.Main
             }
             else if (instance.Mode == GameInstance.GameMode.Test)
             {
-                int wic = 0;
+                int matchWickets = 0;
 
                 for (int k = 0; k <= instance.InningNumber; k++)
                 {
                     if (instance.InningStatistics[k] != null && instance.InningStatistics[k].Bowler.ContainsKey(instance.Bowler.Name))
                     {
-                        wic += instance.InningStatistics[k].Bowler[instance.Bowler.Name].Wickets;
+                        matchWickets += instance.InningStatistics[k].Bowler[instance.Bowler.Name].Wickets;
                     }
                 }
 
-                if (wic == 10 && ball.Result == BallStatistics.BallResult.Wicket && (string.IsNullOrEmpty(ball.Aux) || ball.Aux.IndexOf("run out") == -1))
+                if (matchWickets == 10 && ball.Result == BallStatistics.BallResult.Wicket && (string.IsNullOrEmpty(ball.Aux) || ball.Aux.IndexOf("run out") == -1))
                 {
                     if (!instance.QuickSim)
                     {
@@ -3742,7 +3742,7 @@ namespace Cricket.Main
         {
             OverStatistics o = new OverStatistics();
 
-            int tballs = 0;
+            int ballsCounted = 0;
 
             for (int i = 0; i < Over.Count; i++)
             {
@@ -3750,12 +3750,12 @@ namespace Cricket.Main
                 {
                     o.Ball.Add(Over[i].Ball[j]);
                     if (Over[i].Ball[j].Valid)
-                        tballs++;
-                    if (tballs >= balls)
+                        ballsCounted++;
+                    if (ballsCounted >= balls)
                         break;
                 }
 
-                if (tballs >= balls)
+                if (ballsCounted >= balls)
                     break;
             }
 
@@ -3766,7 +3766,7 @@ namespace Cricket.Main
         {
             OverStatistics o = new OverStatistics();
 
-            int tballs = 0;
+            int ballsCounted = 0;
 
             for (int i = 0; i < Over.Count; i++)
             {
@@ -3774,26 +3774,26 @@ namespace Cricket.Main
                 {
                     o.Ball.Add(Over[i].Ball[j]);
                     if (Over[i].Ball[j].Valid)
-                        tballs++;
-                    if (tballs >= balls)
+                        ballsCounted++;
+                    if (ballsCounted >= balls)
                         break;
                 }
 
-                if (tballs >= balls)
+                if (ballsCounted >= balls)
                     break;
             }
 
-            if (tballs <= 0)
+            if (ballsCounted <= 0)
                 return 0;
 
-            return (float)o.Runs / tballs * 6;
+            return (float)o.Runs / ballsCounted * 6;
         }
 
         public int CountWicketsForBalls(int balls)
         {
             OverStatistics o = new OverStatistics();
 
-            int tballs = 0;
+            int ballsCounted = 0;
 
             for (int i = 0; i < Over.Count; i++)
             {
@@ -3801,12 +3801,12 @@ namespace Cricket.Main
                 {
                     o.Ball.Add(Over[i].Ball[j]);
                     if (Over[i].Ball[j].Valid)
-                        tballs++;
-                    if (tballs >= balls)
+                        ballsCounted++;
+                    if (ballsCounted >= balls)
                         break;
                 }
 
-                if (tballs >= balls)
+                if (ballsCounted >= balls)
                     break;
             }
 
