@@ -671,13 +671,13 @@ namespace Cricket.Main
 		/// Returns runs × hits / balls, clamped to between 0 and 1, with balls floored at 1. For
 		/// example, 2 runs, 30 hits and 120 balls gives 0.5. An unknown shot returns 1.
 		/// </summary>
-		public float GetShotProbability(string bowler, string k)
+		public float GetShotProbability(string bowler, string shot)
 		{
-			if (shotRuns.ContainsKey(bowler) && shotHits.ContainsKey(bowler) && shotBalls.ContainsKey(bowler) && shotHits[bowler].ContainsKey(k) && shotBalls[bowler].ContainsKey(k))
+			if (shotRuns.ContainsKey(bowler) && shotHits.ContainsKey(bowler) && shotBalls.ContainsKey(bowler) && shotHits[bowler].ContainsKey(shot) && shotBalls[bowler].ContainsKey(shot))
 			{
-				int hitCount = shotHits[bowler][k];
-				float runTotal = shotRuns[bowler][k];
-				int ballCount = shotBalls[bowler][k];
+				int hitCount = shotHits[bowler][shot];
+				float runTotal = shotRuns[bowler][shot];
+				int ballCount = shotBalls[bowler][shot];
 				if (ballCount < 1)
 				{
 					ballCount = 1;
@@ -695,11 +695,11 @@ namespace Cricket.Main
 			return 1f;
 		}
 
-		public float GetShotProbability2(string bowler, string k)
+		public float GetShotProbability2(string bowler, string shot)
 		{
-			if (shotHits.ContainsKey(bowler) && shotBalls.ContainsKey(bowler) && shotHits[bowler].ContainsKey(k) && shotBalls[bowler].ContainsKey(k))
+			if (shotHits.ContainsKey(bowler) && shotBalls.ContainsKey(bowler) && shotHits[bowler].ContainsKey(shot) && shotBalls[bowler].ContainsKey(shot))
 			{
-				return shotRuns[bowler][k];
+				return shotRuns[bowler][shot];
 			}
 			return 0f;
 		}
