@@ -35,11 +35,11 @@ set => teams = value; }
         /// </summary>
         public void AddTeam(string pool, string teamName, TeamManager.Control control)
         {
-            TournamentTeam tt = new TournamentTeam(teamName, control);
+            TournamentTeam team = new TournamentTeam(teamName, control);
             if (!teams.ContainsKey(pool))
                 teams.Add(pool, new SortedDictionary<string, TournamentTeam>());
             if (!teams[pool].ContainsKey(teamName))
-                teams[pool].Add(teamName, tt);
+                teams[pool].Add(teamName, team);
 
         }
         public int Factorial(int n)
@@ -87,9 +87,9 @@ set => teams = value; }
                 for (int j = i + 1; j < names.Count; j++)
                     if (points[j] > points[i] || (points[j] == points[i] && nrr[j] >= nrr[i]))
                     {
-                        float temp = points[j]; points[j] = points[i]; points[i] = temp;
-                        string temp2 = names[j]; names[j] = names[i]; names[i] = temp2;
-                        float temp3 = nrr[j]; nrr[j] = nrr[i]; nrr[i] = temp3;
+                        float tempPoints = points[j]; points[j] = points[i]; points[i] = tempPoints;
+                        string tempName = names[j]; names[j] = names[i]; names[i] = tempName;
+                        float tempNrr = nrr[j]; nrr[j] = nrr[i]; nrr[i] = tempNrr;
                     }
             string[] ret = new string[names.Count];
             for (int i = 0; i < names.Count; i++)
@@ -170,11 +170,11 @@ set => teams = value; }
                 // Once the rate drops, the rest is split at random and the loop ends. Fours are
                 // 75–100% of runs/6 with integer division, and sixes are below runs/15. Each six
                 // removes one four, and the count never goes below zero.
-                int num4 = (int)((rnd.NextDouble() * 0.25f + 0.75) * (runs / 6));
-                ret[0] += num4;
-                int num6 = (rnd.Next() % Math.Max(1, runs / 15));
-                ret[1] += num6;
-                ret[0] -= Math.Min(ret[0], num6);
+                int fours = (int)((rnd.NextDouble() * 0.25f + 0.75) * (runs / 6));
+                ret[0] += fours;
+                int sixes = (rnd.Next() % Math.Max(1, runs / 15));
+                ret[1] += sixes;
+                ret[0] -= Math.Min(ret[0], sixes);
                 runs = 0;
             }
             return ret;
@@ -317,12 +317,12 @@ set => teams = value; }
             string name = FindCareerPlayer();
             PlayerDescription player = PlayerDescriptionManager.Instance.List[name];
             string countryName = player.Nationality;
-            DateTime d2 = new DateTime(calendarYear, calendarMonth, calendarDay).AddDays(17);
-            DateTime d1 = new DateTime(calendarYear, calendarMonth, calendarDay);
+            DateTime windowEnd = new DateTime(calendarYear, calendarMonth, calendarDay).AddDays(17);
+            DateTime today = new DateTime(calendarYear, calendarMonth, calendarDay);
             for (int i = 0; i < careerFTPTeams.Count; i++)
             {
-                DateTime d = new DateTime(careerFTPYear[i], careerFTPMonth[i], careerFTPDay[i]);
-                if (d.CompareTo(d2) < 0 && d.CompareTo(d1) >= 0)
+                DateTime fixtureDate = new DateTime(careerFTPYear[i], careerFTPMonth[i], careerFTPDay[i]);
+                if (fixtureDate.CompareTo(windowEnd) < 0 && fixtureDate.CompareTo(today) >= 0)
                 {
                     string[] t = careerFTPTeams[i].Split(new char[] { ',' });
                     if (t[0] == countryName)
@@ -346,13 +346,13 @@ set => teams = value; }
             string name = FindCareerPlayer();
             PlayerDescription player = PlayerDescriptionManager.Instance.List[name];
             string countryName = player.Nationality;
-            DateTime d2 = new DateTime(calendarYear, calendarMonth, calendarDay).AddDays(17);
-            DateTime d1 = new DateTime(calendarYear, calendarMonth, calendarDay);
+            DateTime windowEnd = new DateTime(calendarYear, calendarMonth, calendarDay).AddDays(17);
+            DateTime today = new DateTime(calendarYear, calendarMonth, calendarDay);
             for (int i = ftpIndex + 1; i < careerFTPTeams.Count; i++)
             {
-                DateTime d = new DateTime(careerFTPYear[i], careerFTPMonth[i], careerFTPDay[i]);
-                DateTime d3 = (i > 0 ? new DateTime(careerFTPYear[i - 1], careerFTPMonth[i - 1], careerFTPDay[i - 1]) : d);
-                if (d.CompareTo(d2) < 0 && d.CompareTo(d1) >= 0)
+                DateTime fixtureDate = new DateTime(careerFTPYear[i], careerFTPMonth[i], careerFTPDay[i]);
+                DateTime previousDate = (i > 0 ? new DateTime(careerFTPYear[i - 1], careerFTPMonth[i - 1], careerFTPDay[i - 1]) : fixtureDate);
+                if (fixtureDate.CompareTo(windowEnd) < 0 && fixtureDate.CompareTo(today) >= 0)
                 {
                     string[] t = careerFTPTeams[i].Split(new char[] { ',' });
                     if (t[0] == countryName || t[1] == countryName)
@@ -372,15 +372,15 @@ set => teams = value; }
             string name = FindCareerPlayer();
             PlayerDescription player = PlayerDescriptionManager.Instance.List[name];
             string countryName = player.Nationality;
-            DateTime d2 = new DateTime(calendarYear, calendarMonth, calendarDay).AddDays(17);
-            DateTime d1 = new DateTime(calendarYear, calendarMonth, calendarDay);
+            DateTime windowEnd = new DateTime(calendarYear, calendarMonth, calendarDay).AddDays(17);
+            DateTime today = new DateTime(calendarYear, calendarMonth, calendarDay);
             for (int i = 0; i < careerFTPTeams.Count; i++)
             {
-                DateTime d = new DateTime(careerFTPYear[i], careerFTPMonth[i], careerFTPDay[i]);
-                DateTime d3 = (i > 0 ? new DateTime(careerFTPYear[i - 1], careerFTPMonth[i - 1], careerFTPDay[i - 1]) : d);
-                if (d.CompareTo(d2) < 0 && d.CompareTo(d1) >= 0)
+                DateTime fixtureDate = new DateTime(careerFTPYear[i], careerFTPMonth[i], careerFTPDay[i]);
+                DateTime previousDate = (i > 0 ? new DateTime(careerFTPYear[i - 1], careerFTPMonth[i - 1], careerFTPDay[i - 1]) : fixtureDate);
+                if (fixtureDate.CompareTo(windowEnd) < 0 && fixtureDate.CompareTo(today) >= 0)
                 {
-                    if (i > 0 && d3.CompareTo(d1) < 0 && careerFTPTeams[i] == careerFTPTeams[i - 1] && careerFTPMode[i] == careerFTPMode[i - 1])
+                    if (i > 0 && previousDate.CompareTo(today) < 0 && careerFTPTeams[i] == careerFTPTeams[i - 1] && careerFTPMode[i] == careerFTPMode[i - 1])
                     {
                         string[] t = careerFTPTeams[i].Split(new char[] { ',' });
                         if (t[0] == countryName || t[1] == countryName)
@@ -401,12 +401,12 @@ set => teams = value; }
             string name = FindCareerPlayer();
             PlayerDescription player = PlayerDescriptionManager.Instance.List[name];
             string countryName = player.Nationality;
-            DateTime d2 = new DateTime(calendarYear, calendarMonth, calendarDay).AddDays(13);
-            DateTime d1 = new DateTime(calendarYear, calendarMonth, calendarDay);
+            DateTime windowEnd = new DateTime(calendarYear, calendarMonth, calendarDay).AddDays(13);
+            DateTime today = new DateTime(calendarYear, calendarMonth, calendarDay);
             for (int i = Math.Max(0, ftpIndex); i < careerFTPTeams.Count; i++)
             {
-                DateTime d = new DateTime(careerFTPYear[i], careerFTPMonth[i], careerFTPDay[i]);
-                if (d.CompareTo(d2) < 0 && d.CompareTo(d1) >= 0)
+                DateTime fixtureDate = new DateTime(careerFTPYear[i], careerFTPMonth[i], careerFTPDay[i]);
+                if (fixtureDate.CompareTo(windowEnd) < 0 && fixtureDate.CompareTo(today) >= 0)
                 {
                     string[] t = careerFTPTeams[i].Split(new char[] { ',' });
                     if (t[0] == countryName || t[1] == countryName)
@@ -427,12 +427,12 @@ set => teams = value; }
             PlayerDescription player = PlayerDescriptionManager.Instance.List[name];
             string countryName = player.Nationality;
             int i = careerFTPYear.Count - 1;
-            DateTime d2 = new DateTime(careerFTPYear[i], careerFTPMonth[i], careerFTPDay[i]).AddDays(1);
-            DateTime d1 = new DateTime(calendarYear, calendarMonth, calendarDay);
+            DateTime windowEnd = new DateTime(careerFTPYear[i], careerFTPMonth[i], careerFTPDay[i]).AddDays(1);
+            DateTime today = new DateTime(calendarYear, calendarMonth, calendarDay);
             for (i = 0; i < careerFTPTeams.Count; i++)
             {
-                DateTime d = new DateTime(careerFTPYear[i], careerFTPMonth[i], careerFTPDay[i]);
-                if (d.CompareTo(d2) < 0 && d.CompareTo(d1) >= 0)
+                DateTime fixtureDate = new DateTime(careerFTPYear[i], careerFTPMonth[i], careerFTPDay[i]);
+                if (fixtureDate.CompareTo(windowEnd) < 0 && fixtureDate.CompareTo(today) >= 0)
                 {
                     string[] t = careerFTPTeams[i].Split(new char[] { ',' });
                     if (t[0] == countryName || t[1] == countryName)
@@ -491,14 +491,14 @@ set => teams = value; }
             g.QuickSimInn = g.Mode == GameMode.Test ? 4 : 2;
             g.QuickSimEnd = 2000.0f;
             g.State.Clear();
-            GameState gs1 = new GameStateShowWeather();
-            gs1.Parent = g;
-            (gs1 as GameStateShowWeather).Show(true, null);
+            GameState weatherState = new GameStateShowWeather();
+            weatherState.Parent = g;
+            (weatherState as GameStateShowWeather).Show(true, null);
             // Only the lineup-selection state is pushed. The weather state is shown but is not
             // placed on the stack.
-            GameState gs = new GameStateLineupSelection(false);
-            gs.Parent = g;
-            g.State.Push(gs);
+            GameState lineupState = new GameStateLineupSelection(false);
+            lineupState.Parent = g;
+            g.State.Push(lineupState);
             
             BackgroundQueue.Enqueue(g);
         }
@@ -510,26 +510,26 @@ set => teams = value; }
         {
             prevCareerDay = careerDay;
             careerDay += days;
-            DateTime d1 = new DateTime(calendarYear, calendarMonth, calendarDay);
-            DateTime d2 = d1.AddDays(careerDay - prevCareerDay);
-            calendarYear = d2.Year;
-            calendarMonth = d2.Month;
-            calendarDay = d2.Day;
+            DateTime oldDate = new DateTime(calendarYear, calendarMonth, calendarDay);
+            DateTime newDate = oldDate.AddDays(careerDay - prevCareerDay);
+            calendarYear = newDate.Year;
+            calendarMonth = newDate.Month;
+            calendarDay = newDate.Day;
             // From career stage 3 on, every international dated from the old date up to, but not
             // including, the new one is queued for background simulation.
             if (careerStage >= 3)
             {
                 for (int i = 0; i < careerFTPTeams.Count; i++)
                 {
-                    DateTime d = new DateTime(careerFTPYear[i], careerFTPMonth[i], careerFTPDay[i]);
-                    if (d.CompareTo(d2) < 0 && d.CompareTo(d1) >= 0)
+                    DateTime fixtureDate = new DateTime(careerFTPYear[i], careerFTPMonth[i], careerFTPDay[i]);
+                    if (fixtureDate.CompareTo(newDate) < 0 && fixtureDate.CompareTo(oldDate) >= 0)
                     {
                         NOPLn("Setting up sim for game #" + i);
                         StartNextFTPGame(this, i);
                     }
                 }
             }
-            return (d2.Month != d1.Month);
+            return (newDate.Month != oldDate.Month);
         }
     }
 
