@@ -55,11 +55,11 @@ namespace Cricket.Main
             if (game > fixture[pool].Count - 1)
             {
                 bool continueWithFixture = false;
-                foreach (string pltP in teams.Keys)
+                foreach (string otherPool in teams.Keys)
                 {
                     // Another pool is still at a different game index, so stage advancement waits
                     // until every pool catches up.
-                    if (gameNumber.ContainsKey(pltP) && gameNumber[pltP] != game)
+                    if (gameNumber.ContainsKey(otherPool) && gameNumber[otherPool] != game)
                     {
                         continueWithFixture = true;
                     }
@@ -129,12 +129,12 @@ namespace Cricket.Main
                                 // pools. With pools A to D, pair 0 goes to "E" and pair 1 to "F".
                                 string newPool = ((char)(chrZeroPool + lastPoolCount)).ToString();
 
-                                string[] top2Teams = GetTopTeams(pool1);
-                                string[] bottom2Teams = GetTopTeams(pool2);
-                                AddTeam(newPool, top2Teams[0], teams[pool1][top2Teams[0]].Control);
-                                AddTeam(newPool, bottom2Teams[0], teams[pool2][bottom2Teams[0]].Control);
-                                swappedTeams.Add(top2Teams[0]);
-                                swappedTeams.Add(bottom2Teams[0]);
+                                string[] pool1Standings = GetTopTeams(pool1);
+                                string[] pool2Standings = GetTopTeams(pool2);
+                                AddTeam(newPool, pool1Standings[0], teams[pool1][pool1Standings[0]].Control);
+                                AddTeam(newPool, pool2Standings[0], teams[pool2][pool2Standings[0]].Control);
+                                swappedTeams.Add(pool1Standings[0]);
+                                swappedTeams.Add(pool2Standings[0]);
 
                                 // TournamentTop applies only in the Pool stage, where it sets
                                 // how many teams from each pool advance. Otherwise two advance, or
@@ -143,17 +143,17 @@ namespace Cricket.Main
                                 {
                                     if (teams[pool1].Keys.Count > 2)
                                     {
-                                        AddTeam(newPool, top2Teams[1], teams[pool1][top2Teams[1]].Control);
-                                        AddTeam(newPool, bottom2Teams[1], teams[pool2][bottom2Teams[1]].Control);
-                                        swappedTeams.Add(top2Teams[1]);
-                                        swappedTeams.Add(bottom2Teams[1]);
+                                        AddTeam(newPool, pool1Standings[1], teams[pool1][pool1Standings[1]].Control);
+                                        AddTeam(newPool, pool2Standings[1], teams[pool2][pool2Standings[1]].Control);
+                                        swappedTeams.Add(pool1Standings[1]);
+                                        swappedTeams.Add(pool2Standings[1]);
 
                                         if (poolCount == 2 && (knockoutStage == 2 || knockoutStage == 3))
                                         {
-                                            AddTeam(newPool, top2Teams[2], teams[pool1][top2Teams[2]].Control);
-                                            AddTeam(newPool, bottom2Teams[2], teams[pool2][bottom2Teams[2]].Control);
-                                            swappedTeams.Add(top2Teams[2]);
-                                            swappedTeams.Add(bottom2Teams[2]);
+                                            AddTeam(newPool, pool1Standings[2], teams[pool1][pool1Standings[2]].Control);
+                                            AddTeam(newPool, pool2Standings[2], teams[pool2][pool2Standings[2]].Control);
+                                            swappedTeams.Add(pool1Standings[2]);
+                                            swappedTeams.Add(pool2Standings[2]);
                                         }
                                     }
                                 }
@@ -161,12 +161,12 @@ namespace Cricket.Main
                                 {
                                     // The loop starts at 1 because the pool toppers were already
                                     // added above.
-                                    for (int chr = 1; chr < TournamentTop; chr++)
+                                    for (int rank = 1; rank < TournamentTop; rank++)
                                     {
-                                        AddTeam(newPool, top2Teams[chr], teams[pool1][top2Teams[chr]].Control);
-                                        AddTeam(newPool, bottom2Teams[chr], teams[pool2][bottom2Teams[chr]].Control);
-                                        swappedTeams.Add(top2Teams[chr]);
-                                        swappedTeams.Add(bottom2Teams[chr]);
+                                        AddTeam(newPool, pool1Standings[rank], teams[pool1][pool1Standings[rank]].Control);
+                                        AddTeam(newPool, pool2Standings[rank], teams[pool2][pool2Standings[rank]].Control);
+                                        swappedTeams.Add(pool1Standings[rank]);
+                                        swappedTeams.Add(pool2Standings[rank]);
                                     }
                                 }
 
@@ -352,17 +352,17 @@ namespace Cricket.Main
                             fixture.Add(nextPool, new List<TournamentFixture>());
                             if (teams[nextPool].Count == 6 && knockoutStage == 3)
                             {
-                                string[] pltA = new string[3];
-                                string[] pltB = new string[3];
-                                pltA[0] = swappedTeams[0];
-                                pltB[0] = swappedTeams[1];
-                                pltA[1] = swappedTeams[2];
-                                pltB[1] = swappedTeams[3];
-                                pltA[2] = swappedTeams[4];
-                                pltB[2] = swappedTeams[5];
-                                fixture[nextPool].Add(new TournamentFixture(nextPool, pltA[0], pltB[0], this));
-                                fixture[nextPool].Add(new TournamentFixture(nextPool, pltA[1], pltA[2], this));
-                                fixture[nextPool].Add(new TournamentFixture(nextPool, pltB[1], pltB[2], this));
+                                string[] sideA = new string[3];
+                                string[] sideB = new string[3];
+                                sideA[0] = swappedTeams[0];
+                                sideB[0] = swappedTeams[1];
+                                sideA[1] = swappedTeams[2];
+                                sideB[1] = swappedTeams[3];
+                                sideA[2] = swappedTeams[4];
+                                sideB[2] = swappedTeams[5];
+                                fixture[nextPool].Add(new TournamentFixture(nextPool, sideA[0], sideB[0], this));
+                                fixture[nextPool].Add(new TournamentFixture(nextPool, sideA[1], sideA[2], this));
+                                fixture[nextPool].Add(new TournamentFixture(nextPool, sideB[1], sideB[2], this));
                                 // This five-game bracket depends on list order. "w2" and "w1" at
                                 // index 3 refer to fixtures 1 and 2. "l4" and "w1" at index 4
                                 // refer to fixture 0's loser and fixture 3's winner.
@@ -381,16 +381,16 @@ namespace Cricket.Main
 
                                     if (knockoutStage == 3)
                                     {
-                                        string pltA = GetTeamName(nextPool, 0);
-                                        string pltB = GetTeamName(nextPool, 1);
-                                        string pltA1 = GetTeamName(nextPool, 2);
-                                        string pltB1 = GetTeamName(nextPool, 3);
+                                        string first = GetTeamName(nextPool, 0);
+                                        string second = GetTeamName(nextPool, 1);
+                                        string third = GetTeamName(nextPool, 2);
+                                        string fourth = GetTeamName(nextPool, 3);
 
                                         // Semifinal pairings are first against fourth and second
                                         // against third, in the key order of the pool's sorted
                                         // dictionary.
-                                        TournamentFixture fixtureA = new TournamentFixture(nextPool, pltA, pltB1, this);
-                                        TournamentFixture fixtureB = new TournamentFixture(nextPool, pltB, pltA1, this);
+                                        TournamentFixture fixtureA = new TournamentFixture(nextPool, first, fourth, this);
+                                        TournamentFixture fixtureB = new TournamentFixture(nextPool, second, third, this);
                                         // At index 2, "l2" and "w1" resolve to the loser of
                                         // fixture 0 and the winner of fixture 1. The order of the
                                         // Adds below must stay as it is.
@@ -402,13 +402,13 @@ namespace Cricket.Main
                                     }
                                     else
                                     {
-                                        string pltA = GetTeamName(nextPool, 0);
-                                        string pltB = GetTeamName(nextPool, 1);
-                                        string pltA1 = GetTeamName(nextPool, 2);
-                                        string pltB1 = GetTeamName(nextPool, 3);
+                                        string first = GetTeamName(nextPool, 0);
+                                        string second = GetTeamName(nextPool, 1);
+                                        string third = GetTeamName(nextPool, 2);
+                                        string fourth = GetTeamName(nextPool, 3);
 
-                                        TournamentFixture fixtureA = new TournamentFixture(nextPool, pltA, pltB1, this);
-                                        TournamentFixture fixtureB = new TournamentFixture(nextPool, pltB, pltA1, this);
+                                        TournamentFixture fixtureA = new TournamentFixture(nextPool, first, fourth, this);
+                                        TournamentFixture fixtureB = new TournamentFixture(nextPool, second, third, this);
 
                                         fixture[nextPool].Add(fixtureA);
                                         fixture[nextPool].Add(fixtureB);
@@ -416,14 +416,14 @@ namespace Cricket.Main
                                 }
                                 else
                                 {
-                                    string[] pltVS = { GetTeamName(nextPool, 0), GetTeamName(nextPool, 1), GetTeamName(nextPool, 2), GetTeamName(nextPool, 3) };
+                                    string[] poolTeams = { GetTeamName(nextPool, 0), GetTeamName(nextPool, 1), GetTeamName(nextPool, 2), GetTeamName(nextPool, 3) };
                                     for (int series = 0; series < SeriesGames; series++)
                                     {
-                                        for (int j = 0; j < pltVS.Length; j++)
+                                        for (int j = 0; j < poolTeams.Length; j++)
                                         {
-                                            for (int k = j + 1; k < pltVS.Length; k++)
+                                            for (int k = j + 1; k < poolTeams.Length; k++)
                                             {
-                                                TournamentFixture ff = new TournamentFixture(nextPool, pltVS[j], pltVS[k], this);
+                                                TournamentFixture ff = new TournamentFixture(nextPool, poolTeams[j], poolTeams[k], this);
                                                 fixture[nextPool].Add(ff);
                                             }
                                         }
@@ -437,9 +437,9 @@ namespace Cricket.Main
                                 for (int series = 0; series < bestOf; series++)
                                 {
                                     tournamentStage = TournamentStages.Finals;
-                                    string pltA = GetTeamName(nextPool, 0);
-                                    string pltB = GetTeamName(nextPool, 1);
-                                    TournamentFixture fixtureA = new TournamentFixture(nextPool, pltA, pltB, this);
+                                    string first = GetTeamName(nextPool, 0);
+                                    string second = GetTeamName(nextPool, 1);
+                                    TournamentFixture fixtureA = new TournamentFixture(nextPool, first, second, this);
                                     fixture[nextPool].Add(fixtureA);
                                 }
                             }
@@ -505,20 +505,20 @@ namespace Cricket.Main
                                     tournamentStage = TournamentStages.Quarters;
                                 }
 
-                                foreach (string planet in teams.Keys)
+                                foreach (string poolName in teams.Keys)
                                 {
-                                    if (!fixture.ContainsKey(planet))
-                                        fixture.Add(planet, new List<TournamentFixture>());
-                                    if (!gameNumber.ContainsKey(planet))
-                                        gameNumber.Add(planet, 0);
+                                    if (!fixture.ContainsKey(poolName))
+                                        fixture.Add(poolName, new List<TournamentFixture>());
+                                    if (!gameNumber.ContainsKey(poolName))
+                                        gameNumber.Add(poolName, 0);
                                     // Each pool pairs its top team against its bottom team, second
                                     // against second-to-last, and so on.
-                                    for (int i = 0; i < teams[planet].Count / 2; i++)
+                                    for (int i = 0; i < teams[poolName].Count / 2; i++)
                                     {
-                                        string p1 = GetTeamName(planet, i);
-                                        string p2 = GetTeamName(planet, teams[planet].Count - 1 - i);
-                                        TournamentFixture fixtureA = new TournamentFixture(planet, p1, p2, this);
-                                        fixture[planet].Add(fixtureA);
+                                        string p1 = GetTeamName(poolName, i);
+                                        string p2 = GetTeamName(poolName, teams[poolName].Count - 1 - i);
+                                        TournamentFixture fixtureA = new TournamentFixture(poolName, p1, p2, this);
+                                        fixture[poolName].Add(fixtureA);
                                     }
                                 }
                             }
@@ -805,12 +805,12 @@ namespace Cricket.Main
 
                         if (instance.InningStatistics[i].Batsman.ContainsKey(playerName))
                         {
-                            BatsmanStatistics bowl = instance.inningStatistics[i].Batsman[playerName];
-                            player.Add(bowl.HowOut);
-                            player.Add(bowl.Runs.ToString());
-                            player.Add(bowl.Balls.ToString());
-                            player.Add(bowl.Fours.ToString());
-                            player.Add(bowl.Sixes.ToString());
+                            BatsmanStatistics batting = instance.inningStatistics[i].Batsman[playerName];
+                            player.Add(batting.HowOut);
+                            player.Add(batting.Runs.ToString());
+                            player.Add(batting.Balls.ToString());
+                            player.Add(batting.Fours.ToString());
+                            player.Add(batting.Sixes.ToString());
                         }
                         // Players who appear in the order but have no statistics are left off the
                         // card.
