@@ -9,9 +9,9 @@ namespace Cricket.Main
 	{
 		public void OfferSponsorship()
 		{
-			// foundOne limits this call to one cash dialog, and foundOne2 to one equipment dialog.
-			bool foundOne = false;
-			bool foundOne2 = false;
+			// foundCashOffer limits this call to one cash dialog, and foundEquipmentOffer to one equipment dialog.
+			bool foundCashOffer = false;
+			bool foundEquipmentOffer = false;
 			// find career player
 			string player = FindCareerPlayer();
 
@@ -30,18 +30,18 @@ namespace Cricket.Main
 				}
 				if (found == -1)
 				{
-					float amt = 0.0f;
+					float rating = 0.0f;
 					if (SponsorshipDescriptionManager.Instance.List[key].Type == SponsorshipDescription.SponsorshipType.Batting)
 					{
-						amt = playerDescription.Timing / 100.0f;
+						rating = playerDescription.Timing / 100.0f;
 					}
 					else if (SponsorshipDescriptionManager.Instance.List[key].Type == SponsorshipDescription.SponsorshipType.Bowling)
 					{
-						amt = playerDescription.Skill / 100.0f;
+						rating = playerDescription.Skill / 100.0f;
 					}
 					else
 					{
-						amt = Math.Max(playerDescription.Timing, playerDescription.Skill) / 100.0f;
+						rating = Math.Max(playerDescription.Timing, playerDescription.Skill) / 100.0f;
 					}
 
 					SponsorshipDescription description = SponsorshipDescriptionManager.Instance.List[key];
@@ -49,14 +49,14 @@ namespace Cricket.Main
 					float maxSkill = description.MaxSkill;
 					// Chance of a cash offer drops as sponsorships pile up: 0 held gives 1.0, 1
 					// gives 0.75, 2 gives 0.5, and 4 or more gives no chance at all.
-					if (amt >= minSkill && amt < maxSkill && r.NextDouble() < 1.0f - (this.careerSponsorship.Count / 4.0f))
+					if (rating >= minSkill && rating < maxSkill && r.NextDouble() < 1.0f - (this.careerSponsorship.Count / 4.0f))
 					{
 						Resources.Maths.MersenneTwister twister = Resources.Maths.Random.Rand;
 
 						// Position of the rating inside the sponsor's band, from 0 up to just
-						// under 1. For example, MinSkill 0.4, MaxSkill 0.8 and amt 0.6 give alpha
+						// under 1. For example, MinSkill 0.4, MaxSkill 0.8 and rating 0.6 give alpha
 						// 0.5.
-						float alpha = (amt - minSkill) / (maxSkill - minSkill);
+						float alpha = (rating - minSkill) / (maxSkill - minSkill);
 						// Duration scales linearly with alpha. With MinDuration 6, MaxDuration 12
 						// and alpha 0.5, that is 9 months.
 						int duration = (int)(description.MinDuration + (description.MaxDuration - description.MinDuration) * alpha);
@@ -75,9 +75,9 @@ namespace Cricket.Main
 
 						// Only one cash dialog per call. Later matches in the loop are appended
 						// and then removed at once.
-						if (twister.NextDouble() < alpha && !foundOne)
+						if (twister.NextDouble() < alpha && !foundCashOffer)
 						{
-							foundOne = true;
+							foundCashOffer = true;
 							this._done = false;
 							GameStateDialog state = new GameStateDialog("NOTICE!", key + " would like to offer you a " + duration + " month sponsorship for a total of " + RegionalDescriptionManager.Instance.currency[playerDescription.Nationality][0] + Split((int)(wage * duration * (float)RegionalDescriptionManager.Instance.currency[playerDescription.Nationality][1])) + ". Do you accept?", new GameStateDialog.ProcessFunction(ProcessSponsor), new GameStateDialog.ProcessFunction(ProcessNone), false);
 							state.Parent = this;
@@ -112,7 +112,7 @@ namespace Cricket.Main
 							this.careerSponsorship.RemoveAt(this.careerSponsorship.Count - 1);
 						}
 					}
-					else if (amt >= minSkill * 0.8f && amt < maxSkill)
+					else if (rating >= minSkill * 0.8f && rating < maxSkill)
 					{
 						// it's a bat/pad/something else..
 						int type = (int)(rnd.NextDouble() * 7);
@@ -205,11 +205,11 @@ namespace Cricket.Main
 						// The item is added before the dialog so it is the last entry. It is
 						// removed at the end if no dialog opens.
 						playerDescription.Equipment.Add(eq.Name);
-						float alpha = (amt - minSkill) / (maxSkill - minSkill);
+						float alpha = (rating - minSkill) / (maxSkill - minSkill);
 
-						if (rnd.NextDouble() < alpha && !foundOne2)
+						if (rnd.NextDouble() < alpha && !foundEquipmentOffer)
 						{
-							foundOne2 = true;
+							foundEquipmentOffer = true;
 							this._done = false;
 							GameStateDialog state = new GameStateDialog("NOTICE!", key + " would like to offer you " + aPref + eq.Name + append, new GameStateDialog.ProcessFunction(ProcessSponsorEquipment), new GameStateDialog.ProcessFunction(ProcessNoneEquipment), false);
 							state.Parent = this;
@@ -266,140 +266,140 @@ namespace Cricket.Main
 			string[] players = new string[PlayerDescriptionManager.Instance.List.Keys.Count];
 			PlayerDescriptionManager.Instance.List.Keys.CopyTo(players, 0);
 
-			Dictionary<string, float[]> TeamData = new Dictionary<string, float[]>();
+			Dictionary<string, float[]> teamAverages = new Dictionary<string, float[]>();
 
 			string myTeam = FindPlayerTeam();
-			List<int> ords = new List<int>();
-			List<int> dks = new List<int>();
+			List<int> bowlers = new List<int>();
+			List<int> batters = new List<int>();
 			// Only players rated above 39 count toward a team's strength.
 			for (int j = 0; j < TeamManager.Instance.TeamList[myTeam].Squad.Count; j++)
 			{
 				if (PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[myTeam].Squad[j]].OriginalSkill > 39)
 				{
-					ords.Add(j);
+					bowlers.Add(j);
 				}
 				if (PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[myTeam].Squad[j]].OriginalTiming > 39)
 				{
-					dks.Add(j);
+					batters.Add(j);
 				}
 			}
 			// Sorts the indices by descending OriginalSkill so the trim below keeps the top six.
-			for (int a = 0; a < ords.Count; a++)
+			for (int a = 0; a < bowlers.Count; a++)
 			{
-				for (int b = a + 1; b < ords.Count; b++)
+				for (int b = a + 1; b < bowlers.Count; b++)
 				{
-					if (PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[myTeam].Squad[ords[b]]].OriginalSkill > PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[myTeam].Squad[ords[a]]].OriginalSkill)
+					if (PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[myTeam].Squad[bowlers[b]]].OriginalSkill > PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[myTeam].Squad[bowlers[a]]].OriginalSkill)
 					{
-						int tmp = ords[a];
-						ords[a] = ords[b];
-						ords[b] = tmp;
+						int tmp = bowlers[a];
+						bowlers[a] = bowlers[b];
+						bowlers[b] = tmp;
 					}
 				}
 			}
-			for (int a = 0; a < dks.Count; a++)
+			for (int a = 0; a < batters.Count; a++)
 			{
-				for (int b = a + 1; b < dks.Count; b++)
+				for (int b = a + 1; b < batters.Count; b++)
 				{
-					if (PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[myTeam].Squad[dks[b]]].OriginalTiming > PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[myTeam].Squad[dks[a]]].OriginalTiming)
+					if (PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[myTeam].Squad[batters[b]]].OriginalTiming > PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[myTeam].Squad[batters[a]]].OriginalTiming)
 					{
-						int tmp = dks[a];
-						dks[a] = dks[b];
-						dks[b] = tmp;
+						int tmp = batters[a];
+						batters[a] = batters[b];
+						batters[b] = tmp;
 					}
 				}
 			}
-			while (ords.Count > 6)
+			while (bowlers.Count > 6)
 			{
-				ords.RemoveAt(6);
+				bowlers.RemoveAt(6);
 			}
-			while (dks.Count > 6)
+			while (batters.Count > 6)
 			{
-				dks.RemoveAt(6);
+				batters.RemoveAt(6);
 			}
-			float tim11 = 0;
-			float ord11 = 0;
-			for (int x = 0; x < ords.Count; x++)
+			float battingAverage = 0;
+			float bowlingAverage = 0;
+			for (int x = 0; x < bowlers.Count; x++)
 			{
-				ord11 += PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[myTeam].Squad[ords[x]]].OriginalSkill;
+				bowlingAverage += PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[myTeam].Squad[bowlers[x]]].OriginalSkill;
 			}
-			for (int x = 0; x < dks.Count; x++)
+			for (int x = 0; x < batters.Count; x++)
 			{
-				tim11 += PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[myTeam].Squad[dks[x]]].OriginalTiming;
+				battingAverage += PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[myTeam].Squad[batters[x]]].OriginalTiming;
 			}
-			// The player's own team averages are scaled to 0..1. TeamData below keeps the 0..100
+			// The player's own team averages are scaled to 0..1. teamAverages below keeps the 0..100
 			// scale.
-			ord11 /= (float)(ords.Count);
-			tim11 /= (float)(dks.Count);
+			bowlingAverage /= (float)(bowlers.Count);
+			battingAverage /= (float)(batters.Count);
 
-			ord11 /= 100.0f;
-			tim11 /= 100.0f;
+			bowlingAverage /= 100.0f;
+			battingAverage /= 100.0f;
 			// Layout: bowling average, batting average, their mean, and current salary. The offer
 			// dialog compares against this.
-			myOldValues = new float[] { ord11, tim11, (ord11 + tim11) / 2.0f, prefetchedDescription.Salary(myTeam) };
-			foreach (string tms in TeamManager.Instance.TeamList.Keys)
+			myOldValues = new float[] { bowlingAverage, battingAverage, (bowlingAverage + battingAverage) / 2.0f, prefetchedDescription.Salary(myTeam) };
+			foreach (string teamName in TeamManager.Instance.TeamList.Keys)
 			{
-				List<int> ords2 = new List<int>();
-				List<int> dks2 = new List<int>();
-				for (int j = 0; j < TeamManager.Instance.TeamList[tms].Squad.Count; j++)
+				List<int> teamBowlers = new List<int>();
+				List<int> teamBatters = new List<int>();
+				for (int j = 0; j < TeamManager.Instance.TeamList[teamName].Squad.Count; j++)
 				{
-					if (PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[tms].Squad[j]].OriginalSkill > 39)
+					if (PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[teamName].Squad[j]].OriginalSkill > 39)
 					{
-						ords2.Add(j);
+						teamBowlers.Add(j);
 					}
-					if (PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[tms].Squad[j]].OriginalTiming > 39)
+					if (PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[teamName].Squad[j]].OriginalTiming > 39)
 					{
-						dks2.Add(j);
+						teamBatters.Add(j);
 					}
 				}
-				for (int a = 0; a < ords2.Count; a++)
+				for (int a = 0; a < teamBowlers.Count; a++)
 				{
-					for (int b = a + 1; b < ords2.Count; b++)
+					for (int b = a + 1; b < teamBowlers.Count; b++)
 					{
-						if (PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[tms].Squad[ords2[b]]].OriginalSkill > PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[tms].Squad[ords2[a]]].OriginalSkill)
+						if (PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[teamName].Squad[teamBowlers[b]]].OriginalSkill > PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[teamName].Squad[teamBowlers[a]]].OriginalSkill)
 						{
-							int tmp = ords2[a];
-							ords2[a] = ords2[b];
-							ords2[b] = tmp;
+							int tmp = teamBowlers[a];
+							teamBowlers[a] = teamBowlers[b];
+							teamBowlers[b] = tmp;
 						}
 					}
 				}
-				for (int a = 0; a < dks2.Count; a++)
+				for (int a = 0; a < teamBatters.Count; a++)
 				{
-					for (int b = a + 1; b < dks2.Count; b++)
+					for (int b = a + 1; b < teamBatters.Count; b++)
 					{
-						if (PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[tms].Squad[dks2[b]]].OriginalTiming > PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[tms].Squad[dks2[a]]].OriginalTiming)
+						if (PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[teamName].Squad[teamBatters[b]]].OriginalTiming > PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[teamName].Squad[teamBatters[a]]].OriginalTiming)
 						{
-							int tmp = dks2[a];
-							dks2[a] = dks2[b];
-							dks2[b] = tmp;
+							int tmp = teamBatters[a];
+							teamBatters[a] = teamBatters[b];
+							teamBatters[b] = tmp;
 						}
 					}
 				}
-				while (ords2.Count > 6)
+				while (teamBowlers.Count > 6)
 				{
-					ords2.RemoveAt(6);
+					teamBowlers.RemoveAt(6);
 				}
-				while (dks2.Count > 6)
+				while (teamBatters.Count > 6)
 				{
-					dks2.RemoveAt(6);
+					teamBatters.RemoveAt(6);
 				}
-				float tim2 = 0;
-				float ord2 = 0;
-				for (int x = 0; x < ords2.Count; x++)
+				float teamBattingAverage = 0;
+				float teamBowlingAverage = 0;
+				for (int x = 0; x < teamBowlers.Count; x++)
 				{
-					ord2 += PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[tms].Squad[ords2[x]]].OriginalSkill;
+					teamBowlingAverage += PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[teamName].Squad[teamBowlers[x]]].OriginalSkill;
 				}
-				for (int x = 0; x < dks2.Count; x++)
+				for (int x = 0; x < teamBatters.Count; x++)
 				{
-					tim2 += PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[tms].Squad[dks2[x]]].OriginalTiming;
+					teamBattingAverage += PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[teamName].Squad[teamBatters[x]]].OriginalTiming;
 				}
 				// A team with no one above 39 keeps an average of 0 instead of dividing by zero.
-				if (ords2.Count > 0)
-					ord2 /= (float)(ords2.Count);
-				if (dks2.Count > 0)
+				if (teamBowlers.Count > 0)
+					teamBowlingAverage /= (float)(teamBowlers.Count);
+				if (teamBatters.Count > 0)
 
-					tim2 /= (float)(dks2.Count);
-				TeamData.Add(tms, new float[] { ord2, tim2 });
+					teamBattingAverage /= (float)(teamBatters.Count);
+				teamAverages.Add(teamName, new float[] { teamBowlingAverage, teamBattingAverage });
 			}
 			#endregion
 			foreach (string playerName in players)
@@ -420,23 +420,23 @@ namespace Cricket.Main
 						prefetchedDescription = PlayerDescriptionManager.Instance.List[playerName];
 
 						#region New Teams
-						foreach (string tms in TeamManager.Instance.TeamList.Keys)
+						foreach (string teamName in TeamManager.Instance.TeamList.Keys)
 						{
-							if (tms != currentTeam && TeamManager.Instance.TeamList[tms].Type != Team.TeamType.International)
+							if (teamName != currentTeam && TeamManager.Instance.TeamList[teamName].Type != Team.TeamType.International)
 							{
-								float ord2 = TeamData[tms][0];
-								float tim2 = TeamData[tms][1];
+								float teamBowlingAverage = teamAverages[teamName][0];
+								float teamBattingAverage = teamAverages[teamName][1];
 
 								// A club only bids if the player beats its batting or its bowling
 								// average.
-								if (prefetchedDescription.OriginalTiming > tim2 || prefetchedDescription.OriginalSkill > ord2)
+								if (prefetchedDescription.OriginalTiming > teamBattingAverage || prefetchedDescription.OriginalSkill > teamBowlingAverage)
 								{
 									// Bid chance is popularity over the club's mean strength on
 									// the 0..1 scale, halved. Popularity 0.6 against strength 0.5
 									// gives 0.6.
-									if (rand.NextDouble() < (prefetchedDescription.Popularity / ((ord2 / 100.0f + tim2 / 100.0f) / 2.0f)) / 2.0f)
+									if (rand.NextDouble() < (prefetchedDescription.Popularity / ((teamBowlingAverage / 100.0f + teamBattingAverage / 100.0f) / 2.0f)) / 2.0f)
 									{
-										offers.Add(tms, new float[] { ord2, tim2, (ord2 + tim2) / 2.0f, prefetchedDescription.Salary(tms) });
+										offers.Add(teamName, new float[] { teamBowlingAverage, teamBattingAverage, (teamBowlingAverage + teamBattingAverage) / 2.0f, prefetchedDescription.Salary(teamName) });
 									}
 								}
 							}
@@ -497,7 +497,7 @@ namespace Cricket.Main
 													// A regenerated clone with a new name takes the
 													// leaving player's slot so the old squad keeps its
 													// size.
-													PlayerDescription clone = (PlayerDescription)Resources.Marshalling.Marshal.Deserialize(serial, "PlayerDescription") as PlayerDescription;
+													PlayerDescription clone = (PlayerDescription)Resources.Marshalling.Marshal.Deserialize(serial, "PlayerDescription");
 													clone.Regenerate(playerName);
 													TeamManager.Instance.TeamList[currentTeam].Players.Remove(playerName);
 													TeamManager.Instance.TeamList[currentTeam].Squad.Remove(playerName);
@@ -568,15 +568,15 @@ namespace Cricket.Main
 								// top three.
 								state.Action = 1;
 								// Sign random
-								List<string> names2 = new List<string>();
+								List<string> offerTeams = new List<string>();
 								foreach (string s in offers.Keys)
 								{
-									names2.Add(s);
+									offerTeams.Add(s);
 								}
-								state.Selected = names2[rand.Next() % names2.Count];
+								state.Selected = offerTeams[rand.Next() % offerTeams.Count];
 								{
 									string serial = Resources.Marshalling.Marshal.Serialize(PlayerDescriptionManager.Instance.List[playerName]);
-									PlayerDescription clone = (PlayerDescription)Resources.Marshalling.Marshal.Deserialize(serial, "PlayerDescription") as PlayerDescription;
+									PlayerDescription clone = (PlayerDescription)Resources.Marshalling.Marshal.Deserialize(serial, "PlayerDescription");
 									clone.Regenerate(playerName);
 									TeamManager.Instance.TeamList[currentTeam].Players.Remove(playerName);
 									TeamManager.Instance.TeamList[currentTeam].Squad.Remove(playerName);
