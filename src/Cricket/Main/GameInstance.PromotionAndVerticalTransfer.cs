@@ -35,8 +35,8 @@ namespace Cricket.Main
             Dictionary<string, string> teamNames = RegionalDescriptionManager.Instance.GenerateTeamNames(currCountry, careerStage + 1, player.GetHashCode());
             List<string> toRemove = new List<string>();
 
-            Dictionary<string, string> finalNames1 = new Dictionary<string, string>();
-            Dictionary<string, string> finalNames2 = new Dictionary<string, string>();
+            Dictionary<string, string> existingTeamRenames = new Dictionary<string, string>();
+            Dictionary<string, string> generatedTeamRenames = new Dictionary<string, string>();
 
             //Rename teams
             foreach (string name in teamNames.Keys)
@@ -63,8 +63,8 @@ namespace Cricket.Main
                 if (fullName.Length > 0)
                 {
                     string newName = teamNames[name];
-                    string[] words1 = newName.Split(' ');
-                    string[] words2 = fullName.Split(' ');
+                    string[] generatedWords = newName.Split(' ');
+                    string[] existingWords = fullName.Split(' ');
 
                     // The first word comes from the generated name and the second from the
                     // existing team. The third comes from the generated name when it has one,
@@ -72,22 +72,22 @@ namespace Cricket.Main
                     // least two words, and three when the generated name is shorter. For example,
                     // "ABC New" and "ABC Old City" give "ABC Old City", while "ABC New Park" with
                     // "ABC Old City" gives "ABC Old Park".
-                    string finalName = words1[0] + " " + words2[1] + " " + (words1.Length > 2 ? words1[2] : words2[2]);
+                    string finalName = generatedWords[0] + " " + existingWords[1] + " " + (generatedWords.Length > 2 ? generatedWords[2] : existingWords[2]);
 
                     // This guard skips a second match to the same generated or existing team, so
                     // the Add calls below cannot throw on a duplicate key.
-                    if (!finalNames2.ContainsKey(name) && !finalNames1.ContainsKey(fullName))
+                    if (!generatedTeamRenames.ContainsKey(name) && !existingTeamRenames.ContainsKey(fullName))
                     {
                         toRemove.Add(fullName);
-                        finalNames2.Add(name, finalName);
-                        finalNames1.Add(fullName, finalName);
+                        generatedTeamRenames.Add(name, finalName);
+                        existingTeamRenames.Add(fullName, finalName);
                     }
                 }
             }
 
-            foreach (string name in finalNames2.Keys)
+            foreach (string name in generatedTeamRenames.Keys)
             {
-                teamNames[name] = finalNames2[name];
+                teamNames[name] = generatedTeamRenames[name];
             }
 
             // toRemove holds existing full names, so this only removes entries whose generated key
@@ -240,7 +240,7 @@ namespace Cricket.Main
                     // beats the cutoff. Both sides of the comparison are on the 0–100 scale.
                     if (PlayerDescriptionManager.Instance.List[name].OriginalTiming > teamSkillCutoff || PlayerDescriptionManager.Instance.List[name].OriginalSkill > teamSkillCutoff)
                     {
-                        allTeamPlayers[finalNames1[team]].Add(name);
+                        allTeamPlayers[existingTeamRenames[team]].Add(name);
                     }
                 }
             }
@@ -256,12 +256,12 @@ namespace Cricket.Main
 
                         // Generated players may exist only in their team's own dictionary, so the
                         // global list is checked first and the team dictionary is the fallback.
-                        PlayerDescription s1 = PlayerDescriptionManager.Instance.List.ContainsKey(name1) ? PlayerDescriptionManager.Instance.List[name1] : teamPlayers[team][name1];
-                        PlayerDescription s2 = PlayerDescriptionManager.Instance.List.ContainsKey(name2) ? PlayerDescriptionManager.Instance.List[name2] : teamPlayers[team][name2];
+                        PlayerDescription player1 = PlayerDescriptionManager.Instance.List.ContainsKey(name1) ? PlayerDescriptionManager.Instance.List[name1] : teamPlayers[team][name1];
+                        PlayerDescription player2 = PlayerDescriptionManager.Instance.List.ContainsKey(name2) ? PlayerDescriptionManager.Instance.List[name2] : teamPlayers[team][name2];
 
                         // A swap happens when either stat is higher, so this gives a rough ranking
                         // rather than a strict order. The cap at 20 keeps whoever ends up first.
-                        if (s2.OriginalTiming > s1.OriginalTiming || s2.OriginalSkill > s1.OriginalSkill)
+                        if (player2.OriginalTiming > player1.OriginalTiming || player2.OriginalSkill > player1.OriginalSkill)
                         {
                             string t = allTeamPlayers[team][j];
                             allTeamPlayers[team][j] = allTeamPlayers[team][i];
@@ -339,22 +339,22 @@ namespace Cricket.Main
                 while (timingInd.Count > 6)
                     timingInd.RemoveAt(6);
 
-                float timing2 = 0;
-                float skill2 = 0;
+                float teamTiming = 0;
+                float teamSkill = 0;
 
                 for (int j = 0; j < skillInd.Count; j++)
                 {
-                    skill2 += teamPlayers[key][names[skillInd[j]]].OriginalSkill;
+                    teamSkill += teamPlayers[key][names[skillInd[j]]].OriginalSkill;
                 }
                 for (int j = 0; j < timingInd.Count; j++)
                 {
-                    timing2 += teamPlayers[key][names[timingInd[j]]].OriginalTiming;
+                    teamTiming += teamPlayers[key][names[timingInd[j]]].OriginalTiming;
                 }
 
-                skill2 /= skillInd.Count;
-                timing2 /= timingInd.Count;
+                teamSkill /= skillInd.Count;
+                teamTiming /= timingInd.Count;
 
-                keyStats.Add(key, new float[] { skill2, timing2 });
+                keyStats.Add(key, new float[] { teamSkill, teamTiming });
             }
 
             // The player's better stat is divided by the cutoff and capped at 1. Timing 60, skill
@@ -423,10 +423,10 @@ namespace Cricket.Main
         /// </summary>
         public int OfferVerticalTransfer(Action callback)
         {
-            Random random2 = new Random(GetSeed);
+            Random random = new Random(GetSeed);
             // This uses the same seed and draw order as CalculatePromotionChance, so the offered
             // tier matches the chance that was shown.
-            float teamSkillCutoff2 = (0.65f + (0.05f * (careerStage + 1))) * (0.9f + (((float)random2.NextDouble()) * 0.15f)) * 100;
+            float teamSkillCutoff = (0.65f + (0.05f * (careerStage + 1))) * (0.9f + (((float)random.NextDouble()) * 0.15f)) * 100;
 
             string player = FindCareerPlayer();
             PlayerDescription playerDesc = PlayerDescriptionManager.Instance.List[player];
@@ -439,8 +439,8 @@ namespace Cricket.Main
             Dictionary<string, string> teamNames = RegionalDescriptionManager.Instance.GenerateTeamNames(currCountry, careerStage + 1, player.GetHashCode());
             List<string> toRemove = new List<string>();
 
-            Dictionary<string, string> finalNames1 = new Dictionary<string, string>();
-            Dictionary<string, string> finalNames2 = new Dictionary<string, string>();
+            Dictionary<string, string> existingTeamRenames = new Dictionary<string, string>();
+            Dictionary<string, string> generatedTeamRenames = new Dictionary<string, string>();
             //Rename teams
             foreach (string name in teamNames.Keys)
             {
@@ -466,23 +466,23 @@ namespace Cricket.Main
                     // A second generated name matching the same existing team is skipped, so the
                     // Add calls below cannot throw on a duplicate key.
                     string newName = teamNames[name];
-                    string[] words1 = newName.Split(' ');
-                    string[] words2 = fullName.Split(' ');
+                    string[] generatedWords = newName.Split(' ');
+                    string[] existingWords = fullName.Split(' ');
 
-                    string finalName = words1[0] + " " + words2[1] + " " + (words1.Length > 2 ? words1[2] : words2[2]);
+                    string finalName = generatedWords[0] + " " + existingWords[1] + " " + (generatedWords.Length > 2 ? generatedWords[2] : existingWords[2]);
 
-                    if (!finalNames2.ContainsKey(name) && !finalNames1.ContainsKey(fullName))
+                    if (!generatedTeamRenames.ContainsKey(name) && !existingTeamRenames.ContainsKey(fullName))
                     {
                         toRemove.Add(fullName);
-                        finalNames2.Add(name, finalName);
-                        finalNames1.Add(fullName, finalName);
+                        generatedTeamRenames.Add(name, finalName);
+                        existingTeamRenames.Add(fullName, finalName);
                     }
                 }
             }
 
-            foreach (string name in finalNames2.Keys)
+            foreach (string name in generatedTeamRenames.Keys)
             {
-                teamNames[name] = finalNames2[name];
+                teamNames[name] = generatedTeamRenames[name];
             }
 
             for (int i = 0; i < toRemove.Count; i++)
@@ -566,19 +566,19 @@ namespace Cricket.Main
 
                 teamStats = new float[] { skill, timing, (skill + timing) / 2.0f, salary, };
 
-                teamSkillCutoff2 = Math.Min(1, Math.Max(teamStats[0], teamStats[1]) + ((float)random2.NextDouble()) * 0.1f) * 100;
+                teamSkillCutoff = Math.Min(1, Math.Max(teamStats[0], teamStats[1]) + ((float)random.NextDouble()) * 0.1f) * 100;
             }
 
             foreach (KeyValuePair<string, string> entry in teamNames)
             {
-                int plusOrMinusSkill = random2.Next() % 10;
+                int plusOrMinusSkill = random.Next() % 10;
                 plusOrMinusSkill = Math.Max(plusOrMinusSkill, 1);
 
                 int teamBatsmen = 7;
                 int teamBowlers = 7;
-                int teamAllrounders = 3 + (random2.Next() % 2);
+                int teamAllrounders = 3 + (random.Next() % 2);
 
-                float teamChance = (float)random2.NextDouble();
+                float teamChance = (float)random.NextDouble();
                 if (teamChance < 0.1f)
                 {
                     teamAllrounders -= 2;
@@ -600,7 +600,7 @@ namespace Cricket.Main
                     teamBowlers++;
                 }
                 Dictionary<string, PlayerDescription> playerList = TeamManager.Instance.GenerateTeam
-                    (PlayerDescriptionManager.Instance.List, allTeamPlayers, "South Africa", (teamSkillCutoff2 - plusOrMinusSkill / 2 + random2.Next() % plusOrMinusSkill) / 100.0f, 0.1f,
+                    (PlayerDescriptionManager.Instance.List, allTeamPlayers, "South Africa", (teamSkillCutoff - plusOrMinusSkill / 2 + random.Next() % plusOrMinusSkill) / 100.0f, 0.1f,
                         teamBatsmen + teamBowlers + teamAllrounders + 2, teamBatsmen, teamBowlers, teamAllrounders, 2, PlayerDescriptionManager.Instance.List, FindCareerPlayer(), 18 + 2 * (careerStage + 1), 10 + 2 * (careerStage + 1));
 
                 teamPlayers.Add(entry.Value, playerList);
@@ -617,9 +617,9 @@ namespace Cricket.Main
                 for (int j = 0; j < TeamManager.Instance.TeamList[team].Players.Count; j++)
                 {
                     string name = TeamManager.Instance.TeamList[team].Players[j];
-                    if (PlayerDescriptionManager.Instance.List[name].OriginalTiming > teamSkillCutoff2 || PlayerDescriptionManager.Instance.List[name].OriginalSkill > teamSkillCutoff2)
+                    if (PlayerDescriptionManager.Instance.List[name].OriginalTiming > teamSkillCutoff || PlayerDescriptionManager.Instance.List[name].OriginalSkill > teamSkillCutoff)
                     {
-                        allTeamPlayers[finalNames1[team]].Add(name);
+                        allTeamPlayers[existingTeamRenames[team]].Add(name);
                     }
                 }
             }
@@ -633,10 +633,10 @@ namespace Cricket.Main
                         string name1 = allTeamPlayers[team][i];
                         string name2 = allTeamPlayers[team][j];
 
-                        PlayerDescription s1 = PlayerDescriptionManager.Instance.List.ContainsKey(name1) ? PlayerDescriptionManager.Instance.List[name1] : teamPlayers[team][name1];
-                        PlayerDescription s2 = PlayerDescriptionManager.Instance.List.ContainsKey(name2) ? PlayerDescriptionManager.Instance.List[name2] : teamPlayers[team][name2];
+                        PlayerDescription player1 = PlayerDescriptionManager.Instance.List.ContainsKey(name1) ? PlayerDescriptionManager.Instance.List[name1] : teamPlayers[team][name1];
+                        PlayerDescription player2 = PlayerDescriptionManager.Instance.List.ContainsKey(name2) ? PlayerDescriptionManager.Instance.List[name2] : teamPlayers[team][name2];
 
-                        if (s2.OriginalTiming > s1.OriginalTiming || s2.OriginalSkill > s1.OriginalSkill)
+                        if (player2.OriginalTiming > player1.OriginalTiming || player2.OriginalSkill > player1.OriginalSkill)
                         {
                             string t = allTeamPlayers[team][j];
                             allTeamPlayers[team][j] = allTeamPlayers[team][i];
@@ -715,22 +715,22 @@ namespace Cricket.Main
                 while (timingInd.Count > 6)
                     timingInd.RemoveAt(6);
 
-                float timing2 = 0;
-                float skill2 = 0;
+                float teamTiming = 0;
+                float teamSkill = 0;
 
                 for (int j = 0; j < skillInd.Count; j++)
                 {
-                    skill2 += teamPlayers[key][names[skillInd[j]]].OriginalSkill;
+                    teamSkill += teamPlayers[key][names[skillInd[j]]].OriginalSkill;
                 }
                 for (int j = 0; j < timingInd.Count; j++)
                 {
-                    timing2 += teamPlayers[key][names[timingInd[j]]].OriginalTiming;
+                    teamTiming += teamPlayers[key][names[timingInd[j]]].OriginalTiming;
                 }
 
-                skill2 /= skillInd.Count;
-                timing2 /= timingInd.Count;
+                teamSkill /= skillInd.Count;
+                teamTiming /= timingInd.Count;
 
-                keyStats.Add(key, new float[] { skill2, timing2 });
+                keyStats.Add(key, new float[] { teamSkill, teamTiming });
             }
 
             foreach (string name in keys)
@@ -743,7 +743,7 @@ namespace Cricket.Main
                     playerDesc = PlayerDescriptionManager.Instance.List[name];
 
                     // Only players above the cutoff in either stat are considered for a move.
-                    if (playerDesc.OriginalTiming > teamSkillCutoff2 || playerDesc.OriginalSkill > teamSkillCutoff2)
+                    if (playerDesc.OriginalTiming > teamSkillCutoff || playerDesc.OriginalSkill > teamSkillCutoff)
                     {
                         foreach (string key in teamPlayers.Keys)
                         {
@@ -762,13 +762,13 @@ namespace Cricket.Main
                                     // timing/100) / 2. With popularity 0.6, skill 70 and timing
                                     // 60, this is 0.6 / 1.3 / 2 ≈ 0.23, so stronger teams are
                                     // harder to attract.
-                                    if (random2.NextDouble() < playerDesc.Popularity / ((skill / 100) + (timing / 100)) / 2)
+                                    if (random.NextDouble() < playerDesc.Popularity / ((skill / 100) + (timing / 100)) / 2)
                                     {
                                         // The offer scales the career player's salary from 369 by
                                         // this player's better stat ratio against the team. For
                                         // example, 75 / 60 gives a factor of 1.25.
-                                        float salary2 = Math.Max(playerDesc.OriginalTiming / timing, playerDesc.OriginalSkill / skill);
-                                        teamStatLists.Add(key, new float[] { skill, timing, (skill + timing) / 2f, salary * salary2 });
+                                        float salaryFactor = Math.Max(playerDesc.OriginalTiming / timing, playerDesc.OriginalSkill / skill);
+                                        teamStatLists.Add(key, new float[] { skill, timing, (skill + timing) / 2f, salary * salaryFactor });
                                     }
                                 }
                             }
@@ -908,7 +908,7 @@ namespace Cricket.Main
                                 {
                                     selectKeys.Add(entry.Key);
                                 }
-                                state.Selected = selectKeys[random2.Next() % selectKeys.Count];
+                                state.Selected = selectKeys[random.Next() % selectKeys.Count];
 
                                 toMove.Add(name, state.Selected);
 
