@@ -61,14 +61,14 @@ namespace Cricket.Main
             {
 
                 // get display name --> shortname transformation
-                string tmp = "";
+                string shortName = "";
                 // teamNames maps short name to display name; this is a reverse lookup. If no entry
-                // matches, tmp stays empty and the NamedList lookups below fail.
-                foreach (string f in teamNames.Keys)
+                // matches, shortName stays empty and the NamedList lookups below fail.
+                foreach (string shortKey in teamNames.Keys)
                 {
-                    if (teamNames[f] == t)
+                    if (teamNames[shortKey] == t)
                     {
-                        tmp = f;
+                        shortName = shortKey;
                         break;
                     }
                 }
@@ -81,30 +81,30 @@ namespace Cricket.Main
                     iAnimationCounter = 1;
 
                 newTeam.Animation = "TM" + iAnimationCounter.ToString();
-                newTeam.HomeGround = RegionalDescriptionManager.Instance.NamedList[tmp].Homeground;
-                newTeam.Spritesheet = RegionalDescriptionManager.Instance.NamedList[tmp].Sheet;
+                newTeam.HomeGround = RegionalDescriptionManager.Instance.NamedList[shortName].Homeground;
+                newTeam.Spritesheet = RegionalDescriptionManager.Instance.NamedList[shortName].Sheet;
                 newTeam.Type = Team.TeamType.Domestic;
                 newTeam.Players = new List<string>();
                 newTeam.StartingLineup = new List<string>();
 
                 //randomize 50/50
-                bool cc = r.NextDouble() > 0.49;
-                // sp is rarer than the 0.49 flags (about 40% of teams get a contrasting shoulder
+                bool collarContrast = r.NextDouble() > 0.49;
+                // shoulderPatchContrast is rarer than the 0.49 flags (about 40% of teams get a contrasting shoulder
                 // patch).
-                bool sp = r.NextDouble() > 0.6;
-                bool hh = r.NextDouble() > 0.49;
-                bool ff = r.NextDouble() > 0.49;
-                bool ss = r.NextDouble() > 0.75;
+                bool shoulderPatchContrast = r.NextDouble() > 0.6;
+                bool sleeveContrast = r.NextDouble() > 0.49;
+                bool stripeContrast = r.NextDouble() > 0.49;
+                bool sideContrast = r.NextDouble() > 0.75;
                 // A contrasting side panel (about 25% of teams) forces plain sleeves, so side and
                 // sleeve are never both in the contrast colour.
-                if (ss)
+                if (sideContrast)
                 {
-                    hh = false;
+                    sleeveContrast = false;
                 }
                 // A contrasting shoulder patch always comes with a contrasting collar.
-                if (sp)
+                if (shoulderPatchContrast)
                 {
-                    cc = true;
+                    collarContrast = true;
                 }
                 // ps is drawn but not applied to any kit part here.
                 bool ps = r.NextDouble() > 0.49;
@@ -122,19 +122,19 @@ namespace Cricket.Main
                 newTeam.C1 = TeamManager.PALETTE[uniformColour];
                 // C2 is the contrast of C1; every kit part below is either C1 or this contrast, so
                 // a kit only ever has two colours.
-                Colour c = Colour.GetContrast(newTeam.C1, false);
+                Colour contrast = Colour.GetContrast(newTeam.C1, false);
 
-                newTeam.C2 = c;
-                newTeam.Collar = cc ? c : newTeam.C1;
-                newTeam.ShoulderPatch = sp ? c : newTeam.C1;
-                newTeam.ShirtSleeve = hh ? c : newTeam.C1;
-                newTeam.ShirtStripe = ff ? c : newTeam.C1;
-                newTeam.ShirtSide = ss ? c : newTeam.C1;
+                newTeam.C2 = contrast;
+                newTeam.Collar = collarContrast ? contrast : newTeam.C1;
+                newTeam.ShoulderPatch = shoulderPatchContrast ? contrast : newTeam.C1;
+                newTeam.ShirtSleeve = sleeveContrast ? contrast : newTeam.C1;
+                newTeam.ShirtStripe = stripeContrast ? contrast : newTeam.C1;
+                newTeam.ShirtSide = sideContrast ? contrast : newTeam.C1;
                 newTeam.Pants = newTeam.C1;
                 newTeam.Shirt = newTeam.C1;
 
                 // Pants stripe follows the same flag as the shirt stripe so both match.
-                newTeam.PantsStripe = ff ? c : newTeam.C1;
+                newTeam.PantsStripe = stripeContrast ? contrast : newTeam.C1;
                 newTeam.Helmet = newTeam.C1;
 
                 newTeam.Abbrev = "";
@@ -228,21 +228,21 @@ namespace Cricket.Main
             // don't forget to move active players (from career mode)
             foreach (KeyValuePair<string, string> player in toMove)
             {
-                string animation = player.Key;
+                string playerName = player.Key;
                 string team = player.Value;
 
                 // Both Players and Squad get the player so the squad search and the roster stay in
                 // step. A team key in toMove that no longer exists throws here.
-                TeamManager.Instance.TeamList[team].Players.Add(animation);
-                TeamManager.Instance.TeamList[team].Squad.Add(animation);
+                TeamManager.Instance.TeamList[team].Players.Add(playerName);
+                TeamManager.Instance.TeamList[team].Squad.Add(playerName);
 
                 // Each move cuts popularity by 10%, e.g. 80 becomes 72; repeated moves compound.
-                PlayerDescriptionManager.Instance.List[animation].Popularity *= 0.9f; //penalty for moved players
+                PlayerDescriptionManager.Instance.List[playerName].Popularity *= 0.9f; //penalty for moved players
                 // History gets the new team as its most recent entry.
-                PlayerDescriptionManager.Instance.List[animation].History.Add(team);
+                PlayerDescriptionManager.Instance.List[playerName].History.Add(team);
 
                 // clear relationships as you move team
-                PlayerDescriptionManager.Instance.List[animation].Relationship = new Dictionary<string, int>();
+                PlayerDescriptionManager.Instance.List[playerName].Relationship = new Dictionary<string, int>();
             }
 
             // update all the scores
@@ -265,14 +265,14 @@ namespace Cricket.Main
                     {
                         // Each queued entry is a serialised player record; it is wrapped in a
                         // stream so the normal file loader can parse it.
-                        MemoryStream f = new MemoryStream();
-                        byte[] barr = UTF8Encoding.UTF8.GetBytes(player);
-                        f.Write(barr, 0, barr.Length); f.Seek(0, SeekOrigin.Begin);
-                        FastFileReader ffr = new FastFileReader(f);
+                        MemoryStream stream = new MemoryStream();
+                        byte[] bytes = UTF8Encoding.UTF8.GetBytes(player);
+                        stream.Write(bytes, 0, bytes.Length); stream.Seek(0, SeekOrigin.Begin);
+                        FastFileReader reader = new FastFileReader(stream);
 
-                        PlayerDescription tmp = PlayerDescriptionManager.Instance.LoadSingle(ffr, this);
-                        TeamManager.Instance.TeamList[team].Players.Add(tmp.Name);
-                        TeamManager.Instance.TeamList[team].Squad.Add(tmp.Name);
+                        PlayerDescription loaded = PlayerDescriptionManager.Instance.LoadSingle(reader, this);
+                        TeamManager.Instance.TeamList[team].Players.Add(loaded.Name);
+                        TeamManager.Instance.TeamList[team].Squad.Add(loaded.Name);
                     }
                 }
             }
@@ -295,17 +295,17 @@ namespace Cricket.Main
             // of the game.
             MersenneTwister m = Cricket.Resources.Maths.Random.Rand;
 
-            List<string> animations = new List<string>();
+            List<string> playerNames = new List<string>();
             // Keys are copied first because the loop adds and removes dictionary entries.
             foreach (string a in PlayerDescriptionManager.Instance.List.Keys)
-                animations.Add(a);
+                playerNames.Add(a);
 
             // All replacement names use the career country's nationality, whatever the retiring
             // player's origin.
             string nationality = TeamManager.Instance.TeamList[TeamManager.Instance.FindCareerCountry(FindPlayerTeam())].Animation.ToLower();
-            for (int k = 0; k < animations.Count; k++)
+            for (int k = 0; k < playerNames.Count; k++)
             {
-                string p = animations[k];
+                string p = playerNames[k];
 
                 PlayerDescriptionManager.Instance.List[p].Age++;
                 // The retirement chance is age/40 once age is over 30, e.g. 31 gives about 78% and
@@ -313,25 +313,25 @@ namespace Cricket.Main
                 if (PlayerDescriptionManager.Instance.List[p].Age > 30 && m.NextDouble() < (PlayerDescriptionManager.Instance.List[p].Age / 40f))
                 {
                     // add a new player from the same nationality
-                    string random_name_s = NameManager.Instance.GetSurname(nationality);
-                    string random_name = NameManager.Instance.GenerateName(nationality) + " " + random_name_s;
+                    string surname = NameManager.Instance.GetSurname(nationality);
+                    string newName = NameManager.Instance.GenerateName(nationality) + " " + surname;
                     // New names are redrawn until unique, so the Add below does not throw on a
                     // duplicate key.
-                    while (PlayerDescriptionManager.Instance.List.ContainsKey(random_name))
+                    while (PlayerDescriptionManager.Instance.List.ContainsKey(newName))
                     {
-                        random_name_s = NameManager.Instance.GetSurname(nationality);
-                        random_name = NameManager.Instance.GenerateName(nationality) + " " + random_name_s;
+                        surname = NameManager.Instance.GetSurname(nationality);
+                        newName = NameManager.Instance.GenerateName(nationality) + " " + surname;
                     }
 
                     // clone 'old' player into 'new' rookie
-                    PlayerDescriptionManager.Instance.List.Add(random_name, PlayerDescriptionManager.Instance.List[p]);
+                    PlayerDescriptionManager.Instance.List.Add(newName, PlayerDescriptionManager.Instance.List[p]);
                     // The same PlayerDescription object is stored under the new key; the age shift
                     // of -2..+2 applies to that shared record.
-                    PlayerDescriptionManager.Instance.List[random_name].Age += -m.Next() % 3 + m.Next() % 3;
+                    PlayerDescriptionManager.Instance.List[newName].Age += -m.Next() % 3 + m.Next() % 3;
 
                     // modify appearance from player params
-                    PlayerDescriptionManager.Instance.List[random_name].BattingHand = (PlayerDescription.HandType)(m.Next() % 2);
-                    PlayerDescriptionManager.Instance.List[random_name].BowlingHand = (PlayerDescription.HandType)(m.Next() % 2);
+                    PlayerDescriptionManager.Instance.List[newName].BattingHand = (PlayerDescription.HandType)(m.Next() % 2);
+                    PlayerDescriptionManager.Instance.List[newName].BowlingHand = (PlayerDescription.HandType)(m.Next() % 2);
 
                     // remove old player, replace with new player for ingame roster
                     PlayerDescriptionManager.Instance.List.Remove(p);
@@ -343,14 +343,14 @@ namespace Cricket.Main
                                 // Removing at i and appending at the end means the loop still
                                 // reaches the new name later, but that name is never equal to p.
                                 TeamManager.Instance.TeamList[t].Players.RemoveAt(i); // remove the old
-                                TeamManager.Instance.TeamList[t].Players.Add(random_name); // add the new
+                                TeamManager.Instance.TeamList[t].Players.Add(newName); // add the new
                             }
 
                         for (int i = 0; i < TeamManager.Instance.TeamList[t].Squad.Count; i++)
                             if (TeamManager.Instance.TeamList[t].Squad[i] == p)
                             {
                                 TeamManager.Instance.TeamList[t].Squad.RemoveAt(i); // remove the old
-                                TeamManager.Instance.TeamList[t].Squad.Add(random_name); // add the new
+                                TeamManager.Instance.TeamList[t].Squad.Add(newName); // add the new
                             }
                     }
                 }
@@ -368,18 +368,18 @@ namespace Cricket.Main
             ftpIndex = -1;
 
             // generate the whole FTP once game starts (actually find winning teams from file)
-            List<string> tdtSE = new List<string>();
+            List<string> ftpTeams = new List<string>();
             List<float> teamStrengths = new List<float>(); // new team strengths
             List<int> sortedList = new List<int>();
 
             // Each line of ftp.bdb is one team key; its list position is the team's index in the
             // round robin.
-            FastFileReader ffr = new FastFileReader(Main.Game.Asset("data" + Main.Game.PATH_SEPARATOR + "ftp.bdb"));
-            while (!ffr.EndOfStream)
+            FastFileReader reader = new FastFileReader(Main.Game.Asset("data" + Main.Game.PATH_SEPARATOR + "ftp.bdb"));
+            while (!reader.EndOfStream)
             {
-                tdtSE.Add(ffr.ReadLine());
-                teamStrengths.Add(TeamManager.Instance.GetTeamStrength(tdtSE[tdtSE.Count - 1]));
-                sortedList.Add(tdtSE.Count - 1);
+                ftpTeams.Add(reader.ReadLine());
+                teamStrengths.Add(TeamManager.Instance.GetTeamStrength(ftpTeams[ftpTeams.Count - 1]));
+                sortedList.Add(ftpTeams.Count - 1);
             }
 
             // sortedList is ordered strongest first, but the fixture generation below uses file
@@ -396,9 +396,9 @@ namespace Cricket.Main
                     }
                 }
             }
-            ffr.Close();
+            reader.Close();
 
-            int n = tdtSE.Count;
+            int n = ftpTeams.Count;
             bool oddPlayers = false;
             // With an odd count a dummy team index n-1 is added, so every round has one bye.
             if (n % 2 == 1)
@@ -468,8 +468,8 @@ namespace Cricket.Main
             }
 
             //also maintain temporary date sorted table for generation of calendar data
-            Dictionary<string, int[]> scheduleLastH = new Dictionary<string, int[]>();
-            Dictionary<string, string> scheduleLastT = new Dictionary<string, string>();
+            Dictionary<string, int[]> scheduleLastDate = new Dictionary<string, int[]>();
+            Dictionary<string, string> scheduleLastOpponent = new Dictionary<string, string>();
             Dictionary<string, GameMode> scheduleLastMode = new Dictionary<string, GameMode>();
             List<string> setIdx = new List<string>();
 
@@ -491,42 +491,42 @@ namespace Cricket.Main
                     if (!oddPlayers || ((i != n - 1) && (k != n - 1)))
                     {
                         //teams that participate in this game
-                        float a = TeamManager.Instance.GetTeamStrength(tdtSE[i]);
-                        float b = TeamManager.Instance.GetTeamStrength(tdtSE[k]);
+                        float a = TeamManager.Instance.GetTeamStrength(ftpTeams[i]);
+                        float b = TeamManager.Instance.GetTeamStrength(ftpTeams[k]);
 
-                        int tfT20 = 0;
-                        int tfODI = 0;
-                        int tfTST = 0;
+                        int t20Games = 0;
+                        int odiGames = 0;
+                        int testGames = 0;
 
                         // The weaker side sets the tour size: weak 2 Tests/3 ODIs/3 T20s, middle
                         // 3/3/2, strong 5/3/2.
-                        float scc = (float)Math.Min(a, b);
-                        if (scc < 0.6f)
+                        float weakerStrength = Math.Min(a, b);
+                        if (weakerStrength < 0.6f)
                         {
-                            tfTST = 2;
-                            tfODI = 3;
-                            tfT20 = 3;
+                            testGames = 2;
+                            odiGames = 3;
+                            t20Games = 3;
                         }
-                        else if (scc < 0.75f)
+                        else if (weakerStrength < 0.75f)
                         {
-                            tfTST = 3;
-                            tfODI = 3;
-                            tfT20 = 2;
+                            testGames = 3;
+                            odiGames = 3;
+                            t20Games = 2;
                         }
                         else
                         {
-                            tfTST = 5;
-                            tfODI = 3;
-                            tfT20 = 2;
+                            testGames = 5;
+                            odiGames = 3;
+                            t20Games = 2;
                         }
 
                         try
                         {
                              // Formats for one pair are appended in the order T20, ODI, Test;
                              // LoadFTP treats a run of the same mode as one series.
-                             for (int l = 0; l < tfT20; l++)
+                             for (int l = 0; l < t20Games; l++)
                              {
-                                careerFTPTeams.Add(tdtSE[i] + "," + tdtSE[k]);
+                                careerFTPTeams.Add(ftpTeams[i] + "," + ftpTeams[k]);
                                 careerFTPMode.Add(GameMode.T20);
                                 careerFTPDay.Add(-1);
                                 careerFTPMonth.Add(-1);
@@ -538,18 +538,18 @@ namespace Cricket.Main
                             
                         }
 
-                        for (int l = 0; l < tfODI; l++)
+                        for (int l = 0; l < odiGames; l++)
                         {
-                            careerFTPTeams.Add(tdtSE[i] + "," + tdtSE[k]);
+                            careerFTPTeams.Add(ftpTeams[i] + "," + ftpTeams[k]);
                             careerFTPMode.Add(GameMode.OneDay);
                             careerFTPDay.Add(-1);
                             careerFTPMonth.Add(-1);
                             careerFTPYear.Add(-1);
                         }
 
-                        for (int l = 0; l < tfTST; l++)
+                        for (int l = 0; l < testGames; l++)
                         {
-                            careerFTPTeams.Add(tdtSE[i] + "," + tdtSE[k]);
+                            careerFTPTeams.Add(ftpTeams[i] + "," + ftpTeams[k]);
                             careerFTPMode.Add(GameMode.Test);
                             careerFTPDay.Add(-1);
                             careerFTPMonth.Add(-1);
@@ -560,7 +560,7 @@ namespace Cricket.Main
             }
 
             //use small data FTP rep to generate structured dates
-            MersenneTwister m2 = Cricket.Resources.Maths.Random.Rand;
+            MersenneTwister random = Cricket.Resources.Maths.Random.Rand;
             // Progress is reported every 25 fixtures to limit UI updates.
             for (int k = 0; k < careerFTPTeams.Count; k++)
             {
@@ -578,73 +578,73 @@ namespace Cricket.Main
                 float s1 = TeamManager.Instance.GetTeamStrength(t1);
                 float s2 = TeamManager.Instance.GetTeamStrength(t2);
 
-                int hc = 0; //actual hemisphere of tour
-                int tm = 0; //best playing month for season, top game late in that month
+                int hostHemisphere = 0; //actual hemisphere of tour
+                int startMonth = 0; //best playing month for season, top game late in that month
 
                 // The team whose hemisphere matches calendarMonth's hemisphere hosts, starting in
                 // month 4; otherwise the other team hosts from month 11. The host is listed first.
                 if (TeamManager.Instance.GetHemisphere(calendarMonth) == h1)
                 {
-                    hc = h1;
-                    tm = 4;
+                    hostHemisphere = h1;
+                    startMonth = 4;
                     careerFTPTeams[k] = t1 + "," + t2;
                 }
                 else
                 {
-                    hc = h2;
-                    tm = 11;
+                    hostHemisphere = h2;
+                    startMonth = 11;
                     careerFTPTeams[k] = t2 + "," + t1;
                 }
 
                 //create default data
-                if (!scheduleLastT.ContainsKey(t1)) { scheduleLastT.Add(t1, null); }
-                if (!scheduleLastT.ContainsKey(t2)) { scheduleLastT.Add(t2, null); }
+                if (!scheduleLastOpponent.ContainsKey(t1)) { scheduleLastOpponent.Add(t1, null); }
+                if (!scheduleLastOpponent.ContainsKey(t2)) { scheduleLastOpponent.Add(t2, null); }
 
                 if (!scheduleLastMode.ContainsKey(t1)) { scheduleLastMode.Add(t1, GameMode.Slog); }
                 if (!scheduleLastMode.ContainsKey(t2)) { scheduleLastMode.Add(t2, GameMode.Slog); }
 
-                // Schedule state is {month, year, day}; a new team starts on day 1 of tm in
+                // Schedule state is {month, year, day}; a new team starts on day 1 of startMonth in
                 // calendarYear.
-                if (!scheduleLastH.ContainsKey(t1)) { scheduleLastH.Add(t1, new int[] { tm, calendarYear, 1 }); }
-                if (!scheduleLastH.ContainsKey(t2)) { scheduleLastH.Add(t2, new int[] { tm, calendarYear, 1 }); }
+                if (!scheduleLastDate.ContainsKey(t1)) { scheduleLastDate.Add(t1, new int[] { startMonth, calendarYear, 1 }); }
+                if (!scheduleLastDate.ContainsKey(t2)) { scheduleLastDate.Add(t2, new int[] { startMonth, calendarYear, 1 }); }
 
                 //decide who needs to push out day
                 bool firstTeamSet = false;
-                if (h1 != hc)
+                if (h1 != hostHemisphere)
                 {
                     // A non-host team that is already booked as late as the host gets
                     // firstTeamSet, which drops this fixture.
-                    if (scheduleLastH[t1][1] >= scheduleLastH[t2][1]) { firstTeamSet = true; }
-                    else if ((scheduleLastH[t1][1] == scheduleLastH[t2][1]) &&
-                        (scheduleLastH[t1][0] > scheduleLastH[t2][0])) { firstTeamSet = true; }
-                    else if ((scheduleLastH[t1][1] == scheduleLastH[t2][1]) &&
-                        (scheduleLastH[t1][0] == scheduleLastH[t2][0]) &&
-                        (scheduleLastH[t1][2] >= scheduleLastH[t2][2])) { firstTeamSet = true; }
+                    if (scheduleLastDate[t1][1] >= scheduleLastDate[t2][1]) { firstTeamSet = true; }
+                    else if ((scheduleLastDate[t1][1] == scheduleLastDate[t2][1]) &&
+                        (scheduleLastDate[t1][0] > scheduleLastDate[t2][0])) { firstTeamSet = true; }
+                    else if ((scheduleLastDate[t1][1] == scheduleLastDate[t2][1]) &&
+                        (scheduleLastDate[t1][0] == scheduleLastDate[t2][0]) &&
+                        (scheduleLastDate[t1][2] >= scheduleLastDate[t2][2])) { firstTeamSet = true; }
                 }
-                else if (h2 != hc)
+                else if (h2 != hostHemisphere)
                 {
-                    if (scheduleLastH[t2][1] >= scheduleLastH[t1][1]) { firstTeamSet = true; }
-                    else if ((scheduleLastH[t2][1] == scheduleLastH[t1][1]) &&
-                        (scheduleLastH[t2][0] > scheduleLastH[t1][0])) { firstTeamSet = true; }
-                    else if ((scheduleLastH[t2][1] == scheduleLastH[t1][1]) &&
-                        (scheduleLastH[t2][0] == scheduleLastH[t1][0]) &&
-                        (scheduleLastH[t2][2] >= scheduleLastH[t1][2])) { firstTeamSet = true; }
+                    if (scheduleLastDate[t2][1] >= scheduleLastDate[t1][1]) { firstTeamSet = true; }
+                    else if ((scheduleLastDate[t2][1] == scheduleLastDate[t1][1]) &&
+                        (scheduleLastDate[t2][0] > scheduleLastDate[t1][0])) { firstTeamSet = true; }
+                    else if ((scheduleLastDate[t2][1] == scheduleLastDate[t1][1]) &&
+                        (scheduleLastDate[t2][0] == scheduleLastDate[t1][0]) &&
+                        (scheduleLastDate[t2][2] >= scheduleLastDate[t1][2])) { firstTeamSet = true; }
                 }
 
                 if (!firstTeamSet)
                 {
                     // The game goes after whichever team is free later.
-                    DateTime first = new DateTime(scheduleLastH[t1][1], scheduleLastH[t1][0], scheduleLastH[t1][2]);
-                    DateTime second = new DateTime(scheduleLastH[t2][1], scheduleLastH[t2][0], scheduleLastH[t2][2]);
-                    DateTime p = first.CompareTo(second) > 0 ? first : second;
+                    DateTime first = new DateTime(scheduleLastDate[t1][1], scheduleLastDate[t1][0], scheduleLastDate[t1][2]);
+                    DateTime second = new DateTime(scheduleLastDate[t2][1], scheduleLastDate[t2][0], scheduleLastDate[t2][2]);
+                    DateTime gameDate = first.CompareTo(second) > 0 ? first : second;
 
                     // Facing a different opponent than last time counts as a new tour and adds 16
                     // to 21 rest days.
-                    if ((scheduleLastT[t1] != null && scheduleLastT[t1] != t2) ||
-                        (scheduleLastT[t2] != null && scheduleLastT[t2] != t1))
+                    if ((scheduleLastOpponent[t1] != null && scheduleLastOpponent[t1] != t2) ||
+                        (scheduleLastOpponent[t2] != null && scheduleLastOpponent[t2] != t1))
                     {
                         //days of rest between tournaments if new oppositions
-                        p = p.AddDays(16 + (m2.Next() % 6));
+                        gameDate = gameDate.AddDays(16 + (random.Next() % 6));
                     }
                     else
                     {
@@ -657,39 +657,39 @@ namespace Cricket.Main
                             // Within a series the gap depends on the format t1 last played: T20
                             // 2-3 days, ODI 3-4, Test 10-12. Right after the Slog placeholder the
                             // gap is 0.
-                            days = Math.Max(days, 2 + (m2.Next() % 2));
+                            days = Math.Max(days, 2 + (random.Next() % 2));
                         }
                         else if (scheduleLastMode[t1] == GameMode.OneDay)
                         {
-                            days = Math.Max(days, 3 + (m2.Next() % 2));
+                            days = Math.Max(days, 3 + (random.Next() % 2));
                         }
                         else if (scheduleLastMode[t1] == GameMode.Test)
                         {
-                            days = Math.Max(days, 10 + (m2.Next() % 3));
+                            days = Math.Max(days, 10 + (random.Next() % 3));
                         }
 
-                        p = p.AddDays(days);
+                        gameDate = gameDate.AddDays(days);
                     }
 
-                    careerFTPDay[k] = p.Day;
-                    careerFTPMonth[k] = p.Month;
-                    careerFTPYear[k] = p.Year;
+                    careerFTPDay[k] = gameDate.Day;
+                    careerFTPMonth[k] = gameDate.Month;
+                    careerFTPYear[k] = gameDate.Year;
 
                     // Both teams record opponent, format and date so the next fixture rests from
                     // this one.
-                    scheduleLastT[t1] = t2;
-                    scheduleLastT[t2] = t1;
+                    scheduleLastOpponent[t1] = t2;
+                    scheduleLastOpponent[t2] = t1;
 
                     scheduleLastMode[t1] = careerFTPMode[k];
                     scheduleLastMode[t2] = careerFTPMode[k];
 
-                    scheduleLastH[t1][0] = p.Month;
-                    scheduleLastH[t1][1] = p.Year;
-                    scheduleLastH[t1][2] = p.Day;
+                    scheduleLastDate[t1][0] = gameDate.Month;
+                    scheduleLastDate[t1][1] = gameDate.Year;
+                    scheduleLastDate[t1][2] = gameDate.Day;
 
-                    scheduleLastH[t2][0] = p.Month;
-                    scheduleLastH[t2][1] = p.Year;
-                    scheduleLastH[t2][2] = p.Day;
+                    scheduleLastDate[t2][0] = gameDate.Month;
+                    scheduleLastDate[t2][1] = gameDate.Year;
+                    scheduleLastDate[t2][2] = gameDate.Day;
                 }
                 else
                 {
