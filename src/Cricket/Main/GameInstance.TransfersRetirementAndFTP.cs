@@ -774,9 +774,9 @@ namespace Cricket.Main
             }
 
             // rebuild fixture data in-game
-            List<string> deadlys = new List<string>();
-            deadlys.Add(careerFTPTeams[ftpIndex].Split(',')[0]);
-            deadlys.Add(careerFTPTeams[ftpIndex].Split(',')[1]);
+            List<string> seriesTeams = new List<string>();
+            seriesTeams.Add(careerFTPTeams[ftpIndex].Split(',')[0]);
+            seriesTeams.Add(careerFTPTeams[ftpIndex].Split(',')[1]);
 
             IsTouramentDone = false;
             SimulateUntilGame = false;
@@ -789,22 +789,22 @@ namespace Cricket.Main
             int teams = TournamentTeams / TournamentPools;
             ClearTeam();
 
-            int c = 0;
+            int teamIndex = 0;
             for (int j = 0; j < TournamentPools; j++)
             {
-                string p = ((char)('A' + j)) + "";
+                string poolLetter = ((char)('A' + j)) + "";
                 for (int i = 0; i < teams; i++)
                 {
-                    AddTeam(p, deadlys[c], TeamManager.Control.CPU);
-                    c++;
+                    AddTeam(poolLetter, seriesTeams[teamIndex], TeamManager.Control.CPU);
+                    teamIndex++;
                 }
             }
             RemoveState();
 
             // daily matches
-            string ss = "A";
+            string pool = "A";
             fixture.Clear();
-            fixture.Add(ss, new List<TournamentFixture>());
+            fixture.Add(pool, new List<TournamentFixture>());
 
             //create fixtures for entire series
             for (int i = Math.Max(0, ftpIndex); i < careerFTPTeams.Count; i++)
@@ -832,15 +832,15 @@ namespace Cricket.Main
 
                 // Venues rotate by overall fixture index, so consecutive games use different
                 // grounds when more than one exists.
-                string st = foundgrounds[i % foundgrounds.Count];
-                TournamentFixture tf = new TournamentFixture(ss, careerFTPTeams[i].Split(',')[0], careerFTPTeams[i].Split(',')[1], st, this);
+                string venue = foundgrounds[i % foundgrounds.Count];
+                TournamentFixture seriesFixture = new TournamentFixture(pool, careerFTPTeams[i].Split(',')[0], careerFTPTeams[i].Split(',')[1], venue, this);
 
-                fixture[ss].Add(tf);
+                fixture[pool].Add(seriesFixture);
             }
 
             // generate match number
             TournamentGameNumber.Clear();
-            TournamentGameNumber.Add(ss, 0);
+            TournamentGameNumber.Add(pool, 0);
 
             AddState(new GameStateTournamentView(), false);
         }
