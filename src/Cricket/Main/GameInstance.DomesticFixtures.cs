@@ -321,38 +321,38 @@ namespace Cricket.Main
             KnockoutStage = 1;
             BestOf = 1;
 
-            // d1 keeps the current date so the total break length can be measured after the
+            // oldDate keeps the current date so the total break length can be measured after the
             // calendar moves.
-            DateTime d1 = new DateTime(calendarYear, calendarMonth, calendarDay);
+            DateTime oldDate = new DateTime(calendarYear, calendarMonth, calendarDay);
 
-            DateTime d = new DateTime(calendarYear, calendarMonth, calendarDay);
+            DateTime nextMonth = new DateTime(calendarYear, calendarMonth, calendarDay);
             // The season resumes in the following month. The day is set to the 1st first, so
             // AddMonths never has to clip a day such as the 31st.
-            d = d.AddMonths(1);
+            nextMonth = nextMonth.AddMonths(1);
 
 
-            calendarYear = d.Year;
-            calendarMonth = d.Month;
+            calendarYear = nextMonth.Year;
+            calendarMonth = nextMonth.Month;
             calendarDay = 1;
 
-            DateTime d2 = new DateTime(calendarYear, calendarMonth, calendarDay);
+            DateTime resumeDate = new DateTime(calendarYear, calendarMonth, calendarDay);
 
             // Step forward to the first Wednesday on or after the 1st, which is at most six days
             // ahead.
-            for( ; d2.DayOfWeek != DayOfWeek.Wednesday; d2 = d2.AddDays(1) );
+            for( ; resumeDate.DayOfWeek != DayOfWeek.Wednesday; resumeDate = resumeDate.AddDays(1) );
 
             // Two more weeks are added. For example, if the 1st is a Thursday, the first Wednesday
             // is the 7th, and play resumes on the 21st.
-            d2 = d2.AddDays(14);
+            resumeDate = resumeDate.AddDays(14);
 
-            calendarDay = d2.Day;
-            calendarMonth = d2.Month;
-            calendarYear = d2.Year;
+            calendarDay = resumeDate.Day;
+            calendarMonth = resumeDate.Month;
+            calendarYear = resumeDate.Year;
 
-            DateTime d3 = new DateTime(calendarYear, calendarMonth, calendarDay);
+            DateTime newDate = new DateTime(calendarYear, calendarMonth, calendarDay);
             // The whole days between the old date and the new one. Dividing by 7f below turns them
             // into weeks, e.g. 42 days gives 6.0 weeks of recovery.
-            int days = (int)d3.Subtract(d1).TotalDays;
+            int days = (int)newDate.Subtract(oldDate).TotalDays;
 
             foreach( string p in PlayerDescriptionManager.Instance.List.Keys )
             {
