@@ -502,17 +502,17 @@ namespace Cricket.Main
                         for (int i = 0; i < count; i++)
                         {
                             string name = dat.ReadLine();
-                            int dc = int.Parse(dat.ReadLine());
+                            int poolCount = int.Parse(dat.ReadLine());
                             prevTeams.Add(name, new SortedDictionary<string, SortedDictionary<string, TournamentTeam>>());
 
-                            for (int j = 0; j < dc; j++)
+                            for (int j = 0; j < poolCount; j++)
                             {
                                 string pname = dat.ReadLine();
-                                int dc2 = int.Parse(dat.ReadLine());
+                                int teamCount = int.Parse(dat.ReadLine());
 
                                 prevTeams[name].Add(pname, new SortedDictionary<string, TournamentTeam>());
 
-                                for (int k = 0; k < dc2; k++)
+                                for (int k = 0; k < teamCount; k++)
                                 {
                                     string id = dat.ReadLine();
                                     TournamentTeam tt = new TournamentTeam(id, (TeamManager.Control)int.Parse(dat.ReadLine()));
@@ -521,18 +521,17 @@ namespace Cricket.Main
                                     tt.Wins = int.Parse(dat.ReadLine());
                                     tt.Losses = int.Parse(dat.ReadLine());
                                     tt.Draws = int.Parse(dat.ReadLine());
-                                    int rescount = int.Parse(dat.ReadLine());
-                                    for (int l = 0; l < rescount; l++)
+                                    int resultCount = int.Parse(dat.ReadLine());
+                                    for (int l = 0; l < resultCount; l++)
                                     {
-                                        int rescount2 = int.Parse(dat.ReadLine());
+                                        int resultTeamCount = int.Parse(dat.ReadLine());
                                         TournamentResult tr = new TournamentResult();
-                                        for (int m = 0; m < rescount2; m++)
+                                        for (int m = 0; m < resultTeamCount; m++)
                                         {
-                                            string id2 = dat.ReadLine();
-                                            tr.Runs.Add(id2, int.Parse(dat.ReadLine()));
-                                            string tmp = dat.ReadLine();
-                                            tr.Wickets.Add(id2, int.Parse(tmp));
-                                            tr.Overs.Add(id2, float.Parse(dat.ReadLine()));
+                                            string resultTeam = dat.ReadLine();
+                                            tr.Runs.Add(resultTeam, int.Parse(dat.ReadLine()));
+                                            tr.Wickets.Add(resultTeam, int.Parse(dat.ReadLine()));
+                                            tr.Overs.Add(resultTeam, float.Parse(dat.ReadLine()));
                                         }
                                         // Saves after 2860 append extra result data that
                                         // TournamentResult reads itself.
@@ -552,9 +551,9 @@ namespace Cricket.Main
                         for (int i = 0; i < count; i++)
                         {
                             string name = dat.ReadLine();
-                            int dc = int.Parse(dat.ReadLine());
+                            int teamCount = int.Parse(dat.ReadLine());
                             teams.Add(name, new SortedDictionary<string, TournamentTeam>());
-                            for (int j = 0; j < dc; j++)
+                            for (int j = 0; j < teamCount; j++)
                             {
                                 string id = dat.ReadLine();
                                 List<string> squad = new List<string>();
@@ -573,26 +572,26 @@ namespace Cricket.Main
                                 tt.Losses = int.Parse(dat.ReadLine());
                                 tt.Draws = int.Parse(dat.ReadLine());
 
-                                int rescount = int.Parse(dat.ReadLine());
-                                for (int k = 0; k < rescount; k++)
+                                int resultCount = int.Parse(dat.ReadLine());
+                                for (int k = 0; k < resultCount; k++)
                                 {
-                                    int rescount2 = int.Parse(dat.ReadLine());
+                                    int resultTeamCount = int.Parse(dat.ReadLine());
                                     TournamentResult tr = new TournamentResult();
-                                    for (int l = 0; l < rescount2; l++)
+                                    for (int l = 0; l < resultTeamCount; l++)
                                     {
                                         // Each loop pass reads up to two team entries. The size
-                                        // checks stop once rescount2 distinct teams are stored, so
-                                        // at most rescount2 entries are read per result.
-                                        if (tr.Runs.Keys.Count == rescount2) break;
-                                        string id2 = dat.ReadLine();
-                                        tr.Runs.Add(id2, int.Parse(dat.ReadLine()));
-                                        tr.Wickets.Add(id2, int.Parse(dat.ReadLine()));
-                                        tr.Overs.Add(id2, float.Parse(dat.ReadLine()));
-                                        if (tr.Runs.Keys.Count == rescount2) break;
-                                        id2 = dat.ReadLine();
-                                        tr.Runs.Add(id2, int.Parse(dat.ReadLine()));
-                                        tr.Wickets.Add(id2, int.Parse(dat.ReadLine()));
-                                        tr.Overs.Add(id2, float.Parse(dat.ReadLine()));
+                                        // checks stop once resultTeamCount distinct teams are stored, so
+                                        // at most resultTeamCount entries are read per result.
+                                        if (tr.Runs.Keys.Count == resultTeamCount) break;
+                                        string resultTeam = dat.ReadLine();
+                                        tr.Runs.Add(resultTeam, int.Parse(dat.ReadLine()));
+                                        tr.Wickets.Add(resultTeam, int.Parse(dat.ReadLine()));
+                                        tr.Overs.Add(resultTeam, float.Parse(dat.ReadLine()));
+                                        if (tr.Runs.Keys.Count == resultTeamCount) break;
+                                        resultTeam = dat.ReadLine();
+                                        tr.Runs.Add(resultTeam, int.Parse(dat.ReadLine()));
+                                        tr.Wickets.Add(resultTeam, int.Parse(dat.ReadLine()));
+                                        tr.Overs.Add(resultTeam, float.Parse(dat.ReadLine()));
                                     }
                                     if (ver > 2860)
                                     {
@@ -609,12 +608,12 @@ namespace Cricket.Main
                         for (int i = 0; i < count; i++)
                         {
                             string name = dat.ReadLine();
-                            int dc = int.Parse(dat.ReadLine());
+                            int fixtureCount = int.Parse(dat.ReadLine());
                             fixture.Add(name, new List<TournamentFixture>());
-                            for (int j = 0; j < dc; j++)
+                            for (int j = 0; j < fixtureCount; j++)
                             {
-                                string id = dat.ReadLine();
-                                string id2 = dat.ReadLine();
+                                string team1 = dat.ReadLine();
+                                string team2 = dat.ReadLine();
                                 int time = int.Parse(dat.ReadLine());
                                 string venue = dat.ReadLine();
                                 string result = null;
@@ -629,7 +628,7 @@ namespace Cricket.Main
                                     winner = dat.ReadLine();
                                     winner = string.IsNullOrEmpty(winner) ? null : winner;
                                 }
-                                var tf = new TournamentFixture(name, id, id2, this);
+                                var tf = new TournamentFixture(name, team1, team2, this);
                                 tf.Time = time;
                                 tf.Venue = venue;
                                 tf.result = result;
