@@ -60,8 +60,8 @@ namespace Cricket.Main {
 			int length;
 
 			if (hasCloud) {
-				string cl = dat.ReadLine();
-				if (cl == "A") {
+				string firstCloudLine = dat.ReadLine();
+				if (firstCloudLine == "A") {
 					length = Int32.Parse(dat.ReadLine());
 					cloudBytes = new byte[length];
 					
@@ -88,7 +88,7 @@ namespace Cricket.Main {
 					time1 = Single.Parse(dat.ReadLine());
 
 				} else {
-					time1 = Single.Parse(cl);
+					time1 = Single.Parse(firstCloudLine);
 				}
 				time2 = Single.Parse(dat.ReadLine());
 				time3 = Single.Parse(dat.ReadLine());
@@ -524,7 +524,7 @@ namespace Cricket.Main {
 				px /= Field.Instance(this).BoundaryRadiusW;
 				py /= Field.Instance(this).BoundaryRadiusH;
 				float dist = (float)Math.Sqrt(px * px + py * py);
-				float dist2 = dist / (float)Field.Instance(this).BoundaryRadius;
+				float dist2 = dist / Field.Instance(this).BoundaryRadius;
 				bool isInBoundary = false;
 				if (dist > 0.51f) {
 					count++;
