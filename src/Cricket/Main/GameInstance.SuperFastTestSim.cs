@@ -235,13 +235,13 @@ namespace Cricket.Main {
                 // avgErucial ends up as the overs faced. It is runs divided by an estimated run
                 // rate (accelerateFactor), so runs / avgErucial gives back that rate.
                 float avgRunRate = runs / accelerateFactor;
-                avgRunPerPlayer = runs / (float)avgRunRate;
+                avgRunPerPlayer = runs / avgRunRate;
                 float avgErucial = avgRunRate;
                 float overReq = max;
                 // If the innings would need more overs than the match has left, runs and wickets
                 // are cut to fit and the overs are capped at the remainder.
                 if (avgErucial > overReq) {
-                    float extra = (1-((avgErucial - overReq)/(float)avgErucial));
+                    float extra = (1-((avgErucial - overReq)/avgErucial));
                     runs = (int)(runs * extra);
                     wickets = (int)(wickets * extra);
                     avgErucial = overReq;
@@ -346,7 +346,7 @@ namespace Cricket.Main {
 
                     if (followedOn) {
                         float NewStartingTeamRuns = defTarget - runs;
-                        float defRunsFactor = 1 - NewStartingTeamRuns / (float)defTarget;
+                        float defRunsFactor = 1 - NewStartingTeamRuns / defTarget;
                         runs = (int)NewStartingTeamRuns;
                         avgErucial *= defRunsFactor;
                         inningStatistics[inningIdx].Runs = runs;
@@ -650,14 +650,14 @@ namespace Cricket.Main {
                     String player = TeamManager.Instance.TeamList[battingTeam].Players[i];
                     inningStatistics[inningIdx].BattingOrder.Add(player);
                     PlayerDescription player_ = PlayerDescriptionManager.Instance.List[player];
-                    float onLeg = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * (float)player_.OnLeg;
-                    float onOff = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * (float)player_.OnOff;
+                    float onLeg = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * player_.OnLeg;
+                    float onOff = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * player_.OnOff;
                     float tempScale = onLeg + onOff;
                     onLeg /=  tempScale;
                     onOff /= tempScale;
 
-                    float offBackfoot = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * (float)player_.OffBackfoot;
-                    float offFrontfoot = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * (float)player_.OffFrontfoot;
+                    float offBackfoot = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * player_.OffBackfoot;
+                    float offFrontfoot = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * player_.OffFrontfoot;
                     tempScale = offBackfoot + offFrontfoot;
                     offBackfoot /= tempScale;
                     offFrontfoot /= tempScale;
@@ -1014,27 +1014,27 @@ namespace Cricket.Main {
                             // Spin and seam splits are random jitter of the player's maxima,
                             // divided by the sum plus 10 so each stays under 1.
                             if (player_.Type == PlayerDescription.BowlerType.LegSpin) {
-                                float rVal = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * (float)player_.MaxSpinOff;
-                                float lVal = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * (float)player_.MaxSpinLeg;
+                                float rVal = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * player_.MaxSpinOff;
+                                float lVal = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * player_.MaxSpinLeg;
                                 float tempScale = rVal + lVal + 10;
                                 rVal /= tempScale;
                                 lVal /= tempScale;
                                 spinLeft = rVal;
                                 spinRight = lVal;
                             } else if (player_.Type == PlayerDescription.BowlerType.OffSpin) {
-                                float rVal = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * (float)player_.MaxSpinOff;
+                                float rVal = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * player_.MaxSpinOff;
                                 float tempScale = rVal + 10;
                                 rVal /= tempScale;
                                 spinLeft = rVal;
                             } else {
-                                leftSeamBowl = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * (float)player_.MaxSeamLeg;
-                                rightSeamBowl = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * (float)player_.MaxSeamOff;
+                                leftSeamBowl = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * player_.MaxSeamLeg;
+                                rightSeamBowl = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * player_.MaxSeamOff;
                                 float ch = leftSeamBowl + rightSeamBowl + 10;
                                 leftSeamBowl /= ch;
                                 rightSeamBowl /= ch;
 
-                                leftSwingBowl = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * (float)player_.MaxSwingLeg;
-                                rightSwingBowl = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * (float)player_.MaxSwingOff;
+                                leftSwingBowl = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * player_.MaxSwingLeg;
+                                rightSwingBowl = (float)(0.9f + Random.Rand.NextDouble() * 0.2f) * player_.MaxSwingOff;
                                 ch = leftSwingBowl + rightSwingBowl + 10;
                                 leftSwingBowl /= ch;
                                 rightSwingBowl /= ch;
