@@ -541,7 +541,7 @@ namespace Cricket.Main {
                         }
                     }
                     bool itsInAdd = true;
-                    int ageb = -1;
+                    int zeroRunsBatsman = -1;
                     if (totalBallsForWickets == 0) {
                         for (int batsmanIdx = 0; batsmanIdx < Math.Min(11, wickets + 2); batsmanIdx++) {
                             if (((batsmanIdx > 0) && batsman[batsmanIdx - 1, 0] == 0 && (batsman[batsmanIdx - 1, 1] == 0)) ||
@@ -552,9 +552,9 @@ namespace Cricket.Main {
                                 (batsman[batsmanIdx, 0] > 0 && (batsman[batsmanIdx, 1] == 1)))) {
 
                                 if (batsman[batsmanIdx, 0] == 0) {
-                                    ageb = batsmanIdx;
+                                    zeroRunsBatsman = batsmanIdx;
                                 } else if (batsmanIdx > 0 && (batsman[batsmanIdx - 1, 0] == 0)) {
-                                    ageb = batsmanIdx - 1;
+                                    zeroRunsBatsman = batsmanIdx - 1;
                                 }
                                 itsInAdd = false;
                                 break;
@@ -565,21 +565,21 @@ namespace Cricket.Main {
                         float minRun = float.MaxValue;
                         int minBat = -1;
                         for (int batsmanIdx = 0; batsmanIdx < Math.Min(11, wickets + 2); batsmanIdx++) {
-                            float laa = batsman[batsmanIdx, 0] > 1 && batsman[batsmanIdx, 1] > 2 ? batsman[batsmanIdx, 0] / (float)batsman[batsmanIdx, 1] : float.MaxValue;
-                            if (laa < minRun) {
-                                minRun = laa;
+                            float runsPerBall = batsman[batsmanIdx, 0] > 1 && batsman[batsmanIdx, 1] > 2 ? batsman[batsmanIdx, 0] / (float)batsman[batsmanIdx, 1] : float.MaxValue;
+                            if (runsPerBall < minRun) {
+                                minRun = runsPerBall;
                                 minBat = batsmanIdx;
                             }
                         }
                         if (minBat != -1) {
                             // Also moves up to 15% (at least 6) of the slow scorer's runs to a
                             // batsman on zero, leaving the total the same.
-                            if (ageb != -1) {
+                            if (zeroRunsBatsman != -1) {
                                 int toGive = (int)Math.Min(batsman[minBat, 0], Math.Max(batsman[minBat, 0] * 0.15f, 6));
                                 int rand = 1 + random.Next() % toGive;
                                 batsman[minBat, 0] -= rand;
                                 runs += rand;
-                                batsman[ageb, 0] += rand;
+                                batsman[zeroRunsBatsman, 0] += rand;
                                 runs -= rand;
                             }
                             batsman[minBat, 1] -= 1;
@@ -858,10 +858,10 @@ namespace Cricket.Main {
                         }
                     }
                 }
-                int em = 0;
+                int bowlersUsed = 0;
                 for (int t = 0; t < 11; t++) {
                     if (percentages[t] > 0)
-                        em++;
+                        bowlersUsed++;
                 }
                 // Gives out wickets to bowlers who bowled, weighted by runs conceded and bowling
                 // share, with fewer going to those who already have wickets. The outgoing batsman
