@@ -334,31 +334,31 @@ namespace Cricket.Main
 		/// </summary>
 		public string SerializeUpdate()
 		{
-			StringBuilder serialo = new StringBuilder();
+			StringBuilder builder = new StringBuilder();
 
-			batsman[0].Serialize(serialo);
-			batsman[1].Serialize(serialo);
-			bowler.Serialize(serialo);
-			wicketKeeper.Serialize(serialo);
+			batsman[0].Serialize(builder);
+			batsman[1].Serialize(builder);
+			bowler.Serialize(builder);
+			wicketKeeper.Serialize(builder);
 			for (int j = 0; j < Fielders; j++)
 			{
-				fielder[j].Serialize(serialo);
+				fielder[j].Serialize(builder);
 			}
-			GameObject.Ball.Instance(this).Serialize(serialo);
-			stump[0].Serialize(serialo);
-			stump[1].Serialize(serialo);
+			GameObject.Ball.Instance(this).Serialize(builder);
+			stump[0].Serialize(builder);
+			stump[1].Serialize(builder);
 
-			string result = serialo.ToString();
-			serialo = null;
+			string result = builder.ToString();
+			builder = null;
 			return result;
 		}
 
 		/// <summary>
 		/// The parameter holds the update text produced by SerializeUpdate, not a path.
 		/// </summary>
-		public void DeserializeUpdate(string filename)
+		public void DeserializeUpdate(string update)
 		{
-			StringReader dat = new StringReader(filename);
+			StringReader dat = new StringReader(update);
 
 			batsman[0].Deserialize(dat);
 			batsman[1].Deserialize(dat);
