@@ -506,15 +506,15 @@ namespace Cricket.Main
 
                 // In series mode the repeat count comes from SeriesGames and the argument is
                 // ignored.
-                for (int games2 = 0; games2 < (IsSeries ? SeriesGames : games); games2++)
+                for (int pass = 0; pass < (IsSeries ? SeriesGames : games); pass++)
                 {
                     for (int i = 0; i < numRounds; i++)
                     {
                         for (int j = 0; j < pairsPerRound; j++)
                         {
-                            string[] p12 = rounds[i][j].Split(':');
-                            int player1 = int.Parse(p12[0]);
-                            int player2 = int.Parse(p12[1]);
+                            string[] pairSlots = rounds[i][j].Split(':');
+                            int player1 = int.Parse(pairSlots[0]);
+                            int player2 = int.Parse(pairSlots[1]);
 
                             // When the count was odd, a pairing that touches the dummy slot is a
                             // bye and produces no fixture.
@@ -525,7 +525,7 @@ namespace Cricket.Main
                             {
                                 // The fixture number combines the round, the pair and the repeat
                                 // pass, e.g. pass 1, round 0, pair 0 gives 1.
-                                TournamentFixture f = new TournamentFixture(p, GetTeamName(p, player1), GetTeamName(p, player2), i * pairsPerRound + j + games2, this);
+                                TournamentFixture f = new TournamentFixture(p, GetTeamName(p, player1), GetTeamName(p, player2), i * pairsPerRound + j + pass, this);
                                 fixture[p].Add(f);
                             }
                         }
@@ -799,14 +799,14 @@ namespace Cricket.Main
                 {
                   if( d.Games[stage][pool][i][0][0].ToString() == poolIndex )
                   {
-                    int o = int.Parse(d.Games[stage][pool][i][0].Substring(1));
-                    d.Games[stage][pool][i][0] = sTeams[o];
+                    int qualifierIndex = int.Parse(d.Games[stage][pool][i][0].Substring(1));
+                    d.Games[stage][pool][i][0] = sTeams[qualifierIndex];
                   }
 
                   if( d.Games[stage][pool][i][1][0].ToString() == poolIndex )
                   {
-                    int o = int.Parse(d.Games[stage][pool][i][1].Substring(1));
-                    d.Games[stage][pool][i][1] = sTeams[o];
+                    int qualifierIndex = int.Parse(d.Games[stage][pool][i][1].Substring(1));
+                    d.Games[stage][pool][i][1] = sTeams[qualifierIndex];
                   }
                 }
               }
