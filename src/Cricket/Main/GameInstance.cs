@@ -188,11 +188,11 @@ namespace Cricket.Main
         public static void CancelDelayedSounds(int type)
         {
             DelayedSound ds = null;
-            int c = 0;
+            int visited = 0;
             // The starting count bounds the loop, so entries re-enqueued during this pass are not
             // visited again. Without it, a queue holding any non-matching entry would cycle
             // forever.
-            int m = soundQueue.Count;
+            int startCount = soundQueue.Count;
 
             while (soundQueue.TryDequeue(out ds))
             {
@@ -216,9 +216,9 @@ namespace Cricket.Main
                     }
                 }
 
-                c++;
+                visited++;
 
-                if (c >= m) break;
+                if (visited >= startCount) break;
             }
         }
         public float LightLevel { get; set; } = 0;
@@ -1001,26 +1001,26 @@ namespace Cricket.Main
 
             while (!reader.EndOfStream)
             {
-                string ss = reader.ReadLine();
+                string keyLine = reader.ReadLine();
 
-                if (string.IsNullOrEmpty(ss))
+                if (string.IsNullOrEmpty(keyLine))
                     break;
 
                 // int.Parse throws on a malformed key or count line. That exception is not caught
                 // here, and the reader is not closed when it happens.
-                int key = int.Parse(ss);
+                int key = int.Parse(keyLine);
                 string stype = reader.ReadLine();
                 int len = int.Parse(reader.ReadLine());
-                List<string> arr = new List<string>();
+                List<string> names = new List<string>();
 
                 for (int i = 0; i < len; i++)
                 {
-                    string s = reader.ReadLine();
+                    string name = reader.ReadLine();
 
                     // Names that are not in the loaded player description list are dropped, so a
                     // record can come back shorter than its stored count.
-                    if (PlayerDescriptionManager.Instance.List.ContainsKey(s))
-                        arr.Add(s);
+                    if (PlayerDescriptionManager.Instance.List.ContainsKey(name))
+                        names.Add(name);
                 }
 
                 if (!list.ContainsKey(key))
@@ -1031,7 +1031,7 @@ namespace Cricket.Main
 
                 // A repeated key and type pair replaces the earlier list rather than merging with
                 // it.
-                list[key][stype] = arr;
+                list[key][stype] = names;
             }
 
             reader.Close();
