@@ -46,7 +46,7 @@ namespace Cricket.Main
 				// never moves the match to another inning. A negative value is clamped to 0 only
 				// while the formats are set up, so a negative number still gets the default overs
 				// and restrictions.
-				int n = this.inningNumber;
+				int savedInning = this.inningNumber;
 
 				if (this.inningNumber<0) this.inningNumber = 0;
 
@@ -486,7 +486,7 @@ namespace Cricket.Main
 
                   // This puts back the value saved before the clamp, so a negative inning number
                   // comes back negative.
-                  this.inningNumber = n;
+                  this.inningNumber = savedInning;
             }
 		}
 

@@ -26,7 +26,7 @@ namespace Cricket.Main
 			string csvText = "ID,MATCH," + this.inningNumber + "," + this.inningStatistics [this.inningNumber].Over.Count + "," + this.inningStatistics [this.inningNumber].CurrentOver.ValidBalls + "," + this.inningStatistics [this.inningNumber].CurrentOver.Ball.Count + "," + this.inningStatistics [this.inningNumber].Batter1 + "," + this.inningStatistics [this.inningNumber].Batter2 + "," + this.inningStatistics [this.inningNumber].Bowler1 + ",\"" + text + "\",";
 			// The match time is formatted as HH:mm:ss, with each part padded to two digits with
 			// zeros.
-			string temp = Strings.Pad (TimeManager.Instance.Hour (this), 2, '0') + ":" + Strings.Pad (TimeManager.Instance.Minute (this), 2, '0') + ":" + Strings.Pad (TimeManager.Instance.Second (this), 2, '0');
+			string clockText = Strings.Pad (TimeManager.Instance.Hour (this), 2, '0') + ":" + Strings.Pad (TimeManager.Instance.Minute (this), 2, '0') + ":" + Strings.Pad (TimeManager.Instance.Second (this), 2, '0');
 			if (stat != null) {
 				int runs = 0, byes = 0, legByes = 0, noBalls = 0, wides = 0;
 				// Each ball result is split into the runs, no balls, wides, byes and leg byes
@@ -86,7 +86,7 @@ namespace Cricket.Main
 			} else
 				csvText += "0,0,0,0,0,0,";
 			// The day and time close the line, matching the last two header fields.
-			csvText += this.day + "," + temp;
+			csvText += this.day + "," + clockText;
 		}
 
 		public void NextBattingPowerplay()
@@ -151,7 +151,7 @@ namespace Cricket.Main
 				this.inningStatistics = new InningStatistics[4];
 			// Resetting the mode also takes the match out of practice mode.
 			this.isPracticing = PracticeMode.None;
-			int temp = this.inningNumber;
+			int savedInning = this.inningNumber;
 			if (this.inningNumber < 0)
 				this.inningNumber = 0;
 			if (this.inningStatistics [this.inningNumber] == null)
@@ -450,7 +450,7 @@ namespace Cricket.Main
 			#endregion
 			// Puts back the inning number saved before the clamp, even if it was negative. The
 			// clamp to 0 only exists so the inningStatistics lookups above can index the array.
-			this.inningNumber = temp;
+			this.inningNumber = savedInning;
 		}
 		public GameMode GetMode()
 		{
