@@ -10,8 +10,8 @@ namespace Cricket.Tests
         [Fact]
         public void ReadsSaveLinesAndRawMapCharacters()
         {
-            // A save writes lines, then map bytes as single chars (GameInstance.11.cs), which the
-            // loader reads back with Read() (GameInstance.12.cs).
+            // A save writes lines, then map bytes as single chars (GameInstance.MatchStateSerialization.cs),
+            // which the loader reads back with Read() (GameInstance.MatchStateReadingAndPowerplays.cs).
             string path = Path.Combine(Path.GetTempPath(), "ffr_save_test.sv");
             using (StreamWriter w = new StreamWriter(path))
             {

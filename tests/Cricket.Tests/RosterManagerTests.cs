@@ -72,7 +72,7 @@ namespace Cricket.Tests
             Assert.Equal(players, PlayerDescriptionManager.Serialized);
             Assert.Equal(teams, TeamManager.Serialized);
             Assert.Equal(7, PlayerDescriptionManager.Instance.GetInnings(p.Name, GameInstance.GameMode.T20));
-            Assert.Equal(2, PlayerDescriptionManager.Instance.GetFifites(p.Name, GameInstance.GameMode.T20));
+            Assert.Equal(2, PlayerDescriptionManager.Instance.GetFifties(p.Name, GameInstance.GameMode.T20));
             File.Delete(Game.WriteFolder + "roundtrip_players.bdb");
             File.Delete(Game.WriteFolder + "roundtrip_teams.bdb");
         }

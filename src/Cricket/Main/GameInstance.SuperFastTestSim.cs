@@ -410,7 +410,7 @@ namespace Cricket.Main {
                 float[] courageFactor = new float[11];
 
                 int[] innings = new int[11];
-                int[] fifites = new int[11];
+                int[] fiftyPlusScores = new int[11];
                 int[] hundreds = new int[11];
                 float[] timings = new float[11];
                 List<String> notPlayed = new List<String>();
@@ -424,7 +424,7 @@ namespace Cricket.Main {
                     // more fifties or hundreds than their timing suggests, which keeps scores
                     // realistic.
                     innings[i] = Math.Max(1, player.Innings + PlayerDescriptionManager.Instance.GetInnings(playerId, mode) + 1);
-                    fifites[i] = PlayerDescriptionManager.Instance.GetFifites(playerId, mode) + PlayerDescriptionManager.Instance.GetHundreds(playerId, mode);
+                    fiftyPlusScores[i] = PlayerDescriptionManager.Instance.GetFifties(playerId, mode) + PlayerDescriptionManager.Instance.GetHundreds(playerId, mode);
                     hundreds[i] = PlayerDescriptionManager.Instance.GetHundreds(playerId, mode);
                 }
 
@@ -448,8 +448,8 @@ namespace Cricket.Main {
                             float intWhenShouldbe = (int)Math.Ceiling((0.2f * innings[batsmanIdx] * player.Timing / 100));
                             int iplInningsExpectedCount = (int)Math.Ceiling(innings[batsmanIdx] * iplWhenShouldbe);
                             int intInningsExpectedCount = (int)Math.Ceiling(innings[batsmanIdx] * intWhenShouldbe);
-                            if (batsman[batsmanIdx, 0] < 100 && ((fifites[batsmanIdx]) + 1) > iplInningsExpectedCount) {
-                                myleftOvers[batsmanIdx] *= 1 - (0.25f * (fifites[batsmanIdx] + 1) / iplInningsExpectedCount);
+                            if (batsman[batsmanIdx, 0] < 100 && ((fiftyPlusScores[batsmanIdx]) + 1) > iplInningsExpectedCount) {
+                                myleftOvers[batsmanIdx] *= 1 - (0.25f * (fiftyPlusScores[batsmanIdx] + 1) / iplInningsExpectedCount);
                             }
                             if ((batsman[batsmanIdx, 0] > 99) && ((hundreds[batsmanIdx]) + 1) > intInningsExpectedCount) {
                                 myleftOvers[batsmanIdx] *= 1 - 0.25f * ((hundreds[batsmanIdx]) + 1) / intInningsExpectedCount;

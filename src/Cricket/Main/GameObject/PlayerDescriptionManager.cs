@@ -152,7 +152,7 @@ namespace Cricket.Main.GameObject
 			return c == null ? 0 : c.innings;
 		}
 
-		public int GetFifites(string name, GameInstance.GameMode mode)
+		public int GetFifties(string name, GameInstance.GameMode mode)
 		{
 			CareerDescription c = List.ContainsKey(name) ? List[name].GetTotalCareer(mode) : null;
 			return c == null ? 0 : c.fifties;
