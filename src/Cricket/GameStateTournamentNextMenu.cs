@@ -26,13 +26,13 @@ namespace Cricket
                 base._option = new List<UI.MenuOption>();
                 // Centres two buttons, which is two heights plus one padding, below the 20px top
                 // margin.
-                int num_1 = 20 + (global::Utility.Graphics.OpenGL.INNER_HEIGHT - 20) / 2 - (UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING + UI.UICore.BUTTON_HEIGHT) / 2;
+                int y = 20 + (global::Utility.Graphics.OpenGL.INNER_HEIGHT - 20) / 2 - (UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING + UI.UICore.BUTTON_HEIGHT) / 2;
                 // Both buttons take the disabled flag, so the menu is rebuilt whenever that flag
                 // changes.
-                base._option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, num_1, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, num_1 + UI.UICore.BUTTON_HEIGHT, "PLAY", 1, this.disabled));
-                num_1 += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
-                base._option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, num_1, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, num_1 + UI.UICore.BUTTON_HEIGHT, "SIMULATE", 2, this.disabled));
-                num_1 += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
+                base._option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, y, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, y + UI.UICore.BUTTON_HEIGHT, "PLAY", 1, this.disabled));
+                y += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
+                base._option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, y, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, y + UI.UICore.BUTTON_HEIGHT, "SIMULATE", 2, this.disabled));
+                y += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
             }
 
             public override void ProcessInput(float ms)

@@ -31,7 +31,7 @@ namespace Cricket
                 // in career mode, 3 otherwise, minus 1 when the tournament is done, because those
                 // are the conditional buttons. For example, career with the tournament unfinished
                 // gives 4 gaps plus one button height, which is 5 buttons.
-                int num_1 = 20 + (global::Utility.Graphics.OpenGL.INNER_HEIGHT - 20) / 2 - ((UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING) * ((Parent.IsCareer ? 4 : 3) + (Parent.IsTouramentDone ? -1 : 0)) + UI.UICore.BUTTON_HEIGHT) / 2;
+                int y = 20 + (global::Utility.Graphics.OpenGL.INNER_HEIGHT - 20) / 2 - ((UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING) * ((Parent.IsCareer ? 4 : 3) + (Parent.IsTouramentDone ? -1 : 0)) + UI.UICore.BUTTON_HEIGHT) / 2;
 
 
                 // FIXTURES is left out once the tournament is done. The row count in the offset
@@ -40,20 +40,20 @@ namespace Cricket
                 {
                     // The option ids (1 to 5) are what ProcessInput switches on. They stay fixed
                     // even when buttons are hidden, so the list position is not the id.
-                    base._option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, num_1, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, num_1 + UI.UICore.BUTTON_HEIGHT, "FIXTURES", 1, false));
-                    num_1 += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
+                    base._option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, y, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, y + UI.UICore.BUTTON_HEIGHT, "FIXTURES", 1, false));
+                    y += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
                 }
-                base._option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, num_1, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, num_1 + UI.UICore.BUTTON_HEIGHT, "RECORDS", 2, false));
-                num_1 += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
+                base._option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, y, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, y + UI.UICore.BUTTON_HEIGHT, "RECORDS", 2, false));
+                y += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
                 if (Parent.IsCareer)
                 {
-                    base._option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, num_1, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, num_1 + UI.UICore.BUTTON_HEIGHT, "CAREER", 3, false));
-                    num_1 += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
+                    base._option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, y, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, y + UI.UICore.BUTTON_HEIGHT, "CAREER", 3, false));
+                    y += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
                 }
-                base._option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, num_1, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, num_1 + UI.UICore.BUTTON_HEIGHT, "FILE", 4, false));
-                num_1 += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
-                base._option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, num_1, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, num_1 + UI.UICore.BUTTON_HEIGHT, "QUIT", 5, false));
-                num_1 += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
+                base._option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, y, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, y + UI.UICore.BUTTON_HEIGHT, "FILE", 4, false));
+                y += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
+                base._option.Add(new UI.MenuOption(global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, y, global::Utility.Graphics.OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, y + UI.UICore.BUTTON_HEIGHT, "QUIT", 5, false));
+                y += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
             }
 
             public override void ProcessInput(float ms)

@@ -43,22 +43,22 @@ namespace Cricket.Main
 
             int count = 1;
 
-            foreach (string key in Parent.TeamList.Keys)
+            foreach (string pool in Parent.TeamList.Keys)
             {
-                foreach (string key2 in Parent.TeamList[key].Keys)
+                foreach (string teamName in Parent.TeamList[pool].Keys)
                 {
                     count++;
-                    names.Add(key2);
+                    names.Add(teamName);
                 }
             }
 
-            foreach (string key in Parent.PrevTeams.Keys)
+            foreach (string time in Parent.PrevTeams.Keys)
             {
-                foreach (string key2 in Parent.PrevTeams[key].Keys)
+                foreach (string pool in Parent.PrevTeams[time].Keys)
                 {
-                    foreach(string key3 in Parent.PrevTeams[key][key2].Keys)
+                    foreach(string teamName in Parent.PrevTeams[time][pool].Keys)
                     {
-                        if (!names.Contains(key3))
+                        if (!names.Contains(teamName))
                         {
                             count++;
                         }
@@ -82,16 +82,16 @@ namespace Cricket.Main
 
             List<string> names = new List<string>();
 
-            foreach (string key in Parent.TeamList.Keys)
+            foreach (string pool in Parent.TeamList.Keys)
             {
-                foreach (string key2 in Parent.TeamList[key].Keys)
+                foreach (string teamName in Parent.TeamList[pool].Keys)
                 {
-                    names.Add(key2);
+                    names.Add(teamName);
                     // Slot 1 is the first current team, so a match means count + 1 equals team.
                     // The check on line 87 stops the outer loop from going on past the match.
                     if (count + 1 == team)
                     {
-                        type = key2;
+                        type = teamName;
                         break;
                     }
                     count++;
@@ -103,19 +103,19 @@ namespace Cricket.Main
                 }
             }
 
-            foreach (string key in Parent.PrevTeams.Keys)
+            foreach (string time in Parent.PrevTeams.Keys)
             {
-                foreach (string key2 in Parent.PrevTeams[key].Keys)
+                foreach (string pool in Parent.PrevTeams[time].Keys)
                 {
-                    foreach (string key3 in Parent.PrevTeams[key][key2].Keys)
+                    foreach (string teamName in Parent.PrevTeams[time][pool].Keys)
                     {
                         // Previous teams that are also current were already given a slot above and
                         // are skipped, so that slots line up with GetTeamCount.
-                        if (!names.Contains(key3))
+                        if (!names.Contains(teamName))
                         {
                             if (count + 1 == team)
                             {
-                                type = key3;
+                                type = teamName;
                                 break;
                             }
                             count++;
@@ -140,47 +140,47 @@ namespace Cricket.Main
         /// </summary>
         protected string FindTeam(string player)
         {
-            foreach (string t in Parent.TeamList.Keys)
+            foreach (string pool in Parent.TeamList.Keys)
             {
-                foreach (string tt in Parent.TeamList[t].Keys)
+                foreach (string teamName in Parent.TeamList[pool].Keys)
                 {
-                    foreach (string pl in TeamManager.Instance.TeamList[tt].Players)
+                    foreach (string pl in TeamManager.Instance.TeamList[teamName].Players)
                     {
                         if (pl.CompareTo(player) == 0)
                         {
-                            return tt;
+                            return teamName;
                         }
                     }
                 }
             }
 
-            foreach (string t in Parent.TeamList.Keys)
+            foreach (string pool in Parent.TeamList.Keys)
             {
-                foreach (string tt in Parent.TeamList[t].Keys)
+                foreach (string teamName in Parent.TeamList[pool].Keys)
                 {
-                    foreach (string pl in TeamManager.Instance.TeamList[tt].StartingLineup)
+                    foreach (string pl in TeamManager.Instance.TeamList[teamName].StartingLineup)
                     {
                         if (pl.CompareTo(player) == 0)
                         {
-                            return tt;
+                            return teamName;
                         }
                     }
                 }
             }
 
-            foreach (string t in Parent.PrevTeams.Keys)
+            foreach (string time in Parent.PrevTeams.Keys)
             {
-                foreach (string tt in Parent.PrevTeams[t].Keys)
+                foreach (string pool in Parent.PrevTeams[time].Keys)
                 {
-                    foreach (string tk in Parent.PrevTeams[t][tt].Keys)
+                    foreach (string teamName in Parent.PrevTeams[time][pool].Keys)
                     {
                         // Previous team keys are looked up in TeamManager's current list, so each
                         // one must still exist there or the indexer throws.
-                        foreach (string pl in TeamManager.Instance.TeamList[tk].Players)
+                        foreach (string pl in TeamManager.Instance.TeamList[teamName].Players)
                         {
                             if (pl.CompareTo(player) == 0)
                             {
-                                return tk;
+                                return teamName;
                             }
                         }
                     }

@@ -39,13 +39,13 @@ namespace Cricket.Main
 
             // Takes 40 off the height rather than 20, which places the pair of buttons a little
             // higher than the other menus do.
-            int num_1 = 20 + (OpenGL.INNER_HEIGHT - 40) / 2 - (2 * UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING) / 2;
+            int y = 20 + (OpenGL.INNER_HEIGHT - 40) / 2 - (2 * UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING) / 2;
 
             // The displayed image and label come from the team's current Control value cast to
             // int, so 0 and 1 must map to Player and Computer.
-            _option.Add(new UI.MenuOptionImageList(OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, num_1, OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, num_1 + UI.UICore.BUTTON_HEIGHT, Parent.BattingTeam, 0, false, "gui", "gui", new[] { "humankeyboard", "cpu" }, (int)TeamManager.Instance.Controls[Parent.BattingTeam], new[] { "Player", "Computer" }) as UI.MenuOption);
-            num_1 += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
-            _option.Add(new UI.MenuOptionImageList(OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, num_1, OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, num_1 + UI.UICore.BUTTON_HEIGHT, Parent.BowlingTeam, 1, false, "gui", "gui", new[] { "humankeyboard", "cpu" }, (int)TeamManager.Instance.Controls[Parent.BowlingTeam], new[] { "Player", "Computer" }) as UI.MenuOption);
+            _option.Add(new UI.MenuOptionImageList(OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, y, OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, y + UI.UICore.BUTTON_HEIGHT, Parent.BattingTeam, 0, false, "gui", "gui", new[] { "humankeyboard", "cpu" }, (int)TeamManager.Instance.Controls[Parent.BattingTeam], new[] { "Player", "Computer" }) as UI.MenuOption);
+            y += UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING;
+            _option.Add(new UI.MenuOptionImageList(OpenGL.INNER_WIDTH / 2 - UI.UICore.BUTTON_WIDTH / 2, y, OpenGL.INNER_WIDTH / 2 + UI.UICore.BUTTON_WIDTH / 2, y + UI.UICore.BUTTON_HEIGHT, Parent.BowlingTeam, 1, false, "gui", "gui", new[] { "humankeyboard", "cpu" }, (int)TeamManager.Instance.Controls[Parent.BowlingTeam], new[] { "Player", "Computer" }) as UI.MenuOption);
 
         }
 

@@ -461,9 +461,9 @@ namespace Cricket.Main
 				RenderPullout(ms);
 
 			RenderBack(ms);
-			string str1 = RegionalDescriptionManager.Instance.currency[pd.Nationality][0] + Split((int)(pd.Money * (float)RegionalDescriptionManager.Instance.currency[pd.Nationality][1]));
+			string balance = RegionalDescriptionManager.Instance.currency[pd.Nationality][0] + Split((int)(pd.Money * (float)RegionalDescriptionManager.Instance.currency[pd.Nationality][1]));
 
-			UIHeaderManager.Instance.ShowHeader(bPullout + " - " + str1, true, "BACK", true, () => ForceESC(), (showPullout ? "Hide" : "Menu"), true, () => this.ToggleMenu());
+			UIHeaderManager.Instance.ShowHeader(bPullout + " - " + balance, true, "BACK", true, () => ForceESC(), (showPullout ? "Hide" : "Menu"), true, () => this.ToggleMenu());
 
 			ShowBackButton();
 			RenderCursor();

@@ -385,27 +385,27 @@ namespace Cricket.Main
 					if (this.Parent.Mode != GameInstance.GameMode.Beach 
 						&& this.Parent.Mode != GameInstance.GameMode.HongKongSixes)
 					{
-						int j2 = -1;
+						int outIndex = -1;
 
 						if (this.Parent.Batsman[0].Name == batsman)
 						{
-							j2 = 0;
+							outIndex = 0;
 						}
 						else
 						{
-							j2 = 1;
+							outIndex = 1;
 						}
 
-						this.Parent.Batsman[j2].ForceStop();
+						this.Parent.Batsman[outIndex].ForceStop();
 						// The out batsman walks toward the side boundary (BoundaryRadiusW) level
 						// with the stumps at the end away from the surviving batsman.
-						this.Parent.Batsman[j2].WalkInto(1f, new Vector3D(Cricket.Main.GameObject.Field.Instance(this.Parent).BoundaryRadiusW
-							, this.Parent.Batsman[(j2 + 1) % 2].Position.Y < 0f ? this.Parent.Stumps[1].Position.Y : this.Parent.Stumps[0].Position.Y, 0f), 0.75f, this.Parent.Mode);
-						this.Parent.Batsman[j2].State = Player.PlayerState.Waiting;
+						this.Parent.Batsman[outIndex].WalkInto(1f, new Vector3D(Cricket.Main.GameObject.Field.Instance(this.Parent).BoundaryRadiusW
+							, this.Parent.Batsman[(outIndex + 1) % 2].Position.Y < 0f ? this.Parent.Stumps[1].Position.Y : this.Parent.Stumps[0].Position.Y, 0f), 0.75f, this.Parent.Mode);
+						this.Parent.Batsman[outIndex].State = Player.PlayerState.Waiting;
 
 						// wicketIdx stays set until this state hands over, and is then reset to
 						// -1.
-						this.Parent.wicketIdx = j2;
+						this.Parent.wicketIdx = outIndex;
 
 						var r = Cricket.Resources.Maths.Random.Rand;
 
@@ -456,7 +456,7 @@ namespace Cricket.Main
 							}
 							else
 							{
-								int i2 = -1;
+								int throwerIndex = -1;
 
 								Vector3D p = null;
 								
@@ -472,7 +472,7 @@ namespace Cricket.Main
 								{
 									if (Cricket.Resources.Strings.Strings.Strip(this.Parent.Fielder[k].Name) == input)
 									{
-										i2 = k;
+										throwerIndex = k;
 										this.tag = this.Parent.Fielder[k].Position;
 										p = this.Parent.Fielder[k].Position.Copy();
 									}
@@ -482,14 +482,14 @@ namespace Cricket.Main
 								{
 									// 9 and 10 are set aside for bowler and keeper. Later matches
 									// override earlier ones, so the keeper wins a name clash.
-									i2 = 9;
+									throwerIndex = 9;
 									this.tag = this.Parent.Bowler.Position;
 									p = this.Parent.Bowler.Position.Copy();
 								}
 
 								if (Cricket.Resources.Strings.Strings.Strip(this.Parent.WicketKeeper.Name) == input)
 								{
-									i2 = 10;
+									throwerIndex = 10;
 									this.tag = this.Parent.WicketKeeper.Position;
 									p = this.Parent.WicketKeeper.Position.Copy();
 								}
@@ -498,7 +498,7 @@ namespace Cricket.Main
 								// p.Copy() would then throw.
 								for (int k = 0; k < this.Parent.Fielders; k++)
 								{
-									if (k != i2 && this.Parent.Fielder[k].Animation.IndexOf("throw") == -1)
+									if (k != throwerIndex && this.Parent.Fielder[k].Animation.IndexOf("throw") == -1)
 									{
 										Vector3D end = p.Copy();
 
@@ -511,7 +511,7 @@ namespace Cricket.Main
 									}
 								}
 
-								if (i2 != 9)
+								if (throwerIndex != 9)
 								{
 									Vector3D end = p.Copy();
 
@@ -523,7 +523,7 @@ namespace Cricket.Main
 									this.Parent.Bowler.MoveTo(ms, end, 1.2f, this.Parent.Mode, this.Parent);
 								}
 
-								if (i2 != 10)
+								if (throwerIndex != 10)
 								{
 									Vector3D end = p.Copy();
 
@@ -1089,8 +1089,6 @@ namespace Cricket.Main
 							{
 								if (this.Parent.Fielder[j2].Animation.IndexOf("throw") == -1)
 								{
-									int i2 = -1;
-
 									if (this.tag != null)
 									{
 										var r = Cricket.Resources.Maths.Random.Rand;
