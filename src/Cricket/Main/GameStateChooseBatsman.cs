@@ -259,7 +259,7 @@ namespace Cricket.Main {
                 if (Parent.InningStatistics[Parent.InningNumber].Batsman.ContainsKey(bat.Players[a]) && canBatNow && (bat.Players[a].CompareTo(outBattingOrder) != 0)) {
                     // Base score. For example, Power 250, Timing 80 and PitchSpeed 0.3 give 0.5 +
                     // 0.8 + 0.2 = 1.5.
-                    float temp = PlayerDescriptionManager.Instance.List[bat.Players[a]].Power / 500f + PlayerDescriptionManager.Instance.List[bat.Players[a]].Timing / 100f + PlayerDescriptionManager.Instance.List[bat.Players[a]].PitchSpeed / 1.5f;
+                    float score = PlayerDescriptionManager.Instance.List[bat.Players[a]].Power / 500f + PlayerDescriptionManager.Instance.List[bat.Players[a]].Timing / 100f + PlayerDescriptionManager.Instance.List[bat.Players[a]].PitchSpeed / 1.5f;
 
                     if (PlayerDescriptionManager.Instance.List[bat.Players[a]].PreferredBattingPosition > -1) {
                         float distFromPref = 1f;
@@ -273,20 +273,20 @@ namespace Cricket.Main {
                             distFromPref = (float)Math.Abs(PlayerDescriptionManager.Instance.List[bat.Players[a]].PreferredBattingPosition - Parent.InningStatistics[Parent.InningNumber].BattingOrder.Count) / 11f;
                         }
 
-                        temp *= (1f - distFromPref) * (1f - distFromPref);
+                        score *= (1f - distFromPref) * (1f - distFromPref);
                     } else {
                         // Players with no preferred position get half their score.
-                        temp *= 0.5f;
+                        score *= 0.5f;
                     }
 
-                    if (temp > quality) {
+                    if (score > quality) {
                         // Only players not yet in the batting order can win, except in Beach mode,
                         // where batters come back in.
                         if (!Parent.InningStatistics[Parent.InningNumber].BattingOrder.Contains(bat.Players[a]) || Parent.Mode == GameInstance.GameMode.Beach) {
                             // Squad places from 12 onward count only when more than five players
                             // rate above 50 and the side is collapsing.
                             if (a < 11 || (ratingsAbove > 5 && hasOdds)) {
-                                quality = temp;
+                                quality = score;
                                 player = bat.Players[a];
                                 index = a;
                             }

@@ -185,21 +185,21 @@ namespace Cricket.Main
 
             // Each pitch factor is clamped to 0.8..1.2 before it becomes a bar, so values outside
             // that range show as full or empty.
-            float temp = Parent.PitchDescription.Bounce;
+            float factor = Parent.PitchDescription.Bounce;
 
-            if (temp < 0.8f)
+            if (factor < 0.8f)
             {
-                temp = 0.8f;
+                factor = 0.8f;
             }
 
-            if (temp > 1.2f)
+            if (factor > 1.2f)
             {
-                temp = 1.2f;
+                factor = 1.2f;
             }
 
             // Bounce maps to 50..100%, not 0..100% like the other bars. For example, 0.8 gives 50,
             // 1.0 gives 75 and 1.2 gives 100.
-            float perc = 0.5f + ((temp - 0.8f) / 0.4f) * 0.5f;
+            float perc = 0.5f + ((factor - 0.8f) / 0.4f) * 0.5f;
 
             // Bars of 9 px or less are skipped, though the number is still printed.
             if (perc * itemheight > 9)
@@ -218,21 +218,21 @@ namespace Cricket.Main
 
             x += 50;
 
-            temp = Parent.PitchDescription.Seam;
+            factor = Parent.PitchDescription.Seam;
 
-            if (temp < 0.8f)
+            if (factor < 0.8f)
             {
-                temp = 0.8f;
+                factor = 0.8f;
             }
 
-            if (temp > 1.2f)
+            if (factor > 1.2f)
             {
-                temp = 1.2f;
+                factor = 1.2f;
             }
 
             // Seam, swing and spin map linearly to 0..100%: 0.8 gives 0, 1.0 gives 50 and 1.2
             // gives 100.
-            perc = (temp - 0.8f) / 0.4f;
+            perc = (factor - 0.8f) / 0.4f;
             if (perc * itemheight > 9)
             {
                 UICore.DrawProgress(y, x, y + (int) (perc * itemheight), x + 40);
@@ -249,19 +249,19 @@ namespace Cricket.Main
 
             x += 50;
 
-            temp = Parent.PitchDescription.Swing;
+            factor = Parent.PitchDescription.Swing;
 
-            if (temp < 0.8f)
+            if (factor < 0.8f)
             {
-                temp = 0.8f;
+                factor = 0.8f;
             }
 
-            if (temp > 1.2f)
+            if (factor > 1.2f)
             {
-                temp = 1.2f;
+                factor = 1.2f;
             }
 
-            perc = (temp - 0.8f) / 0.4f;
+            perc = (factor - 0.8f) / 0.4f;
             if (perc * itemheight > 9)
             {
                 UICore.DrawProgress(y, x, y + (int) (perc * itemheight), x + 40);
@@ -278,19 +278,19 @@ namespace Cricket.Main
 
             x += 50;
 
-            temp = Parent.PitchDescription.Spin;
+            factor = Parent.PitchDescription.Spin;
 
-            if (temp < 0.8f)
+            if (factor < 0.8f)
             {
-                temp = 0.8f;
+                factor = 0.8f;
             }
 
-            if (temp > 1.2f)
+            if (factor > 1.2f)
             {
-                temp = 1.2f;
+                factor = 1.2f;
             }
 
-            perc = (temp - 0.8f) / 0.4f;
+            perc = (factor - 0.8f) / 0.4f;
             if (perc * itemheight > 9)
             {
                 UICore.DrawProgress(y, x, y + (int) (perc * itemheight), x + 40);

@@ -595,7 +595,7 @@ namespace Cricket.Main
 								// keeps sliding until it is locked.
 								this.fieldingAux.fieldTime = (int)Math.Sqrt(fx * fx + fy * fy);
 
-								bool flag = false;
+								bool justLocked = false;
 
 								if (global::Utility.Input.SDL.Key(OptionsManager.Instance.KeyB1) ||
 									 global::Utility.Input.SDL.LeftButton ||
@@ -606,7 +606,7 @@ namespace Cricket.Main
 									if (this.fieldingAux.lockField == 0)
 									{
 										this.fieldingAux.lockField = this.fieldingAux.fieldTime;
-										flag = true;
+										justLocked = true;
 									}
 								}
 
@@ -683,7 +683,7 @@ namespace Cricket.Main
 								{
 									txt = "LATE";
 								}
-								else if (flag)
+								else if (justLocked)
 									txt = "PERFECT!";
 								else
 									txt = "FIELD!";
@@ -691,7 +691,7 @@ namespace Cricket.Main
 								if (txt.Length > 0)
 									this.fieldingAux.fieldingAid = txt;
 
-								if (flag)
+								if (justLocked)
 								{
 									// A PERFECT! lock always clears fumble and makes the fielder
 									// dive.

@@ -77,12 +77,12 @@ namespace Cricket.Main
             }
 
             _list = new List<MenuList>();
-            int num = Max;
+            int rowsPerPage = Max;
 
             int idx = 0;
             int b = 0;
             // For example, an inner height of 715 gives (715 - 115) / 10 - 10 = 50.
-            float h = (float)((OpenGL.INNER_HEIGHT - 60) - 55) / num - 10;
+            float h = (float)((OpenGL.INNER_HEIGHT - 60) - 55) / rowsPerPage - 10;
 
             var list = TeamManager.Instance.UnlockedTeamList;
             
@@ -273,7 +273,7 @@ namespace Cricket.Main
                 }
                 else if (_index == 1)
                 {
-                    int num = Max;
+                    int rowsPerPage = Max;
 
                     var list = TeamManager.Instance.TeamList;
                     int cnt = 0;
@@ -285,7 +285,7 @@ namespace Cricket.Main
 
                     // Paging counts every team of this type in TeamList, not only the unlocked
                     // ones.
-                    if (start + num < cnt)
+                    if (start + rowsPerPage < cnt)
                     {
                         start++;
                         if (bar != null)

@@ -578,8 +578,6 @@ namespace Cricket.Main
                 }
             }
             RenderBase(ms);
-            int temp = 10;
-
             if (error != 0)
             {
                 String str = "Failed to load game. We have uploaded a bug report.";

@@ -148,7 +148,7 @@ namespace Cricket.Main
         /// </summary>
         public void Next(float ms)
         {
-            bool flag = false;
+            bool squadScreenOpened = false;
 
             foreach(string pool in Parent.Teams.Keys)
             {
@@ -159,9 +159,9 @@ namespace Cricket.Main
                         if(string.IsNullOrEmpty(Parent.DomesticLeague) && Parent.TeamList[pool][team].Control == TeamManager.Control.HUMAN_PLAYER)
                         {
                             // One squad screen at a time; the others open after it finishes.
-                            if (flag)
+                            if (squadScreenOpened)
                                 continue;
-                            flag = true;
+                            squadScreenOpened = true;
                             GameStateSquadSelection state = new GameStateSquadSelection(false, team, pool);
                             state.Parent = Parent;
                             state.ModalRenderFadeIn(() =>
@@ -241,7 +241,7 @@ namespace Cricket.Main
             }
 
             // With no squad screen open, the tournament view is entered at once.
-            if(!flag)
+            if(!squadScreenOpened)
             {
                 ModalRenderFadeOut(() =>
                 {

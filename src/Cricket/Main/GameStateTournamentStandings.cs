@@ -43,14 +43,14 @@ namespace Cricket.Main
 		{
 			_option = new List<MenuOption>();
 
-			bool flag = (Parent.IsSeries && Parent.TournamentPools > 1) || (Parent.IsTournament && Parent.TournamentStage == GameInstance.TournamentStages.Pool);
+			bool hasTitleBox = (Parent.IsSeries && Parent.TournamentPools > 1) || (Parent.IsTournament && Parent.TournamentStage == GameInstance.TournamentStages.Pool);
 
 			int yPos = 60;
 
 			#region Adding title box at the top
 
 			// Adding title box at the top
-			if (flag == true)
+			if (hasTitleBox == true)
 			{
 				string title = "";
 				string poolName = Parent.GetPoolName(pool);
@@ -374,7 +374,7 @@ namespace Cricket.Main
 				// Index of the first team row in _option: it is offset by 4 when the pool selector
 				// is present (one multi-option button) and by 1 more when the "NEXT" line precedes
 				// the rows. The values must stay in step with the option order built above.
-				int h = teams.Count < 8 ? (flag && Parent.TournamentPools > 1 ? 4 : 0) : (flag && Parent.TournamentPools > 1 ? 5 : 1);
+				int h = teams.Count < 8 ? (hasTitleBox && Parent.TournamentPools > 1 ? 4 : 0) : (hasTitleBox && Parent.TournamentPools > 1 ? 5 : 1);
 
 				#region Header labels above the columns
 
