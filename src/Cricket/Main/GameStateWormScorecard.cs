@@ -225,13 +225,13 @@ namespace Cricket.Main
             { maxCount = Parent.OldMaximumOvers * 6; }
 
 
-            float r11 = Parent.InningStatistics[0].Runs;
-            float r21 = idx > 0 ? Parent.InningStatistics[1].Runs : 0;
+            float firstRuns = Parent.InningStatistics[0].Runs;
+            float secondRuns = idx > 0 ? Parent.InningStatistics[1].Runs : 0;
             // Projected final score: current runs plus run rate times the overs left. rMax, the
             // larger projection of the two innings, sets the y scale so both worms fit.
-            float r12 = r11 + Parent.InningStatistics[0].RunRate * (Parent.OldMaximumOvers - Parent.InningStatistics[0].Over.Count);
-            float r22 = idx > 0 ? r21 + Parent.InningStatistics[1].RunRate * (Parent.OldMaximumOvers - Parent.InningStatistics[1].Over.Count) : r21;
-            float rMax = Math.Max(r12, r22);
+            float firstProjected = firstRuns + Parent.InningStatistics[0].RunRate * (Parent.OldMaximumOvers - Parent.InningStatistics[0].Over.Count);
+            float secondProjected = idx > 0 ? secondRuns + Parent.InningStatistics[1].RunRate * (Parent.OldMaximumOvers - Parent.InningStatistics[1].Over.Count) : secondRuns;
+            float rMax = Math.Max(firstProjected, secondProjected);
 
 
 			Font f = Theme.DefaultFont;
@@ -242,10 +242,10 @@ namespace Cricket.Main
             float xOffset2 = (float)textSizeN.Width + 30;
             int prevY = OpenGL.INNER_HEIGHT - 40;
             int prevYact = OpenGL.INNER_HEIGHT - 40;
-            // xGap is the width of one ball and xGap2 the width of one over, both across the plot
+            // xGap is the width of one ball and overGap the width of one over, both across the plot
             // width left after the y-label column.
             float xGap = ((float)OpenGL.INNER_WIDTH - 35 - xOffset) / ((float)Parent.OldMaximumOvers * 6);
-            float xGap2 = ((float)OpenGL.INNER_WIDTH - 35 - xOffset2) / ((float)Parent.OldMaximumOvers);
+            float overGap = ((float)OpenGL.INNER_WIDTH - 35 - xOffset2) / ((float)Parent.OldMaximumOvers);
 
             int yDivisions = 3;
             float yDiv = (OpenGL.INNER_HEIGHT - 70 - 43) / yDivisions;
@@ -257,8 +257,8 @@ namespace Cricket.Main
             // A side with no runs gets a zero coefficient; its worm is not drawn, and this avoids
             // scaling against an rMax of zero.
             if (rMax / yDivisions < 1) { rMax = 2 * yDivisions; }
-            yCoef = r11 == 0 ? 0 : ((float)(OpenGL.INNER_HEIGHT - 70 - 43) / rMax);
-            yCoef2 = r21 == 0 ? 0 : ((float)(OpenGL.INNER_HEIGHT - 70 - 43) / rMax);
+            yCoef = firstRuns == 0 ? 0 : ((float)(OpenGL.INNER_HEIGHT - 70 - 43) / rMax);
+            yCoef2 = secondRuns == 0 ? 0 : ((float)(OpenGL.INNER_HEIGHT - 70 - 43) / rMax);
 
             float rPerDiv = rMax / yDivisions;
             // Below 1 run per division the axis labels would all truncate to 0, so the step is
@@ -266,15 +266,15 @@ namespace Cricket.Main
             if (rPerDiv < 1) { rPerDiv = 2; }
 
 
-            int maxWidth = (int)(xOffset + (float)Parent.OldMaximumOvers * xGap2);
+            int maxWidth = (int)(xOffset + (float)Parent.OldMaximumOvers * overGap);
             int maxHeight = (int)(prevY - yDivisions * yDiv);
 
             for (int i = 0; i <= Parent.OldMaximumOvers; i++)
             {
                 if (i % oversGap == 0)
                 {
-                    int width2 = (int)xOffset + (int)(i * xGap2);
-                    OpenGL.DrawLine(width2, prevY, width2, maxHeight, Colour.White);
+                    int overX = (int)xOffset + (int)(i * overGap);
+                    OpenGL.DrawLine(overX, prevY, overX, maxHeight, Colour.White);
 
                 }
             }
@@ -306,7 +306,7 @@ namespace Cricket.Main
             // tooltip. xOffset does not advance on ball 0, so that ball starts at the axis.
             for (int i = 0; i <= Math.Min(maxCount, Parent.OldMaximumOvers * 6); i++)
             {
-                if (r11 > 0)
+                if (firstRuns > 0)
                 {
                     float yOff = Parent.InningStatistics[0].CountRunsForBalls(i) * yCoef;
 
@@ -330,7 +330,7 @@ namespace Cricket.Main
                     prevY = OpenGL.INNER_HEIGHT - 40 - (int)yOff;
                 }
 
-                if (r21 > 0)
+                if (secondRuns > 0)
                 {
                     float yOff2 = Parent.InningStatistics[1].CountRunsForBalls(i) * yCoef2;
 
@@ -377,7 +377,7 @@ namespace Cricket.Main
 
             for (int i = 0; i <= Math.Min(maxCount, Parent.OldMaximumOvers * 6); i++)
             {
-                if (r11 > 0)
+                if (firstRuns > 0)
                 {
                     float yOff3 = Parent.InningStatistics[0].CountRunsForBalls(i) * yCoef;
 
@@ -386,7 +386,7 @@ namespace Cricket.Main
                     int prev = wCount3;
                     // Wickets that fell on ball i are the new cumulative count minus the count
                     // already seen; several wickets are stacked 9 px apart and centred on the
-                    // previous y. Example: tCount 2 gives key = prevY - 8, with markers at prevY -
+                    // previous y. Example: tCount 2 gives markerTop = prevY - 8, with markers at prevY -
                     // 8 and prevY + 1.
                     int count = Parent.InningStatistics[0].CountWicketsForBalls(i);
 
@@ -395,15 +395,15 @@ namespace Cricket.Main
 
                     if (tCount > 0)
                     {
-                        int key = prevY - ((tCount - 1) * 9 + 8) / 2;
-                        float[,] value = new float[tCount, 2];
+                        int markerTop = prevY - ((tCount - 1) * 9 + 8) / 2;
+                        float[,] markerPoints = new float[tCount, 2];
                         for (int j = 0; j < tCount; j++)
                         {
-                            value[j, 0] = xOffset + 10f;
-                            value[j, 1] = key + j * 9;
+                            markerPoints[j, 0] = xOffset + 10f;
+                            markerPoints[j, 1] = markerTop + j * 9;
 
                             float dx = SDL.MouseX - (xOffset + 10f);
-                            float dy = SDL.MouseY - (key + j * 9);
+                            float dy = SDL.MouseY - (markerTop + j * 9);
                             float dist = (float)Math.Sqrt(dx * dx + dy * dy);
                             if (dist < minDist && dist < 10f)
                             {
@@ -415,7 +415,7 @@ namespace Cricket.Main
                         }
 
                         OpenGL.SetColour(System.Drawing.Color.Yellow);
-                        OpenGL.RenderPoints(8f, value);
+                        OpenGL.RenderPoints(8f, markerPoints);
                     }
 
                     if (i > 0)
@@ -426,7 +426,7 @@ namespace Cricket.Main
 
                 // The second inning stops at its recorded ball count, because Worm[i] is indexed
                 // directly in its tooltip.
-                if (r21 > 0 && i < Parent.InningStatistics[1].Worm.Count)
+                if (secondRuns > 0 && i < Parent.InningStatistics[1].Worm.Count)
                 {
                     float yOff4 = Parent.InningStatistics[1].CountRunsForBalls(i) * yCoef2;
 
@@ -439,15 +439,15 @@ namespace Cricket.Main
 
                     if (tCount > 0)
                     {
-                        int key = prevYact - ((tCount - 1) * 9 + 8) / 2;
-                        float[,] value = new float[tCount, 2];
+                        int markerTop = prevYact - ((tCount - 1) * 9 + 8) / 2;
+                        float[,] markerPoints = new float[tCount, 2];
                         for (int j = 0; j < tCount; j++)
                         {
-                            value[j, 0] = xOffset2 + 10f;
-                            value[j, 1] = key + j * 9;
+                            markerPoints[j, 0] = xOffset2 + 10f;
+                            markerPoints[j, 1] = markerTop + j * 9;
 
                             float dx = SDL.MouseX - (xOffset2 + 10f);
-                            float dy = SDL.MouseY - (key + j * 9);
+                            float dy = SDL.MouseY - (markerTop + j * 9);
                             float dist = (float)Math.Sqrt(dx * dx + dy * dy);
                             if (dist < minDist && dist < 10f)
                             {
@@ -457,7 +457,7 @@ namespace Cricket.Main
                         }
 
                         OpenGL.SetColour(System.Drawing.Color.Yellow);
-                        OpenGL.RenderPoints(8f, value);
+                        OpenGL.RenderPoints(8f, markerPoints);
                     }
 
                     if (i > 0)
@@ -478,15 +478,15 @@ namespace Cricket.Main
                 textSizeN = font.Measure(tip);
                 // Centre the tooltip on the touch, then push it left so it does not overflow the
                 // right edge.
-                int x9 = SDL.MouseX - textSizeN.Width / 2 - 5;
-                if (x9 + textSizeN.Width + 10 > OpenGL.INNER_WIDTH - 1)
+                int tipX = SDL.MouseX - textSizeN.Width / 2 - 5;
+                if (tipX + textSizeN.Width + 10 > OpenGL.INNER_WIDTH - 1)
                 {
-                    x9 = OpenGL.INNER_WIDTH - 1 - textSizeN.Width - 10;
+                    tipX = OpenGL.INNER_WIDTH - 1 - textSizeN.Width - 10;
                 }
 
-                UICore.DrawRowAlternate(x9, SDL.MouseY - textSizeN.Height / 2 - textSizeN.Height / 2 - 5 - 2, x9 + 12 + textSizeN.Width, SDL.MouseY - textSizeN.Height / 2 + 5);
+                UICore.DrawRowAlternate(tipX, SDL.MouseY - textSizeN.Height / 2 - textSizeN.Height / 2 - 5 - 2, tipX + 12 + textSizeN.Width, SDL.MouseY - textSizeN.Height / 2 + 5);
                 OpenGL.SetColour(System.Drawing.Color.White);
-                Theme.DefaultFont.Render(x9 + 5, SDL.MouseY - textSizeN.Height / 2 + 3, tip);
+                Theme.DefaultFont.Render(tipX + 5, SDL.MouseY - textSizeN.Height / 2 + 3, tip);
             }
 
 
@@ -496,10 +496,10 @@ namespace Cricket.Main
             {
                 if (i % oversGap == 0)
                 {
-                    int width2 = (int)xOffset + (int)(i * xGap2);
+                    int overX = (int)xOffset + (int)(i * overGap);
 
                     OpenGL.SetColour(System.Drawing.Color.Yellow);
-                    OpenGL.RenderPoints(6f, new float[,] { { width2, prevY } });
+                    OpenGL.RenderPoints(6f, new float[,] { { overX, prevY } });
                 }
             }
 
@@ -525,7 +525,7 @@ namespace Cricket.Main
                     System.Drawing.Size textSize = font.Measure(i.ToString());
 
                     OpenGL.SetColour(System.Drawing.Color.Yellow);
-                    Theme.DefaultFont.Render((int)xOffset + (int)(i * xGap2) - textSize.Width / 2, OpenGL.INNER_HEIGHT - 20, i.ToString());
+                    Theme.DefaultFont.Render((int)xOffset + (int)(i * overGap) - textSize.Width / 2, OpenGL.INNER_HEIGHT - 20, i.ToString());
                 }
             }
 
