@@ -1016,61 +1016,61 @@ namespace Cricket.Main
 				// Career page: one row per format in MODES. The block is shifted 45 pixels down
 				// and shifted back afterwards.
 				int ypos = (int)(73f - lineheight * 2f);
-				int x1 = 35;
+				int left = 35;
 				GL.Translate(0f, 45f, 0f);
 				var pd = PlayerDescriptionManager.Instance.List[Parent.FindCareerPlayer()];
-				int x3 = 50;
-				int x2 = (OpenGL.INNER_WIDTH - (x1 * 2) - x3 - 50) / 12;
+				int labelWidth = 50;
+				int columnWidth = (OpenGL.INNER_WIDTH - (left * 2) - labelWidth - 50) / 12;
 				OpenGL.SetColour(System.Drawing.Color.Yellow);
 				defaultFont.Render(35, ypos, "BATTING AVERAGES");
 				ypos += (int)lineheight + 10;
-				defaultFont.Render(x1 + x3, ypos, "Mat");
-				defaultFont.Render(x1 + x3 + x2, ypos, "Inns");
-				defaultFont.Render(x1 + x3 + x2 * 2, ypos, "NO");
-				defaultFont.Render(x1 + x3 + x2 * 3, ypos, "Runs");
-				defaultFont.Render(x1 + x3 + x2 * 4, ypos, "HS");
-				defaultFont.Render(x1 + x3 + x2 * 5, ypos, "Ave");
-				defaultFont.Render(x1 + x3 + x2 * 6, ypos, "BF");
-				defaultFont.Render(x1 + x3 + x2 * 7, ypos, "SR");
-				defaultFont.Render(x1 + x3 + x2 * 8, ypos, "100");
-				defaultFont.Render(x1 + x3 + x2 * 9, ypos, "50");
-				defaultFont.Render(x1 + x3 + x2 * 10, ypos, "4s");
-				defaultFont.Render(x1 + x3 + x2 * 11, ypos, "6s");
+				defaultFont.Render(left + labelWidth, ypos, "Mat");
+				defaultFont.Render(left + labelWidth + columnWidth, ypos, "Inns");
+				defaultFont.Render(left + labelWidth + columnWidth * 2, ypos, "NO");
+				defaultFont.Render(left + labelWidth + columnWidth * 3, ypos, "Runs");
+				defaultFont.Render(left + labelWidth + columnWidth * 4, ypos, "HS");
+				defaultFont.Render(left + labelWidth + columnWidth * 5, ypos, "Ave");
+				defaultFont.Render(left + labelWidth + columnWidth * 6, ypos, "BF");
+				defaultFont.Render(left + labelWidth + columnWidth * 7, ypos, "SR");
+				defaultFont.Render(left + labelWidth + columnWidth * 8, ypos, "100");
+				defaultFont.Render(left + labelWidth + columnWidth * 9, ypos, "50");
+				defaultFont.Render(left + labelWidth + columnWidth * 10, ypos, "4s");
+				defaultFont.Render(left + labelWidth + columnWidth * 11, ypos, "6s");
 				ypos += (int)lineheight + 10;
 				Size lineS = defaultFont.Measure("P");
 				OpenGL.SetColour(Colour.White);
 				foreach (GameInstance.GameMode m in this.MODES)
 				{
-					defaultFont.Render(x1, ypos + 2 - lineS.Height / 2, GameInstance.GAME_MODE_ID[(int)m]);
+					defaultFont.Render(left, ypos + 2 - lineS.Height / 2, GameInstance.GAME_MODE_ID[(int)m]);
 					if (pd.career.ContainsKey(m))
 					{
-						defaultFont.Render(x1 + x3, ypos + 2 - lineS.Height / 2, pd.career[m].matches.ToString() + (pd.career[m].captain > 0 ? " (" + pd.career[m].captain.ToString() + ")" : ""));
-						defaultFont.Render(x1 + x3 + x2, ypos + 2 - lineS.Height / 2, pd.career[m].innings.ToString());
-						defaultFont.Render(x1 + x3 + x2 * 2, ypos + 2 - lineS.Height / 2, pd.career[m].notOuts.ToString());
-						defaultFont.Render(x1 + x3 + x2 * 3, ypos + 2 - lineS.Height / 2, pd.career[m].runs.ToString());
-						defaultFont.Render(x1 + x3 + x2 * 4, ypos + 2 - lineS.Height / 2, pd.career[m].highestScore.ToString() + (pd.career[m].highestNotOut ? "*" : ""));
-						defaultFont.Render(x1 + x3 + x2 * 5, ypos + 2 - lineS.Height / 2, pd.career[m].BattingAve > -1 ? pd.career[m].BattingAve.ToString("f2") : "-");
-						defaultFont.Render(x1 + x3 + x2 * 6, ypos + 2 - lineS.Height / 2, pd.career[m].ballsFaced.ToString());
-						defaultFont.Render(x1 + x3 + x2 * 7, ypos + 2 - lineS.Height / 2, pd.career[m].BattingSR > -1 ? pd.career[m].BattingSR.ToString("f2") : "-");
-						defaultFont.Render(x1 + x3 + x2 * 8, ypos + 2 - lineS.Height / 2, pd.career[m].hundreds.ToString());
-						defaultFont.Render(x1 + x3 + x2 * 9, ypos + 2 - lineS.Height / 2, pd.career[m].fifties.ToString());
-						defaultFont.Render(x1 + x3 + x2 * 10, ypos + 2 - lineS.Height / 2, pd.career[m].fours.ToString());
-						defaultFont.Render(x1 + x3 + x2 * 11, ypos + 2 - lineS.Height / 2, pd.career[m].sixes.ToString());
+						defaultFont.Render(left + labelWidth, ypos + 2 - lineS.Height / 2, pd.career[m].matches.ToString() + (pd.career[m].captain > 0 ? " (" + pd.career[m].captain.ToString() + ")" : ""));
+						defaultFont.Render(left + labelWidth + columnWidth, ypos + 2 - lineS.Height / 2, pd.career[m].innings.ToString());
+						defaultFont.Render(left + labelWidth + columnWidth * 2, ypos + 2 - lineS.Height / 2, pd.career[m].notOuts.ToString());
+						defaultFont.Render(left + labelWidth + columnWidth * 3, ypos + 2 - lineS.Height / 2, pd.career[m].runs.ToString());
+						defaultFont.Render(left + labelWidth + columnWidth * 4, ypos + 2 - lineS.Height / 2, pd.career[m].highestScore.ToString() + (pd.career[m].highestNotOut ? "*" : ""));
+						defaultFont.Render(left + labelWidth + columnWidth * 5, ypos + 2 - lineS.Height / 2, pd.career[m].BattingAve > -1 ? pd.career[m].BattingAve.ToString("f2") : "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 6, ypos + 2 - lineS.Height / 2, pd.career[m].ballsFaced.ToString());
+						defaultFont.Render(left + labelWidth + columnWidth * 7, ypos + 2 - lineS.Height / 2, pd.career[m].BattingSR > -1 ? pd.career[m].BattingSR.ToString("f2") : "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 8, ypos + 2 - lineS.Height / 2, pd.career[m].hundreds.ToString());
+						defaultFont.Render(left + labelWidth + columnWidth * 9, ypos + 2 - lineS.Height / 2, pd.career[m].fifties.ToString());
+						defaultFont.Render(left + labelWidth + columnWidth * 10, ypos + 2 - lineS.Height / 2, pd.career[m].fours.ToString());
+						defaultFont.Render(left + labelWidth + columnWidth * 11, ypos + 2 - lineS.Height / 2, pd.career[m].sixes.ToString());
 					}
 					else
 					{
-						defaultFont.Render(x1 + x3, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 2, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 3, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 4, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 5, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 6, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 7, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 8, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 9, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 10, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 11, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 2, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 3, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 4, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 5, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 6, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 7, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 8, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 9, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 10, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 11, ypos + 2 - lineS.Height / 2, "-");
 					}
 					ypos += (int)lineheight + 10;
 				}
@@ -1078,59 +1078,59 @@ namespace Cricket.Main
 				ypos += (int)lineheight + 10;
 				// The bowling table has 13 columns, so it uses a narrower column width than the
 				// batting table.
-				x2 = (OpenGL.INNER_WIDTH - (x1 * 2) - x3 - 50) / 13;
+				columnWidth = (OpenGL.INNER_WIDTH - (left * 2) - labelWidth - 50) / 13;
 				OpenGL.SetColour(Colour.Yellow);
 				defaultFont.Render(35, ypos, "BOWLING AVERAGES");
 				ypos += (int)lineheight + 10;
-				defaultFont.Render(x1 + x3, ypos, "Mat");
-				defaultFont.Render(x1 + x3 + x2, ypos, "Inns");
-				defaultFont.Render(x1 + x3 + x2 * 2, ypos, "Balls");
-				defaultFont.Render(x1 + x3 + x2 * 3, ypos, "Runs");
-				defaultFont.Render(x1 + x3 + x2 * 4, ypos, "Wkts");
-				defaultFont.Render(x1 + x3 + x2 * 5, ypos, "BBI");
-				defaultFont.Render(x1 + x3 + x2 * 6, ypos, "BBM");
-				defaultFont.Render(x1 + x3 + x2 * 7, ypos, "Ave");
-				defaultFont.Render(x1 + x3 + x2 * 8, ypos, "Econ");
-				defaultFont.Render(x1 + x3 + x2 * 9, ypos, "SR");
-				defaultFont.Render(x1 + x3 + x2 * 10, ypos, "4w");
-				defaultFont.Render(x1 + x3 + x2 * 11, ypos, "5w");
-				defaultFont.Render(x1 + x3 + x2 * 12, ypos, "10w");
+				defaultFont.Render(left + labelWidth, ypos, "Mat");
+				defaultFont.Render(left + labelWidth + columnWidth, ypos, "Inns");
+				defaultFont.Render(left + labelWidth + columnWidth * 2, ypos, "Balls");
+				defaultFont.Render(left + labelWidth + columnWidth * 3, ypos, "Runs");
+				defaultFont.Render(left + labelWidth + columnWidth * 4, ypos, "Wkts");
+				defaultFont.Render(left + labelWidth + columnWidth * 5, ypos, "BBI");
+				defaultFont.Render(left + labelWidth + columnWidth * 6, ypos, "BBM");
+				defaultFont.Render(left + labelWidth + columnWidth * 7, ypos, "Ave");
+				defaultFont.Render(left + labelWidth + columnWidth * 8, ypos, "Econ");
+				defaultFont.Render(left + labelWidth + columnWidth * 9, ypos, "SR");
+				defaultFont.Render(left + labelWidth + columnWidth * 10, ypos, "4w");
+				defaultFont.Render(left + labelWidth + columnWidth * 11, ypos, "5w");
+				defaultFont.Render(left + labelWidth + columnWidth * 12, ypos, "10w");
 				ypos += (int)lineheight + 10;
 				OpenGL.SetColour(Color.White);
 				foreach (GameInstance.GameMode m in this.MODES)
 				{
-					defaultFont.Render(x1, ypos + 2 - lineS.Height / 2, GameInstance.GAME_MODE_ID[(int)m]);
+					defaultFont.Render(left, ypos + 2 - lineS.Height / 2, GameInstance.GAME_MODE_ID[(int)m]);
 					if (pd.career.ContainsKey(m))
 					{
-						defaultFont.Render(x1 + x3, ypos + 2 - lineS.Height / 2, pd.career[m].matches.ToString() + (pd.career[m].captain > 0 ? " (" + pd.career[m].captain.ToString() + ")" : ""));
-						defaultFont.Render(x1 + x3 + x2, ypos + 2 - lineS.Height / 2, pd.career[m].innings2.ToString());
-						defaultFont.Render(x1 + x3 + x2 * 2, ypos + 2 - lineS.Height / 2, pd.career[m].balls.ToString());
-						defaultFont.Render(x1 + x3 + x2 * 3, ypos + 2 - lineS.Height / 2, pd.career[m].runsConceded.ToString());
-						defaultFont.Render(x1 + x3 + x2 * 4, ypos + 2 - lineS.Height / 2, pd.career[m].wickets.ToString());
-						defaultFont.Render(x1 + x3 + x2 * 5, ypos + 2 - lineS.Height / 2, (pd.career[m].bRuns > 0 || pd.career[m].bWickets > 0 ? pd.career[m].bWickets.ToString() + "/" + pd.career[m].bRuns.ToString() : "-"));
-						defaultFont.Render(x1 + x3 + x2 * 6, ypos + 2 - lineS.Height / 2, (pd.career[m].bRuns2 > 0 || pd.career[m].bWickets2 > 0 ? pd.career[m].bWickets2.ToString() + "/" + pd.career[m].bRuns2.ToString() : "-"));
-						defaultFont.Render(x1 + x3 + x2 * 7, ypos + 2 - lineS.Height / 2, pd.career[m].BowlingAve > -1 ? pd.career[m].BowlingAve.ToString("f2") : "-");
-						defaultFont.Render(x1 + x3 + x2 * 8, ypos + 2 - lineS.Height / 2, pd.career[m].Econ > -1 ? pd.career[m].Econ.ToString("f2") : "-");
-						defaultFont.Render(x1 + x3 + x2 * 9, ypos + 2 - lineS.Height / 2, pd.career[m].BowlingSR > -1 ? pd.career[m].BowlingSR.ToString("f2") : "-");
-						defaultFont.Render(x1 + x3 + x2 * 10, ypos + 2 - lineS.Height / 2, pd.career[m].fwHauls2.ToString());
-						defaultFont.Render(x1 + x3 + x2 * 11, ypos + 2 - lineS.Height / 2, pd.career[m].fwHauls.ToString());
-						defaultFont.Render(x1 + x3 + x2 * 12, ypos + 2 - lineS.Height / 2, pd.career[m].twHauls.ToString());
+						defaultFont.Render(left + labelWidth, ypos + 2 - lineS.Height / 2, pd.career[m].matches.ToString() + (pd.career[m].captain > 0 ? " (" + pd.career[m].captain.ToString() + ")" : ""));
+						defaultFont.Render(left + labelWidth + columnWidth, ypos + 2 - lineS.Height / 2, pd.career[m].innings2.ToString());
+						defaultFont.Render(left + labelWidth + columnWidth * 2, ypos + 2 - lineS.Height / 2, pd.career[m].balls.ToString());
+						defaultFont.Render(left + labelWidth + columnWidth * 3, ypos + 2 - lineS.Height / 2, pd.career[m].runsConceded.ToString());
+						defaultFont.Render(left + labelWidth + columnWidth * 4, ypos + 2 - lineS.Height / 2, pd.career[m].wickets.ToString());
+						defaultFont.Render(left + labelWidth + columnWidth * 5, ypos + 2 - lineS.Height / 2, (pd.career[m].bRuns > 0 || pd.career[m].bWickets > 0 ? pd.career[m].bWickets.ToString() + "/" + pd.career[m].bRuns.ToString() : "-"));
+						defaultFont.Render(left + labelWidth + columnWidth * 6, ypos + 2 - lineS.Height / 2, (pd.career[m].bRuns2 > 0 || pd.career[m].bWickets2 > 0 ? pd.career[m].bWickets2.ToString() + "/" + pd.career[m].bRuns2.ToString() : "-"));
+						defaultFont.Render(left + labelWidth + columnWidth * 7, ypos + 2 - lineS.Height / 2, pd.career[m].BowlingAve > -1 ? pd.career[m].BowlingAve.ToString("f2") : "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 8, ypos + 2 - lineS.Height / 2, pd.career[m].Econ > -1 ? pd.career[m].Econ.ToString("f2") : "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 9, ypos + 2 - lineS.Height / 2, pd.career[m].BowlingSR > -1 ? pd.career[m].BowlingSR.ToString("f2") : "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 10, ypos + 2 - lineS.Height / 2, pd.career[m].fwHauls2.ToString());
+						defaultFont.Render(left + labelWidth + columnWidth * 11, ypos + 2 - lineS.Height / 2, pd.career[m].fwHauls.ToString());
+						defaultFont.Render(left + labelWidth + columnWidth * 12, ypos + 2 - lineS.Height / 2, pd.career[m].twHauls.ToString());
 					}
 					else
 					{
-						defaultFont.Render(x1 + x3, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 2, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 3, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 4, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 5, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 6, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 7, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 8, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 9, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 10, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 11, ypos + 2 - lineS.Height / 2, "-");
-						defaultFont.Render(x1 + x3 + x2 * 12, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 2, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 3, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 4, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 5, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 6, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 7, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 8, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 9, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 10, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 11, ypos + 2 - lineS.Height / 2, "-");
+						defaultFont.Render(left + labelWidth + columnWidth * 12, ypos + 2 - lineS.Height / 2, "-");
 					}
 					ypos += (int)lineheight + 10;
 				}
@@ -1492,10 +1492,10 @@ namespace Cricket.Main
 					bar = new UI.MenuTrackBar(OpenGL.INNER_WIDTH - 40 - 12, 90, OpenGL.INNER_WIDTH - 40 + 12, OpenGL.INNER_HEIGHT - 85, 0, valid.Count, 0, rows);
 				// A value other than -1 means the user dragged the bar, which moves the first
 				// visible row.
-				int s1 = bar.Update();
-				if (s1 != -1)
+				int newStart = bar.Update();
+				if (newStart != -1)
 				{
-					start = s1;
+					start = newStart;
 					CreateMenu(false);
 				}
 

@@ -23,34 +23,34 @@ namespace Cricket.Main
 		public bool CanFollowOn {
 			get { 
 				
-				string t1 = Parent.InningStatistics [0].Team1;
-				string t2 = Parent.InningStatistics [0].Team2;
+				string firstTeam = Parent.InningStatistics [0].Team1;
+				string secondTeam = Parent.InningStatistics [0].Team2;
 				
-				int r1 = 0;
-				int r2 = 0;
+				int firstTeamRuns = 0;
+				int secondTeamRuns = 0;
 				// InningNumber is the zero-based index of the current innings; each block adds one
 				// more innings, so index 0 reads only innings 0 and index 3 reads all four.
 				if (Parent.InningNumber >= 0) {
-					r1 = r1 + Parent.InningStatistics [0].Runs;
+					firstTeamRuns = firstTeamRuns + Parent.InningStatistics [0].Runs;
 					
 				}
 				if (Parent.InningNumber >= 1) {
-					r2 = r2 + Parent.InningStatistics [1].Runs;
+					secondTeamRuns = secondTeamRuns + Parent.InningStatistics [1].Runs;
 					
 				}
 				if (Parent.InningNumber >= 2) {
-					if (Parent.InningStatistics [2].Team1.CompareTo (t1) == 0) {
-						r1 = r1 + Parent.InningStatistics [2].Runs;
+					if (Parent.InningStatistics [2].Team1.CompareTo (firstTeam) == 0) {
+						firstTeamRuns = firstTeamRuns + Parent.InningStatistics [2].Runs;
 					} else {
-						r2 = r2 + Parent.InningStatistics [2].Runs;
+						secondTeamRuns = secondTeamRuns + Parent.InningStatistics [2].Runs;
 					}
 					
 				}
 				if (Parent.InningNumber >= 3) {
-					if (Parent.InningStatistics [3].Team1.CompareTo (t1) == 0) {
-						r1 = r1 + Parent.InningStatistics [3].Runs;
+					if (Parent.InningStatistics [3].Team1.CompareTo (firstTeam) == 0) {
+						firstTeamRuns = firstTeamRuns + Parent.InningStatistics [3].Runs;
 					} else {
-						r2 = r2 + Parent.InningStatistics [3].Runs;
+						secondTeamRuns = secondTeamRuns + Parent.InningStatistics [3].Runs;
 					}
 					
 				}
@@ -58,7 +58,7 @@ namespace Cricket.Main
 				// Follow-on is offered only when the current innings is batted by a side other
 				// than the first-innings side and that side leads by at least 200 runs across all
 				// innings so far.
-				if (Parent.InningStatistics [Parent.InningNumber].Team1.CompareTo (t1) != 0 && (r1 - r2) >= 200) {
+				if (Parent.InningStatistics [Parent.InningNumber].Team1.CompareTo (firstTeam) != 0 && (firstTeamRuns - secondTeamRuns) >= 200) {
 					return true;
 				} else {
 					return false;
@@ -70,107 +70,107 @@ namespace Cricket.Main
 		public int Total1 {
 			get { 
 				
-				string t1 = Parent.InningStatistics [0].Team1;
-				string t2 = Parent.InningStatistics [0].Team2;
+				string firstTeam = Parent.InningStatistics [0].Team1;
+				string secondTeam = Parent.InningStatistics [0].Team2;
 				
-				float r1 = 0;
-				float r2 = 0;
+				float firstTeamRuns = 0;
+				float secondTeamRuns = 0;
 				if (Parent.InningNumber >= 0) {
-					r1 = r1 + Parent.InningStatistics [0].Runs;
+					firstTeamRuns = firstTeamRuns + Parent.InningStatistics [0].Runs;
 					
 				}
 				if (Parent.InningNumber >= 1) {
-					r2 = r2 + Parent.InningStatistics [1].Runs;
+					secondTeamRuns = secondTeamRuns + Parent.InningStatistics [1].Runs;
 					
 				}
 				if (Parent.InningNumber >= 2) {
-					if (Parent.InningStatistics [2].Team1.CompareTo (t1) == 0) {
-						r1 = r1 + Parent.InningStatistics [2].Runs;
+					if (Parent.InningStatistics [2].Team1.CompareTo (firstTeam) == 0) {
+						firstTeamRuns = firstTeamRuns + Parent.InningStatistics [2].Runs;
 					} else {
-						r2 = r2 + Parent.InningStatistics [2].Runs;
+						secondTeamRuns = secondTeamRuns + Parent.InningStatistics [2].Runs;
 					}
 					
 				}
 				if (Parent.InningNumber >= 3) {
-					if (Parent.InningStatistics [3].Team1.CompareTo (t1) == 0) {
-						r1 = r1 + Parent.InningStatistics [3].Runs;
+					if (Parent.InningStatistics [3].Team1.CompareTo (firstTeam) == 0) {
+						firstTeamRuns = firstTeamRuns + Parent.InningStatistics [3].Runs;
 					} else {
-						r2 = r2 + Parent.InningStatistics [3].Runs;
+						secondTeamRuns = secondTeamRuns + Parent.InningStatistics [3].Runs;
 					}
 					
 				}
 				
-				return (int)r1;
+				return (int)firstTeamRuns;
 				
 			}
 		}
 		public int Total2 {
 			get { 
-				string t1 = Parent.InningStatistics [0].Team1;
-				string t2 = Parent.InningStatistics [0].Team2;
+				string firstTeam = Parent.InningStatistics [0].Team1;
+				string secondTeam = Parent.InningStatistics [0].Team2;
 				
-				float r1 = 0;
-				float r2 = 0;
+				float firstTeamRuns = 0;
+				float secondTeamRuns = 0;
 				if (Parent.InningNumber >= 0) {
-					r1 = r1 + Parent.InningStatistics [0].Runs;
+					firstTeamRuns = firstTeamRuns + Parent.InningStatistics [0].Runs;
 					
 				}
 				if (Parent.InningNumber >= 1) {
-					r2 = r2 + Parent.InningStatistics [1].Runs;
+					secondTeamRuns = secondTeamRuns + Parent.InningStatistics [1].Runs;
 					
 				}
 				if (Parent.InningNumber >= 2) {
-					if (Parent.InningStatistics [2].Team1.CompareTo (t1) == 0) {
-						r1 = r1 + Parent.InningStatistics [2].Runs;
+					if (Parent.InningStatistics [2].Team1.CompareTo (firstTeam) == 0) {
+						firstTeamRuns = firstTeamRuns + Parent.InningStatistics [2].Runs;
 					} else {
-						r2 = r2 + Parent.InningStatistics [2].Runs;
+						secondTeamRuns = secondTeamRuns + Parent.InningStatistics [2].Runs;
 					}
 					
 				}
 				if (Parent.InningNumber >= 3) {
-					if (Parent.InningStatistics [3].Team1.CompareTo (t1) == 0) {
-						r1 = r1 + Parent.InningStatistics [3].Runs;
+					if (Parent.InningStatistics [3].Team1.CompareTo (firstTeam) == 0) {
+						firstTeamRuns = firstTeamRuns + Parent.InningStatistics [3].Runs;
 					} else {
-						r2 = r2 + Parent.InningStatistics [3].Runs;
+						secondTeamRuns = secondTeamRuns + Parent.InningStatistics [3].Runs;
 					}
 					
 				}
 				
-				return (int)r2;
+				return (int)secondTeamRuns;
 			}
 		}
 		public bool IsGameDone {
 			get { 
 				bool gameDone = false;
 				
-				string t1 = Parent.InningStatistics [0].Team1;
-				string t2 = Parent.InningStatistics [0].Team2;
+				string firstTeam = Parent.InningStatistics [0].Team1;
+				string secondTeam = Parent.InningStatistics [0].Team2;
 				
-				float r1 = 0;
-				float r2 = 0;
+				float firstTeamRuns = 0;
+				float secondTeamRuns = 0;
 				if (Parent.InningNumber >= 0) {
-					r1 = r1 + Parent.InningStatistics [0].Runs;
+					firstTeamRuns = firstTeamRuns + Parent.InningStatistics [0].Runs;
 					
 				}
 				if (Parent.InningNumber >= 1) {
-					r2 = r2 + Parent.InningStatistics [1].Runs;
+					secondTeamRuns = secondTeamRuns + Parent.InningStatistics [1].Runs;
 					
 				}
 				if (Parent.InningNumber >= 2) {
-					if (Parent.InningStatistics [2].Team1.CompareTo (t1) == 0) {
-						r1 = r1 + Parent.InningStatistics [2].Runs;
+					if (Parent.InningStatistics [2].Team1.CompareTo (firstTeam) == 0) {
+						firstTeamRuns = firstTeamRuns + Parent.InningStatistics [2].Runs;
 					} else {
-						r2 = r2 + Parent.InningStatistics [2].Runs;
+						secondTeamRuns = secondTeamRuns + Parent.InningStatistics [2].Runs;
 					}
 					
 				}
 				// Unlike the other totals, the fourth innings is added only when its entry exists,
 				// so an unstarted fourth innings does not throw here.
 				if (Parent.InningNumber >= 3 && Parent.InningStatistics [Parent.InningNumber] != null) {
-					if (Parent.InningStatistics [3].Team1.CompareTo (t1) == 0) {
-						r1 = r1 + Parent.InningStatistics [3].Runs;
+					if (Parent.InningStatistics [3].Team1.CompareTo (firstTeam) == 0) {
+						firstTeamRuns = firstTeamRuns + Parent.InningStatistics [3].Runs;
 					} else {
-						r2 = r2 + Parent.InningStatistics [3].Runs;
+						secondTeamRuns = secondTeamRuns + Parent.InningStatistics [3].Runs;
 					}
 					
 				}
@@ -179,15 +179,15 @@ namespace Cricket.Main
 				// In the fourth innings the match ends once the second side's total passes the
 				// first side's, or the batting side has lost Parent.Wickets wickets.
 				if (Parent.InningNumber == 3) {
-					if (r2 > r1 || Parent.InningStatistics [3].Wickets == Parent.Wickets) {
+					if (secondTeamRuns > firstTeamRuns || Parent.InningStatistics [3].Wickets == Parent.Wickets) {
 						gameDone = true;
 					}
-				} else if (Parent.InningNumber == 2 && Parent.InningStatistics [2].Team1.CompareTo (t1) == 0 && Parent.InningStatistics [2].Wickets == Parent.Wickets) {
-					if (r2 > r1) {
+				} else if (Parent.InningNumber == 2 && Parent.InningStatistics [2].Team1.CompareTo (firstTeam) == 0 && Parent.InningStatistics [2].Wickets == Parent.Wickets) {
+					if (secondTeamRuns > firstTeamRuns) {
 						gameDone = true;
 					}
-				} else if (Parent.InningNumber == 2 && Parent.InningStatistics [2].Team1.CompareTo (t2) == 0 && Parent.InningStatistics [2].Wickets == Parent.Wickets) {
-					if (r1 > r2) {
+				} else if (Parent.InningNumber == 2 && Parent.InningStatistics [2].Team1.CompareTo (secondTeam) == 0 && Parent.InningStatistics [2].Wickets == Parent.Wickets) {
+					if (firstTeamRuns > secondTeamRuns) {
 						gameDone = true;
 					}
 				}
@@ -406,10 +406,10 @@ namespace Cricket.Main
 			
 			
 			global::Resources.Fonts.Font f = UI.Theme.DefaultFont;
-			Size s1 = f.Measure(((int)(Parent.PitchDescription.Wind.Length()*10)).ToString()+"kph");
+			Size textSize = f.Measure(((int)(Parent.PitchDescription.Wind.Length()*10)).ToString()+"kph");
 			int r = 54;
 			int spacing=r;
-			int r1 = spacing + 20 + s1.Width;
+			int columnWidth = spacing + 20 + textSize.Width;
 			int h = 60;
 			int h2 = 60;
 			int h3 = 60;
@@ -419,17 +419,17 @@ namespace Cricket.Main
 			int mult = r/4;
 			spacing = 54;
 			int y = OpenGL.INNER_HEIGHT/2 - (r/2) - 20;
-			int x = OpenGL.INNER_WIDTH / 4 - (r1)/2;
+			int x = OpenGL.INNER_WIDTH / 4 - (columnWidth)/2;
 			
 			OpenGL.SetColour(Color.White);
 			UICore.RenderTexture(x + 5, y + 5, x + 5 + 54,y + 5 + 54, "texture://./textures/temp.png", false, true, true);
 			OpenGL.SetColour(Color.White);
-			f.Render(x + spacing + 20, y + (h/2) + s1.Height/2, ((int)(Parent.PitchDescription.Temperature)).ToString()+"C");
+			f.Render(x + spacing + 20, y + (h/2) + textSize.Height/2, ((int)(Parent.PitchDescription.Temperature)).ToString()+"C");
 			
 			y += 20 + h;
 			OpenGL.SetColour(Color.White);
 			UICore.RenderTexture(x + 5, y + 5, x + 5 + 54,y + 5 + 54, "texture://./textures/cloud.png", false, true, true);
-			f.Render(x + spacing + 20, y + (h2/2) + s1.Height/2, ((int)(Parent.Cloud != null ? Parent.Cloud.CloudCover * 100 : 0)).ToString()+"%");
+			f.Render(x + spacing + 20, y + (h2/2) + textSize.Height/2, ((int)(Parent.Cloud != null ? Parent.Cloud.CloudCover * 100 : 0)).ToString()+"%");
 			
 			y += 20 + h2;
 			
@@ -444,22 +444,22 @@ namespace Cricket.Main
 			OpenGL.SetColour(Color.White);
 			UICore.RenderTexture(x + 5, y + 5, x + 5 + 54,y + 5 + 54, "texture://./textures/wind.png", false, true, true);
 			OpenGL.SetColour(Color.White);
-			f.Render(x + spacing + 20, y + (h3/2) + s1.Height/2, ((int)(Parent.PitchDescription.Wind.Length()*10)).ToString()+"kph "+predom);
+			f.Render(x + spacing + 20, y + (h3/2) + textSize.Height/2, ((int)(Parent.PitchDescription.Wind.Length()*10)).ToString()+"kph "+predom);
 			
 			y += 20 + h3;
 			OpenGL.SetColour(Color.White);
 			UICore.RenderTexture(x + 5, y + 5, x + 5 + 54,y + 5 + 54, "texture://./textures/rain.png", false, true, true);
 			OpenGL.SetColour(Color.White);
-			f.Render(x + spacing + 20, y + (h4/2) + s1.Height/2, ((int)(Parent.PitchDescription.Humidity)).ToString()+"%");
+			f.Render(x + spacing + 20, y + (h4/2) + textSize.Height/2, ((int)(Parent.PitchDescription.Humidity)).ToString()+"%");
 			
 			r = 390;
-			r1 = OpenGL.INNER_WIDTH / 2 - 60;
+			columnWidth = OpenGL.INNER_WIDTH / 2 - 60;
 			y = OpenGL.INNER_HEIGHT/2 - (r/2);
-			x = (OpenGL.INNER_WIDTH  * 3) / 4 - (r1)/2 - 5;
+			x = (OpenGL.INNER_WIDTH  * 3) / 4 - (columnWidth)/2 - 5;
 
 			y -= 20;
 			OpenGL.SetColour(Colour.White);
-			f.Render(x + (r1/2) - f.Measure("BOUNCE").Width/2, y+20+(s1.Height/2), "BOUNCE");
+			f.Render(x + (columnWidth/2) - f.Measure("BOUNCE").Width/2, y+20+(textSize.Height/2), "BOUNCE");
 			y += 50;
 			// Pitch traits are clamped to 0.8..1.2 and mapped to 0..1 of the bar width; bounce is
 			// instead mapped to 0.5..1, so a bounce of 1.0 shows 75 while seam 1.0 shows 50.
@@ -469,56 +469,56 @@ namespace Cricket.Main
 			float ff = 0.5f + ((prog - 0.8f)/0.4f) * 0.5f;
 
 			// Bars of 9 units or narrower are not drawn, leaving only the number.
-			if(ff*r1 > 9)
-				UICore.DrawProgress(x,y, x+(int)(ff*r1),y+40);
+			if(ff*columnWidth > 9)
+				UICore.DrawProgress(x,y, x+(int)(ff*columnWidth),y+40);
 			string st = ((int)(ff*100)).ToString()??"";
 			OpenGL.SetColour(Color.White);
-			f.Render(x + (r1/2) - f.Measure(st).Width/2, y+20+(s1.Height/2), st);
+			f.Render(x + (columnWidth/2) - f.Measure(st).Width/2, y+20+(textSize.Height/2), st);
 			
 			y += 50;
 			OpenGL.SetColour(Colour.White);
-			f.Render(x + (r1/2) - f.Measure("SEAM").Width/2, y+20+(s1.Height/2), "SEAM");
+			f.Render(x + (columnWidth/2) - f.Measure("SEAM").Width/2, y+20+(textSize.Height/2), "SEAM");
 			y += 50;
 			prog = Parent.PitchDescription.Seam;
 			if(prog < 0.8f) prog = 0.8f;
 			if(prog > 1.2f) prog = 1.2f;
 			ff = ((prog - 0.8f)/0.4f);
 
-			if(ff*r1 > 9)
-				UICore.DrawProgress(x,y, x+(int)(ff*r1),y+40);
+			if(ff*columnWidth > 9)
+				UICore.DrawProgress(x,y, x+(int)(ff*columnWidth),y+40);
 			st = ((int)(ff*100)).ToString()??"";
 			OpenGL.SetColour(Color.White);
-			f.Render(x + (r1/2) - f.Measure(st).Width/2, y+20+(s1.Height/2), st);
+			f.Render(x + (columnWidth/2) - f.Measure(st).Width/2, y+20+(textSize.Height/2), st);
 			
 			y += 50;
 			OpenGL.SetColour(Colour.White);
-			f.Render(x + (r1/2) - f.Measure("SWING").Width/2, y+20+(s1.Height/2), "SWING");
+			f.Render(x + (columnWidth/2) - f.Measure("SWING").Width/2, y+20+(textSize.Height/2), "SWING");
 			y += 50;
 			prog = Parent.PitchDescription.Swing;
 			if(prog < 0.8f) prog = 0.8f;
 			if(prog > 1.2f) prog = 1.2f;
 			ff = ((prog - 0.8f)/0.4f);
 
-			if(ff*r1 > 9)
-				UICore.DrawProgress(x,y, x+(int)(ff*r1),y+40);
+			if(ff*columnWidth > 9)
+				UICore.DrawProgress(x,y, x+(int)(ff*columnWidth),y+40);
 			st = ((int)(ff*100)).ToString()??"";
 			OpenGL.SetColour(Color.White);
-			f.Render(x + (r1/2) - f.Measure(st).Width/2, y+20+(s1.Height/2), st);
+			f.Render(x + (columnWidth/2) - f.Measure(st).Width/2, y+20+(textSize.Height/2), st);
 			
 			y += 50;
 			OpenGL.SetColour(Colour.White);
-			f.Render(x + (r1/2) - f.Measure("SPIN").Width/2, y+20+(s1.Height/2), "SPIN");
+			f.Render(x + (columnWidth/2) - f.Measure("SPIN").Width/2, y+20+(textSize.Height/2), "SPIN");
 			y += 50;
 			prog = Parent.PitchDescription.Spin;
 			if(prog < 0.8f) prog = 0.8f;
 			if(prog > 1.2f) prog = 1.2f;
 			ff = ((prog - 0.8f)/0.4f);
 
-			if(ff*r1 > 9)
-				UICore.DrawProgress(x,y, x+(int)(ff*r1),y+40);
+			if(ff*columnWidth > 9)
+				UICore.DrawProgress(x,y, x+(int)(ff*columnWidth),y+40);
 			st = ((int)(ff*100)).ToString()??"";
 			OpenGL.SetColour(Color.White);
-			f.Render(x + (r1/2) - f.Measure(st).Width/2, y+20+(s1.Height/2), st);
+			f.Render(x + (columnWidth/2) - f.Measure(st).Width/2, y+20+(textSize.Height/2), st);
 			
 			
 			
