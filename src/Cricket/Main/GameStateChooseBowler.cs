@@ -794,7 +794,7 @@ namespace Cricket.Main
 
 					Parent.InningStatistics [Parent.InningNumber].Bowler [team.Players [bowler]].Recalculate ();
 
-					PlayerDescription player2 = PlayerDescriptionManager.Instance.List [team.Players [bowler]];
+					PlayerDescription bowlerDescription = PlayerDescriptionManager.Instance.List [team.Players [bowler]];
 
 					BowlerStatistics stats = Parent.InningStatistics [Parent.InningNumber].Bowler [team.Players [bowler]];
 					float bowlingPriority = 0;
@@ -803,15 +803,15 @@ namespace Cricket.Main
 					// spin grows with the over count. The if/else chain after it then replaces the
 					// value again for OneDay, so in that mode the final formula uses overs / 25.
 					if (Parent.Mode == GameInstance.GameMode.OneDay)
-						bowlingPriority = (player2.MaxSeamOff / 20f) + (player2.MaxSeamLeg / 20f) + (player2.MaxSwingOff / 20f) + (player2.MaxSwingLeg / 20f) + (player2.MaxSpinOff / 20f * (Parent.InningStatistics [Parent.InningNumber].Over.Count / 10f)) + (player2.MaxSpinLeg / 20f * (Parent.InningStatistics [Parent.InningNumber].Over.Count / 10f));
+						bowlingPriority = (bowlerDescription.MaxSeamOff / 20f) + (bowlerDescription.MaxSeamLeg / 20f) + (bowlerDescription.MaxSwingOff / 20f) + (bowlerDescription.MaxSwingLeg / 20f) + (bowlerDescription.MaxSpinOff / 20f * (Parent.InningStatistics [Parent.InningNumber].Over.Count / 10f)) + (bowlerDescription.MaxSpinLeg / 20f * (Parent.InningStatistics [Parent.InningNumber].Over.Count / 10f));
 
 					if (Parent.Mode == GameInstance.GameMode.T20 || Parent.Mode == GameInstance.GameMode.Beach)
-						bowlingPriority = (player2.MaxSeamOff / 20f) + (player2.MaxSeamLeg / 20f) + (player2.MaxSwingOff / 20f) + (player2.MaxSwingLeg / 20f) + (player2.MaxSpinOff / 20f) + (player2.MaxSpinLeg / 20f);
+						bowlingPriority = (bowlerDescription.MaxSeamOff / 20f) + (bowlerDescription.MaxSeamLeg / 20f) + (bowlerDescription.MaxSwingOff / 20f) + (bowlerDescription.MaxSwingLeg / 20f) + (bowlerDescription.MaxSpinOff / 20f) + (bowlerDescription.MaxSpinLeg / 20f);
 					else if (Parent.Mode == GameInstance.GameMode.Test)
-						bowlingPriority = (player2.MaxSeamOff / 20f) + (player2.MaxSeamLeg / 20f) + (player2.MaxSwingOff / 10f) + (player2.MaxSwingLeg / 10f) + (player2.MaxSpinOff / 20f * (Parent.BallAge / 25f)) + (player2.MaxSpinLeg / 20f * Math.Min (1, (Parent.BallAge / 25f)));
+						bowlingPriority = (bowlerDescription.MaxSeamOff / 20f) + (bowlerDescription.MaxSeamLeg / 20f) + (bowlerDescription.MaxSwingOff / 10f) + (bowlerDescription.MaxSwingLeg / 10f) + (bowlerDescription.MaxSpinOff / 20f * (Parent.BallAge / 25f)) + (bowlerDescription.MaxSpinLeg / 20f * Math.Min (1, (Parent.BallAge / 25f)));
 					else
-						bowlingPriority = (player2.MaxSeamOff / 20f) + (player2.MaxSeamLeg / 20f) + (player2.MaxSwingOff / 10f) + (player2.MaxSwingLeg / 10f) + (player2.MaxSpinOff / 20f * (Parent.InningStatistics [Parent.InningNumber].Over.Count / 25f)) + (player2.MaxSpinLeg / 20f * Math.Min (1, Parent.InningStatistics [Parent.InningNumber].Over.Count / 25f));
-					bowlingPriority += (player2.Wickets) * 5;
+						bowlingPriority = (bowlerDescription.MaxSeamOff / 20f) + (bowlerDescription.MaxSeamLeg / 20f) + (bowlerDescription.MaxSwingOff / 10f) + (bowlerDescription.MaxSwingLeg / 10f) + (bowlerDescription.MaxSpinOff / 20f * (Parent.InningStatistics [Parent.InningNumber].Over.Count / 25f)) + (bowlerDescription.MaxSpinLeg / 20f * Math.Min (1, Parent.InningStatistics [Parent.InningNumber].Over.Count / 25f));
+					bowlingPriority += (bowlerDescription.Wickets) * 5;
 
 					float priorityPenalty = 0;
 					if (Parent.Mode != GameInstance.GameMode.Test)
@@ -828,7 +828,7 @@ namespace Cricket.Main
 						// one. Once his overs pass the one-fifth cap, the term becomes negative,
 						// which reduces the penalty.
 						if (stats.Over.Count > ((Parent.MaximumOvers / 2) - 1))
-							priorityPenalty += (((Math.Max (1, Parent.MaximumOvers / 5) - stats.Over.Count) / (float)(Parent.MaximumOvers)) * player2.OriginalSkill);
+							priorityPenalty += (((Math.Max (1, Parent.MaximumOvers / 5) - stats.Over.Count) / (float)(Parent.MaximumOvers)) * bowlerDescription.OriginalSkill);
 					}
 					else
 					{
@@ -846,16 +846,16 @@ namespace Cricket.Main
 					}
 
 					float bowlingPitchRating = 1;
-					if (player2.Type == PlayerDescription.BowlerType.OffSpin || player2.Type == PlayerDescription.BowlerType.LegSpin)
+					if (bowlerDescription.Type == PlayerDescription.BowlerType.OffSpin || bowlerDescription.Type == PlayerDescription.BowlerType.LegSpin)
 					{
 						bowlingPitchRating = Pitch.Instance(Parent).Description.Spin;
 					}
-					else if (Math.Max (player2.MaxSwingLeg, player2.MaxSwingOff) > Math.Max (player2.MaxSeamLeg, player2.MaxSeamOff))
+					else if (Math.Max (bowlerDescription.MaxSwingLeg, bowlerDescription.MaxSwingOff) > Math.Max (bowlerDescription.MaxSeamLeg, bowlerDescription.MaxSeamOff))
 						bowlingPitchRating = Pitch.Instance(Parent).Description.Swing;
 					else
 						bowlingPitchRating = Pitch.Instance(Parent).Description.Seam;
 
-					float rating = player2.OriginalSkill;
+					float rating = bowlerDescription.OriginalSkill;
 
 					int spinRestrict = 0;
 
@@ -877,9 +877,9 @@ namespace Cricket.Main
 					// example, skill 80 at over 3 of 12 gives ×0.8×0.25.
 					if ((Parent.Mode == GameInstance.GameMode.Test ? Parent.BallAge : Parent.InningStatistics[Parent.InningNumber].Over.Count) < spinRestrict)
 					{
-						if ((player2.Type == PlayerDescription.BowlerType.LegSpin || player2.Type == PlayerDescription.BowlerType.OffSpin))
+						if ((bowlerDescription.Type == PlayerDescription.BowlerType.LegSpin || bowlerDescription.Type == PlayerDescription.BowlerType.OffSpin))
 						{
-							rating *= (player2.OriginalSkill / 100) * Math.Min(1.1f, (float)Parent.InningStatistics[Parent.InningNumber].Over.Count / (float)spinRestrict);
+							rating *= (bowlerDescription.OriginalSkill / 100) * Math.Min(1.1f, (float)Parent.InningStatistics[Parent.InningNumber].Over.Count / (float)spinRestrict);
 						}
 					}
 
@@ -902,7 +902,7 @@ namespace Cricket.Main
 					{
 						if (forced == 0)
 						{
-							if (player2.Type == PlayerDescription.BowlerType.OffSpin || player2.Type == PlayerDescription.BowlerType.LegSpin)
+							if (bowlerDescription.Type == PlayerDescription.BowlerType.OffSpin || bowlerDescription.Type == PlayerDescription.BowlerType.LegSpin)
 							{
 								rating *= Math.Min(1, (float)Parent.InningStatistics [Parent.InningNumber].Over.Count / 20);
 							}
@@ -917,7 +917,7 @@ namespace Cricket.Main
 					{
 						if (forced == 0)
 						{
-							if (player2.Type == PlayerDescription.BowlerType.OffSpin || player2.Type == PlayerDescription.BowlerType.LegSpin)
+							if (bowlerDescription.Type == PlayerDescription.BowlerType.OffSpin || bowlerDescription.Type == PlayerDescription.BowlerType.LegSpin)
 							{
 								rating *= Math.Min(1, (float)Parent.InningStatistics [Parent.InningNumber].Over.Count / 30);
 							}
@@ -928,7 +928,7 @@ namespace Cricket.Main
 
 					if (Parent.Mode != GameInstance.GameMode.Test && Parent.IsCareer)
 					{
-						if (player2.DeathBowler)
+						if (bowlerDescription.DeathBowler)
 						{
 							// In career mode a death bowler gains a boost near the start and the
 							// end of the innings, (t−0.5)², while other bowlers gain most early,
@@ -945,7 +945,7 @@ namespace Cricket.Main
 					}
 
 					if (OptionsManager.Instance.OUT_DEBUG && GameInstance.VERBOSE)
-						GameInstance.NOP (team.Players [bowler] + " (" + player2.OriginalSkill.ToString () + ") : " + rating.ToString ());
+						GameInstance.NOP (team.Players [bowler] + " (" + bowlerDescription.OriginalSkill.ToString () + ") : " + rating.ToString ());
 
 					if (Parent.Mode != GameInstance.GameMode.Test)
 					{
@@ -960,7 +960,7 @@ namespace Cricket.Main
 
 					if (Parent.Mode == GameInstance.GameMode.Test)
 					{
-						if (player2.Type == PlayerDescription.BowlerType.LegSpin || player2.Type == PlayerDescription.BowlerType.OffSpin)
+						if (bowlerDescription.Type == PlayerDescription.BowlerType.LegSpin || bowlerDescription.Type == PlayerDescription.BowlerType.OffSpin)
 						{
 							// A Test spinner is scaled by ball age. A new ball can lower the
 							// rating by up to 50%, and the boost stops at 5% once the age is 17 or
@@ -1078,22 +1078,22 @@ namespace Cricket.Main
 		/// </summary>
 		public void DetermineBar()
 		{
-			List<string> str = new List<string>();
+			List<string> players = new List<string>();
 			for (int i = 0; i < Parent.Expected; i++)
 			{
 				string playerStr = TeamManager.Instance.TeamList[Parent.BowlingTeam].Players[i];
-				str.Add(playerStr);
+				players.Add(playerStr);
 			}
 
-			for (int i = 0; i < str.Count; i++)
+			for (int i = 0; i < players.Count; i++)
 			{
-				for (int m = i + 1; m < str.Count; m++)
+				for (int m = i + 1; m < players.Count; m++)
 				{
-					if (PlayerDescriptionManager.Instance.List[str[m]].OriginalSkill > PlayerDescriptionManager.Instance.List[str[i]].OriginalSkill)
+					if (PlayerDescriptionManager.Instance.List[players[m]].OriginalSkill > PlayerDescriptionManager.Instance.List[players[i]].OriginalSkill)
 					{
-						string temp = str[i];
-						str[i] = str[m];
-						str[m] = temp;
+						string temp = players[i];
+						players[i] = players[m];
+						players[m] = temp;
 					}
 				}
 			}
@@ -1104,7 +1104,7 @@ namespace Cricket.Main
 				index = 0;
 				for (int i = 0; i < Parent.Expected; i++)
 				{
-					string playerStr = str[i];
+					string playerStr = players[i];
 					if (PlayerDescriptionManager.Instance.List[playerStr].OriginalSkill >= minBar)
 						index++;
 				}
@@ -1272,8 +1272,8 @@ namespace Cricket.Main
 					// 30- and 15-minute gaps between them. InningBreak only moves forward one step
 					// per call, checked 60 seconds ahead.
 					int halfTime1 = (int)(TimeManager.Instance.StartingTime("")) + 7200 * 1;
-					int halfTime2 = (int)(halfTime1 + 1800 + 7200 * 1);
-					int halfTime3 = (int)(halfTime2 + 900 + 7200 * 1);
+					int halfTime2 = halfTime1 + 1800 + 7200 * 1;
+					int halfTime3 = halfTime2 + 900 + 7200 * 1;
 
 					if (Parent.InningBreak < 1 && overTimeAgain >= halfTime1)
 					{
@@ -1621,14 +1621,14 @@ namespace Cricket.Main
 
 					}
 
-					string prevBowler2 = "";
+					string secondLastBowler = "";
 
 					if (Parent.InningStatistics [Parent.InningNumber].Over.Count > 1)
 					{
 						int length = Parent.InningStatistics [Parent.InningNumber].Over.Count - 2;
 
 						if (!String.IsNullOrEmpty (Parent.InningStatistics [Parent.InningNumber].Over [length].Ball [0].Intro) && Parent.InningStatistics [Parent.InningNumber].Over [length].Ball [0].Intro.IndexOf (" to ") != -1)
-							prevBowler2 = Parent.InningStatistics [Parent.InningNumber].Over [length].Ball [0].Intro.Remove (Parent.InningStatistics [Parent.InningNumber].Over [length].Ball [0].Intro.IndexOf (" to "));
+							secondLastBowler = Parent.InningStatistics [Parent.InningNumber].Over [length].Ball [0].Intro.Remove (Parent.InningStatistics [Parent.InningNumber].Over [length].Ball [0].Intro.IndexOf (" to "));
 					}
 
 					if (!Parent.InningStatistics [Parent.InningNumber].BowlingOrder.Contains (player))

@@ -61,9 +61,9 @@ namespace Cricket.Main
             else
             {
                 Parent.State.Clear();
-                GameState gs2 = new GameStateEndOfMatch();
-                gs2.Parent = Parent;
-                Parent.State.Push(gs2);
+                GameState nextState = new GameStateEndOfMatch();
+                nextState.Parent = Parent;
+                Parent.State.Push(nextState);
             }
         }
 
@@ -157,9 +157,9 @@ namespace Cricket.Main
                                 else
                                 {
                                     Parent.State.Clear();
-                                    GameState gs2 = new GameStateEndOfMatch();
-                                    gs2.Parent = Parent;
-                                    Parent.State.Push(gs2);
+                                    GameState nextState = new GameStateEndOfMatch();
+                                    nextState.Parent = Parent;
+                                    Parent.State.Push(nextState);
                                 }
                             }
                             else
@@ -230,9 +230,9 @@ namespace Cricket.Main
                                 Parent.State.Clear();
                                 Parent.NewInning();
                                 Parent.State.Clear();
-                                GameState gs2 = new GameStateChooseBowler();
-                                gs2.Parent = Parent;
-                                Parent.State.Push(gs2);
+                                GameState nextState = new GameStateChooseBowler();
+                                nextState.Parent = Parent;
+                                Parent.State.Push(nextState);
                             }
                             else
                             {
@@ -241,9 +241,9 @@ namespace Cricket.Main
                                 Parent.State.Clear();
                                 AnimateOut(new RenderCallback(ProcessVisual), delegate ()
                                 {
-                                    GameState gs2 = new GameStateEndOfMatch();
-                                    gs2.Parent = Parent;
-                                    Parent.State.Push(gs2);
+                                    GameState nextState = new GameStateEndOfMatch();
+                                    nextState.Parent = Parent;
+                                    Parent.State.Push(nextState);
                                 });
                             }
                             break;
@@ -270,18 +270,18 @@ namespace Cricket.Main
                                 Parent.State.Clear();
                                 Parent.NewInning();
                                 Parent.State.Clear();
-                                GameState gs2 = new GameStateChooseBowler();
-                                gs2.Parent = Parent;
-                                Parent.State.Push(gs2);
+                                GameState nextState = new GameStateChooseBowler();
+                                nextState.Parent = Parent;
+                                Parent.State.Push(nextState);
                             }
                             else
                             {
                                 Parent.State.Clear();
                                 AnimateOut(new RenderCallback(ProcessVisual), delegate ()
                                 {
-                                    GameState gs2 = new GameStateEndOfMatch();
-                                    gs2.Parent = Parent;
-                                    Parent.State.Push(gs2);
+                                    GameState nextState = new GameStateEndOfMatch();
+                                    nextState.Parent = Parent;
+                                    Parent.State.Push(nextState);
                                 });
                             }
                             break;
@@ -311,18 +311,18 @@ namespace Cricket.Main
                         Parent.State.Clear();
                         Parent.NewInning();
                         Parent.State.Clear();
-                        GameState gs2 = new GameStateChooseBowler();
-                        gs2.Parent = Parent;
-                        Parent.State.Push(gs2);
+                        GameState nextState = new GameStateChooseBowler();
+                        nextState.Parent = Parent;
+                        Parent.State.Push(nextState);
                     }
                     else
                     {
                         Parent.State.Clear();
                         AnimateOut(new RenderCallback(ProcessVisual), delegate ()
                         {
-                            GameState gs2 = new GameStateEndOfMatch();
-                            gs2.Parent = Parent;
-                            Parent.State.Push(gs2);
+                            GameState nextState = new GameStateEndOfMatch();
+                            nextState.Parent = Parent;
+                            Parent.State.Push(nextState);
                         });
                     }
                 }
@@ -350,18 +350,18 @@ namespace Cricket.Main
                         Parent.State.Clear();
                         Parent.NewInning();
                         Parent.State.Clear();
-                        GameState gs2 = new GameStateChooseBowler();
-                        gs2.Parent = Parent;
-                        Parent.State.Push(gs2);
+                        GameState nextState = new GameStateChooseBowler();
+                        nextState.Parent = Parent;
+                        Parent.State.Push(nextState);
                     }
                     else
                     {
                         Parent.State.Clear();
                         AnimateOut(new RenderCallback(ProcessVisual), delegate ()
                         {
-                            GameState gs2 = new GameStateEndOfMatch();
-                            gs2.Parent = Parent;
-                            Parent.State.Push(gs2);
+                            GameState nextState = new GameStateEndOfMatch();
+                            nextState.Parent = Parent;
+                            Parent.State.Push(nextState);
                         });
                     }
                 }

@@ -639,13 +639,13 @@ namespace Cricket.Main {
                     watcher = new EaseWatcher(-50, 150, 1.5f, 40f, 80f, 1, 15);
                 }
 
-                IsoModel md3 = new IsoModel();
-                md3.LoadOBJ("models" + Game.PATH_SEPARATOR + "misc" + Game.PATH_SEPARATOR + "trophy.obj", "");
-                md3 = md3.Triangulate(0.001f);
-                md3.Scale(0.0001f, 0.0001f, 0.0001f);
-                md3.Fix();
-                md3.Center(null);
-                trophy = new global::Resources.Models.AnimatedModel(md3, false);
+                IsoModel trophyModel = new IsoModel();
+                trophyModel.LoadOBJ("models" + Game.PATH_SEPARATOR + "misc" + Game.PATH_SEPARATOR + "trophy.obj", "");
+                trophyModel = trophyModel.Triangulate(0.001f);
+                trophyModel.Scale(0.0001f, 0.0001f, 0.0001f);
+                trophyModel.Fix();
+                trophyModel.Center(null);
+                trophy = new global::Resources.Models.AnimatedModel(trophyModel, false);
 
                 trophy.SetColour(Colour.TrophyGold);
             }
@@ -1066,9 +1066,9 @@ namespace Cricket.Main {
                             });
                             break;
                         case Codes.CODE_QUIT:
-                            GameState gs1 = new GameStateDialog("WARNING!", "Are you sure you want to quit your game?", new GameStateDialog.ProcessFunction(this.ProcessQuit), new GameStateDialog.ProcessFunction(this.ProcessNone), true);
-                            gs1.Parent = Parent;
-                            Parent.State.Push(gs1);
+                            GameState quitDialog = new GameStateDialog("WARNING!", "Are you sure you want to quit your game?", new GameStateDialog.ProcessFunction(this.ProcessQuit), new GameStateDialog.ProcessFunction(this.ProcessNone), true);
+                            quitDialog.Parent = Parent;
+                            Parent.State.Push(quitDialog);
                             break;
 
                         case Codes.CODE_LEFT:
@@ -1098,14 +1098,14 @@ namespace Cricket.Main {
                             CreateMenu();
                             break;
                         case Codes.CODE_DOWN:
-                            var name3 = Parent.GetPoolName(pool);
+                            var poolName = Parent.GetPoolName(pool);
 
                             var sz = Theme.DefaultFont.Measure("P");
 
                             // Scroll limit: the rows that fit below the standings table. The 113,
                             // 25 and 25 are layout offsets above the results.
                             var endRows = OpenGL.INNER_HEIGHT - 75 - 35;
-                            var top = 113 + Parent.TeamList[name3].Keys.Count * (sz.Height + 5) + 25 + 25;
+                            var top = 113 + Parent.TeamList[poolName].Keys.Count * (sz.Height + 5) + 25 + 25;
 
                             var indexes = (endRows - top) / (sz.Height + 5);
 
@@ -1160,9 +1160,9 @@ namespace Cricket.Main {
                             Simulate();
                             break;
                         case 9999:
-                            GameState gs2 = new GameStateDialog("WARNING!", "Are you sure you want to simulate the league?", new GameStateDialog.ProcessFunction(this.ProcessSimLeague), new GameStateDialog.ProcessFunction(this.ProcessNone), true);
-                            gs2.Parent = Parent;
-                            Parent.State.Push(gs2);
+                            GameState simulateDialog = new GameStateDialog("WARNING!", "Are you sure you want to simulate the league?", new GameStateDialog.ProcessFunction(this.ProcessSimLeague), new GameStateDialog.ProcessFunction(this.ProcessNone), true);
+                            simulateDialog.Parent = Parent;
+                            Parent.State.Push(simulateDialog);
                             break;
                         case Codes.CODE_SKIP:
                             Skip();
