@@ -337,15 +337,15 @@ namespace Cricket.Main {
                 return;
             }
 
-            GameStateUmpireAnimation ph1=new GameStateUmpireAnimation(ump,null,2);
-            ph1.Parent=Parent;
-            Parent.State.Push(ph1);
+            GameStateUmpireAnimation umpireAnimation=new GameStateUmpireAnimation(ump,null,2);
+            umpireAnimation.Parent=Parent;
+            Parent.State.Push(umpireAnimation);
 
 				Action placeholder=null;
             placeholder=Game.AddModal(delegate () {
-                if(ph1.IsDone) {
+                if(umpireAnimation.IsDone) {
                     Game.RemoveModal(placeholder);
-                    if(Parent.PeekIntoState==ph1)
+                    if(Parent.PeekIntoState==umpireAnimation)
                         Parent.State.Pop();
                     if(callback!=null)
                         callback();
@@ -356,7 +356,7 @@ namespace Cricket.Main {
                 if(!Parent.quickSim)
                     OpenGL.Clear();
                 try {
-                    ph1.Update(1,1);
+                    umpireAnimation.Update(1,1);
                 } catch (Exception nr) {
                     GameInstance.NOPLn(nr.StackTrace);
                 }

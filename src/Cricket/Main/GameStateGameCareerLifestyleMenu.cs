@@ -76,11 +76,11 @@ namespace Cricket.Main
                         CareerSponsorship cs = Parent.careerSponsorship[i + j];
                         // Completion compares days elapsed since the start with days left until
                         // start plus Duration months.
-                        DateTime d1 = new DateTime(Parent.calendarYear, Parent.calendarMonth, Parent.calendarDay);
-                        TimeSpan d2 = d1.Subtract(cs.Start);
-                        DateTime d3 = cs.Start.AddMonths(cs.Duration);
-                        TimeSpan ts = d3.Subtract(d1);
-                        float completion = 1f - ((float)d2.TotalDays / (float)ts.TotalDays);
+                        DateTime today = new DateTime(Parent.calendarYear, Parent.calendarMonth, Parent.calendarDay);
+                        TimeSpan elapsed = today.Subtract(cs.Start);
+                        DateTime end = cs.Start.AddMonths(cs.Duration);
+                        TimeSpan remaining = end.Subtract(today);
+                        float completion = 1f - ((float)elapsed.TotalDays / (float)remaining.TotalDays);
 
                         a = Parent.careerSponsorship[i + j].Name + "||" + RegionalDescriptionManager.Instance.currency[pd.Nationality][0]?.ToString() + Strings.FormatMoney((int)(Parent.careerSponsorship[i + j].Amount * (float)RegionalDescriptionManager.Instance.currency[pd.Nationality][1]));
                         _option.Add(new MenuOption(60, oy, OpenGL.INNER_WIDTH - 60, oy + UICore.ROW_HEIGHT, a, -1) { forceFont = Theme.DefaultFont, forceNoHighlight = true, overrideBackground = System.Drawing.Color.SlateGray, overrideColor = System.Drawing.Color.White });

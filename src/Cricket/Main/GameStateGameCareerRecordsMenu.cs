@@ -247,21 +247,21 @@ namespace Cricket.Main
 	                            int x1 = xos + xlimit;
 	                            int y1 = y + 5 * (UICore.ROW_HEIGHT + 2)-2;
 
-	                            float[] data1 = d.BattingFormHistory.ContainsKey(mode) ? d.BattingFormHistory[mode].ToArray() : new float[1];
+	                            float[] formHistory = d.BattingFormHistory.ContainsKey(mode) ? d.BattingFormHistory[mode].ToArray() : new float[1];
 	                            // A single point, or the one-element array used when no history
 	                            // exists, cannot draw a line, so no graph is added.
-	                            if (data1.Length > 1)
+	                            if (formHistory.Length > 1)
 	                            {
-	                                string[] xt = new string[data1.Length];
+	                                string[] xt = new string[formHistory.Length];
 	                                string[] yt = new string[5];
 
 	                                float start = float.MaxValue;
 	                                float end = float.MinValue;
-	                                for (int i = 0; i < data1.Length; i++)
+	                                for (int i = 0; i < formHistory.Length; i++)
 	                                {
 	                                    xt[i] = ".";
-	                                    start = Math.Min(start, data1[i]);
-	                                    end = Math.Max(end, data1[i]);
+	                                    start = Math.Min(start, formHistory[i]);
+	                                    end = Math.Max(end, formHistory[i]);
 	                                }
 
 	                                // This pads the range by 20% on each side so the line does not
@@ -279,7 +279,7 @@ namespace Cricket.Main
 	                                    yt[i] = (start + (end - start) / ((float)yt.Length) * i).ToString("f3");
 	                                }
 
-	                                _option.Add(new MenuLineGraph(xos, y, x1, y1, "PERFORMANCE INDICATOR", data1, start, end, xt, yt));
+	                                _option.Add(new MenuLineGraph(xos, y, x1, y1, "PERFORMANCE INDICATOR", formHistory, start, end, xt, yt));
 
 	                                graphSet = true;
 	                                graphPad = 5 * UICore.ROW_HEIGHT + 2 - 2;
@@ -292,19 +292,19 @@ namespace Cricket.Main
 								xos += xlimit + 45;
 	                            int x1 = xos + xlimit;
 	                            int y1 = y;
-	                            float[] data1 = d.BattingFormHistory.ContainsKey(mode) ? d.BattingFormHistory[mode].ToArray () : new float[1];
-	                            if (data1.Length > 1)
+	                            float[] formHistory = d.BattingFormHistory.ContainsKey(mode) ? d.BattingFormHistory[mode].ToArray () : new float[1];
+	                            if (formHistory.Length > 1)
 	                            {
-	                                string[] xt = new string[data1.Length];
+	                                string[] xt = new string[formHistory.Length];
 	                                string[] yt = new string[5];
 
 									float start = float.MaxValue;
 									float end = float.MinValue;
-									for(int i = 0; i < data1.Length; i++)
+									for(int i = 0; i < formHistory.Length; i++)
 									{
 										xt[i] = ".";
-										start = Math.Min(start, data1[i]);
-										end = Math.Max(end, data1[i]);
+										start = Math.Min(start, formHistory[i]);
+										end = Math.Max(end, formHistory[i]);
 									}
 
 									end += (end - start) * 0.2f;
@@ -316,7 +316,7 @@ namespace Cricket.Main
 										yt[i] = (end + (start - end) / ((float)yt.Length) * i).ToString("f3");
 									}
 
-									_option.Add(new MenuLineGraph(xos, tempY, x1, y1, "PERFORMANCE INDICATOR", data1, start, end, xt, yt));
+									_option.Add(new MenuLineGraph(xos, tempY, x1, y1, "PERFORMANCE INDICATOR", formHistory, start, end, xt, yt));
 									y += 20;
 								}
 							}
@@ -385,19 +385,19 @@ namespace Cricket.Main
 	                        int x1 = xos + xlimit;
 	                        int y1 = y + 5 * (UICore.ROW_HEIGHT + 2) - 2;
 
-	                        float[] data1 = d.BowlingFormHistory.ContainsKey(mode) ? d.BowlingFormHistory[mode].ToArray() : new float[1];
-							if (data1.Length > 1)
+	                        float[] formHistory = d.BowlingFormHistory.ContainsKey(mode) ? d.BowlingFormHistory[mode].ToArray() : new float[1];
+							if (formHistory.Length > 1)
 							{
-								string[] xt = new string[data1.Length];
+								string[] xt = new string[formHistory.Length];
 								string[] yt = new string[5];
 
 								float start = float.MaxValue;
 								float end = float.MinValue;
-								for(int i = 0; i < data1.Length; i++)
+								for(int i = 0; i < formHistory.Length; i++)
 								{
 									xt[i] = ".";
-									start = Math.Min(start, data1[i]);
-									end = Math.Max(end, data1[i]);
+									start = Math.Min(start, formHistory[i]);
+									end = Math.Max(end, formHistory[i]);
 								}
 
 								end += (end - start) * 0.2f;
@@ -408,7 +408,7 @@ namespace Cricket.Main
 									yt[i] = (start + (end - start) / ((float)yt.Length) * i).ToString("f3");
 								}
 
-								_option.Add(new MenuLineGraph(xos, y, x1, y1, "PERFORMANCE INDICATOR", data1, start, end, xt, yt));
+								_option.Add(new MenuLineGraph(xos, y, x1, y1, "PERFORMANCE INDICATOR", formHistory, start, end, xt, yt));
 
 								graphSet = true;
 								graphPad = 5 * UICore.ROW_HEIGHT + 2 - 2;
@@ -419,19 +419,19 @@ namespace Cricket.Main
 	                        xos += xlimit + 45;
 	                        int x1 = xos + xlimit;
 	                        int y1 = y;
-	                        float[] data1 = d.BowlingFormHistory.ContainsKey(mode) ? d.BowlingFormHistory[mode].ToArray() : new float[1];
-							if (data1.Length > 1)
+	                        float[] formHistory = d.BowlingFormHistory.ContainsKey(mode) ? d.BowlingFormHistory[mode].ToArray() : new float[1];
+							if (formHistory.Length > 1)
 							{
-								string[] xt = new string[data1.Length];
+								string[] xt = new string[formHistory.Length];
 								string[] yt = new string[5];
 
 								float start = float.MaxValue;
 								float end = float.MinValue;
-								for(int i = 0; i < data1.Length; i++)
+								for(int i = 0; i < formHistory.Length; i++)
 								{
 									xt[i] = ".";
-									start = Math.Min(start, data1[i]);
-									end = Math.Max(end, data1[i]);
+									start = Math.Min(start, formHistory[i]);
+									end = Math.Max(end, formHistory[i]);
 								}
 
 								end += (end - start) * 0.2f;
@@ -442,7 +442,7 @@ namespace Cricket.Main
 									yt[i] = (end + (start - end) / ((float)yt.Length) * i).ToString("f3");
 								}
 
-								_option.Add(new MenuLineGraph(xos, tempY, x1, y1, "PERFORMANCE INDICATOR", data1, start, end, xt, yt));
+								_option.Add(new MenuLineGraph(xos, tempY, x1, y1, "PERFORMANCE INDICATOR", formHistory, start, end, xt, yt));
 								y += 20;
 							}
 						}
@@ -466,15 +466,15 @@ namespace Cricket.Main
 			if (valid.Count > 0)
 			{
 				int xlimit = 150;
-				int x0 = (_option [0] as MenuListValueColumns).ColumnStart;
-				_option.Insert (0, new MenuOption (x0, yo, x0+xlimit, yo + 25, "RUNS", -1, true){ overrideColor = Color.DarkSlateGray});
+				int columnX = (_option [0] as MenuListValueColumns).ColumnStart;
+				_option.Insert (0, new MenuOption (columnX, yo, columnX+xlimit, yo + 25, "RUNS", -1, true){ overrideColor = Color.DarkSlateGray});
 
-				x0 = (_option[1] as MenuListValueColumns).GetColumnStart(1);
+				columnX = (_option[1] as MenuListValueColumns).GetColumnStart(1);
 
-				_option.Insert (1, new MenuOption (x0, yo, x0+xlimit, yo + 25, "WKT", -1, true){ overrideColor = Color.DarkSlateGray});
+				_option.Insert (1, new MenuOption (columnX, yo, columnX+xlimit, yo + 25, "WKT", -1, true){ overrideColor = Color.DarkSlateGray});
 
-				x0 = (_option[2] as MenuListValueColumns).GetColumnStart(2);
-				_option.Insert (2, new MenuOption (x0, yo, x0+xlimit, yo + 25, "DIFF", -1, true){ overrideColor = Color.DarkSlateGray});
+				columnX = (_option[2] as MenuListValueColumns).GetColumnStart(2);
+				_option.Insert (2, new MenuOption (columnX, yo, columnX+xlimit, yo + 25, "DIFF", -1, true){ overrideColor = Color.DarkSlateGray});
 			}
 
             // The base setup runs after the list is built. This class's own SetupStats override is

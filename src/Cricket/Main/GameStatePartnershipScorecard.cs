@@ -363,24 +363,24 @@ namespace Cricket.Main
 			GL.Translate (0, -5, 0);
 
 			GL.Disable (All.Blend);
-			string q2 = "OVERS " + Parent.InningStatistics[iIdx].Summary (-1);
+			string footerText = "OVERS " + Parent.InningStatistics[iIdx].Summary (-1);
 
 			// Footer boxes are anchored to the bottom edge. The height comes from actDim, which
 			// holds the last runs string measured, or "A" when there are no rows.
-			UICore.DrawWindow (20, OpenGL.INNER_HEIGHT - 15 - actDim.Height, 30 + font.Measure (q2).Width, (OpenGL.INNER_HEIGHT - 10));
+			UICore.DrawWindow (20, OpenGL.INNER_HEIGHT - 15 - actDim.Height, 30 + font.Measure (footerText).Width, (OpenGL.INNER_HEIGHT - 10));
 			OpenGL.SetColour (Color.Yellow);
-			Theme.DefaultFont.Render (25, OpenGL.INNER_HEIGHT - 14, q2, false);
+			Theme.DefaultFont.Render (25, OpenGL.INNER_HEIGHT - 14, footerText, false);
 			
-			q2 = "SCORE " + Parent.InningStatistics[iIdx].Runs + "/" + Parent.InningStatistics[iIdx].Wickets;
+			footerText = "SCORE " + Parent.InningStatistics[iIdx].Runs + "/" + Parent.InningStatistics[iIdx].Wickets;
 
-			UICore.DrawWindow (OpenGL.INNER_WIDTH - 20 - font.Measure (q2).Width-10, OpenGL.INNER_HEIGHT - 15 - actDim.Height, (OpenGL.INNER_WIDTH - 20), (OpenGL.INNER_HEIGHT - 10));
+			UICore.DrawWindow (OpenGL.INNER_WIDTH - 20 - font.Measure (footerText).Width-10, OpenGL.INNER_HEIGHT - 15 - actDim.Height, (OpenGL.INNER_WIDTH - 20), (OpenGL.INNER_HEIGHT - 10));
 			OpenGL.SetColour (Color.Yellow);
-			Theme.DefaultFont.Render (OpenGL.INNER_WIDTH - 20 - font.Measure (q2).Width-5, OpenGL.INNER_HEIGHT - 14, q2, false);
-			q2 = "EXTRAS " + Parent.InningStatistics[iIdx].Extras+" (WD "+Parent.InningStatistics[iIdx].Wides+", NB "+Parent.InningStatistics[iIdx].NoBalls+", B "+Parent.InningStatistics[iIdx].Byes+", LB "+Parent.InningStatistics[iIdx].LegByes+")";
+			Theme.DefaultFont.Render (OpenGL.INNER_WIDTH - 20 - font.Measure (footerText).Width-5, OpenGL.INNER_HEIGHT - 14, footerText, false);
+			footerText = "EXTRAS " + Parent.InningStatistics[iIdx].Extras+" (WD "+Parent.InningStatistics[iIdx].Wides+", NB "+Parent.InningStatistics[iIdx].NoBalls+", B "+Parent.InningStatistics[iIdx].Byes+", LB "+Parent.InningStatistics[iIdx].LegByes+")";
 
-			UICore.DrawWindow ((OpenGL.INNER_WIDTH/2-font.Measure (q2).Width/2) - 5, OpenGL.INNER_HEIGHT - 15 - actDim.Height, (OpenGL.INNER_WIDTH/2+font.Measure (q2).Width/2) + 5, (OpenGL.INNER_HEIGHT - 10));
+			UICore.DrawWindow ((OpenGL.INNER_WIDTH/2-font.Measure (footerText).Width/2) - 5, OpenGL.INNER_HEIGHT - 15 - actDim.Height, (OpenGL.INNER_WIDTH/2+font.Measure (footerText).Width/2) + 5, (OpenGL.INNER_HEIGHT - 10));
 			OpenGL.SetColour (Color.Yellow);
-			Theme.DefaultFont.Render (OpenGL.INNER_WIDTH/2-font.Measure (q2).Width/2, OpenGL.INNER_HEIGHT - 14, q2, false);
+			Theme.DefaultFont.Render (OpenGL.INNER_WIDTH/2-font.Measure (footerText).Width/2, OpenGL.INNER_HEIGHT - 14, footerText, false);
 			
 			// This balances the -5 above so the base, cursor and back button render at the
 			// original offset.

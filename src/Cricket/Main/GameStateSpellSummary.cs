@@ -268,15 +268,15 @@ namespace Cricket.Main
                     OpenGL.SetColour(Color.White);
                     for (int i = 0; i <= max; i++)
                     {
-                        string s2 = "" + i;
+                        string runsLabel = "" + i;
                         if (i > 0)
-                            font.Render(start - 6 - (font.Measure(s2).Width), OpenGL.INNER_HEIGHT - 5 - 50 + font.Measure(s2).Height - i * yd, s2);
+                            font.Render(start - 6 - (font.Measure(runsLabel).Width), OpenGL.INNER_HEIGHT - 5 - 50 + font.Measure(runsLabel).Height - i * yd, runsLabel);
                     }
 
                     for (int i = 0; i < 10; i++)
                     {
-                        string s1 = "" + (i + iIdx3 + 1);
-                        font.Render(start + (int)(xd / 2) - font.Measure(s1).Width / 2 + (int)(i * xd), OpenGL.INNER_HEIGHT - 5 - 50 + 5 + font.Measure(s1).Height, s1);
+                        string overLabel = "" + (i + iIdx3 + 1);
+                        font.Render(start + (int)(xd / 2) - font.Measure(overLabel).Width / 2 + (int)(i * xd), OpenGL.INNER_HEIGHT - 5 - 50 + 5 + font.Measure(overLabel).Height, overLabel);
                     }
 
                     OpenGL.SetColour(Color.White);
