@@ -146,48 +146,48 @@ namespace Cricket.Main
             // Keys are copied into a list first because writing through the dictionary indexer
             // while enumerating Keys would invalidate the enumerator. The same pattern repeats for
             // each statistics table.
-            List<Ball.LineState> keys1 = new List<Ball.LineState>();
+            List<Ball.LineState> lineKeys = new List<Ball.LineState>();
             foreach (Ball.LineState key in stats.StatLine.Keys) {
-                keys1.Add (key);
+                lineKeys.Add (key);
             }
-            foreach (Ball.LineState key in keys1)
+            foreach (Ball.LineState key in lineKeys)
             {
                 // Decays the bowler's per-line history every ball. At skill 1 the factor is 0.99;
                 // at the 0.4 floor it is 0.99 - 0.4 * 0.6 = 0.75, so weaker bowlers forget their
                 // pattern faster.
                 stats.StatLine[key] *= 0.99f - 0.4f * (1f - skill);
             }
-            List<Ball.LengthState> keys2 = new List<Ball.LengthState>();
+            List<Ball.LengthState> lengthKeys = new List<Ball.LengthState>();
             foreach (Ball.LengthState key in stats.StatLength.Keys) {
-                keys2.Add (key);
+                lengthKeys.Add (key);
             }
-            foreach (Ball.LengthState key in keys2)
+            foreach (Ball.LengthState key in lengthKeys)
             {
                 stats.StatLength[key] *= 0.99f - 0.4f * (1f - skill);
             }
-            List<PlayerDescription.BallType> keys3 = new List<PlayerDescription.BallType>();
+            List<PlayerDescription.BallType> ballTypeKeys = new List<PlayerDescription.BallType>();
             foreach (PlayerDescription.BallType key in stats.StatType.Keys) {
-                keys3.Add (key);
+                ballTypeKeys.Add (key);
             }
-            foreach (PlayerDescription.BallType key in keys3)
+            foreach (PlayerDescription.BallType key in ballTypeKeys)
             {
                 stats.StatType[key] *= 0.99f - 0.4f * (1f - skill);
             }
-            List<int> keys4 = new List<int>();
+            List<int> landKeys = new List<int>();
             foreach (int key in stats.StatLand.Keys) {
-                keys4.Add (key);
+                landKeys.Add (key);
             }
-            foreach (int key in keys4)
+            foreach (int key in landKeys)
             {
                 stats.StatLand[key] *= 0.99f - 0.4f * (1f - skill);
             }
-            keys3 = new List<PlayerDescription.BallType>();
+            ballTypeKeys = new List<PlayerDescription.BallType>();
             foreach (PlayerDescription.BallType key in stats.StatSpecial.Keys) {
-                keys3.Add (key);
+                ballTypeKeys.Add (key);
             }
             // StatSpecial is nested by ball type and then landing key, so both levels are
             // snapshotted before scaling.
-            foreach (PlayerDescription.BallType typeKey in keys3)
+            foreach (PlayerDescription.BallType typeKey in ballTypeKeys)
             {
                 List<int> keysA = new List<int>();
                 foreach (int landKey in stats.StatSpecial[typeKey].Keys) {
@@ -401,18 +401,18 @@ namespace Cricket.Main
 
             if (Main.GameObject.TeamManager.Instance.IsCPUBowling(Parent))
             {
-                // Tired CPU bowlers stray sideways. With stamina 7, con2 is 3, and the pull is at
+                // Tired CPU bowlers stray sideways. With stamina 7, fatigue is 3, and the pull is at
                 // most 3 toward the batter's leg side (by hand), offset by up to 2 back.
-                float con2 = (10f - Parent.Bowler.Stamina);
+                float fatigue = (10f - Parent.Bowler.Stamina);
 
-                // Skipped at full stamina (con2 0) and when stamina is 10 or more, which also
+                // Skipped at full stamina (fatigue 0) and when stamina is 10 or more, which also
                 // keeps the modulo divisor above zero.
-                if (con2 < 10 && con2 > 0)
+                if (fatigue < 10 && fatigue > 0)
                 {
                     if (Main.GameObject.PlayerDescriptionManager.Instance.ActiveBatsmanDescription(Parent).BattingHand == PlayerDescription.HandType.Right)
-                        v.X += (float)((-Math.Min(3, r.Next() % con2)) + (r.Next() % Math.Min (3, Math.Max (0, Parent.Bowler.Stamina))));
+                        v.X += (float)((-Math.Min(3, r.Next() % fatigue)) + (r.Next() % Math.Min (3, Math.Max (0, Parent.Bowler.Stamina))));
                     else
-                        v.X += (float)((Math.Min(3, r.Next() % con2)) - (r.Next() % Math.Min (3, Math.Max (0, Parent.Bowler.Stamina))));
+                        v.X += (float)((Math.Min(3, r.Next() % fatigue)) - (r.Next() % Math.Min (3, Math.Max (0, Parent.Bowler.Stamina))));
                 }
             }
 
@@ -1214,11 +1214,11 @@ namespace Cricket.Main
             
             if (bowlerSelected == false)
             {
-                TimeSpan span3 = DateTime.Now.Subtract(start);
+                TimeSpan elapsed = DateTime.Now.Subtract(start);
 
                 // The bowler is confirmed after input, after 500 ms, or at once in simulation. A
                 // true result means the state has already switched.
-                if (SDL.KeyPressed || span3.TotalMilliseconds > 500 || SDL.MouseClicked || Parent.QuickSim == true || Main.GameObject.TeamManager.Instance.IsSimulated(Parent))
+                if (SDL.KeyPressed || elapsed.TotalMilliseconds > 500 || SDL.MouseClicked || Parent.QuickSim == true || Main.GameObject.TeamManager.Instance.IsSimulated(Parent))
                 {
                     if (ConfirmBowler(ms))
                         return;

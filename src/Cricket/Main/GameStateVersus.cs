@@ -559,14 +559,14 @@ namespace Cricket.Main
 					// spaced 65 apart. The BATTING, BOWLING and FIELDING labels below use the same
 					// layout.
 					int pad = OpenGL.INNER_HEIGHT * 3 / 4 - 95 - 40;
-					Size s = font.Measure("" + (int)((float)t1v[0] * 100.0f));
-					t1s.Add(new MenuSlider(OpenGL.INNER_WIDTH / 4 - 130, pad, OpenGL.INNER_WIDTH / 4 + 130, pad + 60, 0.0f, 1.0f, t1v[0], 0.0f, "", "" + (int)((float)t1v[0] * 100.0f), c1, false, false, false));
+					Size s = font.Measure("" + (int)(t1v[0] * 100.0f));
+					t1s.Add(new MenuSlider(OpenGL.INNER_WIDTH / 4 - 130, pad, OpenGL.INNER_WIDTH / 4 + 130, pad + 60, 0.0f, 1.0f, t1v[0], 0.0f, "", "" + (int)(t1v[0] * 100.0f), c1, false, false, false));
 					
 					pad += 65;
-					t1s.Add(new MenuSlider(OpenGL.INNER_WIDTH / 4 - 130, pad, OpenGL.INNER_WIDTH / 4 + 130, pad + 60, 0.0f, 1.0f, t1v[1], 0.0f, "", "" + (int)((float)t1v[1] * 100.0f), c1, false, false, false));
+					t1s.Add(new MenuSlider(OpenGL.INNER_WIDTH / 4 - 130, pad, OpenGL.INNER_WIDTH / 4 + 130, pad + 60, 0.0f, 1.0f, t1v[1], 0.0f, "", "" + (int)(t1v[1] * 100.0f), c1, false, false, false));
 					
 					pad += 65;
-					t1s.Add(new MenuSlider(OpenGL.INNER_WIDTH / 4 - 130, pad, OpenGL.INNER_WIDTH / 4 + 130, pad + 60, 0.0f, 1.0f, t1v[2], 0.0f, "", "" + (int)((float)t1v[2] * 100.0f), c1, false, false, false));
+					t1s.Add(new MenuSlider(OpenGL.INNER_WIDTH / 4 - 130, pad, OpenGL.INNER_WIDTH / 4 + 130, pad + 60, 0.0f, 1.0f, t1v[2], 0.0f, "", "" + (int)(t1v[2] * 100.0f), c1, false, false, false));
 				}
 				
 				if(t2s.Count == 0)
@@ -575,13 +575,13 @@ namespace Cricket.Main
 					Colour c2 = SpritesheetManager.Instance.GetSpriteSheet(@"flags").Sprites[@"flags"].Animations[TeamManager.Instance.TeamList[t2].Animation].Frames[0].DominantColour.Multiply(1.25f);
 					
 					int pad = OpenGL.INNER_HEIGHT * 3 / 4 - 95 - 40;
-					t2s.Add(new MenuSlider(OpenGL.INNER_WIDTH * 3 / 4 - 130, pad, OpenGL.INNER_WIDTH * 3 / 4 + 130, pad + 60, 0.0f, 1.0f, t2v[0], 0.0f, "", "" + (int)((float)t2v[0] * 100.0f), c1, false, false, false));
+					t2s.Add(new MenuSlider(OpenGL.INNER_WIDTH * 3 / 4 - 130, pad, OpenGL.INNER_WIDTH * 3 / 4 + 130, pad + 60, 0.0f, 1.0f, t2v[0], 0.0f, "", "" + (int)(t2v[0] * 100.0f), c1, false, false, false));
 					
 					pad += 65;
-					t2s.Add(new MenuSlider(OpenGL.INNER_WIDTH * 3 / 4 - 130, pad, OpenGL.INNER_WIDTH * 3 / 4 + 130, pad + 60, 0.0f, 1.0f, t2v[1], 0.0f, "", "" + (int)((float)t2v[1] * 100.0f), c1, false, false, false));
+					t2s.Add(new MenuSlider(OpenGL.INNER_WIDTH * 3 / 4 - 130, pad, OpenGL.INNER_WIDTH * 3 / 4 + 130, pad + 60, 0.0f, 1.0f, t2v[1], 0.0f, "", "" + (int)(t2v[1] * 100.0f), c1, false, false, false));
 					
 					pad += 65;
-					t2s.Add(new MenuSlider(OpenGL.INNER_WIDTH * 3 / 4 - 130, pad, OpenGL.INNER_WIDTH * 3 / 4 + 130, pad + 60, 0.0f, 1.0f, t2v[2], 0.0f, "", "" + (int)((float)t2v[2] * 100.0f), c1, false, false, false));
+					t2s.Add(new MenuSlider(OpenGL.INNER_WIDTH * 3 / 4 - 130, pad, OpenGL.INNER_WIDTH * 3 / 4 + 130, pad + 60, 0.0f, 1.0f, t2v[2], 0.0f, "", "" + (int)(t2v[2] * 100.0f), c1, false, false, false));
 				}
 				
 				if(stage >= 2)

@@ -112,10 +112,10 @@ namespace Cricket.Main
 			int lunch = (int)Cricket.Main.GameObject.TimeManager.Instance.StartingTime("") + 7200;
 
 			// Tea is lunch plus a 30-minute interval plus 2 hours, i.e. start + 16200 s.
-			int tea = (int)((int)lunch + (3600f / 2) + 7200);
+			int tea = (int)(lunch + (3600f / 2) + 7200);
 
 			// Close of play is tea plus a 15-minute interval plus 2 hours, i.e. start + 24300 s.
-			int end_day = (int)((int)tea + (3600f / 4) + 7200);
+			int end_day = (int)(tea + (3600f / 4) + 7200);
 
 			if (this.Parent.InningBreak < 1 && end >= lunch)
 			{
