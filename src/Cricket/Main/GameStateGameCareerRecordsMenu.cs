@@ -89,7 +89,7 @@ namespace Cricket.Main
 						best = d.MostWickets > 0 ? d.MostWickets+"/"+d.MostRuns : "-";
 						stat_bowlingAve = d.BowlingAverage;
 						stat_bowlingEcon = d.BowlingEconomy;
-						stat_bowlingSR = d.StrikeRate2;
+						stat_bowlingSR = d.BowlingStrikeRate;
 						fw = mode == GameInstance.GameMode.Test ? d.FiveWicketHauls : d.FourWicketHauls;
 						tw = mode == GameInstance.GameMode.Test ? d.TenWicketHauls : d.FiveWicketHauls;
 					}

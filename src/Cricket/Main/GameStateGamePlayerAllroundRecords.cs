@@ -106,7 +106,7 @@ namespace Cricket.Main
                     best = desc.MostWickets > 0 ? desc.MostWickets.ToString() + "/" + desc.MostRuns.ToString() : "-";
                     ave = desc.BowlingAverage;
                     econ = desc.BowlingEconomy;
-                    sr = desc.StrikeRate2;
+                    sr = desc.BowlingStrikeRate;
                     fwh = this.Parent.Mode == GameInstance.GameMode.Test ? desc.FiveWicketHauls : desc.FourWicketHauls;
                     twh = this.Parent.Mode == GameInstance.GameMode.Test ? desc.TenWicketHauls : desc.FiveWicketHauls;
                 }

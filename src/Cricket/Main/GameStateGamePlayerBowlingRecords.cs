@@ -106,7 +106,7 @@ namespace Cricket.Main
 					bBowl = pd.MostWickets > 0 ? pd.MostWickets.ToString () + "/" + pd.MostRuns.ToString () : "-";
 					ave = pd.BowlingAverage;
 					econ = pd.BowlingEconomy;
-					strike = pd.StrikeRate2;
+					strike = pd.BowlingStrikeRate;
 					
 					hw1 = (Parent.Mode == GameInstance.GameMode.Test) ? pd.FiveWicketHauls : pd.FourWicketHauls;
 					hw2 = (Parent.Mode == GameInstance.GameMode.Test) ? pd.TenWicketHauls : pd.FiveWicketHauls;

@@ -1226,8 +1226,8 @@ namespace Cricket.Main
 								else
 									defaultFont.Render(posOffsetX + batPosNameSize + battingBoxSizeLeft * 2, 75 + (int)(rowNum * (lineheight + 5f)) - size.Height / 2, "-");
 								defaultFont.Render(posOffsetX + batPosNameSize + battingBoxSizeLeft * 3, 75 + (int)(rowNum * (lineheight + 5f)) - size.Height / 2, PlayerDescriptionManager.Instance.List[p].RPO.ToString("f2"));
-								if (PlayerDescriptionManager.Instance.List[p].StrikeRate2 >= 0)
-									defaultFont.Render(posOffsetX + batPosNameSize + battingBoxSizeLeft * 4, 75 + (int)(rowNum * (lineheight + 5f)) - size.Height / 2, PlayerDescriptionManager.Instance.List[p].StrikeRate2.ToString("f2"));
+								if (PlayerDescriptionManager.Instance.List[p].BowlingStrikeRate >= 0)
+									defaultFont.Render(posOffsetX + batPosNameSize + battingBoxSizeLeft * 4, 75 + (int)(rowNum * (lineheight + 5f)) - size.Height / 2, PlayerDescriptionManager.Instance.List[p].BowlingStrikeRate.ToString("f2"));
 								else
 									defaultFont.Render(posOffsetX + batPosNameSize + battingBoxSizeLeft * 4, 75 + (int)(rowNum * (lineheight + 5f)) - size.Height / 2, "-");
 								if (Parent.Mode == GameInstance.GameMode.Test)

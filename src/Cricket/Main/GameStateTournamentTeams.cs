@@ -482,8 +482,8 @@ namespace Cricket.Main {
 							sw.Write("," + PlayerDescriptionManager.Instance.List[q].RPO.ToString("f1"));
 
 
-							if (PlayerDescriptionManager.Instance.List[q].StrikeRate2 >= 0)
-								sw.Write("," + ((int)PlayerDescriptionManager.Instance.List[q].StrikeRate2).ToString());
+							if (PlayerDescriptionManager.Instance.List[q].BowlingStrikeRate >= 0)
+								sw.Write("," + ((int)PlayerDescriptionManager.Instance.List[q].BowlingStrikeRate).ToString());
 							else
 								sw.Write(",-");
 

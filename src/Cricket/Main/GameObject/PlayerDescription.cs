@@ -881,7 +881,7 @@ namespace Cricket.Main.GameObject
 			}
 		}
 
-		public float StrikeRate2
+		public float BowlingStrikeRate
 		{
 			get
 			{
