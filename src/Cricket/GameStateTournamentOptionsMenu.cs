@@ -31,12 +31,12 @@ namespace Cricket
                 // in career mode, 3 otherwise, minus 1 when the tournament is done, because those
                 // are the conditional buttons. For example, career with the tournament unfinished
                 // gives 4 gaps plus one button height, which is 5 buttons.
-                int y = 20 + (global::Utility.Graphics.OpenGL.INNER_HEIGHT - 20) / 2 - ((UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING) * ((Parent.IsCareer ? 4 : 3) + (Parent.IsTouramentDone ? -1 : 0)) + UI.UICore.BUTTON_HEIGHT) / 2;
+                int y = 20 + (global::Utility.Graphics.OpenGL.INNER_HEIGHT - 20) / 2 - ((UI.UICore.BUTTON_HEIGHT + UI.UICore.BUTTON_PADDING) * ((Parent.IsCareer ? 4 : 3) + (Parent.IsTournamentDone ? -1 : 0)) + UI.UICore.BUTTON_HEIGHT) / 2;
 
 
                 // FIXTURES is left out once the tournament is done. The row count in the offset
                 // above has to change whenever a button is added or removed here.
-                if (!Parent.IsTouramentDone)
+                if (!Parent.IsTournamentDone)
                 {
                     // The option ids (1 to 5) are what ProcessInput switches on. They stay fixed
                     // even when buttons are hidden, so the list position is not the id.

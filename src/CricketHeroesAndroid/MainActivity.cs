@@ -299,7 +299,7 @@ namespace CricketHeroesAndroid
 			
 			if (instance != null)
 			{
-				if (!instance.IsTournament || (instance.IsTournament && !instance.IsTouramentDone))
+				if (!instance.IsTournament || (instance.IsTournament && !instance.IsTournamentDone))
 				{
 					if ((instance.IsCareer && instance.State.Count > 0 && instance.careerFTPTeams != null) ||
 						(!instance.IsCareer && instance.Bowler != null && instance.Bowler.Name != "Player" && instance.InningStatistics != null && instance.InningNumber < instance.InningStatistics.Length && instance.InningStatistics[instance.InningNumber] != null))

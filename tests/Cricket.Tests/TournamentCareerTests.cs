@@ -229,13 +229,13 @@ namespace Cricket.Tests
 
             // The last league fixture played, the final pairs first against second.
             Assert.Equal("Final", g.DomesticStage);
-            Assert.False(g.IsTouramentDone);
+            Assert.False(g.IsTournamentDone);
             TournamentFixture final = g.TournamentFixtures["F"].Single();
             Assert.Equal(new[] { t[0], t[2] }.OrderBy(x => x), new[] { final.Team1, final.Team2 }.OrderBy(x => x));
 
             PlayPool(g, "F", t[2]);
             g.CheckDone("F");
-            Assert.True(g.IsTouramentDone);
+            Assert.True(g.IsTournamentDone);
         }
 
         [Fact]

@@ -99,7 +99,7 @@ namespace Cricket.Tests
             int simulated = 0;
             Assert.True(run.Until(() =>
             {
-                if (run.Top is GameStateTournamentView && !g.SimulateUntilGame && Game.Loader.Count == 0 && Game.Modal.Count == 0 && !g.IsTouramentDone)
+                if (run.Top is GameStateTournamentView && !g.SimulateUntilGame && Game.Loader.Count == 0 && Game.Modal.Count == 0 && !g.IsTournamentDone)
                     run.TapSettled(880, 24);
                 // The player's side still names its eleven and, winning the toss, bats or bowls.
                 if (run.Top is GameStateLineupSelection)
@@ -118,7 +118,7 @@ namespace Cricket.Tests
                 }
                 // A NEXT tapped while the final was being simulated waits for the hub, which then
                 // leaves the finished tournament for the main menu.
-                return g.IsTouramentDone && g.TournamentResult.Count == 3 && (run.Top is GameStateTournamentView || run.Top is GameStateMainMenu);
+                return g.IsTournamentDone && g.TournamentResult.Count == 3 && (run.Top is GameStateTournamentView || run.Top is GameStateMainMenu);
             }, 600000), "the tournament stopped on " + run.Top);
 
             // The pool winners met in the final, whose winner heads its table; each match kept both scorecards.

@@ -29,7 +29,7 @@ namespace Cricket.Main
                     if( TeamManager.Instance.TeamList[pd.Nationality].Players.Contains(Parent.FindCareerPlayer()) )
                         TeamManager.Instance.TeamList[pd.Nationality].Players.Remove(Parent.FindCareerPlayer());
 
-                    Parent.IsTouramentDone = false;
+                    Parent.IsTournamentDone = false;
                     Parent.toNational = false;
 
                     Parent.backup.Restore(Parent);
@@ -734,7 +734,7 @@ namespace Cricket.Main
 
           if( stage == domesticStage ) // Finished
           {
-            IsTouramentDone = true;
+            IsTournamentDone = true;
             return;
           }
 

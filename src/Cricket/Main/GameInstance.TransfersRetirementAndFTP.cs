@@ -778,7 +778,7 @@ namespace Cricket.Main
             seriesTeams.Add(careerFTPTeams[ftpIndex].Split(',')[0]);
             seriesTeams.Add(careerFTPTeams[ftpIndex].Split(',')[1]);
 
-            IsTouramentDone = false;
+            IsTournamentDone = false;
             SimulateUntilGame = false;
             SimulateUntilNextFormat = false;
 

@@ -392,7 +392,7 @@ namespace Cricket.Main
             p.knockoutStage = this.knockoutStage;
             p.bestOf = this.bestOf;
             p.SquadSize = this.SquadSize;
-            p.IsTouramentDone = false;
+            p.IsTournamentDone = false;
             p.prevTeams = this.prevTeams;
             p.teams = this.teams;
             p.fixture = this.fixture;
@@ -1747,7 +1747,7 @@ namespace Cricket.Main
             }
         }
 
-        public bool IsTouramentDone
+        public bool IsTournamentDone
         {
             get
             {

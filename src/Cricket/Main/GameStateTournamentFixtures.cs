@@ -77,7 +77,7 @@ namespace Cricket.Main
         height += UICore.BUTTON_HEIGHT + 5;
       }
 
-      if (!Parent.IsTouramentDone)
+      if (!Parent.IsTournamentDone)
       {
         // Outside career mode the time value is never shown, so the current date is only a
         // placeholder.

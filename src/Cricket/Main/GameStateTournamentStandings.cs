@@ -80,7 +80,7 @@ namespace Cricket.Main
 			#endregion
 
 			// Continue
-			if (Parent.IsTouramentDone == false)
+			if (Parent.IsTournamentDone == false)
 			{
 				#region Pool/Tournament 'Next' option
 
@@ -536,7 +536,7 @@ namespace Cricket.Main
 				// When no pool has a playable fixture, which includes fixtures still waiting on
 				// placeholder results, and no child instance is running, the next game is started
 				// automatically instead of handling input.
-				if (Parent.IsSeries == false && Parent.IsTouramentDone == false && gameOver == true && Parent.Child.Count == 0)
+				if (Parent.IsSeries == false && Parent.IsTournamentDone == false && gameOver == true && Parent.Child.Count == 0)
 				{
 					Parent.StartNextGame(Parent, Parent.GetPoolName(Parent.FindFirstPool()), 1, false);
 					CreateMenu();
@@ -774,7 +774,7 @@ namespace Cricket.Main
 			get
 			{
 				// AFTER finals have been played - not before the tournament has started
-				if(Parent.IsTouramentDone == true)
+				if(Parent.IsTournamentDone == true)
                 {
 					if (Parent.IsCareer == true)
 					{

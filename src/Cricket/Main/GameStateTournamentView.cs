@@ -127,7 +127,7 @@ namespace Cricket.Main {
                     TeamManager.Instance.TeamList[player.Nationality].Players.Remove(Parent.FindCareerPlayer());
                 }
 
-                Parent.IsTouramentDone = false;
+                Parent.IsTournamentDone = false;
                 Parent.toNational = false;
                 Parent.backup.Restore(Parent);
             }
@@ -172,7 +172,7 @@ namespace Cricket.Main {
         }
 
         public void CheckLocalTransfer() {
-            if (Parent.IsTouramentDone && Parent.IsCareer && !Parent.isManager && GameInstance.IsRegistered) {
+            if (Parent.IsTournamentDone && Parent.IsCareer && !Parent.isManager && GameInstance.IsRegistered) {
                 var mode = Parent.Mode;
                 // A horizontal transfer is offered only when no vertical transfer was offered
                 // (result below 1). Both continue to the next series through the callback.
@@ -195,7 +195,7 @@ namespace Cricket.Main {
                 y += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
             }
 
-            if (!Parent.IsTouramentDone) {
+            if (!Parent.IsTournamentDone) {
                 _pullout.Add(new MenuOption(0, y, UICore.BUTTON_WIDTH, y + UICore.BUTTON_HEIGHT, "FIXTURES", Codes.CODE_FIXTURES, false));
                 y += UICore.BUTTON_HEIGHT + UICore.BUTTON_PADDING;
             }
@@ -240,7 +240,7 @@ namespace Cricket.Main {
                 }
             }
             
-            if (!Parent.IsTouramentDone) {
+            if (!Parent.IsTournamentDone) {
                 // The career player is added to the national list for display while on national
                 // duty, since ProcessInput removes them again once no FTP game remains.
                 if (Parent.IsCareer & Parent.toNational && !Parent.isManager) {
@@ -712,7 +712,7 @@ namespace Cricket.Main {
 
             // Auto-save is a one-shot flag, skipped while bulk simulating or after the tournament
             // ends.
-            if (GameInstance.autoSave && !Parent.SimulateUntilGame && !Parent.IsTouramentDone) {
+            if (GameInstance.autoSave && !Parent.SimulateUntilGame && !Parent.IsTournamentDone) {
                 Parent.AutoSave(false);
                 GameInstance.autoSave = false;
             }
@@ -724,7 +724,7 @@ namespace Cricket.Main {
                     TeamManager.Instance.TeamList[team].Players.Remove(career);
                 }
 
-                Parent.IsTouramentDone = false;
+                Parent.IsTournamentDone = false;
                 Parent.toNational = false;
                 Parent.backup.Restore(Parent);
             }
@@ -978,7 +978,7 @@ namespace Cricket.Main {
                 }
                 // With no fixtures left in any pool, the next stage is started from the first
                 // pool, except for a series or a finished tournament.
-                if (!Parent.IsSeries && !Parent.IsTouramentDone && done && Parent.Child.Count == 0) {
+                if (!Parent.IsSeries && !Parent.IsTournamentDone && done && Parent.Child.Count == 0) {
                     Parent.StartNextGame(Parent, Parent.GetPoolName(Parent.FindFirstPool()));
                     CreateMenu();
                     return;
@@ -1168,7 +1168,7 @@ namespace Cricket.Main {
                             Skip();
                             break;
                         case Codes.CODE_ADVICE:
-                            if (Parent.IsTouramentDone && Parent.IsCareer && !Parent.isManager) {
+                            if (Parent.IsTournamentDone && Parent.IsCareer && !Parent.isManager) {
                                 if (!Parent.toNational) {
                                     CheckLocalTransfer();
                                 }
@@ -1578,7 +1578,7 @@ namespace Cricket.Main {
         public bool ShowDone {
             get {
                 // Back replaces Menu only when a non-career tournament is finished.
-                return Parent.IsTouramentDone == false ? false : !Parent.IsCareer;
+                return Parent.IsTournamentDone == false ? false : !Parent.IsCareer;
             }
         }
 
@@ -1625,7 +1625,7 @@ namespace Cricket.Main {
         }
 
         public void ShowNext() {
-            if (Parent.IsTouramentDone) {
+            if (Parent.IsTournamentDone) {
                 if (Parent.IsCareer) {
                     if (!Parent.toNational) {
                         CheckLocalTransfer();
@@ -1822,7 +1822,7 @@ namespace Cricket.Main {
                 name = Parent.GetPoolName(pool);
             }
 
-            if (Parent.IsTouramentDone) {
+            if (Parent.IsTournamentDone) {
                 LoadTrophyModel();
                 // The trophy eases in from the watcher and starts spinning only once the ease has
                 // finished. rotation grows 0.01 per millisecond.

@@ -681,7 +681,7 @@ namespace Cricket.Main
             p.knockoutStage = knockoutStage;
             p.bestOf = bestOf;
             p.SquadSize = SquadSize;
-            p.IsTouramentDone = false;
+            p.IsTournamentDone = false;
             // These collections are rebuilt even when the snapshot's field is null, so p ends up
             // with empty collections rather than null ones.
             p.prevTeams = new SortedDictionary<string, SortedDictionary<string, SortedDictionary<string, TournamentTeam>>>();
@@ -859,7 +859,7 @@ namespace Cricket.Main
             // Requires p.currentFixture to be non-null, or this line throws.
             currentFixture = p.currentFixture.Copy();
             tournamentWinner = p.TournamentWinner;
-            isTournamentDone = p.IsTouramentDone;
+            isTournamentDone = p.IsTournamentDone;
             domesticLeague = p.DomesticLeague;
             domesticStage = p.DomesticStage;
             domesticPool = p.DomesticPool;
