@@ -46,8 +46,8 @@ namespace Cricket.Main.Auxiliary
 		public int AttackCount;
 		public int InterceptCheckCount;
 		public int SprintDown;
-		public int _roIdx = -1;
-		public string _ro;
+		public int runoutBatsmanIndex = -1;
+		public string runoutFielderName;
 		public float appealTime;
 
 		public bool thrown, thrownToKeeper, thrownToBowler, tryRunout, readjust, sch, landed, ignoreBound;

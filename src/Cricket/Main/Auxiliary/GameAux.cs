@@ -1141,7 +1141,7 @@ namespace Cricket.Main.Auxiliary
 		{
 			if (fieldingAI.checkRunOut) return;
 			fieldingAI.checkRunOut = true;
-			fieldingAI._ro = ro; fieldingAI._roIdx = index;
+			fieldingAI.runoutFielderName = ro; fieldingAI.runoutBatsmanIndex = index;
 		}
 		public void WicketRunout(BattingAux battingAI, BowlingAux bowlingAI, FieldingAux fieldingAI, string ro, int index, GameStateDeliver caller)
 		{
@@ -1211,7 +1211,7 @@ namespace Cricket.Main.Auxiliary
             
             if (fieldingAI.checkRunOut)
             {
-                WicketRunout(battingAI, bowlingAI, fieldingAI, fieldingAI._ro, fieldingAI._roIdx, caller);
+                WicketRunout(battingAI, bowlingAI, fieldingAI, fieldingAI.runoutFielderName, fieldingAI.runoutBatsmanIndex, caller);
                 return;
             }
             
