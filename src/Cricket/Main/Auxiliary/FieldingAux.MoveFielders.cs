@@ -142,9 +142,9 @@ namespace Cricket.Main.Auxiliary
 					bool doneCalc = false;
 					// Only searches for a best position if some fielder can react, or if a fielder
 					// was triggered by proximity.
-					for (int i = 0; i < fi.Count; i++)
+					for (int i = 0; i < fielderIndices.Count; i++)
 					{
-						if (triggerIndex == i || CanFielderReact(fi[i], fp[i]))
+						if (triggerIndex == i || CanFielderReact(fielderIndices[i], fielderPositions[i]))
 						{
 							doneCalc = true;
 							break;

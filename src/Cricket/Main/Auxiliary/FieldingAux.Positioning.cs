@@ -241,9 +241,9 @@ namespace Cricket.Main.Auxiliary
 			PrepareFieldingCache(battingAux, false, false);
 			ignore.Clear();
 			bool someoneCanReact = false;
-			for (int i = 0; i < fi.Count; i++)
+			for (int i = 0; i < fielderIndices.Count; i++)
 			{
-				if (CanFielderReact(fi[i], fp[i]))
+				if (CanFielderReact(fielderIndices[i], fielderPositions[i]))
 				{
 					someoneCanReact = true;
 					break;

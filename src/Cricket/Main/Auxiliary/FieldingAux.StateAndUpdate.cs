@@ -80,9 +80,9 @@ namespace Cricket.Main.Auxiliary
 		public List<Vector3D> prev = new List<Vector3D>();
 
 		// Fielding cache: index, ground position and speed of every player who may chase.
-		public List<int> fi = new List<int>();
-		public List<Vector3D> fp = new List<Vector3D>();
-		public List<float> fs = new List<float>();
+		public List<int> fielderIndices = new List<int>();
+		public List<Vector3D> fielderPositions = new List<Vector3D>();
+		public List<float> fielderSpeeds = new List<float>();
 		// Predicted ball path (one point per frame) and the ball's velocity at each point.
 		public List<Vector3D> cachedPath = new List<Vector3D>();
 		public List<Vector3D> cachedVel = new List<Vector3D>();
@@ -155,15 +155,15 @@ namespace Cricket.Main.Auxiliary
 		}
 
 		/// <summary>
-		/// Fills fi/fp/fs with the players who may chase: the fielders, then the keeper (9) and the
+		/// Fills fielderIndices/fielderPositions/fielderSpeeds with the players who may chase: the fielders, then the keeper (9) and the
 		/// bowler (10), leaving out the ignore list (unless ignoreNone), dazed players and, unless
 		/// includeDiving, players in a dive. Speeds are per frame before the delta.
 		/// </summary>
 		public void PrepareFieldingCache(BattingAux battingAux, bool ignoreNone, bool includeDiving)
 		{
-			fi.Clear();
-			fp.Clear();
-			fs.Clear();
+			fielderIndices.Clear();
+			fielderPositions.Clear();
+			fielderSpeeds.Clear();
 			float level = 1 + GetAdjustedFielderSpeedForLevel;
 			for (int i = 0; i < 11; i++)
 			{
@@ -178,9 +178,9 @@ namespace Cricket.Main.Auxiliary
 				if (i == 10) speed *= 0.75f;
 				Vector3D pos = player.Position.Copy();
 				pos.Z = 0;
-				fi.Add(i);
-				fp.Add(pos);
-				fs.Add(speed);
+				fielderIndices.Add(i);
+				fielderPositions.Add(pos);
+				fielderSpeeds.Add(speed);
 			}
 		}
 
@@ -189,22 +189,22 @@ namespace Cricket.Main.Auxiliary
 		/// the ball needs). The result is the point with the player index in Z and his frames in W,
 		/// or null. With waitForBoundary only players outside the ring are considered.
 		/// </summary>
-		public Vector3D FindClosestTo(bool waitForBoundary, List<Vector3D> fp, List<float> fs, Vector3D point, List<int> fi, int iter)
+		public Vector3D FindClosestTo(bool waitForBoundary, List<Vector3D> fielderPositions, List<float> fielderSpeeds, Vector3D point, List<int> fielderIndices, int iter)
 		{
 			float delta = Math.Max(0.01f, GameAux.GetLastDelta());
 			Vector3D target = point.Copy();
 			target.Z = 0;
 			float best = float.MaxValue;
 			int bestIndex = -1;
-			for (int i = 0; i < fi.Count; i++)
+			for (int i = 0; i < fielderIndices.Count; i++)
 			{
-				if (waitForBoundary && IsInsideRing(fp[i])) continue;
-				if (fs[i] <= 0) continue;
-				float frames = fp[i].Sub(target).Length() / (fs[i] * delta);
+				if (waitForBoundary && IsInsideRing(fielderPositions[i])) continue;
+				if (fielderSpeeds[i] <= 0) continue;
+				float frames = fielderPositions[i].Sub(target).Length() / (fielderSpeeds[i] * delta);
 				if (frames <= iter && frames < best)
 				{
 					best = frames;
-					bestIndex = fi[i];
+					bestIndex = fielderIndices[i];
 				}
 			}
 			if (bestIndex == -1) return null;

@@ -23,9 +23,9 @@ namespace Cricket.Main.Auxiliary
                 return null;
             }
 
-            // fp is both the lock object and the fielder-position input to FindClosestTo, so path
+            // fielderPositions is both the lock object and the fielder-position input to FindClosestTo, so path
             // caching and the search cannot interleave with another caller using the same list.
-            lock (fp)
+            lock (fielderPositions)
             {  
                 float delta = GameAux.GetLastDelta();
 
@@ -50,7 +50,7 @@ namespace Cricket.Main.Auxiliary
                     // of the path.
                     if (cachedVel[i].Length2() < 0.5f || i == cachedVel.Count - 1)
                     {
-                        return FindClosestTo(false, fp, fs, cachedPath[i], fi, int.MaxValue);
+                        return FindClosestTo(false, fielderPositions, fielderSpeeds, cachedPath[i], fielderIndices, int.MaxValue);
                     }
 
                     // Only points at height 32 or lower are offered as meeting points. Points
@@ -58,7 +58,7 @@ namespace Cricket.Main.Auxiliary
                     // limit passed to FindClosestTo at later points.
                     if (p.Z <= 32f)
                     {
-                        var closest = FindClosestTo(waitForBoundary, fp, fs, cachedPath[i], fi, iter);
+                        var closest = FindClosestTo(waitForBoundary, fielderPositions, fielderSpeeds, cachedPath[i], fielderIndices, iter);
                         if (closest != null)
                         {
                             return closest;
@@ -66,7 +66,7 @@ namespace Cricket.Main.Auxiliary
                     }
                 }
 
-                var res = FindClosestTo(waitForBoundary, fp, fs, cachedPath[cachedPath.Count - 1], fi, iter);
+                var res = FindClosestTo(waitForBoundary, fielderPositions, fielderSpeeds, cachedPath[cachedPath.Count - 1], fielderIndices, iter);
                 if (res == null) NextCheckClosestTo = DateTime.Now;
                 return res;
             }
