@@ -174,8 +174,8 @@ namespace Cricket.Main.Auxiliary
 
 			// The field reacts afresh to the ball off the bat.
 			gameAux.timer = 0;
-			fieldingAux.pp = ball.Position.Copy();
-			fieldingAux.pp.Z = 0;
+			fieldingAux.travelOrigin = ball.Position.Copy();
+			fieldingAux.travelOrigin.Z = 0;
 			fieldingAux.nominated = -1;
 			fieldingAux.boundaryNominated = -1;
 			fieldingAux.lastNominated = -1;

@@ -56,17 +56,17 @@ namespace Cricket.Main.Auxiliary
 						// same axis.
 						if (fielderSideX == hitAngle2 && fielderSideY == hitAngle22)
 						{
-							float d1x = Parent.Fielder[f].ActualPosition.X - pp.X;
-							float d1y = Parent.Fielder[f].ActualPosition.Y - pp.Y;
+							float d1x = Parent.Fielder[f].ActualPosition.X - travelOrigin.X;
+							float d1y = Parent.Fielder[f].ActualPosition.Y - travelOrigin.Y;
 
-							float d2x = Ball.Instance(Parent).Position.X - pp.X;
-							float d2y = Ball.Instance(Parent).Position.Y - pp.Y;
+							float d2x = Ball.Instance(Parent).Position.X - travelOrigin.X;
+							float d2y = Ball.Instance(Parent).Position.Y - travelOrigin.Y;
 
 							float m1 = d1x * d1x + d1y * d1y;
 							float m2 = d2x * d2x + d2y * d2y;
 
-							// Squared distances from pp: the fielder is considered only when the
-							// ball is no farther from pp than the fielder is. Comparing squares
+							// Squared distances from travelOrigin: the fielder is considered only when the
+							// ball is no farther from travelOrigin than the fielder is. Comparing squares
 							// avoids a square root.
 							if (m2 <= m1)
 							{
@@ -511,8 +511,8 @@ namespace Cricket.Main.Auxiliary
 																											catchPositionB.Z = 0;
 
 																											// No dive when the ball is already past the catch
-																											// point relative to pp, or is slower than 2.
-																											if (catchPositionB.Sub(pp).Length() > catchPosition3.Sub(pp).Length()
+																											// point relative to travelOrigin, or is slower than 2.
+																											if (catchPositionB.Sub(travelOrigin).Length() > catchPosition3.Sub(travelOrigin).Length()
 																												|| Ball.Instance(Parent).Velocity.Length() < 2)
 																												nullify = true;
 

@@ -62,12 +62,12 @@ namespace Cricket.Main.Auxiliary
                             if (i == nominated || i == boundaryNominated)
                                 if (Parent.Fielder[i].Velocity != null)
                                 {
-                                    var distPrev = Parent.Fielder[i].PreviousPosition != null ? Parent.Fielder[i].PreviousPosition.Sub(pp).Length() : Parent.Fielder[i].Position.Sub(pp).Length();
-                                    var dist = Parent.Fielder[i].Position.Sub(pp).Length();
-                                    var ballDistPrev = Cricket.Main.GameObject.Ball.Instance(Parent).PreviousPosition.Sub(pp).Length();
-                                    var ballDist = Cricket.Main.GameObject.Ball.Instance(Parent).Position.Sub(pp).Length();
-                                    // The fielder is closing on the point pp or standing still,
-                                    // while the ball moves away from pp and is farther from it
+                                    var distPrev = Parent.Fielder[i].PreviousPosition != null ? Parent.Fielder[i].PreviousPosition.Sub(travelOrigin).Length() : Parent.Fielder[i].Position.Sub(travelOrigin).Length();
+                                    var dist = Parent.Fielder[i].Position.Sub(travelOrigin).Length();
+                                    var ballDistPrev = Cricket.Main.GameObject.Ball.Instance(Parent).PreviousPosition.Sub(travelOrigin).Length();
+                                    var ballDist = Cricket.Main.GameObject.Ball.Instance(Parent).Position.Sub(travelOrigin).Length();
+                                    // The fielder is closing on the point travelOrigin or standing still,
+                                    // while the ball moves away from travelOrigin and is farther from it
                                     // than the fielder. The ball has gone past, so the chase is
                                     // cancelled and the slot freed for re-nomination.
                                     if (dist <= distPrev && ballDist > ballDistPrev && ballDist > dist)

@@ -84,7 +84,7 @@ namespace Cricket.Main.Auxiliary
 							{
 								// vel is computed but never read below.
 								float vel = battingAux.hitVec.Length() * 4 * (1.5f - Game.CalculateNormalizedDistanceFromPitch(Parent.Fielder[i].Position));
-								if (!battingAux.insideEdge && !battingAux.leadingEdge && !battingAux.bottomEdged && (Ball.Instance(Parent).Velocity.Length() > 2 && battingAux.hitVec.Length() < 3.5f && battingAux.hitVec.Length() > 2.5f) && Ball.Instance(Parent).Velocity.Z < 0 && Resources.Maths.Maths.IsPointInsideEllipse(Parent.Fielder[i].Position.X, Parent.Fielder[i].Position.Y, Parent.PitchDescription.BoundarySizeW * 0.475f, Parent.PitchDescription.BoundarySizeH * 0.475f, pp.X, pp.Y) && !update)
+								if (!battingAux.insideEdge && !battingAux.leadingEdge && !battingAux.bottomEdged && (Ball.Instance(Parent).Velocity.Length() > 2 && battingAux.hitVec.Length() < 3.5f && battingAux.hitVec.Length() > 2.5f) && Ball.Instance(Parent).Velocity.Z < 0 && Resources.Maths.Maths.IsPointInsideEllipse(Parent.Fielder[i].Position.X, Parent.Fielder[i].Position.Y, Parent.PitchDescription.BoundarySizeW * 0.475f, Parent.PitchDescription.BoundarySizeH * 0.475f, travelOrigin.X, travelOrigin.Y) && !update)
 								{ //batter large leg hit; fielder is outside circle, cannot intercept
 									ignore.Add(i);
 								}
@@ -92,7 +92,7 @@ namespace Cricket.Main.Auxiliary
 								{ //fielder can't intercept ball that doesn't have to be hit
 									ignore.Add(i);
 								}
-								else if (Ball.Instance(Parent).Position.Y > Pitch.Instance(Parent).Position.Y && Parent.Fielder[i].Position.Y < Parent.Stumps[0].Position.Y - 16 && Math.Abs(Parent.Fielder[i].Position.X - pp.X) < 60 && !Ball.Instance(Parent).Bounced)
+								else if (Ball.Instance(Parent).Position.Y > Pitch.Instance(Parent).Position.Y && Parent.Fielder[i].Position.Y < Parent.Stumps[0].Position.Y - 16 && Math.Abs(Parent.Fielder[i].Position.X - travelOrigin.X) < 60 && !Ball.Instance(Parent).Bounced)
 								{ //fielder is behind
 									ignore.Add(i);
 								}
@@ -111,14 +111,14 @@ namespace Cricket.Main.Auxiliary
 						ignore.Clear();
 					}
 
-					// The bowler's offset from pp is scaled by the boundary radii, so lambda is 0
-					// at pp and 1 on the boundary ellipse.
-					float bx = (Parent.Bowler.Position.X - pp.X) / Field.Instance(Parent).BoundaryRadiusW;
-					float by = (Parent.Bowler.Position.Y - pp.Y) / Field.Instance(Parent).BoundaryRadiusH;
+					// The bowler's offset from travelOrigin is scaled by the boundary radii, so lambda is 0
+					// at travelOrigin and 1 on the boundary ellipse.
+					float bx = (Parent.Bowler.Position.X - travelOrigin.X) / Field.Instance(Parent).BoundaryRadiusW;
+					float by = (Parent.Bowler.Position.Y - travelOrigin.Y) / Field.Instance(Parent).BoundaryRadiusH;
 					float lambda = (float)Math.Sqrt(bx * bx + by * by);
 
 					// Early in an aerial shot the bowler (index 10) is held out longer the faster
-					// the ball is and the nearer he is to pp. For example, velocity 3 with lambda
+					// the ball is and the nearer he is to travelOrigin. For example, velocity 3 with lambda
 					// 0.5 holds him out until Game.timer reaches 90.
 					if (Game.timer < Ball.Instance(Parent).Velocity.Length() * 20 * (2 - lambda) //stop igeonFielder from moving straight away from bowler; give him time to see it
 						&& Ball.Instance(Parent).InAir && !battingAux.hitPad && !battingAux.hitBody)

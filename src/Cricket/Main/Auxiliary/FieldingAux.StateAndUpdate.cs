@@ -60,7 +60,7 @@ namespace Cricket.Main.Auxiliary
 		public string fieldingAid;
 		public string fieldedBy;
 		public BallCollision caughtBy;
-		public Vector3D pp, pickedUp, thrownFrom, runoutEnd, ballDst, catchPosition, bouncePosition;
+		public Vector3D travelOrigin, pickedUp, thrownFrom, runoutEnd, ballDst, catchPosition, bouncePosition;
 		public Vector3D bestPositionCached, boundaryPassPosition, edgePassPosition, keeperPassPosition, keeperPassPosition2;
 		public DateTime pickedUpAt = DateTime.Now;
 		public DateTime lastCheck = DateTime.Now;
@@ -639,7 +639,7 @@ namespace Cricket.Main.Auxiliary
 			}
 
 			bool contact = battingAux.hit || battingAux.hitPad || battingAux.hitBody;
-			if (contact && pp == null) pp = battingAux.GetBallCollisionPoint(battingAux.hitPadAt).Copy();
+			if (contact && travelOrigin == null) travelOrigin = battingAux.GetBallCollisionPoint(battingAux.hitPadAt).Copy();
 
 			// A delivery that passes the striker untouched is judged for a wide.
 			if (!judgedWide && !contact && ball.State == Ball.BallState.Bowled && ball.Position.Y < Parent.Stumps[0].Position.Y)
@@ -696,7 +696,7 @@ namespace Cricket.Main.Auxiliary
 			{
 				passedKeeper = true;
 				ball.State = Ball.BallState.Hit;
-				if (pp == null) pp = ball.Position.Copy();   // the fielding reckons from where the ball got by
+				if (travelOrigin == null) travelOrigin = ball.Position.Copy();   // the fielding reckons from where the ball got by
 			}
 
 			if (contact || passedKeeper)

@@ -355,9 +355,9 @@ namespace Cricket.Main.Auxiliary
                 {
                     tryRunout = false;
                     var fieldPos = index < 9 ? Parent.Fielder[index].Position.Copy() : index == 9 ? Parent.WicketKeeper.Position.Copy() : Parent.Bowler.Position.Copy();
-                    // pp is the fielder position last stored by FindEnd, so destDist here measures
+                    // travelOrigin is the fielder position last stored by FindEnd, so destDist here measures
                     // from that earlier point.
-                    destDist = fieldPos.Sub(pp).Length();
+                    destDist = fieldPos.Sub(travelOrigin).Length();
 
                     if (index < 9)
                     {
@@ -855,8 +855,8 @@ namespace Cricket.Main.Auxiliary
                 Player player = Parent.Fielder[index];
                 var fielderPos = player.Position.Copy();
 
-                // pp records the thrower's position here, and Throw measures destDist from it.
-                pp = Parent.Fielder[index].Position.Copy();
+                // travelOrigin records the thrower's position here, and Throw measures destDist from it.
+                travelOrigin = Parent.Fielder[index].Position.Copy();
 
                 float distKeeper = Parent.WicketKeeper.Position.Sub(fielderPos).Length();
                 float distBowler = Parent.Bowler.Position.Sub(fielderPos).Length();
