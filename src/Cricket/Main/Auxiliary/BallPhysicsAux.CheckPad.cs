@@ -378,11 +378,11 @@ namespace Cricket.Main.Auxiliary
                                 // toward the ball centre, with weight 0.75 against 0.25 for the
                                 // incoming motion. The result is scaled to 35% of the frame's
                                 // starting speed, so speed 4 gives 1.4.
-                                Cricket.Utility.Maths.Vector3D ahit = new Cricket.Utility.Maths.Vector3D((ballbbox[0].X + ballbbox[1].X) / 2f, (ballbbox[0].Y + ballbbox[1].Y) / 2f, (ballbbox[0].Z + ballbbox[1].Z) / 2f);
+                                Cricket.Utility.Maths.Vector3D ballCentre = new Cricket.Utility.Maths.Vector3D((ballbbox[0].X + ballbbox[1].X) / 2f, (ballbbox[0].Y + ballbbox[1].Y) / 2f, (ballbbox[0].Z + ballbbox[1].Z) / 2f);
                                 Cricket.Utility.Maths.Vector3D icenter = new Cricket.Utility.Maths.Vector3D((start + length) / 2f, (bbox[0].Y + bbox[1].Y) / 2f, 10f);
-                                Cricket.Utility.Maths.Vector3D hdir = ahit.Sub(icenter).Normalize();
-                                Cricket.Utility.Maths.Vector3D fs = surf;
-                                Cricket.Utility.Maths.Vector3D fz = s;
+                                Cricket.Utility.Maths.Vector3D interceptDirection = ballCentre.Sub(icenter).Normalize();
+                                Cricket.Utility.Maths.Vector3D surfaceDirection = surf;
+                                Cricket.Utility.Maths.Vector3D trajectoryDirection = s;
                                 intercept = 0.75f;
                                 surface = 0f;
                                 trajectory = 0.25f;
@@ -393,7 +393,7 @@ namespace Cricket.Main.Auxiliary
                                 // scale factors.
                                 Cricket.Utility.Maths.Vector3D f = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Copy().Multiply(battingAux.hit ? 1.5f : 1f);
                                 f.Z = tempz;
-                                Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity = hdir.Multiply(intercept).Add(fs.Multiply(surface).Add(fz.Multiply(trajectory))).Normalize().Multiply(vel.Length() * 0.35f);
+                                Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity = interceptDirection.Multiply(intercept).Add(surfaceDirection.Multiply(surface).Add(trajectoryDirection.Multiply(trajectory))).Normalize().Multiply(vel.Length() * 0.35f);
                                 if (battingAux.hit && copy.Z > 7f && Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z < 0)
                                 {
                                     // no shot to be fired through the pitch
@@ -402,12 +402,12 @@ namespace Cricket.Main.Auxiliary
 
                                 z = ((ballStart + ballEnd) / 2f - (((start + length) / 2f) + (right ? -3 : 3)));
                                 // z is the sideways offset of the ball from the pad centre. With a
-                                // pad 8 wide and z = 2, fac is 0.5. Y then drops by 2.5 when the X
+                                // pad 8 wide and z = 2, sideFactor is 0.5. Y then drops by 2.5 when the X
                                 // direction is unchanged, or by 1 when it has reversed.
                                 z = (ballStart + ballEnd) / 2f - ((bbox[0].X + bbox[1].X) / 2f);
-                                float fac = (Math.Abs(z) / (bbox[1].X - bbox[0].X)) * 2f;
+                                float sideFactor = (Math.Abs(z) / (bbox[1].X - bbox[0].X)) * 2f;
 
-                                Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y -= fac * (Math.Sign(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X) == Math.Sign(f.X) ? 5 : 2);
+                                Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y -= sideFactor * (Math.Sign(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X) == Math.Sign(f.X) ? 5 : 2);
                                 Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X += z;
                                 Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z += (Math.Abs(z) / 6f);
                                 // Lift grows with impact height above 4. An impact at height 15
@@ -860,20 +860,20 @@ namespace Cricket.Main.Auxiliary
                                         float trajectory = 0.25f;
                                         Cricket.Utility.Maths.Vector3D[] brays = this.Parent.Batsman[of].GetBoundingBox();
 
-                                        Cricket.Utility.Maths.Vector3D ahit = new Cricket.Utility.Maths.Vector3D((ballbbox[0].X + ballbbox[1].X) / 2f, (ballbbox[0].Y + ballbbox[1].Y) / 2f, (ballbbox[0].Z + ballbbox[1].Z) / 2f);
+                                        Cricket.Utility.Maths.Vector3D ballCentre = new Cricket.Utility.Maths.Vector3D((ballbbox[0].X + ballbbox[1].X) / 2f, (ballbbox[0].Y + ballbbox[1].Y) / 2f, (ballbbox[0].Z + ballbbox[1].Z) / 2f);
                                         // The body pivot point sits a quarter of the way along the
                                         // box in Y and at three quarters of its height.
                                         Cricket.Utility.Maths.Vector3D icenter = new Cricket.Utility.Maths.Vector3D((start + length) / 2f, (brays[0].Y + (brays[1].Y - brays[0].Y) * 0.25f), brays[1].Z * 0.75f);
-                                        Cricket.Utility.Maths.Vector3D hdir = ahit.Sub(icenter).Normalize().Multiply(intercept);
-                                        Cricket.Utility.Maths.Vector3D fs = surf.Copy().Normalize().Multiply(surface);
-                                        Cricket.Utility.Maths.Vector3D fz = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Copy().Normalize().Multiply(trajectory);
+                                        Cricket.Utility.Maths.Vector3D interceptDirection = ballCentre.Sub(icenter).Normalize().Multiply(intercept);
+                                        Cricket.Utility.Maths.Vector3D surfaceDirection = surf.Copy().Normalize().Multiply(surface);
+                                        Cricket.Utility.Maths.Vector3D trajectoryDirection = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Copy().Normalize().Multiply(trajectory);
                                         if (Cricket.Main.GameObject.OptionsManager.Instance.OUT_DEBUG && GameInstance.VERBOSE)
                                         {
                                             GameInstance.NOPLn("RATIO: " + rspeed.ToString());
                                         }
                                         float Syy = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y;
                                         Cricket.Utility.Maths.Vector3D velP = Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Copy();
-                                        Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity = hdir.Add(fs).Add(fz).Normalize().Multiply(rspeed);
+                                        Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity = interceptDirection.Add(surfaceDirection).Add(trajectoryDirection).Normalize().Multiply(rspeed);
                                         if (Syy > 0f)
                                         {
                                             Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y = Math.Abs(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y);
@@ -898,10 +898,10 @@ namespace Cricket.Main.Auxiliary
                                         z = ((ballStart + ballEnd) / 2f - ((caller.boundLeft + caller.boundRight) / 2f));
                                         // A ball striking low on the body is pushed further in Y,
                                         // by the gap to the body's mid-Y divided by 5.
-                                        float d3 = (((bbox[0].Y + bbox[1].Y) / 2f - ballbbox[1].Y)) / 5f;
-                                        Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y += d3;
-                                        float fac2 = (Math.Abs(z) / (bbox[1].X - bbox[0].X)) * 2f;
-                                        Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y -= fac2 * (Math.Sign(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X) == Math.Sign(velP.X) ? 3 : 1);
+                                        float lowStrikePush = (((bbox[0].Y + bbox[1].Y) / 2f - ballbbox[1].Y)) / 5f;
+                                        Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y += lowStrikePush;
+                                        float sideFactor = (Math.Abs(z) / (bbox[1].X - bbox[0].X)) * 2f;
+                                        Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Y -= sideFactor * (Math.Sign(Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X) == Math.Sign(velP.X) ? 3 : 1);
                                         Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.X += z;
                                         Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z += (Math.Abs(z) / 6f);
                                         Cricket.Main.GameObject.Ball.Instance(this.Parent).Velocity.Z += Math.Max(0, copy.Z - 14f) / 22f;
