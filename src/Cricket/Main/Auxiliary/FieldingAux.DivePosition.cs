@@ -39,8 +39,8 @@ namespace Cricket.Main.Auxiliary
 			{
 				// Sign of the ball's offset from the pitch centre on each axis, -1, 0 or 1, giving
 				// the quadrant the ball is in.
-				float hitAngle2 = (float)Math.Sign(Ball.Instance(Parent).Position.X - (Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2));
-				float hitAngle22 = (float)Math.Sign(Ball.Instance(Parent).Position.Y - (Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2));
+				float ballSideX = (float)Math.Sign(Ball.Instance(Parent).Position.X - (Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2));
+				float ballSideY = (float)Math.Sign(Ball.Instance(Parent).Position.Y - (Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2));
 
 				for (int f = 0; f < Parent.Fielders; f++)
 				{
@@ -54,7 +54,7 @@ namespace Cricket.Main.Auxiliary
 						// Only fielders in the same quadrant as the ball are considered. A ball
 						// exactly on a centre axis gives sign 0 and matches only fielders on that
 						// same axis.
-						if (fielderSideX == hitAngle2 && fielderSideY == hitAngle22)
+						if (fielderSideX == ballSideX && fielderSideY == ballSideY)
 						{
 							float d1x = Parent.Fielder[f].ActualPosition.X - travelOrigin.X;
 							float d1y = Parent.Fielder[f].ActualPosition.Y - travelOrigin.Y;
@@ -121,12 +121,12 @@ namespace Cricket.Main.Auxiliary
 
 																int tmpDistance = int.MaxValue;
 																// Falls back to the ball's current position when no
-																// pass position is found, so pp1 is never null
+																// pass position is found, so passPosition is never null
 																// below.
-																Vector3D pp1 = Ball.Instance(Parent).FindPassPosition(delta, Parent.Fielder[f].Position, Parent);
+																Vector3D passPosition = Ball.Instance(Parent).FindPassPosition(delta, Parent.Fielder[f].Position, Parent);
 
-																if (pp1 == null)
-																	pp1 = Ball.Instance(Parent).Position.Copy();
+																if (passPosition == null)
+																	passPosition = Ball.Instance(Parent).Position.Copy();
 
 																// The slip nearest the ball's pass point in X wins.
 																// slipsNumber is overwritten here with that
@@ -136,7 +136,7 @@ namespace Cricket.Main.Auxiliary
 																{
 																	if (Parent.Fielder[s].FieldPosition.ToLower().IndexOf("slip") != -1)
 																	{
-																		int path = (int)Math.Abs(pp1.X - Parent.Fielder[s].Position.X);
+																		int path = (int)Math.Abs(passPosition.X - Parent.Fielder[s].Position.X);
 
 																		if (path < tmpDistance)
 																		{
@@ -201,16 +201,16 @@ namespace Cricket.Main.Auxiliary
 																{
 																	if (!catchingPositionIsShort)
 																	{
-																		float x11 = Parent.Fielder[f].ActualPosition.X - (Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2);
-																		float y11 = Parent.Fielder[f].ActualPosition.Y - (Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2);
-																		float x1 = x11 / Field.Instance(Parent).BoundaryRadiusW;
-																		float y1 = y11 / Field.Instance(Parent).BoundaryRadiusH;
-																		float ballDistanceFromCenter = (float)Math.Sqrt(x1 * x1 + y1 * y1);
+																		float fielderOffsetX = Parent.Fielder[f].ActualPosition.X - (Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2);
+																		float fielderOffsetY = Parent.Fielder[f].ActualPosition.Y - (Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2);
+																		float fielderScaledX = fielderOffsetX / Field.Instance(Parent).BoundaryRadiusW;
+																		float fielderScaledY = fielderOffsetY / Field.Instance(Parent).BoundaryRadiusH;
+																		float fielderDistanceFromCenter = (float)Math.Sqrt(fielderScaledX * fielderScaledX + fielderScaledY * fielderScaledY);
 
 																		// Fielders within 0.2 of the boundary radius from
 																		// the centre are skipped; they are too close to the
 																		// bat to react.
-																		if (ballDistanceFromCenter < 0.2f)
+																		if (fielderDistanceFromCenter < 0.2f)
 																			continue;
 																	}
 
@@ -245,46 +245,46 @@ namespace Cricket.Main.Auxiliary
 
 																			float ballVelocityX = Ball.Instance(Parent).Velocity.X;
 																			float ballVelocityY = Ball.Instance(Parent).Velocity.Y;
-																			Vector3D catchPosition1 = null;
+																			Vector3D predictedCatchPosition = null;
 																			var groundBall = Ball.Instance(Parent).Position.Copy();
 																			groundBall.Z = 0;
 																			float d2 = groundBall.Sub(Parent.Fielder[f].ActualPosition).Length();
 
 																			if (catchingPositionIsShort)
 																			{
-																				catchPosition1 = Ball.Instance(Parent).FindPassPositionY(delta, Parent.Fielder[f].ActualPosition, Parent);
+																				predictedCatchPosition = Ball.Instance(Parent).FindPassPositionY(delta, Parent.Fielder[f].ActualPosition, Parent);
 																			}
 																			else 
 																			if (!Ball.Instance(Parent).Bounced && Ball.Instance(Parent).InAir && hypo1 > 0.25f)
 																			{
 																				if (catchingPositionIsShort)
 																				{
-																					catchPosition1 = Ball.Instance(Parent).FindSlipCatchPosition(Parent.Fielder[f].ActualPosition.Y, delta, Parent.InningStatistics[Parent.InningNumber].Over.Count, Parent);
+																					predictedCatchPosition = Ball.Instance(Parent).FindSlipCatchPosition(Parent.Fielder[f].ActualPosition.Y, delta, Parent.InningStatistics[Parent.InningNumber].Over.Count, Parent);
 																				}
 																				else
 																				{
 																					catchPosition = Ball.Instance(Parent).FindCatchPosition(delta, Parent.InningStatistics[Parent.InningNumber].Over.Count, Parent);
-																					catchPosition1 = catchPosition;
+																					predictedCatchPosition = catchPosition;
 																				}
 
 																				// Only catches at heights from 1 to 7 are kept;
 																				// above or below that the ball is treated as
 																				// uncatchable in the air.
-																				if (catchPosition1.Z > 7 || catchPosition1.Z < 1)
-																					catchPosition1 = null;
+																				if (predictedCatchPosition.Z > 7 || predictedCatchPosition.Z < 1)
+																					predictedCatchPosition = null;
 																			}
 																			else
 																			{
-																				catchPosition1 = Ball.Instance(Parent).FindPassLinePosition2(delta, Parent.Fielder[f].ActualPosition, Parent.Batsman[facingBatsman].ActualPosition, ballVelocityX, ballVelocityY, limit3, Parent);
+																				predictedCatchPosition = Ball.Instance(Parent).FindPassLinePosition2(delta, Parent.Fielder[f].ActualPosition, Parent.Batsman[facingBatsman].ActualPosition, ballVelocityX, ballVelocityY, limit3, Parent);
 																			}
 
-																			float ballHeight = catchPosition1 != null ? catchPosition1.Z : 0;
-																			Vector3D catchPosition3 = catchPosition1 != null ? catchPosition1.Copy() : null;
+																			float ballHeight = predictedCatchPosition != null ? predictedCatchPosition.Z : 0;
+																			Vector3D initialCatchPosition = predictedCatchPosition != null ? predictedCatchPosition.Copy() : null;
 
-																			if (catchPosition1 != null)
+																			if (predictedCatchPosition != null)
 																			{
-																				float img1x = catchPosition1.X - Parent.Fielder[f].Position.X;
-																				float img1y = catchPosition1.Y - Parent.Fielder[f].Position.Y;
+																				float img1x = predictedCatchPosition.X - Parent.Fielder[f].Position.X;
+																				float img1y = predictedCatchPosition.Y - Parent.Fielder[f].Position.Y;
 
 																				if (catchingPositionIsShort)
 																					img1y = 0;
@@ -296,15 +296,15 @@ namespace Cricket.Main.Auxiliary
 																				// keeping their Y and ground height. Reach shrinks
 																				// with speed: 32-4v for most fielders, so a ball of
 																				// speed 8 or more is never taken standing.
-																				if (imgDistance1 < 32 - Ball.Instance(Parent).Velocity.Length() * (catchingPositionIsShort?1:4) && Cricket.Resources.Maths.Maths.IsPointInsideEllipse(catchPosition1.X, catchPosition1.Y, Parent.PitchDescription.BoundarySizeW * .6f, Parent.PitchDescription.BoundarySizeH * .6f, Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2, Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2))
+																				if (imgDistance1 < 32 - Ball.Instance(Parent).Velocity.Length() * (catchingPositionIsShort?1:4) && Cricket.Resources.Maths.Maths.IsPointInsideEllipse(predictedCatchPosition.X, predictedCatchPosition.Y, Parent.PitchDescription.BoundarySizeW * .6f, Parent.PitchDescription.BoundarySizeH * .6f, Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2, Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2))
 																				{
 																					if (catchingPositionIsShort)
 																					{
 																						nominated = f;
-																						catchPosition1.Y = Parent.Fielder[f].Position.Y;
-																						catchPosition1.Z = 0;
+																						predictedCatchPosition.Y = Parent.Fielder[f].Position.Y;
+																						predictedCatchPosition.Z = 0;
 
-																						Parent.Fielder[f].MoveTo(delta, catchPosition1, PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].AdjustedFieldSpeed, Parent.Mode, Parent);
+																						Parent.Fielder[f].MoveTo(delta, predictedCatchPosition, PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].AdjustedFieldSpeed, Parent.Mode, Parent);
 																					}
 
 																					update = true;
@@ -313,9 +313,9 @@ namespace Cricket.Main.Auxiliary
 																				{
 																					if (!catchingPositionIsShort)
 																					{
-																						if (Cricket.Resources.Maths.Maths.IsPointInsideEllipse(catchPosition1.X, catchPosition1.Y, Parent.PitchDescription.BoundarySizeW * .6f, Parent.PitchDescription.BoundarySizeH * .6f, Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2, Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2))
+																						if (Cricket.Resources.Maths.Maths.IsPointInsideEllipse(predictedCatchPosition.X, predictedCatchPosition.Y, Parent.PitchDescription.BoundarySizeW * .6f, Parent.PitchDescription.BoundarySizeH * .6f, Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2, Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2))
 																						{
-																							float lDistance2 = catchPosition1.Sub(Parent.Fielder[f].ActualPosition).Length();
+																							float lDistance2 = predictedCatchPosition.Sub(Parent.Fielder[f].ActualPosition).Length();
 
 																							// In the inner field, pass points beyond 125 are
 																							// dropped, and a dive is attempted only with
@@ -329,7 +329,7 @@ namespace Cricket.Main.Auxiliary
 																						}
 																						else
 																						{
-																							float lDistance2 = catchPosition1.Sub(Parent.Fielder[f].ActualPosition).Length();
+																							float lDistance2 = predictedCatchPosition.Sub(Parent.Fielder[f].ActualPosition).Length();
 
 																							// Outer field allows 250 units, with chance speed/2.
 																							if (lDistance2 > 250 || Rand.NextDouble() > Ball.Instance(Parent).Velocity.Length() / 2)
@@ -337,9 +337,9 @@ namespace Cricket.Main.Auxiliary
 																						}
 																					}
 
-																					if (catchPosition1 != null)
+																					if (predictedCatchPosition != null)
 																					{
-																						bool zz = !Cricket.Resources.Maths.Maths.IsPointInsideEllipse(catchPosition1.X, catchPosition1.Y, Parent.PitchDescription.BoundarySizeW * .9f, Parent.PitchDescription.BoundarySizeH * .9f, Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2, Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2);
+																						bool zz = !Cricket.Resources.Maths.Maths.IsPointInsideEllipse(predictedCatchPosition.X, predictedCatchPosition.Y, Parent.PitchDescription.BoundarySizeW * .9f, Parent.PitchDescription.BoundarySizeH * .9f, Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2, Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2);
 
 																						// Outside the 90% ellipse the point is pushed
 																						// outward until it is at least as far from the ball
@@ -347,7 +347,7 @@ namespace Cricket.Main.Auxiliary
 																						if (zz)
 																						{
 																							float iniD = Ball.Instance(Parent).Position.Sub(Parent.Fielder[f].ActualPosition).Length();
-																							float nowD = Ball.Instance(Parent).Position.Sub(catchPosition1).Length();
+																							float nowD = Ball.Instance(Parent).Position.Sub(predictedCatchPosition).Length();
 
 																							if (!catchingPositionIsShort && !Ball.Instance(Parent).Bounced)
 																							{
@@ -355,12 +355,12 @@ namespace Cricket.Main.Auxiliary
 																								// zero ball speed would not move the point.
 																								while (nowD < iniD)
 																								{
-																									Vector3D step = Ball.Instance(Parent).Position.Add(catchPosition1).Normalize().Multiply(
+																									Vector3D step = Ball.Instance(Parent).Position.Add(predictedCatchPosition).Normalize().Multiply(
 																									Ball.Instance(Parent).Velocity.Length());
 
-																									catchPosition1 = catchPosition1.Add(step);
+																									predictedCatchPosition = predictedCatchPosition.Add(step);
 
-																									nowD = Ball.Instance(Parent).Position.Sub(catchPosition1).Length();
+																									nowD = Ball.Instance(Parent).Position.Sub(predictedCatchPosition).Length();
 																								}
 																							}
 																						}
@@ -368,9 +368,9 @@ namespace Cricket.Main.Auxiliary
 																						Vector3D ballGroundPosition = Ball.Instance(Parent).Position.Copy();
 																						ballGroundPosition.Z = 0;
 
-																						float ballTimeToCatch = catchPosition1.Sub(ballGroundPosition).Length() / (Ball.Instance(Parent).Velocity.Length() * delta);
+																						float ballTimeToCatch = predictedCatchPosition.Sub(ballGroundPosition).Length() / (Ball.Instance(Parent).Velocity.Length() * delta);
 																						float fielderTimeToBall = Parent.Fielder[f].ActualPosition.Sub(ballGroundPosition).Length() / (PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].AdjustedFieldSpeed * delta * (1 + GetAdjustedFielderSpeedForLevel));
-																						float catchDistance = catchPosition3.Sub(Parent.Fielder[f].ActualPosition).Length();
+																						float catchDistance = initialCatchPosition.Sub(Parent.Fielder[f].ActualPosition).Length();
 																						float ballDistance = ballGroundPosition.Sub(Parent.Fielder[f].ActualPosition).Length();
 																						float fielderRatioX = (Parent.Fielder[f].ActualPosition.X - (Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2)) / Field.Instance(Parent).BoundaryRadiusW;
 																						float fielderRatioY = (Parent.Fielder[f].ActualPosition.Y - (Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2)) / Field.Instance(Parent).BoundaryRadiusH;
@@ -379,7 +379,7 @@ namespace Cricket.Main.Auxiliary
 																						// Dive reach is 150 plus 75 inside, or 125 outside,
 																						// the 75% ellipse, plus 75*speed/4. Example: speed 4
 																						// inside gives 300.
-																						limit3 = 150 + (!Cricket.Resources.Maths.Maths.IsPointInsideEllipse(catchPosition1.X, catchPosition1.Y, Parent.PitchDescription.BoundarySizeW * .75f, Parent.PitchDescription.BoundarySizeH * .75f, Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2, Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2) ? 125 : 75) + 75 * Ball.Instance(Parent).Velocity.Length() / 4;
+																						limit3 = 150 + (!Cricket.Resources.Maths.Maths.IsPointInsideEllipse(predictedCatchPosition.X, predictedCatchPosition.Y, Parent.PitchDescription.BoundarySizeW * .75f, Parent.PitchDescription.BoundarySizeH * .75f, Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2, Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2) ? 125 : 75) + 75 * Ball.Instance(Parent).Velocity.Length() / 4;
 
 																						if (catchingPositionIsShort)
 																							limit3 = 150;
@@ -387,7 +387,7 @@ namespace Cricket.Main.Auxiliary
 																						if (!(catchDistance > limit3))
 																						{
 																							bool reachable = true;
-																							reachable = reachable && ballDistance < 250 + (!Cricket.Resources.Maths.Maths.IsPointInsideEllipse(catchPosition1.X, catchPosition1.Y, Parent.PitchDescription.BoundarySizeW * .75f, Parent.PitchDescription.BoundarySizeH * .75f, Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2, Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2) ? 100 : 0);
+																							reachable = reachable && ballDistance < 250 + (!Cricket.Resources.Maths.Maths.IsPointInsideEllipse(predictedCatchPosition.X, predictedCatchPosition.Y, Parent.PitchDescription.BoundarySizeW * .75f, Parent.PitchDescription.BoundarySizeH * .75f, Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2, Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2) ? 100 : 0);
 
 																							if (reachable)
 																							{
@@ -400,8 +400,8 @@ namespace Cricket.Main.Auxiliary
 
 																									if (!attacked.ContainsKey(Parent.Fielder[f].Name) || !attacked[Parent.Fielder[f].Name])
 																									{
-																										Vector3D runDirection = catchPosition1.Sub(Parent.Fielder[f].ActualPosition).Normalize();
-																										float runDistance = catchPosition1.Sub(Parent.Fielder[f].ActualPosition).Length();
+																										Vector3D runDirection = predictedCatchPosition.Sub(Parent.Fielder[f].ActualPosition).Normalize();
+																										float runDistance = predictedCatchPosition.Sub(Parent.Fielder[f].ActualPosition).Length();
 																										float slipAllowance = catchingPositionIsShort ? 50 / Math.Max(1, Ball.Instance(Parent).Velocity.Length() - 2) : 0;
 
 																										if (!Ball.Instance(Parent).InAir || Ball.Instance(Parent).Bounced || !(runDistance < 32) || catchingPositionIsShort)
@@ -409,25 +409,25 @@ namespace Cricket.Main.Auxiliary
 																											// Targets on or past the boundary are pulled in to
 																											// 98% of the boundary radius along the same
 																											// direction, so fielders stay inside the field.
-																											if (!Cricket.Resources.Maths.Maths.IsPointInsideEllipse(catchPosition1.X, catchPosition1.Y, Parent.PitchDescription.BoundarySizeW * .995f, Parent.PitchDescription.BoundarySizeH * .995f, Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2, Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2))
+																											if (!Cricket.Resources.Maths.Maths.IsPointInsideEllipse(predictedCatchPosition.X, predictedCatchPosition.Y, Parent.PitchDescription.BoundarySizeW * .995f, Parent.PitchDescription.BoundarySizeH * .995f, Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2, Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2))
 																											{
-																												float boundaryX = (catchPosition1.X - (Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2)) / Field.Instance(Parent).BoundaryRadiusW;
-																												float boundaryY = (catchPosition1.Y - (Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2)) / Field.Instance(Parent).BoundaryRadiusH;
+																												float boundaryX = (predictedCatchPosition.X - (Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2)) / Field.Instance(Parent).BoundaryRadiusW;
+																												float boundaryY = (predictedCatchPosition.Y - (Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2)) / Field.Instance(Parent).BoundaryRadiusH;
 																												float boundaryLength = (float)Math.Sqrt(boundaryX * boundaryX + boundaryY * boundaryY);
 
 																												boundaryX /= boundaryLength;
 																												boundaryY /= boundaryLength;
 
-																												catchPosition1.X = boundaryX * Field.Instance(Parent).BoundaryRadiusW * .98f + (Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2);
-																												catchPosition1.Y = boundaryY * Field.Instance(Parent).BoundaryRadiusH * .98f + (Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2);
+																												predictedCatchPosition.X = boundaryX * Field.Instance(Parent).BoundaryRadiusW * .98f + (Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2);
+																												predictedCatchPosition.Y = boundaryY * Field.Instance(Parent).BoundaryRadiusH * .98f + (Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2);
 																											}
 
 																											Vector3D ballOriginalPlace = Ball.Instance(Parent).Position.Copy();
 																											ballOriginalPlace.Z = 0;
 
 																											float distanceToBall = Parent.Fielder[f].ActualPosition.Sub(ballOriginalPlace).Length();
-																											Vector3D catchPosition2 = catchPosition3.Copy();
-																											float time = Parent.Fielder[f].ActualPosition.Sub(catchPosition3).Length() / (PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].AdjustedFieldSpeed * delta * (1 + GetAdjustedFielderSpeedForLevel));
+																											Vector3D catchPosition2 = initialCatchPosition.Copy();
+																											float time = Parent.Fielder[f].ActualPosition.Sub(initialCatchPosition).Length() / (PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].AdjustedFieldSpeed * delta * (1 + GetAdjustedFielderSpeedForLevel));
 																											var simulatedBall = Ball.Instance(Parent).Copy();
 
 																											// Simulates a copy of the ball for as many frames as
@@ -440,7 +440,7 @@ namespace Cricket.Main.Auxiliary
 																											Vector3D runTo1 = Ball.Instance(Parent).Position.Copy();
 																											runTo1.Z = 0;
 																											Vector3D ballVelocity = Ball.Instance(Parent).Velocity.Copy();
-																											float divinTime = runTo1.Sub(catchPosition3).Length() / (ballVelocity.Length() * delta);
+																											float divinTime = runTo1.Sub(initialCatchPosition).Length() / (ballVelocity.Length() * delta);
 																											bool nullify = false;
 																											float oriSpeed = PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].AdjustedPitchSpeed;
 																											bool zzz = false;
@@ -457,7 +457,7 @@ namespace Cricket.Main.Auxiliary
 																											// The dive time is taken from the W component that
 																											// the pass-position search stored, replacing the
 																											// distance-based estimate.
-																											divinTime = catchPosition1.W;
+																											divinTime = predictedCatchPosition.W;
 
 																											// When the fielder is too slow to get there in time,
 																											// the run speed is scaled to arrive on time and
@@ -467,10 +467,10 @@ namespace Cricket.Main.Auxiliary
 																											if (time > divinTime || catchingPositionIsShort)
 																											{
 																												if (time < divinTime)
-																													oriSpeed = Parent.Fielder[f].ActualPosition.Sub(catchPosition3).Length() / (divinTime * delta)
+																													oriSpeed = Parent.Fielder[f].ActualPosition.Sub(initialCatchPosition).Length() / (divinTime * delta)
 																													* PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].AdjustedFieldSpeed * (1 + GetAdjustedFielderSpeedForLevel);
 																												else
-																													oriSpeed = Parent.Fielder[f].ActualPosition.Sub(catchPosition1).Length() / (divinTime * delta)
+																													oriSpeed = Parent.Fielder[f].ActualPosition.Sub(predictedCatchPosition).Length() / (divinTime * delta)
 																													* PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].AdjustedFieldSpeed * (1 + GetAdjustedFielderSpeedForLevel);
 
 																												dx = (Parent.Fielder[f].ActualPosition.X - (Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2)) / Field.Instance(Parent).BoundaryRadiusW;
@@ -504,15 +504,15 @@ namespace Cricket.Main.Auxiliary
 																												}
 																											}
 
-																											float c1x1 = (Parent.Fielder[f].ActualPosition.X - (Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2)) / Field.Instance(Parent).BoundaryRadiusW;
-																											float c2y1 = (Parent.Fielder[f].ActualPosition.Y - (Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2)) / Field.Instance(Parent).BoundaryRadiusH;
-																											float boundaryDistance2 = (float)Math.Sqrt(c1x1 * c1x1 + c2y1 * c2y1);
-																											Vector3D catchPositionB = Ball.Instance(Parent).Position.Copy();
-																											catchPositionB.Z = 0;
+																											float fielderScaledX = (Parent.Fielder[f].ActualPosition.X - (Pitch.Instance(Parent).Position.X + PitchDescription.PITCH_WIDTH / 2)) / Field.Instance(Parent).BoundaryRadiusW;
+																											float fielderScaledY = (Parent.Fielder[f].ActualPosition.Y - (Pitch.Instance(Parent).Position.Y + PitchDescription.PITCH_LENGTH / 2)) / Field.Instance(Parent).BoundaryRadiusH;
+																											float fielderBoundaryDistance = (float)Math.Sqrt(fielderScaledX * fielderScaledX + fielderScaledY * fielderScaledY);
+																											Vector3D ballGroundNow = Ball.Instance(Parent).Position.Copy();
+																											ballGroundNow.Z = 0;
 
 																											// No dive when the ball is already past the catch
 																											// point relative to travelOrigin, or is slower than 2.
-																											if (catchPositionB.Sub(travelOrigin).Length() > catchPosition3.Sub(travelOrigin).Length()
+																											if (ballGroundNow.Sub(travelOrigin).Length() > initialCatchPosition.Sub(travelOrigin).Length()
 																												|| Ball.Instance(Parent).Velocity.Length() < 2)
 																												nullify = true;
 
@@ -520,7 +520,7 @@ namespace Cricket.Main.Auxiliary
 																											// fielder's normalized distance from the centre, so
 																											// outer fielders dive at lower speeds.
 																											if (!nullify && oriSpeed > minimumRunSpeed
-																												&& Ball.Instance(Parent).Velocity.Length() > 3.5f - boundaryDistance2)
+																												&& Ball.Instance(Parent).Velocity.Length() > 3.5f - fielderBoundaryDistance)
 																											{
 																												if (!battingAux.edged)
 																												{
@@ -556,12 +556,12 @@ namespace Cricket.Main.Auxiliary
 																												// Airborne catches use a fifth of the predicted
 																												// height for the dive target.
 																												if (!Ball.Instance(Parent).Bounced && Ball.Instance(Parent).InAir)
-																													catchPosition1.Z = ballHeight / 5;
+																													predictedCatchPosition.Z = ballHeight / 5;
 																												else
-																													catchPosition1.Z = 0;
+																													predictedCatchPosition.Z = 0;
 
-																												float g1x = catchPosition1.X - Parent.Fielder[f].Position.X;
-																												float g1y = catchPosition1.Y - Parent.Fielder[f].Position.Y;
+																												float g1x = predictedCatchPosition.X - Parent.Fielder[f].Position.X;
+																												float g1y = predictedCatchPosition.Y - Parent.Fielder[f].Position.Y;
 																												float xyDistance21 = (float)Math.Sqrt(g1x * g1x + g1y * g1y);
 																												// The target is extended 25 units past the catch
 																												// point along the run direction so the dive carries
@@ -578,8 +578,8 @@ namespace Cricket.Main.Auxiliary
 																														g1y /= xyDistance21;
 																													}
 
-																													catchPosition1.X += g1x * dggd;
-																													catchPosition1.Y += g1y * dggd;
+																													predictedCatchPosition.X += g1x * dggd;
+																													predictedCatchPosition.Y += g1y * dggd;
 																												}
 
 																												{
@@ -607,45 +607,45 @@ namespace Cricket.Main.Auxiliary
 																															&& Parent.Fielder[f].IsSlip()
 																															&& !WillCatch(Parent.Fielder[f].GetBoundingBox(), delta, 1, Parent, null))
 																														{
-																															Vector3D catchPosition4 = Ball.Instance(Parent).Position.Copy();
+																															Vector3D slipDiveTarget = Ball.Instance(Parent).Position.Copy();
 
 																															if (Parent.Fielder[f].IsSlip())
 																															{
-																																catchPosition4.Y = Parent.Fielder[f].Position.Y;
+																																slipDiveTarget.Y = Parent.Fielder[f].Position.Y;
 																																// The pass point is probed 25 units further along Y
 																																// and the position is then restored. The two lines
 																																// must stay paired.
 																																Parent.Fielder[f].Position.Y += 25;
-																																catchPosition1 = Ball.Instance(Parent).FindPassPositionY(delta / 2, Parent.Fielder[f].Position, Parent);
+																																predictedCatchPosition = Ball.Instance(Parent).FindPassPositionY(delta / 2, Parent.Fielder[f].Position, Parent);
 																																Parent.Fielder[f].Position.Y -= 25;
-																																catchPosition4.Z = catchPosition1.Z;
+																																slipDiveTarget.Z = predictedCatchPosition.Z;
 																															}
 
 																															// First-line slips move away from the stumps, and
 																															// the nominated slip moves towards them, only for
 																															// shifts under 8 units.
-																															if (catchingPositionIsShort && slipIsFirstLine && Math.Sign(Parent.Fielder[f].Position.X - Parent.Stumps[0].Position.X) != Math.Sign(catchPosition1.X - Parent.Fielder[f].Position.X))
+																															if (catchingPositionIsShort && slipIsFirstLine && Math.Sign(Parent.Fielder[f].Position.X - Parent.Stumps[0].Position.X) != Math.Sign(predictedCatchPosition.X - Parent.Fielder[f].Position.X))
 																															{
-																																if (Math.Abs(Parent.Fielder[f].Position.X - catchPosition1.X) < 8)
+																																if (Math.Abs(Parent.Fielder[f].Position.X - predictedCatchPosition.X) < 8)
 																																{
 																																	nominated = f;
-																																	Parent.Fielder[f].MoveTo(delta, catchPosition1, PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].AdjustedFieldSpeed, Parent.Mode, Parent);
+																																	Parent.Fielder[f].MoveTo(delta, predictedCatchPosition, PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].AdjustedFieldSpeed, Parent.Mode, Parent);
 																																}
 																															}
-																															else if (catchingPositionIsShort && isNominatedToCatch && Math.Sign(Parent.Fielder[f].Position.X - Parent.Stumps[0].Position.X) == Math.Sign(catchPosition1.X - Parent.Fielder[f].Position.X))
+																															else if (catchingPositionIsShort && isNominatedToCatch && Math.Sign(Parent.Fielder[f].Position.X - Parent.Stumps[0].Position.X) == Math.Sign(predictedCatchPosition.X - Parent.Fielder[f].Position.X))
 																															{
-																																if (Math.Abs(Parent.Fielder[f].Position.X - catchPosition1.X) < 8)
+																																if (Math.Abs(Parent.Fielder[f].Position.X - predictedCatchPosition.X) < 8)
 																																{
 																																	nominated = f;
-																																	Parent.Fielder[f].MoveTo(delta, catchPosition1, PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].AdjustedFieldSpeed, Parent.Mode, Parent);
+																																	Parent.Fielder[f].MoveTo(delta, predictedCatchPosition, PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].AdjustedFieldSpeed, Parent.Mode, Parent);
 																																}
 																															}
-																															else if (!(Parent.Fielder[f].Position.Y < Parent.Stumps[0].Position.Y && em < .175f && catchPosition1.Y > Parent.Fielder[f].Position.Y)
+																															else if (!(Parent.Fielder[f].Position.Y < Parent.Stumps[0].Position.Y && em < .175f && predictedCatchPosition.Y > Parent.Fielder[f].Position.Y)
 																																&& (!catchingPositionIsShort || Rand.NextDouble() < 1 - Ball.Instance(Parent).Velocity.Length() / 5 + PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].Reflexes / 100 * .5f)
 																																&& (!Parent.IsCareer || ((Parent.FindCareerPlayer() == Parent.Fielder[f].Name && WillDive) || Parent.FindCareerPlayer() != Parent.Fielder[f].Name))
 																																)
 																															{
-																																Parent.Fielder[f].DiveTo(delta, catchPosition4, Math.Min(2.125f, Ball.Instance(Parent).Velocity.Length() / 2), Parent.Mode, Parent,
+																																Parent.Fielder[f].DiveTo(delta, slipDiveTarget, Math.Min(2.125f, Ball.Instance(Parent).Velocity.Length() / 2), Parent.Mode, Parent,
 																																	PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].AdjustedFieldSpeed * (1 + GetAdjustedFielderSpeedForLevel));
 
 																																// Each started dive slows the simulation by
@@ -666,20 +666,20 @@ namespace Cricket.Main.Auxiliary
 																																{
 																																	if (Parent.Fielder[f].IsSlip())
 																																	{
-																																		catchPosition1.Y = Parent.Fielder[f].Position.Y;
+																																		predictedCatchPosition.Y = Parent.Fielder[f].Position.Y;
 																																		Parent.Fielder[f].Position.Y += 25;
-																																		Vector3D pp1 = Ball.Instance(Parent).FindPassPositionY(delta / 2, Parent.Fielder[f].Position, Parent);
+																																		Vector3D passPosition = Ball.Instance(Parent).FindPassPositionY(delta / 2, Parent.Fielder[f].Position, Parent);
 																																		Parent.Fielder[f].Position.Y -= 25;
-																																		catchPosition1.Z = pp1.Z;
+																																		predictedCatchPosition.Z = passPosition.Z;
 																																	}
 
-																																	if (!(Parent.Fielder[f].Position.Y < Parent.Stumps[0].Position.Y && em < .175f && catchPosition1.Y > Parent.Fielder[f].Position.Y))
+																																	if (!(Parent.Fielder[f].Position.Y < Parent.Stumps[0].Position.Y && em < .175f && predictedCatchPosition.Y > Parent.Fielder[f].Position.Y))
 																																	{
 																																		if (!Parent.IsCareer || ((Parent.FindCareerPlayer() == Parent.Fielder[f].Name && WillDive) || Parent.FindCareerPlayer() != Parent.Fielder[f].Name))
 																																		{
 																																			if (!catchingPositionIsShort || Rand.NextDouble() < 1 - Ball.Instance(Parent).Velocity.Length() / 4 + PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].Reflexes / 100 * .5f)
 																																			{
-																																				Parent.Fielder[f].DiveTo(delta, catchPosition1, Math.Min(2.125f, oriSpeed), Parent.Mode, Parent,
+																																				Parent.Fielder[f].DiveTo(delta, predictedCatchPosition, Math.Min(2.125f, oriSpeed), Parent.Mode, Parent,
 																																					PlayerDescriptionManager.Instance.List[Parent.Fielder[f].Name].AdjustedFieldSpeed * (1 + GetAdjustedFielderSpeedForLevel));
 
 																																				Parent.SlowDown(FIELDER_DIVE_SLOW);
