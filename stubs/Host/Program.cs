@@ -80,6 +80,7 @@ public class Phone
                     Thread.Sleep(16);
                     view.OnTouchEvent(new MotionEvent(MotionEventActions.Move, n[0] + (n[2] - n[0]) * i / steps, n[1] + (n[3] - n[1]) * i / steps));
                 }
+                Thread.Sleep(100);   // the finger rests at the drop before it lifts, as in a tap
                 view.OnTouchEvent(new MotionEvent(MotionEventActions.Up, n[2], n[3]));
                 break;
             case "text":

@@ -62,7 +62,7 @@ namespace Cricket.Tests
                 if (Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
                 else run.Do($"drag {screen(fielder).x} {screen(fielder).y - 4} {target.x} {target.y}", "wait 500");
                 return false;
-            }, 30000), "a fielder stands where he was dropped");
+            }, 30000), "a fielder stands where he was dropped, nearest " + away(nearest()) + " on " + run.Top?.GetType().Name + " tutorial " + Game.Tutorial.Count + " modal " + Game.Modal.Count);
             Assert.True(run.Until(() => { if (run.Top is GameStateFieldEditor) run.Do(Game.Tutorial.Count > 0 ? "tap 900 500" : "tap 880 24", "wait 400"); return run.Top is GameStateGameManageMenu; }), "OK sets the field");
             Player placed = nearest();
             Assert.True(away(placed) <= 6, "he stays there");
