@@ -184,7 +184,7 @@ namespace Cricket.Tests
                 else if (!game.SimulateUntilGame && !GameState.AnimatingOut) run.Do("back");
                 run.Do("wait 700");
                 return run.Top is GameStateGameMenu;
-            }, 300000), "the hub's pause menu, on " + run.Top?.GetType().Name + " modal " + string.Join(",", Game.Modal.Select(m => m.Method.Name)) + " tutorial " + Game.Tutorial.Count + " simulating " + game.SimulateUntilGame + " animating " + GameState.AnimatingOut);
+            }, 300000), "the hub's pause menu, on " + run.Top?.GetType().Name + " modal " + string.Join(",", Game.Modal.Select(m => m.Method.Name)) + " tutorial " + Game.Tutorial.Count + " loaders " + Game.Loader.Count + " simulating " + game.SimulateUntilGame + " animating " + GameState.AnimatingOut);
             Assert.True(run.Until(() => run.Top._option != null));
             Assert.Equal(new[] { "OPTIONS", "FILE", "QUIT" }, run.Top._option.Select(o => o.Text));
         }
