@@ -94,5 +94,31 @@ namespace Cricket.Tests
             OptionsManager.Instance.Load(Game.APPFOLDER + Game.OptionsINI);
             Assert.Equal(OptionsManager.DifficultyLevel.Hard, OptionsManager.Instance.Level);
         }
+
+        [Fact]
+        public void TournamentStandingsOpenOnThePoolWithAGameLeft()
+        {
+            TestGame.LoadRosters();
+            PitchDescriptionManager.Instance.Load(TestGame.Shipped("data/pitches.bdb"));
+            var g = new GameInstance(false) { IsTournament = true, IsSeries = false };
+            g.Mode = GameInstance.GameMode.T20;
+            g.TournamentLocation = "AUS";
+            g.TournamentPools = 2;
+            g.KnockoutStage = 1;
+            g.BestOf = 1;
+            g.TournamentTop = -1;
+            g.ClearTeam();
+            g.AddTeam("A", "Australia", TeamManager.Control.CPU);
+            g.AddTeam("A", "India", TeamManager.Control.CPU);
+            g.AddTeam("B", "Pakistan", TeamManager.Control.CPU);
+            g.AddTeam("B", "South Africa", TeamManager.Control.CPU);
+            g.GenerateFixtures(1);
+            // Pool A has played its fixture; pool B's is next.
+            g.TournamentGameNumber["A"] = g.TournamentFixtures["A"].Count;
+
+            var standings = new GameStateTournamentStandings { Parent = g };
+            standings.ProcessInput(16f);
+            Assert.Contains(standings._option, o => o.Text == "POOL " + g.GetPoolName(1));
+        }
     }
 }

@@ -459,6 +459,9 @@ namespace Cricket.Main
 				Parent.InningStatistics = null;
 				firstRun = false;
 
+				// The pools as they are now, so the check below does not take this first pass for a
+				// change of pools and send the standings back to the first pool.
+				prevPools = Parent.TournamentPools;
 				// Find the first pool with a game left
 				for (int p = 0; p < Parent.TournamentPools; p++)
 				{
