@@ -120,5 +120,14 @@ namespace Cricket.Tests
             standings.ProcessInput(16f);
             Assert.Contains(standings._option, o => o.Text == "POOL " + g.GetPoolName(1));
         }
+
+        [Fact]
+        public void ToolTipWithNoTextDrawsWhileHovered()
+        {
+            global::Resources.Sprites.SpritesheetManager.Instance.AddSpriteSheet("textures/set_gui_default.ss");
+            var tip = new ToolTip(100, 100, 400, 200, "", 1, false);
+            Assert.True(tip.MouseOver(200, 150));
+            tip.Draw(0, 16f);
+        }
     }
 }

@@ -103,7 +103,8 @@ namespace Cricket.Main.UI {
 						line = words[i];
 					}
 				}
-				if (line.Length > 0) {
+				// An empty text still gets its one (empty) line, as the box below reads the first.
+				if (line.Length > 0 || lines.Count == 0) {
 					lines.Add(line);
 				}
 
