@@ -64,6 +64,24 @@ namespace Cricket.Tests
             Assert.False(aux.CheckLBW(batting, bowling));
         }
 
+        /// <summary>The lbw given is the striker's, who faced the ball: his name goes on the record and
+        /// his index to the fall of the wicket.</summary>
+        [Fact]
+        public void TheLbwGivenDismissesTheStriker()
+        {
+            game.QuickSim = true;
+            typeof(GameInstance).GetField("umpire", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, new Player[] { new Player(), new Player() });
+            game.Batsman[0].Animation = game.Batsman[1].Animation = "stance";
+            aux.umpireGiveLBW = 0;   // the umpire's wait is over
+            Assert.True(aux.WicketLBW(batting, new FieldingAux(game, aux), null));
+
+            var fall = Assert.IsType<GameStateFallOfWicket>(game.PeekIntoState);
+            var stat = (BallStatistics)typeof(GameStateFallOfWicket).GetProperty("Stat", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fall);
+            Assert.Equal(game.Batsman[0].Name, stat.Batsman);
+            Assert.EndsWith(" to " + Cricket.Resources.Strings.Strings.Strip(game.Batsman[0].Name) + ":", stat.Intro);
+            Assert.Equal(0, typeof(GameStateFallOfWicket).GetProperty("ofacing", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fall));
+        }
+
         [Fact]
         public void PitchedOutsideLegIsNeverOut()
         {

@@ -204,8 +204,8 @@ namespace Cricket.Main.Auxiliary
 			BallStatistics stat = new BallStatistics ();
 			stat.BResult = battingAI.leadingEdge ? BallStatistics.BatResult.LeadingEdged : battingAI.topEdged ? BallStatistics.BatResult.TopEdged : battingAI.bottomEdged ? BallStatistics.BatResult.BottomEdged : battingAI.insideEdge ? BallStatistics.BatResult.InsideEdged : battingAI.edged ? BallStatistics.BatResult.Edged : BallStatistics.BatResult.None;
 			stat.SpeedOffBat = battingAI.offBat;
-			stat.Batsman = Parent.Batsman[otherIdx].Name;
-			stat.Intro = Parent.Bowler.Name + " to " + Resources.Strings.Strings.Strip(Parent.Batsman[otherIdx].Name) + ":";
+			stat.Batsman = Parent.Batsman[facingIdx].Name;
+			stat.Intro = Parent.Bowler.Name + " to " + Resources.Strings.Strings.Strip(Parent.Batsman[facingIdx].Name) + ":";
 			stat.Shot = battingAI.sshot;
 			UpdateField(battingAI, fieldingAI, battingAI.hitPadAt, ref stat);
 			stat.Result = Parent.Mode == GameInstance.GameMode.Beach ? BallStatistics.BallResult.Default : BallStatistics.BallResult.Wicket;
@@ -213,7 +213,7 @@ namespace Cricket.Main.Auxiliary
 			// wicket.
 			stat.Runs = Parent.Mode == GameInstance.GameMode.Beach ? -5 : 0;
 			if (stat.Runs == -5)
-				Parent.InningStatistics[Parent.InningNumber].Batsman[Parent.Batsman[otherIdx].Name].ReduceSettledness(0.25f);
+				Parent.InningStatistics[Parent.InningNumber].Batsman[Parent.Batsman[facingIdx].Name].ReduceSettledness(0.25f);
 			stat.ID = Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].Name;
 			stat.Aux = "lbw" + "|" + Resources.Strings.Strings.Strip(Parent.Bowler.Name);
 			stat.Speed = PlayerDescriptionManager.Instance.ActiveBowlerDescription(Parent).ActualSpeed;
@@ -230,7 +230,7 @@ namespace Cricket.Main.Auxiliary
 					Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].Power = 0;	//Exhaust Batsman's powerups
 					Parent.Fade = 0;														//Prepare to switch state
 					UpdateReplays();														//Record replay frames
-					GameState state = new GameStateFallOfWicket(stat, otherIdx, caller);	//Update batsmen
+					GameState state = new GameStateFallOfWicket(stat, facingIdx, caller);	//Update batsmen
 					// Clears the rest of the queued states so the fall-of-wicket state runs next.
 					Parent.State.Clear();													//Discard the rest of the queue
 					state.Parent = Parent;													//Pass parent over
