@@ -264,6 +264,21 @@ namespace Cricket.Tests
             Assert.Equal("Match ongoing", game.GetTestStatus());
         }
 
+        /// <summary>The CSV line built for a commentary line is handed back, from the innings' place
+        /// through the commentary to the day and the match time.</summary>
+        [Fact]
+        public void ACommentaryCsvLineIsHandedBack()
+        {
+            var game = new GameInstance(false) { InningNumber = 0 };
+            InningStatistics inn = game.InningStatistics[0] = new InningStatistics(game);
+            inn.Batter1 = "A";
+            inn.Batter2 = "B";
+            inn.Bowler1 = "C";
+            string line = game.GenerateCSVCommentary("Left alone", null);
+            Assert.StartsWith("ID,MATCH,0,0,0,0,A,B,C,\"Left alone\",0,0,0,0,0,0,", line);
+            Assert.Matches(@",\d+,\d\d:\d\d:\d\d$", line);
+        }
+
         private static void Ball(GameInstance game, InningStatistics inn, BallStatistics.BallResult result, int runs, string aux = "")
         {
             var ball = new BallStatistics();

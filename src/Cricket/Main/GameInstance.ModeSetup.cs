@@ -16,12 +16,13 @@ namespace Cricket.Main
 		/// </summary>
 		/// <param name="text">The commentary line of text</param>
 		/// <param name="stat">The statistics garnered during the ball</param>
-		public void GenerateCSVCommentary(string text, BallStatistics stat)
+		/// <returns>The line, or null when the current inning number is not valid</returns>
+		public string GenerateCSVCommentary(string text, BallStatistics stat)
 		{
 			// No line is built when the current inning number is not valid, because the
 			// inningStatistics lookups below would then fail.
 			if (!this.IsInningValid (this.inningNumber))
-				return;
+				return null;
 			//Match ID,Match Type,Inning,Over Count,Valid Balls,Ball Count,Batters,Bowler,Commentary,Runs,No Balls,Wides,Byes,Leg Byes,Speed,Day,Time
 			string csvText = "ID,MATCH," + this.inningNumber + "," + this.inningStatistics [this.inningNumber].Over.Count + "," + this.inningStatistics [this.inningNumber].CurrentOver.ValidBalls + "," + this.inningStatistics [this.inningNumber].CurrentOver.Ball.Count + "," + this.inningStatistics [this.inningNumber].Batter1 + "," + this.inningStatistics [this.inningNumber].Batter2 + "," + this.inningStatistics [this.inningNumber].Bowler1 + ",\"" + text + "\",";
 			// The match time is formatted as HH:mm:ss, with each part padded to two digits with
@@ -87,6 +88,7 @@ namespace Cricket.Main
 				csvText += "0,0,0,0,0,0,";
 			// The day and time close the line, matching the last two header fields.
 			csvText += this.day + "," + clockText;
+			return csvText;
 		}
 
 		public void NextBattingPowerplay()
