@@ -1120,6 +1120,7 @@ public class GameStateCareerMenu: GameStateMenu {
 						p.TrainCardio = 2;
 						p.TrainBowling = 0;
 						p.TrainBatting = 2;
+						p.Timing = (int)(level * 100);
 
 						// style //
 						if (style == 0) {
@@ -1147,7 +1148,6 @@ public class GameStateCareerMenu: GameStateMenu {
 						p.VersusSpin = level * 1.15f;
 						p.VersusPace = level * 1.15f;
 						p.VersusSeamAndSwing = level * 1.15f;
-						p.Timing = (int)(level * 100);
 						break;
 					case 3:
 						// position //
