@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Cricket.Main;
 using Cricket.Main.Auxiliary;
 using Cricket.Main.GameObject;
@@ -71,6 +72,21 @@ namespace Cricket.Tests
             Assert.Equal(BallStatistics.BallResult.NoBall, game.InningStatistics[0].LastBall.Result);
             Assert.Equal(1, game.InningStatistics[0].LastBall.Runs);
             Assert.True(Ball.Instance(game).FreeHit);
+        }
+
+        /// <summary>A new ball asked for (the umpire's menu) on a ball whose every vertex stands 1.2 from its
+        /// centre: Fix pulls them back toward the unit sphere until no more than a fifth lie outside, and ends.</summary>
+        [Fact]
+        public void FixingAMisshapenBallPullsItBackAndEnds()
+        {
+            Ball ball = new Ball();
+            var frame = ball.GetModel(0, GameInstance.GameMode.T20).Base.First;
+            for (int i = 0; i < frame.VertexCount; i++)
+                for (int k = 0; k < 3; k++) frame.vertexList[i, k] *= 1.2f;
+            Assert.Equal(1f, ball.GetOutside(0, GameInstance.GameMode.T20));
+            Assert.True(Task.Run(() => ball.Fix(0, GameInstance.GameMode.T20, 0.2f)).Wait(10000), "Fix did not end");
+            Assert.True(ball.GetOutside(0, GameInstance.GameMode.T20) <= 0.2f);
+            new Ball();   // the cached ball models back as loaded
         }
 
         /// <summary>The quick simulation's wide (a would-be single turned into a wide the batsmen

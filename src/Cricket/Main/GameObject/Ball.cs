@@ -830,8 +830,9 @@ namespace Cricket.Main.GameObject
             return 0;
         }
         /// <summary>
-        /// Repeats until at most p of the vertices lie outside. It moves each outside vertex to
-        /// about 2 from the centre and lightens its colour a quarter toward white.
+        /// Repeats until at most p of the vertices lie outside. It moves each outside vertex back
+        /// toward the unit sphere, keeping 0.4 to 0.5 of its distance past 1, and lightens its
+        /// colour a quarter toward white.
         /// </summary>
         public void Fix(int over, GameInstance.GameMode mode, float p = 0.2f)
         {
@@ -880,7 +881,7 @@ namespace Cricket.Main.GameObject
                         {
                             float toMove = dist - size;
                             float toMoveFactor = (float)(0.5f - r.NextDouble() * 0.1f) * toMove;
-                            tmp = s.Add(tmp.Sub(s).Normalize().Multiply(2f + toMoveFactor));
+                            tmp = s.Add(tmp.Sub(s).Normalize().Multiply(size + toMoveFactor));
                             cModel.Base.First.vertexList[i, 0] = tmp.X;
                             cModel.Base.First.vertexList[i, 1] = tmp.Y;
                             cModel.Base.First.vertexList[i, 2] = tmp.Z;
