@@ -2660,8 +2660,8 @@ namespace Cricket.Main.GameObject
                                         tex.X += model.textureCoordinateList[i, 0];
                                         tex.Y += model.textureCoordinateList[i, 1];
                                         int idx1 = model.triangleList[fs[i], 0];
-                                        int idx2 = model.triangleList[fs[i], 0];
-                                        int idx3 = model.triangleList[fs[i], 0];
+                                        int idx2 = model.triangleList[fs[i], 1];
+                                        int idx3 = model.triangleList[fs[i], 2];
                                         cS += (model.Base.First.colourList[idx1, 0] + model.Base.First.colourList[idx1, 1] + model.Base.First.colourList[idx1, 2]) / 3f;
                                         cS += (model.Base.First.colourList[idx2, 0] + model.Base.First.colourList[idx2, 1] + model.Base.First.colourList[idx2, 2]) / 3f;
                                         cS += (model.Base.First.colourList[idx3, 0] + model.Base.First.colourList[idx3, 1] + model.Base.First.colourList[idx3, 2]) / 3f;
@@ -3268,8 +3268,8 @@ namespace Cricket.Main.GameObject
                                         tex.X += model.textureCoordinateList[i, 0];
                                         tex.Y += model.textureCoordinateList[i, 1];
                                         int idx1 = model.triangleList[fs[i], 0];
-                                        int idx2 = model.triangleList[fs[i], 0];
-                                        int idx3 = model.triangleList[fs[i], 0];
+                                        int idx2 = model.triangleList[fs[i], 1];
+                                        int idx3 = model.triangleList[fs[i], 2];
                                         cS += (model.Base.First.colourList[idx1, 0] + model.Base.First.colourList[idx1, 1] + model.Base.First.colourList[idx1, 2]) / 3f;
                                         cS += (model.Base.First.colourList[idx2, 0] + model.Base.First.colourList[idx2, 1] + model.Base.First.colourList[idx2, 2]) / 3f;
                                         cS += (model.Base.First.colourList[idx3, 0] + model.Base.First.colourList[idx3, 1] + model.Base.First.colourList[idx3, 2]) / 3f;
