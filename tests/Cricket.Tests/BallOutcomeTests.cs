@@ -89,6 +89,44 @@ namespace Cricket.Tests
             new Ball();   // the cached ball models back as loaded
         }
 
+        /// <summary>The run-up's aiming circle, whose size multiplies a human bowler's error: drawn for a
+        /// keyboard bowler it pulses up to about 1.95 and down to 0.125; on a touch screen (not drawn) it
+        /// pulses from 1 by 0.1 a frame step (ms 2: 0.2).</summary>
+        [Fact]
+        public void TheRunUpsAimingCirclePulsesAsItsBowlerSeesIt()
+        {
+            var cSize = typeof(GameStateRunUp).GetField("cSize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            TeamManager.Control control = TeamManager.Instance.IsCPUBowling(game) ? TeamManager.Control.CPU : TeamManager.Instance.Controls[game.BowlingTeam];
+            TeamManager.Instance.Controls[game.BowlingTeam] = TeamManager.Control.HumanKeyboard;
+            game.Batsman = new Player[] { new Player { Name = "-" }, new Player { Name = "-" } };   // the drawing below the circle left out
+            game.QuickSim = false;
+            try
+            {
+                var touch = new GameStateRunUp { Parent = game };
+                game.State.Push(touch);
+                touch.ProcessVisual(2f, 1f);
+                Assert.Equal(1.2f, (float)cSize.GetValue(touch), 4);
+
+                global::Utility.Input.SDL.UseTouchscreen = false;
+                Cricket.Main.GameObject.Config.CameraConfigManager.Instance.Load(TestGame.Shipped("camera.cfg"));   // the run-up's camera
+                global::Resources.Sprites.SpritesheetManager.Instance.AddSpriteSheet("textures/set_gui_default.ss");   // and the circle's corners
+                var keys = new GameStateRunUp { Parent = game };
+                game.State.Push(keys);
+                float least = 1f;
+                for (int i = 0; i < 100; i++)
+                {
+                    keys.ProcessVisual(16f, 1f);
+                    least = Math.Min(least, (float)cSize.GetValue(keys));
+                }
+                Assert.Equal(0.125f, least, 4);
+            }
+            finally
+            {
+                global::Utility.Input.SDL.UseTouchscreen = true;
+                TeamManager.Instance.Controls[game.BowlingTeam] = control;
+            }
+        }
+
         /// <summary>The quick simulation's wide (a would-be single turned into a wide the batsmen
         /// run a bye off), then six dot balls: the bowler is charged the wide but not the bye, and
         /// the wide is no ball faced.</summary>

@@ -1637,17 +1637,22 @@ namespace Cricket.Main
                 Ball.Instance(Parent).Time += ms * 1.5f;
             }
 
-            cSize += ms * cDir == 0 ? 0.1f : -0.1f;
+            // Where the aiming circle above is not drawn, the circle pulses between 1 and about
+            // 1.25 instead; with it drawn, this pulse would undo that one.
+            if (Main.GameObject.TeamManager.Instance.IsCPUBowling(Parent) || Main.GameObject.TeamManager.Instance.IsManagedBowling(Parent) || SDL.UseTouchscreen)
+            {
+                cSize += ms * (cDir == 0 ? 0.1f : -0.1f);
 
 
-            if (cSize > 1.25)
-            {
-                cDir = 1;
-            }
-            else if (cSize < 1f)
-            {
-                cSize = 1;
-                cDir = 0;
+                if (cSize > 1.25)
+                {
+                    cDir = 1;
+                }
+                else if (cSize < 1f)
+                {
+                    cSize = 1;
+                    cDir = 0;
+                }
             }
 
             if (Parent.IsPracticing == GameInstance.PracticeMode.None)
