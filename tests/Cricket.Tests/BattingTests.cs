@@ -77,5 +77,47 @@ namespace Cricket.Tests
             // The stroke's power is added to the ball's rebound (0.4 of its speed, never above its speed from the hand).
             Assert.True(played.battingAux.offBat > 0.5f * PlayerDescriptionManager.Instance.List[game.Bowler.Name].ActualSpeed / 40f, "off the bat at " + played.battingAux.offBat);
         }
+
+        /// <summary>MATCH → QUICK MATCH → SLOG, the player's side batting and leaving every ball. Each pace ball the
+        /// computer bowls moves only as it chose: a seam ball does not swing, a swing ball does not seam, and a
+        /// Normal ball does neither (the unchosen movement is 0 as it leaves the hand, not a full 1).</summary>
+        [Fact]
+        public void ACpuPaceBallMovesOnlyAsChosen()
+        {
+            using var run = new GameRun();
+            Assert.True(run.QuickMatchPastToss("SLOG", out _));
+            GameInstance game = MainActivity.game.instance;
+            TeamManager.Instance.Controls[game.BattingTeam] = TeamManager.Control.HumanKeyboard;
+
+            GameStateDeliver seen = null;
+            var checkedBalls = new System.Collections.Generic.List<string>();
+            int pick = 0;
+            run.Until(() =>
+            {
+                GameState top = run.Top;
+                Ball ball = Ball.Instance(game);
+                if (Game.Tutorial.Count > 0 || Game.Modal.Count > 0) run.Do("tap 900 500", "wait 300");
+                else if (top is GameStateChooseBatsman) run.Do("wait 700", $"tap 300 {119 + 65 * (pick++ % 7)}", "wait 500", "tap 880 24", "wait 700");
+                else if (top is GameStateReplay) run.Do("back", "wait 300");
+                else if (top is GameStateDeliver d && d != seen && ball.State == Ball.BallState.Bowled && !ball.Bounced)
+                {
+                    seen = d;
+                    PlayerDescription pd = PlayerDescriptionManager.Instance.ActiveBowlerDescription(game);
+                    if (pd.Type != PlayerDescription.BowlerType.LegSpin && pd.Type != PlayerDescription.BowlerType.OffSpin)
+                    {
+                        PlayerDescription.BallType type = pd.DeliveryType;
+                        bool seam = type == PlayerDescription.BallType.SeamLeg || type == PlayerDescription.BallType.SeamOff;
+                        bool swing = type == PlayerDescription.BallType.SwingLeg || type == PlayerDescription.BallType.SwingOff;
+                        checkedBalls.Add($"{type}: swing {ball.BackSpin}, side spin {ball.SideSpin}");
+                        if (!swing) Assert.True(ball.BackSpin == 0, checkedBalls[^1]);
+                        if (!seam) Assert.True(ball.SideSpin == 0, checkedBalls[^1]);
+                    }
+                }
+                else if (top is GameStateVersus || top is GameStateFallOfWicket || top is GameStateRunUp) run.Do("tap 480 270", "wait 300");
+                else run.Do("wait 20");
+                return checkedBalls.Count >= 2;
+            }, 300000);
+            Assert.True(checkedBalls.Count >= 2, "pace balls seen: " + checkedBalls.Count);
+        }
     }
 }
