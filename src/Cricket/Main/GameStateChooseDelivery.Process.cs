@@ -2079,9 +2079,10 @@ namespace Cricket.Main
 					PlayerDescription testD = Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent);
 					Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).SeamPosition = 0f;
 					// The tests against 10 here rely on 10 still meaning "not set" (see 270-274
-					// and 1779-1782). They must run before the clamp at 1892-1893, which turns
-					// an unset 10 into 0. Math.Asin gives NaN outside [-1, 1], so these
-					// branches need 0.6 × swing (spin) or 0.35 × swing (pace) inside that range.
+					// and 1779-1782). They must run before the clamp at 1892-1893, which turns a
+					// pace bowler's unset 10 into 0 and a spinner's into 1. Math.Asin gives NaN
+					// outside [-1, 1], so these branches need 0.6 × swing (spin) or 0.35 × swing
+					// (pace) inside that range.
 					// Example for spin: swing 0.5 gives asin(0.3) ≈ 0.305 rad.
 					if (Math.Abs (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing) > 0f && Math.Abs (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing) < 10f) {
 						if (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Type == PlayerDescription.BowlerType.LegSpin || Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).Type == PlayerDescription.BowlerType.OffSpin) {
@@ -2137,9 +2138,10 @@ namespace Cricket.Main
 					nerf *= 0.125f;
 					// The CPU nerf is scaled by 0.125 before use, but the human path at 1981 uses
 					// it unscaled. With nerf 0.25, CPU movement keeps 93.75–100% of its size,
-					// while a human's keeps 50–100%. Seam or swing left unset (10) becomes 0, none.
-					Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam = Math.Abs (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam) < 10f ? Math.Min (1f, Math.Max (-1f, Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam * (1 - nerf * 2 + (float)r.NextDouble () * nerf * 2))) : 0f;
-					Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing = Math.Abs (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing) < 10f ? Math.Min (1f, Math.Max (-1f, Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing * (1 - nerf * 2 + (float)r.NextDouble () * nerf * 2))) : 0f;
+					// while a human's keeps 50–100%.
+					// A pace bowler's seam or swing left unset (10) becomes 0, none.
+					Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam = isSpinner || Math.Abs (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam) < 10f ? Math.Min (1f, Math.Max (-1f, Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam * (1 - nerf * 2 + (float)r.NextDouble () * nerf * 2))) : 0f;
+					Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing = isSpinner || Math.Abs (Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing) < 10f ? Math.Min (1f, Math.Max (-1f, Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSwing * (1 - nerf * 2 + (float)r.NextDouble () * nerf * 2))) : 0f;
 					BowlerStatistics bowlerStatistics = Parent.InningStatistics [Parent.InningNumber].Bowler [Parent.Bowler.Name];
 					if (isSpinner) {
 						bowlerStatistics.spinOff += Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam > 0f ? Object.PlayerDescriptionManager.Instance.ActiveBowlerDescription (Parent).actualSeam : 0f;
