@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Cricket.Main;
+using Cricket.Main.GameObject;
 using Cricket.Main.UI;
 using CricketHeroesAndroid;
 using Utility.Input;
@@ -117,6 +118,58 @@ namespace Cricket.Tests
             Assert.True(run.Until(() => { if (run.Top is GameStateReplay) run.Do("back", "wait 500"); return !(run.Top is GameStateReplay); }, 10000));
             Assert.IsType<GameStateMatchState>(run.Top);
             Assert.Equal(names, new[] { game.Batsman[0].Name, game.Batsman[1].Name });
+        }
+
+        /// <summary>A T20 match between the last two international sides of the shipped rosters.</summary>
+        private static GameInstance Match()
+        {
+            TestGame.Start();
+            if (MainActivity.Instance == null)
+            {
+                MainActivity.Instance = new MainActivity();
+                new Android.App.Instrumentation().CallActivityOnCreate(MainActivity.Instance, null);
+            }
+            TestGame.LoadRosters();
+            ProfileManager.Instance.Recreate("Screen Tester");
+            var game = new GameInstance(false) { Mode = GameInstance.GameMode.T20 };
+            var sides = new List<string>();
+            foreach (string key in TeamManager.Instance.TeamList.Keys)
+                if (TeamManager.Instance.TeamList[key].Type == Team.TeamType.International) sides.Add(key);
+            game.BattingTeam = sides[sides.Count - 1];
+            game.BowlingTeam = sides[sides.Count - 2];
+            return game;
+        }
+
+        /// <summary>Each row of the batting order screen shows its own player's strike rate as TEMPO.</summary>
+        [Fact]
+        public void BattingOrderRowsShowTheirOwnPlayersTempo()
+        {
+            GameInstance game = Match();
+            var order = new GameStateBattingOrder(game.BattingTeam) { Parent = game };
+            order.CreateMenu();
+            foreach (string name in TeamManager.Instance.TeamList[game.BattingTeam].Players)
+            {
+                var row = (MenuListValueColumns)order._option.Find(o => o is MenuListValueColumns && o.Text == name);
+                Assert.Equal(Math.Min(1f, PlayerDescriptionManager.Instance.List[name].DefaultStrikeRateT20 / 150f), (float)row.ColumnValues[2]);
+            }
+        }
+
+        /// <summary>Enter on the bat-or-field choice with neither button highlighted chooses nothing and
+        /// starts nothing.</summary>
+        [Fact]
+        public void EnterWithNoChoiceHighlightedDoesNotStartTheMatch()
+        {
+            GameInstance game = Match();
+            game.WonToss = game.BattingTeam;
+            var choose = new GameStateChooseBatOrField { Parent = game };
+            game.State.Push(choose);
+            choose._index = -1;
+            SDL.key[SDL.SDLK_ENTER] = true;
+            choose.Process(16f, -1);
+            bool started = GameState.AnimatingOut;
+            Game.Modal.Clear();
+            GameState.AnimatingOut = false;
+            Assert.False(started);
         }
     }
 }

@@ -106,11 +106,11 @@ namespace Cricket.Main
                 // an ODI strike rate of 82.5 in a one-day mode gives 82.5 / 110 = 0.75.
                 float tempo = 0f;
                 if(Parent.Mode == GameInstance.GameMode.Test)
-                    tempo = Math.Min(1f, GameObject.PlayerDescriptionManager.Instance.GetDescription(i).DefaultStrikeRateODI / 75f);
+                    tempo = Math.Min(1f, pd.DefaultStrikeRateODI / 75f);
                 else if(Parent.Mode == GameInstance.GameMode.OneDay || Parent.Mode == GameInstance.GameMode.Pro40 || Parent.Mode == GameInstance.GameMode.Pro45 || Parent.Mode == GameInstance.GameMode.Split)
-                    tempo = Math.Min(1f, GameObject.PlayerDescriptionManager.Instance.GetDescription(i).DefaultStrikeRateODI / 110f);
+                    tempo = Math.Min(1f, pd.DefaultStrikeRateODI / 110f);
                 else
-                    tempo = Math.Min(1f, GameObject.PlayerDescriptionManager.Instance.GetDescription(i).DefaultStrikeRateT20 / 150f);
+                    tempo = Math.Min(1f, pd.DefaultStrikeRateT20 / 150f);
 
                 mList = new MenuListValueColumns(60, 90 + y * (UICore.BUTTON_HEIGHT + 5), OpenGL.INNER_WIDTH - 60, 90 + y * (UICore.BUTTON_HEIGHT + 5) + UICore.BUTTON_HEIGHT, desc[i], y, new string[] { "HAND", "BATTING", "TEMPO" }, new object[] { hand, batting, tempo }, new float[] { 100, 100, 100 });
                 _option.Add(mList);
@@ -375,7 +375,7 @@ namespace Cricket.Main
                 UpdateOptionIndex(null);
                 UpdateOptionIndexByKey();
                 ProcessESC(false, null, null);
-                if ((SDL.LeftButton && _index != -1 && !keyPressed) || (SDL.Key(SDL.SDLK_ENTER) && !SDL.OldKey(SDL.SDLK_ENTER)))
+                if ((SDL.LeftButton && _index != -1 && !keyPressed) || (SDL.Key(SDL.SDLK_ENTER) && !SDL.OldKey(SDL.SDLK_ENTER) && _index != -1))
                 {
                     SDL.Clear();
                     switch (_index)
