@@ -171,5 +171,34 @@ namespace Cricket.Tests
             GameState.AnimatingOut = false;
             Assert.False(started);
         }
+
+        /// <summary>A match simulated from its start with only the bowling side the computer's: as with
+        /// only the batting side the computer's, the player's side wins the toss about nine times in
+        /// ten, and the computer chooses whenever its side wins.</summary>
+        [Fact]
+        public void SimulatedTossWithTheComputerBowlingMirrorsTheComputerBatting()
+        {
+            GameInstance game = Match();
+            game.SimulateFromStart = true;
+            string human = game.BattingTeam, cpu = game.BowlingTeam;
+            TeamManager.Instance.Controls[human] = TeamManager.Control.HumanKeyboard;
+            TeamManager.Instance.Controls[cpu] = TeamManager.Control.CPU;
+            int humanWins = 0;
+            for (int i = 0; i < 60; i++)
+            {
+                game.BattingTeam = human;
+                game.BowlingTeam = cpu;
+                game.Choices = TeamManager.Choice.Bat;   // a stale choice: the batting side is not the one it names
+                new GameStateToss { Parent = game }.Process(16f, -1);
+                if (game.WonToss == human)
+                {
+                    humanWins++;
+                    Assert.Equal(human, game.BattingTeam);   // left for the player's own choice
+                }
+                else
+                    Assert.Equal(game.Choices == TeamManager.Choice.Bat ? cpu : human, game.BattingTeam);
+            }
+            Assert.InRange(humanWins, 40, 60);
+        }
     }
 }

@@ -160,16 +160,16 @@ namespace Cricket.Main
                 }
                 else if(bowl)
                 {
-                    // The mirror case: the batting side wins about 10% of the time, with the
-                    // computer choosing only then.
+                    // The mirror case: the computer's bowling side wins about 10% of the time,
+                    // with the computer choosing only then.
                     if (Random.Rand.NextDouble() < 0.10)
                     {
-                        Parent.WonToss = Parent.BattingTeam;
+                        Parent.WonToss = Parent.BowlingTeam;
                         TeamManager.Instance.MakeCPUChoose(Parent);
                     }
                     else
                     {
-                        Parent.WonToss = Parent.BowlingTeam;
+                        Parent.WonToss = Parent.BattingTeam;
                     }
                 }
                 else
