@@ -171,5 +171,22 @@ namespace Cricket.Tests
             umpire = Assert.IsType<GameStateUmpireAnimation>(game.State.Peek());
             Assert.Equal(new List<string> { "six_up" }, umpire.animation);
         }
+
+        /// <summary>An hour's innings break gives every player of both sides one stamina point.</summary>
+        [Fact]
+        public void InningsBreakRestsBothSidesAlike()
+        {
+            GameInstance game = Match();
+            var sides = new[] { game.BattingTeam, game.BowlingTeam };
+            foreach (string side in sides)
+                foreach (string name in TeamManager.Instance.TeamList[side].Players)
+                    PlayerDescriptionManager.Instance.List[name].Stamina = 5f;
+
+            new GameStateInningBreak("INNINGS BREAK", 60) { Parent = game }.ProcessInput(16f);
+
+            foreach (string side in sides)
+                foreach (string name in TeamManager.Instance.TeamList[side].Players)
+                    Assert.Equal(6f, PlayerDescriptionManager.Instance.List[name].Stamina, 3);
+        }
     }
 }

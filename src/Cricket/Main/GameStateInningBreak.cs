@@ -70,13 +70,7 @@ namespace Cricket.Main
 					PlayerDescriptionManager.Instance.List [Parent.Batsman [1].Name].Rash = 0;
 				}
 
-				// The batting team gets this recovery a second time after the earlier loop, so
-				// with a 20-minute break it gains about 0.67 in total, against 0.33 for the
-				// bowling team.
-				for (int i = 0; i < TeamManager.Instance.TeamList[Parent.BattingTeam].Players.Count; i++)
-				{
-					PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[Parent.BattingTeam].Players[i]].Stamina = Math.Min (10f, PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[Parent.BattingTeam].Players[i]].Stamina + 1 * (timeOut / 60f));
-				}
+				// The bowling team recovers at the same rate as the batting team above.
 				for (int i = 0; i < TeamManager.Instance.TeamList[Parent.BowlingTeam].Players.Count; i++)
 				{
 					PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[Parent.BowlingTeam].Players[i]].Stamina = Math.Min (10f, PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList[Parent.BowlingTeam].Players[i]].Stamina + 1 * (timeOut / 60f));
