@@ -933,13 +933,13 @@ if(Child.Count > 0)
                     {
                         IsPlayingMenu = true;
                         // Menu music starts only when MusicVolume is above 1. The else branch
-                        // stops any playing menu music whenever MusicVolume is below 99.
+                        // stops any playing menu music once MusicVolume is 1 or below.
                         if(SoundMenuID < 1 && OptionsManager.Instance.MusicVolume > 1)
                         {
                             SoundMenuID = SDL.PlaySound("menu", 0, -1);
                             SoundMenuVol = 0;
                         }
-                        else if(SoundMenuID > -1 && OptionsManager.Instance.MusicVolume < 99)
+                        else if(SoundMenuID > -1 && OptionsManager.Instance.MusicVolume <= 1)
                         {
                             SDL.StopSound(ref SoundMenuID);
                         }
