@@ -148,7 +148,7 @@ namespace Cricket.Main
 
                 paused = false;
 
-                // prevNames is ordered batsman 0, batsman 1, bowler. Back reads it by those
+                // prevNames is ordered batsman 0, batsman 1, bowler. Both exits read it by those
                 // indexes, so the order must match.
                 prevNames.Add(Parent.Batsman[0].Name);
                 prevNames.Add(Parent.Batsman[1].Name);
@@ -374,6 +374,9 @@ namespace Cricket.Main
                         ModalRenderFadeOut(delegate
                         {
                             Parent.waitTime = this.waitTime;
+                            Parent.Batsman[0].Name = this.prevNames[0];
+                            Parent.Batsman[1].Name = this.prevNames[1];
+                            Parent.Bowler.Name = this.prevNames[2];
                             Ball.Instance(Parent).SetReplay(ball);
                             Parent.Bowler.SetReplay(bowler);
                             Parent.WicketKeeper.SetReplay(keeper);
@@ -404,8 +407,8 @@ namespace Cricket.Main
         }
 
         /// <summary>
-        /// This is the header "Back" path and the back key's. Unlike case 3, it restores player
-        /// names and runs immediately with no fade.
+        /// This is the header "Back" path and the back key's. Unlike case 3, it runs immediately
+        /// with no fade.
         /// </summary>
         public void Back()
         {
