@@ -111,10 +111,9 @@ namespace Cricket.Main
                     {
                         bool enforced = false;
                         // Runs are compared as a ratio of this innings to the previous one, with
-                        // 0.60 as the cutoff. Whether this yields a fraction depends on the
-                        // numeric type of Runs; if both are integers the division truncates, so
-                        // any lower total gives 0. A previous total of zero is not guarded here.
-                        if (Parent.InningStatistics[Parent.InningNumber].Runs / Parent.InningStatistics[Parent.InningNumber - 1].Runs < 0.60)
+                        // 0.60 as the cutoff. Runs are integers, so the division is done in
+                        // float. A previous total of zero is not guarded here.
+                        if ((float)Parent.InningStatistics[Parent.InningNumber].Runs / Parent.InningStatistics[Parent.InningNumber - 1].Runs < 0.60)
                         {
                             enforced = true;
                         }
