@@ -214,6 +214,7 @@ namespace Cricket.Tests
             float volume = OptionsManager.Instance.MusicVolume;
             OptionsManager.Instance.MusicVolume = 50;
             GameInstance.SoundMenuID = -1;
+            Game.ClearToasts();   // an earlier test's toasts would be shown through an activity this test has not started
             var ids = new List<int>();
             for (int i = 0; i < 3; i++)
             {
