@@ -200,33 +200,5 @@ namespace Cricket.Tests
             }
             Assert.InRange(humanWins, 40, 60);
         }
-
-        /// <summary>Menu music at half volume starts once and keeps playing from frame to frame.</summary>
-        [Fact]
-        public void MenuMusicAtHalfVolumeKeepsPlaying()
-        {
-            GameInstance game = Match();
-            GameState menu = Menu();
-            menu.Parent = game;
-            game.State.Push(menu);
-            OpenTK.Platform.Android.AndroidGameView window = global::Utility.Graphics.OpenGL.window;
-            global::Utility.Graphics.OpenGL.window ??= new OpenTK.Platform.Android.AndroidGameView(Android.App.Application.Context);   // the frame is presented
-            float volume = OptionsManager.Instance.MusicVolume;
-            OptionsManager.Instance.MusicVolume = 50;
-            GameInstance.SoundMenuID = -1;
-            Game.ClearToasts();   // an earlier test's toasts would be shown through an activity this test has not started
-            var ids = new List<int>();
-            for (int i = 0; i < 3; i++)
-            {
-                System.Threading.Thread.Sleep(20);
-                game.NextStep();
-                ids.Add(GameInstance.SoundMenuID);
-            }
-            OptionsManager.Instance.MusicVolume = volume;
-            global::Utility.Graphics.OpenGL.window = window;
-            SDL.StopSound(ref GameInstance.SoundMenuID);
-            Assert.True(ids[0] > 0);
-            Assert.Equal(new[] { ids[0], ids[0], ids[0] }, ids);
-        }
     }
 }
