@@ -34,9 +34,7 @@ namespace Cricket.Tests
             {
                 GameState top = run.Top;
                 Ball ball = Ball.Instance(game);
-                if (Game.Tutorial.Count > 0 || Game.Modal.Count > 0) run.Do("tap 900 500", "wait 300");
-                else if (top is GameStateChooseBatsman) run.Do("wait 700", $"tap 300 {119 + 65 * (pick++ % 7)}", "wait 500", "tap 880 24", "wait 700");
-                else if (top is GameStateReplay) run.Do("back", "wait 300");
+                if (PastScreensBetweenBalls(run, top, ref pick)) { }
                 else if (top is GameStateDeliver d && d != played && ball.State == Ball.BallState.Bowled)
                 {
                     Player striker = game.Batsman[game.InningStatistics[game.InningNumber].Facing];
@@ -65,7 +63,6 @@ namespace Cricket.Tests
                         broadcastCamera = OptionsManager.Instance.Camera;
                     }
                 }
-                else if (top is GameStateVersus || top is GameStateFallOfWicket || top is GameStateRunUp) run.Do("tap 480 270", "wait 300");
                 else run.Do("wait 20");
                 return played != blocked && played.battingAux.hit && !played.battingAux.edged && !played.battingAux.insideEdge || balls > 12;
             }, 400000);
@@ -96,9 +93,7 @@ namespace Cricket.Tests
             {
                 GameState top = run.Top;
                 Ball ball = Ball.Instance(game);
-                if (Game.Tutorial.Count > 0 || Game.Modal.Count > 0) run.Do("tap 900 500", "wait 300");
-                else if (top is GameStateChooseBatsman) run.Do("wait 700", $"tap 300 {119 + 65 * (pick++ % 7)}", "wait 500", "tap 880 24", "wait 700");
-                else if (top is GameStateReplay) run.Do("back", "wait 300");
+                if (PastScreensBetweenBalls(run, top, ref pick)) { }
                 else if (top is GameStateDeliver d && d != seen && ball.State == Ball.BallState.Bowled && !ball.Bounced)
                 {
                     seen = d;
@@ -113,11 +108,22 @@ namespace Cricket.Tests
                         if (!seam) Assert.True(ball.SideSpin == 0, checkedBalls[^1]);
                     }
                 }
-                else if (top is GameStateVersus || top is GameStateFallOfWicket || top is GameStateRunUp) run.Do("tap 480 270", "wait 300");
                 else run.Do("wait 20");
                 return checkedBalls.Count >= 2;
             }, 300000);
             Assert.True(checkedBalls.Count >= 2, "pace balls seen: " + checkedBalls.Count);
+        }
+
+        /// <summary>Taps past what stands between two balls: a tutorial or modal, the choice of the next batsman
+        /// (a row in turn, then OK), a replay, the versus, fall-of-wicket and run-up screens. False on any other.</summary>
+        private static bool PastScreensBetweenBalls(GameRun run, GameState top, ref int pick)
+        {
+            if (Game.Tutorial.Count > 0 || Game.Modal.Count > 0) run.Do("tap 900 500", "wait 300");
+            else if (top is GameStateChooseBatsman) run.Do("wait 700", $"tap 300 {119 + 65 * (pick++ % 7)}", "wait 500", "tap 880 24", "wait 700");
+            else if (top is GameStateReplay) run.Do("back", "wait 300");
+            else if (top is GameStateVersus || top is GameStateFallOfWicket || top is GameStateRunUp) run.Do("tap 480 270", "wait 300");
+            else return false;
+            return true;
         }
     }
 }
