@@ -176,12 +176,14 @@ namespace Cricket.Tests
 
             // The hub's pause menu: no MATCH or STATISTICS without an innings.
             // A tutorial or modal that comes up at the hub is closed first, and Back waits for the
-            // other fixtures' simulation to end, as the loop above does before tapping.
+            // other fixtures' simulation to end, as the loop above does before tapping. Back is pressed
+            // between frames: pressed mid-frame, after the frame's check for the pause menu, the hub's
+            // own escape to the main menu would take it.
             Assert.True(run.Until(() =>
             {
                 if (Game.Modal.Any(m => m.Method.Name.Contains("OfferSponsorship"))) run.Do("wait 500", "tap 275 299");
                 else if (Game.Tutorial.Count > 0 || Game.Modal.Count > 0) run.Do("tap 900 500");
-                else if (!game.SimulateUntilGame && !GameState.AnimatingOut) run.Do("back");
+                else if (!game.SimulateUntilGame && !GameState.AnimatingOut) OpenTK.Platform.Android.AndroidGameView.Post(() => run.Do("back"));
                 run.Do("wait 700");
                 return run.Top is GameStateGameMenu;
             }, 300000), "the hub's pause menu, on " + run.Top?.GetType().Name + " modal " + string.Join(",", Game.Modal.Select(m => m.Method.Name)) + " tutorial " + Game.Tutorial.Count + " loaders " + Game.Loader.Count + " simulating " + game.SimulateUntilGame + " animating " + GameState.AnimatingOut);
