@@ -77,7 +77,8 @@ namespace Cricket.Tests
 
         /// <summary>MATCH → QUICK MATCH → SLOG, the player's side batting and leaving every ball. Each pace ball the
         /// computer bowls moves only as it chose: a seam ball does not swing, a swing ball does not seam, and a
-        /// Normal ball does neither (the unchosen movement is 0 as it leaves the hand, not a full 1).</summary>
+        /// Normal ball does neither (the unchosen movement is 0 as it leaves the hand, not a full 1). A ball is read
+        /// once the delivery has released it: the run-up marks it bowled before the delivery's first frame, still spinning as the last ball did.</summary>
         [Fact]
         public void ACpuPaceBallMovesOnlyAsChosen()
         {
@@ -94,7 +95,7 @@ namespace Cricket.Tests
                 GameState top = run.Top;
                 Ball ball = Ball.Instance(game);
                 if (PastScreensBetweenBalls(run, top, ref pick)) { }
-                else if (top is GameStateDeliver d && d != seen && ball.State == Ball.BallState.Bowled && !ball.Bounced)
+                else if (top is GameStateDeliver d && d != seen && d.atRelease != null && ball.State == Ball.BallState.Bowled && !ball.Bounced)
                 {
                     seen = d;
                     PlayerDescription pd = PlayerDescriptionManager.Instance.ActiveBowlerDescription(game);
