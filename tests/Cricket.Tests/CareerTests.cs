@@ -121,8 +121,8 @@ namespace Cricket.Tests
     {
         /// <summary>A lower-order batsman's career from the program's start: on the hub NEXT simulates the other
         /// sides' fixtures before his (YES to a sponsor), then NEXT, PLAY starts his own match with him
-        /// in his side's XI. It goes on as the career allows: the next delivery called for while he is at
-        /// the crease, the rest simulated from the in-match menu, to the end-of-match screen, whose NEXT
+        /// in his side's XI. It goes on as the career allows: the next delivery called for while he is on
+        /// strike, and a swing at it, the rest simulated from the in-match menu (each live ball takes real time), to the end-of-match screen, whose NEXT
         /// brings the hub back with his side's result in the standings; the
         /// hub's pause menu then offers nothing that needs an innings.</summary>
         [Fact]
@@ -151,6 +151,7 @@ namespace Cricket.Tests
             string team = game.FindPlayerTeam();
             TournamentTeam side = game.TeamList.Values.First(pool => pool.ContainsKey(team))[team];
             bool selected = false, ended = false;
+            GameStateDeliver swung = null;
             Assert.True(run.Until(() =>
             {
                 GameState top = run.Top;
@@ -161,7 +162,14 @@ namespace Cricket.Tests
                 else if (top is GameStateTournamentView && Game.Modal.Count == 0 && !game.SimulateUntilGame && !GameState.AnimatingOut) run.Do("wait 700", "tap 880 24");
                 else if (top is GameStateTournamentNextMenu) run.Do("wait 700", "tap 480 244");   // PLAY
                 else if (top is GameStateShowWeather || top is GameStateToss || top is GameStateVersus) run.Do("tap 900 500");
-                else if (top is GameStateRunUp) { selected |= game.WasSelected; run.Do(game.ShouldPlay ? "tap 700 300" : "back", "wait 1000"); }
+                else if (top is GameStateRunUp) { selected |= game.WasSelected; run.Do(game.ShouldBat || game.ShouldBowl ? "tap 700 300" : "back", "wait 1000"); }
+                else if (top is GameStateDeliver d && d != swung && game.ShouldBat && d.atRelease != null && Ball.Instance(game).State == Ball.BallState.Bowled)
+                {
+                    // He swings at each ball he faces (the shot stick's top row) as it reaches him.
+                    swung = d;
+                    run.Until(() => Ball.Instance(game).Position.Y < 5 || Ball.Instance(game).State != Ball.BallState.Bowled, 5000);
+                    run.Do("tap 200 360");
+                }
                 else if (top is GameStateReplay r && r.prevNames.Count > 0 || top is GameStateMatchState) run.Do("tap 77 24");
                 else if (top is GameStateGameMenu) run.TapOption<GameStateGameMenu>("MATCH");
                 else if (top is GameStateGameMatchMenu m) { if (m._option.Any(o => o.Text == "SIMULATION")) run.TapOption<GameStateGameMatchMenu>("SIMULATION"); else run.Do("back"); }
@@ -169,7 +177,7 @@ namespace Cricket.Tests
                 else if (top is GameStateEndOfMatch) { ended = true; run.Do("tap 880 24"); }
                 run.Do("wait 500");
                 return false;
-            }, 1500000), "his match is played back to the hub, on " + run.Top?.GetType().Name);
+            }, 2700000), "his match is played back to the hub, on " + run.Top?.GetType().Name);
             Assert.True(selected, "he plays in his own match");
             Assert.Equal(1, side.Played);
             Assert.True(ended, "the end-of-match screen");
