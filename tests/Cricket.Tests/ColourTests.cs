@@ -23,6 +23,37 @@ namespace Cricket.Tests
         }
 
         [Fact]
+        public void ColourArrayIsRgbaForEveryConstructor()
+        {
+            Assert.Equal(new[] { 0.1f, 0.2f, 0.3f, 1.0f }, new Colour(0.1f, 0.2f, 0.3f, 1.0f).array);
+            Assert.Equal(new[] { 0.1f, 0.2f, 0.3f, 0.0f }, new Colour(0.1f, 0.2f, 0.3f).array);
+            Assert.Equal(new[] { 0.5f, 0.0f, 0.25f, 1.0f }, new Colour("128,0,64").array);
+        }
+
+        [Fact]
+        public void HexOfWhiteIsFFFFFF()
+        {
+            Assert.Equal("FFFFFF", new Colour(1.0f, 1.0f, 1.0f, 1.0f).GetHex());
+        }
+
+        [Fact]
+        public void TweakContrastOnALightColourClampsAtWhite()
+        {
+            var tweaked = Colour.Tweak(new Colour(0.9f, 0.9f, 0.9f, 1.0f), 0.0f, 0.0f, 20.0f);
+            Assert.Equal(1.0f, tweaked.Red);
+            Assert.Equal(1.0f, tweaked.Blue);
+        }
+
+        [Fact]
+        public void ContrastOfAGreyLeavesTheGreyAsItWas()
+        {
+            var white = new Colour(1.0f, 1.0f, 1.0f, 1.0f);
+            Colour.GetContrast(white, false);
+            Assert.Equal(1.0f, white.Red);
+            Assert.Equal(1.0f, white.Blue);
+        }
+
+        [Fact]
         public void KitReadBackFromItsFileUploadsItsColoursAsRgba()
         {
             // A kit texture is built as Rgba8888 and saved; read back from its file, it is uploaded

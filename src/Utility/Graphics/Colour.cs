@@ -97,12 +97,13 @@ namespace Utility.Graphics
 			green = (float.Parse(split[1]) / (large ? 256.0f : 1.0f));
 			blue = (float.Parse(split[2]) / (large ? 256.0f : 1.0f));
 			alpha = (split.Length > 3 ? (float.Parse(split[3]) / (large ? 256.0f : 1.0f)) : 1.0f);
+			array = new float[] { red, green, blue, alpha };
 		}
 
 		public Colour()
 		{
 			red = green = blue = alpha = 0.0f;
-			array = new float[] { red, blue, green, alpha };
+			array = new float[] { red, green, blue, alpha };
 		}
 
 		/// <summary>
@@ -116,7 +117,7 @@ namespace Utility.Graphics
 			green = newGreen / (large ? 255.0f : 1.0f);
 			blue = newBlue / (large ? 255.0f : 1.0f);
 			alpha = newAlpha;
-			array = new float[] { red, blue, green, alpha };
+			array = new float[] { red, green, blue, alpha };
 		}
 
 		/// <summary>
@@ -129,7 +130,7 @@ namespace Utility.Graphics
 			green = newGreen;
 			blue = newBlue;
 			alpha = 0.0f;
-			array = new float[] { red, blue, green, alpha };
+			array = new float[] { red, green, blue, alpha };
 		}
 
 		public Colour(Color c)
@@ -138,7 +139,7 @@ namespace Utility.Graphics
 			green = c.G / 256.0f;
 			blue = c.B / 256.0f;
 			alpha = c.A / 256.0f;
-			array = new float[] { red, blue, green, alpha };
+			array = new float[] { red, green, blue, alpha };
 		}
 
 		public Colour(Color c, float a)
@@ -147,7 +148,7 @@ namespace Utility.Graphics
 			green = c.G / 256.0f;
 			blue = c.B / 256.0f;
 			alpha = a;
-			array = new float[] { red, blue, green, alpha };
+			array = new float[] { red, green, blue, alpha };
 		}
 
 		public Colour(Colour c)
@@ -156,7 +157,7 @@ namespace Utility.Graphics
 			green = c.Green;
 			blue = c.Blue;
 			alpha = c.Alpha;
-			array = new float[] { red, blue, green, alpha };
+			array = new float[] { red, green, blue, alpha };
 		}
 
 		/// <summary>
@@ -223,9 +224,9 @@ namespace Utility.Graphics
 
 		public string GetHex()
 		{
-			return Pad(((int)(red * 200.0f)).ToString("X"), 2) +
-				   Pad(((int)(green * 200.0f)).ToString("X"), 2) +
-				   Pad(((int)(blue * 200.0f)).ToString("X"), 2);
+			return Pad(((int)(red * 255.0f)).ToString("X"), 2) +
+				   Pad(((int)(green * 255.0f)).ToString("X"), 2) +
+				   Pad(((int)(blue * 255.0f)).ToString("X"), 2);
 		}
 
 		public float Red
@@ -312,8 +313,8 @@ namespace Utility.Graphics
 			source.Blue *= 255.0f;
 			source.Alpha *= 255.0f;
 
-			// This refers to the same object as source, not a copy.
-			Colour color = source;
+			// This is a copy, so the substitute below leaves the caller's colour as it was.
+			Colour color = new Colour(source);
 			
 			Byte avg = (byte)((source.Red + source.Green + source.Blue) / 3.0f);
 			int dRed = (int)Math.Abs(source.Red - avg);
@@ -497,9 +498,9 @@ namespace Utility.Graphics
 				g = (((g - 0.5f) * contrastFactor) + 0.5f);
 				b = (((b - 0.5f) * contrastFactor) + 0.5f);
 
-				r = r > 255.0f ? 255.0f : r < 0.0f ? 0.0f : r;
-				g = g > 255.0f ? 255.0f : g < 0.0f ? 0.0f : g;
-				b = b > 255.0f ? 255.0f : b < 0.0f ? 0.0f : b;
+				r = r > 1.0f ? 1.0f : r < 0.0f ? 0.0f : r;
+				g = g > 1.0f ? 1.0f : g < 0.0f ? 0.0f : g;
+				b = b > 1.0f ? 1.0f : b < 0.0f ? 0.0f : b;
 			}
 
 			Colour tweaked = new Colour(
