@@ -82,6 +82,60 @@ namespace Cricket.Tests
             Assert.Equal(0, typeof(GameStateFallOfWicket).GetProperty("ofacing", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fall));
         }
 
+        /// <summary>A not-out lbw the fielding side could review (GameAux.NextBall) is not reviewed once it
+        /// has no referrals left: no review is asked for, and the ball is played on.</summary>
+        [Fact]
+        public void NoReviewOfANotOutLbwIsMadeWithNoReferralsLeft()
+        {
+            game.QuickSim = true;
+            InningStatistics inning = game.InningStatistics[0];
+            inning.Start();
+            inning.Batter1 = game.Batsman[0].Name;
+            inning.Batter2 = game.Batsman[1].Name;
+            inning.Bowler1 = game.Bowler.Name;
+            inning.ReferralsLeft[1] = 0;
+            aux.allowLBW = true;
+            aux.lbwProb = 0.4f;
+            aux.ofacing = 0;
+            var deliver = new GameStateDeliver(0);
+            game.AddState(deliver);
+
+            aux.NextBall(batting, bowling, new FieldingAux(game, aux) { dived = new List<string>() }, deliver);
+
+            Assert.False(aux.alreadyReferred);
+        }
+
+        /// <summary>The review (GameAux.CheckUDRS_LBW) draws the ball projected on past the pad; once the
+        /// projection ends, the ball is put back where it was for play to go on, and the projection
+        /// moves it no further.</summary>
+        [Fact]
+        public void TheReviewPutsTheBallBackWhereItWas()
+        {
+            global::Resources.Sprites.SpritesheetManager.Instance.AddSpriteSheet("textures/set_gui_default.ss");   // the verdict boxes
+            Stumps stumps = new Stumps { Position = new Vector3D(0, 0, 0) };
+            game.Stumps = new Stumps[] { stumps, stumps };
+            Ball ball = new Ball { Position = new Vector3D(-2, 12, 1) };   // a ball with its model, which the projection tests against the stumps
+            Ball.Set(game, ball);
+            typeof(Ball).GetField("bowlPath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ball, new List<Vector3D> { new Vector3D(-2, 12, 1) });
+            aux.ofacing = 0;
+            aux.checkedNoBall = true;
+            var screen = global::Utility.Graphics.OpenGL.window;
+            global::Utility.Graphics.OpenGL.window = new OpenTK.Platform.Android.AndroidGameView(Android.App.Application.Context);
+            try
+            {
+                aux.CheckUDRS_LBW(batting, bowling, false, null);
+                for (int frame = 0; frame < 100 && GameInstance.checkLBW; frame++)
+                    Game.Modal[0]();
+            }
+            finally
+            {
+                global::Utility.Graphics.OpenGL.window = screen;
+            }
+
+            Assert.False(GameInstance.checkLBW);
+            Assert.Equal(12f, ball.Position.Y);
+        }
+
         [Fact]
         public void PitchedOutsideLegIsNeverOut()
         {

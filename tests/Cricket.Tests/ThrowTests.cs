@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Cricket.Main;
 using Cricket.Main.Auxiliary;
 using Cricket.Main.GameObject;
@@ -51,6 +53,27 @@ namespace Cricket.Tests
 
             Assert.Equal(Ball.BallState.Caught, ball.State);
             Assert.True(float.IsFinite(ball.Position.X) && float.IsFinite(ball.Position.Y) && float.IsFinite(ball.Position.Z), $"{ball.Position.X}, {ball.Position.Y}, {ball.Position.Z}");
+        }
+
+        /// <summary>After a run out in batting practice (GameAux.WicketRunout) play goes on to the next
+        /// delivery, as after a practice lbw; it was left on the run-out delivery.</summary>
+        [Fact]
+        public void ARunOutInPracticeGoesOnToTheNextDelivery()
+        {
+            GameInstance game = Fielded();
+            game.IsPracticing = GameInstance.PracticeMode.Batting;
+            var names = TeamManager.Instance.TeamList[game.BattingTeam].Players;
+            game.Batsman = new[] { new Player { Name = names[0] }, new Player { Name = names[1] } };
+            game.InningStatistics[0] = new InningStatistics(game);
+            typeof(GameInstance).GetField("umpire", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, new Player[] { new Player(), new Player() });
+            var aux = new GameAux(game) { ofacing = 0 };
+            var fielding = new FieldingAux(game, aux) { dived = new List<string>() };
+            var deliver = new GameStateDeliver(0);
+            game.AddState(deliver);
+
+            aux.WicketRunout(new BattingAux(game, aux), new BowlingAux(game, aux), fielding, game.Fielder[4].Name, 1, deliver);
+
+            Assert.IsType<GameStateChooseDelivery>(game.PeekIntoState);
         }
 
         /// <summary>A quick-simulated match with the bowling side's players on the field.</summary>

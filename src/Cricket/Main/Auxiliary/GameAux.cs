@@ -675,6 +675,7 @@ namespace Cricket.Main.Auxiliary
 														if (callback != null) callback();																				//Call the necessary callback
 										    		});
 												});
+												return;
 											}
 											tmpBall.Update(Parent.QuickSim, 1.0f, 50, //Doesn't matter, just need trajectory
 												PlayerDescriptionManager.Instance.ActiveBatsmanDescription(Parent).BattingHand, Parent.Stumps[0].Position, true,
@@ -1188,7 +1189,11 @@ namespace Cricket.Main.Auxiliary
 					Parent.State.Clear();													//Clear this animation from the call stack
 					state.Parent = Parent;													//Pass parent over
 					Parent.State.Push(state);												//Enqueue state
-				}
+					return;
+				}																			//Else: we're in practice mode, just choose next delivery
+				Parent.Batsman[Parent.InningStatistics[Parent.InningNumber].Facing].Power = 0;	//Exhaust Batsman's powerups
+				Parent.Fade = 0;																//Prepare to switch state
+				caller.SwitchState(true, new GameStateChooseDelivery());						//Return to ChooseDelivery state
 				return;																		
 			});
 		}
@@ -1215,7 +1220,7 @@ namespace Cricket.Main.Auxiliary
                 return;
             }
             
-            if (allowLBW && lbwProb > 0)
+            if (allowLBW && lbwProb > 0 && Parent.InningStatistics[Parent.InningNumber].ReferralsLeft[1] > 0)
             {
                 if (TeamManager.Instance.IsCPUBowling(Parent))
                 {
