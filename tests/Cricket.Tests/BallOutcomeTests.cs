@@ -89,6 +89,88 @@ namespace Cricket.Tests
             new Ball();   // the cached ball models back as loaded
         }
 
+        /// <summary>A ball that has recorded the same frame twice (the repeat kept as null) and has not
+        /// yet bounced is restored into another, which set to the repeated frame by its index shows the
+        /// last real one; and a ball hit in the air before it lands is copied for a prediction: each keeps
+        /// what the ball had.</summary>
+        [Fact]
+        public void ARestoredOrCopiedBallKeepsItsStateAsItWas()
+        {
+            bool doUpdate = GameObjectReplay.DoUpdate;
+            GameObjectReplay.DoUpdate = true;
+            Ball played = new Ball(true);
+            played.AddReplay();
+            played.AddReplay();
+            GameObjectReplay.DoUpdate = doUpdate;
+            Ball restored = new Ball(true);
+            restored.Restore(played);
+            Assert.Equal(2, restored.Replay.Count);
+            Assert.Null(restored.Replay[1]);
+            Assert.Null(restored.BouncedAt);
+            restored.Position = new Vector3D();
+            ((GameObject)restored).SetReplay(1);   // a frame by its index, as any game object's
+            Assert.Equal(played.Position.Y, restored.Position.Y);
+
+            Assert.True(new Ball(true) { InAir = true }.Copy().InAir);
+        }
+
+        /// <summary>The live ball's wear with no ball model cached (3D off) is none; and a live ball bowled
+        /// as it was made (its state never set through State) records its bowl path over the pitch in a
+        /// Test match's update as in the others'.</summary>
+        [Fact]
+        public void ALiveBallWithoutItsModelOrBowlPathStillUpdates()
+        {
+            OptionsManager.Instance.Use3D = false;
+            try
+            {
+                Assert.Equal(0f, Ball.Instance(game).GetDamage(0, GameInstance.GameMode.T20, game));
+            }
+            finally
+            {
+                OptionsManager.Instance.Use3D = true;
+            }
+
+            Pitch.Instance(game).Description = new PitchDescription { Temperature = 25, Wind = new Vector3D() };
+            Ball ball = Ball.Instance(game);
+            ball.Position = new Vector3D(0, 0, 10);
+            ball.UpdateTest(true, 1f, 0, 1, PlayerDescription.HandType.Right, null, false, false, 0, game);
+            Assert.Single(ball.BowlPath);
+        }
+
+        /// <summary>A live ball pitching with side spin: its accuracy, which scales the seam's kick, reads
+        /// each vertex round the contact at its own texture place. The test ball (6 vertices, each in 4
+        /// faces, all round the contact while it is not yet drawn) with only vertices 4 and 5 at the
+        /// texture's middle pitches as with all of them there.</summary>
+        [Fact]
+        public void PitchingAccuracyReadsEachVertexsOwnTexturePlace()
+        {
+            Pitch.Instance(game).Description = new PitchDescription { Temperature = 25, Wind = new Vector3D() };
+            PlayerDescriptionManager.Instance.ActiveBowlerDescription(game).ActualSpeed = 120;   // the pace the seam kicks most at
+            Vector3D Pitched(int middleFrom, bool test)
+            {
+                Ball ball = new Ball();
+                Ball.Set(game, ball);
+                var model = ball.GetModel(0, GameInstance.GameMode.T20);
+                for (int i = 0; i < model.TextureCoordinateCount; i++)
+                    model.textureCoordinateList[i, 0] = i < middleFrom ? 0f : 0.5f;
+                ball.SideSpin = 4;
+                ball.Position = new Vector3D(0, 0, 0.25f);
+                ball.Velocity = new Vector3D(0, -3, -0.5f);
+                if (test) ball.UpdateTest(true, 1f, 0, 1, PlayerDescription.HandType.Right, null, false, false, 0, game);
+                else ball.Update(true, 1f, 0, PlayerDescription.HandType.Right, null, false, false, 0, GameInstance.GameMode.T20, game);
+                return ball.VelocityAfterPitching;
+            }
+            try
+            {
+                Assert.Equal(Pitched(0, false).X, Pitched(4, false).X, 5);
+                Assert.Equal(Pitched(0, true).X, Pitched(4, true).X, 5);
+            }
+            finally
+            {
+                new Ball();   // the cached ball models back as loaded
+            }
+        }
+
         /// <summary>The run-up's aiming circle, whose size multiplies a human bowler's error: drawn for a
         /// keyboard bowler it pulses up to about 1.95 and down to 0.125; on a touch screen (not drawn) it
         /// pulses from 1 by 0.1 a frame step (ms 2: 0.2).</summary>

@@ -303,6 +303,7 @@ namespace Cricket.Main.GameObject
         }
         public override void SetReplay(int index)
         {
+            while (index > 0 && replay[index] == null) index--;
             this.previousPosition = replay[index].PreviousPosition != null ? replay[index].PreviousPosition.Copy() : null;
             this.abt = replay[index].Position.Copy();
             this.animation = replay[index].Animation;
@@ -490,7 +491,7 @@ namespace Cricket.Main.GameObject
             this.replay = new List<GameObjectReplay>();
             for (int i = 0; i < ball.replay.Count; i++)
             {
-                this.replay.Add(ball.replay[i].Copy());
+                this.replay.Add(ball.replay[i] != null ? ball.replay[i].Copy() : null);
             }
             this.velocity = ball.velocity.Copy();
             this.backSpinVector = ball.backSpinVector.Copy();
@@ -516,7 +517,7 @@ namespace Cricket.Main.GameObject
             this.thrown = ball.thrown;
             this.PreviousPosition = ball.PreviousPosition.Copy();
             this.trail = new List<Vector3D>();
-            this.BouncedAt = ball.BouncedAt.Copy();
+            this.BouncedAt = ball.BouncedAt != null ? ball.BouncedAt.Copy() : null;
             for (int i = 0; i < ball.trail.Count; i++)
             {
                 this.trail.Add(ball.trail[i].Copy());
@@ -598,6 +599,7 @@ namespace Cricket.Main.GameObject
             ball.distance = distance;
             ball.approach = approach;
             ball.bouncer = bouncer;
+            ball.inAir = inAir;
             ball.BouncedAt = BouncedAt != null ? BouncedAt.Copy() : null;
             return ball;
         }
@@ -917,7 +919,7 @@ namespace Cricket.Main.GameObject
             }
             CachedOver = cOver;
             AnimatedModel cModel = GetModel(mode, over);
-            var tv = cModel.Base.First.GetTransformedVertices();
+            var tv = cModel != null ? cModel.Base.First.GetTransformedVertices() : null;
             if (cModel != null)
             {
                 Vector3D s = Vector3D.Zero;
@@ -2657,8 +2659,8 @@ namespace Cricket.Main.GameObject
                                     float cS = 0;
                                     for (int i = 0; i < fs.Count; i++)
                                     {
-                                        tex.X += model.textureCoordinateList[i, 0];
-                                        tex.Y += model.textureCoordinateList[i, 1];
+                                        tex.X += model.textureCoordinateList[vs[j], 0];
+                                        tex.Y += model.textureCoordinateList[vs[j], 1];
                                         int idx1 = model.triangleList[fs[i], 0];
                                         int idx2 = model.triangleList[fs[i], 1];
                                         int idx3 = model.triangleList[fs[i], 2];
@@ -3032,7 +3034,13 @@ namespace Cricket.Main.GameObject
                 if (state == BallState.Bowled)
                     if (this.abt.X >= Pitch.Instance(instance).Position.X && this.abt.X <= Pitch.Instance(instance).Position.X + PitchDescription.PITCH_WIDTH)
                         if (this.abt.Y >= Pitch.Instance(instance).Position.Y && this.abt.Y <= Pitch.Instance(instance).Position.Y + PitchDescription.PITCH_LENGTH)
+                        {
+                            if (this.bowlPath == null)
+                            {
+                                this.bowlPath = new List<Vector3D>();
+                            }
                             bowlPath.Add(this.abt.Copy());
+                        }
             while (trail.Count > Ball.MAX_TRAIL)
             {
                 this.trail.RemoveAt(0);
@@ -3265,8 +3273,8 @@ namespace Cricket.Main.GameObject
                                     float cS = 0;
                                     for (int i = 0; i < fs.Count; i++)
                                     {
-                                        tex.X += model.textureCoordinateList[i, 0];
-                                        tex.Y += model.textureCoordinateList[i, 1];
+                                        tex.X += model.textureCoordinateList[vs[j], 0];
+                                        tex.Y += model.textureCoordinateList[vs[j], 1];
                                         int idx1 = model.triangleList[fs[i], 0];
                                         int idx2 = model.triangleList[fs[i], 1];
                                         int idx3 = model.triangleList[fs[i], 2];
