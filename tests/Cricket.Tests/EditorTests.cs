@@ -192,6 +192,61 @@ namespace Cricket.Tests
             global::Resources.Textures.TextureManager.Instance.RemoveTexture(model.textureName);
         }
 
+        [Fact]
+        public void ARenameUnderFourLettersIsNotSavedAndLeavesThePlayerArrowsFree()
+        {
+            var editor = new GameStateStatsEditor("Australia") { Parent = game };
+            game.State.Push(editor);
+            editor.ProcessInput(16f);
+            string name = TeamManager.Instance.TeamList["Australia"].Players[0];
+            GameView shown = MainActivity.view;
+            MainActivity.view = new GameView(MainActivity.Instance);   // the keyboard's keys reach the game through it
+            try
+            {
+                TestGame.Tap(editor, 107);   // the PLAYER name: the keyboard opens on it
+                for (int i = 0; i < name.Length; i++)
+                    MainActivity.view.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, Keycode.Del));
+                foreach (char c in "Al")
+                    MainActivity.view.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, 0, c));
+                MainActivity.view.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, Keycode.Enter));
+            }
+            finally { MainActivity.view = shown; }
+
+            Assert.True(PlayerDescriptionManager.Instance.List.ContainsKey(name));
+            Assert.False(PlayerDescriptionManager.Instance.List.ContainsKey("Al"));
+            Assert.False(editor._option.Find(o => o.Index == 101).Disabled, "the next player can be reached");
+        }
+
+        [Fact]
+        public void ATrainingRoundReportsTheChangesItMakes()
+        {
+            // Each shown stat: its raw field and the scale the report shows it in.
+            var shown = new Dictionary<string, (string field, float scale)> {
+                ["PITCH SPEED"] = ("pitchSpeed", 1), ["FIELD SPEED"] = ("fieldSpeed", 1 / 0.4f), ["THROWING"] = ("throwStrength", 1 / 3.5f),
+                ["STRENGTH"] = ("strength", 1 / 1.2f), ["BATTING"] = ("timing", 2), ["PLACEMENT"] = ("placement", 4), ["BATTING FORM"] = ("battingForm", 1),
+                ["BOWLING"] = ("skill", 2), ["BOWLING FORM"] = ("bowlingForm", 1), ["OFFIE"] = ("maxSpinOff", 1), ["LEGGIE"] = ("maxSpinLeg", 1), ["GOOGLY"] = ("maxSpinOff", 1) };
+            Func<PlayerDescription, string, float> raw = (p, f) => (float)typeof(PlayerDescription).GetField(f, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(p);
+            foreach (var type in new[] { PlayerDescription.BowlerType.OffSpin, PlayerDescription.BowlerType.LegSpin })
+            {
+                PlayerDescription pd = PlayerDescriptionManager.Instance.List[TeamManager.Instance.TeamList["Pakistan"].Players[0]];
+                pd.IsPlayer = true;   // his own plan, bowling most
+                (pd.TrainTime, pd.TrainCardio, pd.TrainWeights, pd.TrainBatting, pd.TrainBowling, pd.TrainStretch, pd.TrainFielding) = (12, 3, 3, 3, 9, 0, 0);
+                (pd.Type, pd.PitchSpeed, pd.FieldSpeed, pd.ThrowStrength, pd.Strength, pd._Timing, pd.Placement) = (type, 0.2f, 0.5f, 2f, 60f, 50f, 20f);
+                (pd.BattingForm, pd._Skill, pd.BowlingForm, pd.MaxSpinOff, pd.MaxSpinLeg) = (1f, 50f, 1f, 10f, 10f);
+                var before = new Dictionary<string, float>();
+                foreach (var s in shown)
+                    before[s.Key] = raw(pd, s.Value.field) * s.Value.scale;
+                Dictionary<string, float> changes = pd.Train();
+                foreach (var s in shown)
+                {
+                    if (s.Key == (type == PlayerDescription.BowlerType.OffSpin ? "GOOGLY" : "OFFIE"))
+                        continue;   // the other spinner's name for the same field
+                    float made = raw(pd, s.Value.field) * s.Value.scale - before[s.Key];
+                    Assert.True(Math.Abs(changes.GetValueOrDefault(s.Key) - made) < 0.001f, s.Key + " shows " + changes.GetValueOrDefault(s.Key) + ", made " + made);
+                }
+            }
+        }
+
         /// <summary>The versus screen's ratings (the field named: t1v for the batting side, t2v for
         /// the bowling side) for Pakistan batting against South Africa.</summary>
         List<float> VersusRatings(string field)

@@ -473,11 +473,10 @@ namespace Cricket.Main.GameObject
 
 			// cardio
 			float cardio = (float)Math.Min(TrainCardio - 1, 12) / TrainTime;
-			// Update is given the same expressions as the change applied below but with
-			// TrainFactor outside the bracket, so the reported delta can differ from the actual
-			// one.
-			RecordChange(changes, "PITCH SPEED", pitchSpeed, pitchSpeed * (1 + 0.002f * cardio / (1 + pitchSpeed / 0.395f)) * TrainFactor);
-			RecordChange(changes, "FIELD SPEED", fieldSpeed / 0.4f, fieldSpeed / 0.4f * (1 + 0.0002f * cardio / (1 + fieldSpeed / 0.98f)) * TrainFactor);
+			// Each change is recorded with the same expression that applies it below, in the
+			// units shown.
+			RecordChange(changes, "PITCH SPEED", pitchSpeed, pitchSpeed * (1 + 0.002f * cardio / (1 + pitchSpeed / 0.395f) * TrainFactor));
+			RecordChange(changes, "FIELD SPEED", fieldSpeed / 0.4f, fieldSpeed / 0.4f * (1 + 0.0002f * cardio / (1 + fieldSpeed / 0.98f) * TrainFactor));
 			pitchSpeed *= 1 + 0.002f * cardio / (1 + pitchSpeed / 0.395f) * TrainFactor;
 			fieldSpeed *= 1 + 0.0002f * cardio / (1 + fieldSpeed / 0.98f) * TrainFactor;
 			if (pitchSpeed > 0.395f)
@@ -489,8 +488,8 @@ namespace Cricket.Main.GameObject
 
 			// weights
 			float weights = (float)Math.Min(TrainWeights - 1, 12) / TrainTime;
-			RecordChange(changes, "THROWING", throwStrength / 3.5f, throwStrength / 3.5f * (1 + 0.002f * weights / (1 + throwStrength / 3.5f)) * TrainFactor);
-			RecordChange(changes, "STRENGTH", strength / 1.2f, strength / 1.2f + weights / (1 + strength / 120) * 3 * TrainFactor);
+			RecordChange(changes, "THROWING", throwStrength / 3.5f, throwStrength / 3.5f * (1 + 0.002f * weights / (1 + throwStrength / 3.5f) * TrainFactor));
+			RecordChange(changes, "STRENGTH", strength / 1.2f, (strength + weights / (1 + strength / 120) * 3 * TrainFactor) / 1.2f);
 			throwStrength *= 1 + 0.002f * weights / (1 + throwStrength / 3.5f) * TrainFactor;
 			strength += weights / (1 + strength / 120) * 3 * TrainFactor;
 			strength = Math.Min(strength, 120);
@@ -499,11 +498,11 @@ namespace Cricket.Main.GameObject
 
 			// batting
 			float batting = (float)Math.Min(TrainBatting - 1, 12) / TrainTime;
-			RecordChange(changes, "BATTING", timing * 2, timing * 2 * (1 + 0.01f * batting / (1 + timing / 100)) * TrainFactor);
+			RecordChange(changes, "BATTING", timing * 2, timing * 2 * (1 + 0.01f * batting / (1 + timing / 100) * 0.75f * TrainFactor));
 			// Gains taper as the stat nears its cap. For example, placement 20 gets
 			// batting/3/1.5*0.75*TrainFactor.
-			RecordChange(changes, "PLACEMENT", placement * 4, placement * 4 + batting / 3 / (1 + placement / 40) * 0.75f * TrainFactor);
-			RecordChange(changes, "BATTING FORM", battingForm, battingForm * (1 + 0.02f * batting) * 0.75f);
+			RecordChange(changes, "PLACEMENT", placement * 4, (placement + batting / 3 / (1 + placement / 40) * 0.75f * TrainFactor) * 4);
+			RecordChange(changes, "BATTING FORM", battingForm, battingForm * (1 + 0.02f * batting * 0.75f));
 			// Uses the property, which returns max(50, timing) until a strike rate is stored; the
 			// assignment below then stores one.
 			RecordChange(changes, "HAND/EYE", DefaultStrikeRateODI, DefaultStrikeRateODI + batting / (1 + DefaultStrikeRateODI / 150) * 3 * 0.75f * TrainFactor);
@@ -559,26 +558,24 @@ namespace Cricket.Main.GameObject
 
 			// bowling
 			float bowling = (float)Math.Min(TrainBowling - 1, 12) / TrainTime;
-			RecordChange(changes, "BOWLING", skill * 2, skill * 2 * (1 + 0.02f * bowling / (1 + skill / 100)) * TrainFactor);
-			// Reports a form change but the line below applies a different formula, scaled by
-			// skill.
-			RecordChange(changes, "BOWLING FORM", bowlingForm, bowlingForm + bowlingForm * 0.01f * bowling * 0.75f);
+			RecordChange(changes, "BOWLING", skill * 2, skill * 2 * (1 + 0.01f * bowling * TrainFactor));
+			// The form change is scaled by skill, as the line below applies it.
+			RecordChange(changes, "BOWLING FORM", bowlingForm, bowlingForm * (1 + 0.02f * bowling / (1 + skill / 100)));
 			RecordChange(changes, "CONTROL", BowlingControl, BowlingControl + bowling / (1 + BowlingControl / 100) * 3 * 0.75f * TrainFactor);
 			if (type == BowlerType.OffSpin)
 			{
-				// Reports five times the share while the update below adds twice it; the same gap
-				// applies to GOOGLY.
-				RecordChange(changes, "OFFIE", maxSpinOff, maxSpinOff + bowling / 3 / (1 + maxSpinOff / 40) * 5 * 0.75f * TrainFactor);
+				// The main break gains twice the share; a leg spinner's googly gains it once.
+				RecordChange(changes, "OFFIE", maxSpinOff, maxSpinOff + bowling / 3 / (1 + maxSpinOff / 40) * 2 * 0.75f * TrainFactor);
 				maxSpinOff += bowling / 3 / (1 + maxSpinOff / 40) * 2 * 0.75f * TrainFactor;
 				Clamp(ref maxSpinOff, 0, 40);
 			}
 			else if (type == BowlerType.LegSpin)
 			{
-				RecordChange(changes, "LEGGIE", maxSpinLeg, maxSpinLeg + bowling / 3 / (1 + maxSpinLeg / 40) * 5 * 0.75f * TrainFactor);
+				RecordChange(changes, "LEGGIE", maxSpinLeg, maxSpinLeg + bowling / 3 / (1 + maxSpinLeg / 40) * 2 * 0.75f * TrainFactor);
 				maxSpinLeg += bowling / 3 / (1 + maxSpinLeg / 40) * 2 * 0.75f * TrainFactor;
 				Clamp(ref maxSpinLeg, 0, 40);
 
-				RecordChange(changes, "GOOGLY", maxSpinOff, maxSpinOff + bowling / 3 / (1 + maxSpinOff / 40) * 2.5f * 0.75f * TrainFactor);
+				RecordChange(changes, "GOOGLY", maxSpinOff, maxSpinOff + bowling / 3 / (1 + maxSpinOff / 40) * 0.75f * TrainFactor);
 				maxSpinOff += bowling / 3 / (1 + maxSpinOff / 40) * 0.75f * TrainFactor;
 				Clamp(ref maxSpinOff, 0, 40);
 			}

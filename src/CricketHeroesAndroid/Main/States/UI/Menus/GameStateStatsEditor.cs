@@ -477,11 +477,12 @@ namespace CricketHeroesAndroid.Main.States.UI.Menus
 							}, () =>
 							{
 								edit = false;
-								// Applies the name only if no other player already has it. The
+								// Applies the name only if it is valid as CreateMenu judges it: no
+								// other player already has it and it has at least 4 characters. The
 								// entry is re-keyed by removing the old name and adding the new
 								// one in the manager and in each team list, so the renamed player
 								// ends up last in those lists.
-								bool isInvalid = n != pd.Name && NameExists(n);
+								bool isInvalid = (n != pd.Name && NameExists(n)) || n.Length < 4;
 								if (!isInvalid)
 								{
 									GameObject.PlayerDescriptionManager.Instance.List.Remove(player);
