@@ -299,14 +299,15 @@ namespace Cricket.Tests
             GameInstance game = BatByHandToThePauseMenu(run);
             InningStatistics inn = game.InningStatistics[game.InningNumber];
             Player NonStriker() => game.Batsman[(inn.Facing + 1) % 2];
-            // Back to the run-up until Back finds the non-striker walking out to back up.
+            // Back to the run-up, a tap for its next delivery, until Back finds the non-striker walking out to back up.
             Assert.True(run.Until(() =>
             {
                 if (Game.Modal.Count > 0 || Game.Tutorial.Count > 0) run.Do("tap 900 500", "wait 300");
                 else if (run.Top is GameStateGameMenu && !NonStriker().Moving) run.Do("back", "wait 100");
                 else if (run.Top is GameStateRunUp && NonStriker().Moving) run.Do("back", "wait 300");
+                else if (run.Top is GameStateRunUp) run.Do("tap 480 270", "wait 300");
                 return run.Top is GameStateGameMenu && NonStriker().Moving;
-            }, 60000));
+            }, 60000), $"{run.Top?.GetType().Name} on top, non-striker moving {NonStriker().Moving}, {inn.Balls} balls");
             Assert.True(run.TapOption<GameStateGameMenu>("MATCH"));
             Assert.True(run.TapOption<GameStateGameMatchMenu>("SIMULATION"));
             Assert.True(run.TapOption<GameStateSimulationMenu>("1 OVER"));
